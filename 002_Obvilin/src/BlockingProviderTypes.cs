@@ -1,0 +1,11 @@
+using System;
+using Obvilin.Client;
+
+static class BlockingProviderTypes
+{
+	public static readonly Type[] SupportedBlockingProviders = new Type[] {
+		typeof(WindowsFirewallBlockingProvider),
+		typeof(IPSecBlockingProvider),
+		typeof(DryRunBlockingProvider),
+	};
+}

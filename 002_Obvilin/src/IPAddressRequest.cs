@@ -1,0 +1,18 @@
+using MsgPack.Serialization;
+using System;
+
+public sealed class IPAddressRequest: MessageBase
+{
+	#region Properties
+
+	/// <summary>
+	/// Member indices set the MessagePack wire layout and must not change or be reused.
+	/// </summary>
+	[MessagePackMember(0)]
+	public Guid RequestID { get; set; }
+
+	[MessagePackMember(1)]
+	public SingleAddressRelayRange IPAddress { get; set; }
+
+	#endregion
+}

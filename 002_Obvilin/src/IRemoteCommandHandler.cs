@@ -1,0 +1,27 @@
+/// <summary>
+/// Runs a remote command against the service host.
+/// </summary>
+internal interface IRemoteCommandHandler
+{
+	void Handle(ClientServiceHost host);
+}
+
+public enum CommandType
+{
+	Test,
+	LicenseInfo,
+	DailyReport,
+	WeeklyReport,
+	AddRule,
+	RemoveRule,
+	StartStop
+}
+
+internal enum ServiceState
+{
+	Unknown,
+	Starting,
+	Started,
+	Stopping,
+	Stopped
+}

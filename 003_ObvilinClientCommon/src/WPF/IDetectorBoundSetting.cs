@@ -1,0 +1,10 @@
+namespace Obvilin.ClientCommon.WPF
+{
+	/// <summary>
+	/// Names the detector type a setting belongs to.
+	/// </summary>
+	public interface IDetectorBoundSetting
+	{
+		string DetectorType { get; }
+	}
+}

@@ -1,0 +1,27 @@
+using System;
+using MessagePack;
+
+[MessagePackObject(false)]
+public sealed class BinaryPair : MessageBase2, IConstructible<IPeer2>, IMarker
+{
+    /// <summary>
+    /// Both arrays are stored by reference; keys 0 and 1 fix their order on the wire.
+    /// </summary>
+    public BinaryPair(Byte[] first, Byte[] second)
+    {
+        First = first;
+        Second = second;
+    }
+
+    [Key(0)]
+    public Byte[] First
+    {
+        get;
+    }
+
+    [Key(1)]
+    public Byte[] Second
+    {
+        get;
+    }
+}

@@ -1,0 +1,16 @@
+using MessagePack;
+
+/// <summary>
+/// Index 0 is the only serialized slot; keep it stable.
+/// </summary>
+[MessagePackObject(false)]
+public sealed class BytesMessage : MessageBase2
+{
+    public BytesMessage(byte[] bytes)
+    {
+        this.Bytes = bytes;
+    }
+
+    [Key(0)]
+    public byte[] Bytes { get; }
+}

@@ -1,0 +1,131 @@
+using System;
+using System.Collections.Immutable;
+using System.Collections.ObjectModel;
+using System.ComponentModel;
+using System.Reactive.Linq;
+using Obvilin.Console.Windows.Controls;
+
+/// <summary>
+/// Tree node that shows one child per dictionary entry and keeps those children in step with the
+/// observed dictionary.
+/// </summary>
+internal sealed class DictionaryNode<TValue, TKey> : BlipElementAsTreeListViewItem, INotifyPropertyChanged
+    where TValue : BlipDataShapeInstance
+{
+    private readonly string key;
+    private readonly ObservableValue<ImmutableDictionary<TKey, TValue>> observable;
+    private readonly ObservableCollection<BlipElementAsTreeListViewItem> kids = new ObservableCollection<BlipElementAsTreeListViewItem>();
+
+    public DictionaryNode(string key, ObservableValue<ImmutableDictionary<TKey, TValue>> observable)
+    {
+        this.key = key;
+        this.observable = observable;
+
+        // Changes arrive on the dispatcher, because the kids collection is bound to the UI and
+        // must only change on its thread.
+        this.observable.ObserveOnDispatcher().Subscribe(this.ObservableNext);
+        this.UpdateKids();
+    }
+
+    public DictionaryNode(string key, ImmutableDictionary<TKey, TValue> dictionary)
+        : this(key, new ObservableValue3<ImmutableDictionary<TKey, TValue>>(dictionary, null))
+    {
+    }
+
+    private void UpdateKids()
+    {
+        var dictionary = this.observable.Value;
+        // A null dictionary clears every child; the next non-null value rebuilds them from
+        // scratch.
+        if (dictionary == null)
+        {
+            this.kids.Clear();
+        }
+        else
+        {
+            var countNew = dictionary.Count;
+
+            // Update existing kids
+            var countOld = this.kids.Count;
+            var index = 0;
+            // Children are reused by position in enumeration order, not by key; a reused child
+            // keeps the key and identity it was created with and only gets the new value.
+            foreach (var (key, value) in dictionary)
+            {
+                if (this.kids.Count > index)
+                {
+                    ((ObjectPropertiesNode<TValue>)this.kids[index]).Update(value);
+                }
+                else
+                {
+                    // The key is cast to IComparable through object, so a TKey that is not
+                    // IComparable throws here.
+                    var child = new ObjectPropertiesNode<TValue>(key.ToString(), (IComparable)(object)key, value);
+                    this.kids.Add(child);
+                }
+
+                index++;
+            }
+
+            // Remove removed kids
+            if (countOld > countNew)
+            {
+                for (var i = countNew; i < countOld; i++)
+                {
+                    // Each removal shifts the rest down, so the same index is removed every time.
+                    // With 5 old and 3 new, index 3 is removed twice.
+                    this.kids.RemoveAt(countNew);
+                }
+            }
+        }
+    }
+
+    #region INotifyPropertyChanged Implementation
+
+    public event PropertyChangedEventHandler? PropertyChanged;
+
+    [RaisesChange]
+    protected void RaisePropertyChanged(string propertyName)
+    {
+        this.PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(propertyName));
+    }
+
+    #endregion
+
+    #region Public Properties
+
+    /// <inheritdoc />
+    public override bool HasKids => true;
+
+    /// <inheritdoc />
+    public override ObservableCollection<BlipElementAsTreeListViewItem> Kids => this.kids;
+
+    /// <inheritdoc />
+    public override string Key => this.key;
+
+    /// <inheritdoc />
+    public override string? Value => CountExtensions.FormatCount(this.kids.Count, StringTable.Lookup(-274397186), StringTable.Lookup(-274397205), StringTable.Lookup(-274397673));
+
+    #endregion
+
+    /// <summary>
+    /// This only has an effect when the node owns an ObservableValue3, as the dictionary
+    /// constructor creates; otherwise the call is ignored.
+    /// </summary>
+    public void Update(ImmutableDictionary<TKey, TValue> newValue)
+    {
+        if (this.observable is ObservableValue3<ImmutableDictionary<TKey, TValue>> subject)
+        {
+            subject.Update(newValue);
+        }
+    }
+
+    /// <summary>
+    /// Children are refreshed before the change is raised, so bindings see the updated child count.
+    /// </summary>
+    private void ObservableNext(ImmutableDictionary<TKey, TValue> value)
+    {
+        this.UpdateKids();
+        this.RaisePropertyChanged(StringTable.Lookup(-274348573));
+    }
+}

@@ -1,0 +1,51 @@
+using System;
+using System.Linq;
+using System.Reactive;
+using ReactiveUI;
+using Shell;
+
+internal sealed class EndpointRemovalViewModel
+{
+	public EndpointRemovalViewModel(EndpointItemViewModel host)
+	{
+		// RemoveCommand is only created when the host has a known endpoint; otherwise it stays
+		// null and nothing can bind a removal action.
+		var knownEndpointViewModel = host.KnownEndpointViewModel;if(knownEndpointViewModel is not null)
+		{
+			var group=knownEndpointViewModel.CurrentAccountAndLicenseGroup;
+
+			RemoveCommand=ReactiveCommand.CreateFromTask(async ()=>
+			{
+				var upgradeService=ShellHost.Current().GetActivityTracker();
+				// Picks the first edited account whose group matches the endpoint's current
+				// license group; when group is null the comparison is against null.
+				EditedAccount? membership=EditedAccount.rdw(upgradeService.oln().igo().Value.iii(upgradeService),upgradeService.ols(),upgradeService,ShellHost.Current().ActiveTarget).FirstOrDefault(a=>a.rdm()==group?.qop()&&a.rfe());
+				if(membership is not null)
+				{
+					membership.reg(ShellHost.Current().GetAppLogger());
+					// The endpoint is removed only when the user confirms with OK; any other
+					// dialog result leaves the membership untouched.
+					if(DialogHelper.gee(StringTable.Lookup(-274403283)+knownEndpointViewModel.MajorDetail+StringTable.Lookup(-274403228),StringTable.Lookup(-274402441), StringTable.Lookup(-274402408), StringTable.Lookup(-274413991))==System.Windows.MessageBoxResult.OK)
+					{
+						// Removal runs before the second membership call, so that call sees the
+						// endpoint already gone.
+						await membership.rff(knownEndpointViewModel.NodeID);
+						await membership.reh(ShellHost.Current().GetAppLogger(), null);
+					}
+				}
+			});
+		}
+	}
+	public ObservableValue<LicenseState> GetStates()=>states.eee();
+	private readonly ObservableValue3<LicenseState> states;
+	public ReactiveCommand<Unit, Unit>? RemoveCommand
+{
+		get
+{
+	return removeCommand;}
+		set
+{
+	removeCommand=value;}}
+	private ReactiveCommand<Unit, Unit>? removeCommand;
+	public sealed record LicenseState(AccessLevel? Mode, bool Enabled);
+}

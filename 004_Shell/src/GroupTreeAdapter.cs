@@ -1,0 +1,83 @@
+using System;
+using System.Collections;
+using ActiproSoftware.Windows.Controls.Grids;
+
+public sealed class GroupTreeAdapter : TreeListBoxItemAdapter
+{
+    private readonly kr expansionState;
+
+    internal GroupTreeAdapter(kr expansionState)
+    {
+        this.expansionState = expansionState;
+    }
+
+    public override bool CanHaveChildren(TreeListBox a, object b)
+    {
+        // Only group lists and entry rows can expand; every other item is a leaf.
+        return b is agz || b is EntryRowViewModel;
+    }
+
+    /// <summary>
+    /// A null group ID maps to one shared key, so all ungrouped rows expand and collapse together.
+    /// </summary>
+    private static string GetExpansionKey(Guid? groupId)
+    {
+        if (groupId is Guid guid)
+        {
+            return $"{StringTable.Lookup(-274402112)}{guid}";
+        }
+
+        return StringTable.Lookup(-274402086);
+    }
+
+    public override bool GetIsExpanded(TreeListBox a, object b)
+    {
+        // Group lists are always shown expanded, and their state is not stored.
+        if (b is agz)
+        {
+            return true;
+        }
+
+        if (b is EntryRowViewModel guidNode)
+        {
+            return this.expansionState.fxs(GroupTreeAdapter.GetExpansionKey(guidNode.GroupID));
+        }
+
+        return false;
+    }
+
+    /// <summary>
+    /// Expansion changes are recorded only for entry rows and ignored for any other item.
+    /// </summary>
+    public override void SetIsExpanded(TreeListBox a, object b, bool c)
+    {
+        if (b is EntryRowViewModel guidNode)
+        {
+            string key = GroupTreeAdapter.GetExpansionKey(guidNode.GroupID);
+
+            if (c)
+            {
+                this.expansionState.fxt(key);
+            }
+            else
+            {
+                this.expansionState.fxu(key);
+            }
+        }
+    }
+
+    public override IEnumerable GetChildren(TreeListBox a, object b)
+    {
+        if (b is agz licenseGroupList)
+        {
+            return licenseGroupList.SortedGroupView.oxk();
+        }
+
+        if (b is EntryRowViewModel guidNode)
+        {
+            return guidNode.SortedView.oxk();
+        }
+        // Null means that the item supplies no children.
+        return null;
+    }
+}

@@ -1,0 +1,9 @@
+using System.Collections.Immutable;
+
+/// <summary>
+/// Supplies the current validation messages as an observable immutable list.
+/// </summary>
+internal interface IListProvider
+{
+    ObservableValue<ImmutableList<ValidationMessage>> GetItemsAsync();
+}

@@ -1,0 +1,81 @@
+#nullable enable
+using System;
+using System.Linq;
+using System.Collections.Generic;
+using System.Windows;
+using System.Reactive;
+using System.Reactive.Disposables;
+using System.Reactive.Linq;
+using ReactiveUI;
+using System.Runtime.CompilerServices;
+using Obvilin.BlipData.Common;
+
+/// <summary>
+/// A panel descriptor with constant label and text and no badge conversion. The lists are nullable,
+/// so consumers must treat null as no data.
+/// </summary>
+public sealed class IdentityExtraInfoItem : global::IPanelDescriptor
+{
+    private readonly global::System.Collections.Generic.IReadOnlyList<global::System.ValueTuple<string, long>>? primaryEntries;
+    private readonly global::ObservableValue<string> names;
+    private readonly global::System.Collections.Generic.IReadOnlyList<global::ChildItem2>? items;
+    private readonly global::System.Collections.Generic.IReadOnlyList<global::System.ValueTuple<string, long>>? secondaryEntries;
+
+    public string Label
+    {
+        get
+        {
+            return global::StringTable.Lookup(-274401154);
+        }
+    }
+
+    public global::ObservableValue<string> GetNames()
+    {
+        return this.names;
+    }
+
+    public string? Subtitle
+    {
+        get
+        {
+            return global::StringTable.Lookup(-274401171);
+        }
+    }
+
+    public string GetDescription()
+    {
+        return global::StringTable.Lookup(-274401148);
+    }
+
+    public global::System.Collections.Generic.IReadOnlyList<global::ChildItem2>? Items
+    {
+        get
+        {
+            return this.items;
+        }
+    }
+
+    /// <summary>
+    /// Always null: this panel provides no badge for any request.
+    /// </summary>
+    public global::BadgeElement? Convert(global::BadgeRequest request)
+    {
+        return null;
+    }
+
+    public global::System.Collections.Generic.IReadOnlyList<global::System.ValueTuple<string, long>>? SecondaryEntries
+    {
+        get
+        {
+            return this.secondaryEntries;
+        }
+    }
+
+    public global::System.Collections.Generic.IReadOnlyList<global::System.ValueTuple<string, long>>? PrimaryEntries
+    {
+        get
+        {
+            return this.primaryEntries;
+        }
+    }
+}

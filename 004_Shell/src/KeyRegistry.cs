@@ -1,0 +1,216 @@
+#nullable enable
+using MessagePack;
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Security.Cryptography;
+using System.Text;
+
+sealed class KeyRegistry
+{
+    public static SigningKeySet? Build(bkx package, DateTime referenceTime, Guid expectedId)
+    {
+        string prefix;
+        Dictionary<string, KeyLink> rootKeys;
+        List<KeyLink> links;
+        List<KeyWindow> windows;
+        string signedText;
+        byte[] payload;
+
+        if (expectedId != package.aiyw)
+            return null;
+
+        prefix = package.aiyy;
+
+        rootKeys = new();
+        links = new();
+        foreach (var key in package.aiyv.OrderBy(k => k.aiam is not null ? StringTable.Lookup(-274389611) : StringTable.Lookup(-274366546)).ThenBy(k => k.aiaq))
+        {
+            var rsa = mh.gdr(key.aiao);
+
+            signedText = prefix + key.aian;
+
+            var data = Encoding.UTF8.GetBytes(signedText);
+
+            if (rsa.VerifyData(data, key.aias, HashAlgorithmName.SHA384, RSASignaturePadding.Pss) == false)
+                continue;
+
+            if (key.aiam is null)
+            {
+                rootKeys[key.aian] = new(key, null);
+                continue;
+            }
+
+            if (rootKeys.TryGetValue(key.aiam, out var rootLink) == false)
+                continue;
+
+            links.Add(rootLink with { NextKey = key });
+        }
+
+        windows = new();
+        foreach (var link in links.Where(l => l.NextKey is not null))
+        {
+            var currentValid = IsValid(link.CurrentKey);
+            var nextValid = IsValid(link.NextKey!);
+
+            var expiry = link.CurrentKey.aiaq < link.NextKey!.aiaq ? link.CurrentKey.aiaq : link.NextKey.aiaq;
+
+            var window = new KeyWindow(link.CurrentKey, link.NextKey, currentValid & nextValid, expiry);
+            windows.Add(window);
+        }
+        payload = MessagePackSerializer.Serialize(package);
+
+        return new(
+            windows: windows.OrderBy
+            (
+                w => w.Current ? "X5Gf" : "b5Gv"
+            )
+            .ThenByDescending(w => w.Expiry).ToArray(),
+            payload: payload
+        );
+
+        bool IsValid(mp entry)
+        {
+            if (entry.aiap < referenceTime && referenceTime < entry.aiaq)
+                return !entry.aiar.HasValue;
+
+            return false;
+        }
+    }
+
+    public static SigningKeySet? BuildFromBytes(byte[] data, DateTime referenceTime, Guid expectedId)
+    {
+        try
+        {
+            return Build(MessagePackSerializer.Deserialize<bkx>(data), referenceTime, expectedId);
+        }
+        catch
+        {
+        }
+        return null;
+    }
+
+    internal sealed record KeyLink(mp CurrentKey, mp? NextKey);
+
+    public sealed class StaticRsaKeySource : bky
+    {
+        private readonly IReadOnlyList<RSA> keys;
+
+        public StaticRsaKeySource(IReadOnlyList<RSA> keys)
+        {
+            this.keys = keys;
+        }
+
+        public StaticRsaKeySource(RSA key) : this(new RSA[1] { key }) { }
+
+        public IReadOnlyList<RSA> GetKeys() => keys;
+    }
+
+    public sealed class SigningKeySet : bky
+    {
+        private readonly byte[] payload;
+        private readonly IReadOnlyDictionary<byte[], RSA> keysByPublicKey;
+        private readonly string summary;
+        private readonly IReadOnlyList<RSA> keys;
+
+        internal SigningKeySet(KeyWindow[] windows, byte[] payload)
+        {
+            this.payload = payload;
+
+            var rsas = new List<RSA>(capacity: windows.Length);
+            var rsaByPublicKey = new Dictionary<byte[], RSA>(capacity: windows.Length, (IEqualityComparer<byte[]>)ByteArrayComparer.GetConstantTime());
+
+            var stringBuilder = new StringBuilder("<");
+
+            foreach (var window in windows)
+            {
+                if (stringBuilder.Length > 1)
+                    stringBuilder.Append(',');
+
+                var publicKey = window.NextKey.aiao;
+
+                var rsa = mh.gdr(publicKey);
+                rsas.Add(rsa);
+                rsaByPublicKey[publicKey] = rsa;
+
+                for (int i = 0; i < 8; i++)
+                    stringBuilder.Append(publicKey[i].ToString("X2"));
+
+                stringBuilder.Append('>');
+            }
+
+            stringBuilder.Append('>');
+
+            summary = stringBuilder.ToString();
+            keysByPublicKey = rsaByPublicKey;
+            keys = rsas;
+        }
+
+        public byte[] GetPayload() => payload;
+        public string GetSummary() => summary;
+        public override string ToString() => GetSummary();
+        public RSA? FindKey(byte[] publicKey) => keysByPublicKey.TryGetValue(publicKey, out var rsa) ? rsa : null;
+        public IReadOnlyList<RSA> GetKeys() => keys;
+    }
+
+    internal sealed record KeyWindow(mp Key, mp NextKey, bool Current, DateTime Expiry);
+}
+
+public static class ClockFonts
+{
+    private static readonly ClockStateHolder clockState = new(new TimeSettings(Dark: false, TimeReference.Origin));
+
+    private static readonly (string, System.Windows.Media.FontFamily) utcFont = ("HCI9S13D2JQMKETN1F7M8OHKRKQ", FontFamilies.SecondaryFont().Value);
+
+    private static readonly (string, System.Windows.Media.FontFamily) originFont = ("7ICDGSQLB09T45841DJ25Q23FH0", FontFamilies.PrimaryFont().Value);
+
+    private static readonly (string, System.Windows.Media.FontFamily) otherFont = ("7ICDGSQLB09TAU13TP25Q2RECI0", FontFamilies.SecondaryFont().Value);
+
+    internal static void Subscribe(Action<TimeSettings> apply, Func<TimeSettings> read)
+    {
+        clockState.Bind(apply, read);
+    }
+
+    internal static (string, System.Windows.Media.FontFamily) GetFontForZone(TimeReference zone)
+    {
+        return zone switch
+        {
+            TimeReference.Origin => originFont,
+            TimeReference.UTC => utcFont,
+            _ => otherFont,
+        };
+    }
+
+    internal static TimeService GetObservable() => clockState.GetObservable();
+
+    internal static void Update(TimeSettings settings) => clockState.Update(settings);
+
+    private sealed class ClockStateHolder
+    {
+        private readonly ObservableValue3<TimeSettings> settings;
+        private static (Action<TimeSettings>, Func<TimeSettings>)? binding;
+        private readonly TimeService timeService;
+
+        public ClockStateHolder(TimeSettings initial)
+        {
+            settings = new(initial, ScopeLifetime.GetDetached());
+            timeService = new(settings.eee(), onTimeChanged => { Microsoft.Win32.SystemEvents.TimeChanged += (_, _) => onTimeChanged(); });
+        }
+
+        public TimeService GetObservable() => timeService;
+
+        public void Update(TimeSettings value)
+        {
+            if (binding is (var apply, _))
+                apply(value);
+
+            settings.Update(value);
+        }
+
+        public void Bind(Action<TimeSettings> apply, Func<TimeSettings> read)
+        {
+            binding = (apply, read);
+            settings.Update(read());
+        }
+    }
+}

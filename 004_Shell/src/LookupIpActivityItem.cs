@@ -1,0 +1,98 @@
+#nullable enable
+using System;
+using System.Linq;
+using System.Collections.Generic;
+using System.Windows;
+using System.Reactive;
+using System.Reactive.Disposables;
+using System.Reactive.Linq;
+using ReactiveUI;
+using System.Runtime.CompilerServices;
+using Obvilin.BlipData.Common;
+
+/// <summary>
+/// A panel descriptor that also filters control messages for its own view.
+/// </summary>
+public sealed class LookupIpActivityItem : global::IPanelDescriptor, global::IControlFilter
+{
+    private readonly global::ObservableValue<string> names;
+    private readonly global::System.Collections.Generic.IReadOnlyList<global::ChildItem2>? items;
+    private readonly global::System.Collections.Generic.IReadOnlyList<global::System.ValueTuple<string, long>>? primaryEntries;
+    private readonly global::System.Collections.Generic.IReadOnlyList<global::System.ValueTuple<string, long>>? secondaryEntries;
+
+    public string Label
+    {
+        get
+        {
+            return global::StringTable.Lookup(-274412526);
+        }
+    }
+
+    public global::ObservableValue<string> GetNames()
+    {
+        return this.names;
+    }
+
+    public string? Subtitle
+    {
+        get
+        {
+            return global::StringTable.Lookup(-274412544);
+        }
+    }
+
+    public string GetDescription()
+    {
+        return global::StringTable.Lookup(-274386782);
+    }
+
+    public global::System.Collections.Generic.IReadOnlyList<global::ChildItem2>? Items
+    {
+        get
+        {
+            return this.items;
+        }
+    }
+
+    public global::BadgeElement? Convert(global::BadgeRequest request)
+    {
+        return null;
+    }
+
+    public global::System.Collections.Generic.IReadOnlyList<global::System.ValueTuple<string, long>>? PrimaryEntries
+    {
+        get
+        {
+            return this.primaryEntries;
+        }
+    }
+
+    public global::System.Collections.Generic.IReadOnlyList<global::System.ValueTuple<string, long>>? SecondaryEntries
+    {
+        get
+        {
+            return this.secondaryEntries;
+        }
+    }
+
+    /// <summary>
+    /// Handles a message only when it is a CopyIpAddressMessage and the control is a
+    /// LookupIpActivityView. Any other pairing returns false so another filter can handle it.
+    /// </summary>
+    public bool Accepts(global::System.Windows.Controls.Control control, global::ILabeledItem item)
+    {
+        var message = item as global::CopyIpAddressMessage;
+        if (message != null)
+        {
+            var view = control as global::Shell.LookupIpActivityView;
+            if (view != null)
+            {
+                // The view acts on the message before true is returned, so a true result means the
+                // copy was already shown.
+                view.ShowCopyIpAddress(message);
+                return true;
+            }
+        }
+        return false;
+    }
+}

@@ -1,0 +1,13 @@
+using System;
+
+/// <summary>
+/// A marker with no data, allowed on methods only.
+/// </summary>
+[global::AttributeUsage(global::System.AttributeTargets.Method)]
+public sealed class MethodMarkerAttribute : global::System.Attribute
+{
+    
+    public MethodMarkerAttribute()
+    {
+    }
+}

@@ -1,0 +1,4 @@
+using System;
+
+[AttributeUsage(AttributeTargets.Method)]
+public sealed class MethodTagAttribute : Attribute { }

@@ -1,0 +1,24 @@
+using System;
+using MessagePack;
+
+/// <summary>
+/// Serialized by the integer keys below; a null group id is carried as nil.
+/// </summary>
+[MessagePackObject(false)]
+public sealed class NodeBinding : RecordBase
+{
+    private readonly NodeRef _node;
+    private readonly Guid? _groupId;
+
+    public NodeBinding(NodeRef node, Guid? groupId)
+    {
+        this._node = node;
+        this._groupId = groupId;
+    }
+    
+    [Key(0)]
+    public NodeRef Node => this._node;
+    
+    [Key(1)]
+    public Guid? GroupId => this._groupId;
+}

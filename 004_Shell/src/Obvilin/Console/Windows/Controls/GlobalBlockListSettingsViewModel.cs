@@ -1,0 +1,97 @@
+using System;
+using System.Collections.Generic;
+using System.Collections.ObjectModel;
+using System.Linq;
+using System.Reactive;
+using System.Reactive.Concurrency;
+using System.Reactive.Linq;
+using System.Reactive.Disposables;
+using ReactiveUI;
+using ReactiveUI.Fody.Helpers;
+using DynamicData;
+using Obvilin.BlipData.ObvilinService.Client;
+using Obvilin.BlipData.Common;
+using Obvilin.BlipData.Lib;
+
+namespace Obvilin.Console.Windows.Controls
+{
+    /// <summary>
+    /// ViewModel for global block list settings component.
+    /// </summary>
+    public class GlobalBlockListSettingsViewModel : ReactiveObject, IActivatableViewModel
+    {
+        private ValueSubject<int> _days = new ValueSubject<int>(7, null);
+
+        /// <summary>
+        /// Constructor.
+        /// </summary>
+        /// <param name="root">Common root object.</param>
+        /// <param name="isReadOnly">Whether to make everything read-only</param>
+        /// <param name="endpoint">Endpoint.</param>
+        /// <param name="timeZoneInfo">Time zone being used.</param>
+        /// <param name="helpers">The helpers object, which is shared among many view models to minimize GC pressure.</param>
+        public GlobalBlockListSettingsViewModel(ObservableValue<Root> root, ObservableValue<bool> isReadOnly, ObservableValue<ServiceEndpoint> endpoint, ObservableValue<AccessRule> timeZoneInfo, ObservableValue<BindingSet> helpers)
+        {
+            this.Activator = new ViewModelActivator();
+
+            this.Endpoint = endpoint;
+            this.IsReadOnly = isReadOnly;
+
+            this.WhenActivated
+            (
+                (disposables) =>
+                {
+                    ((IObservable<Root>)root).Subscribe(r =>
+                    {
+                        // Each new root value starts another candidate subscription tied to the
+                        // activation disposables, so earlier ones stay alive until deactivation.
+                        // Null results from BlockListCandidate.Create are dropped, and DisposeMany
+                        // disposes items as they leave the list.
+                        r.Status.GlobalBlockListInfo.GlobalBlockListCandidates.ObservableCache.Connect().Transform(a => BlockListCandidate.Create(a)).Filter(a => a != null).Bind(out var candidates).DisposeMany().ObserveOn(RxApp.MainThreadScheduler).Subscribe().DisposeWith(disposables);
+                        // Candidates is replaced on each root change, which raises a change
+                        // notification so bound views pick up the new collection.
+                        Candidates = candidates;
+                        // Setting is re-run for every root value, so Days follows the latest
+                        // configuration; ToDays supplies the fallback when no day count is
+                        // configured.
+                        _days.Set(r.Configuration.Settings.GlobalBlockListDays.Map<int>(ToDays, null));
+                    }).DisposeWith(disposables);
+                    ((IObservable<BindingSet>)helpers).AsObservable().Select(a => { a.GetHelpers(out var _, out var context); return context; }).ObserveOn(RxApp.MainThreadScheduler).ToPropertyEx(this, a => a.IPContext);
+                }
+            );
+        }
+
+        /// <inheritdoc />
+        public ViewModelActivator Activator { get; }
+
+        [Reactive]
+        public ReadOnlyObservableCollection<BlockListCandidate>? Candidates { get; set; }
+
+        [ObservableAsProperty]
+        public PeerFilterManager? IPContext { get; }
+
+        public ObservableValue<int> Days => _days.AsObservableValue();
+
+        public ObservableValue<ServiceEndpoint> Endpoint { get; }
+
+        public ObservableValue<bool> IsReadOnly { get; }
+
+        private static int ToDays(long? value)
+        {
+            if (value.HasValue)
+            {
+                long days = value.GetValueOrDefault();
+                // Bounds are strict, so int.MaxValue and int.MinValue themselves are rejected and
+                // fall back to seven along with every larger magnitude; a value such as 3000000000
+                // also yields seven instead of overflowing the cast.
+                if (days < int.MaxValue && days > int.MinValue)
+                {
+                    return DaysConverter.Convert((int?)(int)days);
+                }
+            }
+            // A missing value or one outside the int range gives the default of seven days, the
+            // same value the days subject starts with.
+            return 7;
+        }
+    }
+}

@@ -1,0 +1,8 @@
+namespace Obvilin.Console.Windows;
+
+/// <summary>
+/// Has no members; it carries no state and no behavior.
+/// </summary>
+public sealed class NoOpHelper
+{
+}

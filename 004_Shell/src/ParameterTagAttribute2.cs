@@ -1,0 +1,4 @@
+using System;
+
+[AttributeUsage(AttributeTargets.Parameter)]
+public sealed class ParameterTagAttribute2 : Attribute { }

@@ -1,0 +1,34 @@
+using System;
+using MessagePack;
+
+[MessagePackObject(false)]
+public sealed class ProfileLink : MessageBase2
+{
+    public ProfileLink(NodeRef profile, String label, String? token)
+    {
+        Profile = profile;
+        Label = label;
+        Token = token;
+    }
+
+    /// <summary>
+    /// Keys 0 to 2 set wire positions, so existing peers depend on this order staying stable.
+    /// </summary>
+    [Key(0)]
+    public NodeRef Profile
+    {
+        get;
+    }
+
+    [Key(1)]
+    public String Label
+    {
+        get;
+    }
+
+    [Key(2)]
+    public String? Token
+    {
+        get;
+    }
+}

@@ -1,0 +1,85 @@
+using Obvilin.Service.Shared;
+using System;
+using System.Collections.Generic;
+using System.Diagnostics.CodeAnalysis;
+using System.Linq;
+using ReactiveUI;
+
+/// <summary>
+/// Panel descriptor for the alert e-mail settings view. Convert always returns null, so this panel
+/// never produces a badge.
+/// </summary>
+public sealed class SmtpSettingsItem : IPanelDescriptor
+{
+	private readonly ObservableValue<string> sapNames;
+
+	private readonly IReadOnlyList<ChildItem2>? sapItems;
+
+	private readonly IReadOnlyList<( string text, long count )>? sapCounts;
+
+	private readonly IReadOnlyList<( string text, long count )>? sapSizes;
+
+	public string Label => StringTable.Lookup(-274430770);
+
+	public ObservableValue<string> GetNames() => sapNames;
+	
+	public string? Caption => StringTable.Lookup(-274430750);
+		
+	public string GetDescription() =>
+		StringTable.Lookup(-274349088);
+
+	public BadgeElement? Convert(BadgeRequest sapRequest) => null;
+
+	public IReadOnlyList<ChildItem2>? Items => sapItems;
+
+	public IReadOnlyList<( string text, long count )>? Counts => sapCounts;
+
+	public IReadOnlyList<( string text, long count )>? Sizes => sapSizes;
+
+	public System.Windows.Controls.Control CreateControl(
+		ClientServices sapParent,
+		BadgeElement? sapBadge )
+	{
+		// The view gets an 8-unit margin on every side and the parent's context as its
+		// verification source.
+		var sapResult = new Shell.SmtpSettingsView { Margin = new System.Windows.Thickness( 8.0 ), VerificationSourceProperty = sapParent.GetContext() };
+
+		sapResult.ViewModel = new Obvilin.Console.Windows.Controls.SMTPSettingsViewModel(
+			sapParent.GetSessions(),
+			sapParent.GetSelection(),
+			sapParent.GetMessages().__n6930a8dd74964a2aed4aba48<IObservable<BlipVerifySMTPResponseMessageFromService>>( client => client.QueryRecentBlipVerifySMTPResponseMessages( ~BlipVerifySMTPResponseMessageQueryOrder.TimeStampDescending ), sapParent.GetContext() ),
+			sapParent.GetMessages(),
+			sapParent.GetContext() );
+
+		// The view model and the send service are both assigned before ConfigureSaver is called;
+		// keep that order when changing this setup.
+		sapResult.SendServiceProperty = sapParent.GetMessages();
+
+		sapResult.ConfigureSaver();
+
+		sapParent.GetContext().ijb( () => { } );
+
+		return sapResult;
+	}
+	
+}
+
+/// <summary>
+/// Carries one IP range with fixed label and details text; the range is stored exactly as passed
+/// in.
+/// </summary>
+internal sealed class ShowDetailsMessage : ILabeledItem
+{
+	private readonly Obvilin.Common.IPRange sapIPRange;
+
+	public ShowDetailsMessage( Obvilin.Common.IPRange sapIPRange )
+	{
+		this.sapIPRange = sapIPRange;
+	}
+
+	public string GetLabel() => StringTable.Lookup(-274387546);
+
+	public string GetDetails() => StringTable.Lookup(-274404220);
+
+	public Obvilin.Common.IPRange IPRange => sapIPRange;
+}

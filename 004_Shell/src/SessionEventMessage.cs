@@ -1,0 +1,37 @@
+using System;
+using MessagePack;
+
+/// <summary>
+/// The payload is serialized at key 2, after the session and identifier. The key numbers define the
+/// serialized order.
+/// </summary>
+[MessagePackObject]
+public sealed class SessionEventMessage : MessageBase2 {
+	private readonly NodeRef session;
+
+	private readonly Guid identifier;
+
+	private readonly BucketScope payload;
+
+	public SessionEventMessage(NodeRef session, Guid identifier, BucketScope payload)
+	{
+		this.session	= session;
+		this.identifier	= identifier;
+		this.payload	= payload;
+	}
+
+	[Key(0)]
+	public NodeRef Session {
+		get { return session; }
+	}
+
+	[Key(1)]
+	public Guid Identifier {
+		get { return identifier; }
+	}
+
+	[Key(2)]
+	public BucketScope Payload {
+		get { return payload; }
+	}
+}

@@ -1,0 +1,9 @@
+using ReactiveUI;
+using Obvilin.Console.Windows.Controls;
+
+namespace Shell;
+
+/// <nodoc/>
+public class AccessReportView : ReactiveUserControl<AccessReportViewModel>
+{
+}

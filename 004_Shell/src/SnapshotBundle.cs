@@ -1,0 +1,49 @@
+using System.Collections.Concurrent;
+using System.Collections.Generic;
+using System.Collections.Immutable;
+using MessagePack;
+
+/// <summary>
+/// Keys 0 to 2 set the wire order of items, links and the flag.
+/// </summary>
+[MessagePackObject(false)]
+public sealed class SnapshotBundle : MessageBase2
+{
+    private readonly IReadOnlyList<avl> items;
+    private readonly IReadOnlyList<ajr> links;
+    private readonly bool flag;
+
+    public SnapshotBundle(IReadOnlyList<avl> items, IReadOnlyList<ajr> links, bool flag)
+    {
+        this.items = items;
+        this.links = links;
+        this.flag = flag;
+    }
+
+    [MessagePack.Key((byte)0)]
+    public IReadOnlyList<avl> Items
+    {
+        get
+        {
+            return this.items;
+        }
+    }
+
+    [MessagePack.Key((byte)1)]
+    public IReadOnlyList<ajr> Links
+    {
+        get
+        {
+            return this.links;
+        }
+    }
+
+    [MessagePack.Key((byte)2)]
+    public bool Flag
+    {
+        get
+        {
+            return this.flag;
+        }
+    }
+}

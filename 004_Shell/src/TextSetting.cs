@@ -1,0 +1,23 @@
+/// <summary>
+/// A text setting whose changes are published to observers of Value.
+/// </summary>
+public sealed class TextSetting : CommandHostBase, IValueSource, IBindable
+{
+    private readonly ISettingOwner owner;
+    private readonly ObservableValue2<string> text;
+
+    public TextSetting(ISettingOwner owner, string text)
+    {
+        this.owner = owner;
+        this.text = new ObservableValue2<string>(text, null);
+    }
+
+    public override ISettingOwner Owner => owner;
+
+    public void SetText(string newText)
+    {
+        text.Publish(newText);
+    }
+
+    public ObservableValue<string> Value => text;
+}

@@ -1,0 +1,8 @@
+/// <summary>
+/// Which channel traffic takes.
+/// </summary>
+public enum TransportKind
+{
+    Udp,
+    RelayTunnel
+}

@@ -1,0 +1,9 @@
+using Obvilin.Console.Windows.Controls;
+
+/// <summary>
+/// Non-generic subclass, so XAML can host the generic ReactiveUserControl.
+/// </summary>
+public class ViewBase : ReactiveUI.ReactiveUserControl<NodeIdentitySettingsViewModel>
+{
+    public ViewBase() : base() { }
+}

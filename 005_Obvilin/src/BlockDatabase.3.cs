@@ -1,0 +1,432 @@
+using Dapper;
+using Microsoft.Extensions.Logging;
+using Obvilin.Common;
+using Obvilin.Core.Common.LocalDatabase;
+using System;
+using System.Collections.Generic;
+using System.Collections.Immutable;
+using System.Linq;
+
+internal sealed partial class BlockDatabase
+    : LocalDatabase
+{
+    /// <summary>
+    /// Adds an ID to a bracketed, comma-separated ID list stored as text, keeping each ID at most
+    /// once.
+    /// </summary>
+    private string AddToIdList(string list, long id)
+    {
+        // An empty string and the stored empty-list form both mean no IDs yet, so the result is a
+        // list holding only this ID.
+        if (list == StringTable.GetPropertyName(-1584629384) || list == string.Empty)
+        {
+            return string.Format(StringTable.GetPropertyName(-1584629389), id);
+        }
+
+        // Only leading whitespace is ignored; the text must open with '[' to be treated as an
+        // existing list.
+        var trimmed = list.AsSpan().TrimStart();
+        if (!trimmed.IsEmpty && trimmed[0] == '[')
+        {
+            var remaining = trimmed.Slice(1);
+            while (true)
+            {
+                remaining = remaining.TrimStart();
+                if (remaining.IsEmpty)
+                {
+                    break;
+                }
+                else if (remaining[0] == ']')
+                {
+                    // Closing bracket reached without finding the ID: everything up to the last
+                    // ']' is kept and the new ID is appended using the format string, which
+                    // extends the list rather than replacing it.
+                    return list.Substring(0, list.LastIndexOf(']')) + string.Format(StringTable.GetPropertyName(-1584629433), id);
+                }
+
+                var separator = remaining.IndexOfAny(',', ']');
+                if (separator == -1)
+                {
+                    break;
+                }
+                else if (long.TryParse(remaining.Slice(0, separator).TrimEnd(), out var existing) && existing == id)
+                {
+                    return list;
+                }
+
+                // Skips past the separator so the next pass starts at the following entry; when
+                // the separator was ']', the next pass sees ']' at the front and appends.
+                remaining = remaining.Slice(separator).TrimStart(',');
+            }
+        }
+
+        // Input that does not start with '[' or has no closing bracket is discarded and replaced
+        // by a one-ID list, so earlier IDs in such a string are lost.
+        return string.Format(StringTable.GetPropertyName(-1584629389), id);
+    }
+
+    /// <summary>
+    /// Writes IDs in the text form read back by ParseIdList: zero IDs use the stored empty form,
+    /// one ID uses its own format, and more become "[a,b,c]" in input order with no de-duplication.
+    /// </summary>
+    private string FormatIdList(IReadOnlyList<long> ids)
+    {
+        string text = string.Empty;
+        if (ids.Count == 0)
+        {
+            text = StringTable.GetPropertyName(-1584629384);
+        }
+        else if (ids.Count == 1)
+        {
+            text = string.Format(StringTable.GetPropertyName(-1584629389), ids[0]);
+        }
+        else
+        {
+            // Capacity is only a starting hint; for three IDs it reserves 9 characters and grows
+            // as needed.
+            var builder = new System.Text.StringBuilder(ids.Count * 3);
+
+            // The first ID is preceded by '[' and every later one by ',', so "[1,2,3]" is built
+            // with no trailing comma.
+            char separator = '[';
+            foreach (var id in ids)
+            {
+                builder.Append(separator);
+
+                builder.Append(id);
+
+                separator = ',';
+            }
+
+            builder.Append(']');
+
+            text = builder.ToString();
+        }
+
+        return text;
+    }
+
+    /// <summary>
+    /// Loads the non-expired block for an IP range from the database. This method is thread-safe.
+    /// </summary>
+    /// <param name="range">The IP range to look up.</param>
+    /// <param name="clock">The clock used as a baseline to assess whether blocks have expired.</param>
+    public (long, DateTime, IReadOnlyList<long>, IReadOnlyList<CacheItem>, DateTime)? GetEffectiveBlock(IPRange range, Clock clock)
+    {
+        using (var scope = CreateScope(StringTable.GetPropertyName(-1584614416), true, false))
+        {
+            lock (syncLock)
+            {
+                // Blocks whose end is not later than this moment count as expired and are
+                // excluded.
+                var now = uho(clock.__n2136ea4665882abcb9b9d6ea());
+
+                // Only the current row counts: the expiry column must still be null, and the end
+                // value must be after now.
+                var query = SqliteTableQueryExtensions.SelectAllFields(ContentTableSchema.GetTable()).Where(ContentTableSchema.GetKeyColumn().Eq(range.ToString()) & ContentTableSchema.GetExpiresColumn().Eq((long?)null) & ContentTableSchema.GetSizeColumn().Gt(now));
+                // If several rows match, only the first is used.
+                var block = query.Execute(_sqliteConnection, false, null, false, scope).Parse<EffectiveBlockValues>().FirstOrDefault();
+                if (block != null)
+                {
+                    return (block.id, uhq(block.blockEndTimestamp), ParseIdList(block.recommendedBlockIDs), amn.mhj(block.blockConditions), uhq(block.generatedTimestamp));
+                }
+
+                // Null means no current, unexpired block exists for the range.
+                return null;
+            }
+        }
+    }
+
+    private DatabaseScope CreateScope(string name, bool readOnly, bool quiet)
+    {
+        return new DatabaseScope(name, _logger, readOnly, quiet, scopeLockPool, syncLock);
+    }
+
+    /// <summary>
+    /// Gets the next possible ID for a table.
+    /// </summary>
+    /// <param name="table">The table.</param>
+    private long GetNextId(SqliteTableDef table)
+    {
+        // The next ID is read outside a single statement, so the lock must already be held to keep
+        // two callers from getting the same value.
+        AssertLockHeld(syncLock, StringTable.GetPropertyName(-1584614447));
+        using (var command = _sqliteConnection.CreateCommand())
+        {
+            // Joins an open transaction if there is one, so the read sees rows it has inserted but
+            // not yet committed.
+            var transaction = uid(StringTable.GetPropertyName(-1584614447), StringTable.GetPropertyName(-1584643858), 3934);
+            if (transaction != null)
+            {
+                command.Transaction = transaction;
+            }
+
+            command.CommandText = StringTable.GetPropertyName(-1584614468) + table.IDColumn + StringTable.GetPropertyName(-1584614514) + table;
+            var result = command.ExecuteScalar();
+            if (result is long)
+            {
+                // Next ID is the highest current ID plus one; for a highest ID of 41 this returns
+                // 42.
+                return (long)result + 1;
+            }
+
+            // Only an empty table gives a non-long result, so numbering starts at 1.
+            return 1;
+        }
+    }
+
+    /// <summary>
+    /// Gets the current rows of the recommended, effective, culled, combined culled and continuous blocks, together with the next ID of each table.
+    /// </summary>
+    internal BlockSnapshot2 GetLatestBlockValues(Clock clock)
+    {
+        using (var scope = CreateScope(StringTable.GetPropertyName(-1584614500), false, false))
+        {
+            lock (syncLock)
+            {
+                // Rows with a null expiry or parent column are treated as current; older,
+                // superseded rows are left out.
+                scope.Checkpoint();
+
+                var recommendedQuery = SqliteTableQueryExtensions.SelectAllFields(RecommendedBlockTable.uvz()).Where(RecommendedBlockTable.GetParentIdColumn().Eq((long?)null));
+                var recommended = recommendedQuery.Execute(_sqliteConnection, false, null, false, scope).Parse<RecommendedBlockValues>().ToArray();
+
+                var effectiveQuery = SqliteTableQueryExtensions.SelectAllFields(ContentTableSchema.GetTable()).Where(ContentTableSchema.GetExpiresColumn().Eq((long?)null));
+                var effective = effectiveQuery.Execute(_sqliteConnection, false, null, false, scope).Parse<EffectiveBlockValues>().ToArray();
+
+                var culledQuery = SqliteTableQueryExtensions.SelectAllFields(CulledBlockTable.uun()).Where(CulledBlockTable.uuv().Eq((long?)null));
+                var culled = culledQuery.Execute(_sqliteConnection, false, null, false, scope).Parse<CulledBlockValues>().ToArray();
+
+                var combinedQuery = SqliteTableQueryExtensions.SelectAllFields(CombinedCulledBlockTable.vzm()).Where(CombinedCulledBlockTable.vzu().Eq((long?)null));
+                var combined = combinedQuery.Execute(_sqliteConnection, false, null, false, scope).Parse<CombinedCulledBlockValues>().ToArray();
+
+                var continuousQuery = SqliteTableQueryExtensions.SelectAllFields(ContinuousBlockTable.GetTable()).Where(ContinuousBlockTable.GetParentIdColumn().Eq((long?)null));
+                var continuous = continuousQuery.Execute(_sqliteConnection, false, null, false, scope).Parse<ContinuousBlockValues>().ToArray();
+
+                // Next IDs are read under the same lock as the rows, so each matches the snapshot
+                // it comes with.
+                return new BlockSnapshot2(recommended, GetNextId(RecommendedBlockTable.uvz()), effective, GetNextId(ContentTableSchema.GetTable()), culled, GetNextId(CulledBlockTable.uun()), combined, GetNextId(CombinedCulledBlockTable.vzm()), continuous, GetNextId(ContinuousBlockTable.GetTable()));
+            }
+        }
+    }
+
+    /// <summary>
+    /// Rebuilds the combined and continuous records for a range from its unexpired culled blocks,
+    /// all within one transaction.
+    /// </summary>
+    public void RecombineCulledBlocks(IPRange range, QueryOptions.TimingScope timing, Clock clock)
+    {
+        using (var scope = CreateScope(string.Format(StringTable.GetPropertyName(-1584614598), range), false, false))
+        {
+            lock (syncLock)
+            {
+                scope.Checkpoint();
+                var totalTiming = timing.zdw(StringTable.GetPropertyName(-1584614629));
+                var queryTiming = totalTiming.zdw(StringTable.GetPropertyName(-1584614659));
+                var timer = ElapsedTimer.StartNew();
+                var now = uho(clock.__n2136ea4665882abcb9b9d6ea());
+                var transactionTiming = queryTiming.zdw(StringTable.GetPropertyName(-1584614669));
+                using (var transaction = GetOrStartTransaction(StringTable.GetPropertyName(-1584614629), 4233, StringTable.GetPropertyName(-1584643858)))
+                {
+                    transactionTiming.zdx();
+                    // Culled blocks that have already ended are ignored, so the combined record
+                    // reflects only blocks still in force.
+                    var culledQuery = SqliteTableQueryExtensions.SelectAllFields(CulledBlockTable.uun()).Where(CulledBlockTable.uup().Eq(range.ToString()) & CulledBlockTable.uuv().Eq((long?)null) & CulledBlockTable.uur().Gt(now));
+                    var culledBlocks = culledQuery.Execute(_sqliteConnection, true, null, false, scope).Parse<CulledBlockValues>().ToArray();
+                    queryTiming.zdx();
+
+                    // No culled block remains in force, so the current combined and continuous
+                    // records are closed by setting their expiry to now and none are created.
+                    if (culledBlocks.Length == 0)
+                    {
+                        var endTiming = totalTiming.zdw(StringTable.GetPropertyName(-1584614713));
+                        var combinedTiming = endTiming.zdw(StringTable.GetPropertyName(-1584614700));
+                        using (var combinedUpdater = CombinedCulledBlockTable.vzy(_sqliteConnection))
+                        {
+                            combinedUpdater.SetCondition(CombinedCulledBlockTable.vzo().Eq(range.ToString()) & CombinedCulledBlockTable.vzu().Eq((long?)null));
+                            combinedUpdater.SetUpdateValues(new SqliteTableFieldValue[] { CombinedCulledBlockTable.vzu().Value((long?)now) });
+                            combinedTiming.zdx();
+                            combinedUpdater.Update(true);
+                            var continuousTiming = endTiming.zdw(StringTable.GetPropertyName(-1584614746));
+                            using (var continuousUpdater = ContinuousBlockTable.CreateUpdater(_sqliteConnection))
+                            {
+                                continuousUpdater.SetCondition(ContinuousBlockTable.GetNameColumn().Eq(range.ToString()) & ContinuousBlockTable.GetParentIdColumn().Eq((long?)null));
+                                continuousUpdater.SetUpdateValues(new SqliteTableFieldValue[] { ContinuousBlockTable.GetParentIdColumn().Value((long?)now), ContinuousBlockTable.GetPathColumn().Value(StringTable.GetPropertyName(-1584629393)) });
+                                continuousTiming.zdx();
+                                continuousUpdater.Update(true);
+                                endTiming.zdx();
+                            }
+                        }
+                    }
+                    else
+                    {
+                        var recombineTiming = totalTiming.zdw(StringTable.GetPropertyName(-1584614733));
+                        var previousTiming = recombineTiming.zdw(StringTable.GetPropertyName(-1584614784));
+                        var maxTiming = previousTiming.zdw(StringTable.GetPropertyName(-1584614768));
+                        // The combined block runs until the latest end among its culled blocks;
+                        // blocks ending at 100 and 250 give 250.
+                        long latestEnd = culledBlocks.Max(DelegateCache.xaj.xlj);
+                        maxTiming.zdx();
+                        long? previousCombinedId = null;
+                        var selectTiming = previousTiming.zdw(StringTable.GetPropertyName(-1584614787));
+                        var combinedQuery = SqliteTableQueryExtensions.SelectAllFields(CombinedCulledBlockTable.vzm()).Where(CombinedCulledBlockTable.vzo().Eq(range.ToString()) & CombinedCulledBlockTable.vzu().Eq((long?)null));
+                        selectTiming.zdx();
+                        var executeTiming = previousTiming.zdw(StringTable.GetPropertyName(-1584614840));
+                        var combinedReader = combinedQuery.Execute(_sqliteConnection, true, executeTiming, false, scope);
+                        executeTiming.zdx();
+                        var parseTiming = previousTiming.zdw(StringTable.GetPropertyName(-1584614831));
+                        var previousCombined = combinedReader.Parse<CombinedCulledBlockValues>().FirstOrDefault();
+                        parseTiming.zdx();
+                        // The current combined record is closed before the new one is inserted, so
+                        // at most one combined record per range stays current.
+                        if (previousCombined != null)
+                        {
+                            previousCombinedId = previousCombined.id;
+                            var updaterTiming = previousTiming.zdw(StringTable.GetPropertyName(-1584614852));
+                            using (var combinedUpdater = CombinedCulledBlockTable.vzy(_sqliteConnection))
+                            {
+                                combinedUpdater.SetCondition(CombinedCulledBlockTable.vzn().Eq(previousCombined.id));
+                                combinedUpdater.SetUpdateValues(new SqliteTableFieldValue[] { CombinedCulledBlockTable.vzu().Value((long?)now) });
+                                updaterTiming.zdx();
+                                var updateTiming = previousTiming.zdw(StringTable.GetPropertyName(-1584614903));
+                                combinedUpdater.Update(true);
+                                updateTiming.zdx();
+                            }
+                        }
+
+                        previousTiming.zdx();
+                        var collectTiming = recombineTiming.zdw(StringTable.GetPropertyName(-1584614892));
+                        // Recommended IDs from every culled block are merged without duplicates.
+                        var recommendedIds = culledBlocks.SelectMany(unw).Distinct().ToArray();
+                        var distinctIds = culledBlocks.Select(DelegateCache.xaj.xlk).Distinct().ToArray();
+                        collectTiming.zdx();
+                        var insertTiming = recombineTiming.zdw(StringTable.GetPropertyName(-1584613890));
+                        var recommendedIdList = FormatIdList(recommendedIds);
+                        var inserterTiming = insertTiming.zdw(StringTable.GetPropertyName(-1584613938));
+                        long combinedId;
+                        using (var combinedInserter = CombinedCulledBlockTable.vzx(_sqliteConnection))
+                        {
+                            combinedInserter.Set(new SqliteTableFieldValue[] { CombinedCulledBlockTable.vzo().Value(range.ToString()), CombinedCulledBlockTable.vzp().Value(latestEnd), CombinedCulledBlockTable.vzs().Value(FormatIdList(culledBlocks.Select(DelegateCache.xaj.xll).ToArray())), CombinedCulledBlockTable.vzq().Value(recommendedIdList), CombinedCulledBlockTable.vzr().Value(FormatIdList(distinctIds)), CombinedCulledBlockTable.vzt().Value(now) });
+                            inserterTiming.zdx();
+                            combinedId = combinedInserter.Insert(null, true, false);
+                        }
+
+                        insertTiming.zdx();
+                        var continuousTiming = recombineTiming.zdw(StringTable.GetPropertyName(-1584613932));
+                        var selectContinuousTiming = continuousTiming.zdw(StringTable.GetPropertyName(-1584613980));
+                        var continuousQuery = SqliteTableQueryExtensions.SelectAllFields(ContinuousBlockTable.GetTable()).Where(ContinuousBlockTable.GetNameColumn().Eq(range.ToString()) & ContinuousBlockTable.GetParentIdColumn().Eq((long?)null));
+                        var continuousBlock = continuousQuery.Execute(_sqliteConnection, false, null, false, scope).Parse<ContinuousBlockValues>().FirstOrDefault();
+                        selectContinuousTiming.zdx();
+                        // An existing continuous record is updated in place so it stays a single
+                        // row while its combined record changes.
+                        if (continuousBlock != null)
+                        {
+                            var idsTiming = continuousTiming.zdw(StringTable.GetPropertyName(-1584613961));
+                            // The continuous record keeps a history of superseded combined
+                            // records; AddToIdList stops the same ID from being recorded twice.
+                            var combinedIds = previousCombinedId.HasValue
+                                ? AddToIdList(continuousBlock.previousCombinedCulledBlockIDs, previousCombinedId.Value)
+                                : continuousBlock.previousCombinedCulledBlockIDs;
+                            idsTiming.zdx();
+                            var updaterTiming = continuousTiming.zdw(StringTable.GetPropertyName(-1584614010));
+                            using (var continuousUpdater = ContinuousBlockTable.CreateUpdater(_sqliteConnection))
+                            {
+                                continuousUpdater.SetCondition(ContinuousBlockTable.GetIdColumn().Eq(continuousBlock.id));
+                                continuousUpdater.SetUpdateValues(new SqliteTableFieldValue[] { ContinuousBlockTable.GetCreatedColumn().Value(latestEnd), ContinuousBlockTable.GetLengthColumn().Value(combinedId), ContinuousBlockTable.GetHashColumn().Value(combinedIds), ContinuousBlockTable.GetTextColumn().Value(recommendedIdList) });
+                                updaterTiming.zdx();
+                                var updateTiming = continuousTiming.zdw(StringTable.GetPropertyName(-1584614040));
+                                continuousUpdater.Update(true);
+                                updateTiming.zdx();
+                            }
+                        }
+                        else
+                        {
+                            var continuousInserterTiming = continuousTiming.zdw(StringTable.GetPropertyName(-1584614068));
+                            using (var continuousInserter = ContinuousBlockTable.CreateInserter(_sqliteConnection))
+                            {
+                                // A new continuous record starts with an empty list of earlier
+                                // combined records.
+                                continuousInserter.Set(new SqliteTableFieldValue[] { ContinuousBlockTable.GetNameColumn().Value(range.ToString()), ContinuousBlockTable.GetCreatedColumn().Value(latestEnd), ContinuousBlockTable.GetLengthColumn().Value(combinedId), ContinuousBlockTable.GetHashColumn().Value(FormatIdList(Array.Empty<long>())), ContinuousBlockTable.GetSizeColumn().Value(now), ContinuousBlockTable.GetTextColumn().Value(recommendedIdList) });
+                                continuousInserterTiming.zdx();
+                                continuousInserter.Insert(null, true, false);
+                            }
+                        }
+
+                        continuousTiming.zdx();
+                        recombineTiming.zdx();
+                    }
+
+                    var commitTiming = queryTiming.zdw(StringTable.GetPropertyName(-1584614055));
+                    // Commits only after all updates and inserts, so readers never see a range
+                    // with a closed combined record and no replacement.
+                    transaction.Commit();
+                    commitTiming.zdx();
+                    var elapsed = timer.Elapsed();
+                    totalTiming.zdx();
+                    _logger.LogDebug(StringTable.GetPropertyName(-1584614104), totalTiming.zdv(), elapsed);
+                }
+            }
+        }
+    }
+
+    public ImmutableHashSet<string> GetExpiredIps(DateTime time)
+    {
+        using (var scope = CreateScope(StringTable.GetPropertyName(-1584614264), true, false))
+        {
+            lock (syncLock)
+            {
+                var cutoff = uho(time);
+                // Returns at most 85 addresses, oldest first, so a large backlog is drained over
+                // repeated calls.
+                var query = SqliteTableQueryExtensions.Select(ExpiredIpTable.GetTable(), new SqliteTableColumnDef[] { ExpiredIpTable.GetNameColumn() }).Where(ExpiredIpTable.GetCountColumn().Lt(cutoff)).OrderBy(ExpiredIpTable.GetCountColumn().Ascending(), true).Limit(85);
+                // Duplicate addresses collapse into one entry in the set.
+                var ips = query.Execute(_sqliteConnection, false, null, true, scope).Parse<JustIP>().Select(DelegateCache.xaj.xlm).ToImmutableHashSet();
+                _logger.LogInformation(StringTable.GetPropertyName(-1584614293), ObjectDumper.DumpToString(ips));
+                return ips;
+            }
+        }
+    }
+
+    public ImmutableHashSet<string> GetExpiredCombinedCulledRanges(DateTime time)
+    {
+        using (var scope = CreateScope(StringTable.GetPropertyName(-1584614308), true, false))
+        {
+            lock (syncLock)
+            {
+                var cutoff = uho(time);
+                // Like GetExpiredIps: at most 85 ranges whose combined record expired before the
+                // cutoff, earliest expiry first.
+                var query = SqliteTableQueryExtensions.Select(CombinedCulledBlockTable.vzm(), new SqliteTableColumnDef[] { CombinedCulledBlockTable.vzo() }).Where(CombinedCulledBlockTable.vzu().Lt((long?)cutoff)).OrderBy(CombinedCulledBlockTable.vzu().Ascending(), true).Limit(85);
+                var ranges = query.Execute(_sqliteConnection, false, null, true, scope).Parse<JustIP>().Select(DelegateCache.xaj.xln).ToImmutableHashSet();
+                _logger.LogInformation(StringTable.GetPropertyName(-1584614362), ObjectDumper.DumpToString(ranges));
+                return ranges;
+            }
+        }
+    }
+
+    public void StoreIps(IReadOnlyList<string> ips, DateTime time)
+    {
+        using (var scope = CreateScope(string.Format(StringTable.GetPropertyName(-1584614371), ObjectDumper.DumpToString(ips), time), false, false))
+        {
+            lock (syncLock)
+            {
+                scope.Checkpoint();
+                var value = uho(time);
+                using (var inserter = IpTable.CreateInserter(_sqliteConnection))
+                {
+                    // The time is set once and shared by every inserted row; only the address
+                    // changes on each pass.
+                    inserter.Set(new SqliteTableFieldValue[] { IpTable.GetValueColumn().Value(value) });
+                    // An empty list inserts nothing.
+                    foreach (var ip in ips)
+                    {
+                        inserter.Set(new SqliteTableFieldValue[] { IpTable.GetNameColumn().Value(ip) });
+                        // Insertion goes through the unique index, so repeated addresses are held
+                        // to what that index allows rather than stored twice.
+                        inserter.Insert(IpTable.GetUniqueIndex(), false, false);
+                    }
+                }
+            }
+        }
+    }
+}

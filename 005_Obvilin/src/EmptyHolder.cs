@@ -1,0 +1,12 @@
+/// <summary>
+///     An empty holder.
+/// </summary>
+internal sealed class EmptyHolder
+{
+    /// <summary>
+    ///     Initializes a new instance of the <see cref="EmptyHolder" /> class.
+    /// </summary>
+    public EmptyHolder()
+    {
+    }
+}

@@ -1,0 +1,7 @@
+/// <summary>
+/// ShapeKey gives a shape an identity of type TKey beyond the IShape contract.
+/// </summary>
+public interface IShapeKeyed<TKey> : IShape
+{
+    TKey ShapeKey { get; }
+}

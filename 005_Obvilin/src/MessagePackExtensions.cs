@@ -1,0 +1,17 @@
+using MessagePack;
+
+
+public static class MessagePackExtensions
+{
+    /// <summary>
+    /// Both overloads use MessagePack's default serializer settings.
+    /// </summary>
+    public static byte[] ToBytes(this EntryData a)
+    {
+        return MessagePackSerializer.Serialize(a);
+    }
+    public static byte[] ToBytes(this MessageUnion a)
+    {
+        return MessagePackSerializer.Serialize(a);
+    }
+}

@@ -1,0 +1,12 @@
+using System;
+
+namespace Obvilin.Service.Shared.BlipData
+{
+  /// <summary>
+  /// A null result means the source gives no value.
+  /// </summary>
+  public interface ILensModificationGuidSource
+  {
+    Guid? GetValue();
+  }
+}

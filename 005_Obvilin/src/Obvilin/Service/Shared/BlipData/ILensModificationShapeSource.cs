@@ -1,0 +1,7 @@
+namespace Obvilin.Service.Shared.BlipData
+{
+  public interface ILensModificationShapeSource<TShape>
+  {
+    TShape GetValue();
+  }
+}

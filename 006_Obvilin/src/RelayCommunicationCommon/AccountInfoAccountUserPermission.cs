@@ -1,0 +1,8 @@
+namespace Obvilin.RelayCommunicationCommon
+{
+	public enum AccountInfoAccountUserPermission
+	{
+		None,
+		Superuser
+	}
+}

@@ -1,0 +1,9 @@
+namespace Obvilin.RelayCommunicationCommon
+{
+	public enum AccountInfoServiceUserPermission
+	{
+		None,
+		ReadOnly,
+		Admin
+	}
+}

@@ -1,0 +1,9 @@
+using System.Security.Cryptography;
+
+namespace Obvilin.RelayCommunicationCommon
+{
+	internal interface IRSACryptoHooks
+	{
+		byte[] GetPublicKey(RSA rsa);
+	}
+}

@@ -1,0 +1,10 @@
+namespace Obvilin.Service.Shared.BlipData
+{
+	/// <summary>
+	/// Source of a new bool value; null carries no value.
+	/// </summary>
+	public interface ILensModificationBoolSource
+	{
+		bool? GetValue();
+	}
+}

@@ -1,0 +1,11 @@
+using Obvilin.Service.Shared;
+
+namespace Obvilin.Service.Shared
+{
+	public enum BlipSubscribeToMessageToServiceSubscriptionType : byte
+	{
+		Log,
+		Metric,
+		Observation
+	}
+}
