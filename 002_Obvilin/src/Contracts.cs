@@ -113,7 +113,7 @@ internal interface IItemEnumerator<T> : IIterator, IRefreshable
 
 public interface IProcessor
 {
-    bool TryProcess(ClientServiceHost host, CancellationToken cancellationToken);
+    bool TryProcess(Obvilin.Client.Universe host, CancellationToken cancellationToken);
 
     void Shutdown();
 }
@@ -163,7 +163,7 @@ internal interface IBanPardonStore
 
     void SetPardon(BanPardon pardon, bool save);
 
-    void ProcessWithCancellation(ClientServiceHost host, CancellationToken cancellationToken);
+    void ProcessWithCancellation(Obvilin.Client.Universe host, CancellationToken cancellationToken);
 
     Action<IPAddress[]> GetChangeCallback();
 
@@ -208,7 +208,7 @@ internal interface IArchiveStore
 
 internal interface IEmailSender
 {
-    void Initialize(ClientServiceHost host);
+    void Initialize(Obvilin.Client.Universe host);
 
     /// <summary>
     /// The returned task completes when sending finishes. Initialize must be called with the host

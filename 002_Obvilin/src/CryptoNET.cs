@@ -144,7 +144,7 @@ public sealed class MailDispatcher
         return taskCompletionSource.Task;
     }
 
-    public static Task EnqueueMail(ClientServiceHost host, MailMessage message, CommandType kind, bool waitForSending)
+    public static Task EnqueueMail(Obvilin.Client.Universe host, MailMessage message, CommandType kind, bool waitForSending)
     {
         try
         {
@@ -161,7 +161,7 @@ public sealed class MailDispatcher
 
     public sealed class MailJob
     {
-        private readonly ClientServiceHost context;
+        private readonly Obvilin.Client.Universe context;
 
         private MailMessage message;
 
@@ -171,7 +171,7 @@ public sealed class MailDispatcher
 
         private readonly TaskCompletionSource<bool> completion;
 
-        public MailJob(ClientServiceHost aServiceHost, MailMessage nativeMailMessage, CommandType aMailType, string aMailAddrs = null,
+        public MailJob(Obvilin.Client.Universe aServiceHost, MailMessage nativeMailMessage, CommandType aMailType, string aMailAddrs = null,
             bool aWaitForSending = false)
         {
             context = aServiceHost;
@@ -181,7 +181,7 @@ public sealed class MailDispatcher
             if (aWaitForSending) completion = new TaskCompletionSource<bool>();
         }
 
-        public ClientServiceHost GetContext()
+        public Obvilin.Client.Universe GetContext()
         {
             return context;
         }

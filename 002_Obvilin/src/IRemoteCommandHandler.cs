@@ -3,7 +3,7 @@
 /// </summary>
 internal interface IRemoteCommandHandler
 {
-	void Handle(ClientServiceHost host);
+	void Handle(Obvilin.Client.Universe host);
 }
 
 public enum CommandType

@@ -193,9 +193,9 @@ public static class BlockingProviderStore {
     }
 }
 internal sealed class GlobalBlacklistUpdater {
-    private ClientServiceHost host;
+    private Obvilin.Client.Universe host;
     private Obvilin.ClientCommon.Core.SerializedTaskQueue taskQueue;
-    public GlobalBlacklistUpdater(ClientServiceHost host) {
+    public GlobalBlacklistUpdater(Obvilin.Client.Universe host) {
         this.host = host;
         taskQueue = new Obvilin.ClientCommon.Core.SerializedTaskQueue();
     }

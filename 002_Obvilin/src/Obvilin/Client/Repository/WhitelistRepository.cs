@@ -28,7 +28,7 @@ namespace Obvilin.Client.Repository
         }
 
 
-        internal void SetUniverse(ClientServiceHost universe)
+        internal void SetUniverse(Universe universe)
         {
             _databaseBackedWhitelist.SetUniverse(universe);
         }
@@ -252,7 +252,7 @@ namespace Obvilin.Client.Repository
         private class DatabaseBackedWhitelist : IWhitelist, ILocalServiceEventListener
         {
             private readonly RepositoryFactory _repositoryFactory;
-            private ClientServiceHost _universe;
+            private Universe _universe;
 
             private readonly MutableCurrentValue<IReadOnlyIPBag> _currentBag;
             private readonly MutableCurrentValue<IReadOnlyIPBag> _currentBagIncludingLocalIPs;
@@ -410,7 +410,7 @@ namespace Obvilin.Client.Repository
             /// This must run for changes to be published and for events from other instances to be
             /// received. A null universe throws here.
             /// </summary>
-            public void SetUniverse(ClientServiceHost universe)
+            public void SetUniverse(Universe universe)
             {
                 _universe = universe;
                 IServiceEventSubscriber subscriber = universe.GetLocalEventCenter();

@@ -23,9 +23,9 @@ namespace Obvilin.Client.Wpf
 			InitializeComponent();
 		}
 
-		private ClientServiceHost _universe;
+		private Universe _universe;
 
-		internal override void SetUniverse(ClientServiceHost universe)
+		internal override void SetUniverse(Universe universe)
 		{
 			base.SetUniverse(universe);
 

@@ -18,7 +18,7 @@ namespace Obvilin.Client.Wpf
     /// <summary>
     /// Forwards the host to the embedded log control, which needs it before it can show anything.
     /// </summary>
-    public void SetUniverse(ClientServiceHost universe)
+    public void SetUniverse(Universe universe)
     {
       this.ucDebug1.SetUniverse(universe);
     }

@@ -11,7 +11,7 @@ using Obvilin.Shared.Wpf;
 namespace Obvilin.Client.Wpf
 {
   /// <summary>
-  /// This is the base-class for all settings-controls that needs access to the <see cref="ClientServiceHost">Universe</see> instance.
+  /// This is the base-class for all settings-controls that needs access to the <see cref="Universe">Universe</see> instance.
   /// </summary>
   public class SettingsControlWithUniverse : UserControl, ILocalServiceEventListener, ISettingsControl
   {
@@ -85,7 +85,7 @@ namespace Obvilin.Client.Wpf
     }
 
 
-    internal virtual void SetUniverse(ClientServiceHost universe)
+    internal virtual void SetUniverse(Universe universe)
     {
     }
 

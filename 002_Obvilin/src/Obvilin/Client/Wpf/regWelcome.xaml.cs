@@ -27,7 +27,7 @@ namespace Obvilin.Client.Wpf
 	/// </summary>
 	public partial class regWelcome : Window
 	{
-		private ClientServiceHost _universe;
+		private Universe _universe;
 
 		private bool _okToStart = false;
 
@@ -71,7 +71,7 @@ namespace Obvilin.Client.Wpf
 			SetLayout();
 		}
 
-		public void SetUniverse(ClientServiceHost universe)
+		public void SetUniverse(Universe universe)
 		{
 			_universe = universe;
 		}

@@ -16,7 +16,7 @@ namespace Obvilin.Client.Wpf.UserControls
     /// </summary>
     public partial class AccessLogControl : SettingsControlWithUniverse
     {
-        private ClientServiceHost _universe = null;
+        private Universe _universe = null;
 
         public AccessLogControl()
             : base()
@@ -24,7 +24,7 @@ namespace Obvilin.Client.Wpf.UserControls
             this.InitializeComponent();
         }
 
-        internal override void SetUniverse(ClientServiceHost universe)
+        internal override void SetUniverse(Universe universe)
         {
             _universe = universe;
 
@@ -46,11 +46,11 @@ namespace Obvilin.Client.Wpf.UserControls
         /// </summary>
         private class Contract : AccessLog.IContract
         {
-            private readonly ClientServiceHost _universe;
+            private readonly Universe _universe;
             private readonly Window _window;
             private readonly AccessLog.DetectorAndFieldMetadata[] _detectorsAndFields;
 
-            public Contract(ClientServiceHost universe, Window window)
+            public Contract(Universe universe, Window window)
             {
                 _universe = universe;
                 _window = window;

@@ -22,7 +22,7 @@ namespace Obvilin.Client.Wpf.UserControls
 		}
 
 		private readonly CompositeDisposable _compositeDisposable = new CompositeDisposable();
-		private ClientServiceHost _universe;
+		private Universe _universe;
 
 		private bool _isCheckingRTT = false;
 		private RemoteStatusRTTResultsServiceEvent _knownRTT = null;
@@ -38,7 +38,7 @@ namespace Obvilin.Client.Wpf.UserControls
 			base.OnClosing(e);
 		}
 
-		internal void SetUniverse(ClientServiceHost universe)
+		internal void SetUniverse(Universe universe)
 		{
 			_universe = universe;
 			_compositeDisposable.Add(

@@ -18,7 +18,7 @@ namespace Obvilin.Client.Wpf.UserControls
         private InputModes InputMode = InputModes.None;
 
         // The universe provides access to client resources.
-        private ClientServiceHost _universe;
+        private Universe _universe;
 
         public ucSQLLoginFail()
         {
@@ -28,7 +28,7 @@ namespace Obvilin.Client.Wpf.UserControls
         /// <summary>
         /// Ok, this is what gives the UserControl the MainApp (Universe).
         /// </summary>
-        internal override void SetUniverse(ClientServiceHost universe)
+        internal override void SetUniverse(Universe universe)
         {
             this._universe = universe;
         }

@@ -33,7 +33,7 @@ namespace Obvilin.Client.Wpf.UserControls
         private static readonly Repository.DetectorLogAccountIPAddress[] _emptyLogAccountIPAddress = new Repository.DetectorLogAccountIPAddress[0];
         private static readonly ImmutableList<SelectedDetailsModel> _emptyObservationLoadDetails = ImmutableList<SelectedDetailsModel>.Empty;
 
-        private ClientServiceHost _universe;
+        private Universe _universe;
 
         #region Male variables
         private bool? _TrackLoginOK = null;
@@ -62,7 +62,7 @@ namespace Obvilin.Client.Wpf.UserControls
             checkFailSucc_Checked(null, null);
         }
 
-        internal override void SetUniverse(ClientServiceHost universe)
+        internal override void SetUniverse(Universe universe)
         {
             _universe = universe;
             IPAddresses.IPLinkHandler = new IPLinkManager(_universe);

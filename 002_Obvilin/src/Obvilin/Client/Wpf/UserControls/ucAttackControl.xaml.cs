@@ -13,7 +13,7 @@ namespace Obvilin.Client.Wpf.UserControls
         /// Kept alongside the hosted control so both refer to the same universe passed to
         /// SetUniverse.
         /// </summary>
-        private ba _universe;
+        private Universe _universe;
         private bt _innerControl;
 
         public ucAttackControl()
@@ -30,7 +30,7 @@ namespace Obvilin.Client.Wpf.UserControls
         /// Each call builds a new inner control and replaces the host's child, so the panel stays
         /// empty until a universe is supplied.
         /// </summary>
-        internal override void SetUniverse(ba universe)
+        internal override void SetUniverse(Universe universe)
         {
             this._universe = universe;
 

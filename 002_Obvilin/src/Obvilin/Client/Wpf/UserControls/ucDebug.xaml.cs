@@ -7,7 +7,7 @@ namespace Obvilin.Client.Wpf.UserControls
 {
     public partial class ucDebug : SettingsControlWithUniverse
     {
-        private ClientServiceHost _universe;
+        private Universe _universe;
 
         public ucDebug()
         {
@@ -34,7 +34,7 @@ namespace Obvilin.Client.Wpf.UserControls
         /// listening for changes. The change handler is added again on each call and removed only
         /// once on detach.
         /// </summary>
-        internal override void SetUniverse(ClientServiceHost universe)
+        internal override void SetUniverse(Universe universe)
         {
             _universe = universe;
             App app = Application.Current as App;

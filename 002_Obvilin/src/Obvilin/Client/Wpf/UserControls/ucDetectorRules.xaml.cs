@@ -14,7 +14,7 @@ namespace Obvilin.Client.Wpf.UserControls
 
     public partial class ucDetectorRules : SettingsControlWithUniverse
     {
-        private ClientServiceHost _universe;
+        private Universe _universe;
         private DetectorMetadata _detectorMetadata;
 
         public ucDetectorRules()
@@ -22,7 +22,7 @@ namespace Obvilin.Client.Wpf.UserControls
             this.InitializeComponent();
         }
 
-        internal override void SetUniverse(ClientServiceHost universe)
+        internal override void SetUniverse(Universe universe)
         {
             _universe = universe;
         }
@@ -80,7 +80,7 @@ namespace Obvilin.Client.Wpf.UserControls
         // Interface of the control's data to the rule editor:
         private class UniverseContract : DetectorRuleEditor.IContract
         {
-            private readonly ClientServiceHost _universe;
+            private readonly Universe _universe;
             private readonly SettingsControlWithUniverse _settingsControl;
             private readonly IRuleRepository _repository;
             private readonly Subject<bool> _changesSubject = new Subject<bool>();
@@ -88,7 +88,7 @@ namespace Obvilin.Client.Wpf.UserControls
             private string _detectorType;
             private string _observationType;
 
-            public UniverseContract(ClientServiceHost universe, SettingsControlWithUniverse settingsControl, DetectorMetadata detectorMetadata)
+            public UniverseContract(Universe universe, SettingsControlWithUniverse settingsControl, DetectorMetadata detectorMetadata)
             {
                 _universe = universe;
                 _settingsControl = settingsControl;

@@ -17,7 +17,7 @@ namespace Obvilin.Client.Wpf.UserControls
     {
         private readonly UIStringsHelper _uIStrings;
         public LicenseViewModel CurrentLicense;
-        private ClientServiceHost _universe;
+        private Universe _universe;
         private bool _hasLoaded;
 
         public ucLicense()
@@ -26,7 +26,7 @@ namespace Obvilin.Client.Wpf.UserControls
             _uIStrings = new UIStringsHelper("LM.UI.SystemTray", "SettingsUI");
         }
 
-        internal override void SetUniverse(ClientServiceHost universe)
+        internal override void SetUniverse(Universe universe)
         {
             _universe = universe;
         }

@@ -19,14 +19,14 @@ namespace Obvilin.Client.Wpf.UserControls
     public partial class ucLiveRules : SettingsControlWithUniverse
     {
         public ObservableCollection<LiveRuleViewModel> LiveRules;
-        private ClientServiceHost _universe;
+        private Universe _universe;
 
         public ucLiveRules()
         {
             InitializeComponent();
         }
 
-        internal override void SetUniverse(ClientServiceHost universe)
+        internal override void SetUniverse(Universe universe)
         {
             _universe = universe;
         }
@@ -40,12 +40,12 @@ namespace Obvilin.Client.Wpf.UserControls
 
         private class Contract : Obvilin.ClientCommon.WPF.LiveRules.IContract
         {
-            private readonly ClientServiceHost _universe;
+            private readonly Universe _universe;
             private readonly SettingsControlWithUniverse _settingsControl;
             private ILiveRulesEditorPanelModel _dataModel;
             private IPLinkManager _ipLinkHandler;
 
-            public Contract(ClientServiceHost universe, SettingsControlWithUniverse settingsControl)
+            public Contract(Universe universe, SettingsControlWithUniverse settingsControl)
             {
                 _universe = universe;
                 _settingsControl = settingsControl;
@@ -60,11 +60,11 @@ namespace Obvilin.Client.Wpf.UserControls
 
         private class SettingsModel : ILiveRulesEditorPanelModel, ISettingsPanelModel, IRadarModel
         {
-            private ClientServiceHost _universe;
+            private Universe _universe;
             private ILiveRulesDataModel _dataModel;
             private readonly SettingsControlWithUniverse _settingsControl;
 
-            public SettingsModel(ClientServiceHost universe, SettingsControlWithUniverse settingsControl)
+            public SettingsModel(Universe universe, SettingsControlWithUniverse settingsControl)
             {
                 _universe = universe;
                 _settingsControl = settingsControl;
@@ -88,12 +88,12 @@ namespace Obvilin.Client.Wpf.UserControls
             /// </summary>
             private class DataModelImpl : ILiveRulesDataModel, ISettingsPanelModel, IRadarModel, ILiveRulesDataMutation
             {
-                private readonly ClientServiceHost _universe;
+                private readonly Universe _universe;
                 private readonly SettingsModel _settingsModel;
                 private RBanInstruction[] _entryModels = new RBanInstruction[0];
                 private readonly System.Reactive.Subjects.Subject<bool> _changesSubject = new System.Reactive.Subjects.Subject<bool>();
 
-                public DataModelImpl(ClientServiceHost universe, SettingsModel settingsModel)
+                public DataModelImpl(Universe universe, SettingsModel settingsModel)
                 {
                     _universe = universe;
                     _settingsModel = settingsModel;

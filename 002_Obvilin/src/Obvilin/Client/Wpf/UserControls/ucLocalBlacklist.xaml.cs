@@ -21,14 +21,14 @@ namespace Obvilin.Client.Wpf.UserControls
 	/// </summary>
 	public partial class ucLocalBlacklist : SettingsControlWithUniverse
 	{
-		private ClientServiceHost _universe;
+		private Universe _universe;
 
 		public ucLocalBlacklist()
 		{
 			InitializeComponent();
 		}
 
-		internal override void SetUniverse(ClientServiceHost universe)
+		internal override void SetUniverse(Universe universe)
 		{
 			_universe = universe;
 		}
@@ -42,12 +42,12 @@ namespace Obvilin.Client.Wpf.UserControls
 
 		private class Contract : LocalBlacklist.IContract
 		{
-            private readonly ClientServiceHost _universe;
+            private readonly Universe _universe;
             private readonly SettingsControlWithUniverse _settingsControl;
             private ILocalBlacklistEditorPanelModel _dataModel;
             private readonly IIPLinkHandler _ipLinkHandler;
 
-			public Contract(ClientServiceHost universe, SettingsControlWithUniverse settingsControl)
+			public Contract(Universe universe, SettingsControlWithUniverse settingsControl)
 			{
 				_universe = universe;
 			    _settingsControl = settingsControl;
@@ -73,12 +73,12 @@ namespace Obvilin.Client.Wpf.UserControls
 
 	    private class SettingsModel : ILocalBlacklistEditorPanelModel
 	    {
-	        private ClientServiceHost _universe;
+	        private Universe _universe;
             private LocalBlacklistRepository _repository;
 	        private ILocalBlacklistDataModel _dataModel;
 	        private readonly SettingsControlWithUniverse _settingsControl;
 
-            public SettingsModel(ClientServiceHost universe, SettingsControlWithUniverse settingsControl)
+            public SettingsModel(Universe universe, SettingsControlWithUniverse settingsControl)
 	        {
 	            _universe = universe;
 	            _settingsControl = settingsControl;
@@ -98,7 +98,7 @@ namespace Obvilin.Client.Wpf.UserControls
 
 	        private class DataModelImpl : ILocalBlacklistDataModel, ILocalBlacklistDataMutation, ILocalServiceEventListener
 	        {
-	            private readonly ClientServiceHost _universe;
+	            private readonly Universe _universe;
 	            private readonly SettingsModel _settingsModel;
 	            private readonly LocalBlacklistRepository _repository;
 	            /// <summary>
@@ -107,7 +107,7 @@ namespace Obvilin.Client.Wpf.UserControls
 	            private RBlacklistEntryModel[] _entryModels = new RBlacklistEntryModel[0];
 	            private readonly Subject<bool> _changesSubject = new Subject<bool>();
 
-	            public DataModelImpl(ClientServiceHost universe, SettingsModel settingsModel)
+	            public DataModelImpl(Universe universe, SettingsModel settingsModel)
 	            {
 	                _universe = universe;
 	                _settingsModel = settingsModel;

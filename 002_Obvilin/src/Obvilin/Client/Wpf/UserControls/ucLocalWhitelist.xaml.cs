@@ -28,14 +28,14 @@ namespace Obvilin.Client.Wpf.UserControls
 	/// </summary>
 	public partial class ucLocalWhitelist : SettingsControlWithUniverse
 	{
-		private ClientServiceHost _universe;
+		private Universe _universe;
 
 		public ucLocalWhitelist()
 		{
 			InitializeComponent();
 		}
         
-		internal override void SetUniverse(ClientServiceHost universe)
+		internal override void SetUniverse(Universe universe)
 		{
 			_universe = universe;
 		}
@@ -47,12 +47,12 @@ namespace Obvilin.Client.Wpf.UserControls
 
 	    private class Contract : LocalWhitelist.IContract
 	    {
-            private readonly ClientServiceHost _universe;
+            private readonly Universe _universe;
             private readonly SettingsControlWithUniverse _settingsControl;
             private ILocalWhitelistEditorPanelModel _dataModel;
             private readonly IIPLinkHandler _ipLinkHandler;
 
-            public Contract(ClientServiceHost universe, SettingsControlWithUniverse settingsControl)
+            public Contract(Universe universe, SettingsControlWithUniverse settingsControl)
 	        {
 	            _universe = universe;
 	            _settingsControl = settingsControl;
@@ -78,12 +78,12 @@ namespace Obvilin.Client.Wpf.UserControls
 
 	    private class SettingsModel : ILocalWhitelistEditorPanelModel
 	    {
-	        private ClientServiceHost _universe;
+	        private Universe _universe;
             private IWhitelistRepository _repository;
             private ILocalWhitelistDataModel _dataModel;
 	        private readonly SettingsControlWithUniverse _settingsControl;
 
-            public SettingsModel(ClientServiceHost universe, SettingsControlWithUniverse settingsControl)
+            public SettingsModel(Universe universe, SettingsControlWithUniverse settingsControl)
 	        {
 	            _universe = universe;
 	            _settingsControl = settingsControl;
@@ -108,14 +108,14 @@ namespace Obvilin.Client.Wpf.UserControls
 
 	        private class DataModelImpl : ILocalWhitelistDataModel, ILocalWhitelistDataMutation, ILocalServiceEventListener
 	        {
-	            private readonly ClientServiceHost _universe;
+	            private readonly Universe _universe;
 	            private readonly SettingsModel _settingsModel;
 	            private readonly IWhitelistRepository _repository;
                 private RWhitelistEntryModel[] _networkInterfaceModels = new RWhitelistEntryModel[0];
                 private RWhitelistEntryModel[] _entryModels = new RWhitelistEntryModel[0];
 	            private readonly Subject<bool> _changesSubject = new Subject<bool>();
 
-	            public DataModelImpl(ClientServiceHost universe, SettingsModel settingsModel)
+	            public DataModelImpl(Universe universe, SettingsModel settingsModel)
 	            {
 	                _universe = universe;
 	                _settingsModel = settingsModel;

@@ -13,7 +13,7 @@ namespace Obvilin.Client.Wpf.UserControls
     public partial class ucMailSettings : SettingsControlWithUniverse
     {
         private MailSettingsViewModel _currentSettings;
-        private ClientServiceHost _universe;
+        private Universe _universe;
 
         public ucMailSettings()
         {
@@ -27,7 +27,7 @@ namespace Obvilin.Client.Wpf.UserControls
         /// <summary>
         /// The boxes stay empty until the universe is set, because loading needs it.
         /// </summary>
-        internal override void SetUniverse(ClientServiceHost universe)
+        internal override void SetUniverse(Universe universe)
         {
             this._universe = universe;
             LoadSettings();

@@ -25,7 +25,7 @@ namespace Obvilin.Client.Wpf.UserControls
 		private readonly System.Windows.Media.Brush _okTextBoxColor = new SolidColorBrush(Colors.White);
 		private readonly System.Windows.Media.Brush _errorTextBoxColor = new SolidColorBrush(Color.FromRgb(255, 220, 220));
 
-		private ClientServiceHost _universe;
+		private Universe _universe;
 
 		public ucReports()
 		{
@@ -390,7 +390,7 @@ namespace Obvilin.Client.Wpf.UserControls
 			MessageBox.Show("Byś mogła coś dostać - musisz wpisać chociaż jeden adres e-mail.", "Obvilin", MessageBoxButton.OK, MessageBoxImage.Error);
 		}
 
-		internal override void SetUniverse(ClientServiceHost universe)
+		internal override void SetUniverse(Universe universe)
 		{
 			_universe = universe;
 			UpdateIsMissing();

@@ -12,7 +12,7 @@ namespace Obvilin.Client.Wpf.UserControls
 {
 	public partial class ucRulesGeneral : SettingsControlWithUniverse
 	{
-		ClientServiceHost _universe;
+		Universe _universe;
 		Dictionary<string, MatchingPhase> _detectorMatchingStatus;
 
 		public ucRulesGeneral()
@@ -23,7 +23,7 @@ namespace Obvilin.Client.Wpf.UserControls
 		bool _savedIsRDPDismissed = false;
 		bool _savedEnableRDPDetection = false;
 
-		internal override void SetUniverse(ClientServiceHost universe)
+		internal override void SetUniverse(Universe universe)
 		{
 			_universe = universe;
 

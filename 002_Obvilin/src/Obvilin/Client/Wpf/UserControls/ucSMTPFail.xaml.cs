@@ -26,7 +26,7 @@ namespace Obvilin.Client.Wpf.UserControls
         #region Fields
 
         Obvilin.ClientCommon.InputModes InputMode = Obvilin.ClientCommon.InputModes.None;
-        private ClientServiceHost _universe;
+        private Universe _universe;
 
         #endregion
 
@@ -41,7 +41,7 @@ namespace Obvilin.Client.Wpf.UserControls
 
         #region SettingsControlWithUniverse
 
-        internal override void SetUniverse(ClientServiceHost universe)
+        internal override void SetUniverse(Universe universe)
         {
             _universe = universe;
         }

@@ -39,7 +39,7 @@ namespace Obvilin.Client.Wpf.UserControls
         /// </summary>
         private SystemSettingsViewModel _initialSettingsModel;
         private Version _latestVersion;
-        private ClientServiceHost _universe;
+        private Universe _universe;
 
         /// <summary>
         /// Static, so the provider instances are created once per process and shared by every
@@ -287,7 +287,7 @@ namespace Obvilin.Client.Wpf.UserControls
             LoadSettings();
         }
 
-        internal override void SetUniverse(ClientServiceHost universe)
+        internal override void SetUniverse(Universe universe)
         {
             _universe = universe;
 

@@ -9,8 +9,8 @@ namespace Obvilin.RemoteStatus.Common.Communication
     /// existing peers.
     /// </summary>
     [RelayEnum]
-    [MessagePackKnownType("1", typeof(SingleAddressRelayRange))]
-    [MessagePackKnownType("x", typeof(RemoteStatusRelayIPSubnetRange))]
+    [MessagePackKnownType("1", typeof(RemoteStatusRelayIPSingle))]
+    [MessagePackKnownType("x", typeof(RemoteStatusRelayIPSpan))]
     public abstract class RemoteStatusRelayIPRange
     {
         #region Constructor
@@ -32,13 +32,13 @@ namespace Obvilin.RemoteStatus.Common.Communication
             // A null ipRange throws here, because nothing guards against it.
             if (ipRange.CoversSingleAddress)
             {
-                SingleAddressRelayRange range = new SingleAddressRelayRange();
+                RemoteStatusRelayIPSingle range = new RemoteStatusRelayIPSingle();
                 range.IPRange = ipRange;
                 return range;
             }
             else
             {
-                RemoteStatusRelayIPSubnetRange range = new RemoteStatusRelayIPSubnetRange();
+                RemoteStatusRelayIPSpan range = new RemoteStatusRelayIPSpan();
                 range.IPRange = ipRange;
                 return range;
             }

@@ -19,7 +19,7 @@ namespace Obvilin.RemoteStatus.Common.Communication
         #region RemoteStatusRelayMessageFrame Members
 
         [MessagePackMember(0)]
-        public MessageBase Data { get; set; }
+        public RemoteStatusRelayMessage Data { get; set; }
 
         #endregion
     }

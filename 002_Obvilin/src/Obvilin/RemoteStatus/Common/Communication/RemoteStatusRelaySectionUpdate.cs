@@ -8,7 +8,7 @@ namespace Obvilin.RemoteStatus.Common.Communication
     /// one it is.
     /// </summary>
     [RelayEnum]
-    public class RemoteStatusRelaySectionUpdate : MessageBase
+    public class RemoteStatusRelaySectionUpdate : RemoteStatusRelayMessage
     {
         #region Constructor
 

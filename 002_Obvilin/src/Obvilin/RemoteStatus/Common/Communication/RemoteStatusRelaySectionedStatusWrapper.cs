@@ -6,7 +6,7 @@ namespace Obvilin.RemoteStatus.Common.Communication
     /// A full snapshot with one typed slot per section; any slot may be null.
     /// </summary>
     [RelayEnum]
-    public class RemoteStatusRelaySectionedStatusWrapper : MessageBase
+    public class RemoteStatusRelaySectionedStatusWrapper : RemoteStatusRelayMessage
     {
         #region Constructor
 

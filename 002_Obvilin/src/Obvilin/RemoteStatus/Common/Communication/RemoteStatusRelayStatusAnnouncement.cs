@@ -6,7 +6,7 @@ namespace Obvilin.RemoteStatus.Common.Communication
     /// An announcement that carries the whole status result as member 0.
     /// </summary>
     [RelayEnum]
-    public class RemoteStatusRelayStatusAnnouncement : MessageBase
+    public class RemoteStatusRelayStatusAnnouncement : RemoteStatusRelayMessage
     {
         #region Constructor
 
