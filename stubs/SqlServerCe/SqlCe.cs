@@ -1,0 +1,85 @@
+// Stand-in for SQL Server Compact (not served on NuGet): the members the project calls. Connections are SQLite
+// connections on the same "Data Source" file. Written from the project's callers.
+using System;
+using System.Data;
+using System.Data.Common;
+using System.Data.Entity.Infrastructure;
+using System.Data.SQLite;
+
+namespace System.Data.SqlServerCe
+{
+    public sealed class SqlCeConnectionFactory : IDbConnectionFactory
+    {
+        public SqlCeConnectionFactory(string providerInvariantName)
+        {
+            ProviderInvariantName = providerInvariantName;
+        }
+
+        public string ProviderInvariantName { get; }
+
+        public DbConnection CreateConnection(string nameOrConnectionString)
+        {
+            return new SQLiteConnection(nameOrConnectionString.Contains("=") ? nameOrConnectionString : $"Data Source={nameOrConnectionString}.sdf");
+        }
+    }
+
+    public sealed class SqlCeEngine : IDisposable
+    {
+        readonly string _connectionString;
+
+        public SqlCeEngine(string connectionString)
+        {
+            _connectionString = connectionString;
+        }
+
+        public void CreateDatabase()
+        {
+            SQLiteConnection.CreateFile(new SQLiteConnectionStringBuilder(_connectionString).DataSource);
+        }
+
+        public void Shrink()
+        {
+            using (var connection = new SQLiteConnection(_connectionString))
+            using (var command = new SQLiteCommand("VACUUM", connection))
+            {
+                connection.Open();
+                command.ExecuteNonQuery();
+            }
+        }
+
+        public void Dispose()
+        {
+        }
+    }
+
+    public sealed class SqlCeParameter : DbParameter
+    {
+        public SqlCeParameter(string name, object value)
+        {
+            ParameterName = name;
+            Value = value;
+        }
+
+        public override DbType DbType { get; set; }
+        public override ParameterDirection Direction { get; set; } = ParameterDirection.Input;
+        public override bool IsNullable { get; set; }
+        public override string ParameterName { get; set; }
+        public override string SourceColumn { get; set; }
+        public override object Value { get; set; }
+        public override bool SourceColumnNullMapping { get; set; }
+        public override int Size { get; set; }
+
+        public override void ResetDbType()
+        {
+            DbType = DbType.Object;
+        }
+    }
+
+    public abstract class SqlCeDataReader : DbDataReader
+    {
+    }
+
+    public abstract class SqlCeResultSet : SqlCeDataReader
+    {
+    }
+}
