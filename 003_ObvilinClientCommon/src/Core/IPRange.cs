@@ -6,7 +6,7 @@ using System.Net.Sockets;
 using System.Text;
 using System.Text.RegularExpressions;
 
-namespace Obvilin.ClientCommon.Core
+namespace Obvilin.ProviderInterface
 {
   /// <summary>
   /// Inclusive IPv4 range from FirstAddress to LastAddress. The constructor ensures both ends are
@@ -105,6 +105,38 @@ namespace Obvilin.ClientCommon.Core
       }
       return IPRangeParseAttempt.Failed;
     }
+
+    public static IPRangeParseAttempt TryParse(string str, out IPRange parsed)
+    {
+      IIPRange range;
+      var attempt = TryParse(str, out range);
+      parsed = (IPRange)range;
+      return attempt;
+    }
+
+    /// <summary>
+    /// Null when the text is no address, CIDR block or range.
+    /// </summary>
+    public static IPRange TryParse(string str)
+    {
+      IPRange parsed;
+      TryParse(str, out parsed);
+      return parsed;
+    }
+
+    public static IPRange TryParseRange(string firstAddress, string lastAddress)
+    {
+      return TryParse(firstAddress + "-" + lastAddress);
+    }
+
+    public bool CoversSingleAddress { get { return FirstAddress.Equals(LastAddress); } }
+
+    /// <summary>
+    /// The first and last address as numbers, for ordering and compact storage.
+    /// </summary>
+    public long CompareFirstAddress { get { return IPMath.ToUInt32(FirstAddress); } }
+
+    public long CompareLastAddress { get { return IPMath.ToUInt32(LastAddress); } }
 
     /// <summary>
     /// Index is the prefix length, so _cidrMasks[24] is 255.255.255.0. FromCidr depends on the
@@ -253,7 +285,7 @@ namespace Obvilin.ClientCommon.Core
 
     public int CompareTo(IIPRange other)
     {
-      return IIPRangeComparer.Instance.Compare(this, other);
+      return IPRangeComparer.Instance.Compare(this, other);
     }
 
     public override string ToString()

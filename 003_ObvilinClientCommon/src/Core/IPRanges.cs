@@ -1,6 +1,6 @@
 using System.Net;
 
-namespace Obvilin.ClientCommon.Core
+namespace Obvilin.ProviderInterface
 {
     /// <summary>
     /// An IPv4 address range with first and last bounds, a CIDR-mask view, and operations to

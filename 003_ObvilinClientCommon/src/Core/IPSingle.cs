@@ -2,17 +2,17 @@ using System;
 using System.Net;
 using System.Net.Sockets;
 
-namespace Obvilin.ClientCommon.Core
+namespace Obvilin.ProviderInterface
 {
   /// <summary>
   /// A range of exactly one address. TryParse produces it for plain address input.
   /// </summary>
   [Serializable]
-  internal class IPSingle : IIPRange
+  public class IPSingle : IPRange
   {
     private readonly IPAddress _address;
 
-    public IPSingle(IPAddress address)
+    public IPSingle(IPAddress address) : base(address, address)
     {
       if (address == null)
       {
@@ -27,7 +27,7 @@ namespace Obvilin.ClientCommon.Core
 
     public int CompareTo(IIPRange other)
     {
-      return IIPRangeComparer.Instance.Compare(this, other);
+      return IPRangeComparer.Instance.Compare(this, other);
     }
     
     public override string ToString()
