@@ -254,7 +254,7 @@ namespace Obvilin.BackendTypes
 				if (signWithCertificate.HasCngKey())
 				{
 					var cngKey = signWithCertificate.GetCngPrivateKey();
-					privateKey = new RSACng(cngKey);
+					privateKey = new global::Security.Cryptography.RSACng(cngKey);
 				}
 				else
 				{

@@ -1,6 +1,5 @@
 using System;
 using MsgPack.Serialization;
-using Obvilin.RemoteStatus.Common.Communication.Data;
 
 namespace Obvilin.RemoteStatus.Common.Communication
 {

@@ -1,4 +1,3 @@
-using Obvilin.RemoteStatus.Common.Communication.Data;
 using MsgPack.Serialization;
 
 namespace Obvilin.RemoteStatus.Common.Communication

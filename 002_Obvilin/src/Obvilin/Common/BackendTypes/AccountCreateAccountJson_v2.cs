@@ -1,0 +1,9 @@
+namespace Obvilin.Common.BackendTypes {
+    using System;
+
+    /// <summary>
+    /// Body of the version 2 account-creation request; no caller sets a field of it.
+    /// </summary>
+    public class AccountCreateAccountJson_v2 {
+    }
+}
