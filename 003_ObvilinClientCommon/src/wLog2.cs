@@ -59,6 +59,31 @@ namespace Obvilin.ClientCommon
         public const string ExtremelyVerboseDebugSection = "xverbose";
 
         /// <summary>
+        /// Severities for Log: INFO is kept at the default threshold's level, ERROR is the level
+        /// that callers elsewhere use for important messages.
+        /// </summary>
+        public const int INFO = 0;
+        public const int ERROR = 5;
+
+        public static class EventKind
+        {
+            public const int Error = ERROR;
+        }
+
+        /// <summary>
+        /// Debug and Error go through Log(string, int), whose frame 2 is then their caller.
+        /// </summary>
+        public static void Debug(string logText)
+        {
+            Log(logText, INFO);
+        }
+
+        public static void Error(string logText)
+        {
+            Log(logText, ERROR);
+        }
+
+        /// <summary>
         /// This is a constant false, so _beforeStartEntries is never filled. Log calls made before
         /// StartwLog are dropped.
         /// </summary>

@@ -139,6 +139,20 @@ namespace Obvilin.ProviderInterface
     public long CompareLastAddress { get { return IPMath.ToUInt32(LastAddress); } }
 
     /// <summary>
+    /// What is left of this range after cutting out each of the given ranges.
+    /// </summary>
+    public IPRange[] RangesWithoutIPRanges(IEnumerable<IPRange> ranges)
+    {
+      IEnumerable<IPRange> left = new[] { this };
+      foreach (var range in ranges)
+      {
+        var cut = range;
+        left = left.SelectMany(r => r.RangesWithoutIPRange(cut).Cast<IPRange>()).ToArray();
+      }
+      return left.ToArray();
+    }
+
+    /// <summary>
     /// Index is the prefix length, so _cidrMasks[24] is 255.255.255.0. FromCidr depends on the
     /// array holding exactly 33 entries, for /0 to /32.
     /// </summary>

@@ -1,0 +1,16 @@
+using System;
+using System.Globalization;
+
+namespace Cydalor.Text
+{
+    internal static class FormatExtensions
+    {
+        /// <summary>
+        /// String.Format with the text as the format, in the invariant culture.
+        /// </summary>
+        public static string Xe(this string format, params object[] args)
+        {
+            return String.Format(CultureInfo.InvariantCulture, format, args);
+        }
+    }
+}
