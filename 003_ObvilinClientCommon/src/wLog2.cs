@@ -693,7 +693,7 @@ namespace Obvilin.ClientCommon
         /// which class, method and line the call was executed from. This method determine it at run time,
         /// so it is less performant than the direct parameter version.
         /// </summary>
-        public static void Log(string logText, int severity = 0)
+        public static void Log(string logText, int severity)
         {
 			if (!_started)
 			{
