@@ -7,7 +7,7 @@ namespace Obvilin.ClientCommon.Core
 {
     /// <summary>
     /// A set of IPv4 addresses and ranges, kept as the ranges that were added (less what was
-    /// removed).
+    /// removed). Ranges are asked through IIPRange, so an IPSingle answers with its own methods.
     /// </summary>
     public class IPBag : IReadOnlyIPBag
     {
@@ -48,7 +48,7 @@ namespace Obvilin.ClientCommon.Core
         /// </summary>
         public void RemoveOverlap(IPRange range)
         {
-            var remaining = _ranges.SelectMany(r => r.RangesWithoutIPRange(range).Cast<IPRange>()).ToList();
+            var remaining = _ranges.SelectMany(r => ((IIPRange)r).RangesWithoutIPRange(range).Cast<IPRange>()).ToList();
             _ranges.Clear();
             _ranges.AddRange(remaining);
         }
@@ -60,7 +60,7 @@ namespace Obvilin.ClientCommon.Core
 
         public bool Contains(IPAddress address)
         {
-            return _ranges.Any(r => r.IsIPAddressInRange(address));
+            return _ranges.Any(r => ((IIPRange)r).IsIPAddressInRange(address));
         }
 
         public bool ContainsExactDuplicateOfRange(IPRange range)
@@ -70,7 +70,7 @@ namespace Obvilin.ClientCommon.Core
 
         public bool ContainsOverlap(IPRange range)
         {
-            return _ranges.Any(r => r.ContainsOverlap(range));
+            return _ranges.Any(r => ((IIPRange)r).ContainsOverlap(range));
         }
 
         public IPRange[] ToIPRanges()

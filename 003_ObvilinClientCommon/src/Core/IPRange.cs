@@ -147,7 +147,7 @@ namespace Obvilin.ProviderInterface
       foreach (var range in ranges)
       {
         var cut = range;
-        left = left.SelectMany(r => r.RangesWithoutIPRange(cut).Cast<IPRange>()).ToArray();
+        left = left.SelectMany(r => ((IIPRange)r).RangesWithoutIPRange(cut).Cast<IPRange>()).ToArray();
       }
       return left.ToArray();
     }

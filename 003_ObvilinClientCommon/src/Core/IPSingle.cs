@@ -8,7 +8,7 @@ namespace Obvilin.ProviderInterface
   /// A range of exactly one address. TryParse produces it for plain address input.
   /// </summary>
   [Serializable]
-  public class IPSingle : IPRange
+  public class IPSingle : IPRange, IIPRange
   {
     private readonly IPAddress _address;
 
