@@ -233,7 +233,7 @@ namespace Obvilin.ClientCommon.Core
             IPAddress address;
             if (!long.TryParse(fields[1], out ticks) || ticks < DateTime.MinValue.Ticks || ticks > DateTime.MaxValue.Ticks) return null;
             if (!IPAddress.TryParse(fields[2], out address)) return null;
-            return new RDPLoginEvent(eventType, address, new DateTime(ticks));
+            return new RDPLoginEvent(eventType, address, new DateTime(ticks, DateTimeKind.Utc));
         }
     }
 }
