@@ -1,5 +1,6 @@
 using MessagePack;
 using Obvilin.Service.Shared;
+using Obvilin.Console.Common;
 using System.Collections.Generic;
 
 namespace Obvilin.UpdateCommon

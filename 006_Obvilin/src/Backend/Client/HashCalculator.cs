@@ -45,7 +45,7 @@ namespace Obvilin.Backend.Client
                 (new Action<string>(hash => SHA1 = hash), typeof(System.Security.Cryptography.SHA1Managed)),
                 (new Action<string>(hash => SHA256 = hash), typeof(System.Security.Cryptography.SHA256Managed)),
                 (new Action<string>(hash => MD5 = hash), typeof(System.Security.Cryptography.MD5CryptoServiceProvider)),
-                (new Action<string>(hash => CRC32 = hash), typeof(DamienG.Security.Cryptography.Crc32))
+                (new Action<string>(hash => CRC32 = hash), typeof(Force.Crc32.Crc32Algorithm))
             };
 
             foreach (var (setter, specific) in hashers)

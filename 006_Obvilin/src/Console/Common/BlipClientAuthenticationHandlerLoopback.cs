@@ -90,9 +90,9 @@ namespace Obvilin.Console.Common
 
 			public BlipClientAuthenticationIdentityType Type => BlipClientAuthenticationIdentityType.Loopback;
 
-			public (Guid id, string username, string email)? ObvilinAccount => null;
+			public (Guid AccountID, string AccountWideName, string AuthenticationTicketInformation)? ObvilinAccount => null;
 
-			public (Guid AccountId, string AccountUsername)? ObvilinAccountUser => null;
+			public (Guid AccountID, string AccountUsername)? ObvilinAccountUser => null;
 		}
 	}
 }

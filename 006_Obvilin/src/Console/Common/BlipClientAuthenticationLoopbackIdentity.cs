@@ -16,8 +16,8 @@ namespace Obvilin.Console.Common
 
 		public BlipClientAuthenticationIdentityType Type => BlipClientAuthenticationIdentityType.Loopback;
 
-		public (Guid id, string username, string email)? ObvilinAccount { get; }
+		public (Guid AccountID, string AccountWideName, string AuthenticationTicketInformation)? ObvilinAccount { get; }
 
-		public (Guid AccountId, string AccountUsername)? ObvilinAccountUser { get; }
+		public (Guid AccountID, string AccountUsername)? ObvilinAccountUser { get; }
 	}
 }

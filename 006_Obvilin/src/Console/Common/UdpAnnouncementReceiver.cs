@@ -312,7 +312,7 @@ namespace Obvilin.Console.Common
 							try
 							{
 								decrypted = PublicKeyBox.OpenDetached(encryptedEnvelope.EncryptedData, encryptedEnvelope.Mac, encryptedEnvelope.BoxNonce,
-									privateKey: boxKeyPair.PrivateKey, publicKey: boxKeyPair.PublicKey);
+									secretKey: boxKeyPair.PrivateKey, publicKey: boxKeyPair.PublicKey);
 							}
 							catch
 							{
@@ -331,7 +331,7 @@ namespace Obvilin.Console.Common
 						{
 							// what we don't know here is if someone is trying to decode a service announcement with a client license, or a client announcement with a service license
 							decryptedEnclosedModel = MessagePackSerializer.Deserialize<UdpAnnouncementModel>(PublicKeyBox.OpenDetached(encryptedEnvelope.EncryptedData, encryptedEnvelope.Mac, encryptedEnvelope.BoxNonce,
-								privateKey: empty.PrivateKey, publicKey: empty.PublicKey), cancellationToken: default);
+								secretKey: empty.PrivateKey, publicKey: empty.PublicKey), cancellationToken: default);
 						}
 						catch
 						{

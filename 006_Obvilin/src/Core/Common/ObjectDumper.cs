@@ -35,7 +35,7 @@ namespace Obvilin.Core.Common
 		/// Returns "&lt;null&gt;" for null; otherwise rents a pooled builder, so the result must be
 		/// copied out with ToString before the builder is returned.
 		/// </summary>
-		internal static string DumpObjectToString(object obj)
+		internal static string DumpObjectToString(this object obj)
 		{
 			if (obj == null)
 				return "<null>";

@@ -4,6 +4,7 @@ using Obvilin.Backend.Client;
 using Obvilin.Core.Common;
 using Obvilin.RelayCommunicationCommon;
 using Obvilin.RelayNodeCommon;
+using Obvilin.Service.Shared;
 using System;
 using System.Collections.Generic;
 using System.Reactive.Disposables;
@@ -78,9 +79,9 @@ namespace Obvilin.RelayNode.NodeClientCommon
             RelayNodeNegotiateDiffieHellmanTunnelMessage msg = new RelayNodeNegotiateDiffieHellmanTunnelMessage(
                 new SignatureAndContentsNodeKey<RelayNodeNegotiateDiffieHellmanContents>(
                     new RelayNodeNegotiateDiffieHellmanContents(
-                        Nonce: nonce,
-                        DiffieHellmanPublicKey: ownDiffieHellmanKeyPair.PublicKey,
-                        PublicNodeKeyForSignature: _ownNodePublicKey),
+                        nonce: nonce,
+                        diffieHellmanPublicKey: ownDiffieHellmanKeyPair.PublicKey,
+                        publicNodeKeyForSignature: _ownNodePublicKey),
                     _ownNodeRSA));
 
             return (msg, nonce);

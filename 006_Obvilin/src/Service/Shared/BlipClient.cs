@@ -96,6 +96,39 @@ namespace Obvilin.Service.Shared
                 .Select(m => m!);
         }
 
+        /// <summary>
+        /// Opens the WebSocket and returns once the first connection stands; a dropped or failed
+        /// connection is tried again after retryPeriod until the client is closed.
+        /// </summary>
+        public async Task Connect(TimeSpan retryPeriod)
+        {
+            var connected = new TaskCompletionSource<bool>(TaskCreationOptions.RunContinuationsAsynchronously);
+            Func<ClientWebSocket> webSocketFactory = () =>
+            {
+                var webSocket = new ClientWebSocket();
+                _configureWebSocket?.Invoke(webSocket);
+                _clientWebSocket = webSocket;
+                return webSocket;
+            };
+
+            _webSocketDispatcher = new WebSocketDispatcher(webSocketFactory(), maxAllowedSizePerMessages, "blip", _cancellationTokenSource.Token);
+            _webSocketDispatcher.PumpMessages(async (memory, control) => await ChannelIncomingReads.Writer.WriteAsync(new BlipRead(memory)));
+            _stateFlowDisposable.Disposable = _webSocketDispatcher.CurrentState.Subscribe(_ => SignalCurrentWebSocketState());
+            _webSocketDispatcher.ConnectAndStartDispatching(new Uri(_connectURL),
+                whenConnected: _ =>
+                {
+                    connected.TrySetResult(true);
+                    return Task.CompletedTask;
+                },
+                shouldReconnectTask: async _ =>
+                {
+                    await Task.Delay(retryPeriod);
+                    return !_cancellationTokenSource.IsCancellationRequested;
+                },
+                webSocketFactory: webSocketFactory);
+            await connected.Task;
+        }
+
         public async Task EnqueueMessage(BlipMessageToService msg)
         {
             var rm = MessagePack.MessagePackSerializer.Serialize(msg).AsMemory();

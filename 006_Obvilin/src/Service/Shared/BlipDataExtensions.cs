@@ -7,6 +7,9 @@ namespace Obvilin.Service.Shared
 {
     public class GroupPath
     {
+        public static GroupPath Root { get; } = new GroupPath("Root");
+        public static GroupPath Empty { get; } = new GroupPath("");
+
         public GroupPath(params string[] path)
         {
             this.Path = path;
@@ -31,7 +34,7 @@ namespace Obvilin.Service.Shared
 
         private static void ResetToCleanSlate(this IHasGroupPath p, ResetPropertyDispatcher resetDispatcher)
         {
-            p.VisitorDispatcher.VisitProperties(p, resetDispatcher);
+            p.VisitorDispatcher.VisitProperties(p, resetDispatcher, null);
 
             foreach (var child in p.VisitorDispatcher.EnumerateSubGroups(p))
             {

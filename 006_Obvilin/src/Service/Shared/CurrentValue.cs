@@ -15,8 +15,8 @@ namespace Obvilin.Service.Shared
 {
     public static class CurrentValueObservablesExtensions
     {
-        public static ICurrentValue<T> ToCurrentValue<T>(this IObservable<T> obs, T defaultValue,
-            Lifetime lifetime = null) => new CurrentValueFromObservable<T>(obs, defaultValue, lifetime);
+        public static ICurrentValue<T> ToCurrentValue<T>(this IObservable<T> obs, T initialValue = default,
+            Lifetime lifetime = null) => new CurrentValueFromObservable<T>(obs, initialValue, lifetime);
     }
 
     public static class CurrentValue
@@ -99,7 +99,8 @@ namespace Obvilin.Service.Shared
         private bool _isLampStatusType;
         readonly object _lock = new object();
 
-        public SerialCurrentValue(T initialValue, Lifetime lifetime = null)
+        [System.Runtime.CompilerServices.OverloadResolutionPriority(1)]
+        public SerialCurrentValue(T initialValue = default, Lifetime lifetime = null)
         {
             _resolvedLifetime = lifetime ?? Lifetime.Forever;
             _resolvedSource = new MutableCurrentValue<T>(initialValue, _resolvedLifetime);
@@ -189,6 +190,7 @@ namespace Obvilin.Service.Shared
         }
 
         /// Succeed this ICurrentValue with a new series (after this one is disposed or has finished).
+        [System.Runtime.CompilerServices.OverloadResolutionPriority(1)]
         public void Succeed(T constantValue)
         {
             if (_resolvedLifetime.HasEnded)

@@ -11,6 +11,8 @@ namespace Obvilin.Service.Shared
 	{
 		ICurrentValue<T> GetValue<T>(string name);
 
+		MutableCurrentValue<T> GetMutableValue<T>(string name);
+
 		/// <summary>
 		/// TShape must be a keyed shape whose key type matches TKey.
 		/// </summary>

@@ -31,7 +31,7 @@ namespace Obvilin.Service.Shared
 
         readonly object _lock = new object();
 
-        public MutableCurrentValue(T value, Lifetime lifetime = null)
+        public MutableCurrentValue(T value = default, Lifetime lifetime = null)
         {
             _resolvedLifetime = lifetime ?? Lifetime.Forever;
             var initialValue = new ValueAndChange<T>(value, DateTime.UtcNow);

@@ -22,7 +22,7 @@ namespace Obvilin.BlipData.ObvilinService.Client
     /// The match is on the full group path, for example "Root.Basic.License", and is exact and
     /// case-sensitive. A short name such as "License" finds nothing.
     /// </summary>
-    public (IHasGroupPath group, IBlipDataGroupVisitorDispatcher visitor)? FindSubGroup(
+    public (IHasGroupPath group, IBlipDataGroupVisitorDispatcher dispatcher)? FindSubGroup(
       IHasGroupPath currentGroup,
       string group)
     {
@@ -58,7 +58,7 @@ namespace Obvilin.BlipData.ObvilinService.Client
       return null;
     }
 
-    public IEnumerable<(IHasGroupPath group, IBlipDataGroupVisitorDispatcher visitor)> EnumerateSubGroups(
+    public IEnumerable<(IHasGroupPath group, IBlipDataGroupVisitorDispatcher dispatcher)> EnumerateSubGroups(
       IHasGroupPath currentGroup)
     {
       if (currentGroup is BasicRoot g)

@@ -50,7 +50,7 @@ public class ContinuousBlocksStatusRoot: IHasGroupPath, IHasValueHolder
 		}
 		IHasGroupPath IHasGroupPath.CreateClean() => new ContinuousBlocksStatusRoot();
 		bool IHasGroupPath.AllowedDuringSetup => false;
-		IValueHolder IHasValueHolder.ValueHolder {get;}
+		public IValueHolder ValueHolder {get;}
 			public IBlipDataGroupVisitorDispatcher VisitorDispatcher
 			=>ContinuousBlocksStatusRootVisitorDispatcher.VisitorDispatcher;
 		}

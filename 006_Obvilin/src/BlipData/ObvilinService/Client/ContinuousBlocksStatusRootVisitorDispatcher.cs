@@ -15,7 +15,7 @@ namespace Obvilin.BlipData.ObvilinService.Client
 		/// </summary>
 		public static ContinuousBlocksStatusRootVisitorDispatcher VisitorDispatcher { get; } = new ContinuousBlocksStatusRootVisitorDispatcher();
 
-		public (IHasGroupPath Group, IBlipDataGroupVisitorDispatcher VisitorDispatcher)? FindSubGroup(IHasGroupPath currentGroup, string group)
+		public (IHasGroupPath group, IBlipDataGroupVisitorDispatcher dispatcher)? FindSubGroup(IHasGroupPath currentGroup, string group)
 		{
 			// A group of another type is ignored here and by every other method in this class.
 			var castGroup = currentGroup as ContinuousBlocksStatusRoot;
@@ -27,7 +27,7 @@ namespace Obvilin.BlipData.ObvilinService.Client
 			return null;
 		}
 
-		public IEnumerable<(IHasGroupPath Group, IBlipDataGroupVisitorDispatcher VisitorDispatcher)> EnumerateSubGroups(IHasGroupPath currentGroup)
+		public IEnumerable<(IHasGroupPath group, IBlipDataGroupVisitorDispatcher dispatcher)> EnumerateSubGroups(IHasGroupPath currentGroup)
 		{
 			var castGroup = currentGroup as ContinuousBlocksStatusRoot;
 			if (castGroup != null)

@@ -17,14 +17,14 @@ namespace Obvilin.BlipData.ObvilinService.Client
     /// <summary>
     /// It has no children, so every lookup comes back null.
     /// </summary>
-    public (IHasGroupPath group, IBlipDataGroupVisitorDispatcher visitor)? FindSubGroup(
+    public (IHasGroupPath group, IBlipDataGroupVisitorDispatcher dispatcher)? FindSubGroup(
       IHasGroupPath currentGroup,
       string group)
     {
       return null;
     }
 
-    public IEnumerable<(IHasGroupPath group, IBlipDataGroupVisitorDispatcher visitor)> EnumerateSubGroups(
+    public IEnumerable<(IHasGroupPath group, IBlipDataGroupVisitorDispatcher dispatcher)> EnumerateSubGroups(
       IHasGroupPath currentGroup)
     {
       // This yields an empty sequence rather than null, so callers can loop over it without a

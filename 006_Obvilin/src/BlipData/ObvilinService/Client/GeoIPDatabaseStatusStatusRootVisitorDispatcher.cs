@@ -22,7 +22,7 @@ namespace Obvilin.BlipData.ObvilinService.Client
         /// <summary>
         /// This group has no subgroups, so every lookup by name yields null.
         /// </summary>
-        public (IHasGroupPath subGroup, IBlipDataGroupVisitorDispatcher visitorDispatcher)? FindSubGroup(IHasGroupPath currentGroup, string group)
+        public (IHasGroupPath group, IBlipDataGroupVisitorDispatcher dispatcher)? FindSubGroup(IHasGroupPath currentGroup, string group)
         {
             return null;
         }
@@ -31,7 +31,7 @@ namespace Obvilin.BlipData.ObvilinService.Client
         /// Yields nothing, because the group has no subgroups; the cast result goes unused and a
         /// wrong group type does not throw.
         /// </summary>
-        public IEnumerable<(IHasGroupPath subGroup, IBlipDataGroupVisitorDispatcher visitorDispatcher)> EnumerateSubGroups(IHasGroupPath currentGroup)
+        public IEnumerable<(IHasGroupPath group, IBlipDataGroupVisitorDispatcher dispatcher)> EnumerateSubGroups(IHasGroupPath currentGroup)
         {
             var model = (currentGroup as GeoIPDatabaseStatusStatusRoot)!;
 
@@ -53,19 +53,19 @@ namespace Obvilin.BlipData.ObvilinService.Client
                 // value.
                 var lens = LensPropDateTimeUTC<GeoIPDatabaseStatusStatusRoot>.Create(model, nameof(GeoIPDatabaseStatusStatusRoot.LatestUpdateCheck),
                     () => model.LatestUpdateCheck.Value, (v) => ((IHasValueHolder)model).ValueHolder.GetMutableValue<DateTime?>(nameof(model.LatestUpdateCheck)).Update(v));
-                _ = propertyVisitor.VisitDateTimeUTCProperty(currentGroup, model, lens, values);
+                propertyVisitor.VisitDateTimeUTCProperty(currentGroup, model, lens, values);
             }
             {
                 // Updates pass a nullable string, so the visitor may clear the value by setting
                 // null.
                 var lens = LensPropString<GeoIPDatabaseStatusStatusRoot>.Create(model, nameof(GeoIPDatabaseStatusStatusRoot.DatabaseType),
                     () => model.DatabaseType.Value, (v) => ((IHasValueHolder)model).ValueHolder.GetMutableValue<string?>(nameof(model.DatabaseType)).Update(v));
-                _ = propertyVisitor.VisitStringProperty(currentGroup, model, lens, values);
+                propertyVisitor.VisitStringProperty(currentGroup, model, lens, values);
             }
             {
                 var lens = LensPropString<GeoIPDatabaseStatusStatusRoot>.Create(model, nameof(GeoIPDatabaseStatusStatusRoot.DatabaseVersion),
                     () => model.DatabaseVersion.Value, (v) => ((IHasValueHolder)model).ValueHolder.GetMutableValue<string?>(nameof(model.DatabaseVersion)).Update(v));
-                _ = propertyVisitor.VisitStringProperty(currentGroup, model, lens, values);
+                propertyVisitor.VisitStringProperty(currentGroup, model, lens, values);
             }
 
             return;
@@ -91,7 +91,7 @@ namespace Obvilin.BlipData.ObvilinService.Client
                     {
                         var lens = LensPropDateTimeUTC<GeoIPDatabaseStatusStatusRoot>.Create(model, nameof(GeoIPDatabaseStatusStatusRoot.LatestUpdateCheck),
                             () => model.LatestUpdateCheck.Value, (v) => ((IHasValueHolder)model).ValueHolder.GetMutableValue<DateTime?>(nameof(model.LatestUpdateCheck)).Update(v));
-                        _ = propertyVisitor.VisitDateTimeUTCProperty(currentGroup, model, lens, values);
+                        propertyVisitor.VisitDateTimeUTCProperty(currentGroup, model, lens, values);
                     }
 
                     break;
@@ -99,7 +99,7 @@ namespace Obvilin.BlipData.ObvilinService.Client
                     {
                         var lens = LensPropString<GeoIPDatabaseStatusStatusRoot>.Create(model, nameof(GeoIPDatabaseStatusStatusRoot.DatabaseType),
                             () => model.DatabaseType.Value, (v) => ((IHasValueHolder)model).ValueHolder.GetMutableValue<string?>(nameof(model.DatabaseType)).Update(v));
-                        _ = propertyVisitor.VisitStringProperty(currentGroup, model, lens, values);
+                        propertyVisitor.VisitStringProperty(currentGroup, model, lens, values);
                     }
 
                     break;
@@ -107,7 +107,7 @@ namespace Obvilin.BlipData.ObvilinService.Client
                     {
                         var lens = LensPropString<GeoIPDatabaseStatusStatusRoot>.Create(model, nameof(GeoIPDatabaseStatusStatusRoot.DatabaseVersion),
                             () => model.DatabaseVersion.Value, (v) => ((IHasValueHolder)model).ValueHolder.GetMutableValue<string?>(nameof(model.DatabaseVersion)).Update(v));
-                        _ = propertyVisitor.VisitStringProperty(currentGroup, model, lens, values);
+                        propertyVisitor.VisitStringProperty(currentGroup, model, lens, values);
                     }
 
                     break;

@@ -21,12 +21,12 @@ namespace Obvilin.BlipData.ObvilinService.Client
         /// <summary>
         /// The group has no subgroups, so lookup always returns null.
         /// </summary>
-        public (IHasGroupPath subGroup, IBlipDataGroupVisitorDispatcher visitorDispatcher)? FindSubGroup(IHasGroupPath currentGroup, string group)
+        public (IHasGroupPath group, IBlipDataGroupVisitorDispatcher dispatcher)? FindSubGroup(IHasGroupPath currentGroup, string group)
         {
             return null;
         }
 
-        public IEnumerable<(IHasGroupPath subGroup, IBlipDataGroupVisitorDispatcher visitorDispatcher)> EnumerateSubGroups(IHasGroupPath currentGroup)
+        public IEnumerable<(IHasGroupPath group, IBlipDataGroupVisitorDispatcher dispatcher)> EnumerateSubGroups(IHasGroupPath currentGroup)
         {
             // The cast result is unused and a mismatched group type does not throw, since the
             // method only yields nothing.
@@ -50,7 +50,7 @@ namespace Obvilin.BlipData.ObvilinService.Client
                     ((IHasValueHolder)model).ValueHolder.GetKeyedCollection<LatestIPObservation, string>(nameof(IPInfoStatusRoot.LatestIPObservations)));
                 // The visitor's return value is discarded, so a failed visit of observations still
                 // goes on to the pardon collection.
-                _ = propertyVisitor.VisitShapeKeyedCollectionProperty(currentGroup, model, lens, values);
+                propertyVisitor.VisitShapeKeyedCollectionProperty(currentGroup, model, lens, values);
             }
             {
                 // The property name and the collection key both use
@@ -58,7 +58,7 @@ namespace Obvilin.BlipData.ObvilinService.Client
                 // step.
                 var lens = LensPropShapeKeyedCollectionIncrementalUpdates<IPInfoStatusRoot, PardonInfo, string>.Create(model, nameof(IPInfoStatusRoot.PardonInfo),
                     ((IHasValueHolder)model).ValueHolder.GetKeyedCollection<PardonInfo, string>(nameof(IPInfoStatusRoot.PardonInfo)));
-                _ = propertyVisitor.VisitShapeKeyedCollectionProperty(currentGroup, model, lens, values);
+                propertyVisitor.VisitShapeKeyedCollectionProperty(currentGroup, model, lens, values);
             }
 
             return;
@@ -83,7 +83,7 @@ namespace Obvilin.BlipData.ObvilinService.Client
                         // targeted visit would differ from a full one.
                         var lens = LensPropShapeKeyedCollectionIncrementalUpdates<IPInfoStatusRoot, LatestIPObservation, string>.Create(model, nameof(IPInfoStatusRoot.LatestIPObservations),
                             ((IHasValueHolder)model).ValueHolder.GetKeyedCollection<LatestIPObservation, string>(nameof(IPInfoStatusRoot.LatestIPObservations)));
-                        _ = propertyVisitor.VisitShapeKeyedCollectionProperty(currentGroup, model, lens, values);
+                        propertyVisitor.VisitShapeKeyedCollectionProperty(currentGroup, model, lens, values);
                     }
 
                     break;
@@ -91,7 +91,7 @@ namespace Obvilin.BlipData.ObvilinService.Client
                     {
                         var lens = LensPropShapeKeyedCollectionIncrementalUpdates<IPInfoStatusRoot, PardonInfo, string>.Create(model, nameof(IPInfoStatusRoot.PardonInfo),
                             ((IHasValueHolder)model).ValueHolder.GetKeyedCollection<PardonInfo, string>(nameof(IPInfoStatusRoot.PardonInfo)));
-                        _ = propertyVisitor.VisitShapeKeyedCollectionProperty(currentGroup, model, lens, values);
+                        propertyVisitor.VisitShapeKeyedCollectionProperty(currentGroup, model, lens, values);
                     }
 
                     break;

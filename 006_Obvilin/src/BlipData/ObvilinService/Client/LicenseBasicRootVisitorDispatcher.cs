@@ -23,7 +23,7 @@ namespace Obvilin.BlipData.ObvilinService.Client
         /// This group has no sub-groups, so every name, including an empty or unknown one, yields
         /// null.
         /// </summary>
-        public (IHasGroupPath GroupValue, IBlipDataGroupVisitorDispatcher DispatcherValue)? FindSubGroup(IHasGroupPath currentGroup, string group)
+        public (IHasGroupPath group, IBlipDataGroupVisitorDispatcher dispatcher)? FindSubGroup(IHasGroupPath currentGroup, string group)
         {
             if (currentGroup as LicenseBasicRoot is LicenseBasicRoot g)
             {
@@ -36,7 +36,7 @@ namespace Obvilin.BlipData.ObvilinService.Client
         /// The sequence is empty for any input. The type check only decides whether the iterator
         /// stops early or runs to its end.
         /// </summary>
-        public IEnumerable<(IHasGroupPath GroupValue, IBlipDataGroupVisitorDispatcher DispatcherValue)> EnumerateSubGroups(IHasGroupPath currentGroup)
+        public IEnumerable<(IHasGroupPath group, IBlipDataGroupVisitorDispatcher dispatcher)> EnumerateSubGroups(IHasGroupPath currentGroup)
         {
             if (currentGroup as LicenseBasicRoot is LicenseBasicRoot g)
             {

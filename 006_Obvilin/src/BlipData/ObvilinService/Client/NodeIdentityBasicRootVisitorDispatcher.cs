@@ -20,7 +20,7 @@ namespace Obvilin.BlipData.ObvilinService.Client
         /// <summary>
         /// Node identity has no sub-groups, so this returns null for every name.
         /// </summary>
-        public (IHasGroupPath GroupValue, IBlipDataGroupVisitorDispatcher DispatcherValue)? FindSubGroup(IHasGroupPath currentGroup, string group)
+        public (IHasGroupPath group, IBlipDataGroupVisitorDispatcher dispatcher)? FindSubGroup(IHasGroupPath currentGroup, string group)
         {
             if (currentGroup as NodeIdentityBasicRoot is NodeIdentityBasicRoot g)
             {
@@ -32,7 +32,7 @@ namespace Obvilin.BlipData.ObvilinService.Client
         /// <summary>
         /// The result is always empty. This is a flat group with no children to enumerate.
         /// </summary>
-        public IEnumerable<(IHasGroupPath GroupValue, IBlipDataGroupVisitorDispatcher DispatcherValue)> EnumerateSubGroups(IHasGroupPath currentGroup)
+        public IEnumerable<(IHasGroupPath group, IBlipDataGroupVisitorDispatcher dispatcher)> EnumerateSubGroups(IHasGroupPath currentGroup)
         {
             if (currentGroup as NodeIdentityBasicRoot is NodeIdentityBasicRoot g)
             {

@@ -10,7 +10,7 @@ namespace Obvilin.BlipData.ObvilinService.Client
     /// </summary>
     class RootVisitorDispatcher : IBlipDataGroupVisitorDispatcher
     {
-        public (Obvilin.Service.Shared.IHasGroupPath GroupData, IBlipDataGroupVisitorDispatcher VisitorDispatcher)? FindSubGroup(Obvilin.Service.Shared.IHasGroupPath currentGroup, string group)
+        public (Obvilin.Service.Shared.IHasGroupPath group, IBlipDataGroupVisitorDispatcher dispatcher)? FindSubGroup(Obvilin.Service.Shared.IHasGroupPath currentGroup, string group)
         {
             switch(currentGroup)
             {
@@ -33,7 +33,7 @@ namespace Obvilin.BlipData.ObvilinService.Client
             // the name is unknown.
             return null;
         }
-        public IEnumerable<(Obvilin.Service.Shared.IHasGroupPath GroupData, IBlipDataGroupVisitorDispatcher VisitorDispatcher)> EnumerateSubGroups(Obvilin.Service.Shared.IHasGroupPath currentGroup)
+        public IEnumerable<(Obvilin.Service.Shared.IHasGroupPath group, IBlipDataGroupVisitorDispatcher dispatcher)> EnumerateSubGroups(Obvilin.Service.Shared.IHasGroupPath currentGroup)
         {
             switch(currentGroup)
             {

@@ -27,7 +27,7 @@ namespace Obvilin.BlipData.ObvilinService.Client
 			}
 		}
 
-		public IEnumerable<(IHasGroupPath SubGroup, IBlipDataGroupVisitorDispatcher SubGroupDispatcher)> EnumerateSubGroups(IHasGroupPath currentGroup)
+		public IEnumerable<(IHasGroupPath group, IBlipDataGroupVisitorDispatcher dispatcher)> EnumerateSubGroups(IHasGroupPath currentGroup)
 		{
 			yield break;
 		}
@@ -80,7 +80,7 @@ namespace Obvilin.BlipData.ObvilinService.Client
 			}
 		}
 
-		public IEnumerable<(IHasGroupPath SubGroup, IBlipDataGroupVisitorDispatcher SubGroupDispatcher)> EnumerateSubGroups(IHasGroupPath currentGroup)
+		public IEnumerable<(IHasGroupPath group, IBlipDataGroupVisitorDispatcher dispatcher)> EnumerateSubGroups(IHasGroupPath currentGroup)
 		{
 			yield break;
 		}
@@ -137,7 +137,7 @@ namespace Obvilin.BlipData.ObvilinService.Client
 			}
 		}
 
-		public IEnumerable<(IHasGroupPath SubGroup, IBlipDataGroupVisitorDispatcher SubGroupDispatcher)> EnumerateSubGroups(IHasGroupPath currentGroup)
+		public IEnumerable<(IHasGroupPath group, IBlipDataGroupVisitorDispatcher dispatcher)> EnumerateSubGroups(IHasGroupPath currentGroup)
 		{
 			yield break;
 		}

@@ -42,7 +42,7 @@ namespace Obvilin.BlipData.ObvilinService.Client
 		/// Always returns null, because this group has no nested groups. A caller asking for any
 		/// subgroup name gets "not found" rather than an exception. The cast result is unused.
 		/// </summary>
-		public (IHasGroupPath target, IBlipDataGroupVisitorDispatcher dispatcher)? FindSubGroup(IHasGroupPath currentGroup, string group)
+		public (IHasGroupPath group, IBlipDataGroupVisitorDispatcher dispatcher)? FindSubGroup(IHasGroupPath currentGroup, string group)
 		{
 			var typedGroup = currentGroup as SettingsConfigurationRoot;
 			return null;
@@ -51,7 +51,7 @@ namespace Obvilin.BlipData.ObvilinService.Client
 		/// Always yields an empty sequence, whatever the group is, even when the group is not a
 		/// SettingsConfigurationRoot.
 		/// </summary>
-		public IEnumerable<(IHasGroupPath target, IBlipDataGroupVisitorDispatcher dispatcher)> EnumerateSubGroups(IHasGroupPath currentGroup)
+		public IEnumerable<(IHasGroupPath group, IBlipDataGroupVisitorDispatcher dispatcher)> EnumerateSubGroups(IHasGroupPath currentGroup)
 		{
 			var typedGroup = currentGroup as SettingsConfigurationRoot;
 			return new(IHasGroupPath target, IBlipDataGroupVisitorDispatcher dispatcher)[] {};

@@ -22,12 +22,12 @@ namespace Obvilin.BlipData.ObvilinService.Client
         /// <summary>
         /// The group has no subgroups, so lookup always returns null.
         /// </summary>
-        public (IHasGroupPath subGroup, IBlipDataGroupVisitorDispatcher visitorDispatcher)? FindSubGroup(IHasGroupPath currentGroup, string group)
+        public (IHasGroupPath group, IBlipDataGroupVisitorDispatcher dispatcher)? FindSubGroup(IHasGroupPath currentGroup, string group)
         {
             return null;
         }
 
-        public IEnumerable<(IHasGroupPath subGroup, IBlipDataGroupVisitorDispatcher visitorDispatcher)> EnumerateSubGroups(IHasGroupPath currentGroup)
+        public IEnumerable<(IHasGroupPath group, IBlipDataGroupVisitorDispatcher dispatcher)> EnumerateSubGroups(IHasGroupPath currentGroup)
         {
             // The cast result is unused and a mismatched group type does not throw, since the
             // method only yields nothing.
@@ -49,7 +49,7 @@ namespace Obvilin.BlipData.ObvilinService.Client
                 // visitor can apply incremental updates instead of replacing the whole collection.
                 var lens = LensPropShapeKeyedCollectionIncrementalUpdates<RelayLinkStatusRoot, RelayConnectedServer, System.Guid>.Create(model, nameof(RelayLinkStatusRoot.RelayConnectedServers),
                     ((IHasValueHolder)model).ValueHolder.GetKeyedCollection<RelayConnectedServer, System.Guid>(nameof(RelayLinkStatusRoot.RelayConnectedServers)));
-                _ = propertyVisitor.VisitShapeKeyedCollectionProperty(currentGroup, model, lens, values);
+                propertyVisitor.VisitShapeKeyedCollectionProperty(currentGroup, model, lens, values);
             }
 
             return;
@@ -73,7 +73,7 @@ namespace Obvilin.BlipData.ObvilinService.Client
                         // Must stay identical to the lens built in VisitProperties.
                         var lens = LensPropShapeKeyedCollectionIncrementalUpdates<RelayLinkStatusRoot, RelayConnectedServer, System.Guid>.Create(model, nameof(RelayLinkStatusRoot.RelayConnectedServers),
                             ((IHasValueHolder)model).ValueHolder.GetKeyedCollection<RelayConnectedServer, System.Guid>(nameof(RelayLinkStatusRoot.RelayConnectedServers)));
-                        _ = propertyVisitor.VisitShapeKeyedCollectionProperty(currentGroup, model, lens, values);
+                        propertyVisitor.VisitShapeKeyedCollectionProperty(currentGroup, model, lens, values);
                     }
 
                     break;

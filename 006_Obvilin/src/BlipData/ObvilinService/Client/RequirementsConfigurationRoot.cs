@@ -51,7 +51,7 @@ public class RequirementsConfigurationRoot: IHasGroupPath, IHasValueHolder
 		/// This group is excluded while setup runs.
 		/// </summary>
 		bool IHasGroupPath.AllowedDuringSetup => false;
-		IValueHolder IHasValueHolder.ValueHolder {get;}
+		public IValueHolder ValueHolder {get;}
 			public IBlipDataGroupVisitorDispatcher VisitorDispatcher
 			=>RequirementsConfigurationRootVisitorDispatcher.VisitorDispatcher;
 		}

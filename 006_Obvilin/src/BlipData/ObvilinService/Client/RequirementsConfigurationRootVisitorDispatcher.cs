@@ -16,7 +16,7 @@ namespace Obvilin.BlipData.ObvilinService.Client
 		/// </summary>
 		public static RequirementsConfigurationRootVisitorDispatcher VisitorDispatcher { get; } = new RequirementsConfigurationRootVisitorDispatcher();
 
-		public (IHasGroupPath Group, IBlipDataGroupVisitorDispatcher VisitorDispatcher)? FindSubGroup(IHasGroupPath currentGroup, string group)
+		public (IHasGroupPath group, IBlipDataGroupVisitorDispatcher dispatcher)? FindSubGroup(IHasGroupPath currentGroup, string group)
 		{
 			// A group of any other type is not an error: every method here then does nothing and
 			// returns null or an empty sequence.
@@ -29,7 +29,7 @@ namespace Obvilin.BlipData.ObvilinService.Client
 			return null;
 		}
 
-		public IEnumerable<(IHasGroupPath Group, IBlipDataGroupVisitorDispatcher VisitorDispatcher)> EnumerateSubGroups(IHasGroupPath currentGroup)
+		public IEnumerable<(IHasGroupPath group, IBlipDataGroupVisitorDispatcher dispatcher)> EnumerateSubGroups(IHasGroupPath currentGroup)
 		{
 			var castGroup = currentGroup as RequirementsConfigurationRoot;
 			if (castGroup != null)

@@ -15,7 +15,7 @@ namespace Obvilin.BlipData.ObvilinService.Client
 		/// </summary>
 		public static StatusRootVisitorDispatcher VisitorDispatcher { get; } = new StatusRootVisitorDispatcher();
 
-		public (IHasGroupPath Group, IBlipDataGroupVisitorDispatcher VisitorDispatcher)? FindSubGroup(IHasGroupPath currentGroup, string group)
+		public (IHasGroupPath group, IBlipDataGroupVisitorDispatcher dispatcher)? FindSubGroup(IHasGroupPath currentGroup, string group)
 		{
 			var castGroup = currentGroup as StatusRoot;
 			
@@ -54,7 +54,7 @@ namespace Obvilin.BlipData.ObvilinService.Client
 			return null;
 		}
 
-		public IEnumerable<(IHasGroupPath Group, IBlipDataGroupVisitorDispatcher VisitorDispatcher)> EnumerateSubGroups(IHasGroupPath currentGroup)
+		public IEnumerable<(IHasGroupPath group, IBlipDataGroupVisitorDispatcher dispatcher)> EnumerateSubGroups(IHasGroupPath currentGroup)
 		{
 			var castGroup = currentGroup as StatusRoot;
 			if (castGroup != null)

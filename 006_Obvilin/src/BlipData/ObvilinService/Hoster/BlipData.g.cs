@@ -11,7 +11,7 @@ namespace Obvilin.BlipData.ObvilinService.Hoster {
 	internal class IPInfoStatusRootVisitorDispatcher : IBlipDataGroupVisitorDispatcher {
 		public static IPInfoStatusRootVisitorDispatcher VisitorDispatcher { get; } = new IPInfoStatusRootVisitorDispatcher();
 
-		public (IHasGroupPath Group, IBlipDataGroupVisitorDispatcher Dispatcher)? FindSubGroup(IHasGroupPath currentGroup, string group) {
+		public (IHasGroupPath group, IBlipDataGroupVisitorDispatcher dispatcher)? FindSubGroup(IHasGroupPath currentGroup, string group) {
 			switch (currentGroup) {
 				case IPInfoStatusRoot g:
 					break;
@@ -19,7 +19,7 @@ namespace Obvilin.BlipData.ObvilinService.Hoster {
 			return null;
 		}
 
-		public IEnumerable<(IHasGroupPath Group, IBlipDataGroupVisitorDispatcher Dispatcher)> EnumerateSubGroups(IHasGroupPath currentGroup) {
+		public IEnumerable<(IHasGroupPath group, IBlipDataGroupVisitorDispatcher dispatcher)> EnumerateSubGroups(IHasGroupPath currentGroup) {
 			switch (currentGroup) {
 				case IPInfoStatusRoot g:
 					break;
@@ -55,7 +55,7 @@ namespace Obvilin.BlipData.ObvilinService.Hoster {
 	internal class GlobalBlockListInfoStatusRootVisitorDispatcher : IBlipDataGroupVisitorDispatcher {
 		public static GlobalBlockListInfoStatusRootVisitorDispatcher VisitorDispatcher { get; } = new GlobalBlockListInfoStatusRootVisitorDispatcher();
 
-		public (IHasGroupPath Group, IBlipDataGroupVisitorDispatcher Dispatcher)? FindSubGroup(IHasGroupPath currentGroup, string group) {
+		public (IHasGroupPath group, IBlipDataGroupVisitorDispatcher dispatcher)? FindSubGroup(IHasGroupPath currentGroup, string group) {
 			switch (currentGroup) {
 				case GlobalBlockListInfoStatusRoot g:
 					break;
@@ -63,7 +63,7 @@ namespace Obvilin.BlipData.ObvilinService.Hoster {
 			return null;
 		}
 
-		public IEnumerable<(IHasGroupPath Group, IBlipDataGroupVisitorDispatcher Dispatcher)> EnumerateSubGroups(IHasGroupPath currentGroup) {
+		public IEnumerable<(IHasGroupPath group, IBlipDataGroupVisitorDispatcher dispatcher)> EnumerateSubGroups(IHasGroupPath currentGroup) {
 			switch (currentGroup) {
 				case GlobalBlockListInfoStatusRoot g:
 					break;
@@ -95,7 +95,7 @@ namespace Obvilin.BlipData.ObvilinService.Hoster {
 	internal class ReloadInfoStatusRootVisitorDispatcher : IBlipDataGroupVisitorDispatcher {
 		public static ReloadInfoStatusRootVisitorDispatcher VisitorDispatcher { get; } = new ReloadInfoStatusRootVisitorDispatcher();
 
-		public (IHasGroupPath Group, IBlipDataGroupVisitorDispatcher Dispatcher)? FindSubGroup(IHasGroupPath currentGroup, string group) {
+		public (IHasGroupPath group, IBlipDataGroupVisitorDispatcher dispatcher)? FindSubGroup(IHasGroupPath currentGroup, string group) {
 			switch (currentGroup) {
 				case ReloadInfoStatusRoot g:
 					break;
@@ -103,7 +103,7 @@ namespace Obvilin.BlipData.ObvilinService.Hoster {
 			return null;
 		}
 
-		public IEnumerable<(IHasGroupPath Group, IBlipDataGroupVisitorDispatcher Dispatcher)> EnumerateSubGroups(IHasGroupPath currentGroup) {
+		public IEnumerable<(IHasGroupPath group, IBlipDataGroupVisitorDispatcher dispatcher)> EnumerateSubGroups(IHasGroupPath currentGroup) {
 			switch (currentGroup) {
 				case ReloadInfoStatusRoot g:
 					break;

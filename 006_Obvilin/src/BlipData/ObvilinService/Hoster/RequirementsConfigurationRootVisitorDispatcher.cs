@@ -16,7 +16,7 @@ namespace Obvilin.BlipData.ObvilinService.Hoster
         /// </summary>
         public static RequirementsConfigurationRootVisitorDispatcher VisitorDispatcher { get; } = new RequirementsConfigurationRootVisitorDispatcher();
 
-        public (IHasGroupPath subGroup, IBlipDataGroupVisitorDispatcher visitorDispatcher)? FindSubGroup(IHasGroupPath currentGroup, string group)
+        public (IHasGroupPath group, IBlipDataGroupVisitorDispatcher dispatcher)? FindSubGroup(IHasGroupPath currentGroup, string group)
         {
             // This group has no sub-groups, so even a matching root returns null for every group
             // name.
@@ -27,7 +27,7 @@ namespace Obvilin.BlipData.ObvilinService.Hoster
             return null;
         }
 
-        public IEnumerable<(IHasGroupPath subGroup, IBlipDataGroupVisitorDispatcher visitorDispatcher)> EnumerateSubGroups(IHasGroupPath currentGroup)
+        public IEnumerable<(IHasGroupPath group, IBlipDataGroupVisitorDispatcher dispatcher)> EnumerateSubGroups(IHasGroupPath currentGroup)
         {
             if (currentGroup is RequirementsConfigurationRoot typedGroup)
             {

@@ -23,11 +23,11 @@ namespace Obvilin.BlipData.ObvilinService.Hoster
         /// This root has no named child groups, so every lookup returns null whatever name is asked
         /// for.
         /// </summary>
-        public (IHasGroupPath group, IBlipDataGroupVisitorDispatcher visitorDispatcher)? FindSubGroup(IHasGroupPath currentGroup, string group)
+        public (IHasGroupPath group, IBlipDataGroupVisitorDispatcher dispatcher)? FindSubGroup(IHasGroupPath currentGroup, string group)
         {
             return null;
         }
-        public IEnumerable<(IHasGroupPath group, IBlipDataGroupVisitorDispatcher visitorDispatcher)> EnumerateSubGroups(IHasGroupPath currentGroup)
+        public IEnumerable<(IHasGroupPath group, IBlipDataGroupVisitorDispatcher dispatcher)> EnumerateSubGroups(IHasGroupPath currentGroup)
         {
             // The type test binds a variable that is never used, so the enumeration is always
             // empty, even for a SettingsConfigurationRoot.

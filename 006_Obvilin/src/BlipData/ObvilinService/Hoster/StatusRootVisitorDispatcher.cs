@@ -9,7 +9,7 @@ namespace Obvilin.BlipData.ObvilinService.Hoster
     {
         public static StatusRootVisitorDispatcher VisitorDispatcher { get; } = new StatusRootVisitorDispatcher();
 
-        public (IHasGroupPath subGroup, IBlipDataGroupVisitorDispatcher visitorDispatcher)? FindSubGroup(IHasGroupPath currentGroup, string group)
+        public (IHasGroupPath group, IBlipDataGroupVisitorDispatcher dispatcher)? FindSubGroup(IHasGroupPath currentGroup, string group)
         {
             if (currentGroup is StatusRoot typedGroup)
             {
@@ -45,7 +45,7 @@ namespace Obvilin.BlipData.ObvilinService.Hoster
             return null;
         }
 
-        public IEnumerable<(IHasGroupPath subGroup, IBlipDataGroupVisitorDispatcher visitorDispatcher)> EnumerateSubGroups(IHasGroupPath currentGroup)
+        public IEnumerable<(IHasGroupPath group, IBlipDataGroupVisitorDispatcher dispatcher)> EnumerateSubGroups(IHasGroupPath currentGroup)
         {
             // Being an iterator, this check and the sub-group reads run only when enumeration
             // starts.

@@ -15,7 +15,7 @@ namespace Obvilin.BlipData.ObvilinService.Hoster
         /// <summary>
         /// If a sub group has the specified name, finds it and also supplies its visitor dispatcher.
         /// </summary>
-        public (IHasGroupPath Group, IBlipDataGroupVisitorDispatcher VisitorDispatcher)? FindSubGroup(IHasGroupPath currentGroup, string group)
+        public (IHasGroupPath group, IBlipDataGroupVisitorDispatcher dispatcher)? FindSubGroup(IHasGroupPath currentGroup, string group)
         {
             // TextRoot has no sub groups here, so a lookup by any name returns null.
             return null;
@@ -24,7 +24,7 @@ namespace Obvilin.BlipData.ObvilinService.Hoster
         /// <summary>
         /// Returns sub groups of the group along with their visitors dispatchers.
         /// </summary>
-        public IEnumerable<(IHasGroupPath Group, IBlipDataGroupVisitorDispatcher VisitorDispatcher)> EnumerateSubGroups(IHasGroupPath currentGroup)
+        public IEnumerable<(IHasGroupPath group, IBlipDataGroupVisitorDispatcher dispatcher)> EnumerateSubGroups(IHasGroupPath currentGroup)
         {
             if (currentGroup is TextRoot casted)
             {

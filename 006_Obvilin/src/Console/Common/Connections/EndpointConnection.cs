@@ -142,7 +142,7 @@ namespace Obvilin.Console.Common.Connections
 		{
 			if (withinAccountID is Guid g)
 			{
-				return _authenticationTokenPerAccountIDSource.GetClientAuthenticationHandlersForAccountID(g, udp: this.Endpoint.EndpointType == DiscoveredEndpointType.Udp, forLoopback: this.Endpoint.DiscoveredFromLoopback);
+				return _authenticationTokenPerAccountIDSource.GetClientAuthenticationHandlersForAccountID(g, attemptLocal: this.Endpoint.EndpointType == DiscoveredEndpointType.Udp, fromLoopback: this.Endpoint.DiscoveredFromLoopback);
 			}
 			IBlipClientAuthenticationHandler handler = this.Endpoint.DiscoveredFromLoopback ? (IBlipClientAuthenticationHandler)new BlipClientAuthenticationHandlerLoopback() : new BlipClientAuthenticationHandlerToken("setup", "");
 			return new MutableCurrentValue<IBlipClientAuthenticationHandler>(handler);

@@ -62,12 +62,12 @@ namespace Obvilin.Console.Common.Connections
         {
             // Direct endpoints found over loopback are kept apart from other direct ones, so the
             // same node can have both a loopback and a non-loopback connection.
-            var dictionaryToUse = discoveredEndpoint.EndpointType == EndpointType.Direct
+            var dictionaryToUse = discoveredEndpoint.EndpointType == DiscoveredEndpointType.Udp
                 ? (discoveredEndpoint.DiscoveredFromLoopback ? _directLoopbackConnections : _directConnections)
                 : _relayTunnelConnections;
             // Direct connections are keyed by node ID, relayed ones by tunnel ID; a relayed
             // endpoint without a TunnelID throws here.
-            var dictionaryKey = discoveredEndpoint.EndpointType == EndpointType.Direct
+            var dictionaryKey = discoveredEndpoint.EndpointType == DiscoveredEndpointType.Udp
                 ? discoveredEndpoint.NodeID
                 : discoveredEndpoint.TunnelID.Value;
             lock (_lock)
@@ -92,10 +92,10 @@ namespace Obvilin.Console.Common.Connections
         public void InvalidateRejectedConnection(IDiscoveredEndpoint discoveredEndpoint, EndpointConnection endpointConnection)
         {
             // Must pick the same map and key as GetConnection or the entry is never found.
-            var dictionaryToUse = discoveredEndpoint.EndpointType == EndpointType.Direct
+            var dictionaryToUse = discoveredEndpoint.EndpointType == DiscoveredEndpointType.Udp
                 ? (discoveredEndpoint.DiscoveredFromLoopback ? _directLoopbackConnections : _directConnections)
                 : _relayTunnelConnections;
-            var dictionaryKey = discoveredEndpoint.EndpointType == EndpointType.Direct
+            var dictionaryKey = discoveredEndpoint.EndpointType == DiscoveredEndpointType.Udp
                 ? discoveredEndpoint.NodeID
                 : discoveredEndpoint.TunnelID.Value;
             lock (_lock)

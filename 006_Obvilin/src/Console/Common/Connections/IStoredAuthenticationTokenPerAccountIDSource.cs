@@ -11,7 +11,7 @@ namespace Obvilin.Console.Common.Connections
 		/// <summary>
 		/// Null value means no ticket is held for that account.
 		/// </summary>
-		ICurrentValue<(AuthenticationTicketInformation authTicketInformation, IBlipClientAuthenticationIdentity authenticatedIdentity)?> GetAuthTicketForAccount(Guid accountID);
+		ICurrentValue<(AuthenticationTicketInformation ticketInformation, IBlipClientAuthenticationIdentity identity)?> GetAuthTicketForAccount(Guid accountID);
 		/// <summary>
 		/// Recording an invalidated ticket ID lets later lookups stop handing out that ticket.
 		/// </summary>

@@ -28,6 +28,16 @@ namespace Obvilin.Service.Shared.BlipData
         }
 
         /// <summary>
+        /// A view on the collection that the value holder keeps under this name.
+        /// </summary>
+        public BlipClientKeyedCollection( string name, IValueHolder valueHolder )
+        {
+            var held = valueHolder.GetKeyedCollection< TShape, TKey >( name );
+            _dispatcher = held._dispatcher;
+            _sourceCache = held._sourceCache;
+        }
+
+        /// <summary>
         /// Without a dispatcher, edits run inline on the calling thread.
         /// </summary>
         private void Dispatch( Action act )

@@ -434,9 +434,9 @@ namespace Obvilin.Service.Shared.BlipData
 				// ToDictionary throws if two keys encode to equal models.
 				var loose = mutableCurrentValue.Value.ToDictionary(kvp => GetValueForKeyedCollectionKey(kvp.Key), kvp => GetSnapshotShapeDirect(kvp.Value, shapeType).Properties);
 
-				var keyType = typeof(Guid) == typeof(TKey) ? BlipDataPropKeyedCollectionKeyType.GuidKey
-					: typeof(string) == typeof(TKey) ? BlipDataPropKeyedCollectionKeyType.StringKey
-					: typeof(long) == typeof(TKey) ? BlipDataPropKeyedCollectionKeyType.LongKey
+				var keyType = typeof(Guid) == typeof(TKey) ? BlipDataPropKeyedCollectionKeyType.Guid
+					: typeof(string) == typeof(TKey) ? BlipDataPropKeyedCollectionKeyType.String
+					: typeof(long) == typeof(TKey) ? BlipDataPropKeyedCollectionKeyType.Long
 					: throw new ArgumentException("Keyed collection must have Guid, long or string key");
 
 				var m = new BlipDataPropValueShapeKeyedCollectionModel(shapeType.ShapeName, keyType, loose);

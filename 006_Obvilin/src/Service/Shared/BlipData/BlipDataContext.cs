@@ -71,6 +71,10 @@ public class BlipDataContext
         return null;
     }
 
+    public string ToVocabularyName(string fullName) => VocabularyConversion.ToVocabularyName(this, fullName);
+
+    public string FromVocabularyName(string name) => VocabularyConversion.FromVocabularyName(this, name);
+
     public void ResetVocabulary(IReadOnlyList<string>? vocabulary)
     {
         if (vocabulary != null)

@@ -19,9 +19,9 @@ namespace Obvilin.Service.Shared.BlipData
             this.PropName = propName;
         }
 
-        public static ILensPropBool<TGroup> Create(TGroup group, string propName, Func<bool?> getValue, Action<bool?> setValue)
+        public static ILensPropBool<TGroup> Create(TGroup group, string propName, Func<bool?> getter, Action<bool?> setter)
         {
-            return new LensPropBool<TGroup>(group, propName, getValue, setValue);
+            return new LensPropBool<TGroup>(group, propName, getter, setter);
         }
 
         public TGroup Group { get; }
@@ -64,9 +64,9 @@ namespace Obvilin.Service.Shared.BlipData
             this.PropName = propName;
         }
 
-        public static ILensPropBytes<TGroup> Create(TGroup group, string propName, Func<byte[]?> getValue, Action<byte[]?> setValue)
+        public static ILensPropBytes<TGroup> Create(TGroup group, string propName, Func<byte[]?> getter, Action<byte[]?> setter)
         {
-            return new LensPropBytes<TGroup>(group, propName, getValue, setValue);
+            return new LensPropBytes<TGroup>(group, propName, getter, setter);
         }
 
         public TGroup Group { get; }
@@ -108,9 +108,9 @@ namespace Obvilin.Service.Shared.BlipData
             this.PropName = propName;
         }
 
-        public static ILensPropDateTimeUTC<TGroup> Create(TGroup group, string propName, Func<DateTime?> getValue, Action<DateTime?> setValue)
+        public static ILensPropDateTimeUTC<TGroup> Create(TGroup group, string propName, Func<DateTime?> getter, Action<DateTime?> setter)
         {
-            return new LensPropDateTimeUTC<TGroup>(group, propName, getValue, setValue);
+            return new LensPropDateTimeUTC<TGroup>(group, propName, getter, setter);
         }
 
         public TGroup Group { get; }
@@ -152,9 +152,9 @@ namespace Obvilin.Service.Shared.BlipData
             this.PropName = propName;
         }
 
-        public static ILensPropGuid<TGroup> Create(TGroup group, string propName, Func<Guid?> getValue, Action<Guid?> setValue)
+        public static ILensPropGuid<TGroup> Create(TGroup group, string propName, Func<Guid?> getter, Action<Guid?> setter)
         {
-            return new LensPropGuid<TGroup>(group, propName, getValue, setValue);
+            return new LensPropGuid<TGroup>(group, propName, getter, setter);
         }
 
         public TGroup Group { get; }
@@ -196,9 +196,9 @@ namespace Obvilin.Service.Shared.BlipData
             this.PropName = propName;
         }
 
-        public static ILensPropString<TGroup> Create(TGroup group, string propName, Func<string?> getValue, Action<string?> setValue)
+        public static ILensPropString<TGroup> Create(TGroup group, string propName, Func<string?> getter, Action<string?> setter)
         {
-            return new LensPropString<TGroup>(group, propName, getValue, setValue);
+            return new LensPropString<TGroup>(group, propName, getter, setter);
         }
 
         public TGroup Group { get; }

@@ -171,7 +171,7 @@ namespace Obvilin.Service.Shared.BlipData
         /// <summary>
         /// If this object did not confirm this version before, it now must prepare changes as well.
         /// </summary>
-        public ImmutableList<(int, BlipKeyChange<TKey, TShape>, ImmutableDictionary<TKey,TShape>)> CheckIfNewer(int version )
+        public ImmutableList<(int Version, BlipKeyChange<TKey, TShape> Change, ImmutableDictionary<TKey,TShape> Value)> CheckIfNewer(int version )
         {
             // Safe cross thread reading without lock
             int current = Volatile.Read( ref _version );

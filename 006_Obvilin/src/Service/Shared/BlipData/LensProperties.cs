@@ -24,9 +24,9 @@ namespace Obvilin.Service.Shared.BlipData
 			PropName = propName;
 		}
 
-		public static ILensPropLong<TGroup> Create(TGroup group, string propName, Func<long?> getValue, Action<long?> setValue)
+		public static ILensPropLong<TGroup> Create(TGroup group, string propName, Func<long?> getter, Action<long?> setter)
 		{
-			return new LensPropLong<TGroup>(group, propName, getValue, setValue);
+			return new LensPropLong<TGroup>(group, propName, getter, setter);
 		}
 
 		public TGroup Group { get; }
@@ -70,9 +70,9 @@ namespace Obvilin.Service.Shared.BlipData
 			PropName = propName;
 		}
 
-		public static ILensPropShape<TGroup, TShape> Create(TGroup group, string propName, Func<TShape> getValue, Action<TShape> setValue, Func<TShape> getResetValue)
+		public static ILensPropShape<TGroup, TShape> Create(TGroup group, string propName, Func<TShape> getter, Action<TShape> setter, Func<TShape> getResetValue)
 		{
-			return new LensPropShape<TGroup, TShape>(group, propName, getValue, setValue, getResetValue);
+			return new LensPropShape<TGroup, TShape>(group, propName, getter, setter, getResetValue);
 		}
 
 		public TGroup Group { get; }
@@ -120,9 +120,9 @@ namespace Obvilin.Service.Shared.BlipData
 			PropName = propName;
 		}
 
-		public static ILensPropShapeCollection<TGroup, TShape> Create(TGroup group, string propName, Func<ImmutableList<TShape>> getValue, Action<ImmutableList<TShape>> setValue)
+		public static ILensPropShapeCollection<TGroup, TShape> Create(TGroup group, string propName, Func<ImmutableList<TShape>> getter, Action<ImmutableList<TShape>> setter)
 		{
-			return new LensPropShapeCollection<TGroup, TShape>(group, propName, getValue, setValue);
+			return new LensPropShapeCollection<TGroup, TShape>(group, propName, getter, setter);
 		}
 
 		public TGroup Group { get; }
@@ -160,9 +160,9 @@ namespace Obvilin.Service.Shared.BlipData
 			PropName = propName;
 		}
 
-		public static ILensPropShapeKeyedCollection<TGroup, TShape, TKey> Create(TGroup group, string propName, Func<ImmutableDictionary<TKey, TShape>> getValue, Action<ImmutableDictionary<TKey, TShape>> setValue)
+		public static ILensPropShapeKeyedCollection<TGroup, TShape, TKey> Create(TGroup group, string propName, Func<ImmutableDictionary<TKey, TShape>> getter, Action<ImmutableDictionary<TKey, TShape>> setter)
 		{
-			return new LensPropShapeKeyedCollection<TGroup, TShape, TKey>(group, propName, getValue, setValue);
+			return new LensPropShapeKeyedCollection<TGroup, TShape, TKey>(group, propName, getter, setter);
 		}
 
 		public TGroup Group { get; }
@@ -215,9 +215,9 @@ namespace Obvilin.Service.Shared.BlipData
 			PropName = propName;
 		}
 
-		public static ILensPropShapeKeyedCollection<TGroup, TShape, TKey> Create(TGroup group, string propName, BlipClientKeyedCollection<TShape, TKey> collection)
+		public static ILensPropShapeKeyedCollection<TGroup, TShape, TKey> Create(TGroup group, string propName, BlipClientKeyedCollection<TShape, TKey> keyedCollection)
 		{
-			return new LensPropShapeKeyedCollectionIncrementalUpdates<TGroup, TShape, TKey>(group, propName, collection);
+			return new LensPropShapeKeyedCollectionIncrementalUpdates<TGroup, TShape, TKey>(group, propName, keyedCollection);
 		}
 
 		public TGroup Group { get; }

@@ -1,0 +1,9 @@
+namespace Obvilin.RelayCommunicationCommon
+{
+	/// <summary>
+	/// Marks a MessagePack model exchanged with the backend.
+	/// </summary>
+	public interface IMessagePackModelObject
+	{
+	}
+}
