@@ -22,6 +22,11 @@ public sealed class BoolValueProperty : TrackedObject, IAccountStateProvider, IB
     value.Publish(newValue);
   }
 
+  public void SetEnabled(bool newValue)
+  {
+    SetValue(newValue);
+  }
+
   public StateObservable<bool> GetAccountState()
   {
     return value;

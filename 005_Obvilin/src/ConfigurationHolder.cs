@@ -9,6 +9,8 @@ internal sealed partial class ConfigurationHolder : ConfigurationBase
 	{
 	}
 
+	private StringValueProperty _current;
+
 	private static string configurationName = StringTable.GetPropertyName(-1584529996);
 
 	public StringValueProperty GetCurrent()

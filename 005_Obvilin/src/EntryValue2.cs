@@ -102,6 +102,10 @@ public struct EntryValue2 : IComparable<EntryValue2>, IComparable, IEquatable<En
 
     public readonly int GetVersion() => version;
 
+    public readonly int GetLabel() => version;
+
+    public readonly string GetValue() => name;
+
     private sealed class NamedVersionComparer : IEqualityComparer<EntryValue2>
     {
         public NamedVersionComparer()

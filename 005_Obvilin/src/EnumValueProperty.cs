@@ -24,6 +24,16 @@ public sealed class EnumValueProperty<T> : TrackedObject, IEnumProp<T>, IBaseQue
     return key;
   }
 
+  public StateObservable<T> Setting()
+  {
+    return value;
+  }
+
+  public StateObservable<T> GetSnapshot()
+  {
+    return value;
+  }
+
   public StateObservable<T> GetValueHolder()
   {
     return value;
@@ -31,7 +41,7 @@ public sealed class EnumValueProperty<T> : TrackedObject, IEnumProp<T>, IBaseQue
 
   public EntryValue2 ToNameValuePair()
   {
-    T current = GetValueHolder().CurrentValue();
+    T current = GetValueHolder().Value();
     // For example, an enum member with value 2 gives its member name and the number 2.
     return new EntryValue2(current.ToString(), ((IConvertible)current).ToInt32(null));
   }

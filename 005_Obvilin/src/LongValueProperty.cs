@@ -22,6 +22,11 @@ public sealed class LongValueProperty : TrackedObject, ILongProp, IBaseQueryable
     value.Publish(newValue);
   }
 
+  public void ObserveChange(long newValue)
+  {
+    SetValue(newValue);
+  }
+
   public StateObservable<long> GetValueHolder()
   {
     return value;

@@ -73,7 +73,7 @@ internal static class ObjectDumper
 			byLabel.Add(label, objectLabel);
 		}
 
-		public void Dump(object? obj, string? field = null) => DumpValue(obj, _builder, this, field);
+		public override void Dump(object? obj, string? field = null) => DumpValue(obj, _builder, this, field);
 
 		public void EnterScope() => _byObjectRefCache.Add(new());
 

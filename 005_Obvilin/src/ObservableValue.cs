@@ -18,6 +18,21 @@ public sealed class ObservableValue<T> : ObservableBase<T>, StateObservable<T>, 
 	private int version;
 	private readonly object sync;
 
+	public ObservableValue(T initialValue, LifetimeScope scope)
+	{
+		sync = new object();
+		this.scope = scope;
+		current = new ValueSample<T>(initialValue, DateTime.UtcNow);
+		subject = new BehaviorSubject<ValueSample<T>>(current);
+		values = subject.Select(sample => sample.Value());
+		scope?.AddAction(subject.OnCompleted);
+	}
+
+	public override IDisposable Subscribe(IObserver<T> observer)
+	{
+		return values.Subscribe(observer);
+	}
+
 	internal BehaviorSubject<ValueSample<T>> Subject()
 	{
 		return subject;

@@ -11,13 +11,21 @@ public sealed class ObservableWrapper<T> : StateObservable<T>, IObservable<T>, S
     private readonly ObservableValue<T> subject;
     private readonly LifetimeScope scope;
 
+    public ObservableWrapper(IObservable<T> source, T initialValue, LifetimeScope scope)
+    {
+        this.subject = new ObservableValue<T>(initialValue, scope);
+        this.scope = scope;
+        var subscription = source.Select(value => new ValueSample<T>(value, DateTime.UtcNow)).Subscribe(this.Fire);
+        scope?.AddDisposable(subscription);
+    }
+
     public StateObservable<T> AsObservable() => this.subject.AsObservable();
 
-    public T Latest => this.subject.Value;
+    public T Value() => this.subject.Value();
 
-    public DateTime LastUpdated => this.subject.LastUpdated;
+    public DateTime LastUpdated => this.subject.LastUpdated();
 
-    public StateObservable<TProjected> Select<TProjected>(Func<T, TProjected> map, LifetimeScope newScope = null)
+    public StateObservable<TProjected> Project<TProjected>(Func<T, TProjected> map, LifetimeScope newScope = null)
     {
         // A projection takes on this wrapper's lifetime scope unless a different scope is passed,
         // so by default it ends when the wrapper's scope ends.
@@ -34,5 +42,5 @@ public sealed class ObservableWrapper<T> : StateObservable<T>, IObservable<T>, S
     /// Pushes a sample's value into the subject, where it reaches subscribers and async
     /// enumerators.
     /// </summary>
-    private void Fire(ValueSample<T> observation) => this.subject.Update(observation.Value);
+    private void Fire(ValueSample<T> observation) => this.subject.Update(observation.Value());
 }

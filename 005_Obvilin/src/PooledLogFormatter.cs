@@ -41,7 +41,7 @@ internal sealed class PooledLogFormatter : ITextFormatter
         _ => throw new ArgumentOutOfRangeException(StringTable.GetPropertyName(-1584462983), level, null),
     };
 
-    public void Format(LogEvent logEvent, TextWriter output)
+    public void Format(Serilog.Events.LogEvent logEvent, TextWriter output)
     {
         StringBuilder line = builderPool.Get();
         line.Clear();

@@ -22,6 +22,26 @@ public sealed class StringValueProperty : TrackedObject, IStringProp, IBaseQuery
     value.Publish(newValue);
   }
 
+  public void Enqueue(string newValue)
+  {
+    SetValue(newValue);
+  }
+
+  public void HasChangesPersisted(string newValue)
+  {
+    SetValue(newValue);
+  }
+
+  public StateObservable<string> Setting()
+  {
+    return value;
+  }
+
+  public StateObservable<string> GetSnapshot()
+  {
+    return value;
+  }
+
   public StateObservable<string> GetValueHolder()
   {
     return value;

@@ -5,7 +5,7 @@
 /// </summary>
 public abstract class TrackedObject : IBaseQueryable
 {
-    public abstract EntryKey Descriptor { get; }
+    public abstract EntryKey GetKey();
 
     protected TrackedObject()
     {

@@ -12,6 +12,15 @@ public sealed class TrackedValue<T0> : StateObservable<T0>, IObservable<T0>, IAs
     private readonly LifetimeScope scope;
     private readonly object gate;
 
+    public TrackedValue(T0 initialValue, LifetimeScope? scope)
+    {
+        gate = new object();
+        this.scope = scope;
+        samples = new BehaviorSubject<ValueSample<T0>>(new ValueSample<T0>(initialValue, DateTime.UtcNow));
+        values = samples.Select(sample => sample.Value());
+        scope?.AddAction(samples.OnCompleted);
+    }
+
     /// <summary>
     /// The lock orders Publish against Project, so a projection cannot start from a value that its
     /// sequence then skips or repeats.
@@ -24,9 +33,9 @@ public sealed class TrackedValue<T0> : StateObservable<T0>, IObservable<T0>, IAs
         }
     }
 
-    public T0 CurrentValue => samples.Value.Value;
+    public T0 Value() => samples.Value.Value();
 
-    public DateTime LastUpdated => samples.Value.Timestamp;
+    public DateTime LastUpdated => samples.Value.Timestamp();
 
     /// <summary>
     /// The selector runs once on the current value, inside the lock, to give the initial value;
@@ -38,7 +47,7 @@ public sealed class TrackedValue<T0> : StateObservable<T0>, IObservable<T0>, IAs
         {
             // Without an explicit lifetime, the projection shares this value's scope.
             var effectiveScope = lifetime ?? scope;
-            var current = samples.Value.Value;
+            var current = samples.Value.Value();
             var initial = selector(current);
             return new ObservableWrapper<TProjected>(values.Skip(1).Select(selector), initial, effectiveScope);
         }

@@ -348,6 +348,13 @@ public sealed class BlipMetricCollection {
     private readonly System.Collections.Generic.IReadOnlyDictionary<EntryKey, long> _longMetrics = null!;
     private readonly System.Collections.Generic.IReadOnlyDictionary<EntryKey, string> _textMetrics = null!;
     private readonly System.Collections.Generic.IReadOnlyDictionary<EntryKey, bool> _booleanMetrics = null!;
+    public BlipMetricCollection(System.Collections.Generic.IReadOnlyDictionary<EntryKey, bool> booleanMetrics, System.Collections.Generic.IReadOnlyDictionary<EntryKey, string> textMetrics, System.Collections.Generic.IReadOnlyDictionary<EntryKey, long> longMetrics, System.Collections.Generic.IReadOnlyDictionary<EntryKey, EntryValue2> enumMetrics, bool forClient) {
+        _booleanMetrics = booleanMetrics;
+        _textMetrics = textMetrics;
+        _longMetrics = longMetrics;
+        _enumMetrics = enumMetrics;
+        _count = booleanMetrics.Count + textMetrics.Count + longMetrics.Count + enumMetrics.Count;
+    }
     public int GetCount() {
         return _count;
     }

@@ -1,0 +1,8 @@
+/// <summary>
+/// The operating system family the service reports for upgrade selection.
+/// </summary>
+public enum AlertEvent
+{
+    Windows,
+    Linux
+}

@@ -1,0 +1,6 @@
+/// <summary>
+/// A list of recorded states.
+/// </summary>
+public sealed class CheckpointList<T>
+{
+}

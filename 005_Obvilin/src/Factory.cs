@@ -1,0 +1,18 @@
+using System.Collections.Generic;
+
+/// <summary>
+/// Supplies the registered tracked values.
+/// </summary>
+internal sealed class Factory : IProvider2
+{
+    private static readonly Factory shared = new Factory();
+
+    public static IProvider2 men() => shared;
+
+    public IReadOnlyList<IBaseQueryable> GetEntries() => ObjectRegistry.GetAll();
+}
+
+public interface IProvider2
+{
+    IReadOnlyList<IBaseQueryable> GetEntries();
+}
