@@ -9,9 +9,16 @@ public sealed partial class CachedObservable<T> : ObservableValue<T>, IObservabl
     private readonly ObservableValue3<T> inner;
     private readonly ScopeLifetime lifetime;
 
+    public CachedObservable(IObservable<T> source, T initial, ScopeLifetime lifetime)
+    {
+        this.lifetime = lifetime;
+        this.inner = new ObservableValue3<T>(initial, lifetime);
+        lifetime.Track(source.Subscribe(this.inner.Update));
+    }
+
     public ObservableValue<T> AsObservable()
     {
-        return this.inner.eee();
+        return this.inner.AsObservable();
     }
 
     public T Value
@@ -25,14 +32,14 @@ public sealed partial class CachedObservable<T> : ObservableValue<T>, IObservabl
     [SpecialName]
     public DateTime GetLastUpdated()
     {
-        return this.inner.GetLastUpdated();
+        return this.inner.Timestamp();
     }
 
     public ObservableValue<TProjected> SelectOn<TProjected>(Func<T, TProjected> selector, ScopeLifetime lifetime = null)
     {
         // A null lifetime falls back to the lifetime this instance was built with.
         ScopeLifetime effectiveLifetime = lifetime ?? this.lifetime;
-        return this.inner.SelectOn(selector, effectiveLifetime);
+        return this.inner.Project(selector, effectiveLifetime);
     }
 
     public IAsyncEnumerator<T> GetAsyncEnumerator(CancellationToken cancellationToken = default)

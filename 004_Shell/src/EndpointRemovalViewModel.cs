@@ -36,7 +36,7 @@ internal sealed class EndpointRemovalViewModel
 			});
 		}
 	}
-	public ObservableValue<LicenseState> GetStates()=>states.eee();
+	public ObservableValue<LicenseState> GetStates()=>states.AsObservable();
 	private readonly ObservableValue3<LicenseState> states;
 	public ReactiveCommand<Unit, Unit>? RemoveCommand
 {

@@ -194,7 +194,7 @@ public static class ClockFonts
         public ClockStateHolder(TimeSettings initial)
         {
             settings = new(initial, ScopeLifetime.GetDetached());
-            timeService = new(settings.eee(), onTimeChanged => { Microsoft.Win32.SystemEvents.TimeChanged += (_, _) => onTimeChanged(); });
+            timeService = new(settings.AsObservable(), onTimeChanged => { Microsoft.Win32.SystemEvents.TimeChanged += (_, _) => onTimeChanged(); });
         }
 
         public TimeService GetObservable() => timeService;

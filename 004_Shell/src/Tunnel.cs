@@ -107,7 +107,7 @@ internal sealed class BlipConnector
 		}, logger ?? (_ => { }));
 		BlipChannelAdapter channel = new BlipChannelAdapter(client);
 		IHandlerRegistry item2 = SubscriptionBridge.CreateBridge(policy, channel);
-		return (new BlipConnector(client, certificateHolder.eee()), channel, item2);
+		return (new BlipConnector(client, certificateHolder.AsObservable()), channel, item2);
 	}
 }
 

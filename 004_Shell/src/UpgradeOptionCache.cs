@@ -170,7 +170,7 @@ public sealed class UpgradeOptionCache
 
     /// <summary>Get an observable value for this datastore's <see cref="UpgradeEntry"/> collection.</summary>
     public ObservableValue<ImmutableList<UpgradeEntry>> ObserveEntries()
-        => _releasesBacking.eee();
+        => _releasesBacking.AsObservable();
 
     /// <summary>Follow the available upgrade options of the connected service and add them to the data store.</summary>
     public void Connect2(ServiceConnectionModel connection)

@@ -37,7 +37,7 @@ namespace Shell
             set => SetValue(IPInfoContextProperty, value);
         }
 
-        public ValueObservable<AccessRule?> AccessRules { get; internal set; } = null!;
+        public ObservableValue<AccessRule?> AccessRules { get; internal set; } = null!;
         private ValueSubject<IReadOnlyList<ObservationViewModel>> observations;
         private Brush headerBorderBrush;
         private readonly ValueSubject<bool> queryEnabled;

@@ -25,7 +25,7 @@ namespace Shell
 		/// <summary>
 		/// Starts empty, and BuildRule replaces it on every call with the errors of that attempt.
 		/// </summary>
-		private readonly ObservableState<ImmutableList<ValidationError2>> validationErrors = new ObservableState<ImmutableList<ValidationError2>>(ImmutableList<ValidationError2>.Empty, null);
+		private readonly ObservableValue3<ImmutableList<ValidationError2>> validationErrors = new ObservableValue3<ImmutableList<ValidationError2>>(ImmutableList<ValidationError2>.Empty, null);
 
 		public AccessRuleEditor()
 		{
@@ -258,7 +258,7 @@ namespace Shell
 			this.changeNotifier.NotifyChanged();
 		}
 
-		public ValueObservable<ImmutableList<ValidationError2>> PendingResultSource
+		public ObservableValue<ImmutableList<ValidationError2>> PendingResultSource
 		{
 			get
 			{

@@ -27,7 +27,7 @@ public sealed partial class AccountLicenseSetupWindow : Window
 
     private SetupMode mode;
 
-    public ValueObservable<ImmutableList<NodeViewModel>> AccountGroupsSource { get; internal set; }
+    public ObservableValue<ImmutableList<NodeViewModel>> AccountGroupsSource { get; internal set; }
 
     private NodeViewModel? selectedAccountNode;
 
@@ -306,7 +306,7 @@ public sealed partial class AccountLicenseSetupWindow : Window
 
         public AccountLicenseSetupWindow owner = null!;
 
-        public ObservableState<ServiceEndpoint?> updateSubject = null!;
+        public ObservableValue3<ServiceEndpoint?> updateSubject = null!;
 
         public ScopeLifetime licenseSubscription = null!;
 

@@ -351,7 +351,7 @@ namespace Shell
 
             public ObservableValue<ImmutableList<EndpointItemViewModel>> GetNodesStream()
             {
-                return AllEndpointsMediator.GetObservable();
+                return AllEndpointsMediator.AsObservable();
             }
 
             private void LogServicesUpdated(ResolvedServices services)

@@ -192,11 +192,11 @@ namespace Shell {
             {
                 readonly Guid nodeId;
                 DispatcherContext? registry;
-                ObservableState<string?> nickname = new ObservableState<string?>(null, ScopeLifetime.GetDetached());
+                ObservableValue3<string?> nickname = new ObservableValue3<string?>(null, ScopeLifetime.GetDetached());
 
                 public NicknameTracker(Guid nodeId) => this.nodeId = nodeId;
 
-                public ValueObservable<string?> Nickname => nickname.eee();
+                public ObservableValue<string?> Nickname => nickname.AsObservable();
 
                 /// <summary>
                 /// Refresh runs right after subscribing so the tracker shows a value without

@@ -258,7 +258,7 @@ namespace Shell
         /// <returns></returns>
         internal ObservableValue<ThemeMode> GetThemeState()
         {
-            return themeModeState.ToObservableValue();
+            return themeModeState.AsObservable();
         }
 
         /// <summary>
@@ -281,7 +281,7 @@ namespace Shell
 
         internal ObservableValue<DisplayMode> GetDisplayModeState()
         {
-            return displayModeState.ToObservableValue();
+            return displayModeState.AsObservable();
         }
 
         internal ActionHolder? ClientInfo
@@ -495,7 +495,7 @@ namespace Shell
             }
         }
 
-        internal ObservableValue<NodeBinding<NodeIdentity, CertificateKeyProvider>?> PendingTargets => pendingTargets.ToObservableValue();
+        internal ObservableValue<NodeBinding<NodeIdentity, CertificateKeyProvider>?> PendingTargets => pendingTargets.AsObservable();
 
         /// <summary>
         /// Gets the simple settings.
@@ -569,7 +569,7 @@ namespace Shell
             isShellCreated = true;
             base.Startup += (object sender, StartupEventArgs args) =>
             {
-                SetDispatcherContext(new DispatcherContext(base.Dispatcher, displayModeState.ToObservableValue()));
+                SetDispatcherContext(new DispatcherContext(base.Dispatcher, displayModeState.AsObservable()));
                 AppContext.SetSwitch(StringTable.Lookup(-274374092), false);
                 ActiproLicenseManager.RegisterLicense(StringTable.Lookup(-274374072), StringTable.Lookup(-274374041));
                 ThemeManager.BeginUpdate();

@@ -25,7 +25,7 @@ namespace Shell
 		private double opacity;
 		private ServiceGroup group;
 		private System.ValueTuple<BadgeElement, bool> cachedTarget = new System.ValueTuple<BadgeElement, bool>(null, false);
-		private readonly ObservableState<System.Collections.Generic.IReadOnlyList<Badge>> badges = new ObservableState<System.Collections.Generic.IReadOnlyList<Badge>>(System.Array.Empty<Badge>(), null);
+		private readonly ObservableValue3<System.Collections.Generic.IReadOnlyList<Badge>> badges = new ObservableValue3<System.Collections.Generic.IReadOnlyList<Badge>>(System.Array.Empty<Badge>(), null);
 		private BadgeCollection currentBadges = BadgeCollection.Empty();
 
 		public BadgePanel(IPanelDescriptor descriptor)
@@ -105,7 +105,7 @@ namespace Shell
 			ServiceLocator.Current().GetPipeline().Open(groupName);
 		}
 
-		public ValueObservable<System.Collections.Generic.IReadOnlyList<Badge>> Badges => badges.AsObservable();
+		public ObservableValue<System.Collections.Generic.IReadOnlyList<Badge>> Badges => badges.AsObservable();
 
 		public BadgeCollection CurrentBadges
 		{

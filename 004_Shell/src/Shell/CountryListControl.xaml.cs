@@ -36,7 +36,7 @@ namespace Shell
         private LocationNode rootItem;
         private CountryGrouping grouping;
         private bool filterByExpanded;
-        private readonly ObservableState<ISet<string>> selectedCountryCodes = new ObservableState<ISet<string>>(new HashSet<string>(), null);
+        private readonly ObservableValue3<ISet<string>> selectedCountryCodes = new ObservableValue3<ISet<string>>(new HashSet<string>(), null);
         private CountryNameFilter filter;
         private bool suppressSelectionChangedInOperation;
 
@@ -91,7 +91,7 @@ namespace Shell
         /// <summary>
         /// 選択中の国コード一覧の現在値を取得します。
         /// </summary>
-        public ValueObservable<ISet<string>> SelectedCountryCodesCurrentValue => this.selectedCountryCodes.AsCurrentValue();
+        public ObservableValue<ISet<string>> SelectedCountryCodesCurrentValue => this.selectedCountryCodes.AsObservable();
 
         /// <summary>
         /// 選択中の国コード一覧を示す ISet を取得または設定します。

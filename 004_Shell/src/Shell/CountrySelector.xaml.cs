@@ -24,7 +24,7 @@ namespace Shell
 		/// </summary>
 		private static readonly RegionNode RootRegion = new RegionNode(CountryLookup.GetRootRegion());
 
-		private readonly ObservableState<ISet<string>> _selectedCountryCodes = new(new HashSet<string>(), null);
+		private readonly ObservableValue3<ISet<string>> _selectedCountryCodes = new(new HashSet<string>(), null);
 		private readonly Subject<Unit> _dataChangesSubject = new();
 
 		private bool _hasLoaded;
@@ -98,7 +98,7 @@ namespace Shell
 
 		public bool IsReadOnly { get; set; }
 
-		public ValueObservable<ISet<string>> SelectedCountryCodesCurrentValue => _selectedCountryCodes.AsValueObservable();
+		public ObservableValue<ISet<string>> SelectedCountryCodesCurrentValue => _selectedCountryCodes.AsObservable();
 		public ISet<string> SelectedCountryCodes
 		{
 			// Returns a copy so callers cannot change the internal set.

@@ -68,7 +68,7 @@ public sealed partial class CriteriaGroupView : UserControl, ICriteriaView, ICri
     });
 
     private readonly Guid _instanceId = Guid.NewGuid();
-    private readonly ObservableState<ImmutableList<ValidationError2>> _errorsState = new(ImmutableList<ValidationError2>.Empty, null);
+    private readonly ObservableValue3<ImmutableList<ValidationError2>> _errorsState = new(ImmutableList<ValidationError2>.Empty, null);
 
     private CompositeDisposable _disposable = new();
 
@@ -1158,7 +1158,7 @@ public sealed partial class CriteriaGroupView : UserControl, ICriteriaView, ICri
         this._optionSource.ApplyDefault(item => this.AddItem(item, -1));
     }
 
-    public ValueObservable<ImmutableList<ValidationError2>> GetErrors()
+    public ObservableValue<ImmutableList<ValidationError2>> GetErrors()
     {
         return this._errorsState.AsObservable();
     }

@@ -72,7 +72,7 @@ namespace Shell
         /// Binds the view to the stream of selected endpoints.
         /// </summary>
         /// <param name="endpoints"></param>
-        public void BindEndpointStream(ValueObservable<EndpointViewModel> endpoints)
+        public void BindEndpointStream(ObservableValue<EndpointViewModel> endpoints)
         {
             // A null current value is skipped so that selectedEndpoint keeps whatever it held
             // before binding.

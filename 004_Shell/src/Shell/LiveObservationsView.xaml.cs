@@ -23,7 +23,7 @@ namespace Shell
         public static readonly DependencyProperty IPInfoContextProperty
             = DependencyProperty.Register(nameof(IPInfoContext), typeof(PeerFilterManager), typeof(LiveObservationsControl));
         public static readonly DependencyProperty HelpersProperty
-            = DependencyProperty.Register(nameof(Helpers), typeof(ValueObservable<BindingSet>), typeof(LiveObservationsControl));
+            = DependencyProperty.Register(nameof(Helpers), typeof(ObservableValue<BindingSet>), typeof(LiveObservationsControl));
 
         public PeerFilterManager? IPInfoContext
         {
@@ -32,9 +32,9 @@ namespace Shell
         }
 
         private ObservableCollection<ObservationViewModel> observations = new ObservableCollection<ObservationViewModel>();
-        public ValueObservable<BindingSet> Helpers
+        public ObservableValue<BindingSet> Helpers
         {
-            get { return (ValueObservable<BindingSet>)GetValue(HelpersProperty); }
+            get { return (ObservableValue<BindingSet>)GetValue(HelpersProperty); }
             set { SetValue(HelpersProperty, value); }
         }
 
@@ -420,7 +420,7 @@ namespace Shell
             }
         }
 
-        public ValueObservable<AccessRule?> PotentialDetectors { get; internal set; }
+        public ObservableValue<AccessRule?> PotentialDetectors { get; internal set; }
 
         private Popup? popup;
 

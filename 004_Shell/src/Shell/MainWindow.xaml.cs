@@ -905,8 +905,8 @@ public sealed partial class MainWindow : Window, ITabHeaderResolver
         /// <summary>
         /// Starts with an empty list, so subscribers see a value before the first node update.
         /// </summary>
-        private readonly ObservableState<ImmutableList<NodeViewModel>> _nodes =
-            new ObservableState<ImmutableList<NodeViewModel>>(
+        private readonly ObservableValue3<ImmutableList<NodeViewModel>> _nodes =
+            new ObservableValue3<ImmutableList<NodeViewModel>>(
                 ImmutableList<NodeViewModel>.Empty, ScopeLifetime.GetDetached());
 
         public DockSiteCoordinator(
@@ -932,9 +932,9 @@ public sealed partial class MainWindow : Window, ITabHeaderResolver
             this._openNode.Invoke(node, endpointId, context);
         }
 
-        public ValueObservable<ImmutableList<NodeViewModel>> GetNodes()
+        public ObservableValue<ImmutableList<NodeViewModel>> GetNodes()
         {
-            return this._nodes.GetObservable();
+            return this._nodes.AsObservable();
         }
 
         public IDocumentRegistry<AccountAdminView> GetEndpointDocuments()

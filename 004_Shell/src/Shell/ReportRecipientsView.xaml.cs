@@ -23,7 +23,7 @@ namespace Shell
         /// <summary>
         /// Each send method re-reads Value and does nothing when it is null.
         /// </summary>
-        public ValueObservable<ServiceEndpoint> ServiceClient { get; set; }
+        public ObservableValue<ServiceEndpoint> ServiceClient { get; set; }
 
         public ReportRecipientsView()
         {

@@ -22,7 +22,7 @@ namespace Shell
             set;
         }
 
-        public ValueObservable<ServiceEndpoint> SendServiceProperty
+        public ObservableValue<ServiceEndpoint> SendServiceProperty
         {
             get;
             set;

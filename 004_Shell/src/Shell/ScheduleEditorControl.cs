@@ -29,8 +29,8 @@ namespace Shell
         private IOptionSource optionSource = null!;
 
         private bool contentLoaded;
-        private readonly ObservableState<ImmutableList<ValidationError2>> messages =
-            new ObservableState<ImmutableList<ValidationError2>>(ImmutableList<ValidationError2>.Empty, null);
+        private readonly ObservableValue3<ImmutableList<ValidationError2>> messages =
+            new ObservableValue3<ImmutableList<ValidationError2>>(ImmutableList<ValidationError2>.Empty, null);
 
         /// <summary>
         /// An empty string means "use the system default zone". ApplySelectedZone and LoadSetting
@@ -523,7 +523,7 @@ namespace Shell
                 }
             }
 
-        public ValueObservable<ImmutableList<ValidationError2>> GetMessages()
+        public ObservableValue<ImmutableList<ValidationError2>> GetMessages()
             {
             return messages.AsObservable();
             }

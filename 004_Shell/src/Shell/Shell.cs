@@ -111,7 +111,7 @@ namespace Shell
             set => SetValue(OverrideTimeZoneToShowProperty, value);
         }
 
-        public ObservableValue<string> StatusMessage => statusMessage.eee();
+        public ObservableValue<string> StatusMessage => statusMessage.AsObservable();
 
         private void ToggleTimeZone()
         {

@@ -32,7 +32,7 @@ namespace Shell {
 		private sealed class DetailsBinder {
 			public ClientServices Context;
 			public ValidationDetailsView View;
-			public ValueObservable<RelayConnectionService> ServerObservable;
+			public ObservableValue<RelayConnectionService> ServerObservable;
 			public Action<ConnectionEvent> StatusHandler;
 			public Action<int> HelpHandler;
 			public Action<(DateTime?, string)> TimestampHandler;
@@ -161,11 +161,11 @@ namespace Shell {
 		}
 
 		private static class ObservableSelectors {
-			internal static ValueObservable<RelayConnectedServer> SelectRelayServers(RelayConnectionService service) => service.ConnectedServers;
+			internal static ObservableValue<RelayConnectedServer> SelectRelayServers(RelayConnectionService service) => service.ConnectedServers;
 
-			internal static ValueObservable<Root> SelectClientRoot(ServiceConnectionModel model) => model.ClientRoot;
+			internal static ObservableValue<Root> SelectClientRoot(ServiceConnectionModel model) => model.ClientRoot;
 
-			internal static ValueObservable<ConnectionEvent> SelectClients(ServiceConnectionModel model) => model.GetSession();
+			internal static ObservableValue<ConnectionEvent> SelectClients(ServiceConnectionModel model) => model.GetSession();
 
 			/// <summary>
 			/// Every server change collapses to Unit, so subscribers only learn that something
@@ -173,13 +173,13 @@ namespace Shell {
 			/// </summary>
 			internal static System.Reactive.Unit ToUnit(Change<RelayConnectedServer, Guid> change) => System.Reactive.Unit.Default;
 
-			internal static ValueObservable<(string, bool)> SelectStatus(ServiceConnectionModel model) => model.DisplayNameStatus;
+			internal static ObservableValue<(string, bool)> SelectStatus(ServiceConnectionModel model) => model.DisplayNameStatus;
 
-			internal static ValueObservable<AccessRule> SelectLicense(ServiceConnectionModel model) => model.Workgroup;
+			internal static ObservableValue<AccessRule> SelectLicense(ServiceConnectionModel model) => model.Workgroup;
 		}
 
 		private sealed class RefreshCoordinator {
-			public ObservableState<bool> RefreshingState;
+			public ObservableValue3<bool> RefreshingState;
 			public TimeObservationHandler TimeState;
 
 			/// <summary>
@@ -201,7 +201,7 @@ namespace Shell {
 		}
 
 		private sealed class TimeObservationHandler {
-			public ObservableState<DateTime?> LastTimestamp;
+			public ObservableValue3<DateTime?> LastTimestamp;
 			public DetailsBinder Binder;
 
 			internal void OnObservationsReceived(BlipObservationList list) {
