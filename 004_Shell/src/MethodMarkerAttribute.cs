@@ -3,7 +3,7 @@ using System;
 /// <summary>
 /// A marker with no data, allowed on methods only.
 /// </summary>
-[global::AttributeUsage(global::System.AttributeTargets.Method)]
+[global::System.AttributeUsage(global::System.AttributeTargets.Method)]
 public sealed class MethodMarkerAttribute : global::System.Attribute
 {
     

@@ -3,7 +3,7 @@ using System;
 /// <summary>
 /// A marker with no data, allowed on properties only.
 /// </summary>
-[global::AttributeUsage(global::System.AttributeTargets.Property)]
+[global::System.AttributeUsage(global::System.AttributeTargets.Property)]
 public sealed class PropertyMarkerAttribute : global::System.Attribute
 {
     

@@ -1,0 +1,12 @@
+/// <summary>
+/// The look of a badge.
+/// </summary>
+public enum BadgeStyle
+{
+    Muted,
+    Highlighted,
+    ItemCountGray,
+    ItemCountGreen,
+    ItemCountMutedNeutral,
+    RedVibrant,
+}

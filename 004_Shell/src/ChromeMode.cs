@@ -1,0 +1,8 @@
+/// <summary>
+/// How a window's chrome is set up.
+/// </summary>
+public enum ChromeMode
+{
+    Default,
+    Continuous,
+}

@@ -1,0 +1,9 @@
+/// <summary>
+/// How the conditions of a group combine.
+/// </summary>
+public enum CombineKind
+{
+    And,
+    Or,
+    Any,
+}

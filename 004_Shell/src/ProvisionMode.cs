@@ -1,0 +1,9 @@
+/// <summary>
+/// How many levels the country selector tree shows.
+/// </summary>
+public enum ProvisionMode
+{
+    Flat,
+    OneLevel,
+    TwoLevels,
+}

@@ -1,0 +1,11 @@
+/// <summary>
+/// The stored type of a simple setting.
+/// </summary>
+public enum SettingKind
+{
+    String,
+    Boolean,
+    StringSet,
+    ByteArray,
+    Timestamp,
+}

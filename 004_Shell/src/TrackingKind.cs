@@ -1,0 +1,9 @@
+/// <summary>
+/// The kind of a tracked busy operation.
+/// </summary>
+public enum TrackingKind
+{
+    Default,
+    Normal,
+    Secondary,
+}
