@@ -16,7 +16,7 @@ public sealed class BrushProvider
     /// <summary>
     /// Read again on every theme change, so brushes follow the active theme.
     /// </summary>
-    private readonly ThemeHost source;
+    private readonly App source;
     /// <summary>
     /// Holds the theme subscription; nothing here disposes it, so it lives as long as the theme
     /// host keeps raising changes.
@@ -29,7 +29,7 @@ public sealed class BrushProvider
     /// Prepares a set of Obvilin-specific brushes
     /// </summary>
     /// <param name="a">An element whose resources provide the brushes</param>
-    public BrushProvider(ThemeHost a)
+    public BrushProvider(App a)
     {
         source = a;
         package = source.GetThemeChanged().ObserveOnDispatcher().Subscribe(

@@ -4,7 +4,7 @@ using System;
 /// Inherited is false, so derived types do not pick up the label.
 /// </summary>
 [AttributeUsage(AttributeTargets.All, Inherited = false)]
-[Classification(ClassificationTargets.WithMembers)]
+[Classification(ClassificationMode.WithMembers)]
 public sealed class LabelAttribute2 : Attribute
 {
     /// <summary>

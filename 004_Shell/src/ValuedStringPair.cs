@@ -21,7 +21,7 @@ internal sealed class ValuedStringPair : RecordBase, IEquatable<ValuedStringPair
         this.tagValue = other.tagValue;
     }
 
-    protected override Type GetRuntimeType() => typeof(ValuedStringPair);
+    protected override Type GetEntityType() => typeof(ValuedStringPair);
 
     public ServiceInfo GetTagValue() => this.tagValue;
 
@@ -31,7 +31,7 @@ internal sealed class ValuedStringPair : RecordBase, IEquatable<ValuedStringPair
     {
         var builder = new StringBuilder(StringTable.Lookup(-274356809));
         builder.Append(StringTable.Lookup(-274346812));
-        if (this.AppendMembers(builder))
+        if (this.AppendDetails(builder))
         {
             builder.Append(' ');
         }
@@ -40,10 +40,10 @@ internal sealed class ValuedStringPair : RecordBase, IEquatable<ValuedStringPair
         return builder.ToString();
     }
 
-    protected override bool AppendMembers(StringBuilder builder)
+    protected override bool AppendDetails(StringBuilder builder)
     {
         // The separator is written only when the base wrote members before it.
-        if (base.AppendMembers(builder))
+        if (base.AppendDetails(builder))
         {
             builder.Append(StringTable.Lookup(-274365808));
         }
@@ -82,7 +82,7 @@ internal sealed class ValuedStringPair : RecordBase, IEquatable<ValuedStringPair
     /// <summary>
     /// Goes through the base copy constructor so the base members are copied as well.
     /// </summary>
-    public override ValuedStringPair Clone() => new ValuedStringPair(this);
+    public override ValuedStringPair CreateCopy() => new ValuedStringPair(this);
 
     public void Deconstruct(out ServiceInfo tagValue)
     {

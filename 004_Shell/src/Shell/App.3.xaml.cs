@@ -87,7 +87,7 @@ namespace Shell
                 var sl = this.directory.GetFile(name);
                 // Append keeps the earlier lines when the same day's file is reopened. Read and
                 // Delete sharing let other processes read the log, or delete it, while it is open.
-                var stream = new FileStream(sl.GetPath(), FileMode.Append, FileAccess.Write, FileShare.Read | FileShare.Delete);
+                var stream = new FileStream(sl.GetFilePath(), FileMode.Append, FileAccess.Write, FileShare.Read | FileShare.Delete);
                 var encoding = Encodings.GetUtf8NoBom();
                 return new StreamWriter(stream, encoding);
             }

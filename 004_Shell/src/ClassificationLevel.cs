@@ -1,0 +1,7 @@
+/// <summary>
+/// Which uses a <see cref="ClassificationAttribute"/> covers.
+/// </summary>
+public enum ClassificationLevel
+{
+    All,
+}

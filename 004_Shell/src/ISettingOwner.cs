@@ -1,0 +1,6 @@
+/// <summary>
+/// The model a setting belongs to.
+/// </summary>
+public interface ISettingOwner
+{
+}

@@ -1,0 +1,7 @@
+/// <summary>
+/// The state of the application a client identity belongs to.
+/// </summary>
+public enum PresenceState
+{
+    Unknown,
+}
