@@ -86,9 +86,9 @@ public sealed class FilterMenuModel
         NodeKind kind = GetKind(node);
         if (kind is not NodeKind.None)
         {
-            // Unless includeAll is set, children equal to the node under fww are left out, so a
+            // Unless includeAll is set, children equal to the node under GetId are left out, so a
             // node is not counted as its own duplicate.
-            var siblingKinds = parent.GetChildItems().Where(h => includeAll || h.fww() != node.fww()).Select(GetKind);
+            var siblingKinds = parent.GetChildItems().Where(h => includeAll || h.GetId() != node.GetId()).Select(GetKind);
             if (siblingKinds.Contains(kind))
                 return false;
         }
@@ -106,7 +106,7 @@ public sealed class FilterMenuModel
         var clearItem = new MenuItem { Header = "Clear" };
         clearItem.Click += (sender, args) =>
         {
-            callback(IFilterNodeModel.fxb(new EmptyCondition(string.Empty), this.GetId()));
+            callback(IFilterNodeModel.FromMessage(new EmptyCondition(string.Empty), this.GetId()));
         };
         // A tag with no selection marks the clear entry.
         clearItem.Tag = new SelectionTag(null);

@@ -95,7 +95,7 @@ public abstract class CommandHostBase:IBindable{protected CommandHostBase()
 );
 }
 
-	public abstract ISettingOwner DataModel{get;}}
+	public abstract ISettingOwner Owner{get;}}
 [MessagePackObject(false)]
 public sealed class ItemListInfo:EnvelopeBase
 {

@@ -6,9 +6,9 @@ using System.Linq;
 public abstract class TreeNodeBase : IFilterNodeModel
 {
     public abstract IReadOnlyList<IFilterNodeModel> GetChildItems();
-    protected abstract void SetChildren(IReadOnlyList<IFilterNodeModel> children);
+    protected abstract void SetChildItems(IReadOnlyList<IFilterNodeModel> children);
     public abstract void AddChild(IFilterNodeModel child);
-    public abstract void InsertChild(int index, IFilterNodeModel child);
+    public abstract void ReplaceChildAt(int index, IFilterNodeModel child);
     public abstract void RemoveChildById(Guid id);
 
     protected TreeNodeBase(Guid id) : base(id)

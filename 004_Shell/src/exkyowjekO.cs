@@ -38,8 +38,8 @@ public sealed class AllGroup : TreeNodeBase
     }
     public override void RemoveChildById(Guid a)
     {
-        // Every child whose fww() matches is dropped; an unmatched id stores an equal copy.
-        this.SetChildItems(this.GetChildItems().Where(c => c.fww() != a).ToArray());
+        // Every child whose GetId() matches is dropped; an unmatched id stores an equal copy.
+        this.SetChildItems(this.GetChildItems().Where(c => c.GetId() != a).ToArray());
     }
 }
 

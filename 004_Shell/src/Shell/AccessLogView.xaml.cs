@@ -93,9 +93,9 @@ namespace Shell
                         var defaultCriteria = new CriteriaGroup(GroupKind.All, new CriteriaNode[]
                         {
                             new EmptyCondition(string.Empty),
-                            new ValueDescriptor(null, RuleTreeEditor.GetBooleanField().Identifier, ValueKind.Boolean, new BooleanLiteral(false), ValueFlags.None, null),
-                            new ValueDescriptor(null, RuleTreeEditor.GetUsernameField().Identifier, ValueKind.Text, new TextLiteral(string.Empty), ValueFlags.None, null),
-                            new ValueDescriptor(null, RuleTreeEditor.GetTimestampField().Identifier, ValueKind.DateTime, new DateTimeValue(DateTime.UtcNow.Date.AddDays(-1)), ValueFlags.TypeSpecific2, new StringValue(string.Empty)),
+                            new ServiceConfigRecord(null, RuleTreeEditor.GetBooleanField().Identifier, CombineMode.Boolean, new BoolLiteral(false), QueryOptions.None, null),
+                            new ServiceConfigRecord(null, RuleTreeEditor.GetUsernameField().Identifier, CombineMode.Text, new RuleValue(string.Empty), QueryOptions.None, null),
+                            new ServiceConfigRecord(null, RuleTreeEditor.GetTimestampField().Identifier, CombineMode.DateTime, new TimestampMessage(DateTime.UtcNow.Date.AddDays(-1)), QueryOptions.TypeSpecific2, new StringValue(string.Empty)),
                         });
                         applyCriteria = node =>
                         {

@@ -18,7 +18,7 @@ namespace Shell
 		private bool isReadOnly;
 		private bool isInputValid;
 
-		private ValueDescriptor rule;
+		private ServiceConfigRecord rule;
 
 		private IChangeNotifier changeNotifier;
 
@@ -49,27 +49,27 @@ namespace Shell
 		/// <summary>
 		/// Maps each combo item to the stored kind and whether the Invert flag is set.
 		/// </summary>
-		private static readonly Dictionary<ChoiceItem, ValueTuple<ValueKind, bool>> kindsByItem = new Dictionary<ChoiceItem, ValueTuple<ValueKind, bool>>
+		private static readonly Dictionary<ChoiceItem, ValueTuple<CombineMode, bool>> kindsByItem = new Dictionary<ChoiceItem, ValueTuple<CombineMode, bool>>
 		{
 			{
 				AccessRuleEditor.ipAddressItem,
-				new ValueTuple<ValueKind, bool>(ValueKind.IpAddressOrRange, false)
+				new ValueTuple<CombineMode, bool>(CombineMode.IpAddressOrRange, false)
 			},
 			{
 				AccessRuleEditor.ipRangeItem,
-				new ValueTuple<ValueKind, bool>(ValueKind.IpAddressOrRange, false)
+				new ValueTuple<CombineMode, bool>(CombineMode.IpAddressOrRange, false)
 			},
 			{
 				AccessRuleEditor.notIpAddressItem,
-				new ValueTuple<ValueKind, bool>(ValueKind.IpAddressOrRange, true)
+				new ValueTuple<CombineMode, bool>(CombineMode.IpAddressOrRange, true)
 			},
 			{
 				AccessRuleEditor.notIpRangeItem,
-				new ValueTuple<ValueKind, bool>(ValueKind.IpAddressOrRange, true)
+				new ValueTuple<CombineMode, bool>(CombineMode.IpAddressOrRange, true)
 			}
 		};
 
-		public void LoadRule(IAttributeValue attribute, ValueDescriptor rule, IChangeNotifier changeNotifier, bool readOnly)
+		public void LoadRule(IAttributeValue attribute, ServiceConfigRecord rule, IChangeNotifier changeNotifier, bool readOnly)
 		{
 			this.isReadOnly = readOnly;
 			this.attribute = attribute;
@@ -77,7 +77,7 @@ namespace Shell
 			this.rule = rule;
 			string value = null;
 			object ruleValue = rule.Value;
-			TextLiteral literal = ruleValue as TextLiteral;
+			RuleValue literal = ruleValue as RuleValue;
 			if (literal != null)
 			{
 				value = literal.Value;
@@ -85,10 +85,10 @@ namespace Shell
 			bool isAddress = false;
 			// Inversion travels in the Invert flag, not in the kind, so one stored kind maps to a
 			// plain or a "not" item in the combo.
-			bool inverted = (rule.Flags & ValueFlags.Invert) == ValueFlags.Invert;
+			bool inverted = (rule.Flags & QueryOptions.Invert) == QueryOptions.Invert;
 			switch (rule.Kind)
 			{
-			case ValueKind.IpAddressOrRange:
+			case CombineMode.IpAddressOrRange:
 			{
 				// A value that fails to parse or holds one address keeps the single-address item;
 				// only a parsed multi-address range selects a range item. For example, a bare
@@ -108,16 +108,16 @@ namespace Shell
 				this.kindCombo.SelectedItem = (inverted ? (isRange ? AccessRuleEditor.notIpRangeItem : AccessRuleEditor.notIpAddressItem) : (isRange ? AccessRuleEditor.ipRangeItem : AccessRuleEditor.ipAddressItem));
 				break;
 			}
-			case ValueKind.UserName:
+			case CombineMode.UserName:
 				this.kindCombo.SelectedItem = (inverted ? AccessRuleEditor.notUserNameItem : AccessRuleEditor.userNameItem);
 				break;
-			case ValueKind.DomainName:
+			case CombineMode.DomainName:
 				this.kindCombo.SelectedItem = (inverted ? AccessRuleEditor.notDomainNameItem : AccessRuleEditor.domainNameItem);
 				break;
-			case ValueKind.ComputerName:
+			case CombineMode.ComputerName:
 				this.kindCombo.SelectedItem = (inverted ? AccessRuleEditor.notComputerNameItem : AccessRuleEditor.computerNameItem);
 				break;
-			case ValueKind.IpAddress:
+			case CombineMode.IpAddress:
 				this.kindCombo.SelectedItem = (inverted ? AccessRuleEditor.notIpAddressItem : AccessRuleEditor.ipAddressItem);
 				break;
 			default:
@@ -130,8 +130,8 @@ namespace Shell
 			this.ipTextBox.IsReadOnly = this.isReadOnly;
 			// The option flags are copied into fields here because BuildRule writes them back from
 			// the fields, not from the loaded rule.
-			this.typeSpecific2Enabled = ((rule.Flags & ValueFlags.TypeSpecific2) == ValueFlags.TypeSpecific2);
-			this.typeSpecific1Enabled = ((rule.Flags & ValueFlags.TypeSpecific1) == ValueFlags.TypeSpecific1);
+			this.typeSpecific2Enabled = ((rule.Flags & QueryOptions.TypeSpecific2) == QueryOptions.TypeSpecific2);
+			this.typeSpecific1Enabled = ((rule.Flags & QueryOptions.TypeSpecific1) == QueryOptions.TypeSpecific1);
 			this.BuildOptionsMenu();
 		}
 
@@ -283,8 +283,8 @@ namespace Shell
 			}
 			ChoiceItem item = (ChoiceItem)this.kindCombo.SelectedItem;
 			// Only the four address items are keys in this map.
-			ValueTuple<ValueKind, bool> valueTuple = AccessRuleEditor.kindsByItem[item];
-			ValueKind kind = valueTuple.Item1;
+			ValueTuple<CombineMode, bool> valueTuple = AccessRuleEditor.kindsByItem[item];
+			CombineMode kind = valueTuple.Item1;
 			bool inverted = valueTuple.Item2;
 			// Non-address kinds take their text from valueTextBox; address kinds replace it below
 			// with ipTextBox once the cached validity check passes.
@@ -306,7 +306,7 @@ namespace Shell
 			this.validationErrors.Update(ImmutableList<ValidationError2>.Empty);
 			// Flags are rebuilt from scratch, so any flag other than these three on the loaded
 			// rule is not carried over.
-			return new ValueTuple<CriteriaNode, ImmutableList<ValidationError2>>(new ValueDescriptor(this.attribute.GetId(), this.attribute.Name, kind, new TextLiteral(text), (inverted ? ValueFlags.Invert : ValueFlags.None) | (this.typeSpecific2Enabled ? ValueFlags.TypeSpecific2 : ValueFlags.None) | (this.typeSpecific1Enabled ? ValueFlags.TypeSpecific1 : ValueFlags.None), null), ImmutableList<ValidationError2>.Empty);
+			return new ValueTuple<CriteriaNode, ImmutableList<ValidationError2>>(new ServiceConfigRecord(this.attribute.GetId(), this.attribute.Name, kind, new RuleValue(text), (inverted ? QueryOptions.Invert : QueryOptions.None) | (this.typeSpecific2Enabled ? QueryOptions.TypeSpecific2 : QueryOptions.None) | (this.typeSpecific1Enabled ? QueryOptions.TypeSpecific1 : QueryOptions.None), null), ImmutableList<ValidationError2>.Empty);
 		}
 
 		/// <summary>

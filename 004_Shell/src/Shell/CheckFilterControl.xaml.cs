@@ -40,7 +40,7 @@ namespace Shell
 
             // One FilterItem is created per source value, and its checked state comes from the
             // selection below.
-            FilterItem[] items = binding.sxp().Select(x => new FilterItem(x)).ToArray();
+            FilterItem[] items = binding.GetItems().Select(x => new FilterItem(x)).ToArray();
 
             foreach (var item in items)
             {
@@ -72,7 +72,7 @@ namespace Shell
             var adapter = new FilterItemAdapter();
             this.itemsList.ItemAdapter = adapter;
 
-            FilterItem[] items = binding.sxp().Select(x => new FilterItem(x)).ToArray();
+            FilterItem[] items = binding.GetItems().Select(x => new FilterItem(x)).ToArray();
 
             foreach (var item in items)
             {
@@ -89,16 +89,16 @@ namespace Shell
             this.RefreshToolbarLabel();
         }
 
-        public IReadOnlyList<string> GetSelectedStrings() => ((FilterRootItem)this.itemsList.RootItem!).rad().Where(x => x.IsChecked).Select(x => x.Value).ToArray();
+        public IReadOnlyList<string> GetSelectedStrings() => ((FilterRootItem)this.itemsList.RootItem!).GetItems().Where(x => x.IsChecked).Select(x => x.Value).ToArray();
 
-        public IReadOnlyList<long> GetSelectedLongs() => ((FilterRootItem)this.itemsList.RootItem!).rad().Where(x => x.IsChecked).Select(x => x.ValueAsLong).ToArray();
+        public IReadOnlyList<long> GetSelectedLongs() => ((FilterRootItem)this.itemsList.RootItem!).GetItems().Where(x => x.IsChecked).Select(x => x.ValueAsLong).ToArray();
 
         /// <summary>
         /// Refresh toolbar label text
         /// </summary>
         private void RefreshToolbarLabel()
         {
-            var allItems = ((FilterRootItem)this.itemsList.RootItem!).rad();
+            var allItems = ((FilterRootItem)this.itemsList.RootItem!).GetItems();
             var totalNumberOfFacilities = allItems.Count;
             var checkedItemCount = allItems.Count(item => item.IsChecked);
 
@@ -187,7 +187,7 @@ namespace Shell
             this.currentCheckItemsUIState.Clear();
             // The applied state is captured before the popup closes, because the closed handler
             // restores from this set.
-            foreach (var item in ((FilterRootItem)this.itemsList.RootItem!).rad())
+            foreach (var item in ((FilterRootItem)this.itemsList.RootItem!).GetItems())
             {
                 if (item.IsChecked)
                 {
@@ -209,7 +209,7 @@ namespace Shell
         /// <param name="e">The event data</param>
         private void InvertButton_Click(object? sender, RoutedEventArgs e)
         {
-            foreach (var item in ((FilterRootItem)this.itemsList.RootItem!).rad())
+            foreach (var item in ((FilterRootItem)this.itemsList.RootItem!).GetItems())
             {
                 // Each toggle raises PropertyChanged, so the button state is recomputed once per
                 // item.
@@ -244,7 +244,7 @@ namespace Shell
         {
             var items = new HashSet<FilterItem>();
 
-            foreach (var item in ((FilterRootItem)this.itemsList.RootItem!).rad())
+            foreach (var item in ((FilterRootItem)this.itemsList.RootItem!).GetItems())
             {
                 if (item.IsChecked)
                 {
@@ -272,7 +272,7 @@ namespace Shell
             this.currentCheckItemsUIState.Clear();
             // The snapshot taken on opening is the baseline that RefreshButtonState compares
             // against and that closing restores.
-            foreach (var item in ((FilterRootItem)this.itemsList.RootItem!).rad())
+            foreach (var item in ((FilterRootItem)this.itemsList.RootItem!).GetItems())
             {
                 if (item.IsChecked)
                 {
@@ -292,7 +292,7 @@ namespace Shell
         private void ToolbarButton_PopupClosed(object? sender, RoutedEventArgs e)
         {
             // Restore the UI state to the state it was when the popup was opened
-            foreach (var item in ((FilterRootItem)this.itemsList.RootItem!).rad())
+            foreach (var item in ((FilterRootItem)this.itemsList.RootItem!).GetItems())
             {
                 // Closing the popup without OK puts back the snapshot taken on opening, and after
                 // OK it puts back the snapshot taken there, so this is a no-op. The same handler
@@ -329,7 +329,7 @@ namespace Shell
         /// <param name="e">The event data</param>
         private void ToggleAllButton_Click(object sender, RoutedEventArgs e)
         {
-            var allItems = ((FilterRootItem)this.itemsList.RootItem!).rad();
+            var allItems = ((FilterRootItem)this.itemsList.RootItem!).GetItems();
 
             // If every item is already checked, this clears them all. If any item is unchecked, it
             // checks them all. On an empty list, All() is true and nothing changes.

@@ -35,7 +35,7 @@ namespace Shell
         /// <summary>
         /// The current value descriptor which this View is showing.
         /// </summary>
-        private ValueDescriptor? descriptor;
+        private ServiceConfigRecord? descriptor;
 
         /// <summary>
         /// Receives notice whenever the user changes the value.
@@ -78,7 +78,7 @@ namespace Shell
         /// <param name="notifier">Receives notice whenever the user changes the value.</param>
         /// <param name="optionSource">The source of the named value groups.</param>
         /// <param name="isReadOnly">A value indicating that the View is in read-only mode.</param>
-        public void Bind(IAttributeValue attribute, ValueDescriptor descriptor, OptionBinding definition,
+        public void Bind(IAttributeValue attribute, ServiceConfigRecord descriptor, OptionBinding definition,
             IChangeNotifier notifier, IOptionSource optionSource, bool isReadOnly)
         {
             // The notifier must be assigned before SelectedItem is set below. Setting SelectedItem
@@ -92,19 +92,19 @@ namespace Shell
             IReadOnlyList<long>? longs = null;
             // Only the Invert bit is tested. Any other bits in Policy do not affect which combobox
             // option is chosen.
-            var isInverted = (descriptor.Policy & ValueFlags.Invert) == ValueFlags.Invert;
+            var isInverted = (descriptor.Policy & QueryOptions.Invert) == QueryOptions.Invert;
 
             // A descriptor that is already a list keeps its values and polarity. Any other kind
             // starts an empty list typed from the attribute, with the including option selected.
-            if (descriptor.Settings == ValueKind.List)
+            if (descriptor.Settings == CombineMode.List)
             {
                 ValueComboBox.SelectedItem = isInverted ? ExcludeOption : IncludeOption;
 
-                if (descriptor.Schedule is StringListValue stringList)
+                if (descriptor.Schedule is CountryCodeList stringList)
                 {
                     strings = stringList.Values;
                 }
-                else if (descriptor.Schedule is Int64ListValue longList)
+                else if (descriptor.Schedule is LongListPayload longList)
                 {
                     longs = longList.Values;
                 }
@@ -187,21 +187,21 @@ namespace Shell
 
             // The comparison is by reference. Any selected item other than IncludeOption produces
             // an inverted criterion.
-            var flags = ValueComboBox.SelectedItem == IncludeOption ? ValueFlags.None : ValueFlags.Invert;
+            var flags = ValueComboBox.SelectedItem == IncludeOption ? QueryOptions.None : QueryOptions.Invert;
 
             if (selectionKind == SelectionKind.Strings)
             {
                 var strings = ValueSelector.GetSelectedStrings();
                 // The result is always a List descriptor, even when the bound descriptor was of
                 // another kind.
-                return (new ValueDescriptor(attribute.GetName(), attribute.Scope, ValueKind.List,
-                    new StringListValue(strings), flags, null), ImmutableList<ValidationError2>.Empty);
+                return (new ServiceConfigRecord(attribute.GetName(), attribute.Scope, CombineMode.List,
+                    new CountryCodeList(strings), flags, null), ImmutableList<ValidationError2>.Empty);
             }
 
             // Every selectionKind other than Strings reaches this path.
             var longs = ValueSelector.GetSelectedLongs();
-            return (new ValueDescriptor(attribute.GetName(), attribute.Scope, ValueKind.List,
-                new Int64ListValue(longs), flags, null), ImmutableList<ValidationError2>.Empty);
+            return (new ServiceConfigRecord(attribute.GetName(), attribute.Scope, CombineMode.List,
+                new LongListPayload(longs), flags, null), ImmutableList<ValidationError2>.Empty);
         }
 
         /// <summary>

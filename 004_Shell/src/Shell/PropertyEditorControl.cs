@@ -51,7 +51,7 @@ namespace Shell
 
 		private bool readOnly;
 
-		private ValueDescriptor descriptor;
+		private ServiceConfigRecord descriptor;
 
 		private bool? isMatched;
 
@@ -155,7 +155,7 @@ namespace Shell
 		/// ServiceUrl. If no entry matches, the label falls back to the same string OptionEntry
 		/// uses for a missing name.
 		/// </summary>
-		public void ApplyDescriptor(ValueDescriptor value)
+		public void ApplyDescriptor(ServiceConfigRecord value)
 		{
 			descriptor = value;
 			selectedEntry = Enumerable.FirstOrDefault(entries, (OptionEntry candidate) => candidate.GetValue().GetGroup() == value.DisplayName && candidate.GetValue().Name == value.ServiceUrl);
@@ -234,7 +234,7 @@ namespace Shell
 							CountryFilterControl countryControl = new CountryFilterControl();
 							// Without an existing descriptor the country editor starts as an In
 							// test on an empty list, so a new rule has no countries chosen.
-							countryControl.Bind(entry.GetValue(), descriptor ?? new ValueDescriptor(entry.GetValue().GetGroup(), entry.GetValue().Name, ValueKind.In, new StringListValue(Array.Empty<string>()), ValueFlags.None, null), changeNotifier, readOnly);
+							countryControl.Bind(entry.GetValue(), descriptor ?? new ServiceConfigRecord(entry.GetValue().GetGroup(), entry.GetValue().Name, CombineMode.In, new CountryCodeList(Array.Empty<string>()), QueryOptions.None, null), changeNotifier, readOnly);
 							countryFilter = countryControl;
 							editorHost.Content = countryControl;
 						}
@@ -248,7 +248,7 @@ namespace Shell
 							AccessRuleEditor ruleEditor = new AccessRuleEditor();
 							// Addresses default to an InSubnet test with empty text instead of an
 							// equality test.
-							ruleEditor.LoadRule(entry.GetValue(), descriptor ?? new ValueDescriptor(entry.GetValue().GetGroup(), entry.GetValue().Name, ValueKind.InSubnet, new TextLiteral(string.Empty), ValueFlags.None, null), changeNotifier, readOnly);
+							ruleEditor.LoadRule(entry.GetValue(), descriptor ?? new ServiceConfigRecord(entry.GetValue().GetGroup(), entry.GetValue().Name, CombineMode.InSubnet, new RuleValue(string.Empty), QueryOptions.None, null), changeNotifier, readOnly);
 							accessRuleEditor = ruleEditor;
 							editorHost.Content = ruleEditor;
 						}
@@ -260,7 +260,7 @@ namespace Shell
 							}
 							ClearEditors();
 							OptionValueEditor valueEditor = new OptionValueEditor();
-							valueEditor.Bind(entry.GetValue(), descriptor ?? new ValueDescriptor(entry.GetValue().GetGroup(), entry.GetValue().Name, ValueKind.In, new StringListValue(Array.Empty<string>()), ValueFlags.None, null), parameterDefinition, changeNotifier, options, readOnly);
+							valueEditor.Bind(entry.GetValue(), descriptor ?? new ServiceConfigRecord(entry.GetValue().GetGroup(), entry.GetValue().Name, CombineMode.In, new CountryCodeList(Array.Empty<string>()), QueryOptions.None, null), parameterDefinition, changeNotifier, options, readOnly);
 							optionEditor = valueEditor;
 							editorHost.Content = valueEditor;
 						}
@@ -268,7 +268,7 @@ namespace Shell
 						{
 							ClearEditors();
 							TextValueEditor textControl = new TextValueEditor();
-							textControl.Bind(entry.GetValue(), descriptor ?? new ValueDescriptor(entry.GetValue().GetGroup(), entry.GetValue().Name, ValueKind.Equal, new TextLiteral(string.Empty), ValueFlags.None, null), changeNotifier, readOnly);
+							textControl.Bind(entry.GetValue(), descriptor ?? new ServiceConfigRecord(entry.GetValue().GetGroup(), entry.GetValue().Name, CombineMode.Equal, new RuleValue(string.Empty), QueryOptions.None, null), changeNotifier, readOnly);
 							textEditor = textControl;
 							editorHost.Content = textControl;
 						}
@@ -280,7 +280,7 @@ namespace Shell
 						}
 						ClearEditors();
 						LicenseModeSelector modeSelector = new LicenseModeSelector();
-						modeSelector.Load(entry.GetValue(), descriptor ?? new ValueDescriptor(entry.GetValue().GetGroup(), entry.GetValue().Name, ValueKind.Equal, new BooleanLiteral(true), ValueFlags.None, null), changeNotifier, readOnly);
+						modeSelector.Load(entry.GetValue(), descriptor ?? new ServiceConfigRecord(entry.GetValue().GetGroup(), entry.GetValue().Name, CombineMode.Equal, new BoolLiteral(true), QueryOptions.None, null), changeNotifier, readOnly);
 						licenseModeSelector = modeSelector;
 						editorHost.Content = modeSelector;
 						break;
@@ -293,7 +293,7 @@ namespace Shell
 							}
 							ClearEditors();
 							OptionValueEditor longValueEditor = new OptionValueEditor();
-							longValueEditor.Bind(entry.GetValue(), descriptor ?? new ValueDescriptor(entry.GetValue().GetGroup(), entry.GetValue().Name, ValueKind.In, new Int64ListValue(Array.Empty<long>()), ValueFlags.None, null), parameterDefinition2, changeNotifier, options, readOnly);
+							longValueEditor.Bind(entry.GetValue(), descriptor ?? new ServiceConfigRecord(entry.GetValue().GetGroup(), entry.GetValue().Name, CombineMode.In, new LongListPayload(Array.Empty<long>()), QueryOptions.None, null), parameterDefinition2, changeNotifier, options, readOnly);
 							optionEditor = longValueEditor;
 							editorHost.Content = longValueEditor;
 						}
@@ -301,7 +301,7 @@ namespace Shell
 						{
 							ClearEditors();
 							ConditionEditorView conditionView = new ConditionEditorView();
-							conditionView.Bind(entry.GetValue(), descriptor ?? new ValueDescriptor(entry.GetValue().GetGroup(), entry.GetValue().Name, ValueKind.Equal, new Int64Value(0L), ValueFlags.None, null), changeNotifier, readOnly);
+							conditionView.Bind(entry.GetValue(), descriptor ?? new ServiceConfigRecord(entry.GetValue().GetGroup(), entry.GetValue().Name, CombineMode.Equal, new Int64Value(0L), QueryOptions.None, null), changeNotifier, readOnly);
 							conditionEditor = conditionView;
 							editorHost.Content = conditionView;
 						}
@@ -313,7 +313,7 @@ namespace Shell
 							ScheduleEditorControl scheduleControl = new ScheduleEditorControl();
 							// A new time value defaults to the current UTC instant and, unlike the
 							// other defaults, carries an empty StringValue as its last argument.
-							scheduleControl.LoadSetting(entry.GetValue(), options, descriptor ?? new ValueDescriptor(entry.GetValue().GetGroup(), entry.GetValue().Name, ValueKind.Equal, new DateTimeValue(DateTime.UtcNow), ValueFlags.None, new StringValue(string.Empty)), changeNotifier, readOnly);
+							scheduleControl.LoadSetting(entry.GetValue(), options, descriptor ?? new ServiceConfigRecord(entry.GetValue().GetGroup(), entry.GetValue().Name, CombineMode.Equal, new TimestampMessage(DateTime.UtcNow), QueryOptions.None, new StringValue(string.Empty)), changeNotifier, readOnly);
 							scheduleEditor = scheduleControl;
 							editorHost.Content = scheduleControl;
 						}
@@ -329,10 +329,10 @@ namespace Shell
 					ClearEditors();
 					TriStateSelector selector = new TriStateSelector();
 					bool? state = null;
-					ValueDescriptor current = descriptor;
-					if (current != null && current.Schedule is BooleanLiteral literal && current.Settings == ValueKind.Equal)
+					ServiceConfigRecord current = descriptor;
+					if (current != null && current.Schedule is BoolLiteral literal && current.Settings == CombineMode.Equal)
 					{
-						state = ((current.Policy & ValueFlags.Invert) == ValueFlags.Invert) ? !literal.Value : literal.Value;
+						state = ((current.Policy & QueryOptions.Invert) == QueryOptions.Invert) ? !literal.Value : literal.Value;
 					}
 					selector.SetContext(field, changeNotifier, readOnly);
 					selector.SetSelectedState(state);

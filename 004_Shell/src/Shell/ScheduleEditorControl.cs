@@ -24,7 +24,7 @@ namespace Shell
         private bool readOnly;
         private bool weekdaysLoaded;
         private bool monthsLoaded;
-        private ValueDescriptor? descriptor;
+        private ServiceConfigRecord? descriptor;
         private IChangeNotifier changeNotifier = null!;
         private IOptionSource optionSource = null!;
 
@@ -68,7 +68,7 @@ namespace Shell
 
         /// <summary>
         /// One entry per weekday, in the order the days list shows them. The selected values are
-        /// stored as longs in an Int64ListValue that is tagged with TypeSpecific1.
+        /// stored as longs in an LongListPayload that is tagged with TypeSpecific1.
         /// </summary>
         private static readonly EditorBinding weekdayBinding = new EditorBinding(new[]
             {
@@ -83,7 +83,7 @@ namespace Shell
 
         /// <summary>
         /// One entry per month, in display order. The selected values are stored as longs in an
-        /// Int64ListValue that is tagged with TypeSpecific2.
+        /// LongListPayload that is tagged with TypeSpecific2.
         /// </summary>
         private static readonly EditorBinding monthBinding = new EditorBinding(new[]
             {
@@ -121,24 +121,24 @@ namespace Shell
         /// <summary>
         /// Maps each operator choice to the stored kind and an invert flag. "Not equal" has no kind
         /// of its own; it is stored as Equal with the invert flag set, and LoadSetting reverses
-        /// this through ValueFlags.Invert. The weekday and month choices both map to AnyOf and
+        /// this through QueryOptions.Invert. The weekday and month choices both map to AnyOf and
         /// differ only in the invert flag.
         /// </summary>
-        private static readonly Dictionary<ChoiceItem, ValueTuple<ValueKind, bool>> comparisons = new()
+        private static readonly Dictionary<ChoiceItem, ValueTuple<CombineMode, bool>> comparisons = new()
             {
-            { lessOrEqualChoice, (ValueKind.LessThanOrEqual, false) },
-            { lessChoice, (ValueKind.LessThan, false) },
-            { greaterOrEqualChoice, (ValueKind.GreaterThanOrEqual, false) },
-            { greaterChoice, (ValueKind.GreaterThan, false) },
+            { lessOrEqualChoice, (CombineMode.LessThanOrEqual, false) },
+            { lessChoice, (CombineMode.LessThan, false) },
+            { greaterOrEqualChoice, (CombineMode.GreaterThanOrEqual, false) },
+            { greaterChoice, (CombineMode.GreaterThan, false) },
 
-            { equalChoice, (ValueKind.Equal, false) },
-            { notEqualChoice, (ValueKind.Equal, true) },
+            { equalChoice, (CombineMode.Equal, false) },
+            { notEqualChoice, (CombineMode.Equal, true) },
 
-            { weekdayIsChoice, (ValueKind.AnyOf, false) },
-            { weekdayIsNotChoice, (ValueKind.AnyOf, true) },
+            { weekdayIsChoice, (CombineMode.AnyOf, false) },
+            { weekdayIsNotChoice, (CombineMode.AnyOf, true) },
 
-            { monthIsChoice, (ValueKind.AnyOf, false) },
-            { monthIsNotChoice, (ValueKind.AnyOf, true) }
+            { monthIsChoice, (CombineMode.AnyOf, false) },
+            { monthIsNotChoice, (CombineMode.AnyOf, true) }
             };
 
         private void UpdatePopupText()
@@ -152,7 +152,7 @@ namespace Shell
         public void LoadSetting(
                         IAttributeValue attribute,
                         IOptionSource optionSource,
-                        ValueDescriptor descriptor,
+                        ServiceConfigRecord descriptor,
                         IChangeNotifier changeNotifier,
                         bool readOnly)
             {
@@ -170,39 +170,39 @@ namespace Shell
             weekdayCombo.IsEnabled = !this.readOnly;
 
             // The two type-specific flags mean different things depending on the kind of value.
-            // With an Int64ListValue, TypeSpecific1 marks weekdays and TypeSpecific2 marks months.
-            // With a DateTimeValue, TypeSpecific1 marks time-only and TypeSpecific2 marks
+            // With an LongListPayload, TypeSpecific1 marks weekdays and TypeSpecific2 marks months.
+            // With a TimestampMessage, TypeSpecific1 marks time-only and TypeSpecific2 marks
             // date-only.
-            bool invert = (descriptor.Policy & ValueFlags.Invert) == ValueFlags.Invert;
-            bool weekdays = (descriptor.Policy & ValueFlags.TypeSpecific1) == ValueFlags.TypeSpecific1;
-            bool months = (descriptor.Policy & ValueFlags.TypeSpecific2) == ValueFlags.TypeSpecific2;
+            bool invert = (descriptor.Policy & QueryOptions.Invert) == QueryOptions.Invert;
+            bool weekdays = (descriptor.Policy & QueryOptions.TypeSpecific1) == QueryOptions.TypeSpecific1;
+            bool months = (descriptor.Policy & QueryOptions.TypeSpecific2) == QueryOptions.TypeSpecific2;
 
             // Only the operator combo that fits the stored kind is set here. The others stay empty
             // until a Show method fills them with defaults. Any kind not listed throws.
             switch (descriptor.Settings)
                 {
-                case ValueKind.Equal:
+                case CombineMode.Equal:
                     offsetCombo.SelectedItem = invert ? notEqualChoice : equalChoice;
                     break;
 
-                case ValueKind.LessThanOrEqual:
+                case CombineMode.LessThanOrEqual:
                     offsetCombo.SelectedItem = lessOrEqualChoice;
                     break;
 
-                case ValueKind.LessThan:
+                case CombineMode.LessThan:
                     offsetCombo.SelectedItem = lessChoice;
                     break;
 
-                case ValueKind.GreaterThanOrEqual:
+                case CombineMode.GreaterThanOrEqual:
                     offsetCombo.SelectedItem = greaterOrEqualChoice;
                     break;
 
-                case ValueKind.GreaterThan:
+                case CombineMode.GreaterThan:
                     offsetCombo.SelectedItem = greaterChoice;
                     break;
 
                 // AnyOf with neither weekday nor month flag leaves both list combos unselected.
-                case ValueKind.AnyOf:
+                case CombineMode.AnyOf:
                     if (weekdays)
                         {
                         weekdayCombo.SelectedItem = invert
@@ -235,7 +235,7 @@ namespace Shell
 
             // A list value is shown as weekdays or months depending on the flags. A list value
             // with neither flag shows no editor here.
-            if (descriptor.Schedule is Int64ListValue listValue)
+            if (descriptor.Schedule is LongListPayload listValue)
                 {
                 if (descriptor.Metadata is StringValue zoneText)
                     {
@@ -281,18 +281,18 @@ namespace Shell
 
                 UpdatePopupText();
 
-                // Anything other than a DateTimeValue falls back to the date-and-time kind, with
+                // Anything other than a TimestampMessage falls back to the date-and-time kind, with
                 // the current time from above.
-                if (descriptor.Schedule is DateTimeValue dateTimeValue)
+                if (descriptor.Schedule is TimestampMessage dateTimeValue)
                     {
                     // Setting kindCombo.SelectedItem below raises OnKindChanged, which calls
                     // ShowDateTime(null) first. The later ShowDateTime(now) call then overwrites
                     // those defaults with the stored value.
                     now = dateTimeValue.Value;
 
-                    bool isDate = (descriptor.Policy & ValueFlags.TypeSpecific2) == ValueFlags.TypeSpecific2;
+                    bool isDate = (descriptor.Policy & QueryOptions.TypeSpecific2) == QueryOptions.TypeSpecific2;
 
-                    bool isTime = (descriptor.Policy & ValueFlags.TypeSpecific1) == ValueFlags.TypeSpecific1;
+                    bool isTime = (descriptor.Policy & QueryOptions.TypeSpecific1) == QueryOptions.TypeSpecific1;
 
                     if (isDate)
                         {
@@ -560,13 +560,13 @@ namespace Shell
             // written in every form, including the empty default.
             if (kindCombo.SelectedItem == weekdayChoice)
                 {
-                (ValueKind comparison, bool invert) = comparisons[(ChoiceItem)weekdayCombo.SelectedItem];
+                (CombineMode comparison, bool invert) = comparisons[(ChoiceItem)weekdayCombo.SelectedItem];
 
-                return (new ValueDescriptor(attribute.GetKey(),
+                return (new ServiceConfigRecord(attribute.GetKey(),
                     attribute.Name,
                     comparison,
-                    new Int64ListValue(daysList.GetSelectedLongs()), (invert ? ValueFlags.Invert
-                        : ValueFlags.None) | ValueFlags.TypeSpecific1,
+                    new LongListPayload(daysList.GetSelectedLongs()), (invert ? QueryOptions.Invert
+                        : QueryOptions.None) | QueryOptions.TypeSpecific1,
                     new StringValue(selectedZoneId)), ImmutableList<ValidationError2>.Empty);
                 }
 
@@ -574,18 +574,18 @@ namespace Shell
             // name. It is tagged TypeSpecific2.
             if (kindCombo.SelectedItem == monthChoice)
                 {
-                (ValueKind comparison,
+                (CombineMode comparison,
                     bool invert) = comparisons[(ChoiceItem)monthCombo.SelectedItem];
 
-                return (new ValueDescriptor(attribute.GetKey(),
+                return (new ServiceConfigRecord(attribute.GetKey(),
                     attribute.Name,
                     comparison,
-                    new Int64ListValue(timesList.GetSelectedLongs()), (invert ? ValueFlags.Invert
-                        : ValueFlags.None) | ValueFlags.TypeSpecific2,
+                    new LongListPayload(timesList.GetSelectedLongs()), (invert ? QueryOptions.Invert
+                        : QueryOptions.None) | QueryOptions.TypeSpecific2,
                     new StringValue(selectedZoneId)), ImmutableList<ValidationError2>.Empty);
                 }
 
-            (ValueKind Operator, bool invert2) = comparisons[(ChoiceItem)offsetCombo.SelectedItem];
+            (CombineMode Operator, bool invert2) = comparisons[(ChoiceItem)offsetCombo.SelectedItem];
 
             // Date-and-time sets both flags, date-only clears timeChecked, and time-only clears
             // dateChecked. Both flags are never false together.
@@ -594,21 +594,21 @@ namespace Shell
 
             // Time-only becomes TypeSpecific1 and date-only becomes TypeSpecific2, matching how
             // LoadSetting decodes them. Date-and-time carries neither flag.
-            ValueFlags type = timeChecked && !dateChecked
-                ? ValueFlags.TypeSpecific1
+            QueryOptions type = timeChecked && !dateChecked
+                ? QueryOptions.TypeSpecific1
                 : !timeChecked && dateChecked
-                    ? ValueFlags.TypeSpecific2
-                    : ValueFlags.None;
+                    ? QueryOptions.TypeSpecific2
+                    : QueryOptions.None;
 
             // For time-only, the time of day is added to a fixed 2000-01-01 UTC base; for example,
             // 14:30 becomes 2000-01-01 14:30. Date-only adds zero to the date box value. Both box
             // values are required to be non-null here.
-            return (new ValueDescriptor(attribute.GetKey(),
+            return (new ServiceConfigRecord(attribute.GetKey(),
                 attribute.Name,
                 Operator,
-                new DateTimeValue((dateChecked ? dateBox.Value!.Value : new DateTime(2000, 1, 1, 0, 0, 0, DateTimeKind.Utc)) +
+                new TimestampMessage((dateChecked ? dateBox.Value!.Value : new DateTime(2000, 1, 1, 0, 0, 0, DateTimeKind.Utc)) +
                     (timeChecked ? timeBox.Value!.Value.TimeOfDay : TimeSpan.Zero)),
-                (invert2 ? ValueFlags.Invert : ValueFlags.None) | type,
+                (invert2 ? QueryOptions.Invert : QueryOptions.None) | type,
                 new StringValue(selectedZoneId)), ImmutableList<ValidationError2>.Empty);
             }
 

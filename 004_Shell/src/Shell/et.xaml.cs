@@ -82,13 +82,13 @@ public sealed partial class TriStateSelector : UserControl, ICriteriaNode
             var state = this.GetSelectedState();
             if (state.HasValue)
             {
-                return (new ValueDescriptor(current.GetAttributeId(), current.Definition, ValueKind.Custom, new BooleanLiteral(state.Value), ValueFlags.None, null), ImmutableList<ValidationError2>.Empty);
+                return (new ServiceConfigRecord(current.GetAttributeId(), current.Definition, CombineMode.Custom, new BoolLiteral(state.Value), QueryOptions.None, null), ImmutableList<ValidationError2>.Empty);
             }
             else
             {
                 // The "either" choice is built as a NotApplicable value of true with the Invert
                 // flag, not as an absent condition.
-                return (new ValueDescriptor(current.GetAttributeId(), current.Definition, ValueKind.NotApplicable, new BooleanLiteral(true), ValueFlags.Invert, null), ImmutableList<ValidationError2>.Empty);
+                return (new ServiceConfigRecord(current.GetAttributeId(), current.Definition, CombineMode.NotApplicable, new BoolLiteral(true), QueryOptions.Invert, null), ImmutableList<ValidationError2>.Empty);
             }
         }
         else

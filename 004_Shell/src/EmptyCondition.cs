@@ -1,0 +1,14 @@
+/// <summary>
+/// A condition with no test of its own; it carries only a name, which may be empty.
+/// </summary>
+[MessagePack.MessagePackObjectAttribute(false)]
+public sealed class EmptyCondition : Message
+{
+    public EmptyCondition(string name)
+    {
+        Name = name;
+    }
+
+    [MessagePack.KeyAttribute(0)]
+    public string Name { get; }
+}
