@@ -95,6 +95,14 @@ internal sealed class FolderPath {
 		return new FolderPath (Path.Combine (fullPath, path));
 	}
 
+	public FolderPath GetChild(string path) => Child(path);
+
+	public FolderPath GetChildDirectory(string path) => Child(path);
+
+	public FolderPath Combine(string path) => Child(path);
+
+	public string ToPathString() => GetFullPath();
+
 	/// <summary>
 	/// Combines the folder with two child item names.
 	/// </summary>

@@ -1,0 +1,8 @@
+/// <summary>
+/// Whether a peer connection is currently in use.
+/// </summary>
+public enum ActivityState
+{
+    Idle,
+    Active
+}

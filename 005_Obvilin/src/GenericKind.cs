@@ -1,0 +1,7 @@
+/// <summary>
+/// The kind of a property definition.
+/// </summary>
+public enum GenericKind
+{
+    Generic
+}

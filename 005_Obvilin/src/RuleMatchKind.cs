@@ -1,0 +1,9 @@
+/// <summary>
+/// Whether an observation matched a rule.
+/// </summary>
+public enum RuleMatchKind
+{
+    None,
+    Matched,
+    MatchedPending
+}

@@ -1,0 +1,8 @@
+/// <summary>
+/// The order of a sorted query.
+/// </summary>
+public enum SortDirection
+{
+    Ascending,
+    Descending
+}

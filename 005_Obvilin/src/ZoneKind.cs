@@ -1,0 +1,9 @@
+/// <summary>
+/// How a country zone is applied.
+/// </summary>
+public enum ZoneKind
+{
+    Disabled,
+    Blacklist,
+    Whitelist
+}
