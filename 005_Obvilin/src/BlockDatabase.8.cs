@@ -358,6 +358,20 @@ internal sealed partial class BlockDatabase : Obvilin.Core.Common.LocalDatabase.
 		{
 			return GetTable().GetUpdater(connection);
 		}
+
+		private static readonly SqliteTableColumnDef<long?> accountIdColumn = new SqliteTableColumnDef<long?>("accountID", "INTEGER", true);
+
+		public static SqliteTableColumnDef<string> GetIpColumn() => GetNameColumn();
+
+		public static SqliteTableColumnDef<string> GetHostnameColumn() => GetValueColumn();
+
+		public static SqliteTableColumnDef<long> GetTimestampColumn() => GetSizeColumn();
+
+		public static SqliteTableColumnDef<string> GetCountryCodeColumn() => GetTypeColumn();
+
+		public static SqliteTableColumnDef<long?> GetAccountIdColumn() => accountIdColumn;
+
+		public static SqliteTableDef.IInserter CreateInserter(SqliteConnection connection) => GetInserter7(connection);
 	}
 
 	private static class ObservationTableSchema
@@ -420,6 +434,14 @@ internal sealed partial class BlockDatabase : Obvilin.Core.Common.LocalDatabase.
 		{
 			return GetTable().GetUpdater(connection);
 		}
+
+		private static readonly SqliteTableColumnDef<string> newColumn = new SqliteTableColumnDef<string>("sharedKeyPacket", "TEXT", true);
+
+		private static readonly SqliteTableColumnDef<string> earliestImpulseColumn = new SqliteTableColumnDef<string>("earliestImpulse", "TEXT", true);
+
+		public static SqliteTableColumnDef<string> GetNewColumn() => newColumn;
+
+		public static SqliteTableColumnDef<string> GetEarliestImpulseColumn() => earliestImpulseColumn;
 	}
 
 	private static class CulledBlockTable
@@ -492,6 +514,16 @@ internal sealed partial class BlockDatabase : Obvilin.Core.Common.LocalDatabase.
 		{
 			return GetTable().GetUpdater(connection);
 		}
+
+		public static SqliteTableDef uun() => GetTable();
+
+		public static SqliteTableColumnDef<string> uup() => GetNameColumn();
+
+		public static SqliteTableColumnDef<long> uur() => GetEndColumn();
+
+		public static SqliteTableColumnDef<long?> uuv() => GetParentIdColumn();
+
+		public static SqliteTableColumnDef<long?> GetExpiresColumn() => GetParentIdColumn();
 	}
 
 	/// <summary>

@@ -1,26 +1,19 @@
 using System;
 using System.Diagnostics;
 
-public readonly struct ElapsedTimer
+/// <summary>
+/// Measures the time since it was started.
+/// </summary>
+public sealed class ElapsedTimer
 {
-    private static readonly double TicksPerTimestamp = 1e7 / Stopwatch.Frequency;
+    private readonly Stopwatch stopwatch;
 
-    private readonly long startTimestamp;
-
-    private ElapsedTimer(long startTimestamp)
+    private ElapsedTimer()
     {
-        this.startTimestamp = startTimestamp;
+        stopwatch = Stopwatch.StartNew();
     }
 
-    public bool IsRunning() => startTimestamp != 0L;
+    public static ElapsedTimer StartNew() => new ElapsedTimer();
 
-    public static ElapsedTimer StartNew() => new(Stopwatch.GetTimestamp());
-
-    public TimeSpan Elapsed()
-    {
-        if (!IsRunning())
-            throw new InvalidOperationException(StringTable.GetPropertyName(-1584554654));
-        long delta = Stopwatch.GetTimestamp() - startTimestamp;
-        return new TimeSpan((long)(TicksPerTimestamp * delta));
-    }
+    public TimeSpan Elapsed() => stopwatch.Elapsed;
 }
