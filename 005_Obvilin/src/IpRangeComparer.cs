@@ -43,11 +43,11 @@ public sealed class IpRangeComparer : Comparer<IPRange>
             return 1;
         }
 
-        var result = ipAddressComparer.Compare(a.StartAddress, b.StartAddress);
+        var result = ipAddressComparer.Compare(a.StartAddress(), b.StartAddress());
 
         if (result == 0)
         {
-            result = ipAddressComparer.Compare(a.EndAddress, b.EndAddress);
+            result = ipAddressComparer.Compare(a.EndAddress(), b.EndAddress());
         }
 
         return result;

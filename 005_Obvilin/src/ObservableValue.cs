@@ -89,7 +89,7 @@ public sealed class ObservableValue<T> : ObservableBase<T>, StateObservable<T>, 
 
 	public IAsyncEnumerator<T> GetAsyncEnumerator(CancellationToken cancellationToken = default)
 	{
-		return System.Linq.AsyncEnumerable.ToAsyncEnumerable(values).GetAsyncEnumerator(cancellationToken);
+		return System.Linq.AsyncEnumerableEx.ToAsyncEnumerable(values).GetAsyncEnumerator(cancellationToken);
 	}
 
 	public void Dump(StringBuilder builder, DumpContext context)

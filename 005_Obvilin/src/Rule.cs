@@ -134,4 +134,6 @@ public abstract class Rule
     public static Rule NoneOf(IEnumerable<Rule> filters) => new CompositeCondition(FilterMode.None, filters);
 
     public static Rule FromText(string sessionUuid) => new StringMatchFilter(sessionUuid);
+
+    public UnionBase ToUnion() => ToNode();
 }

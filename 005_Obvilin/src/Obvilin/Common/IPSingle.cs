@@ -28,7 +28,7 @@ namespace Obvilin.Common
     /// <summary>
     /// Instantiates an <see cref="IPSingle"/> with the specified address.
     /// </summary>
-    public IPSingle([NotNull] IPAddress a)
+    public IPSingle([JetBrains.Annotations.NotNull] IPAddress a)
     {
       // A null address is rejected before the family check so the caller gets a null-argument
       // error rather than a validation error.
@@ -72,7 +72,7 @@ namespace Obvilin.Common
     /// <inheritdoc />
     public override bool Overlaps(IPRange a)
     {
-      return AddressComparison.LessOrEqualTo(_address, a.StartAddress) && AddressComparison.GreaterOrEqualTo(_address, a.MaxAddress);
+      return AddressComparison.LessOrEqualTo(_address, a.StartAddress()) && AddressComparison.GreaterOrEqualTo(_address, a.EndAddress());
     }
 
     /// <inheritdoc />
@@ -114,14 +114,14 @@ namespace Obvilin.Common
     }
 
     /// <inheritdoc />
-    public override IPAddress StartAddress => _address;
+    public override IPAddress StartAddress() => _address;
 
     /// <inheritdoc />
-    public override IPAddress MaxAddress => _address;
+    public override IPAddress EndAddress() => _address;
 
     /// <inheritdoc />
     [MethodImpl(MethodImplOptions.AggressiveInlining)]
-    internal override IReadOnlyList<IPRange> AsList()
+    internal override IReadOnlyList<IPRange> GetRanges()
     {
       // A one-element list struct avoids allocating an array for the common case of returning the
       // range unchanged.
@@ -135,7 +135,7 @@ namespace Obvilin.Common
       if (a.AddressFamily != System.Net.Sockets.AddressFamily.InterNetwork && a.AddressFamily != System.Net.Sockets.AddressFamily.InterNetworkV6) { throw new ArgumentException("Not a valid IP address.", nameof(a)); }
       // Splitting at the only address leaves nothing; any other address leaves this range whole.
       if (a.Equals(_address)) { return Array.Empty<IPRange>(); }
-      return AsList();
+      return GetRanges();
     }
 
     /// <inheritdoc />
@@ -145,7 +145,7 @@ namespace Obvilin.Common
       // If the removed range covers this address nothing remains, otherwise this range is returned
       // unchanged.
       if (a.ContainsAddress(_address)) { return Array.Empty<IPRange>(); }
-      return AsList();
+      return GetRanges();
     }
 
     /// <inheritdoc />

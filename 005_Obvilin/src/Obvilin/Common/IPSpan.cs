@@ -33,7 +33,7 @@ namespace Obvilin.Common
     /// <summary>
     /// Instantiates an <see cref="IPSpan"/> from a minimum and maximum address.
     /// </summary>
-    public IPSpan([NotNull] IPAddress a, [NotNull] IPAddress b)
+    public IPSpan([JetBrains.Annotations.NotNull] IPAddress a, [JetBrains.Annotations.NotNull] IPAddress b)
     {
       if (a == null) { throw new ArgumentNullException(nameof(a)); }
       if (b == null) { throw new ArgumentNullException(nameof(b)); }
@@ -73,7 +73,7 @@ namespace Obvilin.Common
       if (a == null) { return false; }
       if (a.AddressFamily != System.Net.Sockets.AddressFamily.InterNetwork && a.AddressFamily != System.Net.Sockets.AddressFamily.InterNetworkV6) { throw new ArgumentException("Not a valid IP address.", nameof(a)); }
       // An address of the other family is never contained, and is not an error.
-      if (a.AddressFamily != StartAddress.AddressFamily) { return false; }
+      if (a.AddressFamily != StartAddress().AddressFamily) { return false; }
       // The end points are checked by equality first, so a range of one address matches without
       // any ordering comparison.
       if (a.Equals(_minAddress)) { return true; }
@@ -118,14 +118,14 @@ namespace Obvilin.Common
     }
 
     /// <inheritdoc />
-    public override IPAddress StartAddress => _minAddress;
+    public override IPAddress StartAddress() => _minAddress;
 
     /// <inheritdoc />
-    public override IPAddress MaxAddress => _maxAddress;
+    public override IPAddress EndAddress() => _maxAddress;
 
     /// <inheritdoc />
     [MethodImpl(MethodImplOptions.AggressiveInlining)]
-    internal override IReadOnlyList<IPRange> AsList()
+    internal override IReadOnlyList<IPRange> GetRanges()
     {
       return new SingleSpanList(this);
     }
@@ -136,7 +136,7 @@ namespace Obvilin.Common
       if (a == null) { throw new ArgumentNullException(nameof(a)); }
       if (a.AddressFamily != System.Net.Sockets.AddressFamily.InterNetwork && a.AddressFamily != System.Net.Sockets.AddressFamily.InterNetworkV6) { throw new ArgumentException("Not a valid IP address.", nameof(a)); }
       // An address outside the span leaves it whole.
-      if (!ContainsAddress(a)) { return AsList(); }
+      if (!ContainsAddress(a)) { return GetRanges(); }
       if (a.Equals(_minAddress)) // increment range minimum
       {
         var newMin = IPAddressExtensions.Next(_minAddress);
@@ -184,12 +184,12 @@ namespace Obvilin.Common
     {
       if (a == null) { throw new ArgumentNullException(nameof(a)); }
 
-      var minAddressToRemove = a.StartAddress;
-      var maxAddressToRemove = a.MaxAddress;
+      var minAddressToRemove = a.StartAddress();
+      var maxAddressToRemove = a.EndAddress();
 
       // Does not cause an intersection.
-      if (AddressComparison.LessThan(_maxAddress, minAddressToRemove)) { return AsList(); }
-      if (AddressComparison.GreaterThan(_minAddress, maxAddressToRemove)) { return AsList(); }
+      if (AddressComparison.LessThan(_maxAddress, minAddressToRemove)) { return GetRanges(); }
+      if (AddressComparison.GreaterThan(_minAddress, maxAddressToRemove)) { return GetRanges(); }
 
       // Range to remove is a single address.
       if (minAddressToRemove.Equals(maxAddressToRemove))
@@ -308,7 +308,7 @@ namespace Obvilin.Common
     /// <inheritdoc />
     public override bool Overlaps(IPRange a)
     {
-      if (AddressComparison.LessOrEqualTo(StartAddress, a.StartAddress) && AddressComparison.GreaterOrEqualTo(MaxAddress, a.MaxAddress)) { return true; } // Includes equality
+      if (AddressComparison.LessOrEqualTo(StartAddress(), a.StartAddress()) && AddressComparison.GreaterOrEqualTo(EndAddress(), a.EndAddress())) { return true; } // Includes equality
       return false;
     }
 
@@ -333,8 +333,8 @@ namespace Obvilin.Common
     /// <inheritdoc />
     public override bool ContainsRange(IPRange a)
     {
-      var otherMin = a.StartAddress;
-      var otherMax = a.MaxAddress;
+      var otherMin = a.StartAddress();
+      var otherMax = a.EndAddress();
       if (AddressComparison.LessThan(_maxAddress, otherMin)) { return false; }
       if (AddressComparison.GreaterThan(_minAddress, otherMax)) { return false; }
       // True whenever the two ranges share at least one address.

@@ -77,8 +77,8 @@ namespace Obvilin.Core.Common.LocalDatabase
         /// </summary>
         private static bool _hasInitedSQLiteErrorLogging = false;
 
-        static SqliteTableColumnDef<string> _databaseOperationsTable_name = new SqliteTableColumnDef<string>("name", "varchar", isNullable: false);
-        static SqliteTableColumnDef<DateTime> _databaseOperationsTable_timestampUTC = new SqliteTableColumnDef<DateTime>("timestamp_UTC", "integer", isNullable: false);
+        static SqliteTableColumnDef<string> _databaseOperationsTable_name = new SqliteTableColumnDef<string>("name", "varchar", allowNull: false);
+        static SqliteTableColumnDef<DateTime> _databaseOperationsTable_timestampUTC = new SqliteTableColumnDef<DateTime>("timestamp_UTC", "integer", allowNull: false);
         /// <summary>
         /// Records every migration that has been applied; UNIQUE(name) stops a name from being
         /// recorded twice.

@@ -492,7 +492,7 @@ namespace Obvilin.Core.Common.LocalDatabase
                     SqliteConnectionSideLogging.SideLog(_connection, $"Executed prepared statement " + _sqliteCommandNotReturning.CommandText + $" prepTime={elapsedExecTime.TotalMilliseconds}ms totalMs={elapsedPrepareTime.TotalMilliseconds}ms");
                     foreach (SqliteParameter parm in _sqliteCommandNotReturning.Parameters)
                     {
-                        SqliteConnectionSideLogging.SideLog(_connection, "    - " + parm.ParameterName + ": " + ((parm.Value == DBNull.Value) ? "(NULL)" : ((parm.Value == null) ? "(NULL)" : ObjectDumper.DumpToString(parm.Value))));
+                        SqliteConnectionSideLogging.SideLog(_connection, "    - " + parm.ParameterName + ": " + ((parm.Value == DBNull.Value) ? "(NULL)" : ((parm.Value == null) ? "(NULL)" : ObjectDumper.DumpObjectToString(parm.Value))));
                     }
 
                     var logTime = startLogTime.Elapsed();
@@ -637,7 +637,7 @@ namespace Obvilin.Core.Common.LocalDatabase
                     SqliteConnectionSideLogging.SideLog(_connection, $"Executed prepared statement " + _sqliteCommand.CommandText + $" prepTime={elapsedExecTime.TotalMilliseconds}ms totalMs={elapsedPrepareTime.TotalMilliseconds}ms");
                     foreach (SqliteParameter parm in _sqliteCommand.Parameters)
                     {
-                        SqliteConnectionSideLogging.SideLog(_connection, "    - " + parm.ParameterName + ": " + ((parm.Value == DBNull.Value) ? "(NULL)" : ((parm.Value == null) ? "(NULL)" : ObjectDumper.DumpToString(parm.Value))));
+                        SqliteConnectionSideLogging.SideLog(_connection, "    - " + parm.ParameterName + ": " + ((parm.Value == DBNull.Value) ? "(NULL)" : ((parm.Value == null) ? "(NULL)" : ObjectDumper.DumpObjectToString(parm.Value))));
                     }
                 }
                 return newID;

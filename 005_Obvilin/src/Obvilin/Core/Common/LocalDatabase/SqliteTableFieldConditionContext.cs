@@ -21,7 +21,7 @@ namespace Obvilin.Core.Common.LocalDatabase
         /// </summary>
         private HashSet<string> _guidBlobParameters; // these have a type indicator of 4 for things like WHERE id = ?, as otherwise it'll be convered to string
 
-        public SqliteTableFieldConditionContext(bool forCreateIndex = false)
+        public SqliteTableFieldConditionContext(bool forCreateIndex = false, bool isUpdateQuery = false, bool sqlDialect = false)
         {
             ForCreateIndex = forCreateIndex;
         }

@@ -258,7 +258,7 @@ namespace Obvilin.Core.Common.LocalDatabase
             }
             catch (SqliteException ex) when (ex.Message.Contains("You must add a parameter for "))
             {
-                string cmdParams = string.Join(", ", cmd.Parameters.OfType<SqliteParameter>().Select(p => $"({p.ParameterName}: {p.SqliteType} = {ObjectDumper.DumpToString(p.Value)})"));
+                string cmdParams = string.Join(", ", cmd.Parameters.OfType<SqliteParameter>().Select(p => $"({p.ParameterName}: {p.SqliteType} = {ObjectDumper.DumpObjectToString(p.Value)})"));
                 throw new Exception($"SQLite failure.  Called command '{sql}' with {cmd.Parameters.Count} parameters - {cmdParams}.", ex);
             }
         }

@@ -25,5 +25,16 @@ namespace Obvilin.Core.Common.LocalDatabase
 
             throw new ArgumentException(typeof(T) + " is not a supported type.");
         }
+
+        /// <summary>
+        /// The form a value is stored in: a DateTime as its tick count, the mirror of FromStoredValue;
+        /// every other supported type as it is.
+        /// </summary>
+        public static object ToStoredValue<T>(T value)
+        {
+            if (value is DateTime dateTime) return dateTime.Ticks;
+
+            return value;
+        }
     }
 }
