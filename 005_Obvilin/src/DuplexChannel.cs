@@ -22,9 +22,9 @@ internal sealed class DuplexChannel : DisposableBase
 		return this.receivedCount;
 	}
 
-	protected override void OnDispose()
+	protected override void DisposeManaged()
 	{
-		base.OnDispose();
+		base.DisposeManaged();
 
 		// The receiver is disposed before the sender so no new incoming data is handled while
 		// sending shuts down.
@@ -34,7 +34,7 @@ internal sealed class DuplexChannel : DisposableBase
 
 	public void Send(byte[] packetsToSendSerialized)
 	{
-		lock (this.syncRoot)
+		lock (this.SyncRoot)
 		{
 			// Sends after disposal are dropped without error.
 			if (this.IsDisposed())
@@ -49,7 +49,7 @@ internal sealed class DuplexChannel : DisposableBase
 		// Counted before the disposal check, so packets arriving after disposal are still counted.
 		_ = System.Threading.Interlocked.Increment(ref this.receivedCount);
 
-		lock (this.syncRoot)
+		lock (this.SyncRoot)
 		{
 			if (this.IsDisposed())
 				return;

@@ -47,7 +47,7 @@ internal sealed class LanDiscoveryService
 	{
 		ipv4Supported = IpVersionSupport.HasIPv4();
 		ipv6Supported = IpVersionSupport.HasIPv6();
-		probeBytes = NetworkConstants.GetCombinedBytes();
+		probeBytes = Obvilin.Service.Shared.UdpAnnouncementConstants.UdpAnnouncementPingRequestIncludingMagicBytes;
 		if (ipv4Supported)
 		{
 			broadcastClient = new System.Net.Sockets.UdpClient(System.Net.Sockets.AddressFamily.InterNetwork)
@@ -67,7 +67,7 @@ internal sealed class LanDiscoveryService
 			};
 			// The group is joined before the socket is bound here, unlike the ordering some stacks
 			// require; keep the same order when changing this block.
-			multicastClient.JoinMulticastGroup(NetworkConstants.GetSecondaryAddress());
+			multicastClient.JoinMulticastGroup(Obvilin.Service.Shared.UdpAnnouncementConstants.IPv4MulticastAddress);
 			multicastClient.Client.SetSocketOption(System.Net.Sockets.SocketOptionLevel.Socket, System.Net.Sockets.SocketOptionName.ReuseAddress, true);
 			multicastClient.Client.Bind(new System.Net.IPEndPoint(System.Net.IPAddress.Any, 8778));
 			localClient = new System.Net.Sockets.UdpClient(System.Net.Sockets.AddressFamily.InterNetwork)
@@ -83,7 +83,7 @@ internal sealed class LanDiscoveryService
 			{
 				ExclusiveAddressUse = false
 			};
-			ipv6Client.JoinMulticastGroup(NetworkConstants.GetPrimaryAddress());
+			ipv6Client.JoinMulticastGroup(Obvilin.Service.Shared.UdpAnnouncementConstants.IPv6MulticastAddress);
 			ipv6Client.Client.SetSocketOption(System.Net.Sockets.SocketOptionLevel.Socket, System.Net.Sockets.SocketOptionName.ReuseAddress, true);
 			ipv6Client.Client.Bind(new System.Net.IPEndPoint(System.Net.IPAddress.IPv6Any, 8778));
 		}
@@ -201,7 +201,7 @@ internal sealed class LanDiscoveryService
 		if (localToken != null)
 		{
 			byte[] localPayload = localToken;
-			byte[] localHeader = NetworkConstants.GetHeaderBytes();
+			byte[] localHeader = Obvilin.Service.Shared.UdpAnnouncementConstants.UdpAnnouncementMagicBytes;
 			object localLock = sendLock;
 			bool localLockTaken = false;
 			try
@@ -248,7 +248,7 @@ internal sealed class LanDiscoveryService
 			return;
 		}
 		byte[] payload = token;
-		byte[] header = NetworkConstants.GetHeaderBytes();
+		byte[] header = Obvilin.Service.Shared.UdpAnnouncementConstants.UdpAnnouncementMagicBytes;
 		object lockObject = sendLock;
 		bool lockTaken = false;
 		try
@@ -281,7 +281,7 @@ internal sealed class LanDiscoveryService
 				{
 					try
 					{
-						multicastClient.Send(packet, packet.Length, new System.Net.IPEndPoint(NetworkConstants.GetSecondaryAddress(), 8778));
+						multicastClient.Send(packet, packet.Length, new System.Net.IPEndPoint(Obvilin.Service.Shared.UdpAnnouncementConstants.IPv4MulticastAddress, 8778));
 					}
 					catch (Exception ex)
 					{
@@ -301,7 +301,7 @@ internal sealed class LanDiscoveryService
 			{
 				try
 				{
-					ipv6Client.Send(packet, packet.Length, new System.Net.IPEndPoint(NetworkConstants.GetPrimaryAddress(), 8778));
+					ipv6Client.Send(packet, packet.Length, new System.Net.IPEndPoint(Obvilin.Service.Shared.UdpAnnouncementConstants.IPv6MulticastAddress, 8778));
 				}
 				catch (Exception ex)
 				{
@@ -350,6 +350,32 @@ internal sealed class LanDiscoveryService
 			return false;
 		}
 	}
+
+	/// <summary>
+	/// Hands the service's identity and announcement issuer to the discovery: from now on it answers
+	/// probes and announces every interval, and again whenever the identity changes.
+	/// </summary>
+	public void Attach(TokenIssuer issuer, StateObservable<ClientSession> sessions, UptimeService uptime, ILogger<LanDiscoveryService> log)
+	{
+		tokenIssuer = issuer;
+		sessionState = sessions;
+		uptimeService = uptime;
+		logger = log;
+		sessionSubscription = sessionState.Subscribe(OnSessionChanged);
+		SetActive(true);
+	}
+
+	/// <summary>
+	/// Stops announcing; each socket stops receiving after its next datagram.
+	/// </summary>
+	public void Stop()
+	{
+		isStopped = true;
+		isActive = false;
+		sessionSubscription?.Dispose();
+		announceTimer.Dispose();
+	}
+}
 }
 
 internal sealed class CategoryLogger<T> : ScopedLogger, ILogger<T>, ILogger
