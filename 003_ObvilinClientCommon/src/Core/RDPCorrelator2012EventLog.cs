@@ -52,8 +52,8 @@ namespace Obvilin.ClientCommon.Core
 
             _pairingRepeatingTask = new RepeatingTask(Strings.Get.RepeatingTask_RDPCorrelator2012EventLog_pairing, pairingInterval,
                                                       PairingLogicRepeatingTask, null,
-                                                      userSpawning: true,
-                                                      queue: _serializedTaskQueue);
+                                                      needsToRunInitially: true,
+                                                      serializedTaskQueue: _serializedTaskQueue);
         }
 
         /// <summary>

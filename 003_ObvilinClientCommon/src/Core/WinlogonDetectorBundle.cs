@@ -445,9 +445,7 @@ namespace Obvilin.ClientCommon.Core
                 var ev = PickOneIfAllMatchInUserDetails(eventCandidates);
                 if (ev != null)
                     return NoteKnownSuccessfulLoginWithEvent(timestamp, address, ev);
-                // This path posts a failed activity even though the login was known to succeed,
-                // while the single-event path above reports success.
-                var wasSuccess = false;
+                var wasSuccess = true;
                 PostRDPActivity(new AuditEventNotedRDPActivity(address, timestamp, wasSuccess));
                 wLog2.IfLogging(() => wLog2.Debug(String.Format("[{0}] RDP known success login from {1} with too many events to determine: {2}", timestamp.ToString(dtFormat), address, String.Join("; ", eventCandidates.Select(a => String.Format("\t{0}", a))))));
                 return null;

@@ -16,6 +16,15 @@ namespace Obvilin.ProviderInterface
 
         public string User { get; set; }
         public IPAddress IPAddress { get; set; }
+
+        /// <summary>
+        /// IPAddress as text; setting it parses the text (null when it does not parse).
+        /// </summary>
+        public string IP
+        {
+            get { return IPAddress == null ? null : Obvilin.ClientCommon.Core.IPInterning.ToString(IPAddress); }
+            set { IPAddress = Obvilin.ClientCommon.Core.IPInterning.TryParse(value); }
+        }
         public bool Success { get; set; }
         public DateTime UTCTimestamp { get; set; }
 
@@ -86,6 +95,10 @@ namespace Obvilin.ProviderInterface
     [AttributeUsage(AttributeTargets.Class, Inherited = false)]
     public sealed class DetectorAttribute : Attribute
     {
+        public DetectorAttribute()
+        {
+        }
+
         public DetectorAttribute(int priority)
         {
             Priority = priority;
