@@ -6,3 +6,4 @@ namespace Obvilin.Log { }
 namespace Obvilin.Log.SystemDescription { }
 namespace Obvilin.RepeatingTaskImport { }
 namespace Obvilin.PersistantData { }
+namespace Cydalor.Text { }

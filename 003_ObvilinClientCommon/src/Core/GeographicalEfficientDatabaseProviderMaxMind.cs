@@ -404,7 +404,7 @@ namespace Obvilin.ClientCommon.Core
                 }
                 catch (Exception ex)
                 {
-                    wLog2.Log("Failed to load the geographic database {0} because {1}.".Xe(ex, path));
+                    wLog2.Log("Failed to load the geographic database {0} because {1}.".Xe(path, ex));
                 }
             }
             return null;

@@ -27,7 +27,9 @@ namespace Obvilin.ClientCommon.Core {
     startAddress INTEGER PRIMARY KEY,
     addressCount INTEGER NOT NULL,
     countryCode TEXT
-)";
+);
+CREATE TABLE metadata (fingerprint TEXT, description TEXT, importDate TEXT);
+CREATE TABLE countryStatistics (countryCode TEXT PRIMARY KEY, ipCount INTEGER, rangeCount INTEGER)";
       using(var tablesCommand = _liteConnection.CreateCommand()) {
         tablesCommand.CommandText = rangesTableCmdText;
         tablesCommand.ExecuteNonQuery();
@@ -75,6 +77,10 @@ namespace Obvilin.ClientCommon.Core {
           addressCountParam.Value = rangeItem.IPCompactRangeV4.AddressCount;
           rangeInsertCommand.ExecuteNonQuery();
           countWrotenA++;
+        }
+        using (var statisticsCommand = _liteConnection.CreateCommand()) {
+          statisticsCommand.CommandText = "DELETE FROM countryStatistics; INSERT INTO countryStatistics SELECT countryCode, SUM(addressCount), COUNT(*) FROM geoRanges GROUP BY countryCode";
+          statisticsCommand.ExecuteNonQuery();
         }
         transaction.Commit();
       }

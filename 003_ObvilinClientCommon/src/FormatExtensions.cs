@@ -1,7 +1,7 @@
 using System;
 using System.Globalization;
 
-namespace Cydalor.Text
+namespace Obvilin.ClientCommon
 {
     internal static class FormatExtensions
     {
