@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Obvilin.ClientCommon.Core;
+using Obvilin.ProviderInterface;
 using Obvilin.ClientCommon.WPF.RadarModels;
 
 namespace Obvilin.ClientCommon.WPF
