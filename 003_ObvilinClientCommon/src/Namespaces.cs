@@ -7,3 +7,4 @@ namespace Obvilin.Log.SystemDescription { }
 namespace Obvilin.RepeatingTaskImport { }
 namespace Obvilin.PersistantData { }
 namespace Cydalor.Text { }
+namespace Obvilin.API.Client.Messaging { }

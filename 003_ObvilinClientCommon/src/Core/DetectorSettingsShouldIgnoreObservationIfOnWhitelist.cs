@@ -28,7 +28,7 @@ namespace Obvilin.ClientCommon.Core
             }
 
             var currentWhitelist = _currentWhitelistValue.Value;
-            if (currentWhitelist.CheckIPAddress(obs.IPAddress) == WhitelistIPState.WhitelistedAddress)
+            if (currentWhitelist.CheckIPAddress(obs.IPAddress) == WhitelistVerdict.Whitelisted)
             {
                 return true;
             }

@@ -164,7 +164,7 @@ namespace Obvilin.ClientCommon.WPF
         /// </summary>
         public static BanInstruction[] InstructionsInRange(IIPRange ipRange, DateTime maxDate, bool reportable, bool fromBlacklist, IWhitelist whitelist, BlockCondition[] conditions)
         {
-            IIPRange[] outsideRanges = whitelist.RangesRemovingWhitelistFromRange(ipRange);
+            IIPRange[] outsideRanges = whitelist.RangesRemovingWhitelistFromRange((IPRange)ipRange);
 
             return outsideRanges.Select(r => new BanInstruction(r, maxDate, ipRange, reportable, fromBlacklist, conditions)).ToArray();
         }

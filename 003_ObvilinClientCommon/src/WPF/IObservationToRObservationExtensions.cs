@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using Obvilin.ClientCommon.WPF.RadarModels;
 using Obvilin.Client;
 using System.Net;
@@ -20,6 +21,20 @@ namespace Obvilin.ClientCommon.WPF
         /// The detector type and id come from the caller because they are passed in rather than
         /// read from the rule.
         /// </summary>
+        /// <summary>
+        /// The observation writes its data into a Writer; the values it writes become the String
+        /// and Integer entries of the extra information.
+        /// </summary>
+        public static RObservation ToRObservation(this IObservation obs)
+        {
+            var writer = new Writer();
+            obs.WriteData(writer);
+            var entries = writer.Data.Select(kv => kv.Value is long
+                ? (RDataBagEntry)new RDataBagEntryInteger { Name = kv.Key, Type = DetectorExtraFieldType.Integer, Value = (long)kv.Value }
+                : new RDataBagEntryString { Name = kv.Key, Type = DetectorExtraFieldType.String, Value = (string)kv.Value });
+            return new RObservation(writer.Type, writer.SourceIPAddress, writer.UTCTimestamp.ToLocalTime(), writer.IsSuccess, writer.Username, new RDataBag { Entries = entries.ToArray() });
+        }
+
         public static RRuleModel ToRRuleModel(this IDetectorRule rule, string detectorType, Guid id)
         {
             return new RRuleModel(detectorType, rule.IsEnabled, rule.Priority, id, rule.Name, rule.LockoutDuration, rule.TriggerWindow, rule.OccurrencesCount, rule.Criteria.ToRDataBag());
