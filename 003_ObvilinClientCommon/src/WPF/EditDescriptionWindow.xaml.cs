@@ -1,6 +1,7 @@
 using System;
 using System.Windows;
 using Obvilin.Shared.Wpf;
+using Obvilin.Client.Wpf;
 
 namespace Obvilin.ClientCommon.WPF
 {

@@ -179,14 +179,14 @@ namespace Obvilin.ClientCommon.WPF
 
 			switch (result)
 			{
-				case IPRangeParseAttempt.ParseFailed:
+				case IPRangeParseAttempt.Failed:
 					this.labelResolvedIPRange.Content = this._uiStrings.LocalizedString("Local_blacklist.None");
 					this._parsedAddRange = null;
 					this.btnAdd.IsEnabled = false;
 					break;
-				case IPRangeParseAttempt.ParsedSingleAddress:
-				case IPRangeParseAttempt.ParsedCIDR:
-				case IPRangeParseAttempt.ParsedRange:
+				case IPRangeParseAttempt.IPAddress:
+				case IPRangeParseAttempt.IPAddressCIDR:
+				case IPRangeParseAttempt.IPAddressRange:
 					this.labelResolvedIPRange.Content = range.ToString();
 					this._parsedAddRange = range;
 					this.btnAdd.IsEnabled = true;

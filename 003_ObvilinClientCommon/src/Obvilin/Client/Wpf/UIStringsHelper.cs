@@ -33,5 +33,15 @@ namespace Obvilin.Client.Wpf
             // something.
             return result ?? key;
         }
+
+        /// <summary>
+        /// As LocalizedString(key), with fallback in place of the key when nothing resolves.
+        /// </summary>
+        public string LocalizedString(string key, string fallback)
+        {
+            string result = null;
+            new WPFLocalizeExtension.Extensions.LocExtension(_dictPrefix + key).ResolveLocalizedValue(out result);
+            return result ?? fallback;
+        }
     }
 }
