@@ -39,3 +39,22 @@ namespace Obvilin.ClientCommon.Specialized.Resources.Localizations
         public const string CommaSpacing = "CommaSpacing";
     }
 }
+
+namespace Obvilin.ClientCommon.Translations
+{
+    internal static class Translation
+    {
+        internal static class Strings
+        {
+            /// <summary>
+            /// A date format, not a text.
+            /// </summary>
+            public const string LiveRules_DateFormat = "yyyy-MM-dd HH:mm:ss";
+            public const string LiveRules_GBL = "LiveRules_GBL";
+            public const string LiveRules_UntilPrefix = "LiveRules_UntilPrefix";
+            public const string Entry_Country = "Entry_Country";
+            public const string Entry_SP = "Entry_SP";
+            public const string Entry_IB = "Entry_IB";
+        }
+    }
+}

@@ -17,7 +17,8 @@ namespace Obvilin.ClientCommon.WPF.RadarModels
         {
             EndDateUTC = endDateUTC;
             FromBlacklist = fromBlacklist;
-            IPRange = ipRange;
+            // IPRange is the only IIPRange class.
+            FilteredIPRange = (IPRange)ipRange;
             OriginallyRequestedIPRange = originallyRequestedIPRange;
             Reportable = reportable;
             BlockConditions = blockConditions;
@@ -25,7 +26,10 @@ namespace Obvilin.ClientCommon.WPF.RadarModels
 
         public DateTime EndDateUTC { get; private set; }
         public bool FromBlacklist { get; private set; }
-        public IIPRange IPRange { get; private set; }
+        /// <summary>
+        /// The banned range: the requested range less the whitelist.
+        /// </summary>
+        public IPRange FilteredIPRange { get; private set; }
         public IIPRange OriginallyRequestedIPRange { get; private set; }
         public bool Reportable { get; private set; }
         public RBlockCondition[] BlockConditions { get; private set; }
@@ -113,6 +117,7 @@ namespace Obvilin.ClientCommon.WPF.RadarModels
     [Serializable]
     public class RSuspectModel : IRadarModel, ITimestampable
     {
+        public string IPAddress { get; set; }
         public bool IsSuccess { get; set; }
         public string Username { get; set; }
         public DateTime TimestampUTC { get; set; }
