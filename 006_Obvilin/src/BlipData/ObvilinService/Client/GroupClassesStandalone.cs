@@ -34,7 +34,7 @@ namespace Obvilin.BlipData.ObvilinService.Client
         /// Every group in this file reports the root path, so the path alone cannot tell them
         /// apart. The concrete type does that.
         /// </summary>
-        GroupPath IHasGroupPath.GroupPath => GroupPath.Root;
+        GroupPath IHasGroupPath.GroupPath { get; } = GroupPath.Root;
         IEnumerable<string> IHasGroupPath.EnumerateSubItems()
         {
             // Each name here must match a property name exactly. This list and EnumerateProperties
@@ -89,7 +89,7 @@ namespace Obvilin.BlipData.ObvilinService.Client
         /// This group has no properties of its own. It only groups Settings and Requirements, which
         /// is why it has no value holder and returns empty property and shape lists.
         /// </summary>
-        GroupPath IHasGroupPath.GroupPath => GroupPath.Root;
+        GroupPath IHasGroupPath.GroupPath { get; } = GroupPath.Root;
         IEnumerable<string> IHasGroupPath.EnumerateSubItems()
         {
             yield return "Settings";
@@ -191,7 +191,7 @@ namespace Obvilin.BlipData.ObvilinService.Client
         {
             get;
         }
-        GroupPath IHasGroupPath.GroupPath => GroupPath.Root;
+        GroupPath IHasGroupPath.GroupPath { get; } = GroupPath.Root;
         IEnumerable<string> IHasGroupPath.EnumerateSubItems()
         {
             // These names must match the property names exactly and follow the same order as

@@ -95,10 +95,7 @@ namespace Obvilin.BlipData.ObvilinService.Client
 		
 		GroupPath IHasGroupPath.GroupPath
 		{
-			get
-			{
-				return new GroupPath();
-			}
+			get;
 		}
 		IEnumerable<string> IHasGroupPath.EnumerateSubItems()
 		{
@@ -209,10 +206,7 @@ namespace Obvilin.BlipData.ObvilinService.Client
 		
 		GroupPath IHasGroupPath.GroupPath
 		{
-			get
-			{
-				return new GroupPath();
-			}
+			get;
 		}
 		IEnumerable<string> IHasGroupPath.EnumerateSubItems()
 		{
@@ -305,10 +299,7 @@ namespace Obvilin.BlipData.ObvilinService.Client
 		
 		GroupPath IHasGroupPath.GroupPath
 		{
-			get
-			{
-				return new GroupPath();
-			}
+			get;
 		}
 		IEnumerable<string> IHasGroupPath.EnumerateSubItems()
 		{

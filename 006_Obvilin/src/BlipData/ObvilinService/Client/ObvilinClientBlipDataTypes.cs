@@ -173,6 +173,11 @@ namespace Obvilin.BlipData.ObvilinService.Client
 	/// </summary>
 	public class Root : IHasGroupPath
 	{
+		public Root()
+		{
+			this.Populate();
+		}
+
 		public BasicRoot Basic { get; }
 
 		public ConfigurationRoot Configuration { get; }

@@ -19,7 +19,7 @@ namespace Obvilin.BlipData.ObvilinService.Hoster
 		public BlipHostedValue<string> ApplicationID { get; }
 		public BlipHostedKeyedCollection<Obvilin.BlipData.Common.InitializationError, string> InitializationErrors { get; }
 
-		GroupPath IHasGroupPath.GroupPath => GroupPath.Empty;
+		GroupPath IHasGroupPath.GroupPath { get; } = GroupPath.Empty;
 
 		IEnumerable<string> IHasGroupPath.EnumerateSubItems()
 		{

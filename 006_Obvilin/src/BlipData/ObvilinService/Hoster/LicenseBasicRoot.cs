@@ -23,7 +23,7 @@ namespace Obvilin.BlipData.ObvilinService.Hoster
 		/// </summary>
 		public BlipHostedValue<Sys.DateTime?> AllowRunningUntil { get; }
 
-		GroupPath IHasGroupPath.GroupPath => GroupPath.Empty;
+		GroupPath IHasGroupPath.GroupPath { get; } = GroupPath.Empty;
 
 		IEnumerable<string> IHasGroupPath.EnumerateSubItems()
 		{

@@ -28,7 +28,7 @@ namespace Obvilin.BlipData.ObvilinService.Hoster
 		public BlipHostedValue<string> DesiredAccountWideName { get; }
 		public BlipHostedValue<bool?> RDPSpecialDetectionAvailable { get; }
 
-		GroupPath IHasGroupPath.GroupPath => GroupPath.Empty;
+		GroupPath IHasGroupPath.GroupPath { get; } = GroupPath.Empty;
 
 		IEnumerable<string> IHasGroupPath.EnumerateSubItems()
 		{

@@ -10,6 +10,11 @@ namespace Obvilin.BlipData.ObvilinService.Hoster
     /// </summary>
     public class Root : IHasGroupPath
     {
+        public Root()
+        {
+            this.Populate();
+        }
+
         /// <summary>
         /// Gets the "Basic" item.
         /// </summary>

@@ -17,7 +17,7 @@ namespace Obvilin.BlipData.ObvilinService.Hoster
     {
         public BlipHostedKeyedCollection<TranslationString, long> TranslationStrings { get; }
 
-        GroupPath IHasGroupPath.GroupPath => null;
+        GroupPath IHasGroupPath.GroupPath { get; }
 
         /// <summary>
         /// The sub-item and property names must match the TranslationStrings member name for the

@@ -193,9 +193,14 @@ namespace Obvilin.Service.Shared.BlipData
                 for( int i = version; i <= current; ++i )
                 {
                     // Stops at the first missing version, for example one already pruned by an
-                    // earlier call. The result then holds only the entries before the gap.
+                    // earlier call. The result then holds only the entries before the gap. The
+                    // caller's own version may have no entry (version 0 never has one).
                     if( !changes.TryGetValue( i, out var entry ) )
+                    {
+                        if( i == version )
+                            continue;
                         break;
+                    }
                     ret = ret.Add( (i, entry.Item1, entry.Item2) );
 
                     // We remove the changes unless a delivery is still possible
