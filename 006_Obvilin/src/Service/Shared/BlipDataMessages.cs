@@ -169,7 +169,7 @@ namespace Obvilin.Service.Shared
     [MessagePackObject(keyAsPropertyName: false)]
     public class BlipLookupContinuousBlockInfo
     {
-        public BlipLookupContinuousBlockInfo(string range, long continuousID, DateTime blockStartedTimestamp, DateTime blockEndTimestamp, DateTime? endedTimestamp, byte[] blockConditions)
+        public BlipLookupContinuousBlockInfo(string range, long continuousID, DateTime blockStartedTimestamp, DateTime blockEndTimestamp, DateTime? endedTimestamp, byte[] blockConditions, string patchedCountryCode, byte[] blockConditionExtraInfos)
         {
             this.Range = range;
             this.ContinuousID = continuousID;
@@ -177,6 +177,8 @@ namespace Obvilin.Service.Shared
             this.BlockEndTimestamp = blockEndTimestamp;
             this.EndedTimestamp = endedTimestamp;
             this.BlockConditions = blockConditions;
+            this.PatchedCountryCode = patchedCountryCode;
+            this.BlockConditionExtraInfos = blockConditionExtraInfos;
         }
 
         [Key(0)]
@@ -196,6 +198,12 @@ namespace Obvilin.Service.Shared
 
         [Key(5)]
         public byte[] BlockConditions { get; }
+
+        [Key(6)]
+        public string PatchedCountryCode { get; }
+
+        [Key(7)]
+        public byte[] BlockConditionExtraInfos { get; }
     }
 
     [MessagePackObject(keyAsPropertyName: false)]

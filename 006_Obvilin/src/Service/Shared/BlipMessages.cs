@@ -193,7 +193,7 @@ namespace Obvilin.Service.Shared
         /// negative RangeMinutes, Count or BlockDurationMinutes reaches the receiver unchanged.
         /// RuleResetOnSuccessMode is a bare int here, not an enum.
         /// </summary>
-        public BlipSetRuleMessageToService(Guid ruleID, string ruleName, bool enabled, int rangeMinutes, int count, int blockDurationMinutes, ConditionComponentMsgPack conditionComponent, int ruleResetOnSuccessMode, Guid ruleGroupID, long priority)
+        public BlipSetRuleMessageToService(Guid ruleID, string ruleName, bool enabled, int rangeMinutes, int count, int blockDurationMinutes, ConditionComponentMsgPack conditionComponent, int ruleResetOnSuccessMode, Guid ruleGroupID, long priority, bool preventShare)
         {
             RuleID = ruleID;
             RuleName = ruleName;
@@ -205,6 +205,7 @@ namespace Obvilin.Service.Shared
             RuleResetOnSuccessMode = ruleResetOnSuccessMode;
             RuleGroupID = ruleGroupID;
             Priority = priority;
+            PreventShare = preventShare;
         }
 
         [Key(0)]
@@ -231,6 +232,8 @@ namespace Obvilin.Service.Shared
         /// </summary>
         [Key(9)]
         public long Priority { get; }
+        [Key(10)]
+        public bool PreventShare { get; }
     }
 
     [MessagePackObject]
@@ -894,6 +897,9 @@ namespace Obvilin.Service.Shared
     [Union(201, typeof(BlipReportSentResponseMessageFromService))]
     [Union(300, typeof(BlipLookupIPActivityResponseMessageFromService))]
     [Union(400, typeof(BlipAccessReportResponseMessageFromService))]
+    [Union(900, typeof(BlipUpgradeFailureResponseMessageFromService))]
+    [Union(901, typeof(BlipUpgradeDownloadProgressResponseMessageFromService))]
+    [Union(902, typeof(BlipUpgradePrepareSpecificVersionResponseMessageFromService))]
     [Union(990, typeof(BlipTransportTypeMessageFromService))]
     [Union(1001, typeof(BlipMetricList))]
     public abstract class BlipMessageFromService

@@ -51,6 +51,17 @@ namespace Obvilin.Service.Shared
 	[Union(41, typeof(BlipLookupIPActivityInfoMessageToService))]
 	[Union(42, typeof(BlipAccessReportQueryMessageToService))]
 	[Union(43, typeof(BlipAddMultiToIPListMessageToService))]
+	[Union(44, typeof(BlipPrepareSpecificVersionUpgradeMessageToService))]
+	[Union(45, typeof(BlipStartVersionUpgradePreflightMessageToService))]
+	[Union(46, typeof(BlipFinishVersionUpgradePreflightMessageToService))]
+	[Union(47, typeof(BlipPokeHealthCheckMessageToService))]
+	[Union(48, typeof(BlipTriggerUpdateCheckMessageToService))]
+	[Union(49, typeof(BlipUpdateDistributedBlockSettingsMessageToService))]
+	[Union(50, typeof(BlipUpdateNodeIdentityExtraInformationMessageToService))]
+	[Union(51, typeof(BlipUpdateAccountIPListOptMessageToService))]
+	[Union(52, typeof(BlipUpdateSharedBlockSettingsMessageToService))]
+	[Union(53, typeof(BlipForgiveSharedBlockGloballyMessageToService))]
+	[Union(54, typeof(BlipForgiveSharedBlockLocallyOnlyMessageToService))]
 	public abstract class BlipMessageToService
 	{
 		protected BlipMessageToService()
