@@ -79,7 +79,7 @@ namespace Shell
             TrackingHandle? activeQuery = null;
             this.WhenActivated(disposables =>
             {
-                Action<CriteriaNode> applyCriteria = _ => { };
+                Action<Message> applyCriteria = _ => { };
 
                 this.OneWayBind(this.ViewModel, viewModel => viewModel.IPInfoContext, view => view.IPInfoContext).DisposeWith(disposables);
 
@@ -90,7 +90,7 @@ namespace Shell
                     if (info.HasValue)
                     {
                         var detectorInfo = info.Value;
-                        var defaultCriteria = new CriteriaGroup(GroupKind.All, new CriteriaNode[]
+                        var defaultCriteria = new CriteriaGroup(GroupKind.All, new Message[]
                         {
                             new EmptyCondition(string.Empty),
                             new ServiceConfigRecord(null, RuleTreeEditor.GetBooleanField().Identifier, CombineMode.Boolean, new BoolLiteral(false), QueryOptions.None, null),
@@ -145,7 +145,7 @@ namespace Shell
 
             void RunQuery(int _)
             {
-                CriteriaNode? criteria = this.RuleEditor.GetCurrentNode();
+                Message? criteria = this.RuleEditor.GetCurrentNode();
                 // Without criteria or an endpoint the query does nothing, and no tracking item is
                 // created.
                 if (criteria == null)

@@ -271,7 +271,7 @@ namespace Shell
 			return this;
 		}
 
-		public ValueTuple<CriteriaNode, ImmutableList<ValidationError2>> BuildRule()
+		public ValueTuple<Message, ImmutableList<ValidationError2>> BuildRule()
 		{
 			// Until LoadRule has run, there is no rule, attribute or selection to build from, so a
 			// single error is reported instead of a node.
@@ -279,7 +279,7 @@ namespace Shell
 			{
 				ImmutableList<ValidationError2> immutableList = ImmutableList<ValidationError2>.Empty.Add(new ValidationError2(StringTable.Lookup(-274398629)));
 				this.validationErrors.Update(immutableList);
-				return new ValueTuple<CriteriaNode, ImmutableList<ValidationError2>>(null, immutableList);
+				return new ValueTuple<Message, ImmutableList<ValidationError2>>(null, immutableList);
 			}
 			ChoiceItem item = (ChoiceItem)this.kindCombo.SelectedItem;
 			// Only the four address items are keys in this map.
@@ -297,7 +297,7 @@ namespace Shell
 				{
 					ImmutableList<ValidationError2> immutableList = ImmutableList<ValidationError2>.Empty.Add(new ValidationError2(StringTable.Lookup(-274392968)));
 					this.validationErrors.Update(immutableList);
-					return new ValueTuple<CriteriaNode, ImmutableList<ValidationError2>>(null, immutableList);
+					return new ValueTuple<Message, ImmutableList<ValidationError2>>(null, immutableList);
 				}
 				text = this.ipTextBox.Text;
 			}
@@ -306,7 +306,7 @@ namespace Shell
 			this.validationErrors.Update(ImmutableList<ValidationError2>.Empty);
 			// Flags are rebuilt from scratch, so any flag other than these three on the loaded
 			// rule is not carried over.
-			return new ValueTuple<CriteriaNode, ImmutableList<ValidationError2>>(new ServiceConfigRecord(this.attribute.GetId(), this.attribute.Name, kind, new RuleValue(text), (inverted ? QueryOptions.Invert : QueryOptions.None) | (this.typeSpecific2Enabled ? QueryOptions.TypeSpecific2 : QueryOptions.None) | (this.typeSpecific1Enabled ? QueryOptions.TypeSpecific1 : QueryOptions.None), null), ImmutableList<ValidationError2>.Empty);
+			return new ValueTuple<Message, ImmutableList<ValidationError2>>(new ServiceConfigRecord(this.attribute.GetId(), this.attribute.Name, kind, new RuleValue(text), (inverted ? QueryOptions.Invert : QueryOptions.None) | (this.typeSpecific2Enabled ? QueryOptions.TypeSpecific2 : QueryOptions.None) | (this.typeSpecific1Enabled ? QueryOptions.TypeSpecific1 : QueryOptions.None), null), ImmutableList<ValidationError2>.Empty);
 		}
 
 		/// <summary>

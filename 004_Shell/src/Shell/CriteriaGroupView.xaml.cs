@@ -276,7 +276,7 @@ public sealed partial class CriteriaGroupView : UserControl, ICriteriaView, ICri
             {
                 if (row.GetId() == id)
                 {
-                    CriteriaNode? node = null;
+                    Message? node = null;
 
                     if (row.GetContent() is FilterNodeHost host)
                     {
@@ -1049,7 +1049,7 @@ public sealed partial class CriteriaGroupView : UserControl, ICriteriaView, ICri
             {
                 if (ReferenceEquals(row, targetRow))
                 {
-                    CriteriaNode? node = null;
+                    Message? node = null;
 
                     if (row.GetContent() is FilterNodeHost host)
                     {
@@ -1097,11 +1097,11 @@ public sealed partial class CriteriaGroupView : UserControl, ICriteriaView, ICri
         return this;
     }
 
-    public (CriteriaNode?, ImmutableList<ValidationError2>) BuildCriteria()
+    public (Message?, ImmutableList<ValidationError2>) BuildCriteria()
     {
         // The panel order of the rows is the order of the nodes in the built group.
         var rows = ((StackPanel) this.itemsHost.Content).Children.OfType<LicenseSourcePopup>();
-        var nodes = new List<CriteriaNode>();
+        var nodes = new List<Message>();
         var errors = ImmutableList<ValidationError2>.Empty;
         var hasRows = false;
 

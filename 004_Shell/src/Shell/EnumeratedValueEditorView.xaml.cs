@@ -178,7 +178,7 @@ namespace Shell
         /// <summary>
         /// Builds the criterion from the user selection.
         /// </summary>
-        public (CriteriaNode?, ImmutableList<ValidationError2>) BuildValue()
+        public (Message?, ImmutableList<ValidationError2>) BuildValue()
         {
             // Before Bind has run, descriptor and attribute are null, so the view reports an error
             // instead of building a criterion.

@@ -84,7 +84,7 @@ namespace Shell
             return null;
         }
 
-        public (CriteriaNode? Result, ImmutableList<ValidationError2> ValidationErrors) GetSelectedValue()
+        public (Message? Result, ImmutableList<ValidationError2> ValidationErrors) GetSelectedValue()
         {
             // Both BindCatalog and SelectProfile must have run first; otherwise the result is only
             // a validation error.

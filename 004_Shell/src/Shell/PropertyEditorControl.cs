@@ -376,7 +376,7 @@ namespace Shell
 		/// With no hosted editor the result is a null node and a single validation error, so
 		/// callers always get at least one message when there is nothing to validate.
 		/// </summary>
-		public (CriteriaNode, ImmutableList<ValidationError2>) GetValidationResult()
+		public (Message, ImmutableList<ValidationError2>) GetValidationResult()
 		{
 			ICriteriaNode editor = GetContentEditor();
 			if (editor != null)
@@ -387,7 +387,7 @@ namespace Shell
 			return (null, errors);
 		}
 
-		(CriteriaNode, ImmutableList<ValidationError2>) ICriteriaNode.GetSnapshot()
+		(Message, ImmutableList<ValidationError2>) ICriteriaNode.GetSnapshot()
 		{
 			return GetValidationResult();
 		}

@@ -538,7 +538,7 @@ namespace Shell
         /// pushed to the observable messages so that GetMessages subscribers see it. A successful
         /// build clears the messages.
         /// </summary>
-        public (CriteriaNode?, ImmutableList<ValidationError2>) BuildSetting()
+        public (Message?, ImmutableList<ValidationError2>) BuildSetting()
             {
             // All four combos must have a selection even when hidden, which is why the Show
             // methods default them.

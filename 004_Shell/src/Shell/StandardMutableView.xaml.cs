@@ -126,7 +126,7 @@ public sealed partial class FilterNodeHost :
 
 	internal CriteriaGroupView? GetGroupChild() => this.mItemView as CriteriaGroupView;
 
-	public (CriteriaNode? parent, ImmutableList<ValidationError2> reports) GetValidationErrors()
+	public (Message? parent, ImmutableList<ValidationError2> reports) GetValidationErrors()
 	{
 		if (this.mItemView is { } itemView)
 		{

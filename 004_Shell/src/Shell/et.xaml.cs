@@ -74,7 +74,7 @@ public sealed partial class TriStateSelector : UserControl, ICriteriaNode
         return null;
     }
 
-    public (CriteriaNode?, ImmutableList<ValidationError2>) BuildFilterResult()
+    public (Message?, ImmutableList<ValidationError2>) BuildFilterResult()
     {
         var current = this.attribute;
         if (current != null)
