@@ -13,16 +13,16 @@ public sealed record LicenseStatus(LampStatus? Key, (string, double, bool)? Deta
         {
             return true;
         }
-        // Keys match by their GetStatus result, not by reference.
-        return Nullable.Equals(Key?.GetStatus(), other.Key?.GetStatus())
+        // Keys match by their ToApi result, not by reference.
+        return Nullable.Equals(Key?.ToApi(), other.Key?.ToApi())
             && Nullable.Equals(Details, other.Details)
             && Label == other.Label;
     }
 
     public override int GetHashCode()
     {
-        // Hashes GetStatus rather than Key, to stay consistent with Equals.
-        return HashCode.Combine(Key?.GetStatus(), Details, Label);
+        // Hashes ToApi rather than Key, to stay consistent with Equals.
+        return HashCode.Combine(Key?.ToApi(), Details, Label);
     }
 
     public string BuildDescription()
@@ -31,7 +31,7 @@ public sealed record LicenseStatus(LampStatus? Key, (string, double, bool)? Deta
         LampStatus? key = Key;
         if (key != null)
         {
-            return string.Concat(StringTable.Lookup(-274425317), key.GetDescription());
+            return string.Concat(StringTable.Lookup(-274425317), key.GetName());
         }
         (string, double, bool)? details = Details;
         if (details.HasValue)

@@ -21,18 +21,18 @@ public sealed class NodeConnectionViewModel : EndpointViewBase, INotifyPropertyC
     private static long UniqueCounter = 1000;
     private static ReportSink Log = LoggerFactory.Create(StringTable.Lookup(-274417088));
 
-    private static readonly LampStateDetail UnknownDetail = new(LampState.Neutral, StringTable.Lookup(-274417050));
-    private static readonly LampStateDetail AutoStartOffDetail = new(LampState.Warning, StringTable.Lookup(-274417044));
-    private static readonly LampStateDetail AutoStartOnDetail = new(LampState.Ok, StringTable.Lookup(-274417022));
-    private static readonly LampStateDetail NotActivatedDetail = new(LampState.Neutral, StringTable.Lookup(-274417012));
-    private static readonly LampStateDetail CommunityDetail = new(LampState.Neutral, StringTable.Lookup(-274356385));
+    private static readonly PageKey UnknownDetail = new(LampState.Neutral, StringTable.Lookup(-274417050));
+    private static readonly PageKey AutoStartOffDetail = new(LampState.Warning, StringTable.Lookup(-274417044));
+    private static readonly PageKey AutoStartOnDetail = new(LampState.Ok, StringTable.Lookup(-274417022));
+    private static readonly PageKey NotActivatedDetail = new(LampState.Neutral, StringTable.Lookup(-274417012));
+    private static readonly PageKey CommunityDetail = new(LampState.Neutral, StringTable.Lookup(-274356385));
     /// <summary>
     /// Shares its text with NotActivatedDetail but is a separate instance, used when a status
     /// exists and the node is not activated.
     /// </summary>
-    private static readonly LampStateDetail UnrenderedLicenseDetail = new(LampState.Neutral, StringTable.Lookup(-274417012));
-    private static readonly LampStateDetail EnterpriseDetail = new(LampState.Ok, StringTable.Lookup(-274416985));
-    private static readonly LampStateDetail TrialExpiredDetail = new(LampState.Error, StringTable.Lookup(-274416944));
+    private static readonly PageKey UnrenderedLicenseDetail = new(LampState.Neutral, StringTable.Lookup(-274417012));
+    private static readonly PageKey EnterpriseDetail = new(LampState.Ok, StringTable.Lookup(-274416985));
+    private static readonly PageKey TrialExpiredDetail = new(LampState.Error, StringTable.Lookup(-274416944));
     private static LicenseStatus BlankLicenseStatus = LicenseStatus.CreateBlankSlate();
     private static readonly BadgeCollection ProviderBadges = new BadgeCollection(new[]
     {
@@ -90,7 +90,7 @@ public sealed class NodeConnectionViewModel : EndpointViewBase, INotifyPropertyC
             .OnSourceCompleted(x => Log.Report($"{StringTable.Lookup(-274362206)}{hashCodeForDebug}{StringTable.Lookup(-274345712)}{nodeId}{StringTable.Lookup(-274416827)}{x.Item1}{StringTable.Lookup(-274417452)}{x.Item2}{StringTable.Lookup(-274416812)}{x.Item3}"));
         licenseStatusDataObservable = licenseStatusData.AsObservable();
 
-        var offlineLamp = LampStatusFactory.Create(LampState.Off, StringTable.Lookup(-274356385));
+        var offlineLamp = ServiceExtensions.CreateEndpoint(LampState.Off, StringTable.Lookup(-274356385));
         lampStatus = new ValueSubject<LampStatus>(offlineLamp, (ScopeLifetime?)null);
         lampStatusObservable = lampStatus.AsObservable();
 

@@ -24,8 +24,8 @@ public sealed class NodeInfoViewModel : global::NodeItemBase, global::System.Com
     /// Lamp and licence fallbacks start in LampState.Unknown so a lamp reads as unknown, not
     /// healthy, until a status arrives.
     /// </summary>
-    private static readonly global::LampStatus defaultLampStatus = new global::LampStatusValue(global::LampState.Unknown, global::StringTable.Lookup(-274358661));
-    private static readonly global::LampStatus defaultEngineStartedLampStatus = new global::LampStatusValue(global::LampState.Unknown, global::StringTable.Lookup(-274358661));
+    private static readonly global::LampStatus defaultLampStatus = new global::PageKey(global::LampState.Unknown, global::StringTable.Lookup(-274358661));
+    private static readonly global::LampStatus defaultEngineStartedLampStatus = new global::PageKey(global::LampState.Unknown, global::StringTable.Lookup(-274358661));
     /// <summary>
     /// One shared empty badge collection, so no per-node empty array is allocated.
     /// </summary>
@@ -34,7 +34,7 @@ public sealed class NodeInfoViewModel : global::NodeItemBase, global::System.Com
     /// The fallback licence status has no tuple details and a null last argument, so readers must
     /// handle both being absent.
     /// </summary>
-    private static readonly global::LicenseStatus defaultLicenseStatus = new global::LicenseStatus(new global::LampStatusValue(global::LampState.Unknown, global::StringTable.Lookup(-274358661)), default((string, double, bool)?), null);
+    private static readonly global::LicenseStatus defaultLicenseStatus = new global::LicenseStatus(new global::PageKey(global::LampState.Unknown, global::StringTable.Lookup(-274358661)), default((string, double, bool)?), null);
 
     private readonly global::System.Guid nodeId;
     private readonly string majorDetail;

@@ -1,0 +1,6 @@
+/// <summary>
+/// A value that is known by a key.
+/// </summary>
+public interface IKeyed
+{
+}
