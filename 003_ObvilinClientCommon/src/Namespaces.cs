@@ -8,3 +8,4 @@ namespace Obvilin.RepeatingTaskImport { }
 namespace Obvilin.PersistantData { }
 namespace Cydalor.Text { }
 namespace Obvilin.API.Client.Messaging { }
+namespace Obvilin.ClientCommon.Resources { }

@@ -58,3 +58,21 @@ namespace Obvilin.ClientCommon.Translations
         }
     }
 }
+
+namespace Obvilin.ClientCommon.Core
+{
+    public static class CommonStringDb
+    {
+        public const string Tree = "Tree";
+        public const string TwoLevels = "TwoLevels";
+        public const string Flat = "Flat";
+        public const string PickedCountriesLabel = "PickedCountriesLabel";
+        public const string CountryCount0 = "CountryCount0";
+        public const string CountryCount1 = "CountryCount1";
+        public const string CountryCountN = "CountryCountN";
+        /// <summary>
+        /// A property name.
+        /// </summary>
+        public const string SelectedCountryCodes = "SelectedCountryCodes";
+    }
+}

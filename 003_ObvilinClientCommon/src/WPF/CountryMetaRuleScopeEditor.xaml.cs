@@ -14,7 +14,7 @@ using Microsoft.Win32;
 using Obvilin.ClientCommon.Core;
 using Obvilin.ClientCommon.Resources;
 using Obvilin.ProviderInterface;
-using Obvilin.ClientCommon.Core.CountryMetaDetectorBundle;
+using static Obvilin.ClientCommon.Core.CountryMetaDetectorBundle;
 using Obvilin.ClientCommon.Common;
 using ActiproSoftware.Properties.Shared;
 using ActiproSoftware.Controls.Shared;
