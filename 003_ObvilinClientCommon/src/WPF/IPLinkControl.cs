@@ -179,7 +179,7 @@ namespace Obvilin.ClientCommon.WPF {
 
 		private static bool CalculateIsWin10Or2016() {
 			var windowsVersionGeneration = WindowsVersion.GetCurrentWindowsVersionAndGeneration();
-			return windowsVersionGeneration.Item2 >= WindowsVersion.WindowsVersionGeneration.W10;
+			return windowsVersionGeneration.Item2 >= WindowsVersion.WindowsVersionGeneration.Win10;
 		}
 
 		/// <summary>

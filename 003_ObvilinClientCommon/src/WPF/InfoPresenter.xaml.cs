@@ -10,6 +10,7 @@ using System.Windows.Shapes;
 using Obvilin.ClientCommon.Core;
 using Obvilin.ProviderInterface;
 using Obvilin.Shared.Wpf;
+using Obvilin.Client.Wpf;
 
 
 namespace Obvilin.ClientCommon.WPF
