@@ -9,3 +9,5 @@ namespace Obvilin.PersistantData { }
 namespace Cydalor.Text { }
 namespace Obvilin.API.Client.Messaging { }
 namespace Obvilin.ClientCommon.Resources { }
+namespace Obvilin.ClientCommon.Constants { }
+namespace Obvilin.ClientCommon.WPF.RadarModels.Filters { }

@@ -76,3 +76,18 @@ namespace Obvilin.ClientCommon.Core
         public const string SelectedCountryCodes = "SelectedCountryCodes";
     }
 }
+
+namespace Obvilin.ClientCommon
+{
+    internal static class Localization
+    {
+        public const string Picker_GeoIPOverrideEditor_BadIPRange = "Picker_GeoIPOverrideEditor_BadIPRange";
+        public const string Picker_GeoIPOverrideEditor_BadIPRange_AlreadyAdded = "Picker_GeoIPOverrideEditor_BadIPRange_AlreadyAdded";
+        public const string Picker_GeoIPOverrideEditor_BadIPRange_Conflicts = "Picker_GeoIPOverrideEditor_BadIPRange_Conflicts";
+        public const string Picker_GeoIPOverrideEditor_DatabaseInfo_NoInformation = "Picker_GeoIPOverrideEditor_DatabaseInfo_NoInformation";
+        public const string Picker_GeoIPOverrideEditor_StatusMessage = "Picker_GeoIPOverrideEditor_StatusMessage";
+        public const string Picker_GeoIPOverrideEditor_Delete_MessageBox_Question = "Picker_GeoIPOverrideEditor_Delete_MessageBox_Question";
+        public const string Picker_GeoIPOverrideEditor_Delete_MessageBox_QuestionSingle = "Picker_GeoIPOverrideEditor_Delete_MessageBox_QuestionSingle";
+        public const string Picker_GeoIPOverrideEditor_Delete_MessageBox_Caption = "Picker_GeoIPOverrideEditor_Delete_MessageBox_Caption";
+    }
+}

@@ -199,3 +199,26 @@ namespace Obvilin.ProviderInterface
         }
     }
 }
+
+namespace Obvilin.ProviderInterface
+{
+    /// <summary>
+    /// Ranges with the same first and last address are equal.
+    /// </summary>
+    public sealed class IPRangeEqualityComparer : System.Collections.Generic.IEqualityComparer<IPRange>
+    {
+        public static readonly IPRangeEqualityComparer Instance = new IPRangeEqualityComparer();
+
+        public bool Equals(IPRange x, IPRange y)
+        {
+            if (ReferenceEquals(x, y)) return true;
+            if (x == null || y == null) return false;
+            return x.FirstAddress.Equals(y.FirstAddress) && x.LastAddress.Equals(y.LastAddress);
+        }
+
+        public int GetHashCode(IPRange obj)
+        {
+            return obj.FirstAddress.GetHashCode() ^ obj.LastAddress.GetHashCode();
+        }
+    }
+}

@@ -586,8 +586,8 @@ namespace Obvilin.ClientCommon.WPF
             IPRange range;
             var attempt = IPRange.TryParse(ip, out range);
 
-            // Any parse outcome other than OK yields null instead of an item.
-            if (attempt != IPRangeParseAttempt.OK) return null;
+            // A failed parse yields null instead of an item.
+            if (attempt == IPRangeParseAttempt.Failed) return null;
 
             return new GeoIPOverrideItemViewModel(id, range, countryCode, description);
         }

@@ -9,7 +9,7 @@ namespace Obvilin.ClientCommon.WPF
         /// <summary>
         /// Foreground is optional and left to the default when null.
         /// </summary>
-        void UpdateStatus(string text, string tooltip, Brush background, Brush foreground = null);
+        void UpdateStatus(string displayValue, string header, Brush backColor, Brush foreColor = null);
         /// <summary>
         /// Passing null clears the indicator image.
         /// </summary>
