@@ -376,7 +376,6 @@ internal sealed class LanDiscoveryService
 		announceTimer.Dispose();
 	}
 }
-}
 
 internal sealed class CategoryLogger<T> : ScopedLogger, ILogger<T>, ILogger
 {
