@@ -161,7 +161,7 @@ internal sealed partial class BlockDatabase : LocalDatabase
             return true;
         }
     }
-    private sealed partial class AddColumnMigration : DatabaseOperation
+    private sealed partial class ReloadOperation : DatabaseOperation
     {
         public override async Task<bool> Perform(BlockDatabase database, SqliteConnection connection, Action<string> log)
         {

@@ -520,7 +520,7 @@ internal sealed partial class BlockDatabase : LocalDatabase
 		public static ObservationSnapshot? Create(Detector detector, BlockDatabase database)
 		{
 			IReadOnlyList<ConfigItem> items = detector.GetItems();
-			long? foundTableId = database.FindObservationTableId(detector.GetName());
+			long? foundTableId = database.FindObservationTypeId(detector.GetNames());
 			ObservationSnapshot? result;
 			// With no observation table recorded for this detector name, no snapshot exists and
 			// callers get null instead of an empty one.
@@ -532,7 +532,7 @@ internal sealed partial class BlockDatabase : LocalDatabase
 			{
 				// Observation fields are keyed by identifier, so two stored fields sharing an
 				// identifier make ToDictionary throw and the whole snapshot fails.
-				Dictionary<string, ObservationFieldValues> fields = database.GetObservationFields(foundTableId.Value).ToDictionary((ObservationFieldValues item) => item.identifier);
+				Dictionary<string, ObservationFieldValues> fields = database.LoadObservationFields(foundTableId.Value).ToDictionary((ObservationFieldValues item) => item.identifier);
 				var dictionary = new Dictionary<string, ConfigItem>();
 				// Config items with no stored field of the same identifier are dropped here, so
 				// their values are ignored later in Resolve.
@@ -856,7 +856,7 @@ internal sealed partial class BlockDatabase : LocalDatabase
 			{
 				// The new column is added with a null default, so rows written before the upgrade
 				// read it as null.
-				AccountTableOperations.GetTable().AlterTableAddTableColumn(connection, AccountTableOperations.GetAccountIdColumn(), null);
+				AccountTableOperations.GetTable().AlterTableAddTableColumn(connection, AccountTableOperations.GetAccountIdColumn(), (long?)null);
 			}
 			return true;
 		}

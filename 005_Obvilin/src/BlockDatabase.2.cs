@@ -116,7 +116,7 @@ internal sealed partial class BlockDatabase : LocalDatabase
                         // Within a group, rules keep their current relative order (highest sort
                         // key first, ties broken by name), and each takes the next key after its
                         // group, so groups and rules share one descending sequence.
-                        foreach (var rule in rules.Where(rule => rule.ruleGroupId == groupId).OrderByDescending(DelegateCache.Instance.GetRuleSortKey).ThenBy(DelegateCache.Instance.GetRuleName))
+                        foreach (var rule in rules.Where(rule => rule.ruleGroupID == groupId).OrderByDescending(DelegateCache.Instance.GetRuleSortKey).ThenBy(DelegateCache.Instance.GetRuleName))
                         {
                             // Update sort key of rule
                             sortKey -= 10;
@@ -151,7 +151,7 @@ internal sealed partial class BlockDatabase : LocalDatabase
 
                 if (defaultGroup == null)
                 {
-                    AddRuleGroup(GetDefaultGroupId(), global::StringTable.GetPropertyName(-1584612518), 0L);
+                    InsertRuleGroup(GetDefaultGroupId(), global::StringTable.GetPropertyName(-1584612518), 0L);
                 }
             }
 
@@ -168,7 +168,7 @@ internal sealed partial class BlockDatabase : LocalDatabase
 
                 // Listeners are notified only after the insert returns, so they observe the new
                 // row.
-                OnRulesChanged(true);
+                UpdateRulesIsDirtyFlag(true);
 
                 return id;
             }
@@ -195,7 +195,7 @@ internal sealed partial class BlockDatabase : LocalDatabase
             {
                 // A missing group is created with a name built around the rule's name and sort key
                 // 0.
-                groupId = AddRuleGroup(rule.GetGroupId(), global::StringTable.GetPropertyName(-1584612631) + rule.GetName() + global::StringTable.GetPropertyName(-1584612639), 0L);
+                groupId = InsertRuleGroup(rule.GetGroupId(), global::StringTable.GetPropertyName(-1584612631) + rule.GetName() + global::StringTable.GetPropertyName(-1584612639), 0L);
             }
             else
             {
@@ -297,7 +297,7 @@ internal sealed partial class BlockDatabase : LocalDatabase
     {
         lock (syncLock)
         {
-            var ownerId = FindOwnerId(pair);
+            var ownerId = FindObservationTypeId(pair);
             if (ownerId.HasValue)
             {
                 var exists = entryTable.SelectAllFields()
@@ -326,7 +326,7 @@ internal sealed partial class BlockDatabase : LocalDatabase
     {
         lock (syncLock)
         {
-            var ownerId = FindOwnerId(pair);
+            var ownerId = FindObservationTypeId(pair);
             if (ownerId.HasValue)
             {
                 var id = ownerId.Value;
@@ -406,7 +406,7 @@ internal sealed partial class BlockDatabase : LocalDatabase
             long resolvedGroupId = groupId.Value;
             ObservationTableAccessor.GetTable().InsertOrUpdateIfAlreadyExists(_sqliteConnection, ObservationTableAccessor.GetDescriptionColumn().Eq(rule.GetId().ToString()), ObservationTableAccessor.GetEnabledColumn().Value(rule.IsEnabled()), ObservationTableAccessor.GetDescriptionColumn().Value(rule.GetId().ToString()), ObservationTableAccessor.GetNameColumn().Value(rule.GetName()), ObservationTableAccessor.GetCreatedTicksColumn().Value((long)rule.GetWindow().TotalMinutes), ObservationTableAccessor.GetUpdatedTicksColumn().Value(rule.GetThreshold()), ObservationTableAccessor.GetSizeColumn().Value((long)rule.GetDuration().TotalMinutes), ObservationTableAccessor.GetHashColumn().Value(MessagePackSerializer.Serialize<UnionBase>(rule.GetAddresses().ToUnion())), ObservationTableAccessor.GetOffsetColumn().Value((byte)rule.GetAction()), ObservationTableAccessor.GetCountColumn().Value(resolvedGroupId), ObservationTableAccessor.GetLimitColumn().Value(rule.GetSortOrder()), ObservationTableAccessor.GetPinnedColumn().Value(rule.IsPinned()));
 
-            OnRulesChanged(true);
+            UpdateRulesIsDirtyFlag(true);
         }
     }
 

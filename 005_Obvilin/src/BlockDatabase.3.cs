@@ -128,7 +128,7 @@ internal sealed partial class BlockDatabase
                 var block = query.Execute(_sqliteConnection, false, null, false, scope).Parse<EffectiveBlockValues>().FirstOrDefault();
                 if (block != null)
                 {
-                    return (block.id, uhq(block.blockEndTimestamp), ParseIdList(block.recommendedBlockIDs), amn.mhj(block.blockConditions), uhq(block.generatedTimestamp));
+                    return (block.id, uhq(block.blockEndTimestamp), ParseIdList(block.recommendedBlockIDs), ConditionMapper.FromConditions(block.blockConditions), uhq(block.generatedTimestamp));
                 }
 
                 // Null means no current, unexpired block exists for the range.
@@ -221,149 +221,149 @@ internal sealed partial class BlockDatabase
             lock (syncLock)
             {
                 scope.Checkpoint();
-                var totalTiming = timing.zdw(StringTable.GetPropertyName(-1584614629));
-                var queryTiming = totalTiming.zdw(StringTable.GetPropertyName(-1584614659));
+                var totalTiming = timing.StartChild(StringTable.GetPropertyName(-1584614629));
+                var queryTiming = totalTiming.StartChild(StringTable.GetPropertyName(-1584614659));
                 var timer = ElapsedTimer.StartNew();
                 var now = uho(clock.__n2136ea4665882abcb9b9d6ea());
-                var transactionTiming = queryTiming.zdw(StringTable.GetPropertyName(-1584614669));
+                var transactionTiming = queryTiming.StartChild(StringTable.GetPropertyName(-1584614669));
                 using (var transaction = GetOrStartTransaction(StringTable.GetPropertyName(-1584614629), 4233, StringTable.GetPropertyName(-1584643858)))
                 {
-                    transactionTiming.zdx();
+                    transactionTiming.End();
                     // Culled blocks that have already ended are ignored, so the combined record
                     // reflects only blocks still in force.
                     var culledQuery = SqliteTableQueryExtensions.SelectAllFields(CulledBlockTable.uun()).Where(CulledBlockTable.uup().Eq(range.ToString()) & CulledBlockTable.uuv().Eq((long?)null) & CulledBlockTable.uur().Gt(now));
                     var culledBlocks = culledQuery.Execute(_sqliteConnection, true, null, false, scope).Parse<CulledBlockValues>().ToArray();
-                    queryTiming.zdx();
+                    queryTiming.End();
 
                     // No culled block remains in force, so the current combined and continuous
                     // records are closed by setting their expiry to now and none are created.
                     if (culledBlocks.Length == 0)
                     {
-                        var endTiming = totalTiming.zdw(StringTable.GetPropertyName(-1584614713));
-                        var combinedTiming = endTiming.zdw(StringTable.GetPropertyName(-1584614700));
+                        var endTiming = totalTiming.StartChild(StringTable.GetPropertyName(-1584614713));
+                        var combinedTiming = endTiming.StartChild(StringTable.GetPropertyName(-1584614700));
                         using (var combinedUpdater = CombinedCulledBlockTable.vzy(_sqliteConnection))
                         {
                             combinedUpdater.SetCondition(CombinedCulledBlockTable.vzo().Eq(range.ToString()) & CombinedCulledBlockTable.vzu().Eq((long?)null));
                             combinedUpdater.SetUpdateValues(new SqliteTableFieldValue[] { CombinedCulledBlockTable.vzu().Value((long?)now) });
-                            combinedTiming.zdx();
+                            combinedTiming.End();
                             combinedUpdater.Update(true);
-                            var continuousTiming = endTiming.zdw(StringTable.GetPropertyName(-1584614746));
+                            var continuousTiming = endTiming.StartChild(StringTable.GetPropertyName(-1584614746));
                             using (var continuousUpdater = ContinuousBlockTable.CreateUpdater(_sqliteConnection))
                             {
                                 continuousUpdater.SetCondition(ContinuousBlockTable.GetNameColumn().Eq(range.ToString()) & ContinuousBlockTable.GetParentIdColumn().Eq((long?)null));
                                 continuousUpdater.SetUpdateValues(new SqliteTableFieldValue[] { ContinuousBlockTable.GetParentIdColumn().Value((long?)now), ContinuousBlockTable.GetPathColumn().Value(StringTable.GetPropertyName(-1584629393)) });
-                                continuousTiming.zdx();
+                                continuousTiming.End();
                                 continuousUpdater.Update(true);
-                                endTiming.zdx();
+                                endTiming.End();
                             }
                         }
                     }
                     else
                     {
-                        var recombineTiming = totalTiming.zdw(StringTable.GetPropertyName(-1584614733));
-                        var previousTiming = recombineTiming.zdw(StringTable.GetPropertyName(-1584614784));
-                        var maxTiming = previousTiming.zdw(StringTable.GetPropertyName(-1584614768));
+                        var recombineTiming = totalTiming.StartChild(StringTable.GetPropertyName(-1584614733));
+                        var previousTiming = recombineTiming.StartChild(StringTable.GetPropertyName(-1584614784));
+                        var maxTiming = previousTiming.StartChild(StringTable.GetPropertyName(-1584614768));
                         // The combined block runs until the latest end among its culled blocks;
                         // blocks ending at 100 and 250 give 250.
-                        long latestEnd = culledBlocks.Max(DelegateCache.xaj.xlj);
-                        maxTiming.zdx();
+                        long latestEnd = culledBlocks.Max(DelegateCache.Instance.xlj);
+                        maxTiming.End();
                         long? previousCombinedId = null;
-                        var selectTiming = previousTiming.zdw(StringTable.GetPropertyName(-1584614787));
+                        var selectTiming = previousTiming.StartChild(StringTable.GetPropertyName(-1584614787));
                         var combinedQuery = SqliteTableQueryExtensions.SelectAllFields(CombinedCulledBlockTable.vzm()).Where(CombinedCulledBlockTable.vzo().Eq(range.ToString()) & CombinedCulledBlockTable.vzu().Eq((long?)null));
-                        selectTiming.zdx();
-                        var executeTiming = previousTiming.zdw(StringTable.GetPropertyName(-1584614840));
+                        selectTiming.End();
+                        var executeTiming = previousTiming.StartChild(StringTable.GetPropertyName(-1584614840));
                         var combinedReader = combinedQuery.Execute(_sqliteConnection, true, executeTiming, false, scope);
-                        executeTiming.zdx();
-                        var parseTiming = previousTiming.zdw(StringTable.GetPropertyName(-1584614831));
+                        executeTiming.End();
+                        var parseTiming = previousTiming.StartChild(StringTable.GetPropertyName(-1584614831));
                         var previousCombined = combinedReader.Parse<CombinedCulledBlockValues>().FirstOrDefault();
-                        parseTiming.zdx();
+                        parseTiming.End();
                         // The current combined record is closed before the new one is inserted, so
                         // at most one combined record per range stays current.
                         if (previousCombined != null)
                         {
                             previousCombinedId = previousCombined.id;
-                            var updaterTiming = previousTiming.zdw(StringTable.GetPropertyName(-1584614852));
+                            var updaterTiming = previousTiming.StartChild(StringTable.GetPropertyName(-1584614852));
                             using (var combinedUpdater = CombinedCulledBlockTable.vzy(_sqliteConnection))
                             {
                                 combinedUpdater.SetCondition(CombinedCulledBlockTable.vzn().Eq(previousCombined.id));
                                 combinedUpdater.SetUpdateValues(new SqliteTableFieldValue[] { CombinedCulledBlockTable.vzu().Value((long?)now) });
-                                updaterTiming.zdx();
-                                var updateTiming = previousTiming.zdw(StringTable.GetPropertyName(-1584614903));
+                                updaterTiming.End();
+                                var updateTiming = previousTiming.StartChild(StringTable.GetPropertyName(-1584614903));
                                 combinedUpdater.Update(true);
-                                updateTiming.zdx();
+                                updateTiming.End();
                             }
                         }
 
-                        previousTiming.zdx();
-                        var collectTiming = recombineTiming.zdw(StringTable.GetPropertyName(-1584614892));
+                        previousTiming.End();
+                        var collectTiming = recombineTiming.StartChild(StringTable.GetPropertyName(-1584614892));
                         // Recommended IDs from every culled block are merged without duplicates.
-                        var recommendedIds = culledBlocks.SelectMany(unw).Distinct().ToArray();
-                        var distinctIds = culledBlocks.Select(DelegateCache.xaj.xlk).Distinct().ToArray();
-                        collectTiming.zdx();
-                        var insertTiming = recombineTiming.zdw(StringTable.GetPropertyName(-1584613890));
+                        var recommendedIds = culledBlocks.SelectMany(GetRecommendedBlockIds).Distinct().ToArray();
+                        var distinctIds = culledBlocks.Select(DelegateCache.Instance.xlk).Distinct().ToArray();
+                        collectTiming.End();
+                        var insertTiming = recombineTiming.StartChild(StringTable.GetPropertyName(-1584613890));
                         var recommendedIdList = FormatIdList(recommendedIds);
-                        var inserterTiming = insertTiming.zdw(StringTable.GetPropertyName(-1584613938));
+                        var inserterTiming = insertTiming.StartChild(StringTable.GetPropertyName(-1584613938));
                         long combinedId;
                         using (var combinedInserter = CombinedCulledBlockTable.vzx(_sqliteConnection))
                         {
-                            combinedInserter.Set(new SqliteTableFieldValue[] { CombinedCulledBlockTable.vzo().Value(range.ToString()), CombinedCulledBlockTable.vzp().Value(latestEnd), CombinedCulledBlockTable.vzs().Value(FormatIdList(culledBlocks.Select(DelegateCache.xaj.xll).ToArray())), CombinedCulledBlockTable.vzq().Value(recommendedIdList), CombinedCulledBlockTable.vzr().Value(FormatIdList(distinctIds)), CombinedCulledBlockTable.vzt().Value(now) });
-                            inserterTiming.zdx();
+                            combinedInserter.Set(new SqliteTableFieldValue[] { CombinedCulledBlockTable.vzo().Value(range.ToString()), CombinedCulledBlockTable.vzp().Value(latestEnd), CombinedCulledBlockTable.vzs().Value(FormatIdList(culledBlocks.Select(DelegateCache.Instance.xll).ToArray())), CombinedCulledBlockTable.vzq().Value(recommendedIdList), CombinedCulledBlockTable.vzr().Value(FormatIdList(distinctIds)), CombinedCulledBlockTable.vzt().Value(now) });
+                            inserterTiming.End();
                             combinedId = combinedInserter.Insert(null, true, false);
                         }
 
-                        insertTiming.zdx();
-                        var continuousTiming = recombineTiming.zdw(StringTable.GetPropertyName(-1584613932));
-                        var selectContinuousTiming = continuousTiming.zdw(StringTable.GetPropertyName(-1584613980));
+                        insertTiming.End();
+                        var continuousTiming = recombineTiming.StartChild(StringTable.GetPropertyName(-1584613932));
+                        var selectContinuousTiming = continuousTiming.StartChild(StringTable.GetPropertyName(-1584613980));
                         var continuousQuery = SqliteTableQueryExtensions.SelectAllFields(ContinuousBlockTable.GetTable()).Where(ContinuousBlockTable.GetNameColumn().Eq(range.ToString()) & ContinuousBlockTable.GetParentIdColumn().Eq((long?)null));
                         var continuousBlock = continuousQuery.Execute(_sqliteConnection, false, null, false, scope).Parse<ContinuousBlockValues>().FirstOrDefault();
-                        selectContinuousTiming.zdx();
+                        selectContinuousTiming.End();
                         // An existing continuous record is updated in place so it stays a single
                         // row while its combined record changes.
                         if (continuousBlock != null)
                         {
-                            var idsTiming = continuousTiming.zdw(StringTable.GetPropertyName(-1584613961));
+                            var idsTiming = continuousTiming.StartChild(StringTable.GetPropertyName(-1584613961));
                             // The continuous record keeps a history of superseded combined
                             // records; AddToIdList stops the same ID from being recorded twice.
                             var combinedIds = previousCombinedId.HasValue
                                 ? AddToIdList(continuousBlock.previousCombinedCulledBlockIDs, previousCombinedId.Value)
                                 : continuousBlock.previousCombinedCulledBlockIDs;
-                            idsTiming.zdx();
-                            var updaterTiming = continuousTiming.zdw(StringTable.GetPropertyName(-1584614010));
+                            idsTiming.End();
+                            var updaterTiming = continuousTiming.StartChild(StringTable.GetPropertyName(-1584614010));
                             using (var continuousUpdater = ContinuousBlockTable.CreateUpdater(_sqliteConnection))
                             {
                                 continuousUpdater.SetCondition(ContinuousBlockTable.GetIdColumn().Eq(continuousBlock.id));
                                 continuousUpdater.SetUpdateValues(new SqliteTableFieldValue[] { ContinuousBlockTable.GetCreatedColumn().Value(latestEnd), ContinuousBlockTable.GetLengthColumn().Value(combinedId), ContinuousBlockTable.GetHashColumn().Value(combinedIds), ContinuousBlockTable.GetTextColumn().Value(recommendedIdList) });
-                                updaterTiming.zdx();
-                                var updateTiming = continuousTiming.zdw(StringTable.GetPropertyName(-1584614040));
+                                updaterTiming.End();
+                                var updateTiming = continuousTiming.StartChild(StringTable.GetPropertyName(-1584614040));
                                 continuousUpdater.Update(true);
-                                updateTiming.zdx();
+                                updateTiming.End();
                             }
                         }
                         else
                         {
-                            var continuousInserterTiming = continuousTiming.zdw(StringTable.GetPropertyName(-1584614068));
+                            var continuousInserterTiming = continuousTiming.StartChild(StringTable.GetPropertyName(-1584614068));
                             using (var continuousInserter = ContinuousBlockTable.CreateInserter(_sqliteConnection))
                             {
                                 // A new continuous record starts with an empty list of earlier
                                 // combined records.
                                 continuousInserter.Set(new SqliteTableFieldValue[] { ContinuousBlockTable.GetNameColumn().Value(range.ToString()), ContinuousBlockTable.GetCreatedColumn().Value(latestEnd), ContinuousBlockTable.GetLengthColumn().Value(combinedId), ContinuousBlockTable.GetHashColumn().Value(FormatIdList(Array.Empty<long>())), ContinuousBlockTable.GetSizeColumn().Value(now), ContinuousBlockTable.GetTextColumn().Value(recommendedIdList) });
-                                continuousInserterTiming.zdx();
+                                continuousInserterTiming.End();
                                 continuousInserter.Insert(null, true, false);
                             }
                         }
 
-                        continuousTiming.zdx();
-                        recombineTiming.zdx();
+                        continuousTiming.End();
+                        recombineTiming.End();
                     }
 
-                    var commitTiming = queryTiming.zdw(StringTable.GetPropertyName(-1584614055));
+                    var commitTiming = queryTiming.StartChild(StringTable.GetPropertyName(-1584614055));
                     // Commits only after all updates and inserts, so readers never see a range
                     // with a closed combined record and no replacement.
                     transaction.Commit();
-                    commitTiming.zdx();
+                    commitTiming.End();
                     var elapsed = timer.Elapsed();
-                    totalTiming.zdx();
-                    _logger.LogDebug(StringTable.GetPropertyName(-1584614104), totalTiming.zdv(), elapsed);
+                    totalTiming.End();
+                    _logger.LogDebug(StringTable.GetPropertyName(-1584614104), totalTiming.Elapsed(), elapsed);
                 }
             }
         }
@@ -380,7 +380,7 @@ internal sealed partial class BlockDatabase
                 // repeated calls.
                 var query = SqliteTableQueryExtensions.Select(ExpiredIpTable.GetTable(), new SqliteTableColumnDef[] { ExpiredIpTable.GetNameColumn() }).Where(ExpiredIpTable.GetCountColumn().Lt(cutoff)).OrderBy(ExpiredIpTable.GetCountColumn().Ascending(), true).Limit(85);
                 // Duplicate addresses collapse into one entry in the set.
-                var ips = query.Execute(_sqliteConnection, false, null, true, scope).Parse<JustIP>().Select(DelegateCache.xaj.xlm).ToImmutableHashSet();
+                var ips = query.Execute(_sqliteConnection, false, null, true, scope).Parse<JustIP>().Select(DelegateCache.Instance.xlm).ToImmutableHashSet();
                 _logger.LogInformation(StringTable.GetPropertyName(-1584614293), ObjectDumper.DumpToString(ips));
                 return ips;
             }
@@ -397,7 +397,7 @@ internal sealed partial class BlockDatabase
                 // Like GetExpiredIps: at most 85 ranges whose combined record expired before the
                 // cutoff, earliest expiry first.
                 var query = SqliteTableQueryExtensions.Select(CombinedCulledBlockTable.vzm(), new SqliteTableColumnDef[] { CombinedCulledBlockTable.vzo() }).Where(CombinedCulledBlockTable.vzu().Lt((long?)cutoff)).OrderBy(CombinedCulledBlockTable.vzu().Ascending(), true).Limit(85);
-                var ranges = query.Execute(_sqliteConnection, false, null, true, scope).Parse<JustIP>().Select(DelegateCache.xaj.xln).ToImmutableHashSet();
+                var ranges = query.Execute(_sqliteConnection, false, null, true, scope).Parse<JustIP>().Select(DelegateCache.Instance.xln).ToImmutableHashSet();
                 _logger.LogInformation(StringTable.GetPropertyName(-1584614362), ObjectDumper.DumpToString(ranges));
                 return ranges;
             }

@@ -280,7 +280,7 @@ internal sealed partial class BlockDatabase : LocalDatabase
 									// can therefore replace overrideCode. Once any item yields a
 									// code, the lookup below is skipped and countryCode stays
 									// null.
-									if (item.Properties.TryGetValue(StringTable.GetPropertyName(-1584582041), out string value) && IpOverrideFormatter.Normalize(value) != StringTable.GetPropertyName(-1584590655))
+									if (item.Metadata.TryGetValue(StringTable.GetPropertyName(-1584582041), out string value) && IpOverrideFormatter.Normalize(value) != StringTable.GetPropertyName(-1584590655))
 									{
 										overrideCode = value;
 										break;

@@ -584,11 +584,11 @@ internal sealed partial class BlockDatabase: LocalDatabase
 		}
 	}
 
-	public readonly partial struct DistributedBlockKey:IEquatable<DistributedBlockKey>
+	public partial struct DistributedBlockKey:IEquatable<DistributedBlockKey>
 	{
-		readonly Guid Identifier;
-		readonly long PrimaryId;
-		readonly long SecondaryId;
+		Guid Identifier;
+		long PrimaryId;
+		long SecondaryId;
 
 		public DistributedBlockKey(Guid identifier, long primaryId, long secondaryId)
 		{

@@ -12,7 +12,7 @@ using Dapper;
 
 internal sealed partial class BlockDatabase : Obvilin.Core.Common.LocalDatabase.LocalDatabase
 {
-	public readonly partial struct DistributedBlockKey : IEquatable<BlockDatabase.DistributedBlockKey>
+	public partial struct DistributedBlockKey : IEquatable<BlockDatabase.DistributedBlockKey>
 	{
 		public System.Guid GetIdentifier()
 		{

@@ -392,7 +392,7 @@ internal sealed partial class BlockDatabase : LocalDatabase
         static PardonTableDefinitions()
         {
             IpColumn = new SqliteTableColumnDef<string>("ip", Text, false);
-            PardonTimestampColumn = new SqliteTableColumnDef<long>("timestamp", Integer, false);
+            PardonTimestampColumn = new SqliteTableColumnDef<long>("pardonTimestamp", Integer, false);
             ReasonColumn = new SqliteTableColumnDef<string>("reason", Text, false);
             var table = new SqliteTableDef("Pardon", "id");
             table.Add(IpColumn);

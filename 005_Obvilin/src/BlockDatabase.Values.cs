@@ -9,6 +9,12 @@ internal sealed partial class BlockDatabase : LocalDatabase
     {
         public long id { get; set; }
         public string ipListEntryID { get; set; }
+        public string listID { get; set; }
+        public long accountID { get; set; }
+        public long ipListRecordID { get; set; }
+        public long created { get; set; }
+        public long modified { get; set; }
+        public long? entryListCursor { get; set; }
         public string ipRange { get; set; }
         public string description { get; set; }
         public bool anyLocalNetwork { get; set; }
@@ -76,6 +82,9 @@ internal sealed partial class BlockDatabase : LocalDatabase
         public string originalIP { get; set; }
         public long effectiveBlockID { get; set; }
         public string recommendedBlockIDs { get; set; }
+        public long generatedTimestamp { get; set; }
+        public long blockEndTimestamp { get; set; }
+        public long? expiredTimestamp { get; set; }
     }
 
     internal sealed class EffectiveBlockValues
@@ -143,6 +152,10 @@ internal sealed partial class BlockDatabase : LocalDatabase
     internal sealed class ObservationMatchWindowValues
     {
         public long ruleID { get; set; }
+        public string ip { get; set; }
+        public string observationIDs { get; set; }
+        public long firstDetectedTimestampUTC { get; set; }
+        public long windowEndTimestampUTC { get; set; }
     }
 
     internal sealed class ObservationTableValues
@@ -160,6 +173,9 @@ internal sealed partial class BlockDatabase : LocalDatabase
     internal sealed class ObservationValues
     {
         public string countryCode { get; set; }
+        public string ip { get; set; }
+        public long observationTypeID { get; set; }
+        public long timestamp { get; set; }
     }
 
     internal sealed class PardonLatestValues
@@ -171,6 +187,7 @@ internal sealed partial class BlockDatabase : LocalDatabase
     internal sealed class PardonValues
     {
         public string ip { get; set; }
+        public long pardonTimestamp { get; set; }
     }
 
     internal sealed class PendingBlockPipelineOperationValues
@@ -188,6 +205,13 @@ internal sealed partial class BlockDatabase : LocalDatabase
         public long CreatedAt { get; set; }
         public byte[] DataChecksum { get; set; }
         public long ClosedAt { get; set; }
+        public string source { get; set; }
+        public string sourceID { get; set; }
+        public long blockEndTimestamp { get; set; }
+        public byte[] blockConditions { get; set; }
+        public long generatedTimestamp { get; set; }
+        public long? sourcePriority { get; set; }
+        public long? earliestImpulseTimestamp { get; set; }
     }
 
     internal sealed class RecommendedBlockWithoutBlockConditionsValues
@@ -217,7 +241,7 @@ internal sealed partial class BlockDatabase : LocalDatabase
         public long rangeMinutes { get; set; }
         public long count { get; set; }
         public long blockDurationMinutes { get; set; }
-        public long blockDuration => blockDurationMinutes;
+        public TimeSpan blockDuration => TimeSpan.FromMinutes(blockDurationMinutes);
         public long resetOnSuccessMode { get; set; }
         public long ruleGroupID { get; set; }
         public long priority { get; set; }
@@ -226,7 +250,7 @@ internal sealed partial class BlockDatabase : LocalDatabase
 
     internal sealed class SubmittedDistributedBlockValues
     {
-        public long submitDistributedBlockID { get; set; }
+        public string submitDistributedBlockID { get; set; }
         public string ip { get; set; }
         public long created { get; set; }
         public long expires { get; set; }
@@ -234,7 +258,7 @@ internal sealed partial class BlockDatabase : LocalDatabase
 
     internal sealed class SubmittedSharedBlockValues
     {
-        public long submitSharedBlockID { get; set; }
+        public string submitSharedBlockID { get; set; }
         public string ip { get; set; }
         public long created { get; set; }
         public long expires { get; set; }

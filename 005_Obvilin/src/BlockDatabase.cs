@@ -22,7 +22,7 @@ internal sealed partial class BlockDatabase : Obvilin.Core.Common.LocalDatabase.
             // cannot claim the same rows.
             var values = AccountTableOperations.GetTable().SelectAllFields()                                   // SELECT *
                 .Where(AccountTableOperations.GetTypeColumn().NotEq(tok))                                      // WHERE Token != [tok]
-                .OrderBy(AccountTableOperations.GetIdColumn().Ascending(), useDefaultTieBreaker: true)         // ORDER BY ID ASC, _ 
+                .OrderBy(AccountTableOperations.GetIdColumn().Ascending(), true)         // ORDER BY ID ASC, _ 
                 .Limit(limit)                                                                                  // LIMIT limit
                 .Execute(_sqliteConnection, true, null, false, profiler)                                       // execute.
                 .Parse<PendingBlockPipelineOperationValues>()                                                  // typed
@@ -41,7 +41,7 @@ internal sealed partial class BlockDatabase : Obvilin.Core.Common.LocalDatabase.
                     // stay unclaimed. Stamping them with the token keeps the next call with the
                     // same token from returning them again.
                     updater.SetCondition(AccountTableOperations.GetIdColumn().In(values.Select(x => x.id).ToArray()));
-                    updater.Update(discardChangesOnDispose: true);
+                    updater.Update(true);
                     // The transaction is obtained only after the claim update, so the caller holds
                     // it for the claimed rows.
                     tx = GetOrStartTransaction();

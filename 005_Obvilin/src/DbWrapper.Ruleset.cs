@@ -419,7 +419,7 @@ internal sealed partial class BlockDatabase : LocalDatabase
         lock (syncLock)
         {
             var minClosedAtTimestamp = ToTimestampFormat(clock.GetUtcNow());
-            var currentRecommendedBlocks = RecommendedBlockTable.GetTable().SelectAllFields().Where(RecommendedBlockTable.GetKeyColumn().Eq(ipSet.ToString()).And(RecommendedBlockTable.GetParentIdColumn().Eq((long?)null)).And(RecommendedBlockTable.GetHeightColumn().Gt(minClosedAtTimestamp))).Execute(_sqliteConnection, false, null, false, databaseTraceContext).Parse<RecommendedBlockValues>().Select(x => (x.TcpIpTableRowID, x.Ip, x.HostnameOrAddress, x.CreatedAt, x.DataChecksum, x.ClosedAt)).ToArray();
+            var currentRecommendedBlocks = RecommendedBlockTable.GetTable().SelectAllFields().Where(RecommendedBlockTable.GetKeyColumn().Eq(ipSet.ToString()).And(RecommendedBlockTable.GetParentIdColumn().Eq((long?)null)).And(RecommendedBlockTable.GetHeightColumn().Gt(minClosedAtTimestamp))).Execute(_sqliteConnection, false, null, false, databaseTraceContext).Parse<RecommendedBlockValues>().Select(x => (x.TcpIpTableRowID, x.Ip, x.HostnameOrAddress, FromTimestampFormat(x.CreatedAt), x.DataChecksum, FromTimestampFormat(x.ClosedAt))).ToArray();
             return currentRecommendedBlocks;
         }
     }

@@ -53,10 +53,6 @@ public sealed class QueryOptions
 
         public TimingScope Begin(string childName) => StartChild(childName);
 
-        public TimingScope zdw(string childName) => StartChild(childName);
-
-        public void zdx() => End();
-
         public void End()
         {
             elapsed ??= timer.Elapsed();
