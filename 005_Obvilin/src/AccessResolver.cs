@@ -57,7 +57,7 @@ internal sealed class AccessResolver : CommandHandlerBase, IAuthorizer
             if (session == null)
             {
                 this.logger.LogInformation(StringTable.GetPropertyName(-1584532783), source);
-                return EndpointResult.FromDescriptor(null);
+                return EndpointResult.From(null);
             }
 
             var role = this.GetContext();
@@ -84,11 +84,11 @@ internal sealed class AccessResolver : CommandHandlerBase, IAuthorizer
             }
 
             var adminRole = UserRole.None;
-            var serviceId = session.GetServiceId();
+            var serviceId = session.GetId();
             // Both policy values stay null when the session has no policy; a null license group
             // never equals a rule's DeviceId, and null tags never match a tag rule.
             var licenseGroupId = session.GetPolicy()?.LicenseGroupId;
-            var connectedTags = session.GetPolicy()?.Tags;
+            var connectedTags = session.GetPolicy()?.ConnectedTags;
 
             var dateFormat = StringTable.GetPropertyName(-1584546882);
             this.logger.LogInformation(StringTable.GetPropertyName(-1584532920),
@@ -208,15 +208,15 @@ internal sealed class AccessResolver : CommandHandlerBase, IAuthorizer
                     this.logger.LogInformation(StringTable.GetPropertyName(-1584531730), source);
                     // The descriptor passes this method back so the same assignment can be
                     // resolved again later. The boolean flags grow from None to ReadOnly to Admin.
-                    return EndpointResult.FromDescriptor(new EndpointDescriptor(this.GetName(), false, false, false, false, false, UserRole.None, this.ResolveAccessAsync));
+                    return EndpointResult.From(new EndpointDescriptor(this.GetName(), false, false, false, false, false, UserRole.None, this.ResolveAccessAsync));
 
                 case UserRole.ReadOnly:
                     this.logger.LogInformation(StringTable.GetPropertyName(-1584531761), source);
-                    return EndpointResult.FromDescriptor(new EndpointDescriptor(this.GetName(), true, false, false, false, false, UserRole.ReadOnly, this.ResolveAccessAsync));
+                    return EndpointResult.From(new EndpointDescriptor(this.GetName(), true, false, false, false, false, UserRole.ReadOnly, this.ResolveAccessAsync));
 
                 case UserRole.Admin:
                     this.logger.LogInformation(StringTable.GetPropertyName(-1584531760), source);
-                    return EndpointResult.FromDescriptor(new EndpointDescriptor(this.GetName(), true, true, true, true, false, UserRole.Admin, this.ResolveAccessAsync));
+                    return EndpointResult.From(new EndpointDescriptor(this.GetName(), true, true, true, true, false, UserRole.Admin, this.ResolveAccessAsync));
 
                 default:
                     // Any other role value, for example Superuser coming out of a rule, throws

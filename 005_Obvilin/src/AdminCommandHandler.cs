@@ -36,7 +36,7 @@ internal sealed class AdminCommandHandler : CommandHandlerBase, IAuthorizer
         {
             // The descriptor restricts use to UserRole.Admin and passes BuildGrant itself as its
             // handler.
-            return Task.FromResult(EndpointResult.rih(new EndpointDescriptor(StringTable.GetPropertyName(-1584535411), true, false, false, false, true, UserRole.Admin, new Func<CredentialRequest, Task<EndpointResult>>(BuildGrant))));
+            return Task.FromResult(EndpointResult.From(new EndpointDescriptor(StringTable.GetPropertyName(-1584535411), true, false, false, false, true, UserRole.Admin, new Func<CredentialRequest, Task<EndpointResult>>(BuildGrant))));
         }
     }
 }

@@ -33,7 +33,7 @@ internal sealed class AdminLoginHandler : CommandHandlerBase, IAuthorizer
 			if (!request.GetConnection().IsEstablished())
 				return EndpointResult.From(null);
 
-			var endPoints = request.GetConnection().EndPoints;
+			var endPoints = request.GetConnection().Endpoints;
 			if (endPoints.HasValue)
 			{
 				var (remoteEndPoint, localEndPoint) = endPoints.Value;

@@ -103,7 +103,7 @@ internal sealed class BlipObservationRecord : IDumpable
     /// </summary>
     public void ResolveName(INameResolver resolver, ArvWrapper context)
     {
-        string name = resolver.Resolve(GetAddress(), context);
+        string name = resolver.ResolveName(GetAddress(), context);
         ResolvedName = name;
     }
 

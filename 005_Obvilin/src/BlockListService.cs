@@ -16,7 +16,7 @@ internal sealed partial class BlockListService : ClientRule
     public BlockListService(BlockDatabase cfeDatabaseClient, NodeCertificateService globalDisconnectAttacksDataClient, Microsoft.Extensions.Logging.ILogger<BlockListService> logger, Clock clock, INameResolver autoActionSettingsManager, ArvWrapper ipRanges, StateObservable<int> fwConnectionsChanged, DiagnosticsSink spaceClientInfo)
     {
         this.cfeDatabaseClient = cfeDatabaseClient; this.globalDisconnectAttacksDataClient = globalDisconnectAttacksDataClient;
-        this.logger = (spaceClientInfo.ykw()) ? logger : Microsoft.Extensions.Logging.Abstractions.NullLogger<BlockListService>.Instance;
+        this.logger = (spaceClientInfo.IsLoggingEnabled()) ? logger : Microsoft.Extensions.Logging.Abstractions.NullLogger<BlockListService>.Instance;
         this.clock = clock; this.autoActionSettingsManager = autoActionSettingsManager; this.ipRanges = ipRanges; this.fwConnectionsChanged = fwConnectionsChanged;
         this.md5 = GuidFactory.gaf(1796649471u);
     }

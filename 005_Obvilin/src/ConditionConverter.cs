@@ -11,7 +11,7 @@ using System.Threading.Tasks;
 /// detector field back into a field conditions can read, keeps the observations and addresses
 /// waiting for the rules, and tells the connection when a batch of them has been handled.
 /// </summary>
-internal sealed class ConditionConverter
+internal sealed partial class ConditionConverter
 {
     private readonly object gate = new object();
     private readonly ObservationBuffer observationBuffer = new ObservationBuffer();
@@ -19,10 +19,6 @@ internal sealed class ConditionConverter
     private readonly ChangeTracker changeTracker = new ChangeTracker();
     private ImmutableList<Detector> detectors = ImmutableList<Detector>.Empty;
     private ImmutableList<ConnectionEvents> dataSinks = ImmutableList<ConnectionEvents>.Empty;
-    private BlipRuleManager ruleManager;
-
-    public void SetRuleManager(BlipRuleManager manager) => ruleManager = manager;
-
     public void AddDataSink(ConnectionEvents sink)
     {
         lock (gate)

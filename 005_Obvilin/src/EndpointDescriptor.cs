@@ -166,7 +166,7 @@ internal sealed class EndpointDescriptor
         {
             // The new descriptor gets Handle as its handler, so it too describes itself, and its
             // binding field stays null.
-            return Task.FromResult(EndpointResult.rih(new EndpointDescriptor(Path(), IsCached(), IsSecure(), IsTerminal(), IsEnabled(), IsHidden(), RateLimit(), Handle)));
+            return Task.FromResult(EndpointResult.From(new EndpointDescriptor(Path(), IsCached(), IsSecure(), IsTerminal(), IsEnabled(), IsHidden(), RateLimit(), Handle)));
         }
     }
 }

@@ -10,7 +10,7 @@ public static class MessagePackExtensions
     {
         return MessagePackSerializer.Serialize(a);
     }
-    public static byte[] ToBytes(this MessageUnion a)
+    public static byte[] ToBytes(this UnionMessage a)
     {
         return MessagePackSerializer.Serialize(a);
     }

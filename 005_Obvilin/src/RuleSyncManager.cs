@@ -36,7 +36,7 @@ internal sealed partial class RuleSyncManager
     {
         // Logging is switched off entirely unless diagnostics are enabled. The tracker below
         // receives the same choice.
-        this._logger = diagnostics.IsEnabled() ? logger : NullLogger<RuleSyncManager>.Instance;
+        this._logger = diagnostics.IsLoggingEnabled() ? logger : NullLogger<RuleSyncManager>.Instance;
         this._database = database;
         this._nameResolver = nameResolver;
         this._siteResolver = siteResolver;

@@ -948,7 +948,7 @@ internal sealed partial class WeeklyReportScheduler
 
         private WeeklyReportScheduler.NetworkOwner ResolveOwner(IPAddress address)
         {
-            string? servicePath = this.nameResolver.__nc9e3be3f1368c8f25476ad5c(address, this.arvWrapper);
+            string? servicePath = this.nameResolver.ResolveName(address, this.arvWrapper);
             // An address with no path falls back to the fixed default owner and is not cached by
             // path.
             if (servicePath == null)

@@ -1,0 +1,6 @@
+internal sealed partial class ConditionConverter
+{
+    private BlipRuleManager ruleManager;
+
+    public void SetRuleManager(BlipRuleManager manager) => ruleManager = manager;
+}
