@@ -91,3 +91,38 @@ namespace Obvilin.ClientCommon
         public const string Picker_GeoIPOverrideEditor_Delete_MessageBox_Caption = "Picker_GeoIPOverrideEditor_Delete_MessageBox_Caption";
     }
 }
+
+namespace Obvilin.Client.Common
+{
+    internal static class CommonStrings
+    {
+        public const string DetectorRuleEditor_StatusBarTextRuleCount_1Number2Rule3Rules4Found = "DetectorRuleEditor_StatusBarTextRuleCount_1Number2Rule3Rules4Found";
+        public const string DetectorRuleEditor_Text_LabelExplainText_CountryMeta = "DetectorRuleEditor_Text_LabelExplainText_CountryMeta";
+        public const string DetectorRuleEditor_Text_LabelExplainText_Detector1 = "DetectorRuleEditor_Text_LabelExplainText_Detector1";
+        public const string DetectorRuleEditor_Text_LabelExplainText_Detector2 = "DetectorRuleEditor_Text_LabelExplainText_Detector2";
+        public const string DetectorRuleEditor_UsageWarning = "DetectorRuleEditor_UsageWarning";
+    }
+}
+
+namespace Obvilin.ClientCommon.WPF.Resources
+{
+    internal static class WPFResources
+    {
+        /// <summary>
+        /// The name the rule editor's texts are looked up under (UIStringsHelper's resource name).
+        /// </summary>
+        public const string ResourceManager = "Obvilin.ClientCommon.WPF.Resources.WPFResources";
+    }
+}
+
+namespace Obvilin.ClientCommon.Signatures
+{
+    /// <summary>
+    /// The signature detector (a provider, not part of this library), which the access log leaves
+    /// out of its condition menu.
+    /// </summary>
+    internal static class SignaturesConstants
+    {
+        public const string DetectorType = "Signatures";
+    }
+}

@@ -18,7 +18,7 @@ using System.Windows.Media.Animation;
 using Microsoft.Win32;
 using CsvHelper.Configuration;
 using Obvilin.Client;
-using Obvilin.ClientCommon.Core.AllKnownDetectors;
+using static Obvilin.ClientCommon.Core.AllKnownDetectors;
 using Obvilin.ProviderInterface;
 using Obvilin.ProviderInterface.Annotations;
 using CsvHelper;
@@ -1011,7 +1011,7 @@ namespace Obvilin.ClientCommon.WPF
             if (string.IsNullOrEmpty(filename)) return;
             using (var textWriter = new StreamWriter(filename)) {
                 // Fields are separated by a vertical bar.
-                var writer = new CsvWriter(textWriter, new CsvConfiguration {
+                var writer = new CsvWriter(textWriter, new Configuration {
                     Delimiter = @"|"
                 });
                 // Header and row content are built by OnCopyingRowClipboardContent, so the file

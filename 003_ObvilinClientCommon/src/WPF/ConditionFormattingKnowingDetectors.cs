@@ -25,12 +25,22 @@ namespace Obvilin.ClientCommon.WPF
     {
         private string _countryCode;
 
+        /// <summary>
+        /// Shown instead when there is no country code.
+        /// </summary>
+        public string PlaceholderText { get; set; }
+
         public string CountryCode
         {
             get { return _countryCode; }
             set
             {
                 _countryCode = value;
+                if (string.IsNullOrEmpty(value) && PlaceholderText != null)
+                {
+                    Content = new System.Windows.Controls.TextBlock { Text = PlaceholderText };
+                    return;
+                }
                 var nameAndFlag = StatusGridControl.GetCountryNameAndFlag(value);
                 var panel = new System.Windows.Controls.StackPanel { Orientation = System.Windows.Controls.Orientation.Horizontal };
                 panel.Children.Add(new System.Windows.Controls.Image { Source = nameAndFlag.Item2, Width = 16, Height = 11, Margin = new System.Windows.Thickness(0, 0, 4, 0) });

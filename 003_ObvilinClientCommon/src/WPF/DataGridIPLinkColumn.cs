@@ -7,11 +7,16 @@ namespace Obvilin.ClientCommon.WPF
     using Obvilin.ProviderInterface;
 
     /// <summary>
-    /// A data grid column that shows an address or range as an IP link.
+    /// A data grid column that shows an address or range as an IP link; its ElementStyle styles
+    /// the link's text.
     /// </summary>
-    public class DataGridIPLinkColumn : DataGridColumn
+    public class DataGridIPLinkColumn : DataGridBoundColumn
     {
         public IIPLinkHandler IPLinkHandler { get; set; }
+
+        public bool HighlightBans { get; set; }
+
+        public bool BackgroundDoesNotNeedHighlightedTextColor { get; set; }
 
         /// <summary>
         /// Picks the address or range text (or IPRange) of a row.
@@ -32,11 +37,50 @@ namespace Obvilin.ClientCommon.WPF
 
         protected override FrameworkElement GenerateElement(DataGridCell cell, object dataItem)
         {
-            return new IPLinkControl
+            var control = new IPLinkControl
             {
                 IPLinkHandler = IPLinkHandler,
+                HighlightBans = HighlightBans,
+                BackgroundDoesNotNeedHighlightedTextColor = BackgroundDoesNotNeedHighlightedTextColor,
                 IPRangeCoerceFromObject = FieldSelector == null ? dataItem : FieldSelector(dataItem)
             };
+            if (ElementStyle != null)
+                control.TextBlockStyle = ElementStyle;
+            return control;
+        }
+
+        protected override FrameworkElement GenerateEditingElement(DataGridCell cell, object dataItem)
+        {
+            return GenerateElement(cell, dataItem);
+        }
+    }
+
+    /// <summary>
+    /// A data grid column that shows a country's flag and name; the customizer sets up each cell's
+    /// control before its country is set.
+    /// </summary>
+    public class DataGridCountryNameFlagColumn : DataGridBoundColumn
+    {
+        private readonly Action<CountryNameFlag, string> _customizer;
+
+        public DataGridCountryNameFlagColumn(Action<CountryNameFlag, string> customizer)
+        {
+            _customizer = customizer;
+        }
+
+        /// <summary>
+        /// Picks the country code of a row.
+        /// </summary>
+        public Func<object, string> FieldSelector { get; set; }
+
+        protected override FrameworkElement GenerateElement(DataGridCell cell, object dataItem)
+        {
+            var countryCode = FieldSelector == null ? dataItem as string : FieldSelector(dataItem);
+            var control = new CountryNameFlag();
+            if (_customizer != null)
+                _customizer(control, countryCode);
+            control.CountryCode = countryCode;
+            return control;
         }
 
         protected override FrameworkElement GenerateEditingElement(DataGridCell cell, object dataItem)

@@ -35,3 +35,27 @@ namespace Obvilin.ClientCommon.WPF
         UserControl Control { get; }
     }
 }
+
+namespace Obvilin.ClientCommon.WPF
+{
+    using System;
+    using System.Linq;
+
+    /// <summary>
+    /// A rule scope list as a text box shows it: one entry per line; no entries means no
+    /// restriction (null).
+    /// </summary>
+    internal static class RuleScopeText
+    {
+        public static string[] ToLines(string text)
+        {
+            var lines = text.Split(new[] { '\r', '\n' }, StringSplitOptions.RemoveEmptyEntries).Select(s => s.Trim()).Where(s => s.Length > 0).ToArray();
+            return lines.Length == 0 ? null : lines;
+        }
+
+        public static string FromLines(string[] lines)
+        {
+            return lines == null ? string.Empty : string.Join(Environment.NewLine, lines);
+        }
+    }
+}

@@ -1,5 +1,8 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
+using Obvilin.Client;
+using Obvilin.ClientCommon.Core;
 using Obvilin.ClientCommon.WPF.RadarModels;
 
 namespace Obvilin.ClientCommon.WPF
@@ -124,6 +127,42 @@ namespace Obvilin.ClientCommon.WPF
                 {SubStatusKey, concreteRuleMatching.SubStatus.HasValue ? concreteRuleMatching.SubStatus.Value.ToString() : null},
             };
             return con;
+        }
+
+        /// <summary>
+        /// A rule as the rule repository stores it (the Winlogon detector's criteria), with its ID.
+        /// </summary>
+        public WinlogonDetectorRuleModel GetConcreteRule(Tuple<Guid, IDetectorRule> storedRule)
+        {
+            var rule = (WinlogonDetectorBundle.WinlogonDetectorRule)WinlogonAdapter.ReadBackRule(storedRule.Item2);
+            return new WinlogonDetectorRuleModel(storedRule.Item1, rule.Name, rule.IsEnabled, rule.OccurrencesCount, rule.TriggerWindow, rule.LockoutDuration, rule.Priority,
+                rule.LogonTypes == null ? null : rule.LogonTypes.Select(t => (int)t), rule.Accounts, rule.Domains, (int?)rule.Status, (int?)rule.SubStatus);
+        }
+
+        /// <summary>
+        /// Inverse of GetConcreteRule(Tuple): the rule as the rule repository stores it.
+        /// </summary>
+        public IDetectorRule GetDetectorRule(WinlogonDetectorRuleModel concreteRuleMatching)
+        {
+            return WinlogonAdapter.ToIDetectorRule(new WinlogonDetectorBundle.WinlogonDetectorRule
+            {
+                Name = concreteRuleMatching.Name,
+                IsEnabled = concreteRuleMatching.Enabled,
+                OccurrencesCount = concreteRuleMatching.TriggerCount,
+                TriggerWindow = concreteRuleMatching.Period,
+                LockoutDuration = concreteRuleMatching.BlockDuration,
+                Priority = concreteRuleMatching.Priority,
+                LogonTypes = concreteRuleMatching.LogonTypes == null ? null : concreteRuleMatching.LogonTypes.Select(t => (long)t).ToArray(),
+                Accounts = concreteRuleMatching.Accounts == null ? null : concreteRuleMatching.Accounts.ToArray(),
+                Domains = concreteRuleMatching.Domains == null ? null : concreteRuleMatching.Domains.ToArray(),
+                Status = concreteRuleMatching.Status,
+                SubStatus = concreteRuleMatching.SubStatus
+            });
+        }
+
+        private static IDetectorInfoAdapterGeneric WinlogonAdapter
+        {
+            get { return AllKnownDetectors.GetDetectorByName(DetectorTypes.WinlogonDetector).Adapter; }
         }
 
         //---------------------------------------------------------------------------------------------------------//

@@ -606,7 +606,7 @@ namespace Obvilin.ClientCommon.WPF
             var rules = RuleRepository;
             var isCreate = InputMode == InputModes.Create;
 
-            var record = _winlogonRuleConverter.GetRuleSetting(new WinlogonDetectorRuleModel(isCreate ? Guid.NewGuid() : model.ID,
+            var record = _winlogonRuleConverter.GetDetectorRule(new WinlogonDetectorRuleModel(isCreate ? Guid.NewGuid() : model.ID,
                                                                                         model.Name,
                                                                                         model.Enabled,
                                                                                         model.TriggingCount,
@@ -630,7 +630,7 @@ namespace Obvilin.ClientCommon.WPF
             }
             else if (InputMode == InputModes.Edit)
             {
-                rules.EditRule(record);
+                rules.EditRule(modelID, record);
             }
 
             OnChange();
