@@ -11,6 +11,7 @@ using System.IO.Compression;
 using System.Reactive.Linq;
 using Newtonsoft.Json.Bson;
 using Obvilin.Common;
+using Obvilin.Common.BackendTypes;
 using Obvilin.Client;
 
 namespace Obvilin.ClientCommon.Core
@@ -198,7 +199,7 @@ namespace Obvilin.ClientCommon.Core
             wLog2.Log(string.Format("All IPs in from cache/lookup-in-progress: {0}",
                 string.Join(", ", cachedOrOngoing.Keys.OrderBy(a => a, Obvilin.ProviderInterface.IPAddressComparer.Instance))), 0);
             wLog2.Log(string.Format("Fetching from remote server: {0}",
-                string.Join(", ", remainderIPs)), 0);
+                string.Join(", ", remainderIPs.AsEnumerable())), 0);
 
             var result = new Dictionary<IPAddress, Task<GeoIPResult>>(cachedOrOngoing);
 
@@ -245,7 +246,7 @@ namespace Obvilin.ClientCommon.Core
                             var data = findr2.Result;
                             // A missing body, a missing map or a status other than Ok makes every
                             // requested address unknown.
-                            if (data == null || data.GeographicLocations == null || data.ResultStatus != PlainStatus.Ok)
+                            if (data == null || data.GeographicLocations == null || data.ResultStatus != PlainStatus.Success)
                             {
                                 pipeAllUnknown();
                                 return;

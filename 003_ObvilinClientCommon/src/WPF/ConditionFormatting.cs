@@ -25,6 +25,24 @@ namespace Obvilin.ClientCommon.WPF
                 .FirstOrDefault(content => content != null);
         }
 
+        /// <summary>
+        /// A blacklist provider's condition: its name and the observations; no rule, and the
+        /// condition's info pairs only with detailed information.
+        /// </summary>
+        public static FormattedCondition FormatBlacklistCondition(RBlockCondition bc, string friendlyProviderName, bool provideDetailedInformation)
+        {
+            return new FormattedCondition(friendlyProviderName, bc.Observations, null, provideDetailedInformation && bc.Info != null ? bc.Info.ToArray() : null);
+        }
+
+        /// <summary>
+        /// A detector's condition: its name, the observations and the triggering rule; the
+        /// condition's info pairs only with detailed information.
+        /// </summary>
+        public static FormattedCondition FormatObservationCondition(RBlockCondition bc, string friendlyDetectorName, bool provideDetailedInformation)
+        {
+            return new FormattedCondition(friendlyDetectorName, bc.Observations, bc.RuleName, provideDetailedInformation && bc.Info != null ? bc.Info.ToArray() : null);
+        }
+
         private static ConditionFormatter[] DiscoverFormatterChain()
         {
             Assembly thisAssembly = typeof (ConditionFormatting).Assembly;
