@@ -9,6 +9,9 @@ using Obvilin.Client.LocalDatabase;
 using Obvilin.Client.Repository;
 using Obvilin.ClientCommon.WPF;
 using Obvilin.ProviderInterface;
+using ArchiveData = Obvilin.ClientCommon.WPF.ArchiveData;
+using BanInstruction = Obvilin.Client.BanInstruction;
+using BlockCondition = Obvilin.Client.BlockCondition;
 
 public enum LogSectionKind
 {

@@ -3,6 +3,7 @@ using System;
 using Obvilin.Client;
 using Obvilin.ClientCommon.WPF;
 using Obvilin.ClientCommon.WPF.RadarModels;
+using BanInstruction = Obvilin.Client.BanInstruction;
 
 /// <summary>
 /// Handlers are added and removed explicitly; every add should be matched by a remove to avoid

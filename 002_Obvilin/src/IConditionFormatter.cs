@@ -2,6 +2,7 @@ using System;
 
 using Obvilin.Client;
 using Obvilin.ClientCommon.WPF;
+using BlockCondition = Obvilin.Client.BlockCondition;
 
 /// <summary>
 /// compact picks a shorter form of the condition text.

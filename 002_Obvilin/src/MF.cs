@@ -4,9 +4,9 @@ internal sealed class NamedItemGroup
 
     private readonly string title;
 
-    private readonly System.Collections.Immutable.ImmutableList<Setting2> items;
+    private readonly System.Collections.Immutable.ImmutableList<Obvilin.Client.Core.ExportableSettingModel> items;
 
-    public NamedItemGroup(string name, string title, System.Collections.Immutable.ImmutableList<Setting2> items)
+    public NamedItemGroup(string name, string title, System.Collections.Immutable.ImmutableList<Obvilin.Client.Core.ExportableSettingModel> items)
     {
       this.name = name;
       this.title = title;
@@ -23,7 +23,7 @@ internal sealed class NamedItemGroup
       return this.name;
     }
 
-    public System.Collections.Immutable.ImmutableList<Setting2> GetItems()
+    public System.Collections.Immutable.ImmutableList<Obvilin.Client.Core.ExportableSettingModel> GetItems()
     {
       return this.items;
     }
@@ -96,7 +96,7 @@ internal sealed class FrameReader : af
     {
       int? nullable = count;
       int read;
-      for (int left = nullable.HasValue ? nullable.GetValueOrDefault() : buffer.Length - offset; (read = stream.__nd6df31b18a90e1991698c729(buffer, offset, left)) > 0; left -= read)
+      for (int left = nullable.HasValue ? nullable.GetValueOrDefault() : buffer.Length - offset; (read = stream.Read(buffer, offset, left)) > 0; left -= read)
         offset += read;
     }
 }
@@ -484,7 +484,7 @@ internal static partial class StringResolver
           IItemEnumerator<int> enumerator = ((IItemCollection<int>) sequence).GetEnumerator();
           try
           {
-            for (; enumerator.__n95aa87bedce947b873834619(); accumulator += mixer >> 1, mixer ^= accumulator + current)
+            for (; enumerator.MoveNext(); accumulator += mixer >> 1, mixer ^= accumulator + current)
               current = enumerator.GetCurrent();
           }
           finally
@@ -845,7 +845,7 @@ public sealed class EventPublisher : IEventSink, IEventPublisher, IServiceEventS
       this.hub.SendEventToLoopback(serviceEvent);
     }
 
-    public void __nbbe714e7a908801df6b836d8(Obvilin.Client.ServiceEvent[] serviceEvents, bool alsoLoopback = false)
+    public void PublishMany(Obvilin.Client.ServiceEvent[] serviceEvents, bool alsoLoopback = false)
     {
       this.hub.SendManyEvents(serviceEvents);
       if (!alsoLoopback)
@@ -853,7 +853,7 @@ public sealed class EventPublisher : IEventSink, IEventPublisher, IServiceEventS
       this.hub.SendManyEventsToLoopback(serviceEvents);
     }
 
-    public System.IDisposable __n2c914bb72735117afee7189d(
+    public System.IDisposable Subscribe(
       System.Action<Obvilin.Client.ServiceEvent[]> handler,
       string eventType,
       params string[] additionalEventTypes)
@@ -874,7 +874,7 @@ public sealed class EventPublisher : IEventSink, IEventPublisher, IServiceEventS
       // order, off the hub's sending thread.
       System.Threading.Tasks.Dataflow.ActionBlock<Obvilin.Client.ServiceEvent[]> target = new System.Threading.Tasks.Dataflow.ActionBlock<Obvilin.Client.ServiceEvent[]>(new System.Action<Obvilin.Client.ServiceEvent[]>(filter.Dispatch));
       // The returned object is the hub's subscription for this block.
-      return (System.IDisposable) this.hub.Subscribe((System.Threading.Tasks.Dataflow.ITargetBlock<Obvilin.Client.ServiceEvent[]>) target);
+      return (System.IDisposable) this.hub.Subscribe(target);
     }
 
     private sealed class EventFilter

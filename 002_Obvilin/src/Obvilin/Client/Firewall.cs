@@ -90,13 +90,13 @@ namespace Obvilin.Client
 
         public override SupportResult GetSupport()
         {
-            List<DiagnosticMessage> warnings = new List<DiagnosticMessage>();
+            List<Obvilin.ProviderInterface.DiagnosticMessage> warnings = new List<Obvilin.ProviderInterface.DiagnosticMessage>();
 
             // An inadequate version returns at once with this single warning, and no firewall
             // checks run.
             if (!this.AdequateWindowsVersion)
             {
-                warnings.Add(new DiagnosticMessage(string.Format("This does not exist for Windows XP (malicious software are abusing this program's technique (Winlogon. registry hive)). Your operating system version is: {0}", Environment.OSVersion.Version)));
+                warnings.Add(new Obvilin.ProviderInterface.DiagnosticMessage(string.Format("This does not exist for Windows XP (malicious software are abusing this program's technique (Winlogon. registry hive)). Your operating system version is: {0}", Environment.OSVersion.Version)));
                 return new SupportResult(Support.Unavailable, warnings);
             }
 
@@ -104,7 +104,7 @@ namespace Obvilin.Client
             bool synergyStatus = daemon.GetCongregationStatus();
             if (!synergyStatus)
             {
-                warnings.Add(new DiagnosticMessage("The \"Windows Firewall: Allow Local Port Exceptions\" policy has been abolished.",
+                warnings.Add(new Obvilin.ProviderInterface.DiagnosticMessage("The \"Windows Firewall: Allow Local Port Exceptions\" policy has been abolished.",
                     "This can be fixed via Local Security Policy PolicyChanges. Configure as enabled."));
             }
             else
@@ -118,12 +118,12 @@ namespace Obvilin.Client
                         break;
 
                     case FirewallInspector.FirewallStatus.TurnedOff:
-                        warnings.Add(new DiagnosticMessage("Firewall is turned off.",
+                        warnings.Add(new Obvilin.ProviderInterface.DiagnosticMessage("Firewall is turned off.",
                             "This can be fixed via firewall configurations."));
                         break;
 
                     case FirewallInspector.FirewallStatus.ReadyButExceptionsNotNotified:
-                        warnings.Add(new DiagnosticMessage("Firewall is turned on, but is not allowed to apply itself on PC's internet / local connection.",
+                        warnings.Add(new Obvilin.ProviderInterface.DiagnosticMessage("Firewall is turned on, but is not allowed to apply itself on PC's internet / local connection.",
                             "This can be fixed within Firewall Settings: \"File and Printer Sharing\" needs to be enabled on \"Work networks\". " +
                                     "(If you set your network location to HOME in Vista+, you can open the firewall settings with command wf.msc in control panel.)"));
                         break;

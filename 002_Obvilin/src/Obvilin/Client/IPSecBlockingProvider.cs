@@ -62,7 +62,7 @@ namespace Obvilin.Client
                 if (!adequate.Available) return adequate;
                 else
                 {
-                    var problems = new List<DiagnosticMessage>();
+                    var problems = new List<Obvilin.ProviderInterface.DiagnosticMessage>();
                     CheckAndAppendProblems(problems);
                     // A single problem makes the provider unavailable, and all gathered problems
                     // are attached.
@@ -75,7 +75,7 @@ namespace Obvilin.Client
             }
         }
 
-        private void CheckAndAppendProblems(List<DiagnosticMessage> existingProblems)
+        private void CheckAndAppendProblems(List<Obvilin.ProviderInterface.DiagnosticMessage> existingProblems)
         {
             var c = new SysInfoController(null);
 
@@ -84,7 +84,7 @@ namespace Obvilin.Client
             // yields exactly one problem.
             if (!firewallRunning)
             {
-                existingProblems.Add(new DiagnosticMessage(StringResolver.GetString(2036237692), StringResolver.GetString(2036237744)));
+                existingProblems.Add(new Obvilin.ProviderInterface.DiagnosticMessage(StringResolver.GetString(2036237692), StringResolver.GetString(2036237744)));
             }
             else
             {
@@ -94,10 +94,10 @@ namespace Obvilin.Client
                     case ObvilinSysInfoController.FirewallInfo.HasFirewall:
                         break;
                     case ObvilinSysInfoController.FirewallInfo.OnlyWindowsFirewall:
-                        existingProblems.Add(new DiagnosticMessage(StringResolver.GetString(2036237837), StringResolver.GetString(2036237897)));
+                        existingProblems.Add(new Obvilin.ProviderInterface.DiagnosticMessage(StringResolver.GetString(2036237837), StringResolver.GetString(2036237897)));
                         break;
                     case ObvilinSysInfoController.FirewallInfo.NoFirewall:
-                        existingProblems.Add(new DiagnosticMessage(StringResolver.GetString(2036238050), StringResolver.GetString(2036238135)));
+                        existingProblems.Add(new Obvilin.ProviderInterface.DiagnosticMessage(StringResolver.GetString(2036238050), StringResolver.GetString(2036238135)));
                         break;
                     default:
                         break;

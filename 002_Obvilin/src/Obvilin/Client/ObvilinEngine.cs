@@ -399,7 +399,7 @@ namespace Obvilin.Client
 					extra = " because " + extra;
 				}
 				logger(string.Format("The detector {0} is not available{1}", detectorBundle.FriendlyDetectorName, extra));
-				foreach (DiagnosticMessage diagnosticMessage in available.DiagnosticMessages)
+				foreach (Obvilin.ProviderInterface.DiagnosticMessage diagnosticMessage in available.DiagnosticMessages)
 				{
 					logger(" - " + diagnosticMessage.Warning);
 					if (!string.IsNullOrWhiteSpace(diagnosticMessage.Fix))

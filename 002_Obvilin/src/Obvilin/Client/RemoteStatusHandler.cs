@@ -1,6 +1,6 @@
 namespace Obvilin.Client
 {
-    using Obvilin.BackendTypes.Requests;
+    using static Obvilin.BackendTypes.Requests;
     using Obvilin.ClientCommon;
     using Obvilin.ClientCommon.Core;
     using Obvilin.ClientCommon.WPF;

@@ -27,7 +27,7 @@ namespace Obvilin.Client
         /// Initializes a new instance of the RemoteStatusRelayActiveResponseServiceEvent class.
         /// </summary>
         internal RemoteStatusRelayActiveResponseServiceEvent(
-            RelayClient.ServerEndpoints relayServerInfo, bool isRemoteStatusEnabled
+            Obvilin.RemoteStatus.Common.Communication.RelayLink.RelayServerInfo relayServerInfo, bool isRemoteStatusEnabled
             )
         {
             // The enabled flag is stored apart from server details, so it may be true or false
@@ -38,8 +38,8 @@ namespace Obvilin.Client
             // client host and certificate become the selector pair and the server host and
             // certificate become the relay pair.
             this._serverInfo = relayServerInfo == null ? null : new RemoteStatusRelayActiveResponseServerInfo(
-                relayServerInfo.GetClientHost(), relayServerInfo.GetClientCertificate(), 
-                relayServerInfo.GetServerHost(), relayServerInfo.GetServerCertificate()
+                relayServerInfo.RelaySelectorServerEndpoint, relayServerInfo.SelectorCertificate, 
+                relayServerInfo.RelayServerEndpoint, relayServerInfo.RelayServerCertificate
                 );
 
             this._eventID = GuidHelper.CreateShortGuid();

@@ -23,7 +23,7 @@ using Obvilin.ClientCommon.Core;
 using Obvilin.ClientCommon.WPF;
 using Obvilin.ClientCommon.WPF.RadarModels;
 using Obvilin.RemoteStatus.Common.Communication;
-using Obvilin.RemoteStatus.Common.Communication.RelayLink;
+using static Obvilin.RemoteStatus.Common.Communication.RelayLink;
 
 namespace Obvilin.Client
 {

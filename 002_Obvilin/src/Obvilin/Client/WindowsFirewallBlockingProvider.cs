@@ -48,7 +48,7 @@ namespace Obvilin.Client
         /// the on/off check runs. If anything else throws, the only entry is a "could not check"
         /// message.
         /// </summary>
-        private static void CheckIfWindowsFirewallHasActiveProductOptions(List<DiagnosticMessage> toList)
+        private static void CheckIfWindowsFirewallHasActiveProductOptions(List<Obvilin.ProviderInterface.DiagnosticMessage> toList)
         {
             try
             {
@@ -88,7 +88,7 @@ namespace Obvilin.Client
 
                 if (suspicionDisplayName != null)
                 {
-                    toList.Add(new DiagnosticMessage(xDetectorClientStrings.FirewallExplanationPre + suspicionDisplayName + xDetectorClientStrings.FirewallExplanationPost, xDetectorClientStrings.ConfusingFirewallSettings));
+                    toList.Add(new Obvilin.ProviderInterface.DiagnosticMessage(xDetectorClientStrings.FirewallExplanationPre + suspicionDisplayName + xDetectorClientStrings.FirewallExplanationPost, xDetectorClientStrings.ConfusingFirewallSettings));
                     return;
                 }
 
@@ -109,7 +109,7 @@ namespace Obvilin.Client
                 }
                 if (!firewallIsEnabledInOneOrMoreActiveProfiles)
                 {
-                    toList.Add(new DiagnosticMessage(xDetectorClientStrings.FirewallOffExplanation, xDetectorClientStrings.FirewallIsOff));
+                    toList.Add(new Obvilin.ProviderInterface.DiagnosticMessage(xDetectorClientStrings.FirewallOffExplanation, xDetectorClientStrings.FirewallIsOff));
 
                 }
 
@@ -117,7 +117,7 @@ namespace Obvilin.Client
             }
             catch
             {
-                toList.Add(new DiagnosticMessage(xDetectorClientStrings.FirewallFailedToCheckLiveness, xDetectorClientStrings.UnableToCheckWindowsFirewalls));
+                toList.Add(new Obvilin.ProviderInterface.DiagnosticMessage(xDetectorClientStrings.FirewallFailedToCheckLiveness, xDetectorClientStrings.UnableToCheckWindowsFirewalls));
             }
 
         }
@@ -143,7 +143,7 @@ namespace Obvilin.Client
                 if (!windows.Available) return windows;
 
 
-                var l = new List<DiagnosticMessage>();
+                var l = new List<Obvilin.ProviderInterface.DiagnosticMessage>();
                 CheckIfWindowsFirewallHasActiveProductOptions(l);
                 // Any diagnostic message at all, even "unable to check", makes the provider
                 // unavailable.

@@ -4,6 +4,7 @@ namespace Obvilin.Client
     using Obvilin.Client;
     using Obvilin.Client.LocalDatabase;
     using Obvilin.ClientCommon.WPF;
+    using ArchiveData = Obvilin.ClientCommon.WPF.ArchiveData;
 
     /// <summary>
     /// Maps Winlogon observations to detector log rows and rebuilds them from archive data.

@@ -13,10 +13,10 @@ namespace Obvilin.Service
 		/// Uses the project's replaced data contract behavior for serializing events.
 		/// </summary>
 		[OperationContract(IsOneWay = true)]
-		[ReplaceDataContractBehavior]
+		[UseNetDataContractSerializer]
 		void EventOccurred(Obvilin.Client.ServiceEvent serviceEvent);
 
-		[ReplaceDataContractBehavior]
+		[UseNetDataContractSerializer]
 		[OperationContract(IsOneWay = true)]
 		void ManyEventsOccurred(Obvilin.Client.ServiceEvent[] serviceEvents);
 

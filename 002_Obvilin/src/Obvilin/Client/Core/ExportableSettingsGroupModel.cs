@@ -81,10 +81,10 @@ namespace Obvilin.Client.Core
 			}
 		}
 
-		public ExportableSettingModel( string settingLabel, string settingKey, ISettingsFileSectionHandler handler )
+		public ExportableSettingModel( string name, string key, ISettingsFileSectionHandler handler )
 		{
-			_settingLabel = settingLabel;
-			_settingKey = settingKey;
+			_settingLabel = name;
+			_settingKey = key;
 			_handler = handler;
 		}
 	}

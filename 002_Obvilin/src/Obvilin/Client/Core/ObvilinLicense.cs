@@ -5,7 +5,7 @@ using System.Net;
 using System.Reflection;
 using System.Threading;
 using System.Threading.Tasks;
-using Obvilin.BackendTypes.Requests;
+using static Obvilin.BackendTypes.Requests;
 using Obvilin.Client.LocalDatabase;
 using Obvilin.ClientCommon;
 using Obvilin.ClientCommon.Core;

@@ -1,9 +1,9 @@
 using Microsoft.Win32;
-using Obvilin.BackendTypes.Requests;
+using static Obvilin.BackendTypes.Requests;
 using Obvilin.Client;
 using Obvilin.ClientCommon;
 using Obvilin.Common.BackendTypes;
-using Obvilin.RemoteStatus.Common.Communication.RelayLink;
+using static Obvilin.RemoteStatus.Common.Communication.RelayLink;
 using System;
 using System.Security.Cryptography;
 using System.Security.Cryptography.X509Certificates;

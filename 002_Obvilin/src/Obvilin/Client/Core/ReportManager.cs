@@ -14,6 +14,7 @@ using System.Threading.Tasks;
 using Obvilin.ProviderInterface;
 using Obvilin.ClientCommon;
 using Obvilin.ClientCommon.Core;
+using Obvilin.ProviderInterface.Annotations;
 
 
 

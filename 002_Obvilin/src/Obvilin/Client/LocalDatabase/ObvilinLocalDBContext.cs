@@ -8,6 +8,7 @@ using System.Data.Entity.ModelConfiguration;
 
 using Obvilin.Client.LocalDatabase.Mapping;
 using System.Data.Entity.Infrastructure;
+using SqlCeConnectionFactory = System.Data.Entity.Infrastructure.SqlCeConnectionFactory;
 
 namespace Obvilin.Client.LocalDatabase
 {

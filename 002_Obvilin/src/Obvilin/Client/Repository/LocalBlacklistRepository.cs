@@ -128,7 +128,7 @@ namespace Obvilin.Client.Repository
 				// is skipped, not reported, so the result can hold fewer entries than the table.
 				var attempt = IPRange.TryParse((string)entry.StartIPAddress + "-" + entry.EndIPAddress, out range);
 
-				if (attempt != IPRangeParseAttempt.Success)
+				if (attempt == IPRangeParseAttempt.Failed)
 					continue;
 
 				retval.Add(new ListEntryInfo(entry.LocalBlacklistIPAddressRangeID, range, entry.Description));
@@ -139,7 +139,7 @@ namespace Obvilin.Client.Repository
 				IPRange range;
 				var attempt = IPRange.TryParse((string)entry.IPAddress, out range);
 
-				if (attempt != IPRangeParseAttempt.Success)
+				if (attempt == IPRangeParseAttempt.Failed)
 					continue;
 
 				retval.Add(new ListEntryInfo(entry.LocalBlacklistIPAddressID, range, entry.Description));

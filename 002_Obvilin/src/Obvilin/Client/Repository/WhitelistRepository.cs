@@ -111,7 +111,7 @@ namespace Obvilin.Client.Repository
                 // skipped silently, so they never appear in the admin list but stay in the
                 // database.
                 var x = IPRange.TryParse(range.StartIPAddress + "-" + range.EndIPAddress, out res);
-                if (x != IPRangeParseAttempt.Success) continue;
+                if (x == IPRangeParseAttempt.Failed) continue;
                 
                 list.Add(new RWhitelistEntryModel(res, range.Description, false, range.WhitelistIPAddressRangeID));
             }
@@ -120,7 +120,7 @@ namespace Obvilin.Client.Repository
             {
                 IPRange res;
                 var x = IPRange.TryParse(addr.IPAddress, out res);
-                if (x != IPRangeParseAttempt.Success) continue;
+                if (x == IPRangeParseAttempt.Failed) continue;
                 
                 list.Add(new RWhitelistEntryModel(res, addr.Description, false, addr.WhitelistIPAddressID));
             }
@@ -315,7 +315,7 @@ namespace Obvilin.Client.Repository
                     foreach (var obj in db.WhitelistIPAddresses)
                     {
                         IPRange res;
-                        if (IPRange.TryParse(obj.IPAddress, out res) == IPRangeParseAttempt.Success)
+                        if (IPRange.TryParse(obj.IPAddress, out res) != IPRangeParseAttempt.Failed)
                         {
                             bag.Add(res);
                         }
