@@ -47,7 +47,7 @@ namespace Obvilin.Client.Repository
     /// RepositoryBlacklistBlockProvider obtains its repositories as this type, though it only reads
     /// ranges through it.
     /// </summary>
-    internal partial interface IInternalBlacklistRepository : IBlacklistRepository, IClearableBlacklist
+    internal interface IInternalBlacklistRepository : IBlacklistRepository, IClearableBlacklist
     {
     }
 

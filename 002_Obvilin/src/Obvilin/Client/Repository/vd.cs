@@ -4,7 +4,7 @@ namespace Obvilin.Client.Repository
 	/// Each call produces a database context, which the caller owns.
 	/// </summary>
 	public delegate LocalDatabase.ObvilinLocalDBContext RepositoryFactory();
-	partial interface IInternalBlacklistRepository
+	interface IInternalBlacklistRepository
 	{
 		ListEntryInfo[] GetBlacklistRangesAndAddresses();
 	}
