@@ -12,7 +12,7 @@ namespace Obvilin.RemoteStatus.Common.Communication
     [MessagePackKnownType("O", typeof(RemoteStatusRelayLocaleSectionWrapper))]
     [MessagePackKnownType("B", typeof(RemoteStatusRelayBanSectionWrapper))]
     [MessagePackKnownType("0", typeof(RemoteStatusRelayBasicSectionWrapper))]
-    public abstract class RemoteStatusRelaySectionWrapper : RelayBanInfoBase
+    public abstract class RemoteStatusRelaySectionWrapper : RelayBanInfoBase, IRemoteStatusRelayEntityTagging
     {
         #region Constructor
 
