@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using IntervalTree;
 
 public sealed partial class IntervalTree<T0, T1> where T0: IComparable<T0>
 {
@@ -9,19 +10,19 @@ public sealed partial class IntervalTree<T0, T1> where T0: IComparable<T0>
     private IntervalTree<T0, T1>.DescendingComparer<T0, T1> descendingComparer;
 
     public IntervalTree()
-        : this((IEnumerable<KeyValuePair<dg<T0>, T1>>)null)
+        : this((IEnumerable<KeyValuePair<Interval<T0>, T1>>)null)
     {
     }
 
-    public IntervalTree(IEnumerable<KeyValuePair<dg<T0>, T1>> items)
+    public IntervalTree(IEnumerable<KeyValuePair<Interval<T0>, T1>> items)
     {
         if (items != null)
         {
-            using (IEnumerator<KeyValuePair<dg<T0>, T1>> iEnumerator = items.GetEnumerator())
+            using (IEnumerator<KeyValuePair<Interval<T0>, T1>> iEnumerator = items.GetEnumerator())
             {
                 while (iEnumerator.MoveNext())
                 {
-                    KeyValuePair<dg<T0>, T1> current = iEnumerator.Current;
+                    KeyValuePair<Interval<T0>, T1> current = iEnumerator.Current;
                     this.Insert(current.Key, current.Value);
                 }
             }
@@ -32,10 +33,10 @@ public sealed partial class IntervalTree<T0, T1> where T0: IComparable<T0>
 
     public void AddInterval(T0 start, T0 end, T1 value)
     {
-        this.Insert(new dg<T0>(start, end), value);
+        this.Insert(new Interval<T0>(start, end), value);
     }
 
-    public bool Insert(dg<T0> interval, T1 value)
+    public bool Insert(Interval<T0> interval, T1 value)
     {
         bool flag1 = false;
         bool flag2 = false;
@@ -57,7 +58,7 @@ public sealed partial class IntervalTree<T0, T1> where T0: IComparable<T0>
         return flag2;
     }
 
-    public bool Remove(dg<T0> interval)
+    public bool Remove(Interval<T0> interval)
     {
         if (this.root != null)
         {
@@ -84,7 +85,7 @@ public sealed partial class IntervalTree<T0, T1> where T0: IComparable<T0>
         }
     }
 
-    public void CollectOverlaps(dg<T0> interval, ref List<KeyValuePair<dg<T0>, T1>> result)
+    public void CollectOverlaps(Interval<T0> interval, ref List<KeyValuePair<Interval<T0>, T1>> result)
     {
         if (this.root != null)
         {
@@ -92,7 +93,7 @@ public sealed partial class IntervalTree<T0, T1> where T0: IComparable<T0>
         }
     }
 
-    public IEnumerable<KeyValuePair<dg<T0>, T1>> QueryOverlaps(dg<T0> interval)
+    public IEnumerable<KeyValuePair<Interval<T0>, T1>> QueryOverlaps(Interval<T0> interval)
     {
         // An empty tree returns null rather than an empty sequence, so callers must check for null
         // before enumerating.
@@ -102,14 +103,14 @@ public sealed partial class IntervalTree<T0, T1> where T0: IComparable<T0>
         }
         else
         {
-            return (IEnumerable<KeyValuePair<dg<T0>, T1>>)null;
+            return (IEnumerable<KeyValuePair<Interval<T0>, T1>>)null;
         }
     }
 
     /// <summary>
     /// The same null-on-empty rule applies here as for QueryOverlaps.
     /// </summary>
-    public IEnumerable<KeyValuePair<dg<T0>, T1>> QueryPoint(T0 point)
+    public IEnumerable<KeyValuePair<Interval<T0>, T1>> QueryPoint(T0 point)
     {
         if (this.root != null)
         {
@@ -117,16 +118,16 @@ public sealed partial class IntervalTree<T0, T1> where T0: IComparable<T0>
         }
         else
         {
-            return (IEnumerable<KeyValuePair<dg<T0>, T1>>)null;
+            return (IEnumerable<KeyValuePair<Interval<T0>, T1>>)null;
         }
     }
 
-    public List<KeyValuePair<dg<T0>, T1>> GetExactPoint(T0 start)
+    public List<KeyValuePair<Interval<T0>, T1>> GetExactPoint(T0 start)
     {
         return IntervalTree<T0, T1>.Node.FindAt(this.root, start);
     }
 
-    public IEnumerable<dg<T0>> EnumerateIntervals()
+    public IEnumerable<Interval<T0>> EnumerateIntervals()
     {
         if (this.root == null)
             yield break;
@@ -134,7 +135,7 @@ public sealed partial class IntervalTree<T0, T1> where T0: IComparable<T0>
         // first, then its own interval.
         for (IntervalTree<T0, T1>.Node node = IntervalTree<T0, T1>.Node.Minimum(this.root); node != null; node = node.Successor())
         {
-            foreach (KeyValuePair<dg<T0>, T1> entry in node.EnumerateEntriesReversed())
+            foreach (KeyValuePair<Interval<T0>, T1> entry in node.EnumerateEntriesReversed())
             {
                 yield return entry.Key;
             }
@@ -148,7 +149,7 @@ public sealed partial class IntervalTree<T0, T1> where T0: IComparable<T0>
             yield break;
         for (IntervalTree<T0, T1>.Node node = IntervalTree<T0, T1>.Node.Minimum(this.root); node != null; node = node.Successor())
         {
-            foreach (KeyValuePair<dg<T0>, T1> entry in node.EnumerateEntriesReversed())
+            foreach (KeyValuePair<Interval<T0>, T1> entry in node.EnumerateEntriesReversed())
             {
                 yield return entry.Value;
             }
@@ -156,21 +157,21 @@ public sealed partial class IntervalTree<T0, T1> where T0: IComparable<T0>
         }
     }
 
-    public IEnumerable<KeyValuePair<dg<T0>, T1>> EnumerateEntries()
+    public IEnumerable<KeyValuePair<Interval<T0>, T1>> EnumerateEntries()
     {
         if (this.root == null)
             yield break;
         for (IntervalTree<T0, T1>.Node node = IntervalTree<T0, T1>.Node.Minimum(this.root); node != null; node = node.Successor())
         {
-            foreach (KeyValuePair<dg<T0>, T1> entry in node.EnumerateEntriesReversed())
+            foreach (KeyValuePair<Interval<T0>, T1> entry in node.EnumerateEntriesReversed())
             {
                 yield return entry;
             }
-            yield return new KeyValuePair<dg<T0>, T1>(node.GetInterval(), node.GetValue());
+            yield return new KeyValuePair<Interval<T0>, T1>(node.GetInterval(), node.GetValue());
         }
     }
 
-    public bool TryGetValue(dg<T0> interval, out T1 value)
+    public bool TryGetValue(Interval<T0> interval, out T1 value)
     {
         return IntervalTree<T0, T1>.TryFindValue(this.root, interval, out value);
     }
@@ -207,11 +208,11 @@ public sealed partial class IntervalTree<T0, T1> where T0: IComparable<T0>
         if (node.GetEntries() != null)
         {
             Console.Write(StringResolver.GetString(2036263191));
-            using (IEnumerator<KeyValuePair<dg<T0>, T1>> iEnumerator = node.EnumerateNodeEntries().GetEnumerator())
+            using (IEnumerator<KeyValuePair<Interval<T0>, T1>> iEnumerator = node.EnumerateNodeEntries().GetEnumerator())
             {
                 while (iEnumerator.MoveNext())
                 {
-                    KeyValuePair<dg<T0>, T1> keyValuePair = iEnumerator.Current;
+                    KeyValuePair<Interval<T0>, T1> keyValuePair = iEnumerator.Current;
                     Console.Write(string.Format(StringResolver.GetString(2036263195), (object)keyValuePair.Key));
                 }
             }
@@ -225,22 +226,22 @@ public sealed partial class IntervalTree<T0, T1> where T0: IComparable<T0>
         private int height;
         private Node left;
         private Node right;
-        private dg<T0> interval;
+        private Interval<T0> interval;
         private T1 value;
         private List<KeyValuePair<T0, T1>> entries;
         private T0 maxEnd;
 
         /// <summary>
-        /// A new node is a leaf: no children, height 0, and maxEnd equal to its own ayx.
+        /// A new node is a leaf: no children, height 0, and maxEnd equal to its own End.
         /// </summary>
-        public Node(dg<T0> interval, T1 value)
+        public Node(Interval<T0> interval, T1 value)
         {
             this.Left = (Node)null;
             this.SetRight((Node)null);
             this.SetHeight(0);
             this.SetInterval(interval);
             this.SetValue(value);
-            this.SetMaxEnd(interval.ayx);
+            this.SetMaxEnd(interval.End);
         }
 
         public int GetHeight()
@@ -275,12 +276,12 @@ public sealed partial class IntervalTree<T0, T1> where T0: IComparable<T0>
             this.right = node;
         }
 
-        public dg<T0> GetInterval()
+        public Interval<T0> GetInterval()
         {
             return this.interval;
         }
 
-        private void SetInterval(dg<T0> interval)
+        private void SetInterval(Interval<T0> interval)
         {
             this.interval = interval;
         }
@@ -317,17 +318,17 @@ public sealed partial class IntervalTree<T0, T1> where T0: IComparable<T0>
 
         public static void UpdateMaxEnd(IntervalTree<T0, T1>.Node node)
         {
-            // The node's own ayx seeds the running maximum, so maxEnd is the largest ayx among
+            // The node's own End seeds the running maximum, so maxEnd is the largest End among
             // this node and both subtrees. Example: own 7, left 12, right 9 gives 12. It reads the
             // children's stored maxEnd, so children must be current before this runs.
-            T0 obj = node.GetInterval().ayx;
+            T0 obj = node.GetInterval().End;
             if (node.Left == null && node.GetRight() == null)
             {
                 node.SetMaxEnd(obj);
             }
             else if (node.Left == null)
             {
-                // With only a right child, the larger of own ayx and the right maxEnd wins. Ties
+                // With only a right child, the larger of own End and the right maxEnd wins. Ties
                 // keep the node's own value.
                 node.SetMaxEnd(obj.CompareTo(node.GetRight().GetMaxEnd()) >= 0 ? obj : node.GetRight().GetMaxEnd());
             }
@@ -368,7 +369,7 @@ public sealed partial class IntervalTree<T0, T1> where T0: IComparable<T0>
             return node;
         }
 
-        public IEnumerable<KeyValuePair<dg<T0>, T1>> EnumerateNodeEntries()
+        public IEnumerable<KeyValuePair<Interval<T0>, T1>> EnumerateNodeEntries()
         {
             if (this.GetEntries() == null)
                 yield break;
@@ -376,8 +377,8 @@ public sealed partial class IntervalTree<T0, T1> where T0: IComparable<T0>
             {
                 // Extra entries share the node's start and keep only their own end, so each is
                 // rebuilt as an interval from the node's start to the entry key.
-                dg<T0> entryInterval = new dg<T0>(this.GetInterval().ayw, entry.Key);
-                yield return new KeyValuePair<dg<T0>, T1>(entryInterval, entry.Value);
+                Interval<T0> entryInterval = new Interval<T0>(this.GetInterval().Start, entry.Key);
+                yield return new KeyValuePair<Interval<T0>, T1>(entryInterval, entry.Value);
             }
         }
 
@@ -385,15 +386,15 @@ public sealed partial class IntervalTree<T0, T1> where T0: IComparable<T0>
         /// Entries are walked from last to first. Listings therefore yield stored entries in
         /// reverse before the node's own interval.
         /// </summary>
-        public IEnumerable<KeyValuePair<dg<T0>, T1>> EnumerateEntriesReversed()
+        public IEnumerable<KeyValuePair<Interval<T0>, T1>> EnumerateEntriesReversed()
         {
             if (this.GetEntries() == null || this.GetEntries().Count <= 0)
                 yield break;
             int entryCount = this.GetEntries().Count;
             for (int index = entryCount - 1; index >= 0; index--)
             {
-                dg<T0> entryInterval = new dg<T0>(this.GetInterval().ayw, this.GetEntries()[index].Key);
-                yield return new KeyValuePair<dg<T0>, T1>(entryInterval, this.GetEntries()[index].Value);
+                Interval<T0> entryInterval = new Interval<T0>(this.GetInterval().Start, this.GetEntries()[index].Key);
+                yield return new KeyValuePair<Interval<T0>, T1>(entryInterval, this.GetEntries()[index].Value);
             }
         }
 
@@ -428,11 +429,11 @@ public sealed partial class IntervalTree<T0, T1> where T0: IComparable<T0>
         /// This is an ordinary binary search on start only. The end is ignored, and all intervals
         /// sharing that start come back together.
         /// </summary>
-        public static List<KeyValuePair<dg<T0>, T1>> FindAt(IntervalTree<T0, T1>.Node node, T0 start)
+        public static List<KeyValuePair<Interval<T0>, T1>> FindAt(IntervalTree<T0, T1>.Node node, T0 start)
         {
             if (node != null)
             {
-                int num = start.CompareTo(node.GetInterval().ayw);
+                int num = start.CompareTo(node.GetInterval().Start);
                 if (num < 0)
                 {
                     return IntervalTree<T0, T1>.Node.FindAt(node.Left, start);
@@ -442,19 +443,19 @@ public sealed partial class IntervalTree<T0, T1> where T0: IComparable<T0>
                     return IntervalTree<T0, T1>.Node.FindAt(node.GetRight(), start);
                 }
                 // A fresh list is built on each hit. A miss returns null, not an empty list.
-                List<KeyValuePair<dg<T0>, T1>> list = new List<KeyValuePair<dg<T0>, T1>>();
+                List<KeyValuePair<Interval<T0>, T1>> list = new List<KeyValuePair<Interval<T0>, T1>>();
                 if (node.GetEntries() != null)
                 {
-                    using (IEnumerator<KeyValuePair<dg<T0>, T1>> enumerator = node.EnumerateEntriesReversed().GetEnumerator())
+                    using (IEnumerator<KeyValuePair<Interval<T0>, T1>> enumerator = node.EnumerateEntriesReversed().GetEnumerator())
                     {
                         while (enumerator.MoveNext())
                         {
-                            KeyValuePair<dg<T0>, T1> item = enumerator.Current;
+                            KeyValuePair<Interval<T0>, T1> item = enumerator.Current;
                             list.Add(item);
                         }
                     }
                 }
-                list.Add(new KeyValuePair<dg<T0>, T1>(node.GetInterval(), node.GetValue()));
+                list.Add(new KeyValuePair<Interval<T0>, T1>(node.GetInterval(), node.GetValue()));
                 return list;
             }
             return null;
@@ -535,7 +536,7 @@ public sealed partial class IntervalTree<T0, T1> where T0: IComparable<T0>
         /// </summary>
         private void SwapContents(IntervalTree<T0, T1>.Node other)
         {
-            dg<T0> interval = this.GetInterval();
+            Interval<T0> interval = this.GetInterval();
             T1 value = this.GetValue();
             List<KeyValuePair<T0, T1>> entries = this.GetEntries();
             this.SetInterval(other.GetInterval());
