@@ -40,7 +40,7 @@ namespace Obvilin.Client.LocalDatabase
                               };
 
             var serializedjson = JsonConvert.SerializeObject(bstatus);
-            File.WriteAllText(ClientProgram.GetStateFilePath(), serializedjson, Encoding.UTF8);
+            File.WriteAllText(Program.PendingDatabaseMigrationPath, serializedjson, Encoding.UTF8);
         }
 
         /// <summary>
@@ -155,7 +155,7 @@ namespace Obvilin.Client.LocalDatabase
             // status and checks again in 5 seconds. Once the file is gone, the next pass finds
             // nothing and runs the whole sequence in this process as well, writing its own status
             // file.
-            if (File.Exists(ClientProgram.GetStateFilePath()) == true)
+            if (File.Exists(Program.PendingDatabaseMigrationPath) == true)
             {
                 // Boot strapping is already being worked on by another process.
                 // We need to simply display progress till done
@@ -164,7 +164,7 @@ namespace Obvilin.Client.LocalDatabase
                 {
                     // Read or parse failures, such as the file vanishing between the check and the
                     // read, are ignored. The retry is scheduled either way.
-                    var jsonText = File.ReadAllText(ClientProgram.GetStateFilePath());
+                    var jsonText = File.ReadAllText(Program.PendingDatabaseMigrationPath);
                     var jsonObject = JsonConvert.DeserializeObject<BootstrapStatus>(jsonText);
                     if (jsonObject != null)
                     {
@@ -582,7 +582,7 @@ namespace Obvilin.Client.LocalDatabase
             {
                 // Runs on every exit, including the failure returns, so processes waiting on the
                 // status file stop waiting even when this run fails.
-                File.Delete(ClientProgram.GetStateFilePath());
+                File.Delete(Program.PendingDatabaseMigrationPath);
             }
 
             var ret = new BootstrappingResult(true, null, foundLicenseKey, licenesWereReset);
@@ -661,7 +661,7 @@ namespace Obvilin.Client.LocalDatabase
         /// </summary>
         public static Task<BootstrappingResult> BootstrapLocalDatabase(RepositoryFactory repositoryFactory, Action<string> statusReporter = null)
         {
-            statusReporter = statusReporter ?? (str => ClientProgram.LogMessage(str));
+            statusReporter = statusReporter ?? (str => Program.SetBootPhase(str));
             var ret = new TaskCompletionSource<BootstrappingResult>();
             BootstrapLocalDatabaseDoWork(repositoryFactory, statusReporter, ret);
             return ret.Task;

@@ -82,7 +82,7 @@ namespace Obvilin.Client.Wpf
             credits += ToAboutString(_contributors).Replace('_', '\xa0');
 
             // add last modified information if present
-            DateTime buildDate = ClientProgram.GetExpiryDate();
+            DateTime buildDate = Program.ExpirationDateTime;
 
             // DateTime.MaxValue means no date is known, so the line is left out.
             if (buildDate != DateTime.MaxValue)

@@ -53,17 +53,17 @@ namespace Obvilin.Client.Wpf
 
         public void ForceClose()
         {
-            var q = ClientProgram.GetLogEntries();
+            var q = Program.EndBootPhase();
             var log = new System.Collections.Generic.List<string>();
             log.Add("# Profiling of client start-up phases during this failed attempt:");
             var sum = TimeSpan.Zero;
             foreach (var i in q)
             {
-                sum += i.GetDuration();
+                sum += i.Elapsed;
                 // The message is padded to 75 characters, then this phase's duration and the
                 // running total, each right-aligned in 10. For example, phases of 2s and 3s log
                 // totals of 2s and 5s.
-                log.Add(string.Format("{0,-75}  {1,10}   {2,10}", i.GetMessage(), i.GetDuration(), sum));
+                log.Add(string.Format("{0,-75}  {1,10}   {2,10}", i.PhaseName, i.Elapsed, sum));
             }
             foreach (var l in log)
             {
