@@ -2,13 +2,10 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading;
-using Common;
-using Scavenger_Common;
 using Obvilin.ClientCommon;
 using Obvilin.ClientCommon.Core;
 using Obvilin.ClientCommon.WPF;
 using Obvilin.ClientCommon.WPF.RadarModels;
-using Obvilin.ClientCommon.WPF.RadarModels.Conditions;
 using Obvilin.ProviderInterface;
 
 namespace Obvilin.Client

@@ -1,5 +1,4 @@
 using Obvilin.Client.Core;
-using Obvilin.Client.Jobs;
 using Obvilin.Client.LocalDatabase;
 using Obvilin.Client.Repository;
 using Obvilin.ClientCommon;

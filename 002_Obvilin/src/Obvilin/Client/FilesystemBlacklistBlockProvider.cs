@@ -9,7 +9,6 @@ using System.Text;
 using System.Text.RegularExpressions;
 using System.Threading.Tasks;
 using NodaTime;
-using Scavenger_Common.Repeatedly;
 using Obvilin.ClientCommon;
 using Obvilin.ClientCommon.Core;
 using Obvilin.ClientCommon.WPF;

@@ -12,7 +12,6 @@ using NodaTime.TimeZones;
 using Obvilin.Client.Core;
 using Obvilin.ClientCommon;
 using Obvilin.ClientCommon.Core;
-using Obvilin.ClientCommon.Observations;
 using Obvilin.Common;
 using Obvilin.ProviderInterface;
 using Obvilin.RemoteStatus.Common.Communication;

@@ -2,8 +2,6 @@ using System;
 using System.Diagnostics.Contracts;
 using Obvilin.ClientCommon.Core;
 using Obvilin.ProviderInterface;
-using Obvilin.ProviderInterface.Util;
-using Obvilin.Shared.Util;
 
 namespace Obvilin.Client.Core
 {

@@ -13,13 +13,9 @@ using System.ServiceModel;
 using System.Threading;
 using System.Xml.Linq;
 using Obvilin.ClientCommon;
-using Obvilin.Client.Converters;
-using Obvilin.Client.Dialogs;
-using Obvilin.Client.ImportExport;
 using Obvilin.Client.LocalDatabase;
 using Obvilin.Client.Repository;
 using Obvilin.ClientCommon.Core;
-using Obvilin.ClientCommon.ServiceModel;
 using Obvilin.ProviderInterface;
 using NotifyIcon = System.Windows.Forms.NotifyIcon;
 

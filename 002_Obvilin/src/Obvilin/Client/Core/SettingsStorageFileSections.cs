@@ -11,7 +11,6 @@ using Obvilin.ClientCommon;
 using Obvilin.ClientCommon.Core;
 using Obvilin.ClientCommon.WPF;
 using Obvilin.ProviderInterface;
-using Obvilin.Client.Core.XMLModels;
 
 namespace Obvilin.Client.Core
 {

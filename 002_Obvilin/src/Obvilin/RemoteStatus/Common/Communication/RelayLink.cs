@@ -1,4 +1,3 @@
-using BackendCommonTypes;
 using MsgPack.Serialization;
 using Newtonsoft.Json;
 using Org.BouncyCastle.Security;
