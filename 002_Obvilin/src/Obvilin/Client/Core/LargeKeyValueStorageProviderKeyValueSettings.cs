@@ -12,7 +12,7 @@ namespace Obvilin.Client.Core
     /// current snapshot without locking, and writers replace the whole reference under
     /// allKeysAndValuesLock.
     /// </summary>
-    public class LargeKeyValueStorageProviderKeyValueSettings : IProviderKeyValueSettings
+    public partial class LargeKeyValueStorageProviderKeyValueSettings : IProviderKeyValueSettings
     {
         private readonly Repository.RepositoryFactory repositoryFactory;
         private readonly string providerPartition;
