@@ -11,7 +11,7 @@ using System.Reactive.Subjects;
 using System.Text;
 using System.Threading;
 using Obvilin.Client.Core;
-using Obvilin.Client.Core.ObservationStore;
+using static Obvilin.Client.Core.ObservationStore;
 using Obvilin.ClientCommon;
 using Obvilin.ClientCommon.Core;
 using Obvilin.ClientCommon.WPF;
