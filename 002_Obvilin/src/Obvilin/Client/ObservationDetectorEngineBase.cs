@@ -16,6 +16,7 @@ using Obvilin.ClientCommon;
 using Obvilin.ClientCommon.Core;
 using Obvilin.ClientCommon.WPF;
 using Obvilin.ProviderInterface;
+using RadarModels = Obvilin.ClientCommon.WPF.RadarModels;
 
 namespace Obvilin.Client
 {

@@ -1,5 +1,4 @@
 using Obvilin.Client.Repository;
-using Obvilin.Client.WMI.Events;
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -16,7 +16,7 @@ namespace Obvilin.Client.Repository
     /// lineage that continues the old one, a new range starts a lineage, and a range no longer
     /// banned has its block ended. The open blocks are the latest generation.
     /// </summary>
-    internal class FirewallBanInstructionRepository
+    public class FirewallBanInstructionRepository
     {
         private readonly RepositoryFactory _repositoryFactory;
 
