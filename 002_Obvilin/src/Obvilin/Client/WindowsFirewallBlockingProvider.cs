@@ -21,7 +21,7 @@ namespace Obvilin.Client
         {
             get
             {
-                return FirewallPortOpener.GetInstance();
+                return WindowsFirewallLocalPortsOpener.Instance;
             }
         }
 
@@ -105,7 +105,7 @@ namespace Obvilin.Client
                 bool firewallIsEnabledInOneOrMoreActiveProfiles = false;
                 foreach (FirewallProfileType p in profilesToCheck)
                 {
-                    if (netFwPolicy2.FirewallEnabled[(NET_FW_PROFILE_TYPE2_)p]) firewallIsEnabledInOneOrMoreActiveProfiles = true;
+                    if (netFwPolicy2.FirewallEnabled[(FirewallProfileType)p]) firewallIsEnabledInOneOrMoreActiveProfiles = true;
                 }
                 if (!firewallIsEnabledInOneOrMoreActiveProfiles)
                 {

@@ -16,7 +16,7 @@ namespace Obvilin.Client.Core
         public TestMail(string recipients, string subject, string body, RemotableMailAttachment attachments = null)
         {
             // Recipients are split once here, so GetRecipients hands back the already split array.
-            _recipients = MailDispatcher.SplitRecipients(recipients);
+            _recipients = MailSender.RecipientsFromSemicolonSeparatedString(recipients);
             _subject = subject;
             _body = body;
             _remotableMailAttachment = attachments;

@@ -349,14 +349,14 @@ namespace Obvilin.Client.LocalDatabase
 
                     // For a new database, the account id from the settings sync becomes the
                     // license key to report. The license cleanup below can replace it.
-                    var syncResult = SettingsDocument.SynchronizeSettings(repositoryFactory);
+                    var syncResult = SettingsFile.AdoptStandardSettingsFiles(repositoryFactory);
                     if (justCreatedNew)
                     {
                         // This will later update the license being used
-                        var accountId = syncResult.GetAccountId();
+                        var accountId = syncResult.FoundLicenseKey;
                         if (accountId.HasValue)
                         {
-                            foundLicenseKey = syncResult.GetAccountId();
+                            foundLicenseKey = syncResult.FoundLicenseKey;
                         }
                     }
 
