@@ -49,10 +49,10 @@ namespace Obvilin.Service
 
             // Connection happens only after the service reports Started. Every other state just
             // clears the flag, which makes pending reconnect attempts return early.
-            ConnectionState.AddServiceStateChangedHandler(new ConnectionState.ServiceStateChangedHandler(s => {
+            Obvilin.Client.Core.CurrentService.ChangedState += new Obvilin.Client.Core.CurrentService.ChangedStateEventHandler(s => {
                 switch (s)
                 {
-                    case ServiceState.Started:
+                    case Obvilin.Client.Core.CurrentServiceState.Started:
                         {
                             this.clientIsRunning = true;
 
@@ -61,10 +61,10 @@ namespace Obvilin.Service
                             this.InitializeHeartbeat(0);
                         } break;
 
-                    case ServiceState.Unknown:
-                    case ServiceState.Starting:
-                    case ServiceState.Stopping:
-                    case ServiceState.Stopped:
+                    case Obvilin.Client.Core.CurrentServiceState.Unknown:
+                    case Obvilin.Client.Core.CurrentServiceState.Starting:
+                    case Obvilin.Client.Core.CurrentServiceState.Stopping:
+                    case Obvilin.Client.Core.CurrentServiceState.Stopped:
                         {
                             this.clientIsRunning = false;
                         } break;
@@ -73,7 +73,7 @@ namespace Obvilin.Service
                     // silently ignored.
                     default: throw new System.ArgumentOutOfRangeException("serviceState");
                 }
-            }));
+            });
 
             // The timer is static but is assigned from the instance, so creating a second hub
             // replaces the reference to the first hub's timer.
