@@ -43,7 +43,7 @@ namespace Obvilin.Client.Wpf.UserControls
             // Setting IsChecked here raises the Checked handlers, which write the same values
             // straight back.
             checkBoxTrace.IsChecked = settings.DiagnosticsTracingEnabled;
-            checkDebug.IsChecked = ConnectionState.eqr();
+            checkDebug.IsChecked = Core.CurrentService.AskToDebugWhenLaunching;
             checkManualMode.IsChecked = ClientCommon.Core.ManualMode.CurrentIsManualModelValue.Value;
 
             var list = app.AllLogs.ReadOnlyObservableCollection;
@@ -106,7 +106,7 @@ namespace Obvilin.Client.Wpf.UserControls
 
         private void checkDebug_Checked(object sender, RoutedEventArgs e)
         {
-            ConnectionState.eqs(checkDebug.IsChecked.GetValueOrDefault());
+            Core.CurrentService.AskToDebugWhenLaunching = checkDebug.IsChecked.GetValueOrDefault();
         }
 
         private void buttonSendReports_Click(object sender, RoutedEventArgs e)

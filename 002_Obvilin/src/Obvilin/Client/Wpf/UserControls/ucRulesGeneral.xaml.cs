@@ -34,7 +34,7 @@ namespace Obvilin.Client.Wpf.UserControls
 			_detectorMatchingStatus = metadatas.ToDictionary(m => m.DetectorName, m => MatchingPhase.Idle);
 			UpdateMatchingPhaseStatus();
 
-			ConnectionState.ChangedState(CurrentServiceOnChangedState);
+			CurrentService.ChangedState += CurrentServiceOnChangedState;
 
 			// subscribe to further events
 			_universe.GetEventSubscriber().AddServiceEventHandler(HandleMatchingPhaseChanged, StringResolver.GetString(2036221662), new string[0]);
@@ -49,13 +49,13 @@ namespace Obvilin.Client.Wpf.UserControls
 			Application.Current.Activated += AppActivated;
 		}
 
-		void CurrentServiceOnChangedState(ServiceState state)
+		void CurrentServiceOnChangedState(CurrentServiceState state)
 		{
 			switch (state)
 			{
-				case ServiceState.Unknown:
-				case ServiceState.Stopping:
-				case ServiceState.Stopped:
+				case CurrentServiceState.Unknown:
+				case CurrentServiceState.Stopping:
+				case CurrentServiceState.Stopped:
 					// clear it
 					Dispatcher.BeginInvoke((Action)(() => PerformMatchingPhaseChanged(new[] { new MatchingPhaseChangedServiceEvent(null) })));
 					break;

@@ -303,7 +303,7 @@ namespace Obvilin.Client.Wpf.UserControls
             // The callback may run off the UI thread, so control updates are marshalled through
             // the Dispatcher. When running, the last known relay info is shown again. When
             // stopped, the display falls back to the no-connection state.
-            ConnectionState.CurrentlyRunning().Subscribe(currentlyRunning =>
+            CurrentService.IsRunning.Subscribe(currentlyRunning =>
                 {
                     _isServiceRunning = currentlyRunning;
                     if (!currentlyRunning)
