@@ -34,7 +34,7 @@ public sealed class BlipCounter {
     }
     public ObservableValue<int> GetCounter() {
         // Callers get a read-only view and only OnCollectionChanged updates it.
-        return counter.AsReadOnly();
+        return counter.AsObservable();
     }
     private void OnCollectionChanged(object? sender, NotifyCollectionChangedEventArgs? args) {
         counter.Update(counter.Value + 1);

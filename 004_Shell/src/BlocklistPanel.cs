@@ -63,7 +63,7 @@ internal sealed class BlocklistPanel
 
 		private readonly string _ipAddress;
 
-		public ObservableValue<(IReadOnlyDictionary<Guid, ICommand> RemoveCommands, DelegateCommand<Guid>? AddCommand, IReadOnlyDictionary<Guid, string> ListNames)> State => _state.AsObservableValue();
+		public ObservableValue<(IReadOnlyDictionary<Guid, ICommand> RemoveCommands, DelegateCommand<Guid>? AddCommand, IReadOnlyDictionary<Guid, string> ListNames)> State => _state.AsObservable();
 
 		public BlocklistSubscription(IObservable<(ServiceEndpoint Endpoint, bool IsReadOnly)> source, StatusRoot status, SettingsConfigurationRoot settings, IPRange ipRange, Window? owner)
 		{

@@ -632,7 +632,7 @@ public static class CountryLookup
             visit(country);
         }
 
-        foreach (ContinentInfo child in region.fux())
+        foreach (ContinentInfo child in region.GetSubGroups())
         {
             VisitCountries(child, visit);
         }

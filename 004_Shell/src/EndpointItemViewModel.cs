@@ -23,14 +23,14 @@ public sealed class EndpointItemViewModel : Endpoint, INotifyPropertyChanged
 	private readonly ObservableValue3<NodeConnectionViewModel?> discoveredEndpointViewModelsOverTime_;
 	private readonly Guid activeNodeID_;
 
-	public ObservableValue<ServiceConnectionModel?> AvailableObvilinServicesOverTime => this.availableServicesSubject_.AsObservableValue();
-	public ObservableValue<ServiceConnectionModel>? AvailableObvilinServicesOverTimeNotNull => this.servicesOverTimeNotNull_?.AsObservableValue();
-	public ServiceConnectionModel? AvailableObvilinServiceOverTimeForBinding => this.servicesOverTimeNotNull_?.AsObservableValue().Value;
+	public ObservableValue<ServiceConnectionModel?> AvailableObvilinServicesOverTime => this.availableServicesSubject_.AsObservable();
+	public ObservableValue<ServiceConnectionModel>? AvailableObvilinServicesOverTimeNotNull => this.servicesOverTimeNotNull_?.AsObservable();
+	public ServiceConnectionModel? AvailableObvilinServiceOverTimeForBinding => this.servicesOverTimeNotNull_?.AsObservable().Value;
 	public ObservableValue<bool> SupportsUpgrading { get; }
 
 	public ReactiveValue<Obvilin.BlipData.Common.StartedUpgradeOption> StartedUpgradeOptionMirror => this.startedUpgradeOptionMirror_;
 
-	public ObservableValue<NodeConnectionViewModel?> DiscoveredEndpointViewModelsOverTime => this.discoveredEndpointViewModelsOverTime_.AsObservableValue();
+	public ObservableValue<NodeConnectionViewModel?> DiscoveredEndpointViewModelsOverTime => this.discoveredEndpointViewModelsOverTime_.AsObservable();
 	/// <summary>
 	/// Each of these is null unless the wrapped endpoint has that runtime type.
 	/// </summary>
@@ -100,13 +100,13 @@ public sealed class EndpointItemViewModel : Endpoint, INotifyPropertyChanged
 	public string MajorDetail => this.internalForNextRelease.MajorDetail;
 	public LabeledValue<int> BlockDetail => this.internalForNextRelease.BlockDetail;
 
-	public ObservableValue<LampStatus> LampStatus => this.LampStatusSubject_.AsObservableValue();
+	public ObservableValue<LampStatus> LampStatus => this.LampStatusSubject_.AsObservable();
 	public IObservable<LampStatus> LampStatusObservable { get; }
-	public ObservableValue<LampStatus> EngineStartedLampStatus => this.EngineStartedLampStatusSubject_.AsObservableValue();
+	public ObservableValue<LampStatus> EngineStartedLampStatus => this.EngineStartedLampStatusSubject_.AsObservable();
 	public IObservable<LampStatus> EngineStartedLampStatusObservable { get; }
-	public ObservableValue<BadgeCollection> EngineStartedBadgeModels => this.EngineStartedBadgeModelInfosSubject_.AsObservableValue();
+	public ObservableValue<BadgeCollection> EngineStartedBadgeModels => this.EngineStartedBadgeModelInfosSubject_.AsObservable();
 	public IObservable<BadgeCollection> EngineStartedBadgeModelsObservable { get; }
-	public ObservableValue<LicenseStatus> LicenseStatusData => this.LicenseStatusDataSubject_.AsObservableValue();
+	public ObservableValue<LicenseStatus> LicenseStatusData => this.LicenseStatusDataSubject_.AsObservable();
 	public IObservable<LicenseStatus> LicenseStatusDataObservable { get; }
 
 	public string OSDetail => this.internalForNextRelease.OSDetail;

@@ -300,10 +300,10 @@ public sealed class NodeConnectionViewModel : EndpointViewBase, INotifyPropertyC
     /// </summary>
     public LabeledValue<int> BlockDetail { get; private set; }
 
-    public ObservableValue<BadgeCollection> EngineStartedBadgeModels => engineStartedBadges.AsReadOnly();
+    public ObservableValue<BadgeCollection> EngineStartedBadgeModels => engineStartedBadges.AsObservable();
     public IObservable<BadgeCollection> EngineStartedBadgeModelsObservable => engineStartedBadgesObservable;
 
-    public ObservableValue<LicenseDisplay> LicenseStatusData => licenseStatusData.AsReadOnly();
+    public ObservableValue<LicenseDisplay> LicenseStatusData => licenseStatusData.AsObservable();
     public IObservable<LicenseDisplay> LicenseStatusDataObservable => licenseStatusDataObservable;
 
     public string? EndpointTypeForSort => currentReport?.GetPeer().GetTransportKind().ToString();
@@ -311,10 +311,10 @@ public sealed class NodeConnectionViewModel : EndpointViewBase, INotifyPropertyC
     public Visibility IsUdpVisibility => currentReport?.GetPeer().GetTransportKind() == TransportKind.Udp ? Visibility.Visible : Visibility.Collapsed;
 
     public IObservable<LampStatus> LampStatusObservable => lampStatusObservable;
-    public ObservableValue<LampStatus> LampStatus => lampStatus.AsReadOnly();
+    public ObservableValue<LampStatus> LampStatus => lampStatus.AsObservable();
 
     public IObservable<LampStatus> EngineStartedLampStatusObservable => engineStartedLampStatusObservable;
-    public ObservableValue<LampStatus> EngineStartedLampStatus => engineStartedLampStatus.AsReadOnly();
+    public ObservableValue<LampStatus> EngineStartedLampStatus => engineStartedLampStatus.AsObservable();
 
     public LicenseInfo? CurrentAccountAndLicenseGroup => currentLicense;
 

@@ -50,7 +50,7 @@ public sealed class ObservationRegistry : IObservationService
     connectionHub.AddListener (refreshAction);
   }
 
-  public ObservableValue<IReadOnlyDictionary<string, DetectorTypeModel>> ObserveObservationLists() => observationLists.AsObservableValue();
+  public ObservableValue<IReadOnlyDictionary<string, DetectorTypeModel>> ObserveObservationLists() => observationLists.AsObservable();
 
   private void UpdateObservationLists (IReadOnlyCollection<DetectorInfo> detectors, DetectorNameResolver resolver)
   {

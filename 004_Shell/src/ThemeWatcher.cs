@@ -77,7 +77,7 @@ public sealed partial class ThemeWatcher
 
     public ObservableValue<bool> GetTheme()
     {
-        return isDarkTheme.AsObservableValue();
+        return isDarkTheme.AsObservable();
     }
 
     private void RefreshTheme()

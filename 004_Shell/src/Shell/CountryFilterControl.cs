@@ -533,7 +533,7 @@ public sealed partial class CountryFilterControl : UserControl, ISnapshotSource,
 	{
 		// Subscribers get every error list that CreateFilter publishes, including the empty list
 		// after a valid composition.
-		return validationErrors.AsObservableValue();
+		return validationErrors.AsObservable();
 	}
 
 	ObservableValue<ImmutableList<ValidationMessage>> IListProvider.GetItemsAsync() => ValidationStream();

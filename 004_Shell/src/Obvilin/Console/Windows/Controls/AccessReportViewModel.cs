@@ -601,7 +601,7 @@ namespace Obvilin.Console.Windows.Controls
         {
             get => _translationUtilities;
         }
-        public ObservableValue<(ImmutableList<ConditionContext>, ImmutableList<NamedValueGroups>)?> CurrentDetectorInfo => _detectorInfo.AsAdhocFunc();
+        public ObservableValue<(ImmutableList<ConditionContext>, ImmutableList<NamedValueGroups>)?> CurrentDetectorInfo => _detectorInfo.AsObservable();
         public IObservable<IReadOnlyList<ObservationViewModel>> Observations => _observationViewModels.AsObservable();
         [Reactive]
         public IReadOnlyDictionary<string, DetectorTypeModel> AllDetectorTypeModels

@@ -70,7 +70,7 @@ namespace Obvilin.Console.Windows.Controls
         [ObservableAsProperty]
         public PeerFilterManager? IPContext { get; }
 
-        public ObservableValue<int> Days => _days.AsObservableValue();
+        public ObservableValue<int> Days => _days.AsObservable();
 
         public ObservableValue<ServiceEndpoint> Endpoint { get; }
 
