@@ -64,7 +64,7 @@ public sealed class EqualityToken
         // items in a different order give a different token.
         foreach (var item in enumerable)
             if (item is IPresenceEditorViewModel viewModel)
-                builder.Combine(viewModel.Identity);
+                builder.Combine(viewModel.CurrentEqualityToken);
             else
                 builder.Combine(item);
 

@@ -1,0 +1,7 @@
+/// <summary>
+/// A setting holding a bool.
+/// </summary>
+public interface IBoolSetting
+{
+    ObservableValue<bool> Value { get; }
+}
