@@ -20,7 +20,7 @@ public sealed class RecordBatch : RecordBase
 }
 
 /// <summary>
-/// Single shared instance; the private constructor leaves Identity and Summary null.
+/// Single shared instance; the private constructor leaves FullRecord and ShortRecord null.
 /// </summary>
 internal sealed class IdentityState : AuthChallenge
 {
@@ -41,19 +41,19 @@ internal sealed class IdentityState : AuthChallenge
 	/// <summary>
 	/// Returns the default of DefaultMarker.
 	/// </summary>
-	public DefaultMarker GetDefaultValue()
+	public DefaultMarker GetState()
 	{
 		return default;
 	}
 
-	public (Guid, string, string)? Identity
+	public (Guid, string, string)? FullRecord
 	{
 		get {
 			return identity;
 		}
 	}
 
-	public (Guid, string)? Summary
+	public (Guid, string)? ShortRecord
 	{
 		get {
 			return summary;

@@ -52,8 +52,8 @@ namespace Shell
             {
                 // Both infos must be present for the full layout. This test must stay ahead of the
                 // organisation-only branch, which would otherwise also match a complete identity.
-                if (identity.AuthenticationThirdAppInfo is { } thirdInfo
-                    && identity.AuthenticationOrganInfo is { } organInfo)
+                if (identity.ShortRecord is { } thirdInfo
+                    && identity.FullRecord is { } organInfo)
                 {
                     this.EmptyStateText.Visibility = Visibility.Collapsed;
                     this.PrimaryLabel.Visibility = Visibility.Visible;
@@ -70,7 +70,7 @@ namespace Shell
                     this.ActionLabel.Visibility = Visibility.Collapsed;
                     this.ActionHint.Visibility = Visibility.Collapsed;
                 }
-                else if (identity.AuthenticationOrganInfo is { } organInfo2)
+                else if (identity.FullRecord is { } organInfo2)
                 {
                     this.EmptyStateText.Visibility = Visibility.Collapsed;
                     this.PrimaryLabel.Visibility = Visibility.Visible;
@@ -87,7 +87,7 @@ namespace Shell
                     this.ActionLabel.Visibility = Visibility.Collapsed;
                     this.ActionHint.Visibility = Visibility.Collapsed;
                 }
-                else if (identity.AuthenticationState == ObserveActor.AuthenticationState.Faulted)
+                else if (identity.GetState() == DefaultMarker.Faulted)
                 {
                     this.EmptyStateText.Visibility = Visibility.Collapsed;
                     this.PrimaryLabel.Visibility = Visibility.Collapsed;
