@@ -95,7 +95,7 @@ namespace Shell
                             new EmptyCondition(string.Empty),
                             new ServiceConfigRecord(null, RuleTreeEditor.GetBooleanField().Identifier, CombineMode.Boolean, new BoolLiteral(false), QueryOptions.None, null),
                             new ServiceConfigRecord(null, RuleTreeEditor.GetUsernameField().Identifier, CombineMode.Text, new RuleValue(string.Empty), QueryOptions.None, null),
-                            new ServiceConfigRecord(null, RuleTreeEditor.GetTimestampField().Identifier, CombineMode.DateTime, new TimestampMessage(DateTime.UtcNow.Date.AddDays(-1)), QueryOptions.TypeSpecific2, new StringValue(string.Empty)),
+                            new ServiceConfigRecord(null, RuleTreeEditor.GetTimestampField().Identifier, CombineMode.DateTime, new TimestampMessage(DateTime.UtcNow.Date.AddDays(-1)), QueryOptions.TypeSpecific2, new TextSetting2(string.Empty)),
                         });
                         applyCriteria = node =>
                         {

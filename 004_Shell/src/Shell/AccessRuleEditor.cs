@@ -25,7 +25,7 @@ namespace Shell
 		/// <summary>
 		/// Starts empty, and BuildRule replaces it on every call with the errors of that attempt.
 		/// </summary>
-		private readonly ObservableValue3<ImmutableList<ValidationError2>> validationErrors = new ObservableValue3<ImmutableList<ValidationError2>>(ImmutableList<ValidationError2>.Empty, null);
+		private readonly ObservableValue3<ImmutableList<ValidationMessage>> validationErrors = new ObservableValue3<ImmutableList<ValidationMessage>>(ImmutableList<ValidationMessage>.Empty, null);
 
 		public AccessRuleEditor()
 		{
@@ -258,7 +258,7 @@ namespace Shell
 			this.changeNotifier.NotifyChanged();
 		}
 
-		public ObservableValue<ImmutableList<ValidationError2>> PendingResultSource
+		public ObservableValue<ImmutableList<ValidationMessage>> PendingResultSource
 		{
 			get
 			{
@@ -271,15 +271,15 @@ namespace Shell
 			return this;
 		}
 
-		public ValueTuple<Message, ImmutableList<ValidationError2>> BuildRule()
+		public ValueTuple<Message, ImmutableList<ValidationMessage>> BuildRule()
 		{
 			// Until LoadRule has run, there is no rule, attribute or selection to build from, so a
 			// single error is reported instead of a node.
 			if (this.rule == null || this.kindCombo.SelectedItem == null || this.attribute == null)
 			{
-				ImmutableList<ValidationError2> immutableList = ImmutableList<ValidationError2>.Empty.Add(new ValidationError2(StringTable.Lookup(-274398629)));
+				ImmutableList<ValidationMessage> immutableList = ImmutableList<ValidationMessage>.Empty.Add(new ValidationMessage(StringTable.Lookup(-274398629)));
 				this.validationErrors.Update(immutableList);
-				return new ValueTuple<Message, ImmutableList<ValidationError2>>(null, immutableList);
+				return new ValueTuple<Message, ImmutableList<ValidationMessage>>(null, immutableList);
 			}
 			ChoiceItem item = (ChoiceItem)this.kindCombo.SelectedItem;
 			// Only the four address items are keys in this map.
@@ -295,18 +295,18 @@ namespace Shell
 				// it reflects the current text and item.
 				if (!this.isInputValid)
 				{
-					ImmutableList<ValidationError2> immutableList = ImmutableList<ValidationError2>.Empty.Add(new ValidationError2(StringTable.Lookup(-274392968)));
+					ImmutableList<ValidationMessage> immutableList = ImmutableList<ValidationMessage>.Empty.Add(new ValidationMessage(StringTable.Lookup(-274392968)));
 					this.validationErrors.Update(immutableList);
-					return new ValueTuple<Message, ImmutableList<ValidationError2>>(null, immutableList);
+					return new ValueTuple<Message, ImmutableList<ValidationMessage>>(null, immutableList);
 				}
 				text = this.ipTextBox.Text;
 			}
 			// A successful build clears earlier errors so observers of PendingResultSource stop
 			// showing them.
-			this.validationErrors.Update(ImmutableList<ValidationError2>.Empty);
+			this.validationErrors.Update(ImmutableList<ValidationMessage>.Empty);
 			// Flags are rebuilt from scratch, so any flag other than these three on the loaded
 			// rule is not carried over.
-			return new ValueTuple<Message, ImmutableList<ValidationError2>>(new ServiceConfigRecord(this.attribute.GetId(), this.attribute.Name, kind, new RuleValue(text), (inverted ? QueryOptions.Invert : QueryOptions.None) | (this.typeSpecific2Enabled ? QueryOptions.TypeSpecific2 : QueryOptions.None) | (this.typeSpecific1Enabled ? QueryOptions.TypeSpecific1 : QueryOptions.None), null), ImmutableList<ValidationError2>.Empty);
+			return new ValueTuple<Message, ImmutableList<ValidationMessage>>(new ServiceConfigRecord(this.attribute.GetId(), this.attribute.Name, kind, new RuleValue(text), (inverted ? QueryOptions.Invert : QueryOptions.None) | (this.typeSpecific2Enabled ? QueryOptions.TypeSpecific2 : QueryOptions.None) | (this.typeSpecific1Enabled ? QueryOptions.TypeSpecific1 : QueryOptions.None), null), ImmutableList<ValidationMessage>.Empty);
 		}
 
 		/// <summary>

@@ -68,7 +68,7 @@ public sealed partial class CriteriaGroupView : UserControl, ICriteriaView, ICri
     });
 
     private readonly Guid _instanceId = Guid.NewGuid();
-    private readonly ObservableValue3<ImmutableList<ValidationError2>> _errorsState = new(ImmutableList<ValidationError2>.Empty, null);
+    private readonly ObservableValue3<ImmutableList<ValidationMessage>> _errorsState = new(ImmutableList<ValidationMessage>.Empty, null);
 
     private CompositeDisposable _disposable = new();
 
@@ -1097,12 +1097,12 @@ public sealed partial class CriteriaGroupView : UserControl, ICriteriaView, ICri
         return this;
     }
 
-    public (Message?, ImmutableList<ValidationError2>) BuildCriteria()
+    public (Message?, ImmutableList<ValidationMessage>) BuildCriteria()
     {
         // The panel order of the rows is the order of the nodes in the built group.
         var rows = ((StackPanel) this.itemsHost.Content).Children.OfType<LicenseSourcePopup>();
         var nodes = new List<Message>();
-        var errors = ImmutableList<ValidationError2>.Empty;
+        var errors = ImmutableList<ValidationMessage>.Empty;
         var hasRows = false;
 
         foreach (var row in rows)
@@ -1126,14 +1126,14 @@ public sealed partial class CriteriaGroupView : UserControl, ICriteriaView, ICri
         {
             // An empty group yields no node and exactly one error, which is also published through
             // GetErrors.
-            var emptyErrors = ImmutableList<ValidationError2>.Empty.Add(new ValidationError2("The group has no conditions."));
+            var emptyErrors = ImmutableList<ValidationMessage>.Empty.Add(new ValidationMessage("The group has no conditions."));
             this._errorsState.Update(emptyErrors);
             return (null, emptyErrors);
         }
 
         // Only the empty-group error is published through GetErrors. Errors from child rows are
         // returned to the caller but clear the published state.
-        this._errorsState.Update(ImmutableList<ValidationError2>.Empty);
+        this._errorsState.Update(ImmutableList<ValidationMessage>.Empty);
 
         // If any child reports errors, no group is built, even when other children produced valid
         // nodes.
@@ -1150,7 +1150,7 @@ public sealed partial class CriteriaGroupView : UserControl, ICriteriaView, ICri
             _ => GroupKind.None,
         };
 
-        return (new CriteriaGroup(groupKind, nodes), ImmutableList<ValidationError2>.Empty);
+        return (new CriteriaGroup(groupKind, nodes), ImmutableList<ValidationMessage>.Empty);
     }
 
     private void OnAddClick(object sender, RoutedEventArgs e)
@@ -1158,7 +1158,7 @@ public sealed partial class CriteriaGroupView : UserControl, ICriteriaView, ICri
         this._optionSource.ApplyDefault(item => this.AddItem(item, -1));
     }
 
-    public ObservableValue<ImmutableList<ValidationError2>> GetErrors()
+    public ObservableValue<ImmutableList<ValidationMessage>> GetErrors()
     {
         return this._errorsState.AsObservable();
     }

@@ -178,12 +178,12 @@ namespace Shell
         /// <summary>
         /// Builds the criterion from the user selection.
         /// </summary>
-        public (Message?, ImmutableList<ValidationError2>) BuildValue()
+        public (Message?, ImmutableList<ValidationMessage>) BuildValue()
         {
             // Before Bind has run, descriptor and attribute are null, so the view reports an error
             // instead of building a criterion.
             if (descriptor is null || ValueComboBox.SelectedItem is null || attribute is null)
-                return (null, ImmutableList<ValidationError2>.Empty.Add(new ValidationError2("Internal validation error")));
+                return (null, ImmutableList<ValidationMessage>.Empty.Add(new ValidationMessage("Internal validation error")));
 
             // The comparison is by reference. Any selected item other than IncludeOption produces
             // an inverted criterion.
@@ -195,13 +195,13 @@ namespace Shell
                 // The result is always a List descriptor, even when the bound descriptor was of
                 // another kind.
                 return (new ServiceConfigRecord(attribute.GetName(), attribute.Scope, CombineMode.List,
-                    new CountryCodeList(strings), flags, null), ImmutableList<ValidationError2>.Empty);
+                    new CountryCodeList(strings), flags, null), ImmutableList<ValidationMessage>.Empty);
             }
 
             // Every selectionKind other than Strings reaches this path.
             var longs = ValueSelector.GetSelectedLongs();
             return (new ServiceConfigRecord(attribute.GetName(), attribute.Scope, CombineMode.List,
-                new LongListPayload(longs), flags, null), ImmutableList<ValidationError2>.Empty);
+                new LongListPayload(longs), flags, null), ImmutableList<ValidationMessage>.Empty);
         }
 
         /// <summary>

@@ -43,7 +43,7 @@ namespace Shell
             SelectButton.Visibility = Visibility.Collapsed;
         }
 
-        public void UpdateSources(ImmutableList<ValidationError2> invalidInput)
+        public void UpdateSources(ImmutableList<ValidationMessage> invalidInput)
         {
             // Read-only hides the popup and select panel but still runs the error handling below.
             if (IsReadOnly)
@@ -174,7 +174,7 @@ namespace Shell
 
         public void ClearSources()
         {
-            UpdateSources(ImmutableList<ValidationError2>.Empty);
+            UpdateSources(ImmutableList<ValidationMessage>.Empty);
         }
 
         public void BindAssignments(IChangeNotifier notifier)

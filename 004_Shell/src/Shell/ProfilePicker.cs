@@ -84,23 +84,23 @@ namespace Shell
             return null;
         }
 
-        public (Message? Result, ImmutableList<ValidationError2> ValidationErrors) GetSelectedValue()
+        public (Message? Result, ImmutableList<ValidationMessage> ValidationErrors) GetSelectedValue()
         {
             // Both BindCatalog and SelectProfile must have run first; otherwise the result is only
             // a validation error.
             if (this.optionSource is null || this.currentProfile is null)
             {
-                return (null, ImmutableList<ValidationError2>.Empty.Add(new ValidationError2(StringTable.Lookup(-274398629))));
+                return (null, ImmutableList<ValidationMessage>.Empty.Add(new ValidationMessage(StringTable.Lookup(-274398629))));
             }
 
             // The placeholder is a PickerItem too, so choosing it returns an empty-named profile,
             // not an error. Only a missing selection reaches the error below.
             if (this.profileComboBox.SelectedItem is PickerItem item)
             {
-                return (item.ToProfile(), ImmutableList<ValidationError2>.Empty);
+                return (item.ToProfile(), ImmutableList<ValidationMessage>.Empty);
             }
 
-            return (null, ImmutableList<ValidationError2>.Empty.Add(new ValidationError2(StringTable.Lookup(-274394630))));
+            return (null, ImmutableList<ValidationMessage>.Empty.Add(new ValidationMessage(StringTable.Lookup(-274394630))));
         }
         
         private sealed class PickerItem

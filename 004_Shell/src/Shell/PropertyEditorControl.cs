@@ -312,8 +312,8 @@ namespace Shell
 							ClearEditors();
 							ScheduleEditorControl scheduleControl = new ScheduleEditorControl();
 							// A new time value defaults to the current UTC instant and, unlike the
-							// other defaults, carries an empty StringValue as its last argument.
-							scheduleControl.LoadSetting(entry.GetValue(), options, descriptor ?? new ServiceConfigRecord(entry.GetValue().GetGroup(), entry.GetValue().Name, CombineMode.Equal, new TimestampMessage(DateTime.UtcNow), QueryOptions.None, new StringValue(string.Empty)), changeNotifier, readOnly);
+							// other defaults, carries an empty TextSetting2 as its last argument.
+							scheduleControl.LoadSetting(entry.GetValue(), options, descriptor ?? new ServiceConfigRecord(entry.GetValue().GetGroup(), entry.GetValue().Name, CombineMode.Equal, new TimestampMessage(DateTime.UtcNow), QueryOptions.None, new TextSetting2(string.Empty)), changeNotifier, readOnly);
 							scheduleEditor = scheduleControl;
 							editorHost.Content = scheduleControl;
 						}
@@ -376,18 +376,18 @@ namespace Shell
 		/// With no hosted editor the result is a null node and a single validation error, so
 		/// callers always get at least one message when there is nothing to validate.
 		/// </summary>
-		public (Message, ImmutableList<ValidationError2>) GetValidationResult()
+		public (Message, ImmutableList<ValidationMessage>) GetValidationResult()
 		{
 			ICriteriaNode editor = GetContentEditor();
 			if (editor != null)
 			{
 				return editor.GetSnapshot();
 			}
-			ImmutableList<ValidationError2> errors = ImmutableList<ValidationError2>.Empty.Add(new ValidationError2(StringTable.Lookup(-274398243)));
+			ImmutableList<ValidationMessage> errors = ImmutableList<ValidationMessage>.Empty.Add(new ValidationMessage(StringTable.Lookup(-274398243)));
 			return (null, errors);
 		}
 
-		(Message, ImmutableList<ValidationError2>) ICriteriaNode.GetSnapshot()
+		(Message, ImmutableList<ValidationMessage>) ICriteriaNode.GetSnapshot()
 		{
 			return GetValidationResult();
 		}

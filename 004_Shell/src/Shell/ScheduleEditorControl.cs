@@ -29,8 +29,8 @@ namespace Shell
         private IOptionSource optionSource = null!;
 
         private bool contentLoaded;
-        private readonly ObservableValue3<ImmutableList<ValidationError2>> messages =
-            new ObservableValue3<ImmutableList<ValidationError2>>(ImmutableList<ValidationError2>.Empty, null);
+        private readonly ObservableValue3<ImmutableList<ValidationMessage>> messages =
+            new ObservableValue3<ImmutableList<ValidationMessage>>(ImmutableList<ValidationMessage>.Empty, null);
 
         /// <summary>
         /// An empty string means "use the system default zone". ApplySelectedZone and LoadSetting
@@ -237,7 +237,7 @@ namespace Shell
             // with neither flag shows no editor here.
             if (descriptor.Schedule is LongListPayload listValue)
                 {
-                if (descriptor.Metadata is StringValue zoneText)
+                if (descriptor.Metadata is TextSetting2 zoneText)
                     {
                     selectedZoneId = string.IsNullOrWhiteSpace(zoneText.Text)
                         ? string.Empty
@@ -268,7 +268,7 @@ namespace Shell
                 }
             else
                 {
-                if (descriptor.Metadata is StringValue zoneText)
+                if (descriptor.Metadata is TextSetting2 zoneText)
                     {
                     selectedZoneId = string.IsNullOrWhiteSpace(zoneText.Text)
                         ? string.Empty
@@ -523,7 +523,7 @@ namespace Shell
                 }
             }
 
-        public ObservableValue<ImmutableList<ValidationError2>> GetMessages()
+        public ObservableValue<ImmutableList<ValidationMessage>> GetMessages()
             {
             return messages.AsObservable();
             }
@@ -538,7 +538,7 @@ namespace Shell
         /// pushed to the observable messages so that GetMessages subscribers see it. A successful
         /// build clears the messages.
         /// </summary>
-        public (Message?, ImmutableList<ValidationError2>) BuildSetting()
+        public (Message?, ImmutableList<ValidationMessage>) BuildSetting()
             {
             // All four combos must have a selection even when hidden, which is why the Show
             // methods default them.
@@ -548,13 +548,13 @@ namespace Shell
                 weekdayCombo.SelectedItem is null || monthCombo.SelectedItem is null ||
                 attribute is null)
                 {
-                ImmutableList<ValidationError2> errors =
-                    ImmutableList<ValidationError2>.Empty.Add(new ValidationError2(StringTable.Lookup(-274398629)));
+                ImmutableList<ValidationMessage> errors =
+                    ImmutableList<ValidationMessage>.Empty.Add(new ValidationMessage(StringTable.Lookup(-274398629)));
                 messages.Update(errors);
                 return (null, errors);
                 }
 
-            messages.Update(ImmutableList<ValidationError2>.Empty);
+            messages.Update(ImmutableList<ValidationMessage>.Empty);
 
             // The weekday form stores the days list's values with TypeSpecific1. The zone id is
             // written in every form, including the empty default.
@@ -567,7 +567,7 @@ namespace Shell
                     comparison,
                     new LongListPayload(daysList.GetSelectedLongs()), (invert ? QueryOptions.Invert
                         : QueryOptions.None) | QueryOptions.TypeSpecific1,
-                    new StringValue(selectedZoneId)), ImmutableList<ValidationError2>.Empty);
+                    new TextSetting2(selectedZoneId)), ImmutableList<ValidationMessage>.Empty);
                 }
 
             // The month form reads from timesList, which holds the month selection despite its
@@ -582,7 +582,7 @@ namespace Shell
                     comparison,
                     new LongListPayload(timesList.GetSelectedLongs()), (invert ? QueryOptions.Invert
                         : QueryOptions.None) | QueryOptions.TypeSpecific2,
-                    new StringValue(selectedZoneId)), ImmutableList<ValidationError2>.Empty);
+                    new TextSetting2(selectedZoneId)), ImmutableList<ValidationMessage>.Empty);
                 }
 
             (CombineMode Operator, bool invert2) = comparisons[(ChoiceItem)offsetCombo.SelectedItem];
@@ -609,7 +609,7 @@ namespace Shell
                 new TimestampMessage((dateChecked ? dateBox.Value!.Value : new DateTime(2000, 1, 1, 0, 0, 0, DateTimeKind.Utc)) +
                     (timeChecked ? timeBox.Value!.Value.TimeOfDay : TimeSpan.Zero)),
                 (invert2 ? QueryOptions.Invert : QueryOptions.None) | type,
-                new StringValue(selectedZoneId)), ImmutableList<ValidationError2>.Empty);
+                new TextSetting2(selectedZoneId)), ImmutableList<ValidationMessage>.Empty);
             }
 
         private void OnDateValueChanged(object? sender, EventArgs e)

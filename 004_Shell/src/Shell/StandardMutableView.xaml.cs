@@ -126,14 +126,14 @@ public sealed partial class FilterNodeHost :
 
 	internal CriteriaGroupView? GetGroupChild() => this.mItemView as CriteriaGroupView;
 
-	public (Message? parent, ImmutableList<ValidationError2> reports) GetValidationErrors()
+	public (Message? parent, ImmutableList<ValidationMessage> reports) GetValidationErrors()
 	{
 		if (this.mItemView is { } itemView)
 		{
 			return itemView.GetValidationErrors();
 		}
 
-		return (null, ImmutableList<ValidationError2>.Empty.Add(new ValidationError2("Unknown item type during checksum validation.")));
+		return (null, ImmutableList<ValidationMessage>.Empty.Add(new ValidationMessage("Unknown item type during checksum validation.")));
 	}
 
 	public void SetDirty(bool value) => this.mIsInitialized = value;

@@ -74,7 +74,7 @@ public sealed partial class TriStateSelector : UserControl, ICriteriaNode
         return null;
     }
 
-    public (Message?, ImmutableList<ValidationError2>) BuildFilterResult()
+    public (Message?, ImmutableList<ValidationMessage>) BuildFilterResult()
     {
         var current = this.attribute;
         if (current != null)
@@ -82,19 +82,19 @@ public sealed partial class TriStateSelector : UserControl, ICriteriaNode
             var state = this.GetSelectedState();
             if (state.HasValue)
             {
-                return (new ServiceConfigRecord(current.GetAttributeId(), current.Definition, CombineMode.Custom, new BoolLiteral(state.Value), QueryOptions.None, null), ImmutableList<ValidationError2>.Empty);
+                return (new ServiceConfigRecord(current.GetAttributeId(), current.Definition, CombineMode.Custom, new BoolLiteral(state.Value), QueryOptions.None, null), ImmutableList<ValidationMessage>.Empty);
             }
             else
             {
                 // The "either" choice is built as a NotApplicable value of true with the Invert
                 // flag, not as an absent condition.
-                return (new ServiceConfigRecord(current.GetAttributeId(), current.Definition, CombineMode.NotApplicable, new BoolLiteral(true), QueryOptions.Invert, null), ImmutableList<ValidationError2>.Empty);
+                return (new ServiceConfigRecord(current.GetAttributeId(), current.Definition, CombineMode.NotApplicable, new BoolLiteral(true), QueryOptions.Invert, null), ImmutableList<ValidationMessage>.Empty);
             }
         }
         else
         {
             // Without an attribute no node is built; the caller receives only the error.
-            return (null, ImmutableList.Create(new ValidationError2("no recently blocked predicted targets was selected")));
+            return (null, ImmutableList.Create(new ValidationMessage("no recently blocked predicted targets was selected")));
         }
     }
 
