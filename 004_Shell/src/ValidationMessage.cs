@@ -5,18 +5,20 @@ using System.Collections.Generic;
 /// </summary>
 public sealed class ValidationMessage
 {
+    private readonly string text;
+
     public ValidationMessage(string text)
         : this(null, text)
     {
     }
 
-    public ValidationMessage(IReadOnlyList<FontLabel>? spans, string text)
+    public ValidationMessage(IReadOnlyList<FontLabel>? parts, string text)
     {
-        Spans = spans;
-        Text = text;
+        Parts = parts;
+        this.text = text;
     }
 
-    public IReadOnlyList<FontLabel>? Spans { get; }
+    public IReadOnlyList<FontLabel>? Parts { get; }
 
-    public string Text { get; }
+    public string GetText() => text;
 }

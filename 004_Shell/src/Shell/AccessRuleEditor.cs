@@ -266,12 +266,12 @@ namespace Shell
 			}
 		}
 
-		EditorMetadata ICriteriaNode.GetMetadata()
+		EditorMetadata ICriteriaNode.GetProvider()
 		{
 			return this;
 		}
 
-		public ValueTuple<Message, ImmutableList<ValidationMessage>> BuildRule()
+		public ValueTuple<Message, ImmutableList<ValidationMessage>> GetSnapshot()
 		{
 			// Until LoadRule has run, there is no rule, attribute or selection to build from, so a
 			// single error is reported instead of a node.

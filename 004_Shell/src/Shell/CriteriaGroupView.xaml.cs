@@ -1097,7 +1097,7 @@ public sealed partial class CriteriaGroupView : UserControl, ICriteriaView, ICri
         return this;
     }
 
-    public (Message?, ImmutableList<ValidationMessage>) BuildCriteria()
+    public (Message?, ImmutableList<ValidationMessage>) GetSnapshot()
     {
         // The panel order of the rows is the order of the nodes in the built group.
         var rows = ((StackPanel) this.itemsHost.Content).Children.OfType<LicenseSourcePopup>();

@@ -168,7 +168,7 @@ namespace Shell
         /// <summary>
         /// Fulfills an optional interface.
         /// </summary>
-        EditorMetadata? ICriteriaNode.GetEditorState()
+        EditorMetadata? ICriteriaNode.GetProvider()
         {
             // Returning null means this editor keeps no extra state beyond the value that
             // BuildValue returns.
@@ -178,7 +178,7 @@ namespace Shell
         /// <summary>
         /// Builds the criterion from the user selection.
         /// </summary>
-        public (Message?, ImmutableList<ValidationMessage>) BuildValue()
+        public (Message?, ImmutableList<ValidationMessage>) GetSnapshot()
         {
             // Before Bind has run, descriptor and attribute are null, so the view reports an error
             // instead of building a criterion.

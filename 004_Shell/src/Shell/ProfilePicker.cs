@@ -84,7 +84,7 @@ namespace Shell
             return null;
         }
 
-        public (Message? Result, ImmutableList<ValidationMessage> ValidationErrors) GetSelectedValue()
+        public (Message? Result, ImmutableList<ValidationMessage> ValidationErrors) GetSnapshot()
         {
             // Both BindCatalog and SelectProfile must have run first; otherwise the result is only
             // a validation error.

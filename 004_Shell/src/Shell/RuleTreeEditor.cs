@@ -29,7 +29,7 @@ namespace Shell
         /// <summary>
         /// This starts as false, so the control counts as invalid until the first refresh finishes.
         /// </summary>
-        private readonly ObservableValue3<bool> isValid = new ObservableValue3<bool>(false, default(EqualityComparer<bool>));
+        private readonly ObservableValue3<bool> isValid = new ObservableValue3<bool>(false, null);
         private readonly Subject<Unit> changedSubject = new Subject<Unit>();
         private Action refreshAction = () => { };
         private CompositeDisposable disposables = new CompositeDisposable();

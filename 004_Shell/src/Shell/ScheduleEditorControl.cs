@@ -538,7 +538,7 @@ namespace Shell
         /// pushed to the observable messages so that GetMessages subscribers see it. A successful
         /// build clears the messages.
         /// </summary>
-        public (Message?, ImmutableList<ValidationMessage>) BuildSetting()
+        public (Message?, ImmutableList<ValidationMessage>) GetSnapshot()
             {
             // All four combos must have a selection even when hidden, which is why the Show
             // methods default them.

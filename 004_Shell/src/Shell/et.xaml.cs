@@ -69,12 +69,12 @@ public sealed partial class TriStateSelector : UserControl, ICriteriaNode
         }
     }
 
-    EditorMetadata? ICriteriaNode.GetEditorMetadata()
+    EditorMetadata? ICriteriaNode.GetProvider()
     {
         return null;
     }
 
-    public (Message?, ImmutableList<ValidationMessage>) BuildFilterResult()
+    public (Message?, ImmutableList<ValidationMessage>) GetSnapshot()
     {
         var current = this.attribute;
         if (current != null)
