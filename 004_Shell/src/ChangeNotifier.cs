@@ -7,7 +7,7 @@ using System.Reactive.Subjects;
 /// The rule tree editor's <see cref="IChangeNotifier"/>: a change checks the tree again and
 /// requests a refresh of its notes; the notes' targets are kept for the editors that show them.
 /// </summary>
-internal sealed class ChangeNotifier : IChangeNotifier
+public sealed class ChangeNotifier : IChangeNotifier
 {
     private readonly Action requestRefresh;
     private readonly Action onTreeChanged;

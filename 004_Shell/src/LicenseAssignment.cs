@@ -6,7 +6,7 @@ using System.Linq;
 /// <summary>
 /// Pairs a label with the set of rule ids it covers.
 /// </summary>
-internal sealed class LicenseAssignment
+public sealed class LicenseAssignment
 {
     private readonly string header;
     private readonly ImmutableHashSet<Guid> ruleIDs;
