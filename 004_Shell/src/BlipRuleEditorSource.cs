@@ -19,7 +19,7 @@ public sealed partial class BlipRuleEditorSource : IPanelDescriptor
 
     public ObservableValue<string> GetNames() => names;
 
-    public string? Caption => StringTable.Lookup(-274429210);
+    public string? Group => StringTable.Lookup(-274429210);
 
     public string GetDescription() => StringTable.Lookup(-274430702);
 
@@ -28,7 +28,7 @@ public sealed partial class BlipRuleEditorSource : IPanelDescriptor
     /// </summary>
     public BadgeElement? Convert(BadgeRequest request) => new BadgeUpdater(request);
 
-    public IReadOnlyList<ChildItem2>? Rules => rules;
+    public IReadOnlyList<ChildItem2>? Children => rules;
 
     public IReadOnlyList<(string, long)>? Capabilities => capabilities;
 

@@ -34,7 +34,7 @@ public sealed class IdentityExtraInfoItem : global::IPanelDescriptor
         return this.names;
     }
 
-    public string? Subtitle
+    public string? Group
     {
         get
         {
@@ -47,7 +47,7 @@ public sealed class IdentityExtraInfoItem : global::IPanelDescriptor
         return global::StringTable.Lookup(-274401148);
     }
 
-    public global::System.Collections.Generic.IReadOnlyList<global::ChildItem2>? Items
+    public global::System.Collections.Generic.IReadOnlyList<global::ChildItem2>? Children
     {
         get
         {

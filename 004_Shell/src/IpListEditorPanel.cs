@@ -24,7 +24,7 @@ public sealed partial class IpListEditorPanel : IPanelDescriptor
 
     public IReadOnlyList<(string, long)>? PrimaryCounts => _PrimaryCounts;
     public IReadOnlyList<(string, long)>? SecondaryCounts => _SecondaryCounts;
-    public IReadOnlyList<ChildItem2>? RangeEntries => _RangeEntries;
+    public IReadOnlyList<ChildItem2>? Children => _RangeEntries;
 
     public string Label
     {
@@ -44,7 +44,7 @@ public sealed partial class IpListEditorPanel : IPanelDescriptor
 
     public ObservableValue<string> GetNames() => _Names;
 
-    public string? EntryKey => _EntryKey;
+    public string? Group => _EntryKey;
 
     public string GetDescription()
     {
@@ -179,7 +179,7 @@ public sealed partial class IpListEditorPanel : IPanelDescriptor
         /// </summary>
         private void _SetCount(int count)
         {
-            _Request.ilj().__nfb971d7e07b85048d8383853(new Badge[] { new Badge(BadgeStyle.ItemCountMutedNeutral, count.ToString(StringTable.Lookup(-274345634)), null, null, null, BadgeStyle2.Badge) });
+            _Request.GetPanel().SetBadges(new Badge[] { new Badge(BadgeStyle.ItemCountMutedNeutral, count.ToString(StringTable.Lookup(-274345634)), null, null, null, BadgeStyle2.Badge) });
         }
 
         public override void Refresh()

@@ -33,7 +33,7 @@ public sealed class LookupIpActivityItem : global::IPanelDescriptor, global::ICo
         return this.names;
     }
 
-    public string? Subtitle
+    public string? Group
     {
         get
         {
@@ -46,7 +46,7 @@ public sealed class LookupIpActivityItem : global::IPanelDescriptor, global::ICo
         return global::StringTable.Lookup(-274386782);
     }
 
-    public global::System.Collections.Generic.IReadOnlyList<global::ChildItem2>? Items
+    public global::System.Collections.Generic.IReadOnlyList<global::ChildItem2>? Children
     {
         get
         {

@@ -24,12 +24,12 @@ public sealed class ObservationItem : IPanelDescriptor
 
 	public ObservableValue<string> GetNames() => sapNames;
 
-	public string? Caption => StringTable.Lookup(-274403416);
+	public string? Group => StringTable.Lookup(-274403416);
 		
 	public string GetDescription() =>
 		StringTable.Lookup(-274403392);
 
-	public IReadOnlyList<ChildItem2>? Items => sapItems;
+	public IReadOnlyList<ChildItem2>? Children => sapItems;
 
 	public BadgeElement? Convert(BadgeRequest sapRequest) => null;
 

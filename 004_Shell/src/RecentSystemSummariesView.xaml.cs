@@ -23,14 +23,14 @@ public sealed class SmtpSettingsItem : IPanelDescriptor
 
 	public ObservableValue<string> GetNames() => sapNames;
 	
-	public string? Caption => StringTable.Lookup(-274430750);
+	public string? Group => StringTable.Lookup(-274430750);
 		
 	public string GetDescription() =>
 		StringTable.Lookup(-274349088);
 
 	public BadgeElement? Convert(BadgeRequest sapRequest) => null;
 
-	public IReadOnlyList<ChildItem2>? Items => sapItems;
+	public IReadOnlyList<ChildItem2>? Children => sapItems;
 
 	public IReadOnlyList<( string text, long count )>? Counts => sapCounts;
 

@@ -19,7 +19,7 @@ public sealed partial class ReportRecipientsHost : IPanelDescriptor
 	public ObservableValue<string> GetNames() =>
 		names;
 
-	public string? Caption =>
+	public string? Group =>
 		StringTable.Lookup(-274428258);
 
 	public string GetDescription() =>
@@ -31,7 +31,7 @@ public sealed partial class ReportRecipientsHost : IPanelDescriptor
 	public BadgeElement? Convert(BadgeRequest request) =>
 		null;
 
-	public IReadOnlyList<ChildItem2>? Recipients =>
+	public IReadOnlyList<ChildItem2>? Children =>
 		recipients;
 
 	public IReadOnlyList<(string, long)>? PrimaryTotals =>

@@ -23,14 +23,14 @@ public sealed partial class ServiceSettingsSection : IPanelDescriptor
         return m_names;
     }
 
-    public string? Category => StringTable.Lookup(-274424368);
+    public string? Group => StringTable.Lookup(-274424368);
 
     public string GetDescription()
     {
         return StringTable.Lookup(-274424375);
     }
 
-    public IReadOnlyList<ChildItem2>? Children2 => m_children;
+    public IReadOnlyList<ChildItem2>? Children => m_children;
 
     /// <summary>
     /// Each badge request gets its own new handler.
@@ -73,10 +73,10 @@ public sealed partial class ServiceSettingsSection : IPanelDescriptor
             // restores the default badge set.
             if (status == StringTable.Lookup(-274431234))
             {
-                m_request.GetBadgeTarget().SetBadges(new Badge[] { new Badge(BadgeStyle.RedVibrant, StringTable.Lookup(-274424556), StringTable.Lookup(-274424570), null, null, BadgeStyle2.Badge) });
+                m_request.GetPanel().SetBadges(new Badge[] { new Badge(BadgeStyle.RedVibrant, StringTable.Lookup(-274424556), StringTable.Lookup(-274424570), null, null, BadgeStyle2.Badge) });
                 return;
             }
-            m_request.GetBadgeTarget().SetBadges(BadgeCollection.GetDefault().GetBadges());
+            m_request.GetPanel().SetBadges(BadgeCollection.GetDefault().GetBadges());
         }
 
         public override void Execute()

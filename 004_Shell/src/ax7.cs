@@ -23,14 +23,14 @@ public sealed class ComponentDescriptor : IPanelDescriptor, IComponentSource
 		return _names;
 	}
 
-	public string? Tooltip => string.Empty;
+	public string? Group => string.Empty;
 
 	public string GetDescription()
 	{
 		return string.Empty;
 	}
 
-	public IReadOnlyList<ChildItem2>? Items { get { return _items; } }
+	public IReadOnlyList<ChildItem2>? Children { get { return _items; } }
 
 	public BadgeElement? Convert(BadgeRequest request)
 	{

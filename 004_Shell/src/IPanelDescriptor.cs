@@ -1,0 +1,18 @@
+using System.Collections.Generic;
+
+/// <summary>
+/// Describes one panel of the endpoint view: its label and group, the phases it is shown in
+/// (null for all), and how its badges are kept up to date.
+/// </summary>
+public interface IPanelDescriptor
+{
+    string Label { get; }
+
+    string? Group { get; }
+
+    IReadOnlyList<ChildItem2>? Children { get; }
+
+    string GetDescription();
+
+    BadgeElement? Convert(BadgeRequest request);
+}
