@@ -5,10 +5,10 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media;
 
-internal sealed class ControlBindingRegistry<TControl, TField, TError>
-    where TControl : Control, IControlBinding<TField, TError>
-    where TField : struct, Enum
-    where TError : struct, Enum
+internal sealed partial class ControlBindingRegistry<TOwner, TKey, TNote>
+    where TOwner : Control, IControlBinding<TKey, TNote>
+    where TKey : struct, Enum
+    where TNote : struct, Enum
 {
     /// <summary>
     /// Breadth-first walk of the visual tree; the root itself is never yielded, only its

@@ -213,6 +213,6 @@ namespace Shell
 
         public sealed record NodeReference(Guid NodeID, Guid? ParentId);
 
-        internal sealed record ActionHolder(Action<ActionArgs> Handler);
+        internal sealed partial record ActionHolder(Action<ActionArgs> Handler);
     }
 }
