@@ -15,7 +15,7 @@ using System.Collections;
 
 namespace Shell;
 
-public sealed partial class ActiveUpgradeDetailInformationWindow : UpgradeStatusPanelBase, ITearDownable
+public sealed partial class ActiveUpgradeDetailInformationWindow : UpgradeStatusPanelBase, ICriteriaView
 {
 	private readonly DataModelPanel? dataModelPanel;
 	private readonly UIElement realStatusElement;

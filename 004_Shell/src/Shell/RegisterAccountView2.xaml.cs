@@ -14,7 +14,7 @@ namespace Shell {
     /// <summary>
     /// RegisterAccountView2
     /// </summary>
-    public sealed partial class RegisterAccountView2 : RegisterAccountView, IControlBinding<Obvilin.Console.Windows.Controls.RegisterAccountViewModel.ValidationField, Obvilin.Console.Windows.Controls.RegisterAccountViewModel.ValidationError2>, ITearDownable {
+    public sealed partial class RegisterAccountView2 : RegisterAccountView, IControlBinding<Obvilin.Console.Windows.Controls.RegisterAccountViewModel.ValidationField, Obvilin.Console.Windows.Controls.RegisterAccountViewModel.ValidationError2>, ICriteriaView {
 
         private Window? ownerWindow;
 

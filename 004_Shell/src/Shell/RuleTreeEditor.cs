@@ -15,7 +15,7 @@ namespace Shell
     /// <summary>
     /// Editor for a tree of rule conditions, with validation notes.
     /// </summary>
-    public sealed partial class RuleTreeEditor : UserControl, IRuleHost, ITearDownable
+    public sealed partial class RuleTreeEditor : UserControl, IRuleHost, ICriteriaView
     {
         private (TreeSignature, IReadOnlyList<IReadOnlyList<IFilterNodeModel>>)? cachedClauses;
         private int refreshCount;
@@ -89,7 +89,7 @@ namespace Shell
         {
             foreach (var child in this.EditorPanel.Children)
             {
-                if (child is ITearDownable editor)
+                if (child is ICriteriaView editor)
                     editor.TearDown();
             }
         }

@@ -17,7 +17,7 @@ namespace Obvilin.Console.Windows.Controls
     /// Merges six reactive inputs into one ActualUpgradeStatusViewModel and runs the tear-down
     /// action once, two seconds after any produced view model carries a final verdict.
     /// </summary>
-    public class CurrentUpgradeStatusServiceViewModel : ReactiveUI.ReactiveObject, ITearDownable
+    public class CurrentUpgradeStatusServiceViewModel : ReactiveUI.ReactiveObject, ICriteriaView
     {
         private ConnectionConfig _reconstructedUpgradeStatus;
         private string _updateStatusID;

@@ -1,0 +1,6 @@
+/// <summary>
+/// A message built from byte arrays that stands for a T.
+/// </summary>
+public interface IConstructible<out T>
+{
+}

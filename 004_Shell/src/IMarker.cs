@@ -1,0 +1,6 @@
+/// <summary>
+/// Marks a message that carries key material.
+/// </summary>
+public interface IMarker
+{
+}
