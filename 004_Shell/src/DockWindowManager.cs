@@ -42,7 +42,7 @@ internal sealed class DockWindowManager<TDockingWindow> : WindowManagerBase<TDoc
     private void TearDown(string key)
     {
         if (this.dockingWindowComponentList.TryGetValue(key, out var component)
-            && component.GetElement() is ITearDownable tearDownable)
+            && component.GetElement() is ICriteriaView tearDownable)
         {
             tearDownable.TearDown();
         }
