@@ -24,6 +24,7 @@ namespace Obvilin.BlipData.Common
 			yield return nameof(EndTimestamp);
 			yield return nameof(Debug);
 			yield return nameof(BlockConditions);
+			yield return nameof(BlockConditionExtraInfos);
 		}
 
 		public override bool Equals(object obj)
@@ -45,21 +46,24 @@ namespace Obvilin.BlipData.Common
 				this.ContinuousID == other.ContinuousID &&
 				this.EndTimestamp == other.EndTimestamp &&
 				this.Debug == other.Debug &&
-				this.BlockConditions == other.BlockConditions;
+				this.BlockConditions == other.BlockConditions &&
+				this.BlockConditionExtraInfos == other.BlockConditionExtraInfos;
 		}
 
-		public ContinuousBlockInfo(string range, long? continuousID, DateTime? endTimestamp, string debug, byte[] blockConditions)
+		public ContinuousBlockInfo(string range, long? continuousID, DateTime? endTimestamp, string debug, byte[] blockConditions, byte[] blockConditionExtraInfos)
 		{
 			this.Range = range;
 			this.ContinuousID = continuousID;
 			this.EndTimestamp = endTimestamp;
 			this.Debug = debug;
 			this.BlockConditions = blockConditions;
+			this.BlockConditionExtraInfos = blockConditionExtraInfos;
 		}
 		public string Range { get; }
 		public long? ContinuousID { get; }
 		public DateTime? EndTimestamp { get; }
 		public string Debug { get; }
 		public byte[] BlockConditions { get; }
+		public byte[] BlockConditionExtraInfos { get; }
 	}
 }

@@ -22,6 +22,8 @@ namespace Obvilin.BlipData.Common
         /// Equality compares every field, while the key is ID alone, so an edited list keeps its
         /// key but is no longer Equal to the old copy.
         /// </summary>
+        public string ManagedHandler { get; }
+        public Guid? ManagedListID { get; }
         public Guid ShapeKey => ID;
 
         internal static string ShapeName => nameof(Safelist);
@@ -33,13 +35,17 @@ namespace Obvilin.BlipData.Common
             yield return nameof(ID);
             yield return nameof(Name);
             yield return nameof(Managed);
+            yield return nameof(ManagedHandler);
+            yield return nameof(ManagedListID);
         }
 
-        public Safelist(Guid iD, string name, bool? managed)
+        public Safelist(Guid iD, string name, bool? managed, string managedHandler, Guid? managedListID)
         {
             ID = iD;
             Name = name;
             Managed = managed;
+            ManagedHandler = managedHandler;
+            ManagedListID = managedListID;
         }
 
         /// <summary>
@@ -59,7 +65,7 @@ namespace Obvilin.BlipData.Common
         public bool Equals(Safelist other)
         {
             // Lifted == on bool? is true when both are null and false when only one is.
-            return ID == other.ID && Name == other.Name && Managed == other.Managed;
+            return ID == other.ID && Name == other.Name && Managed == other.Managed && ManagedHandler == other.ManagedHandler && ManagedListID == other.ManagedListID;
         }
 
         public static bool operator ==(Safelist a, Safelist b)
@@ -158,6 +164,8 @@ namespace Obvilin.BlipData.Common
         /// </summary>
         public bool? Managed { get; }    // we make this nullable even for blocklist because it's not returned by all 
                                                     // database methods, and we don't care about the difference for these particular classes
+        public string ManagedHandler { get; }
+        public Guid? ManagedListID { get; }
         public Guid ShapeKey => ID;
 
         internal static string ShapeName => nameof(Blocklist);
@@ -169,13 +177,17 @@ namespace Obvilin.BlipData.Common
             yield return nameof(ID);
             yield return nameof(Name);
             yield return nameof(Managed);
+            yield return nameof(ManagedHandler);
+            yield return nameof(ManagedListID);
         }
 
-        public Blocklist(Guid iD, string name, bool? managed)
+        public Blocklist(Guid iD, string name, bool? managed, string managedHandler, Guid? managedListID)
         {
             ID = iD;
             Name = name;
             Managed = managed;
+            ManagedHandler = managedHandler;
+            ManagedListID = managedListID;
         }
 
         public static Func<Blocklist, Guid> ShapeKeySelector { get; } = sh => sh.ID;
@@ -192,7 +204,7 @@ namespace Obvilin.BlipData.Common
         {
             // Same comparison as Safelist; a Blocklist and a Safelist with the same values never
             // compare equal, as the types differ.
-            return ID == other.ID && Name == other.Name && Managed == other.Managed;
+            return ID == other.ID && Name == other.Name && Managed == other.Managed && ManagedHandler == other.ManagedHandler && ManagedListID == other.ManagedListID;
         }
 
         public static bool operator ==(Blocklist a, Blocklist b)
@@ -276,6 +288,8 @@ namespace Obvilin.BlipData.Common
         public Guid ID { get; }
         public string Name { get; }
         public bool? Managed { get; }
+        public string ManagedHandler { get; }
+        public Guid? ManagedListID { get; }
         public Guid ShapeKey => ID;
 
         internal static string ShapeName => nameof(GeoIPOverrideList);
@@ -287,13 +301,17 @@ namespace Obvilin.BlipData.Common
             yield return nameof(ID);
             yield return nameof(Name);
             yield return nameof(Managed);
+            yield return nameof(ManagedHandler);
+            yield return nameof(ManagedListID);
         }
 
-        public GeoIPOverrideList(Guid iD, string name, bool? managed)
+        public GeoIPOverrideList(Guid iD, string name, bool? managed, string managedHandler, Guid? managedListID)
         {
             ID = iD;
             Name = name;
             Managed = managed;
+            ManagedHandler = managedHandler;
+            ManagedListID = managedListID;
         }
 
         public static Func<GeoIPOverrideList, Guid> ShapeKeySelector { get; } = sh => sh.ID;
@@ -309,7 +327,7 @@ namespace Obvilin.BlipData.Common
         public bool Equals(GeoIPOverrideList other)
         {
             // Lifted == on bool? makes two null Managed values equal, but null and false unequal.
-            return ID == other.ID && Name == other.Name && Managed == other.Managed;
+            return ID == other.ID && Name == other.Name && Managed == other.Managed && ManagedHandler == other.ManagedHandler && ManagedListID == other.ManagedListID;
         }
 
         public static bool operator ==(GeoIPOverrideList a, GeoIPOverrideList b)

@@ -20,6 +20,7 @@ namespace Obvilin.BlipData.Common
 		public long? ResetOnSuccessMode { get; }
 		public Guid? RuleGroupID { get; }
 		public long? OrderInGroup { get; }
+		public bool? AllowShare { get; }
 
 		/// <summary>
 		/// The key is the RuleID, so two rules with the same ID but different fields share one key
@@ -43,6 +44,7 @@ namespace Obvilin.BlipData.Common
 			yield return nameof(ResetOnSuccessMode);
 			yield return nameof(RuleGroupID);
 			yield return nameof(OrderInGroup);
+			yield return nameof(AllowShare);
 		}
 		public override bool Equals(object obj) => obj is RuleInfo item && this.Equals(item);
 		/// <summary>
@@ -65,8 +67,9 @@ namespace Obvilin.BlipData.Common
 			this.ConditionMsgPack == other.ConditionMsgPack &&
 			this.ResetOnSuccessMode == other.ResetOnSuccessMode &&
 			this.RuleGroupID == other.RuleGroupID &&
-			this.OrderInGroup == other.OrderInGroup;
-		public RuleInfo(Guid ruleID, string name, bool? enabled, long? rangeMinutes, long? blockMinutes, long? count, byte[] conditionMsgPack, long? resetOnSuccessMode, Guid? ruleGroupID, long? orderInGroup)
+			this.OrderInGroup == other.OrderInGroup &&
+			this.AllowShare == other.AllowShare;
+		public RuleInfo(Guid ruleID, string name, bool? enabled, long? rangeMinutes, long? blockMinutes, long? count, byte[] conditionMsgPack, long? resetOnSuccessMode, Guid? ruleGroupID, long? orderInGroup, bool? allowShare)
 		{
 			this.RuleID = ruleID;
 			this.Name = name;
@@ -78,6 +81,7 @@ namespace Obvilin.BlipData.Common
 			this.ResetOnSuccessMode = resetOnSuccessMode;
 			this.RuleGroupID = ruleGroupID;
 			this.OrderInGroup = orderInGroup;
+			this.AllowShare = allowShare;
 		}
 		/// <summary>
 		/// Static selector that returns the same key as ShapeKey, for use where no instance is
