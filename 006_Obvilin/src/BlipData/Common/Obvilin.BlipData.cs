@@ -22,7 +22,8 @@ namespace Obvilin.BlipData.Common
             typeof(Obvilin.BlipData.Common.AdditionalCapability), typeof(Obvilin.BlipData.Common.ContinuousBlockInfo), typeof(Obvilin.BlipData.Common.ContextObservationInfo),
             typeof(Obvilin.BlipData.Common.RelayConnectedServer), typeof(Obvilin.BlipData.Common.RelayRTTInfo), typeof(Obvilin.BlipData.Common.LatestIPObservation),
             typeof(Obvilin.BlipData.Common.PardonInfo), typeof(Obvilin.BlipData.Common.GlobalBlockListCandidate), typeof(Obvilin.BlipData.Common.RulesReloadInfo),
-            typeof(Obvilin.BlipData.Common.TranslationString)
+            typeof(Obvilin.BlipData.Common.TranslationString), typeof(Obvilin.BlipData.Common.AvailableUpgradeOption),
+            typeof(Obvilin.BlipData.Common.StartedUpgradeOption), typeof(Obvilin.BlipData.Common.AttemptedUpgradeOptionFailure)
         };
         /// <summary>
         /// Returns a blank instance and true when T is one of the eight types listed here.

@@ -8,7 +8,7 @@ using System.Collections.Generic;
 namespace Obvilin.BlipData.ObvilinService.Client
 {
   /// <summary>
-  /// Dispatcher for a BasicRoot group. It has no properties of its own, only the six fixed
+  /// Dispatcher for a BasicRoot group. It has no properties of its own, only the seven fixed
   /// sub-groups, each paired with the dispatcher that knows its type.
   /// </summary>
   internal class BasicRootVisitorDispatcher : IBlipDataGroupVisitorDispatcher
@@ -53,6 +53,10 @@ namespace Obvilin.BlipData.ObvilinService.Client
           {
             return (g.NodeEnvironment, NodeEnvironmentBasicRootVisitorDispatcher.VisitorDispatcher);
           }
+          else if (group == "Root.Basic.NodeIdentityExtraInformation")
+          {
+            return (g.NodeIdentityExtraInformation, NodeIdentityExtraInformationBasicRootVisitorDispatcher.VisitorDispatcher);
+          }
       }
       // Null means "no such sub-group". It is not an error, so callers must check for it.
       return null;
@@ -71,6 +75,7 @@ namespace Obvilin.BlipData.ObvilinService.Client
           yield return (g.License, LicenseBasicRootVisitorDispatcher.VisitorDispatcher);
           yield return (g.NodeIdentity, NodeIdentityBasicRootVisitorDispatcher.VisitorDispatcher);
           yield return (g.NodeEnvironment, NodeEnvironmentBasicRootVisitorDispatcher.VisitorDispatcher);
+          yield return (g.NodeIdentityExtraInformation, NodeIdentityExtraInformationBasicRootVisitorDispatcher.VisitorDispatcher);
       }
     }
 

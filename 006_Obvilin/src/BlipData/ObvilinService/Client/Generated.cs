@@ -24,6 +24,7 @@ public class BasicRoot : IHasGroupPath
     public LicenseBasicRoot License { get; }
     public NodeIdentityBasicRoot NodeIdentity { get; }
     public NodeEnvironmentBasicRoot NodeEnvironment { get; }
+    public NodeIdentityExtraInformationBasicRoot NodeIdentityExtraInformation { get; }
     
     GroupPath IHasGroupPath.GroupPath { get; }
     /// <summary>
@@ -31,12 +32,12 @@ public class BasicRoot : IHasGroupPath
     /// removed or reordered here without the matching getter in EnumerateSubGroups puts the two
     /// lists out of step.
     /// </summary>
-    IEnumerable<string> IHasGroupPath.EnumerateSubItems() { yield return "Environment"; yield return "Application"; yield return "Operations"; yield return "License"; yield return "NodeIdentity"; yield return "NodeEnvironment"; }
+    IEnumerable<string> IHasGroupPath.EnumerateSubItems() { yield return "Environment"; yield return "Application"; yield return "Operations"; yield return "License"; yield return "NodeIdentity"; yield return "NodeEnvironment"; yield return "NodeIdentityExtraInformation"; }
     IEnumerable<string> IHasGroupPath.EnumerateProperties() { return Array.Empty<string>(); }
     /// <summary>
     /// Follows the same order as EnumerateSubItems, so the nth group belongs to the nth name.
     /// </summary>
-    IEnumerable<IHasGroupPath> IHasGroupPath.EnumerateSubGroups() { yield return Environment; yield return Application; yield return Operations; yield return License; yield return NodeIdentity; yield return NodeEnvironment; }
+    IEnumerable<IHasGroupPath> IHasGroupPath.EnumerateSubGroups() { yield return Environment; yield return Application; yield return Operations; yield return License; yield return NodeIdentity; yield return NodeEnvironment; yield return NodeIdentityExtraInformation; }
     IEnumerable<Type> IHasGroupPath.EnumerateRelatedShapes() { return Array.Empty<Type>(); }
     /// <summary>
     /// Returns a new instance whose get-only properties are left at their defaults, since nothing

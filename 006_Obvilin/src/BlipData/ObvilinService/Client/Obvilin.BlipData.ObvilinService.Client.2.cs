@@ -93,6 +93,38 @@ namespace Obvilin.BlipData.ObvilinService.Client
 			}
 		}
 		
+		public BlipClientKeyedCollection<Obvilin.BlipData.Common.AvailableUpgradeOption, string> AvailableUpgradeOptions
+		{
+			get
+			{
+				return new BlipClientKeyedCollection<Obvilin.BlipData.Common.AvailableUpgradeOption, string>("" + "AvailableUpgradeOptions", ((IHasValueHolder)this).ValueHolder);
+			}
+		}
+		
+		public ICurrentValue<Obvilin.BlipData.Common.StartedUpgradeOption> StartedUpgradeOption
+		{
+			get
+			{
+				return new UntypedPropertyWrapper<Obvilin.BlipData.Common.StartedUpgradeOption>("" + "StartedUpgradeOption", ((IHasValueHolder)this).ValueHolder);
+			}
+		}
+		
+		public ICurrentValue<Obvilin.BlipData.Common.AttemptedUpgradeOptionFailure> AttemptedUpgradeOptionFailure
+		{
+			get
+			{
+				return new UntypedPropertyWrapper<Obvilin.BlipData.Common.AttemptedUpgradeOptionFailure>("" + "AttemptedUpgradeOptionFailure", ((IHasValueHolder)this).ValueHolder);
+			}
+		}
+		
+		public ICurrentValue<bool?> SupportsUpgrading
+		{
+			get
+			{
+				return new UntypedPropertyWrapper<bool?>("" + "SupportsUpgrading", ((IHasValueHolder)this).ValueHolder);
+			}
+		}
+		
 		GroupPath IHasGroupPath.GroupPath
 		{
 			get;
@@ -109,6 +141,10 @@ namespace Obvilin.BlipData.ObvilinService.Client
 			yield return "" + "SpecialModes";
 			yield return "" + "DesiredAccountWideName";
 			yield return "" + "RDPSpecialDetectionAvailable";
+			yield return "" + "AvailableUpgradeOptions";
+			yield return "" + "StartedUpgradeOption";
+			yield return "" + "AttemptedUpgradeOptionFailure";
+			yield return "" + "SupportsUpgrading";
 		}
 		
 		IEnumerable<string> IHasGroupPath.EnumerateProperties()
@@ -123,6 +159,10 @@ namespace Obvilin.BlipData.ObvilinService.Client
 			yield return "" + "SpecialModes";
 			yield return "" + "DesiredAccountWideName";
 			yield return "" + "RDPSpecialDetectionAvailable";
+			yield return "" + "AvailableUpgradeOptions";
+			yield return "" + "StartedUpgradeOption";
+			yield return "" + "AttemptedUpgradeOptionFailure";
+			yield return "" + "SupportsUpgrading";
 		}
 		
 		IEnumerable<IHasGroupPath> IHasGroupPath.EnumerateSubGroups()
@@ -133,6 +173,9 @@ namespace Obvilin.BlipData.ObvilinService.Client
 		IEnumerable<Type> IHasGroupPath.EnumerateRelatedShapes()
 		{
 			yield return typeof(Obvilin.BlipData.Common.AvailableBlockingProvider);
+			yield return typeof(Obvilin.BlipData.Common.AvailableUpgradeOption);
+			yield return typeof(Obvilin.BlipData.Common.StartedUpgradeOption);
+			yield return typeof(Obvilin.BlipData.Common.AttemptedUpgradeOptionFailure);
 		}
 		
 		IHasGroupPath IHasGroupPath.CreateClean()

@@ -107,6 +107,31 @@ namespace Obvilin.BlipData.ObvilinService.Client
                     setter: v => ((ValueHolder)((IHasValueHolder)group).ValueHolder).GetMutableValue<bool?>("RDPSpecialDetectionAvailable").Update(v)),
                     values);
 
+                propertyVisitor.VisitShapeKeyedCollectionProperty(currentGroup, group, LensPropShapeKeyedCollectionIncrementalUpdates<OperationsBasicRoot, Obvilin.BlipData.Common.AvailableUpgradeOption, string>.Create(
+                    group, "AvailableUpgradeOptions",
+                    keyedCollection: ((ValueHolder)((IHasValueHolder)group).ValueHolder).GetKeyedCollection<Obvilin.BlipData.Common.AvailableUpgradeOption, string>("AvailableUpgradeOptions")),
+                    values);
+
+                propertyVisitor.VisitShapeProperty(currentGroup, group, LensPropShape<OperationsBasicRoot, Obvilin.BlipData.Common.StartedUpgradeOption>.Create(
+                    group, "StartedUpgradeOption",
+                    getter: () => ((OperationsBasicRoot)group).StartedUpgradeOption.Value,
+                    setter: v => ((ValueHolder)((IHasValueHolder)group).ValueHolder).GetMutableValue<Obvilin.BlipData.Common.StartedUpgradeOption>("StartedUpgradeOption").Update(v),
+                    getResetValue: () => Obvilin.BlipData.Common.StartedUpgradeOption.CreateBlankSlate()),
+                    values);
+
+                propertyVisitor.VisitShapeProperty(currentGroup, group, LensPropShape<OperationsBasicRoot, Obvilin.BlipData.Common.AttemptedUpgradeOptionFailure>.Create(
+                    group, "AttemptedUpgradeOptionFailure",
+                    getter: () => ((OperationsBasicRoot)group).AttemptedUpgradeOptionFailure.Value,
+                    setter: v => ((ValueHolder)((IHasValueHolder)group).ValueHolder).GetMutableValue<Obvilin.BlipData.Common.AttemptedUpgradeOptionFailure>("AttemptedUpgradeOptionFailure").Update(v),
+                    getResetValue: () => Obvilin.BlipData.Common.AttemptedUpgradeOptionFailure.CreateBlankSlate()),
+                    values);
+
+                propertyVisitor.VisitBoolProperty(currentGroup, group, LensPropBool<OperationsBasicRoot>.Create(
+                    group, "SupportsUpgrading",
+                    getter: () => ((OperationsBasicRoot)group).SupportsUpgrading.Value,
+                    setter: v => ((ValueHolder)((IHasValueHolder)group).ValueHolder).GetMutableValue<bool?>("SupportsUpgrading").Update(v)),
+                    values);
+
             }
         }
 
@@ -200,6 +225,39 @@ namespace Obvilin.BlipData.ObvilinService.Client
                         group, "RDPSpecialDetectionAvailable",
                         getter: () => ((OperationsBasicRoot)group).RDPSpecialDetectionAvailable.Value,
                         setter: v => ((ValueHolder)((IHasValueHolder)group).ValueHolder).GetMutableValue<bool?>("RDPSpecialDetectionAvailable").Update(v)),
+                        values);
+                }
+                else if (propertyName == "AvailableUpgradeOptions")
+                {
+                    propertyVisitor.VisitShapeKeyedCollectionProperty(currentGroup, group, LensPropShapeKeyedCollectionIncrementalUpdates<OperationsBasicRoot, Obvilin.BlipData.Common.AvailableUpgradeOption, string>.Create(
+                        group, "AvailableUpgradeOptions",
+                        keyedCollection: ((ValueHolder)((IHasValueHolder)group).ValueHolder).GetKeyedCollection<Obvilin.BlipData.Common.AvailableUpgradeOption, string>("AvailableUpgradeOptions")),
+                        values);
+                }
+                else if (propertyName == "StartedUpgradeOption")
+                {
+                    propertyVisitor.VisitShapeProperty(currentGroup, group, LensPropShape<OperationsBasicRoot, Obvilin.BlipData.Common.StartedUpgradeOption>.Create(
+                        group, "StartedUpgradeOption",
+                        getter: () => ((OperationsBasicRoot)group).StartedUpgradeOption.Value,
+                        setter: v => ((ValueHolder)((IHasValueHolder)group).ValueHolder).GetMutableValue<Obvilin.BlipData.Common.StartedUpgradeOption>("StartedUpgradeOption").Update(v),
+                        getResetValue: () => Obvilin.BlipData.Common.StartedUpgradeOption.CreateBlankSlate()),
+                        values);
+                }
+                else if (propertyName == "AttemptedUpgradeOptionFailure")
+                {
+                    propertyVisitor.VisitShapeProperty(currentGroup, group, LensPropShape<OperationsBasicRoot, Obvilin.BlipData.Common.AttemptedUpgradeOptionFailure>.Create(
+                        group, "AttemptedUpgradeOptionFailure",
+                        getter: () => ((OperationsBasicRoot)group).AttemptedUpgradeOptionFailure.Value,
+                        setter: v => ((ValueHolder)((IHasValueHolder)group).ValueHolder).GetMutableValue<Obvilin.BlipData.Common.AttemptedUpgradeOptionFailure>("AttemptedUpgradeOptionFailure").Update(v),
+                        getResetValue: () => Obvilin.BlipData.Common.AttemptedUpgradeOptionFailure.CreateBlankSlate()),
+                        values);
+                }
+                else if (propertyName == "SupportsUpgrading")
+                {
+                    propertyVisitor.VisitBoolProperty(currentGroup, group, LensPropBool<OperationsBasicRoot>.Create(
+                        group, "SupportsUpgrading",
+                        getter: () => ((OperationsBasicRoot)group).SupportsUpgrading.Value,
+                        setter: v => ((ValueHolder)((IHasValueHolder)group).ValueHolder).GetMutableValue<bool?>("SupportsUpgrading").Update(v)),
                         values);
                 }
             }

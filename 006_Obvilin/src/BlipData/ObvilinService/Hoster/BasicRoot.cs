@@ -41,6 +41,8 @@ namespace Obvilin.BlipData.ObvilinService.Hoster
         /// </summary>
         public NodeEnvironmentBasicRoot NodeEnvironment { get; }
 
+        public NodeIdentityExtraInformationBasicRoot NodeIdentityExtraInformation { get; }
+
         /// <summary>
         /// Gets the property path of the root object.
         /// </summary>
@@ -51,7 +53,7 @@ namespace Obvilin.BlipData.ObvilinService.Hoster
         /// </summary>
         IEnumerable<string> IHasGroupPath.EnumerateSubItems()
         {
-            // There are six item names, in the same order that EnumerateSubGroups yields the
+            // There are seven item names, in the same order that EnumerateSubGroups yields the
             // matching groups. A name added here needs its group added there at the same position,
             // or the two lists pair up wrongly.
             yield return "Environment";
@@ -60,6 +62,7 @@ namespace Obvilin.BlipData.ObvilinService.Hoster
             yield return "License";
             yield return "NodeIdentity";
             yield return "NodeEnvironment";
+            yield return "NodeIdentityExtraInformation";
         }
 
         /// <summary>
@@ -85,6 +88,7 @@ namespace Obvilin.BlipData.ObvilinService.Hoster
             yield return this.License;
             yield return this.NodeIdentity;
             yield return this.NodeEnvironment;
+            yield return this.NodeIdentityExtraInformation;
         }
 
         /// <summary>

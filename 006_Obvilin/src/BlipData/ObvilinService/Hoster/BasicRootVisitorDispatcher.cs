@@ -41,6 +41,10 @@ namespace Obvilin.BlipData.ObvilinService.Hoster
                 {
                     return (root.NodeEnvironment, NodeEnvironmentBasicRootVisitorDispatcher.VisitorDispatcher);
                 }
+                if (group == "Root.Basic.NodeIdentityExtraInformation")
+                {
+                    return (root.NodeIdentityExtraInformation, NodeIdentityExtraInformationBasicRootVisitorDispatcher.VisitorDispatcher);
+                }
             }
             // Null is returned both for a group that is not a BasicRoot and for an unknown path,
             // so callers cannot tell the two apart.
@@ -60,6 +64,7 @@ namespace Obvilin.BlipData.ObvilinService.Hoster
                 yield return (root.License, LicenseBasicRootVisitorDispatcher.VisitorDispatcher);
                 yield return (root.NodeIdentity, NodeIdentityBasicRootVisitorDispatcher.VisitorDispatcher);
                 yield return (root.NodeEnvironment, NodeEnvironmentBasicRootVisitorDispatcher.VisitorDispatcher);
+                yield return (root.NodeIdentityExtraInformation, NodeIdentityExtraInformationBasicRootVisitorDispatcher.VisitorDispatcher);
             }
         }
 

@@ -27,6 +27,15 @@ namespace Obvilin.BlipData.ObvilinService.Hoster
 		public BlipHostedValue<string> SpecialModes { get; }
 		public BlipHostedValue<string> DesiredAccountWideName { get; }
 		public BlipHostedValue<bool?> RDPSpecialDetectionAvailable { get; }
+		public BlipHostedKeyedCollection<Obvilin.BlipData.Common.AvailableUpgradeOption, string> AvailableUpgradeOptions { get; }
+		public BlipHostedValue<Obvilin.BlipData.Common.StartedUpgradeOption> StartedUpgradeOption { get; }
+		public BlipHostedValue<Obvilin.BlipData.Common.AttemptedUpgradeOptionFailure> AttemptedUpgradeOptionFailure { get; }
+		public BlipHostedValue<bool?> SupportsUpgrading { get; }
+		/// <summary>
+		/// Kept on the host only: the shape names its members through the hidden-strings table, so
+		/// it cannot be snapshotted and is not among the synchronized items.
+		/// </summary>
+		public BlipHostedValue<Obvilin.BlipData.Common.PreviousUpgradeResult> PreviousUpgradeResult { get; } = new BlipHostedValue<Obvilin.BlipData.Common.PreviousUpgradeResult>(null);
 
 		GroupPath IHasGroupPath.GroupPath { get; } = GroupPath.Empty;
 
@@ -44,6 +53,10 @@ namespace Obvilin.BlipData.ObvilinService.Hoster
 			// Keep this list and EnumerateProperties identical; adding a property means adding its
 			// name to both, in declaration order.
 			yield return "RDPSpecialDetectionAvailable";
+			yield return "AvailableUpgradeOptions";
+			yield return "StartedUpgradeOption";
+			yield return "AttemptedUpgradeOptionFailure";
+			yield return "SupportsUpgrading";
 		}
 		IEnumerable<string> IHasGroupPath.EnumerateProperties()
 		{
@@ -57,6 +70,10 @@ namespace Obvilin.BlipData.ObvilinService.Hoster
 			yield return "SpecialModes";
 			yield return "DesiredAccountWideName";
 			yield return "RDPSpecialDetectionAvailable";
+			yield return "AvailableUpgradeOptions";
+			yield return "StartedUpgradeOption";
+			yield return "AttemptedUpgradeOptionFailure";
+			yield return "SupportsUpgrading";
 		}
 		IEnumerable<IHasGroupPath> IHasGroupPath.EnumerateSubGroups()
 		{
@@ -67,6 +84,9 @@ namespace Obvilin.BlipData.ObvilinService.Hoster
 			// AvailableBlockingProviders holds AvailableBlockingProvider items keyed by string, so
 			// that shape is published with this group.
 			yield return typeof(Obvilin.BlipData.Common.AvailableBlockingProvider);
+			yield return typeof(Obvilin.BlipData.Common.AvailableUpgradeOption);
+			yield return typeof(Obvilin.BlipData.Common.StartedUpgradeOption);
+			yield return typeof(Obvilin.BlipData.Common.AttemptedUpgradeOptionFailure);
 		}
 
 		IHasGroupPath IHasGroupPath.CreateClean()

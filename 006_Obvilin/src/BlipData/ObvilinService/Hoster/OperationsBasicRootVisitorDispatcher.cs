@@ -44,7 +44,7 @@ namespace Obvilin.BlipData.ObvilinService.Hoster
         }
 
         /// <summary>
-        /// Visits all ten properties in a fixed order; a visitor that reads or writes them together
+        /// Visits all fourteen properties in a fixed order; a visitor that reads or writes them together
         /// sees them in this sequence. When adding a property, add it here and in
         /// VisitSpecificProperty, or single-property access and bulk access will disagree.
         /// </summary>
@@ -110,6 +110,28 @@ namespace Obvilin.BlipData.ObvilinService.Hoster
                 propertyVisitor.VisitBoolProperty(currentGroup, typed, LensPropBool<OperationsBasicRoot>.Create(typed, nameof(OperationsBasicRoot.RDPSpecialDetectionAvailable),
                     () => typed.RDPSpecialDetectionAvailable.Value,
                     (bool? v) => typed.RDPSpecialDetectionAvailable.Update(v)
+                ), values);
+
+                propertyVisitor.VisitShapeKeyedCollectionProperty(currentGroup, typed, LensPropShapeKeyedCollection<OperationsBasicRoot, AvailableUpgradeOption, string>.Create(typed, nameof(OperationsBasicRoot.AvailableUpgradeOptions),
+                    () => typed.AvailableUpgradeOptions.Value,
+                    (ImmutableDictionary<string, AvailableUpgradeOption> v) => typed.AvailableUpgradeOptions.Update(v)
+                ), values);
+
+                propertyVisitor.VisitShapeProperty(currentGroup, typed, LensPropShape<OperationsBasicRoot, StartedUpgradeOption>.Create(typed, nameof(OperationsBasicRoot.StartedUpgradeOption),
+                    () => typed.StartedUpgradeOption.Value,
+                    (StartedUpgradeOption v) => typed.StartedUpgradeOption.Update(v),
+                    () => StartedUpgradeOption.CreateBlankSlate()
+                ), values);
+
+                propertyVisitor.VisitShapeProperty(currentGroup, typed, LensPropShape<OperationsBasicRoot, AttemptedUpgradeOptionFailure>.Create(typed, nameof(OperationsBasicRoot.AttemptedUpgradeOptionFailure),
+                    () => typed.AttemptedUpgradeOptionFailure.Value,
+                    (AttemptedUpgradeOptionFailure v) => typed.AttemptedUpgradeOptionFailure.Update(v),
+                    () => AttemptedUpgradeOptionFailure.CreateBlankSlate()
+                ), values);
+
+                propertyVisitor.VisitBoolProperty(currentGroup, typed, LensPropBool<OperationsBasicRoot>.Create(typed, nameof(OperationsBasicRoot.SupportsUpgrading),
+                    () => typed.SupportsUpgrading.Value,
+                    (bool? v) => typed.SupportsUpgrading.Update(v)
                 ), values);
             }
         }
@@ -216,6 +238,44 @@ namespace Obvilin.BlipData.ObvilinService.Hoster
                     propertyVisitor.VisitBoolProperty(currentGroup, typed, LensPropBool<OperationsBasicRoot>.Create(typed, nameof(OperationsBasicRoot.RDPSpecialDetectionAvailable),
                         () => typed.RDPSpecialDetectionAvailable.Value,
                         (bool? v) => typed.RDPSpecialDetectionAvailable.Update(v)
+                    ), values);
+                    return;
+                }
+
+                if (propertyName == nameof(OperationsBasicRoot.AvailableUpgradeOptions))
+                {
+                    propertyVisitor.VisitShapeKeyedCollectionProperty(currentGroup, typed, LensPropShapeKeyedCollection<OperationsBasicRoot, AvailableUpgradeOption, string>.Create(typed, nameof(OperationsBasicRoot.AvailableUpgradeOptions),
+                        () => typed.AvailableUpgradeOptions.Value,
+                        (ImmutableDictionary<string, AvailableUpgradeOption> v) => typed.AvailableUpgradeOptions.Update(v)
+                    ), values);
+                    return;
+                }
+
+                if (propertyName == nameof(OperationsBasicRoot.StartedUpgradeOption))
+                {
+                    propertyVisitor.VisitShapeProperty(currentGroup, typed, LensPropShape<OperationsBasicRoot, StartedUpgradeOption>.Create(typed, nameof(OperationsBasicRoot.StartedUpgradeOption),
+                        () => typed.StartedUpgradeOption.Value,
+                        (StartedUpgradeOption v) => typed.StartedUpgradeOption.Update(v),
+                        () => StartedUpgradeOption.CreateBlankSlate()
+                    ), values);
+                    return;
+                }
+
+                if (propertyName == nameof(OperationsBasicRoot.AttemptedUpgradeOptionFailure))
+                {
+                    propertyVisitor.VisitShapeProperty(currentGroup, typed, LensPropShape<OperationsBasicRoot, AttemptedUpgradeOptionFailure>.Create(typed, nameof(OperationsBasicRoot.AttemptedUpgradeOptionFailure),
+                        () => typed.AttemptedUpgradeOptionFailure.Value,
+                        (AttemptedUpgradeOptionFailure v) => typed.AttemptedUpgradeOptionFailure.Update(v),
+                        () => AttemptedUpgradeOptionFailure.CreateBlankSlate()
+                    ), values);
+                    return;
+                }
+
+                if (propertyName == nameof(OperationsBasicRoot.SupportsUpgrading))
+                {
+                    propertyVisitor.VisitBoolProperty(currentGroup, typed, LensPropBool<OperationsBasicRoot>.Create(typed, nameof(OperationsBasicRoot.SupportsUpgrading),
+                        () => typed.SupportsUpgrading.Value,
+                        (bool? v) => typed.SupportsUpgrading.Update(v)
                     ), values);
                     return;
                 }
