@@ -6,7 +6,7 @@ using System.Collections.Generic;
 namespace Obvilin.BlipData.ObvilinService.Hoster
 {
     /// <summary>
-    /// Dispatcher for the Basic group: it only routes to its six sub-groups and visits no
+    /// Dispatcher for the Basic group: it only routes to its seven sub-groups and visits no
     /// properties itself.
     /// </summary>
     class BasicRootVisitorDispatcher : IBlipDataGroupVisitorDispatcher
