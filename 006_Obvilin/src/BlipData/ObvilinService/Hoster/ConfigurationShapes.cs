@@ -8,6 +8,11 @@ namespace Obvilin.BlipData.ObvilinService.Hoster
 {
     public class SettingsConfigurationRoot : IHasGroupPath
     {
+        /// <summary>
+        /// Kept on the host only: the shape names its members through the hidden-strings table, so
+        /// it cannot be snapshotted and is not among the synchronized items.
+        /// </summary>
+        public BlipHostedValue<Obvilin.BlipData.Common.LocalNetwork> LocalNetwork { get; } = new BlipHostedValue<Obvilin.BlipData.Common.LocalNetwork>(null);
         public BlipHostedKeyedCollection<Obvilin.BlipData.Common.Safelist, Guid> Safelists
         { get; }
         public BlipHostedKeyedCollection<Obvilin.BlipData.Common.SafelistEntry, Guid> SafelistEntries
