@@ -9,6 +9,7 @@ namespace Obvilin.BlipData.ObvilinService.Client.Translation { }
 namespace Obvilin.BlipData.ProtoTypes { }
 namespace Obvilin.BlipData.Services { }
 namespace Obvilin.Configuration { }
+namespace Obvilin.Core.Helpers { }
 namespace Obvilin.Core.Data { }
 namespace Obvilin.GeoIP { }
 namespace Obvilin.Password { }
