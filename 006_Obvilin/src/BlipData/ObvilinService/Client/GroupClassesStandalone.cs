@@ -31,8 +31,8 @@ namespace Obvilin.BlipData.ObvilinService.Client
             get;
         }
         /// <summary>
-        /// Every group in this file reports the root path, so the path alone cannot tell them
-        /// apart. The concrete type does that.
+        /// Starts as the root path; a populated tree sets each group's own path
+        /// (HasGroupPathPopulator).
         /// </summary>
         GroupPath IHasGroupPath.GroupPath { get; } = GroupPath.Root;
         IEnumerable<string> IHasGroupPath.EnumerateSubItems()
