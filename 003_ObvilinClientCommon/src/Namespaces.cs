@@ -8,3 +8,6 @@ namespace Obvilin.RepeatingTaskImport { }
 namespace Obvilin.PersistantData { }
 namespace Cydalor.Text { }
 namespace Obvilin.API.Client.Messaging { }
+namespace Obvilin.ClientCommon.Resources { }
+namespace Obvilin.ClientCommon.Constants { }
+namespace Obvilin.ClientCommon.WPF.RadarModels.Filters { }

@@ -39,3 +39,55 @@ namespace Obvilin.ClientCommon.Specialized.Resources.Localizations
         public const string CommaSpacing = "CommaSpacing";
     }
 }
+
+namespace Obvilin.ClientCommon.Translations
+{
+    internal static class Translation
+    {
+        internal static class Strings
+        {
+            /// <summary>
+            /// A date format, not a text.
+            /// </summary>
+            public const string LiveRules_DateFormat = "yyyy-MM-dd HH:mm:ss";
+            public const string LiveRules_GBL = "LiveRules_GBL";
+            public const string LiveRules_UntilPrefix = "LiveRules_UntilPrefix";
+            public const string Entry_Country = "Entry_Country";
+            public const string Entry_SP = "Entry_SP";
+            public const string Entry_IB = "Entry_IB";
+        }
+    }
+}
+
+namespace Obvilin.ClientCommon.Core
+{
+    public static class CommonStringDb
+    {
+        public const string Tree = "Tree";
+        public const string TwoLevels = "TwoLevels";
+        public const string Flat = "Flat";
+        public const string PickedCountriesLabel = "PickedCountriesLabel";
+        public const string CountryCount0 = "CountryCount0";
+        public const string CountryCount1 = "CountryCount1";
+        public const string CountryCountN = "CountryCountN";
+        /// <summary>
+        /// A property name.
+        /// </summary>
+        public const string SelectedCountryCodes = "SelectedCountryCodes";
+    }
+}
+
+namespace Obvilin.ClientCommon
+{
+    internal static class Localization
+    {
+        public const string Picker_GeoIPOverrideEditor_BadIPRange = "Picker_GeoIPOverrideEditor_BadIPRange";
+        public const string Picker_GeoIPOverrideEditor_BadIPRange_AlreadyAdded = "Picker_GeoIPOverrideEditor_BadIPRange_AlreadyAdded";
+        public const string Picker_GeoIPOverrideEditor_BadIPRange_Conflicts = "Picker_GeoIPOverrideEditor_BadIPRange_Conflicts";
+        public const string Picker_GeoIPOverrideEditor_DatabaseInfo_NoInformation = "Picker_GeoIPOverrideEditor_DatabaseInfo_NoInformation";
+        public const string Picker_GeoIPOverrideEditor_StatusMessage = "Picker_GeoIPOverrideEditor_StatusMessage";
+        public const string Picker_GeoIPOverrideEditor_Delete_MessageBox_Question = "Picker_GeoIPOverrideEditor_Delete_MessageBox_Question";
+        public const string Picker_GeoIPOverrideEditor_Delete_MessageBox_QuestionSingle = "Picker_GeoIPOverrideEditor_Delete_MessageBox_QuestionSingle";
+        public const string Picker_GeoIPOverrideEditor_Delete_MessageBox_Caption = "Picker_GeoIPOverrideEditor_Delete_MessageBox_Caption";
+    }
+}
