@@ -1,0 +1,55 @@
+using System;
+using System.Collections.Generic;
+using MessagePack;
+using Obvilin.BlipData.Common;
+using Obvilin.Service.Shared;
+using Obvilin.Service.Shared.BlipData;
+using Xunit;
+using Client = Obvilin.BlipData.ObvilinService.Client;
+using Hoster = Obvilin.BlipData.ObvilinService.Hoster;
+
+namespace Obvilin.Service.Tests
+{
+    public class BlipDataSyncTests
+    {
+        static T OverTheWire<T>(BlipMessageFromService message) where T : BlipMessageFromService
+            => (T)MessagePackSerializer.Deserialize<BlipMessageFromService>(MessagePackSerializer.Serialize(message));
+
+        [Fact]
+        public void A_client_mirrors_the_hosts_snapshot_and_then_its_increments()
+        {
+            var hostRoot = new Hoster.Root();
+            hostRoot.Basic.Environment.OSPlatform.Update("Linux");
+            var host = new BlipDataHost(hostRoot, VocabularyCalculator.CalculateVocabulary(hostRoot));
+            var clientRoot = new Client.Root();
+            var client = new BlipDataClient(clientRoot, VocabularyCalculator.CalculateVocabulary(clientRoot));
+            var connection = Guid.NewGuid();
+
+            client.Process(OverTheWire<BlipUpdateDataSnapshotMessageFromService>(new BlipUpdateDataSnapshotMessageFromService(host.GetSnapshotFromDispatcher().Full, connection)).SnapshotMessage, connection);
+            Assert.Equal("Linux", clientRoot.Basic.Environment.OSPlatform.Value);
+
+            var relayID = Guid.NewGuid();
+            hostRoot.Basic.Environment.OSPlatform.Update("Windows");
+            hostRoot.Status.RelayLink.RelayConnectedServers.AddOrSetItems(new Dictionary<Guid, RelayConnectedServer>
+            {
+                [relayID] = new RelayConnectedServer(relayID, "relay-1", DateTime.UtcNow, new RelayRTTInfo(12, DateTime.UtcNow)),
+            });
+            client.ProcessIncremental(OverTheWire<BlipUpdateDataIncrementalMessageFromService>(new BlipUpdateDataIncrementalMessageFromService(host.GenerateSnapshotChange().Full, connection)).IncrementalUpdateMessage, connection);
+
+            Assert.Equal("Windows", clientRoot.Basic.Environment.OSPlatform.Value);
+            Assert.Equal("relay-1", clientRoot.Status.RelayLink.RelayConnectedServers.ObservableCache.Lookup(relayID).Value.Hostname);
+        }
+
+        [Fact]
+        public void A_host_reports_a_change_once()
+        {
+            var hostRoot = new Hoster.Root();
+            var host = new BlipDataHost(hostRoot, VocabularyCalculator.CalculateVocabulary(hostRoot));
+
+            hostRoot.Basic.Environment.TZID.Update("Europe/Oslo");
+
+            Assert.Single(host.GenerateSnapshotChange().Full.Changes);
+            Assert.Empty(host.GenerateSnapshotChange().Full.Changes);
+        }
+    }
+}

@@ -1,0 +1,74 @@
+using System;
+using System.IO;
+using System.IO.Compression;
+using System.Linq;
+using MessagePack;
+using Obvilin.Service.Shared;
+using Xunit;
+
+namespace Obvilin.Service.Tests
+{
+    public class BlipFramerTests
+    {
+        // Frames a message the way the service sends it: gzip, then cut into masked frames.
+        static byte[][] Frames(BlipMessageFromService message, int count, Guid id)
+        {
+            var packed = new MemoryStream();
+            using (var gzip = new GZipStream(packed, CompressionMode.Compress, true))
+                gzip.Write(MessagePackSerializer.Serialize(message));
+            var bytes = packed.ToArray();
+            int size = (bytes.Length + count - 1) / count;
+            return Enumerable.Range(0, count).Select(i =>
+            {
+                var mask = ((byte)(i + 1), (byte)0x5a, (byte)0xa5, (byte)0x33);
+                var part = bytes.Skip(i * size).Take(size).ToArray();
+                var masked = part.Select((b, j) => (byte)(b ^ new[] { mask.Item1, mask.Item2, mask.Item3, mask.Item4 }[j % 4])).ToArray();
+                return MessagePackSerializer.Serialize(new BlipMessageFrame(id, 0, i, masked, count == 1 ? 0 : count, mask));
+            }).ToArray();
+        }
+
+        [Fact]
+        public void Frames_arriving_out_of_order_give_the_message_once_all_are_in()
+        {
+            var framer = new BlipFramer(_ => { });
+            var frames = Frames(new BlipUpgradeFailureResponseMessageFromService("4.2", "E17", Guid.NewGuid()), 3, Guid.NewGuid());
+
+            Assert.Null(framer.Read(frames[2]));
+            Assert.Null(framer.Read(frames[0]));
+            var message = Assert.IsType<BlipUpgradeFailureResponseMessageFromService>(framer.Read(frames[1]));
+            Assert.Equal("E17", message.FailureCode);
+        }
+
+        [Fact]
+        public void An_unframed_message_is_unmasked_and_read_at_once()
+        {
+            var frame = Frames(new BlipForwardedLog(BlipLogLevel.Warning, DateTime.UtcNow, "disk full", "disk"), 1, Guid.NewGuid())[0];
+
+            var message = Assert.IsType<BlipForwardedLog>(new BlipFramer(_ => { }).Read(frame));
+            Assert.Equal("disk full", message.LogMessage);
+        }
+
+        [Fact]
+        public void A_frame_with_another_frame_count_for_the_same_message_is_refused()
+        {
+            var framer = new BlipFramer(_ => { });
+            var id = Guid.NewGuid();
+            var message = new BlipUpgradeFailureResponseMessageFromService("4.2", "E17", null);
+            framer.Read(Frames(message, 3, id)[0]);
+
+            Assert.Throws<InvalidDataException>(() => framer.Read(Frames(message, 2, id)[1]));
+        }
+
+        [Fact]
+        public void Messages_to_the_service_keep_their_union_tag()
+        {
+            BlipMessageToService sent = new BlipUpdateSharedBlockSettingsMessageToService(true, false, 30, "lan-1");
+
+            var bytes = MessagePackSerializer.Serialize(sent);
+            var read = Assert.IsType<BlipUpdateSharedBlockSettingsMessageToService>(MessagePackSerializer.Deserialize<BlipMessageToService>(bytes));
+
+            Assert.StartsWith("[52,", MessagePackSerializer.ConvertToJson(bytes));
+            Assert.Equal("lan-1", read.LocalNetworkID);
+        }
+    }
+}
