@@ -11,11 +11,12 @@ using System.Reactive.Subjects;
 using System.Text;
 using System.Threading;
 using Obvilin.Client.Core;
-using Obvilin.Client.Core.ObservationStore;
+using static Obvilin.Client.Core.ObservationStore;
 using Obvilin.ClientCommon;
 using Obvilin.ClientCommon.Core;
 using Obvilin.ClientCommon.WPF;
 using Obvilin.ProviderInterface;
+using RadarModels = Obvilin.ClientCommon.WPF.RadarModels;
 
 namespace Obvilin.Client
 {
