@@ -15,7 +15,7 @@ namespace Shell
     /// <summary>
     /// Editor for a tree of rule conditions, with validation notes.
     /// </summary>
-    public sealed partial class RuleTreeEditor : UserControl, IRuleHost, ITearDownable
+    public sealed partial class RuleTreeEditor : UserControl, IRuleHost, ICriteriaView
     {
         private (TreeSignature, IReadOnlyList<IReadOnlyList<IFilterNodeModel>>)? cachedClauses;
         private int refreshCount;
@@ -29,7 +29,7 @@ namespace Shell
         /// <summary>
         /// This starts as false, so the control counts as invalid until the first refresh finishes.
         /// </summary>
-        private readonly ObservableValue3<bool> isValid = new ObservableValue3<bool>(false, default(EqualityComparer<bool>));
+        private readonly ObservableValue3<bool> isValid = new ObservableValue3<bool>(false, null);
         private readonly Subject<Unit> changedSubject = new Subject<Unit>();
         private Action refreshAction = () => { };
         private CompositeDisposable disposables = new CompositeDisposable();
@@ -89,7 +89,7 @@ namespace Shell
         {
             foreach (var child in this.EditorPanel.Children)
             {
-                if (child is ITearDownable editor)
+                if (child is ICriteriaView editor)
                     editor.TearDown();
             }
         }
