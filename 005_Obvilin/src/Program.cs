@@ -12,6 +12,11 @@ internal static class Program
 {
     public static void Main(string[] args)
     {
+        Build(args).Run();
+    }
+
+    internal static WebApplication Build(string[] args)
+    {
         var builder = WebApplication.CreateBuilder(args);
         var configuration = builder.Configuration;
         GitContext.SetCurrent(new GitContext(configuration.GetValue<int?>("ListenPort"), configuration.GetValue("BlockingSpecialMode", BlockingSpecialMode.NoSpecialMode)));
@@ -22,6 +27,6 @@ internal static class Program
         var app = builder.Build();
         app.UseWebSockets();
         app.MapGet("/", GreetingEndpoints.WriteGreetingAsync);
-        app.Run();
+        return app;
     }
 }
