@@ -289,7 +289,7 @@ internal static class IpOverrideFormatter
 /// Participation of an account IP list: whether the account must take part in it or may opt in or
 /// out.
 /// </summary>
-internal enum IpOverrideMode : byte
+public enum IpOverrideMode : byte
 {
     Mandatory = 0,
     Optional = 1,
