@@ -8,7 +8,7 @@ public static class BitFlagFormatter
     /// '&gt;'. Each flag is named once and then cleared, and any bits left over are appended as
     /// their raw value.
     /// </summary>
-    public static string Format(this global::QueryOptions choice, global::ExtraFieldKind kind)
+    public static string Format(this global::Obvilin.Service.Shared.ConditionComponentFieldOperatorFlags choice, global::ExtraFieldKind kind)
     {
         if (choice == 0)
         {
@@ -17,7 +17,7 @@ public static class BitFlagFormatter
         // The builder starts with an opening prefix that the final '>' closes.
         var builder = new global::System.Text.StringBuilder(global::StringTable.Lookup(-274370924));
         var is_first_choice = true;
-        if (TakeFlag(global::QueryOptions.Invert))
+        if (TakeFlag(global::Obvilin.Service.Shared.ConditionComponentFieldOperatorFlags.Invert))
         {
             AppendEntry(global::StringTable.Lookup(-274449923));
         }
@@ -25,11 +25,11 @@ public static class BitFlagFormatter
         // branch for that kind names them. With any other kind they stay in the leftover bits.
         if (kind == 0)
         {
-            if (TakeFlag(global::QueryOptions.TypeSpecific1))
+            if (TakeFlag(global::Obvilin.Service.Shared.ConditionComponentFieldOperatorFlags.TypeSpecific1))
             {
                 AppendEntry(global::StringTable.Lookup(-274449944));
             }
-            if (TakeFlag(global::QueryOptions.TypeSpecific2))
+            if (TakeFlag(global::Obvilin.Service.Shared.ConditionComponentFieldOperatorFlags.TypeSpecific2))
             {
                 AppendEntry(global::StringTable.Lookup(-274450428));
             }
@@ -38,26 +38,26 @@ public static class BitFlagFormatter
         {
             // TypeSpecific2 is checked before TypeSpecific1 here, which sets the order in which
             // their names appear.
-            if (TakeFlag(global::QueryOptions.TypeSpecific2))
+            if (TakeFlag(global::Obvilin.Service.Shared.ConditionComponentFieldOperatorFlags.TypeSpecific2))
             {
                 AppendEntry(global::StringTable.Lookup(-274450399));
             }
-            if (TakeFlag(global::QueryOptions.TypeSpecific1))
+            if (TakeFlag(global::Obvilin.Service.Shared.ConditionComponentFieldOperatorFlags.TypeSpecific1))
             {
                 AppendEntry(global::StringTable.Lookup(-274450342));
             }
-            if (TakeFlag(global::QueryOptions.TypeSpecific3))
+            if (TakeFlag(global::Obvilin.Service.Shared.ConditionComponentFieldOperatorFlags.TypeSpecific3))
             {
                 AppendEntry(global::StringTable.Lookup(-274450317));
             }
         }
         if (kind == global::ExtraFieldKind.Long)
         {
-            if (TakeFlag(global::QueryOptions.TypeSpecific1))
+            if (TakeFlag(global::Obvilin.Service.Shared.ConditionComponentFieldOperatorFlags.TypeSpecific1))
             {
                 AppendEntry(global::StringTable.Lookup(-274450323));
             }
-            if (TakeFlag(global::QueryOptions.TypeSpecific2))
+            if (TakeFlag(global::Obvilin.Service.Shared.ConditionComponentFieldOperatorFlags.TypeSpecific2))
             {
                 AppendEntry(global::StringTable.Lookup(-274450298));
             }
@@ -84,7 +84,7 @@ public static class BitFlagFormatter
             builder.Append(text);
         }
 
-        bool TakeFlag(global::QueryOptions flag)
+        bool TakeFlag(global::Obvilin.Service.Shared.ConditionComponentFieldOperatorFlags flag)
         {
             // Requires every bit of the flag, so a multi-bit flag only matches when all of its
             // bits are set.

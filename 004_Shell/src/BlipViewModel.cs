@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Collections.Immutable;
 using System.Windows;
+using Obvilin.Service.Shared;
 
 /// <summary>
 /// The Guid returned by GetDragData identifies the drag in later calls to ReleaseDrag and
@@ -19,7 +20,7 @@ public interface IDropTarget
 /// </summary>
 internal interface ISnapshotSource
 {
-    (Message?, ImmutableList<ValidationMessage>) GetSnapshot();
+    (ConditionComponentMsgPack?, ImmutableList<ValidationMessage>) GetSnapshot();
     IListProvider? GetProvider();
 }
 

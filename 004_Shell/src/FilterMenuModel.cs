@@ -5,6 +5,7 @@ using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
 using Shell;
+using Obvilin.Service.Shared;
 
 public sealed class FilterMenuModel
 {
@@ -36,7 +37,7 @@ public sealed class FilterMenuModel
     public IRuleHost GetSource() => source;
     public string? Label { get; }
     public void ApplyDefault(Action<IFilterNodeModel> callback)
-        => callback(new TypedValueEntry(new ServiceConfigRecord(null, "Custom point", default, new RuleValue(string.Empty), QueryOptions.None, null), this.GetId()));
+        => callback(new TypedValueEntry(new ServiceConfigRecord(null, "Custom point", default, new RuleValue(string.Empty), ConditionComponentFieldOperatorFlags.None, null), this.GetId()));
     /// <summary>
     /// With a node callback the clicks build group nodes; otherwise they report a criteria kind
     /// through scopeCallback.

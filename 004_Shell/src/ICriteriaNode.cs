@@ -1,4 +1,5 @@
 using System.Collections.Immutable;
+using Obvilin.Service.Shared;
 
 /// <summary>
 /// An editor of one part of a rule's condition: it gives the condition it currently holds (or
@@ -6,7 +7,7 @@ using System.Collections.Immutable;
 /// </summary>
 public interface ICriteriaNode
 {
-    (Message?, ImmutableList<ValidationMessage>) GetSnapshot();
+    (ConditionComponentMsgPack?, ImmutableList<ValidationMessage>) GetSnapshot();
 
     EditorMetadata? GetProvider();
 }

@@ -1,4 +1,5 @@
 using System;
+using Obvilin.Service.Shared;
 
 /// <summary>
 /// A node of a filter tree: a group of nodes or a single condition, with the id that places it in
@@ -30,7 +31,7 @@ public abstract class IFilterNodeModel
     /// AllGroup (any other header), a condition a TypedValueEntry and an empty condition a
     /// ClearCommand. Other message types throw.
     /// </summary>
-    public static IFilterNodeModel FromMessage(Message message, Guid id)
+    public static IFilterNodeModel FromMessage(ConditionComponentMsgPack message, Guid id)
     {
         switch (message)
         {

@@ -3,7 +3,7 @@ using System.Runtime.CompilerServices;
 using System.Text;
 
 [Kind(1)]
-public struct PageKey : LampStatus, IKeyed, IEquatable<PageKey>, IDumpable
+public struct PageKey : LampStatus, IKeyed, IEquatable<PageKey>, IContextDumpable
 {
     public PageKey(LampState key, string value)
     {
@@ -42,7 +42,7 @@ public struct PageKey : LampStatus, IKeyed, IEquatable<PageKey>, IDumpable
 
     public void Dump(StringBuilder output, DumpContext objDumpController)
     {
-        objDumpController.AppendObject(this.ToApi(), null);
+        objDumpController.AppendValue(this.ToApi(), null);
     }
 
     public static bool operator ==(PageKey value, PageKey other)

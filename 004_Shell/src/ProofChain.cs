@@ -1,10 +1,11 @@
 using MessagePack;
 using System.Collections.Generic;
+using Obvilin.Service.Shared;
 
 [MessagePackObject]
-public sealed class ProofChain : Message
+public sealed class ProofChain : ConditionComponentMsgPack
 {
-    public ProofChain(CombineKind header, IReadOnlyList<Message> items)
+    public ProofChain(CombineKind header, IReadOnlyList<ConditionComponentMsgPack> items)
     {
         Header = header;
         Items = items;
@@ -14,5 +15,5 @@ public sealed class ProofChain : Message
     public CombineKind Header { get; }
 
     [Key(1)]
-    public IReadOnlyList<Message> Items { get; }
+    public IReadOnlyList<ConditionComponentMsgPack> Items { get; }
 }

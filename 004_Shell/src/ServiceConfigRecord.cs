@@ -1,10 +1,11 @@
+using Obvilin.Service.Shared;
 #nullable enable
 /// <summary>
 /// Serialized as an integer-keyed array; keys 0 to 5 fix the field order. Only DisplayName and
 /// Metadata are declared nullable; the other members must be present.
 /// </summary>
 [MessagePack.MessagePackObjectAttribute(false)]
-public sealed class ServiceConfigRecord : Message
+public sealed class ServiceConfigRecord : ConditionComponentMsgPack
 {
     // Fields
     private readonly string? m_displayName;
@@ -15,12 +16,12 @@ public sealed class ServiceConfigRecord : Message
 
     private readonly UnionBase m_schedule;
 
-    private readonly QueryOptions m_policy;
+    private readonly ConditionComponentFieldOperatorFlags m_policy;
 
     private readonly MessageBase? m_metadata;
 
     // Constructors
-    public ServiceConfigRecord(string? displayName, string serviceUrl, CombineMode settings, UnionBase schedule, QueryOptions policy, MessageBase? metadata)
+    public ServiceConfigRecord(string? displayName, string serviceUrl, CombineMode settings, UnionBase schedule, ConditionComponentFieldOperatorFlags policy, MessageBase? metadata)
     {
         m_displayName = displayName;
         m_serviceUrl = serviceUrl;
@@ -43,7 +44,7 @@ public sealed class ServiceConfigRecord : Message
     public UnionBase Schedule => m_schedule;
 
     [MessagePack.KeyAttribute(4)]
-    public QueryOptions Policy => m_policy;
+    public ConditionComponentFieldOperatorFlags Policy => m_policy;
 
     [MessagePack.KeyAttribute(5)]
     public MessageBase? Metadata => m_metadata;

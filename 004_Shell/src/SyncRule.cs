@@ -2,6 +2,7 @@ using System;
 using MessagePack;
 using Shell;
 using Obvilin.BlipData.Common;
+using Obvilin.Service.Shared;
 
 public sealed class SyncRule
 {
@@ -12,11 +13,11 @@ public sealed class SyncRule
     private readonly TimeSpan rangeWindow;
     private readonly TimeSpan blockWindow;
     private readonly string name;
-    private readonly Message condition;
+    private readonly ConditionComponentMsgPack condition;
     private readonly int resetOnSuccessMode;
     private readonly long orderInGroup;
 
-    public SyncRule(Guid ruleId, bool enabled, int maxCount, TimeSpan rangeWindow, TimeSpan blockWindow, string name, Message condition, int resetOnSuccessMode, long orderInGroup, bool allowShare)
+    public SyncRule(Guid ruleId, bool enabled, int maxCount, TimeSpan rangeWindow, TimeSpan blockWindow, string name, ConditionComponentMsgPack condition, int resetOnSuccessMode, long orderInGroup, bool allowShare)
     {
         this.ruleId = ruleId;
         this.enabled = enabled;
@@ -43,10 +44,10 @@ public sealed class SyncRule
         TimeSpan.FromHours(4d),
         TimeSpan.FromHours(10d),
         string.Empty,
-        new ProofChain(CombineKind.And, new Message[]
+        new ProofChain(CombineKind.And, new ConditionComponentMsgPack[]
         {
             new EmptyCondition(string.Empty),
-            new ServiceConfigRecord(RuleTreeEditor.GetBooleanField().GetFieldId(), RuleTreeEditor.GetBooleanField().FieldKind, CombineMode.Equal, new BoolLiteral(false), QueryOptions.None, null)
+            new ServiceConfigRecord(RuleTreeEditor.GetBooleanField().GetFieldId(), RuleTreeEditor.GetBooleanField().FieldKind, CombineMode.Equal, new BoolLiteral(false), ConditionComponentFieldOperatorFlags.None, null)
         }),
         1,
         0L,
@@ -79,11 +80,11 @@ public sealed class SyncRule
         return null;
     }
 
-    private static Message? DeserializeCondition(byte[] data)
+    private static ConditionComponentMsgPack? DeserializeCondition(byte[] data)
     {
         try
         {
-            return MessagePackSerializer.Deserialize<Message>(data);
+            return MessagePackSerializer.Deserialize<ConditionComponentMsgPack>(data);
         }
         catch
         {
@@ -101,7 +102,7 @@ public sealed class SyncRule
         }
 
         // An undecodable condition rejects the rule instead of defaulting it.
-        Message? condition = DeserializeCondition(ruleInfo.ConditionMsgPack);
+        ConditionComponentMsgPack? condition = DeserializeCondition(ruleInfo.ConditionMsgPack);
         if (condition == null)
         {
             return null;
@@ -166,7 +167,7 @@ public sealed class SyncRule
 
     public string Name => name;
 
-    public Message GetCondition()
+    public ConditionComponentMsgPack GetCondition()
     {
         return condition;
     }

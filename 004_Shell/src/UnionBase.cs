@@ -1,6 +1,4 @@
 using MessagePack;
-using System.Windows.Controls;
-using System.Windows;
 
 /// <summary>
 /// The union tags 0 to 5 identify each subtype in serialized data. Changing or reusing a tag breaks

@@ -9,7 +9,7 @@ using System.Text;
 using System.Threading;
 using MessagePack;
 
-public sealed partial class ValueSubject<T> : ObservableValue<T>, IObservable<T>, IAsyncEnumerable<T>, IDumpable
+public sealed partial class ValueSubject<T> : ObservableValue<T>, IObservable<T>, IAsyncEnumerable<T>, IContextDumpable
 {
     private volatile int _version;
 
@@ -184,7 +184,7 @@ public sealed partial class ValueSubject<T> : ObservableValue<T>, IObservable<T>
     public void Dump(StringBuilder builder, DumpContext context)
     {
         builder.Append(StringTable.Lookup(-274449784));
-        context.DumpValue(_inner.Value, null);
+        context.AppendValue(_inner.Value, null);
         builder.Append('>');
     }
 

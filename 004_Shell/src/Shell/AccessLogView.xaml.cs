@@ -79,7 +79,7 @@ namespace Shell
             TrackingHandle? activeQuery = null;
             this.WhenActivated(disposables =>
             {
-                Action<Message> applyCriteria = _ => { };
+                Action<ConditionComponentMsgPack> applyCriteria = _ => { };
 
                 this.OneWayBind(this.ViewModel, viewModel => viewModel.IPInfoContext, view => view.IPInfoContext).DisposeWith(disposables);
 
@@ -90,12 +90,12 @@ namespace Shell
                     if (info.HasValue)
                     {
                         var detectorInfo = info.Value;
-                        var defaultCriteria = new CriteriaGroup(GroupKind.All, new Message[]
+                        var defaultCriteria = new CriteriaGroup(GroupKind.All, new ConditionComponentMsgPack[]
                         {
                             new EmptyCondition(string.Empty),
-                            new ServiceConfigRecord(null, RuleTreeEditor.GetBooleanField().Identifier, CombineMode.Boolean, new BoolLiteral(false), QueryOptions.None, null),
-                            new ServiceConfigRecord(null, RuleTreeEditor.GetUsernameField().Identifier, CombineMode.Text, new RuleValue(string.Empty), QueryOptions.None, null),
-                            new ServiceConfigRecord(null, RuleTreeEditor.GetTimestampField().Identifier, CombineMode.DateTime, new TimestampMessage(DateTime.UtcNow.Date.AddDays(-1)), QueryOptions.TypeSpecific2, new TextSetting2(string.Empty)),
+                            new ServiceConfigRecord(null, RuleTreeEditor.GetBooleanField().Identifier, CombineMode.Boolean, new BoolLiteral(false), ConditionComponentFieldOperatorFlags.None, null),
+                            new ServiceConfigRecord(null, RuleTreeEditor.GetUsernameField().Identifier, CombineMode.Text, new RuleValue(string.Empty), ConditionComponentFieldOperatorFlags.None, null),
+                            new ServiceConfigRecord(null, RuleTreeEditor.GetTimestampField().Identifier, CombineMode.DateTime, new TimestampMessage(DateTime.UtcNow.Date.AddDays(-1)), ConditionComponentFieldOperatorFlags.TypeSpecific2, new TextSetting2(string.Empty)),
                         });
                         applyCriteria = node =>
                         {
@@ -145,7 +145,7 @@ namespace Shell
 
             void RunQuery(int _)
             {
-                Message? criteria = this.RuleEditor.GetCurrentNode();
+                ConditionComponentMsgPack? criteria = this.RuleEditor.GetCurrentNode();
                 // Without criteria or an endpoint the query does nothing, and no tracking item is
                 // created.
                 if (criteria == null)

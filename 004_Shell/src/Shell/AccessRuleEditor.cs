@@ -5,6 +5,7 @@ using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
 using Obvilin.Common;
+using Obvilin.Service.Shared;
 
 namespace Shell
 {
@@ -85,7 +86,7 @@ namespace Shell
 			bool isAddress = false;
 			// Inversion travels in the Invert flag, not in the kind, so one stored kind maps to a
 			// plain or a "not" item in the combo.
-			bool inverted = (rule.Flags & QueryOptions.Invert) == QueryOptions.Invert;
+			bool inverted = (rule.Flags & ConditionComponentFieldOperatorFlags.Invert) == ConditionComponentFieldOperatorFlags.Invert;
 			switch (rule.Kind)
 			{
 			case CombineMode.IpAddressOrRange:
@@ -130,8 +131,8 @@ namespace Shell
 			this.ipTextBox.IsReadOnly = this.isReadOnly;
 			// The option flags are copied into fields here because BuildRule writes them back from
 			// the fields, not from the loaded rule.
-			this.typeSpecific2Enabled = ((rule.Flags & QueryOptions.TypeSpecific2) == QueryOptions.TypeSpecific2);
-			this.typeSpecific1Enabled = ((rule.Flags & QueryOptions.TypeSpecific1) == QueryOptions.TypeSpecific1);
+			this.typeSpecific2Enabled = ((rule.Flags & ConditionComponentFieldOperatorFlags.TypeSpecific2) == ConditionComponentFieldOperatorFlags.TypeSpecific2);
+			this.typeSpecific1Enabled = ((rule.Flags & ConditionComponentFieldOperatorFlags.TypeSpecific1) == ConditionComponentFieldOperatorFlags.TypeSpecific1);
 			this.BuildOptionsMenu();
 		}
 
@@ -271,7 +272,7 @@ namespace Shell
 			return this;
 		}
 
-		public ValueTuple<Message, ImmutableList<ValidationMessage>> GetSnapshot()
+		public ValueTuple<ConditionComponentMsgPack, ImmutableList<ValidationMessage>> GetSnapshot()
 		{
 			// Until LoadRule has run, there is no rule, attribute or selection to build from, so a
 			// single error is reported instead of a node.
@@ -279,7 +280,7 @@ namespace Shell
 			{
 				ImmutableList<ValidationMessage> immutableList = ImmutableList<ValidationMessage>.Empty.Add(new ValidationMessage(StringTable.Lookup(-274398629)));
 				this.validationErrors.Update(immutableList);
-				return new ValueTuple<Message, ImmutableList<ValidationMessage>>(null, immutableList);
+				return new ValueTuple<ConditionComponentMsgPack, ImmutableList<ValidationMessage>>(null, immutableList);
 			}
 			ChoiceItem item = (ChoiceItem)this.kindCombo.SelectedItem;
 			// Only the four address items are keys in this map.
@@ -297,7 +298,7 @@ namespace Shell
 				{
 					ImmutableList<ValidationMessage> immutableList = ImmutableList<ValidationMessage>.Empty.Add(new ValidationMessage(StringTable.Lookup(-274392968)));
 					this.validationErrors.Update(immutableList);
-					return new ValueTuple<Message, ImmutableList<ValidationMessage>>(null, immutableList);
+					return new ValueTuple<ConditionComponentMsgPack, ImmutableList<ValidationMessage>>(null, immutableList);
 				}
 				text = this.ipTextBox.Text;
 			}
@@ -306,7 +307,7 @@ namespace Shell
 			this.validationErrors.Update(ImmutableList<ValidationMessage>.Empty);
 			// Flags are rebuilt from scratch, so any flag other than these three on the loaded
 			// rule is not carried over.
-			return new ValueTuple<Message, ImmutableList<ValidationMessage>>(new ServiceConfigRecord(this.attribute.GetId(), this.attribute.Name, kind, new RuleValue(text), (inverted ? QueryOptions.Invert : QueryOptions.None) | (this.typeSpecific2Enabled ? QueryOptions.TypeSpecific2 : QueryOptions.None) | (this.typeSpecific1Enabled ? QueryOptions.TypeSpecific1 : QueryOptions.None), null), ImmutableList<ValidationMessage>.Empty);
+			return new ValueTuple<ConditionComponentMsgPack, ImmutableList<ValidationMessage>>(new ServiceConfigRecord(this.attribute.GetId(), this.attribute.Name, kind, new RuleValue(text), (inverted ? ConditionComponentFieldOperatorFlags.Invert : ConditionComponentFieldOperatorFlags.None) | (this.typeSpecific2Enabled ? ConditionComponentFieldOperatorFlags.TypeSpecific2 : ConditionComponentFieldOperatorFlags.None) | (this.typeSpecific1Enabled ? ConditionComponentFieldOperatorFlags.TypeSpecific1 : ConditionComponentFieldOperatorFlags.None), null), ImmutableList<ValidationMessage>.Empty);
 		}
 
 		/// <summary>

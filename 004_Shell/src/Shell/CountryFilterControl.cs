@@ -7,6 +7,7 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media;
 using ActiproSoftware.Windows;
+using Obvilin.Service.Shared;
 
 namespace Shell;
 
@@ -147,7 +148,7 @@ public sealed partial class CountryFilterControl : UserControl, ISnapshotSource,
 
 		// determine the include/exclude mode
 		var reopen
-			= record.Policy.HasFlag(QueryOptions.Invert);
+			= record.Policy.HasFlag(ConditionComponentFieldOperatorFlags.Invert);
 
 		// select the include/exclude option
 		if (record.Settings == CombineMode.Country)
@@ -459,7 +460,7 @@ public sealed partial class CountryFilterControl : UserControl, ISnapshotSource,
 	/// <summary>
 	/// compose the filter from the current selection
 	/// </summary>
-	public (Message?, ImmutableList<ValidationMessage>) CreateFilter()
+	public (ConditionComponentMsgPack?, ImmutableList<ValidationMessage>) CreateFilter()
 	{
 
 		#region --- exit if data is not initialized ---
@@ -507,8 +508,8 @@ public sealed partial class CountryFilterControl : UserControl, ISnapshotSource,
 		// get the invert setting
 		var inversion
 			= countryComboBox.SelectedItem == includeOption
-				? QueryOptions.None
-					: QueryOptions.Invert;
+				? ConditionComponentFieldOperatorFlags.None
+					: ConditionComponentFieldOperatorFlags.Invert;
 
 		// compose the filter update
 		return (
@@ -538,7 +539,7 @@ public sealed partial class CountryFilterControl : UserControl, ISnapshotSource,
 
 	ObservableValue<ImmutableList<ValidationMessage>> IListProvider.GetItemsAsync() => ValidationStream();
 
-	(Message?, ImmutableList<ValidationMessage>) ISnapshotSource.GetSnapshot() => CreateFilter();
+	(ConditionComponentMsgPack?, ImmutableList<ValidationMessage>) ISnapshotSource.GetSnapshot() => CreateFilter();
 
 	/// <summary>
 	/// The control serves as its own list provider for its validation messages.

@@ -12,6 +12,7 @@ using ActiproSoftware.Windows;
 using ActiproSoftware.Windows.Controls;
 using ActiproSoftware.Windows.Themes;
 using ReactiveUI;
+using Obvilin.Service.Shared;
 
 namespace Shell;
 
@@ -276,7 +277,7 @@ public sealed partial class CriteriaGroupView : UserControl, ICriteriaView, ICri
             {
                 if (row.GetId() == id)
                 {
-                    Message? node = null;
+                    ConditionComponentMsgPack? node = null;
 
                     if (row.GetContent() is FilterNodeHost host)
                     {
@@ -1049,7 +1050,7 @@ public sealed partial class CriteriaGroupView : UserControl, ICriteriaView, ICri
             {
                 if (ReferenceEquals(row, targetRow))
                 {
-                    Message? node = null;
+                    ConditionComponentMsgPack? node = null;
 
                     if (row.GetContent() is FilterNodeHost host)
                     {
@@ -1097,11 +1098,11 @@ public sealed partial class CriteriaGroupView : UserControl, ICriteriaView, ICri
         return this;
     }
 
-    public (Message?, ImmutableList<ValidationMessage>) GetSnapshot()
+    public (ConditionComponentMsgPack?, ImmutableList<ValidationMessage>) GetSnapshot()
     {
         // The panel order of the rows is the order of the nodes in the built group.
         var rows = ((StackPanel) this.itemsHost.Content).Children.OfType<LicenseSourcePopup>();
-        var nodes = new List<Message>();
+        var nodes = new List<ConditionComponentMsgPack>();
         var errors = ImmutableList<ValidationMessage>.Empty;
         var hasRows = false;
 

@@ -4,6 +4,7 @@ using System.Collections.Generic;
 using System.Collections.Immutable;
 using System.Linq;
 using System.Windows.Controls;
+using Obvilin.Service.Shared;
 
 namespace Shell
 {
@@ -92,7 +93,7 @@ namespace Shell
             IReadOnlyList<long>? longs = null;
             // Only the Invert bit is tested. Any other bits in Policy do not affect which combobox
             // option is chosen.
-            var isInverted = (descriptor.Policy & QueryOptions.Invert) == QueryOptions.Invert;
+            var isInverted = (descriptor.Policy & ConditionComponentFieldOperatorFlags.Invert) == ConditionComponentFieldOperatorFlags.Invert;
 
             // A descriptor that is already a list keeps its values and polarity. Any other kind
             // starts an empty list typed from the attribute, with the including option selected.
@@ -178,7 +179,7 @@ namespace Shell
         /// <summary>
         /// Builds the criterion from the user selection.
         /// </summary>
-        public (Message?, ImmutableList<ValidationMessage>) GetSnapshot()
+        public (ConditionComponentMsgPack?, ImmutableList<ValidationMessage>) GetSnapshot()
         {
             // Before Bind has run, descriptor and attribute are null, so the view reports an error
             // instead of building a criterion.
@@ -187,7 +188,7 @@ namespace Shell
 
             // The comparison is by reference. Any selected item other than IncludeOption produces
             // an inverted criterion.
-            var flags = ValueComboBox.SelectedItem == IncludeOption ? QueryOptions.None : QueryOptions.Invert;
+            var flags = ValueComboBox.SelectedItem == IncludeOption ? ConditionComponentFieldOperatorFlags.None : ConditionComponentFieldOperatorFlags.Invert;
 
             if (selectionKind == SelectionKind.Strings)
             {

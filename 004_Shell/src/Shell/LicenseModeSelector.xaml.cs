@@ -2,6 +2,7 @@ using System;
 using System.Collections.Immutable;
 using System.Windows.Controls;
 using Obvilin.Console.Windows.SharedResources;
+using Obvilin.Service.Shared;
 
 namespace Shell
 {
@@ -40,9 +41,9 @@ namespace Shell
             this._notifier = notifier;
             this._isExecuteComplete = isExecuteComplete;
 
-            // Invert counts as set only when every bit of QueryOptions.Invert is present in
+            // Invert counts as set only when every bit of ConditionComponentFieldOperatorFlags.Invert is present in
             // Policy.
-            var isInvert = (interactionQuantum.Policy & QueryOptions.Invert) == QueryOptions.Invert;
+            var isInvert = (interactionQuantum.Policy & ConditionComponentFieldOperatorFlags.Invert) == ConditionComponentFieldOperatorFlags.Invert;
 
             // CombineMode.Object is the only accepted mode; any other value throws, and the combo
             // box is then left without a selection.
@@ -63,7 +64,7 @@ namespace Shell
             this._notifier!.NotifyInputChanged();
         }
 
-        public (Message?, ImmutableList<ValidationMessage>) GetSnapshot()
+        public (ConditionComponentMsgPack?, ImmutableList<ValidationMessage>) GetSnapshot()
         {
             // A call before Load, or a call with nothing selected, returns no record and the "mode
             // required" message.
@@ -90,7 +91,7 @@ namespace Shell
                     this.settings.ObjectSettings,
                     CombineMode.Object,
                     new BoolLiteral(true),
-                    isInvert ? QueryOptions.Invert : QueryOptions.None,
+                    isInvert ? ConditionComponentFieldOperatorFlags.Invert : ConditionComponentFieldOperatorFlags.None,
                     null);
                 return (outputSettings, ImmutableList<ValidationMessage>.Empty);
             }

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Immutable;
 using System.Linq;
 using System.Windows.Controls;
+using Obvilin.Service.Shared;
 
 namespace Shell
 {
@@ -84,7 +85,7 @@ namespace Shell
             return null;
         }
 
-        public (Message? Result, ImmutableList<ValidationMessage> ValidationErrors) GetSnapshot()
+        public (ConditionComponentMsgPack? Result, ImmutableList<ValidationMessage> ValidationErrors) GetSnapshot()
         {
             // Both BindCatalog and SelectProfile must have run first; otherwise the result is only
             // a validation error.

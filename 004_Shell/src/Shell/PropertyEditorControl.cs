@@ -4,6 +4,7 @@ using System.Collections.Immutable;
 using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
+using Obvilin.Service.Shared;
 
 namespace Shell
 {
@@ -234,7 +235,7 @@ namespace Shell
 							CountryFilterControl countryControl = new CountryFilterControl();
 							// Without an existing descriptor the country editor starts as an In
 							// test on an empty list, so a new rule has no countries chosen.
-							countryControl.Bind(entry.GetValue(), descriptor ?? new ServiceConfigRecord(entry.GetValue().GetGroup(), entry.GetValue().Name, CombineMode.In, new CountryCodeList(Array.Empty<string>()), QueryOptions.None, null), changeNotifier, readOnly);
+							countryControl.Bind(entry.GetValue(), descriptor ?? new ServiceConfigRecord(entry.GetValue().GetGroup(), entry.GetValue().Name, CombineMode.In, new CountryCodeList(Array.Empty<string>()), ConditionComponentFieldOperatorFlags.None, null), changeNotifier, readOnly);
 							countryFilter = countryControl;
 							editorHost.Content = countryControl;
 						}
@@ -248,7 +249,7 @@ namespace Shell
 							AccessRuleEditor ruleEditor = new AccessRuleEditor();
 							// Addresses default to an InSubnet test with empty text instead of an
 							// equality test.
-							ruleEditor.LoadRule(entry.GetValue(), descriptor ?? new ServiceConfigRecord(entry.GetValue().GetGroup(), entry.GetValue().Name, CombineMode.InSubnet, new RuleValue(string.Empty), QueryOptions.None, null), changeNotifier, readOnly);
+							ruleEditor.LoadRule(entry.GetValue(), descriptor ?? new ServiceConfigRecord(entry.GetValue().GetGroup(), entry.GetValue().Name, CombineMode.InSubnet, new RuleValue(string.Empty), ConditionComponentFieldOperatorFlags.None, null), changeNotifier, readOnly);
 							accessRuleEditor = ruleEditor;
 							editorHost.Content = ruleEditor;
 						}
@@ -260,7 +261,7 @@ namespace Shell
 							}
 							ClearEditors();
 							OptionValueEditor valueEditor = new OptionValueEditor();
-							valueEditor.Bind(entry.GetValue(), descriptor ?? new ServiceConfigRecord(entry.GetValue().GetGroup(), entry.GetValue().Name, CombineMode.In, new CountryCodeList(Array.Empty<string>()), QueryOptions.None, null), parameterDefinition, changeNotifier, options, readOnly);
+							valueEditor.Bind(entry.GetValue(), descriptor ?? new ServiceConfigRecord(entry.GetValue().GetGroup(), entry.GetValue().Name, CombineMode.In, new CountryCodeList(Array.Empty<string>()), ConditionComponentFieldOperatorFlags.None, null), parameterDefinition, changeNotifier, options, readOnly);
 							optionEditor = valueEditor;
 							editorHost.Content = valueEditor;
 						}
@@ -268,7 +269,7 @@ namespace Shell
 						{
 							ClearEditors();
 							TextValueEditor textControl = new TextValueEditor();
-							textControl.Bind(entry.GetValue(), descriptor ?? new ServiceConfigRecord(entry.GetValue().GetGroup(), entry.GetValue().Name, CombineMode.Equal, new RuleValue(string.Empty), QueryOptions.None, null), changeNotifier, readOnly);
+							textControl.Bind(entry.GetValue(), descriptor ?? new ServiceConfigRecord(entry.GetValue().GetGroup(), entry.GetValue().Name, CombineMode.Equal, new RuleValue(string.Empty), ConditionComponentFieldOperatorFlags.None, null), changeNotifier, readOnly);
 							textEditor = textControl;
 							editorHost.Content = textControl;
 						}
@@ -280,7 +281,7 @@ namespace Shell
 						}
 						ClearEditors();
 						LicenseModeSelector modeSelector = new LicenseModeSelector();
-						modeSelector.Load(entry.GetValue(), descriptor ?? new ServiceConfigRecord(entry.GetValue().GetGroup(), entry.GetValue().Name, CombineMode.Equal, new BoolLiteral(true), QueryOptions.None, null), changeNotifier, readOnly);
+						modeSelector.Load(entry.GetValue(), descriptor ?? new ServiceConfigRecord(entry.GetValue().GetGroup(), entry.GetValue().Name, CombineMode.Equal, new BoolLiteral(true), ConditionComponentFieldOperatorFlags.None, null), changeNotifier, readOnly);
 						licenseModeSelector = modeSelector;
 						editorHost.Content = modeSelector;
 						break;
@@ -293,7 +294,7 @@ namespace Shell
 							}
 							ClearEditors();
 							OptionValueEditor longValueEditor = new OptionValueEditor();
-							longValueEditor.Bind(entry.GetValue(), descriptor ?? new ServiceConfigRecord(entry.GetValue().GetGroup(), entry.GetValue().Name, CombineMode.In, new LongListPayload(Array.Empty<long>()), QueryOptions.None, null), parameterDefinition2, changeNotifier, options, readOnly);
+							longValueEditor.Bind(entry.GetValue(), descriptor ?? new ServiceConfigRecord(entry.GetValue().GetGroup(), entry.GetValue().Name, CombineMode.In, new LongListPayload(Array.Empty<long>()), ConditionComponentFieldOperatorFlags.None, null), parameterDefinition2, changeNotifier, options, readOnly);
 							optionEditor = longValueEditor;
 							editorHost.Content = longValueEditor;
 						}
@@ -301,7 +302,7 @@ namespace Shell
 						{
 							ClearEditors();
 							ConditionEditorView conditionView = new ConditionEditorView();
-							conditionView.Bind(entry.GetValue(), descriptor ?? new ServiceConfigRecord(entry.GetValue().GetGroup(), entry.GetValue().Name, CombineMode.Equal, new Int64Value(0L), QueryOptions.None, null), changeNotifier, readOnly);
+							conditionView.Bind(entry.GetValue(), descriptor ?? new ServiceConfigRecord(entry.GetValue().GetGroup(), entry.GetValue().Name, CombineMode.Equal, new Int64Value(0L), ConditionComponentFieldOperatorFlags.None, null), changeNotifier, readOnly);
 							conditionEditor = conditionView;
 							editorHost.Content = conditionView;
 						}
@@ -313,7 +314,7 @@ namespace Shell
 							ScheduleEditorControl scheduleControl = new ScheduleEditorControl();
 							// A new time value defaults to the current UTC instant and, unlike the
 							// other defaults, carries an empty TextSetting2 as its last argument.
-							scheduleControl.LoadSetting(entry.GetValue(), options, descriptor ?? new ServiceConfigRecord(entry.GetValue().GetGroup(), entry.GetValue().Name, CombineMode.Equal, new TimestampMessage(DateTime.UtcNow), QueryOptions.None, new TextSetting2(string.Empty)), changeNotifier, readOnly);
+							scheduleControl.LoadSetting(entry.GetValue(), options, descriptor ?? new ServiceConfigRecord(entry.GetValue().GetGroup(), entry.GetValue().Name, CombineMode.Equal, new TimestampMessage(DateTime.UtcNow), ConditionComponentFieldOperatorFlags.None, new TextSetting2(string.Empty)), changeNotifier, readOnly);
 							scheduleEditor = scheduleControl;
 							editorHost.Content = scheduleControl;
 						}
@@ -332,7 +333,7 @@ namespace Shell
 					ServiceConfigRecord current = descriptor;
 					if (current != null && current.Schedule is BoolLiteral literal && current.Settings == CombineMode.Equal)
 					{
-						state = ((current.Policy & QueryOptions.Invert) == QueryOptions.Invert) ? !literal.Value : literal.Value;
+						state = ((current.Policy & ConditionComponentFieldOperatorFlags.Invert) == ConditionComponentFieldOperatorFlags.Invert) ? !literal.Value : literal.Value;
 					}
 					selector.SetContext(field, changeNotifier, readOnly);
 					selector.SetSelectedState(state);
@@ -376,7 +377,7 @@ namespace Shell
 		/// With no hosted editor the result is a null node and a single validation error, so
 		/// callers always get at least one message when there is nothing to validate.
 		/// </summary>
-		public (Message, ImmutableList<ValidationMessage>) GetValidationResult()
+		public (ConditionComponentMsgPack, ImmutableList<ValidationMessage>) GetValidationResult()
 		{
 			ICriteriaNode editor = GetContentEditor();
 			if (editor != null)
@@ -387,7 +388,7 @@ namespace Shell
 			return (null, errors);
 		}
 
-		(Message, ImmutableList<ValidationMessage>) ICriteriaNode.GetSnapshot()
+		(ConditionComponentMsgPack, ImmutableList<ValidationMessage>) ICriteriaNode.GetSnapshot()
 		{
 			return GetValidationResult();
 		}

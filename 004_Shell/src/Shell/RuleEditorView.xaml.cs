@@ -241,7 +241,7 @@ namespace Shell
                     // condition, or a group with a different header, is wrapped in one.
                     CriteriaGroup? criteria = rule.GetCondition() as CriteriaGroup;
                     if (criteria == null || criteria.Header != default(GroupKind))
-                        criteria = new CriteriaGroup(default(GroupKind), new Message[] { rule.GetCondition() });
+                        criteria = new CriteriaGroup(default(GroupKind), new ConditionComponentMsgPack[] { rule.GetCondition() });
 
                     Action loadCriteria = () => DataService.LoadCriteria(
                         criteria,
@@ -346,7 +346,7 @@ namespace Shell
             // shown.
             if (currentItem is not null)
             {
-                Message? condition = DataService.GetCurrentNode();
+                ConditionComponentMsgPack? condition = DataService.GetCurrentNode();
                 if (condition is not null)
                 {
                     if (ModeComboBox.SelectedItem is RuleModeOption mode)
@@ -429,10 +429,10 @@ namespace Shell
             if (rule.GetBlockWindow() != EndTimeEditBox.Value)
                 return true;
 
-            Message savedCondition = rule.GetCondition();
+            ConditionComponentMsgPack savedCondition = rule.GetCondition();
             byte[] savedBytes = MessagePackSerializer.Serialize(savedCondition);
 
-            Message? currentCondition = DataService.GetCurrentNode();
+            ConditionComponentMsgPack? currentCondition = DataService.GetCurrentNode();
             if (currentCondition != null)
             {
                 byte[] currentBytes = MessagePackSerializer.Serialize(currentCondition);

@@ -9,6 +9,7 @@ using System.Reactive.Subjects;
 using System.Text;
 using System.Windows;
 using System.Windows.Controls;
+using Obvilin.Service.Shared;
 
 namespace Shell
 {
@@ -259,40 +260,40 @@ namespace Shell
         {
             var sample = new ProofChain(
                 CombineKind.Or,
-                new Message[]
+                new ConditionComponentMsgPack[]
                 {
                     new EmptyCondition(string.Empty), new ServiceConfigRecord(
                         null,
                         StringTable.Lookup(-274366866),
                         CombineMode.Equal,
                         new BoolLiteral(false),
-                        QueryOptions.None,
+                        ConditionComponentFieldOperatorFlags.None,
                         null
                     ),
                     new ProofChain(
                         CombineKind.And,
-                        new Message[]
+                        new ConditionComponentMsgPack[]
                         {
-                            new ServiceConfigRecord(null, StringTable.Lookup(-274394804), CombineMode.Equal, new RuleValue(StringTable.Lookup(-274394755)), QueryOptions.TypeSpecific1 | QueryOptions.TypeSpecific2, null), new ServiceConfigRecord(
+                            new ServiceConfigRecord(null, StringTable.Lookup(-274394804), CombineMode.Equal, new RuleValue(StringTable.Lookup(-274394755)), ConditionComponentFieldOperatorFlags.TypeSpecific1 | ConditionComponentFieldOperatorFlags.TypeSpecific2, null), new ServiceConfigRecord(
                                 null,
                                 StringTable.Lookup(-274394804),
                                 CombineMode.Equal,
                                 new RuleValue(StringTable.Lookup(-274394776)),
-                                QueryOptions.TypeSpecific1 | QueryOptions.TypeSpecific2,
+                                ConditionComponentFieldOperatorFlags.TypeSpecific1 | ConditionComponentFieldOperatorFlags.TypeSpecific2,
                                 null
                             )
                         }
                     ),
                     new ProofChain(
                         CombineKind.Any,
-                        new Message[]
+                        new ConditionComponentMsgPack[]
                         {
                             new ServiceConfigRecord(
                                 null,
                                 StringTable.Lookup(-274394804),
                                 CombineMode.Equal,
                                 new RuleValue(StringTable.Lookup(-274394776)),
-                                QueryOptions.TypeSpecific1 | QueryOptions.TypeSpecific2,
+                                ConditionComponentFieldOperatorFlags.TypeSpecific1 | ConditionComponentFieldOperatorFlags.TypeSpecific2,
                                 null
                             )
                         }
@@ -349,7 +350,7 @@ namespace Shell
         }
 
         private IFilterNodeModel BuildNode(
-            Message index,
+            ConditionComponentMsgPack index,
             ImmutableHashSet<ImmutableList<int>> eligible,
             bool remaining
         )
@@ -420,7 +421,7 @@ namespace Shell
         }
 
         public void LoadCriteria(
-            Message index,
+            ConditionComponentMsgPack index,
             ImmutableList<ConditionContext> extraFields,
             ImmutableList<NamedValueGroups> valueGroups,
             DetectorNameResolver resolver,
@@ -440,13 +441,13 @@ namespace Shell
         }
 
         public void LoadCriteria(
-            Message index,
+            ConditionComponentMsgPack index,
             ImmutableHashSet<ImmutableList<int>> paths,
             bool forceRebuild
         ) => this.LoadCriteria(index, paths, forceRebuild, this.defaultMenuModel, new DetectorNameResolver());
 
         private void LoadCriteria(
-            Message index,
+            ConditionComponentMsgPack index,
             ImmutableHashSet<ImmutableList<int>> paths,
             bool forceRebuild,
             FilterMenuModel options,
@@ -510,7 +511,7 @@ namespace Shell
         /// This returns the host's current message and its errors. With no host it returns null and
         /// an empty list.
         /// </summary>
-        public (Message, ImmutableList<ValidationMessage>) GetCurrentSelection()
+        public (ConditionComponentMsgPack, ImmutableList<ValidationMessage>) GetCurrentSelection()
         {
             var host = this.EditorPanel.Children
                 .OfType<FilterNodeHost>().FirstOrDefault();
@@ -527,7 +528,7 @@ namespace Shell
         /// This returns the current message only when the host reports no errors. Otherwise, or
         /// when there is no host, it returns null.
         /// </summary>
-        public Message GetCurrentNode()
+        public ConditionComponentMsgPack GetCurrentNode()
         {
             var host = this.EditorPanel.Children
                 .OfType<FilterNodeHost>().FirstOrDefault();

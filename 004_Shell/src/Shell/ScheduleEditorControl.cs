@@ -15,6 +15,7 @@ using ActiproSoftware.Windows.Controls.Grids;
 using ActiproSoftware.Windows.Data.Filtering;
 using ActiproSoftware.Windows.Media;
 using NodaTime;
+using Obvilin.Service.Shared;
 
 namespace Shell
 {
@@ -121,7 +122,7 @@ namespace Shell
         /// <summary>
         /// Maps each operator choice to the stored kind and an invert flag. "Not equal" has no kind
         /// of its own; it is stored as Equal with the invert flag set, and LoadSetting reverses
-        /// this through QueryOptions.Invert. The weekday and month choices both map to AnyOf and
+        /// this through ConditionComponentFieldOperatorFlags.Invert. The weekday and month choices both map to AnyOf and
         /// differ only in the invert flag.
         /// </summary>
         private static readonly Dictionary<ChoiceItem, ValueTuple<CombineMode, bool>> comparisons = new()
@@ -173,9 +174,9 @@ namespace Shell
             // With an LongListPayload, TypeSpecific1 marks weekdays and TypeSpecific2 marks months.
             // With a TimestampMessage, TypeSpecific1 marks time-only and TypeSpecific2 marks
             // date-only.
-            bool invert = (descriptor.Policy & QueryOptions.Invert) == QueryOptions.Invert;
-            bool weekdays = (descriptor.Policy & QueryOptions.TypeSpecific1) == QueryOptions.TypeSpecific1;
-            bool months = (descriptor.Policy & QueryOptions.TypeSpecific2) == QueryOptions.TypeSpecific2;
+            bool invert = (descriptor.Policy & ConditionComponentFieldOperatorFlags.Invert) == ConditionComponentFieldOperatorFlags.Invert;
+            bool weekdays = (descriptor.Policy & ConditionComponentFieldOperatorFlags.TypeSpecific1) == ConditionComponentFieldOperatorFlags.TypeSpecific1;
+            bool months = (descriptor.Policy & ConditionComponentFieldOperatorFlags.TypeSpecific2) == ConditionComponentFieldOperatorFlags.TypeSpecific2;
 
             // Only the operator combo that fits the stored kind is set here. The others stay empty
             // until a Show method fills them with defaults. Any kind not listed throws.
@@ -290,9 +291,9 @@ namespace Shell
                     // those defaults with the stored value.
                     now = dateTimeValue.Value;
 
-                    bool isDate = (descriptor.Policy & QueryOptions.TypeSpecific2) == QueryOptions.TypeSpecific2;
+                    bool isDate = (descriptor.Policy & ConditionComponentFieldOperatorFlags.TypeSpecific2) == ConditionComponentFieldOperatorFlags.TypeSpecific2;
 
-                    bool isTime = (descriptor.Policy & QueryOptions.TypeSpecific1) == QueryOptions.TypeSpecific1;
+                    bool isTime = (descriptor.Policy & ConditionComponentFieldOperatorFlags.TypeSpecific1) == ConditionComponentFieldOperatorFlags.TypeSpecific1;
 
                     if (isDate)
                         {
@@ -538,7 +539,7 @@ namespace Shell
         /// pushed to the observable messages so that GetMessages subscribers see it. A successful
         /// build clears the messages.
         /// </summary>
-        public (Message?, ImmutableList<ValidationMessage>) GetSnapshot()
+        public (ConditionComponentMsgPack?, ImmutableList<ValidationMessage>) GetSnapshot()
             {
             // All four combos must have a selection even when hidden, which is why the Show
             // methods default them.
@@ -565,8 +566,8 @@ namespace Shell
                 return (new ServiceConfigRecord(attribute.GetKey(),
                     attribute.Name,
                     comparison,
-                    new LongListPayload(daysList.GetSelectedLongs()), (invert ? QueryOptions.Invert
-                        : QueryOptions.None) | QueryOptions.TypeSpecific1,
+                    new LongListPayload(daysList.GetSelectedLongs()), (invert ? ConditionComponentFieldOperatorFlags.Invert
+                        : ConditionComponentFieldOperatorFlags.None) | ConditionComponentFieldOperatorFlags.TypeSpecific1,
                     new TextSetting2(selectedZoneId)), ImmutableList<ValidationMessage>.Empty);
                 }
 
@@ -580,8 +581,8 @@ namespace Shell
                 return (new ServiceConfigRecord(attribute.GetKey(),
                     attribute.Name,
                     comparison,
-                    new LongListPayload(timesList.GetSelectedLongs()), (invert ? QueryOptions.Invert
-                        : QueryOptions.None) | QueryOptions.TypeSpecific2,
+                    new LongListPayload(timesList.GetSelectedLongs()), (invert ? ConditionComponentFieldOperatorFlags.Invert
+                        : ConditionComponentFieldOperatorFlags.None) | ConditionComponentFieldOperatorFlags.TypeSpecific2,
                     new TextSetting2(selectedZoneId)), ImmutableList<ValidationMessage>.Empty);
                 }
 
@@ -594,11 +595,11 @@ namespace Shell
 
             // Time-only becomes TypeSpecific1 and date-only becomes TypeSpecific2, matching how
             // LoadSetting decodes them. Date-and-time carries neither flag.
-            QueryOptions type = timeChecked && !dateChecked
-                ? QueryOptions.TypeSpecific1
+            ConditionComponentFieldOperatorFlags type = timeChecked && !dateChecked
+                ? ConditionComponentFieldOperatorFlags.TypeSpecific1
                 : !timeChecked && dateChecked
-                    ? QueryOptions.TypeSpecific2
-                    : QueryOptions.None;
+                    ? ConditionComponentFieldOperatorFlags.TypeSpecific2
+                    : ConditionComponentFieldOperatorFlags.None;
 
             // For time-only, the time of day is added to a fixed 2000-01-01 UTC base; for example,
             // 14:30 becomes 2000-01-01 14:30. Date-only adds zero to the date box value. Both box
@@ -608,7 +609,7 @@ namespace Shell
                 Operator,
                 new TimestampMessage((dateChecked ? dateBox.Value!.Value : new DateTime(2000, 1, 1, 0, 0, 0, DateTimeKind.Utc)) +
                     (timeChecked ? timeBox.Value!.Value.TimeOfDay : TimeSpan.Zero)),
-                (invert2 ? QueryOptions.Invert : QueryOptions.None) | type,
+                (invert2 ? ConditionComponentFieldOperatorFlags.Invert : ConditionComponentFieldOperatorFlags.None) | type,
                 new TextSetting2(selectedZoneId)), ImmutableList<ValidationMessage>.Empty);
             }
 

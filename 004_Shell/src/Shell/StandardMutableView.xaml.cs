@@ -2,6 +2,7 @@ using NodaTime;
 using System;
 using System.Collections.Immutable;
 using System.Windows.Controls;
+using Obvilin.Service.Shared;
 
 namespace Shell;
 public sealed partial class FilterNodeHost :
@@ -126,7 +127,7 @@ public sealed partial class FilterNodeHost :
 
 	internal CriteriaGroupView? GetGroupChild() => this.mItemView as CriteriaGroupView;
 
-	public (Message? parent, ImmutableList<ValidationMessage> reports) GetValidationErrors()
+	public (ConditionComponentMsgPack? parent, ImmutableList<ValidationMessage> reports) GetValidationErrors()
 	{
 		if (this.mItemView is { } itemView)
 		{

@@ -2,6 +2,7 @@ using System.Collections.Immutable;
 using System.Diagnostics.CodeAnalysis;
 using System.Windows;
 using System.Windows.Controls;
+using Obvilin.Service.Shared;
 
 namespace Shell;
 
@@ -74,7 +75,7 @@ public sealed partial class TriStateSelector : UserControl, ICriteriaNode
         return null;
     }
 
-    public (Message?, ImmutableList<ValidationMessage>) GetSnapshot()
+    public (ConditionComponentMsgPack?, ImmutableList<ValidationMessage>) GetSnapshot()
     {
         var current = this.attribute;
         if (current != null)
@@ -82,13 +83,13 @@ public sealed partial class TriStateSelector : UserControl, ICriteriaNode
             var state = this.GetSelectedState();
             if (state.HasValue)
             {
-                return (new ServiceConfigRecord(current.GetAttributeId(), current.Definition, CombineMode.Custom, new BoolLiteral(state.Value), QueryOptions.None, null), ImmutableList<ValidationMessage>.Empty);
+                return (new ServiceConfigRecord(current.GetAttributeId(), current.Definition, CombineMode.Custom, new BoolLiteral(state.Value), ConditionComponentFieldOperatorFlags.None, null), ImmutableList<ValidationMessage>.Empty);
             }
             else
             {
                 // The "either" choice is built as a NotApplicable value of true with the Invert
                 // flag, not as an absent condition.
-                return (new ServiceConfigRecord(current.GetAttributeId(), current.Definition, CombineMode.NotApplicable, new BoolLiteral(true), QueryOptions.Invert, null), ImmutableList<ValidationMessage>.Empty);
+                return (new ServiceConfigRecord(current.GetAttributeId(), current.Definition, CombineMode.NotApplicable, new BoolLiteral(true), ConditionComponentFieldOperatorFlags.Invert, null), ImmutableList<ValidationMessage>.Empty);
             }
         }
         else

@@ -1,0 +1,8 @@
+/// <summary>
+/// The kind of a licence.
+/// </summary>
+public enum LicenseKind
+{
+    Trial,
+    ValidLicenseToken,
+}

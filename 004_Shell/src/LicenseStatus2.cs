@@ -1,0 +1,8 @@
+/// <summary>
+/// Whether a licence record is in force.
+/// </summary>
+public enum LicenseStatus2
+{
+    Active,
+    Expired,
+}
