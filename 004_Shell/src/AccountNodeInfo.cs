@@ -1,6 +1,7 @@
 using Obvilin.Service.Shared;
 using System;
 using System.Collections.Generic;
+using Obvilin.RelayCommunicationCommon;
 
 /// <summary>
 /// Describes an account together with the node it belongs to
@@ -10,7 +11,7 @@ public sealed class AccountNodeInfo : EnvelopeBase
 {
     private readonly AccountRef account;
     private readonly AccountRef? secondaryAccount;
-    private readonly AccessLevel profile;
+    private readonly AuthenticationTicketUserPermission profile;
     private readonly IReadOnlyList<EntryInfo> entries;
     private readonly PermissionLevel schedule;
     private readonly DateTime createdAt;
@@ -20,7 +21,7 @@ public sealed class AccountNodeInfo : EnvelopeBase
     /// <summary>
     /// Fields are stored as given with no null checks; entries may be shared with the caller.
     /// </summary>
-    public AccountNodeInfo(AccountRef account, AccountRef? secondaryAccount, AccessLevel profile, IReadOnlyList<EntryInfo> entries, PermissionLevel schedule, DateTime createdAt, DateTime updatedAt, Guid referenceId, Guid nodeId)
+    public AccountNodeInfo(AccountRef account, AccountRef? secondaryAccount, AuthenticationTicketUserPermission profile, IReadOnlyList<EntryInfo> entries, PermissionLevel schedule, DateTime createdAt, DateTime updatedAt, Guid referenceId, Guid nodeId)
     {
         this.account = account;
         this.secondaryAccount = secondaryAccount;
@@ -41,7 +42,7 @@ public sealed class AccountNodeInfo : EnvelopeBase
     [MessagePack.Key(1)]
     public AccountRef? SecondaryAccount { get => this.secondaryAccount; }
     [MessagePack.Key(2)]
-    public AccessLevel Profile { get => this.profile; }
+    public AuthenticationTicketUserPermission Profile { get => this.profile; }
     [MessagePack.Key(3)]
     public IReadOnlyList<EntryInfo> Entries { get => this.entries; }
     [MessagePack.Key(4)]

@@ -1,6 +1,7 @@
 using System;
 using System.Reactive.Linq;
 using Obvilin.Service.Shared;
+using Obvilin.RelayCommunicationCommon;
 
 internal sealed class BlipAuthenticationSession : AuthenticationAttempt
 {
@@ -13,7 +14,7 @@ internal sealed class BlipAuthenticationSession : AuthenticationAttempt
 
     private readonly ObservableValue3<AuthChallenge?> _identity = new ObservableValue3<AuthChallenge?>(null, null);
 
-    private readonly ObservableValue3<AccessLevel?> _permission = new ObservableValue3<AccessLevel?>(default, null);
+    private readonly ObservableValue3<AuthenticationTicketUserPermission?> _permission = new ObservableValue3<AuthenticationTicketUserPermission?>(default, null);
 
     private readonly IObservable<Guid> _authenticate = Observable.Never<Guid>();
 
@@ -51,7 +52,7 @@ internal sealed class BlipAuthenticationSession : AuthenticationAttempt
 
     public ObservableValue<AuthChallenge?> Permissions => _identity.AsObservable();
 
-    public ObservableValue<AccessLevel?> ActivePermission() => _permission.AsObservable();
+    public ObservableValue<AuthenticationTicketUserPermission?> ActivePermission() => _permission.AsObservable();
 
     public void Reauthenticate(Action<BlipAuthenticateMessageToService> send, Action<BlipAuthenticateRespondToChallengeMessageToService> respond)
     {

@@ -3,6 +3,7 @@ using System.Reactive.Disposables;
 using System.Reactive.Linq;
 using System.Reactive.Subjects;
 using Obvilin.Service.Shared;
+using Obvilin.RelayCommunicationCommon;
 
 #nullable enable
 /// <summary>
@@ -36,7 +37,7 @@ internal sealed class BlipAuthenticator2 : AuthenticationAttempt
 
     private readonly ObservableValue3<AuthChallenge?> m_credentials = new ObservableValue3<AuthChallenge?>(null, null);
 
-    private readonly ObservableValue3<AccessLevel?> m_permission = new ObservableValue3<AccessLevel?>(null, null);
+    private readonly ObservableValue3<AuthenticationTicketUserPermission?> m_permission = new ObservableValue3<AuthenticationTicketUserPermission?>(null, null);
 
     // Constructors
     public BlipAuthenticator2(ObservableValue<ServiceSession?> sessions, AuthChallenge challenge)
@@ -130,7 +131,7 @@ internal sealed class BlipAuthenticator2 : AuthenticationAttempt
 
     public ObservableValue<AuthChallenge?> CurrentCredentials => m_credentials.AsValue();
 
-    public ObservableValue<AccessLevel?> PermissionState()
+    public ObservableValue<AuthenticationTicketUserPermission?> PermissionState()
     {
         return m_permission.AsValue();
     }

@@ -2,6 +2,7 @@
 using System;
 using System.Reactive.Linq;
 using Obvilin.Service.Shared;
+using Obvilin.RelayCommunicationCommon;
 
 /// <summary>
 /// Minimal sign-in: it sends one authenticate message at start and ignores challenges. It treats
@@ -15,7 +16,7 @@ internal sealed class BlipAuthenticator3 : AuthenticationAttempt {
     /// observers must handle both cases.
     /// </summary>
     private readonly ObservableValue3<AuthChallenge?> session = new ObservableValue3<AuthChallenge?>(NullSession.GetInstance(), null);
-    private readonly ObservableValue3<AccessLevel?> activePermission = new ObservableValue3<AccessLevel?>(null, null);
+    private readonly ObservableValue3<AuthenticationTicketUserPermission?> activePermission = new ObservableValue3<AuthenticationTicketUserPermission?>(null, null);
     /// <summary>
     /// Never emits, so subscribers never see a disconnect from this authenticator.
     /// </summary>
@@ -55,7 +56,7 @@ internal sealed class BlipAuthenticator3 : AuthenticationAttempt {
         }
     }
 
-    public ObservableValue<AccessLevel?> GetActivePermission() {
+    public ObservableValue<AuthenticationTicketUserPermission?> GetActivePermission() {
         return activePermission.AsObservable();
     }
 

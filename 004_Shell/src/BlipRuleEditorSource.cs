@@ -7,12 +7,13 @@ using System.Windows.Controls;
 using Obvilin.BlipData.Common;
 using Obvilin.Console.Windows.Controls;
 using Obvilin.Service.Shared;
+using Obvilin.Console.Common.Connections;
 
 public sealed partial class BlipRuleEditorSource : IPanelDescriptor
 {
     private readonly IReadOnlyList<(string, long)>? entries;
     private readonly ObservableValue<string> names;
-    private readonly IReadOnlyList<ChildItem2>? rules;
+    private readonly IReadOnlyList<ServiceConfigurationPhase>? rules;
     private readonly IReadOnlyList<(string, long)>? capabilities;
 
     public string Label => StringTable.Lookup(-274343201);
@@ -28,7 +29,7 @@ public sealed partial class BlipRuleEditorSource : IPanelDescriptor
     /// </summary>
     public BadgeElement? Convert(BadgeRequest request) => new BadgeUpdater(request);
 
-    public IReadOnlyList<ChildItem2>? Children => rules;
+    public IReadOnlyList<ServiceConfigurationPhase>? Children => rules;
 
     public IReadOnlyList<(string, long)>? Capabilities => capabilities;
 

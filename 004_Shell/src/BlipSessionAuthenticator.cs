@@ -3,6 +3,7 @@ using System.Reactive.Disposables;
 using System.Threading;
 using System.Threading.Tasks;
 using Obvilin.Service.Shared;
+using Obvilin.RelayCommunicationCommon;
 
 /// <summary>
 /// Routes authentication messages from the service to the latest attempt, and passes all other
@@ -28,7 +29,7 @@ internal sealed class BlipSessionAuthenticator :
         AuthChallenge?
     > challenges = new ObservableValue3<AuthChallenge?>(null, null);
     private readonly ValueSubject<
-        AccessLevel?
+        AuthenticationTicketUserPermission?
     > accessLevel = new(default, default(ScopeLifetime));
     private readonly CompositeDisposable subscriptions = new();
     /// <summary>
@@ -58,7 +59,7 @@ internal sealed class BlipSessionAuthenticator :
 
     public
     ObservableValue<
-        AccessLevel?
+        AuthenticationTicketUserPermission?
     > GetPendingAsync() => accessLevel;
 
     public

@@ -1,3 +1,4 @@
+using Obvilin.Console.Common.Connections;
 /// <summary>
 /// Holds the services a connected client relies on
 /// </summary>
@@ -7,7 +8,7 @@ public sealed class ClientServices
     /// The first four values are never assigned in the shown code, so their getters return null
     /// until set elsewhere.
     /// </summary>
-    private readonly ObservableValue<ChildItem2> profiles;
+    private readonly ObservableValue<ServiceConfigurationPhase> profiles;
     private readonly ObservableValue<Obvilin.BlipData.ObvilinService.Client.Root> clientRoot;
     private readonly ObservableValue<BindingSet> bindings;
     private readonly ObservableValue<DependencyHub> sessions;
@@ -21,7 +22,7 @@ public sealed class ClientServices
     private ObservableValue<ServiceEndpoint> messages;
     private BadgeElement monitor;
     private DetailsViewModel logger;
-    public ObservableValue<ChildItem2> GetProfiles()
+    public ObservableValue<ServiceConfigurationPhase> GetProfiles()
     {
         return this.profiles;
     }

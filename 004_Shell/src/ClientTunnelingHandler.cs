@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;
+using Obvilin.RelayCommunicationCommon;
 
 /// <summary>
 /// Maps a four-byte range to its ids and checks whether a string value is known.
@@ -17,5 +18,5 @@ internal interface IIdResolver
 internal interface IHandlerRegistry
 {
     void RegisterHandler(Func<BlipChannelBase, AuthChallenge, Task> handler);
-    ObservableValue<AccessLevel?> GetPendingAsync();
+    ObservableValue<AuthenticationTicketUserPermission?> GetPendingAsync();
 }

@@ -3,6 +3,7 @@ using System.Linq;
 using System.Reactive;
 using ReactiveUI;
 using Shell;
+using Obvilin.RelayCommunicationCommon;
 
 internal sealed class EndpointRemovalViewModel
 {
@@ -47,5 +48,5 @@ internal sealed class EndpointRemovalViewModel
 {
 	removeCommand=value;}}
 	private ReactiveCommand<Unit, Unit>? removeCommand;
-	public sealed record LicenseState(AccessLevel? Mode, bool Enabled);
+	public sealed record LicenseState(AuthenticationTicketUserPermission? Mode, bool Enabled);
 }

@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using Obvilin.Console.Common.Connections;
 
 /// <summary>
 /// Describes one panel of the endpoint view: its label and group, the phases it is shown in
@@ -10,7 +11,7 @@ public interface IPanelDescriptor
 
     string? Group { get; }
 
-    IReadOnlyList<ChildItem2>? Children { get; }
+    IReadOnlyList<ServiceConfigurationPhase>? Children { get; }
 
     string GetDescription();
 

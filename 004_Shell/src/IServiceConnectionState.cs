@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Security.Cryptography.X509Certificates;
+using Obvilin.RelayCommunicationCommon;
 
 /// <summary>
 /// Shared, mutable state for one service connection. Each getter and setter pair holds a nullable
@@ -21,8 +22,8 @@ internal interface IServiceConnectionState
     string ClientName { get; set; }
     AuthChallenge? GetPolicy();
     void SetPolicy(AuthChallenge? policy);
-    AccessLevel? GetLastSeen();
-    void SetLastSeen(AccessLevel? lastSeen);
+    AuthenticationTicketUserPermission? GetLastSeen();
+    void SetLastSeen(AuthenticationTicketUserPermission? lastSeen);
     string ServerName { get; set; }
     Obvilin.BlipData.ObvilinService.Client.Root? GetRoot();
     void SetRoot(Obvilin.BlipData.ObvilinService.Client.Root? root);

@@ -9,6 +9,7 @@ using System.Reactive.Linq;
 using ReactiveUI;
 using System.Runtime.CompilerServices;
 using Obvilin.BlipData.Common;
+using Obvilin.Console.Common.Connections;
 
 /// <summary>
 /// A panel descriptor with constant label and text and no badge conversion. The lists are nullable,
@@ -18,7 +19,7 @@ public sealed class IdentityExtraInfoItem : global::IPanelDescriptor
 {
     private readonly global::System.Collections.Generic.IReadOnlyList<global::System.ValueTuple<string, long>>? primaryEntries;
     private readonly global::ObservableValue<string> names;
-    private readonly global::System.Collections.Generic.IReadOnlyList<global::ChildItem2>? items;
+    private readonly global::System.Collections.Generic.IReadOnlyList<global::Obvilin.Console.Common.Connections.ServiceConfigurationPhase>? items;
     private readonly global::System.Collections.Generic.IReadOnlyList<global::System.ValueTuple<string, long>>? secondaryEntries;
 
     public string Label
@@ -47,7 +48,7 @@ public sealed class IdentityExtraInfoItem : global::IPanelDescriptor
         return global::StringTable.Lookup(-274401148);
     }
 
-    public global::System.Collections.Generic.IReadOnlyList<global::ChildItem2>? Children
+    public global::System.Collections.Generic.IReadOnlyList<global::Obvilin.Console.Common.Connections.ServiceConfigurationPhase>? Children
     {
         get
         {

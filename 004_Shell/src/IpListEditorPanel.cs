@@ -10,6 +10,7 @@ using Obvilin.BlipData.Common;
 using Obvilin.Common;
 using Obvilin.Console.Windows.Controls;
 using Obvilin.Service.Shared;
+using Obvilin.Console.Common.Connections;
 
 public sealed partial class IpListEditorPanel : IPanelDescriptor
 {
@@ -20,11 +21,11 @@ public sealed partial class IpListEditorPanel : IPanelDescriptor
     private WeakReference<Control>? _Control;
     private readonly ObservableValue<string> _Names;
     private readonly string? _EntryKey;
-    private readonly IReadOnlyList<ChildItem2>? _RangeEntries;
+    private readonly IReadOnlyList<ServiceConfigurationPhase>? _RangeEntries;
 
     public IReadOnlyList<(string, long)>? PrimaryCounts => _PrimaryCounts;
     public IReadOnlyList<(string, long)>? SecondaryCounts => _SecondaryCounts;
-    public IReadOnlyList<ChildItem2>? Children => _RangeEntries;
+    public IReadOnlyList<ServiceConfigurationPhase>? Children => _RangeEntries;
 
     public string Label
     {

@@ -10,9 +10,9 @@ using MessagePack;
 public sealed class LicenseGroupRecord2
 {
     private readonly Guid licenseGroupId;
-    private readonly Shell.AccessLevel license;
+    private readonly Obvilin.RelayCommunicationCommon.AuthenticationTicketUserPermission license;
 
-    public LicenseGroupRecord2(Guid licenseGroupId, Shell.AccessLevel license)
+    public LicenseGroupRecord2(Guid licenseGroupId, Obvilin.RelayCommunicationCommon.AuthenticationTicketUserPermission license)
     {
         this.licenseGroupId = licenseGroupId;
         this.license = license;
@@ -28,7 +28,7 @@ public sealed class LicenseGroupRecord2
     }
 
     [MessagePack.Key((byte)1)]
-    public Shell.AccessLevel License
+    public Obvilin.RelayCommunicationCommon.AuthenticationTicketUserPermission License
     {
         get
         {

@@ -9,6 +9,7 @@ using System.Reactive.Linq;
 using ReactiveUI;
 using System.Runtime.CompilerServices;
 using Obvilin.BlipData.Common;
+using Obvilin.Console.Common.Connections;
 
 /// <summary>
 /// A panel descriptor that also filters control messages for its own view.
@@ -16,7 +17,7 @@ using Obvilin.BlipData.Common;
 public sealed class LookupIpActivityItem : global::IPanelDescriptor, global::IControlFilter
 {
     private readonly global::ObservableValue<string> names;
-    private readonly global::System.Collections.Generic.IReadOnlyList<global::ChildItem2>? items;
+    private readonly global::System.Collections.Generic.IReadOnlyList<global::Obvilin.Console.Common.Connections.ServiceConfigurationPhase>? items;
     private readonly global::System.Collections.Generic.IReadOnlyList<global::System.ValueTuple<string, long>>? primaryEntries;
     private readonly global::System.Collections.Generic.IReadOnlyList<global::System.ValueTuple<string, long>>? secondaryEntries;
 
@@ -46,7 +47,7 @@ public sealed class LookupIpActivityItem : global::IPanelDescriptor, global::ICo
         return global::StringTable.Lookup(-274386782);
     }
 
-    public global::System.Collections.Generic.IReadOnlyList<global::ChildItem2>? Children
+    public global::System.Collections.Generic.IReadOnlyList<global::Obvilin.Console.Common.Connections.ServiceConfigurationPhase>? Children
     {
         get
         {

@@ -1,6 +1,7 @@
 using System;
 using MessagePack;
 using Shell;
+using Obvilin.RelayCommunicationCommon;
 
 /// <summary>
 /// Pairs a node id with its access level for serialization.
@@ -9,9 +10,9 @@ using Shell;
 public sealed class NodeRecord2
 {
     private readonly Guid nodeId;
-    private readonly AccessLevel details;
+    private readonly AuthenticationTicketUserPermission details;
 
-    public NodeRecord2(Guid a, AccessLevel b)
+    public NodeRecord2(Guid a, AuthenticationTicketUserPermission b)
     {
         nodeId = a;
         details = b;
@@ -27,10 +28,10 @@ public sealed class NodeRecord2
     }
 
     /// <summary>
-    /// Named Details but holds the AccessLevel value.
+    /// Named Details but holds the AuthenticationTicketUserPermission value.
     /// </summary>
     [Key(1)]
-    public AccessLevel Details
+    public AuthenticationTicketUserPermission Details
     {
         get
         {

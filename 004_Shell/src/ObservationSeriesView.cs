@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using Obvilin.Console.Common.Connections;
 
 /// <summary>
 /// A panel that presents a series of observations
@@ -14,7 +15,7 @@ public sealed class ObservationSeriesView : IPanelDescriptor
     /// Never assigned in the shown code, so GetNames returns null.
     /// </summary>
     private readonly ObservableValue<string> names;
-    private readonly IReadOnlyList<ChildItem2>? observations;
+    private readonly IReadOnlyList<ServiceConfigurationPhase>? observations;
     private readonly IReadOnlyList<(string, long)>? totals;
     public string Label
     {
@@ -33,7 +34,7 @@ public sealed class ObservationSeriesView : IPanelDescriptor
     {
         return StringTable.Lookup(-274366803);
     }
-    public IReadOnlyList<ChildItem2>? Observations
+    public IReadOnlyList<ServiceConfigurationPhase>? Observations
     {
         get => this.observations;
     }

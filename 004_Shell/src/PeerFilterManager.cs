@@ -9,6 +9,7 @@ using System.Net;
 using System.Linq;
 using System.Collections.Generic;
 using System.Collections.Immutable;
+using Obvilin.RelayCommunicationCommon;
 
 public sealed partial class PeerFilterManager
 {
@@ -16,7 +17,7 @@ public sealed partial class PeerFilterManager
     /// All collaborators are stored as given; access level is read through the delegate on every
     /// check, so changes take effect without rebuilding this manager.
     /// </summary>
-    public PeerFilterManager( DetailsViewModel Owner, StatusRoot StatusRoot, SettingsConfigurationRoot SettingsConfigurationRoot, RequirementsConfigurationRoot RequirementsConfigurationRoot, EnvironmentBasicRoot EnvironmentBasicRoot, DetectorNameResolver DetectorNameResolver, ObservationRegistry ObservationRegistry, Func<AccessLevel> GetAccessLevel, IMessageSender MessageSender )
+    public PeerFilterManager( DetailsViewModel Owner, StatusRoot StatusRoot, SettingsConfigurationRoot SettingsConfigurationRoot, RequirementsConfigurationRoot RequirementsConfigurationRoot, EnvironmentBasicRoot EnvironmentBasicRoot, DetectorNameResolver DetectorNameResolver, ObservationRegistry ObservationRegistry, Func<AuthenticationTicketUserPermission> GetAccessLevel, IMessageSender MessageSender )
     {
         _Owner = Owner;
         _StatusRoot = StatusRoot;
@@ -40,7 +41,7 @@ public sealed partial class PeerFilterManager
     readonly EnvironmentBasicRoot _EnvironmentBasicRoot;
     readonly DetectorNameResolver _DetectorNameResolver;
     readonly ObservationRegistry _ObservationRegistry;
-    readonly Func<AccessLevel> _GetAccessLevel;
+    readonly Func<AuthenticationTicketUserPermission> _GetAccessLevel;
     readonly IMessageSender _MessageSender;
 
     bool _OBVILINServiceMaintenanceIsNeeded;
@@ -75,7 +76,7 @@ public sealed partial class PeerFilterManager
     public bool CanWrite()
     {
         var AccessLevel = _GetAccessLevel();
-        return AccessLevel == AccessLevel.Admin || AccessLevel == AccessLevel.Superuser;
+        return AccessLevel == AuthenticationTicketUserPermission.Admin || AccessLevel == AuthenticationTicketUserPermission.Superuser;
     }
 
     /// <summary>
@@ -84,7 +85,7 @@ public sealed partial class PeerFilterManager
     public bool CanRead()
     {
         var AccessLevel = _GetAccessLevel();
-        return AccessLevel == AccessLevel.Admin || AccessLevel == AccessLevel.Superuser || AccessLevel == AccessLevel.ReadOnly;
+        return AccessLevel == AuthenticationTicketUserPermission.Admin || AccessLevel == AuthenticationTicketUserPermission.Superuser || AccessLevel == AuthenticationTicketUserPermission.ReadOnly;
     }
 
     /// <summary>

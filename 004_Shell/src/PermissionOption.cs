@@ -3,16 +3,16 @@
 /// </summary>
 internal sealed class PermissionOption
 {
-    private readonly Shell.AccessLevel value;
+    private readonly Obvilin.RelayCommunicationCommon.AuthenticationTicketUserPermission value;
     private readonly string label;
 
-    public PermissionOption(Shell.AccessLevel value, string label)
+    public PermissionOption(Obvilin.RelayCommunicationCommon.AuthenticationTicketUserPermission value, string label)
     {
         this.value = value;
         this.label = label;
     }
 
-    public Shell.AccessLevel Value => value;
+    public Obvilin.RelayCommunicationCommon.AuthenticationTicketUserPermission Value => value;
 
     public string Label => label;
 }

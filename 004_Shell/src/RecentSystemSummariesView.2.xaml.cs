@@ -5,6 +5,7 @@ using System.Linq;
 using ReactiveUI;
 using Obvilin.Service.Shared;
 using Obvilin.Common;
+using Obvilin.Console.Common.Connections;
 
 /// <summary>
 /// Panel descriptor for observation lists. Convert always returns null, so no badge is produced.
@@ -18,7 +19,7 @@ public sealed class ObservationItem : IPanelDescriptor
 
 	private readonly ObservableValue<string> sapNames;
 
-	private readonly IReadOnlyList<ChildItem2>? sapItems;
+	private readonly IReadOnlyList<ServiceConfigurationPhase>? sapItems;
 
 	public string Label => StringTable.Lookup(-274403408);
 
@@ -29,7 +30,7 @@ public sealed class ObservationItem : IPanelDescriptor
 	public string GetDescription() =>
 		StringTable.Lookup(-274403392);
 
-	public IReadOnlyList<ChildItem2>? Children => sapItems;
+	public IReadOnlyList<ServiceConfigurationPhase>? Children => sapItems;
 
 	public BadgeElement? Convert(BadgeRequest sapRequest) => null;
 

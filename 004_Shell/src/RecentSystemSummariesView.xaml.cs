@@ -4,6 +4,7 @@ using System.Collections.Generic;
 using System.Diagnostics.CodeAnalysis;
 using System.Linq;
 using ReactiveUI;
+using Obvilin.Console.Common.Connections;
 
 /// <summary>
 /// Panel descriptor for the alert e-mail settings view. Convert always returns null, so this panel
@@ -13,7 +14,7 @@ public sealed class SmtpSettingsItem : IPanelDescriptor
 {
 	private readonly ObservableValue<string> sapNames;
 
-	private readonly IReadOnlyList<ChildItem2>? sapItems;
+	private readonly IReadOnlyList<ServiceConfigurationPhase>? sapItems;
 
 	private readonly IReadOnlyList<( string text, long count )>? sapCounts;
 
@@ -30,7 +31,7 @@ public sealed class SmtpSettingsItem : IPanelDescriptor
 
 	public BadgeElement? Convert(BadgeRequest sapRequest) => null;
 
-	public IReadOnlyList<ChildItem2>? Children => sapItems;
+	public IReadOnlyList<ServiceConfigurationPhase>? Children => sapItems;
 
 	public IReadOnlyList<( string text, long count )>? Counts => sapCounts;
 

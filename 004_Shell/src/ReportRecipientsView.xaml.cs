@@ -5,11 +5,12 @@ using System;
 using System.Collections.Generic;
 using System.Windows;
 using System.Windows.Controls;
+using Obvilin.Console.Common.Connections;
 
 public sealed partial class ReportRecipientsHost : IPanelDescriptor
 {
 	readonly ObservableValue<string> names;
-	readonly IReadOnlyList<ChildItem2>? recipients;
+	readonly IReadOnlyList<ServiceConfigurationPhase>? recipients;
 	readonly IReadOnlyList<(string, long)>? primaryTotals;
 	readonly IReadOnlyList<(string, long)>? secondaryTotals;
 
@@ -31,7 +32,7 @@ public sealed partial class ReportRecipientsHost : IPanelDescriptor
 	public BadgeElement? Convert(BadgeRequest request) =>
 		null;
 
-	public IReadOnlyList<ChildItem2>? Children =>
+	public IReadOnlyList<ServiceConfigurationPhase>? Children =>
 		recipients;
 
 	public IReadOnlyList<(string, long)>? PrimaryTotals =>

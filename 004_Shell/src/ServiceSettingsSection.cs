@@ -3,6 +3,7 @@ using System.Linq;
 using System.Windows.Controls;
 using Obvilin.Console.Windows.Controls;
 using Obvilin.Service.Shared;
+using Obvilin.Console.Common.Connections;
 
 #nullable enable
 public sealed partial class ServiceSettingsSection : IPanelDescriptor
@@ -14,7 +15,7 @@ public sealed partial class ServiceSettingsSection : IPanelDescriptor
 
     private readonly ObservableValue<string> m_names;
 
-    private readonly IReadOnlyList<ChildItem2>? m_children;
+    private readonly IReadOnlyList<ServiceConfigurationPhase>? m_children;
 
     public string Label => StringTable.Lookup(-274342717);
 
@@ -30,7 +31,7 @@ public sealed partial class ServiceSettingsSection : IPanelDescriptor
         return StringTable.Lookup(-274424375);
     }
 
-    public IReadOnlyList<ChildItem2>? Children => m_children;
+    public IReadOnlyList<ServiceConfigurationPhase>? Children => m_children;
 
     /// <summary>
     /// Each badge request gets its own new handler.

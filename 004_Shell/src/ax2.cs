@@ -7,9 +7,9 @@ using MessagePack;
 public sealed class AuthTicket
 {
 	private readonly Guid id;
-	private readonly Shell.AccessLevel credential;
+	private readonly Obvilin.RelayCommunicationCommon.AuthenticationTicketUserPermission credential;
 
-	public AuthTicket(Guid ticketId, Shell.AccessLevel accessLevel)
+	public AuthTicket(Guid ticketId, Obvilin.RelayCommunicationCommon.AuthenticationTicketUserPermission accessLevel)
 	{
 		id = ticketId;
 		credential = accessLevel;
@@ -20,7 +20,7 @@ public sealed class AuthTicket
 		return id;
 	}
 
-	public Shell.AccessLevel GetCredential()
+	public Obvilin.RelayCommunicationCommon.AuthenticationTicketUserPermission GetCredential()
 	{
 		return credential;
 	}

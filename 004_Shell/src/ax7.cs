@@ -4,6 +4,7 @@ using System.ComponentModel;
 using System.Linq.Expressions;
 using System.Reactive.Linq;
 using ReactiveUI;
+using Obvilin.Console.Common.Connections;
 
 /// <summary>
 /// Label is fixed and Tooltip and GetDescription give empty strings; Convert always yields no
@@ -12,7 +13,7 @@ using ReactiveUI;
 public sealed class ComponentDescriptor : IPanelDescriptor, IComponentSource
 {
 	private readonly ObservableValue<string> _names;
-	private readonly IReadOnlyList<ChildItem2>? _items;
+	private readonly IReadOnlyList<ServiceConfigurationPhase>? _items;
 	private readonly IReadOnlyList<(string, long)>? _steps;
 	private readonly IReadOnlyList<(string, long)>? _flags;
 
@@ -30,7 +31,7 @@ public sealed class ComponentDescriptor : IPanelDescriptor, IComponentSource
 		return string.Empty;
 	}
 
-	public IReadOnlyList<ChildItem2>? Children { get { return _items; } }
+	public IReadOnlyList<ServiceConfigurationPhase>? Children { get { return _items; } }
 
 	public BadgeElement? Convert(BadgeRequest request)
 	{

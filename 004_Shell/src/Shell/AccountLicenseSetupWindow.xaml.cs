@@ -13,6 +13,7 @@ using System.Windows.Input;
 using ActiproSoftware.Windows.Controls.Wizard;
 using Microsoft.Win32;
 using ReactiveUI;
+using Obvilin.RelayCommunicationCommon;
 
 namespace Shell;
 
@@ -446,7 +447,7 @@ public sealed partial class AccountLicenseSetupWindow : Window
         {
             var match = accountService.FindAccount(a.GetRecord().Owner.AccountKey).Value;
 
-            if (match is { } found && found.Item1.GetRole().Level == AccessLevel.Superuser)
+            if (match is { } found && found.Item1.GetRole().Level == AuthenticationTicketUserPermission.Superuser)
                 return a.GetId();
 
             return default;

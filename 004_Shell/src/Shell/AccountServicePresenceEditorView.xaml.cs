@@ -3,6 +3,7 @@ using System.Windows;
 using System.Windows.Markup;
 using ReactiveUI;
 using Obvilin.Console.Windows.Controls;
+using Obvilin.RelayCommunicationCommon;
 
 namespace Shell;
 
@@ -12,12 +13,12 @@ public sealed partial class AccountServicePresenceEditorView
     {
         InitializeComponent();
         // Items are set before activation so the two-way permission binding finds a matching
-        // choice; SelectedValuePath makes SelectedValue the AccessLevel itself.
+        // choice; SelectedValuePath makes SelectedValue the AuthenticationTicketUserPermission itself.
         PermissionCombo.ItemsSource = new[]
         {
-            new PermissionChoice(AccessLevel.Admin, StringTable.Lookup(-274387584)),
-            new PermissionChoice(AccessLevel.ReadOnly, StringTable.Lookup(-274420350)),
-            new PermissionChoice(AccessLevel.None, StringTable.Lookup(-274419840)),
+            new PermissionChoice(AuthenticationTicketUserPermission.Admin, StringTable.Lookup(-274387584)),
+            new PermissionChoice(AuthenticationTicketUserPermission.ReadOnly, StringTable.Lookup(-274420350)),
+            new PermissionChoice(AuthenticationTicketUserPermission.None, StringTable.Lookup(-274419840)),
         };
         this.WhenActivated((Action<IDisposable> cd) =>
         {

@@ -12,6 +12,7 @@ using System.Windows.Media.Imaging;
 using System.Windows.Threading;
 using DynamicData;
 using Obvilin;
+using Obvilin.Console.Common.Connections;
 
 namespace Shell
 {
@@ -21,7 +22,7 @@ namespace Shell
 		private System.Windows.Controls.Control content;
 		private readonly string panelId;
 		private System.Windows.Controls.Grid host;
-		private readonly System.Collections.Generic.HashSet<ChildItem2> availableDuringPhases;
+		private readonly System.Collections.Generic.HashSet<ServiceConfigurationPhase> availableDuringPhases;
 		private double opacity;
 		private ServiceGroup group;
 		private System.ValueTuple<BadgeElement, bool> cachedTarget = new System.ValueTuple<BadgeElement, bool>(null, false);
@@ -32,15 +33,15 @@ namespace Shell
 		{
 			this.descriptor = descriptor;
 			panelId = descriptor.GetDescription();
-			// A null Children list means the panel is available in every phase of ChildItem2.
-			availableDuringPhases = System.Linq.Enumerable.ToHashSet<ChildItem2>((descriptor.Children ?? System.Enum.GetValues<ChildItem2>()));
+			// A null Children list means the panel is available in every phase of ServiceConfigurationPhase.
+			availableDuringPhases = System.Linq.Enumerable.ToHashSet<ServiceConfigurationPhase>((descriptor.Children ?? System.Enum.GetValues<ServiceConfigurationPhase>()));
 			CurrentBadges = new BadgeCollection(badges.Value);
 			Opacity = 1;
 		}
 
 		public string PanelID => panelId;
 
-		public System.Collections.Generic.HashSet<ChildItem2> AvailableDuringPhases => availableDuringPhases;
+		public System.Collections.Generic.HashSet<ServiceConfigurationPhase> AvailableDuringPhases => availableDuringPhases;
 
 		public double Opacity
 		{
@@ -302,7 +303,7 @@ namespace Shell
 				titleLabel.Content = title;
 			}
 
-			internal void UpdateForPhase(ChildItem2 phase)
+			internal void UpdateForPhase(ServiceConfigurationPhase phase)
 			{
 				var available = panel.AvailableDuringPhases.Contains(phase);
 				// The flag is set when the phase is not in the panel's phase set, which makes

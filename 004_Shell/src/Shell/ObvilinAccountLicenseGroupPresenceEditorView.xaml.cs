@@ -1,6 +1,7 @@
 using System;
 using ReactiveUI;
 using Obvilin.Console.Windows.Controls;
+using Obvilin.RelayCommunicationCommon;
 
 namespace Shell;
 
@@ -20,9 +21,9 @@ public sealed partial class LicenseGroupPresenceEditorView
         // finds the three access levels to select from.
         PermissionComboBox.ItemsSource = new[]
         {
-            new PermissionChoice(AccessLevel.Admin, "Admin"),
-            new PermissionChoice(AccessLevel.ReadOnly, "ReadOnly"),
-            new PermissionChoice(AccessLevel.None, "None"),
+            new PermissionChoice(AuthenticationTicketUserPermission.Admin, "Admin"),
+            new PermissionChoice(AuthenticationTicketUserPermission.ReadOnly, "ReadOnly"),
+            new PermissionChoice(AuthenticationTicketUserPermission.None, "None"),
         };
 
         this.WhenActivated(disposables =>

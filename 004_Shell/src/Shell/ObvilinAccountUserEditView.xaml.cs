@@ -10,6 +10,7 @@ using System.Windows.Controls;
 using ReactiveUI;
 using ActiproSoftware.Windows;
 using Obvilin.Console.Windows.Controls;
+using Obvilin.RelayCommunicationCommon;
 
 public sealed partial class ObvilinAccountUserEditView : AccountUserEditViewBase, IValidatingView<ObvilinAccountUserEditViewModel.ValidationField, ObvilinAccountUserEditViewModel.ValidationError2>
 {
@@ -30,7 +31,7 @@ public sealed partial class ObvilinAccountUserEditView : AccountUserEditViewBase
 		var account = ViewModel.CurrentEditedObvilinAccount;
 		var summary = new List<string>();
 		var licenseGroup = account.GetLicenseGroups().Lookup(serviceNode.LicenseGroupID);
-		var effectivePermission = AccessLevel.None;
+		var effectivePermission = AuthenticationTicketUserPermission.None;
 		PermissionGrid.Children.Clear();
 		PermissionGrid.RowDefinitions.Clear();
 		var licenseGroupRows = new List<Action<int>>();
@@ -75,7 +76,7 @@ public sealed partial class ObvilinAccountUserEditView : AccountUserEditViewBase
 			if (tags.Count > 0)
 			{
 				var tieBreakerIsMost = ViewModel.TieBreakerIsMost;
-				AccessLevel? tagPermission = null;
+				AuthenticationTicketUserPermission? tagPermission = null;
 				var hasConflict = false;
 				var includedTagCount = 0;
 				foreach (var tag in tags)
@@ -189,7 +190,7 @@ public sealed partial class ObvilinAccountUserEditView : AccountUserEditViewBase
 			serviceRows.Add(CreateRow(StringTable.Lookup(-274422710), PermissionToText(servicePresence.Permission), true, false, false));
 			if (licenseGroupIncluded)
 			{
-				if (servicePresence.Permission == AccessLevel.None)
+				if (servicePresence.Permission == AuthenticationTicketUserPermission.None)
 				{
 					summary.Add(StringTable.Lookup(-274422650) + PermissionToText(servicePresence.Permission) + StringTable.Lookup(-274422613));
 				}
@@ -200,7 +201,7 @@ public sealed partial class ObvilinAccountUserEditView : AccountUserEditViewBase
 			}
 			else
 			{
-				if (servicePresence.Permission == AccessLevel.None)
+				if (servicePresence.Permission == AuthenticationTicketUserPermission.None)
 				{
 					summary.Add(StringTable.Lookup(-274422650) + PermissionToText(servicePresence.Permission) + StringTable.Lookup(-274422550));
 				}
@@ -418,13 +419,13 @@ public sealed partial class ObvilinAccountUserEditView : AccountUserEditViewBase
 		ViewModel.MarkAsInitialState();
 	}
 
-	internal static string PermissionToText(AccessLevel permission)
+	internal static string PermissionToText(AuthenticationTicketUserPermission permission)
 	{
 		return permission switch
 		{
-			AccessLevel.None => StringTable.Lookup(-274422251),
-			AccessLevel.ReadOnly => StringTable.Lookup(-274422267),
-			AccessLevel.Admin => StringTable.Lookup(-274422219),
+			AuthenticationTicketUserPermission.None => StringTable.Lookup(-274422251),
+			AuthenticationTicketUserPermission.ReadOnly => StringTable.Lookup(-274422267),
+			AuthenticationTicketUserPermission.Admin => StringTable.Lookup(-274422219),
 			_ => StringTable.Lookup(-274358661) + permission.ToString(),
 		};
 	}
@@ -451,7 +452,7 @@ public sealed partial class ObvilinAccountUserEditView : AccountUserEditViewBase
 		{
 			// New presences start at ReadOnly. An ID that is already present would be reset to
 			// ReadOnly, but the popup offers only services with no presence.
-			servicePresenceLookup[serviceNodeGuid] = new ServicePresence(serviceNodeGuid, AccessLevel.ReadOnly);
+			servicePresenceLookup[serviceNodeGuid] = new ServicePresence(serviceNodeGuid, AuthenticationTicketUserPermission.ReadOnly);
 		}
 
 		viewModel.ServicePresences = servicePresenceLookup;

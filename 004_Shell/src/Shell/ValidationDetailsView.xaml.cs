@@ -9,6 +9,7 @@ using DynamicData;
 using Obvilin.BlipData.Common;
 using Obvilin.BlipData.ObvilinService.Client;
 using Obvilin.Service.Shared;
+using Obvilin.RelayCommunicationCommon;
 
 namespace Shell {
 	public sealed partial class ValidationDetailsView : UserControl, ICriteriaView {
@@ -114,23 +115,23 @@ namespace Shell {
 				string? levelText = default;
 				string? labelText;
 				Label label = View.AccessLevelLabel;
-				AccessLevel? role = state.GetRole();
+				AuthenticationTicketUserPermission? role = state.GetRole();
 
 				// A known role maps to its text. An unexpected enum value is reported and leaves
 				// the label empty. No role at all gets a separate text.
 				if (role.HasValue) {
-					AccessLevel level = role.GetValueOrDefault();
+					AuthenticationTicketUserPermission level = role.GetValueOrDefault();
 					switch (level) {
-						case AccessLevel.None:
+						case AuthenticationTicketUserPermission.None:
 							levelText = StringTable.Lookup(-274387605);
 							break;
-						case AccessLevel.ReadOnly:
+						case AuthenticationTicketUserPermission.ReadOnly:
 							levelText = "以人情阉割";
 							break;
-						case AccessLevel.Admin:
+						case AuthenticationTicketUserPermission.Admin:
 							levelText = "领导班子";
 							break;
-						case AccessLevel.Superuser:
+						case AuthenticationTicketUserPermission.Superuser:
 							levelText = "工农+";
 							break;
 						default:

@@ -7,6 +7,7 @@ using ReactiveUI;
 using ReactiveUI.Fody.Helpers;
 
 using Shell;
+using Obvilin.RelayCommunicationCommon;
 
 namespace Obvilin.Console.Windows.Controls
 {
@@ -24,7 +25,7 @@ namespace Obvilin.Console.Windows.Controls
         public Boolean Included { get; set; }
 
         [Reactive]
-        public AccessLevel Permission { get; set; }
+        public AuthenticationTicketUserPermission Permission { get; set; }
 
         #region Presence
 
@@ -67,7 +68,7 @@ namespace Obvilin.Console.Windows.Controls
             this.Included = (presence != null);
             // With no presence the level starts at None.
             this.Permission = (presence == null)
-                ? AccessLevel.None
+                ? AuthenticationTicketUserPermission.None
                 : presence.Permission;
 
             #region Presence
@@ -95,7 +96,7 @@ namespace Obvilin.Console.Windows.Controls
 
         #region Implementation
 
-        private GroupPresence? MakePresenceFor(Boolean included, AccessLevel permission)
+        private GroupPresence? MakePresenceFor(Boolean included, AuthenticationTicketUserPermission permission)
         {
             if (included)
                 return new GroupPresence(this.LicenseGroupID, permission);

@@ -4,6 +4,7 @@ using System.Collections.Generic;
 using System;
 using System.Reactive.Linq;
 using Shell;
+using Obvilin.RelayCommunicationCommon;
 
 namespace Obvilin.Console.Windows.Controls;
 
@@ -23,7 +24,7 @@ public class ObvilinAccountTagPresenceEditorViewModel : ReactiveObject, IActivat
     [Reactive]
     public bool Included { get; set; }
     [Reactive]
-    public AccessLevel Permission { get; set; }
+    public AuthenticationTicketUserPermission Permission { get; set; }
 
     [ObservableAsProperty]
     public AuthTicket? Presence { get; }
@@ -43,7 +44,7 @@ public class ObvilinAccountTagPresenceEditorViewModel : ReactiveObject, IActivat
         // A non-null presence means the account is already in the tag; its credential seeds
         // Permission so that the first token matches the loaded state.
         Included = presence != null;
-        Permission = presence == null ? AccessLevel.None :
+        Permission = presence == null ? AuthenticationTicketUserPermission.None :
             presence.GetCredential();
 
         this
@@ -53,7 +54,7 @@ public class ObvilinAccountTagPresenceEditorViewModel : ReactiveObject, IActivat
             .Select(
                 t =>
                 {
-                    (bool included, AccessLevel permission) = t;
+                    (bool included, AuthenticationTicketUserPermission permission) = t;
                     return GetPresence(included, permission);
                 })
             .ToPropertyEx(this, x => x.Presence, 
@@ -73,7 +74,7 @@ public class ObvilinAccountTagPresenceEditorViewModel : ReactiveObject, IActivat
         return EqualityToken.Create2(TagID, Presence == null, Presence?.GetCredential());
     }
 
-    AuthTicket? GetPresence(bool included, AccessLevel permission)
+    AuthTicket? GetPresence(bool included, AuthenticationTicketUserPermission permission)
     {
         // When excluded, Permission is kept but ignored, so re-including restores the previous
         // level.
