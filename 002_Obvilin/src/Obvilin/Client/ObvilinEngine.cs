@@ -21,6 +21,7 @@ using Obvilin.Client.Core;
 using Obvilin.Client.Repository;
 using Obvilin.ClientCommon;
 using Obvilin.ClientCommon.Core;
+using Constants = Obvilin.Client.Core.Constants;
 using Obvilin.ClientCommon.WPF;
 using Obvilin.ProviderInterface;
 using Obvilin.ProviderInterface.Annotations;

@@ -3,6 +3,7 @@ namespace Obvilin.Client
     using static Obvilin.BackendTypes.Requests;
     using Obvilin.ClientCommon;
     using Obvilin.ClientCommon.Core;
+    using Constants = Obvilin.Client.Core.Constants;
     using Obvilin.ClientCommon.WPF;
     using Obvilin.Common;
     using Obvilin.Common.BackendTypes;

@@ -15,6 +15,8 @@ namespace Obvilin.Service
     using Obvilin.Client.Repository;
     using System.Reflection;
     using Obvilin.ClientCommon.Core;
+    using Constants = Obvilin.Client.Core.Constants;
+    using Program = Obvilin.Client.Program;
     using Obvilin.ClientCommon;
 
     public class ObvilinService : ServiceBase
