@@ -149,7 +149,7 @@ namespace Obvilin.Client
 
 		public ArchiveData ToArchiveData()
 		{
-			return (global::ObservationExtensions.ToArchiveData(this));
+			return (ArchiveDataExtensions.GetArchiveDataFromObservation(this));
 		}
 	}
 }

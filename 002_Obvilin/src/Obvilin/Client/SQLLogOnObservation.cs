@@ -114,7 +114,7 @@ namespace Obvilin.Client
 
 		public ArchiveData ToArchiveData ()
 		{
-			return (global::ObservationExtensions.ToArchiveData (this));
+			return (ArchiveDataExtensions.GetArchiveDataFromObservation (this));
 
 		}
 

@@ -147,7 +147,7 @@ namespace Obvilin.Client
 
         public ArchiveData ToArchiveData()
         {
-            return ObservationArchiver.ExportData(this);
+            return ArchiveDataExtensions.GetArchiveDataFromObservation(this);
         }
 
         public string ObservationType { get { return WinlogonObservation.WinlogonObservationType; } }
