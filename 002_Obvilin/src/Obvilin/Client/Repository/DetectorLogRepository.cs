@@ -1,6 +1,7 @@
 using Obvilin.ClientCommon.WPF;
 using Obvilin.ClientCommon.WPF.RadarModels;
 using Obvilin.Client.LocalDatabase;
+using Obvilin.Protocol;
 using Obvilin.ProviderInterface.Common;
 using System;
 using System.Collections.Generic;
