@@ -77,9 +77,9 @@ namespace Obvilin.Client
 
         private void CheckAndAppendProblems(List<Obvilin.ProviderInterface.DiagnosticMessage> existingProblems)
         {
-            var c = new SysInfoController(null);
+            var c = new IPSecConfigurator(null);
 
-            var firewallRunning = c.IsFirewallServiceRunning();
+            var firewallRunning = ObvilinSysInfoController.IsFirewallServiceRunning();
             // Firewall details are only queried when the service is running. A stopped service
             // yields exactly one problem.
             if (!firewallRunning)
@@ -107,7 +107,7 @@ namespace Obvilin.Client
 
         public void EstablishStructure()
         {
-            var c = new SysInfoController(null);
+            var c = new IPSecConfigurator(null);
 
             // GetTempFileName creates an empty file. It is deleted and only its name is reused,
             // with a suffix, as the export target.
@@ -115,7 +115,7 @@ namespace Obvilin.Client
             File.Delete(tempFileUnUsed);
             string temporaryFilename = tempFileUnUsed + StringResolver.GetString(2036236377);
 
-            c.ExportPolicyToFile(temporaryFilename);
+            c.DumpConfigurationToPath(temporaryFilename);
             // Both decisions below come from this one export, taken before any change is made.
             var result = ObvilinSysInfoController.AnalyzeExportedPolicy(temporaryFilename);
 
@@ -123,14 +123,14 @@ namespace Obvilin.Client
             // A false first item leads to a blocking policy being created.
             if (!wurr)
             {
-                c.CreateBlockingPolicy();
+                c.SetupBasicRules();
             }
 
             var wurr2 = result.Item2;
             // Filter lists are deleted only when the analysis returns a non-null second item.
             if (wurr2 != null)
             {
-                c.DeleteFilterLists(wurr2);
+                c.RemoveFilterlists(wurr2);
             }
 
             System.IO.File.Delete(temporaryFilename);
@@ -141,9 +141,9 @@ namespace Obvilin.Client
             // Only each entry's Range is passed on. The configuration values are not used. A null
             // array throws from Select.
             IPRange[] ipPairs = allBlockingEntries.Select(a => a.Range).ToArray();
-            var c = new SysInfoController(providerLog);
+            var c = new IPSecConfigurator(providerLog);
             // CancellationToken.None means the replacement cannot be cancelled from here.
-            c.ReplaceBlockedRanges(ipPairs, CancellationToken.None);
+            c.SetupFilterlistAndRuleForIPRangesAndSwitchOver(ipPairs, CancellationToken.None);
         }
 
         public BlockingProviderConfigurationFields RequiredConfigurationFields
