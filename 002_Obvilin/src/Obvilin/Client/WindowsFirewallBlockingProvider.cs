@@ -57,7 +57,7 @@ namespace Obvilin.Client
                 string suspicionDisplayName = null;
 
                 //The firewall product interfaces don't exist before Windows 2008 / Vista.
-                if (WindowsVersion.GetCurrentWindowsVersionAndGeneration().Item2 >= WindowsVersionWithGeneration.Windows2008)
+                if (WindowsVersion.GetCurrentWindowsVersionAndGeneration().Item2 >= WindowsVersion.WindowsVersionGeneration.WinVista)
                 {
                     try
                     {
