@@ -198,15 +198,15 @@ public class RemoteStatusHandler : RelayLink.IRelayMessageRecipient
             wLog2.Log(string.Format("No existing Remote Status certificate... generate one"), LoggerSeverities.Debug);
 
             var hostname = Dns.GetHostName();
-            var bundle = CertificateGeneration.GenerateSelfSignedCertificate(hostname);
-            thumbprint = bundle.Thumbprint;
-            wLog2.Log(string.Format("Generated Remote Status certificate with thumbprint {0} and public key {1}", thumbprint, bundle.PublicKey), LoggerSeverities.Debug);
+            var bundle = SelfSignedCertificateFactory.CreateCertificate(hostname);
+            thumbprint = bundle.GetThumbprint();
+            wLog2.Log(string.Format("Generated Remote Status certificate with thumbprint {0} and public key {1}", thumbprint, bundle.GetPublicKeyHash()), LoggerSeverities.Debug);
 
             var storeMy = new X509Store(StoreName.My, StoreLocation.LocalMachine);
             try
             {
                 storeMy.Open(OpenFlags.ReadWrite);
-                storeMy.Add(bundle.X509Cert);
+                storeMy.Add(bundle.GetX509Certificate());
                 wLog2.Log(string.Format("Added to machine certificate store"), LoggerSeverities.Debug);
             }
             finally
@@ -217,7 +217,7 @@ public class RemoteStatusHandler : RelayLink.IRelayMessageRecipient
             // The thumbprint is saved only after the store add succeeded. If the add throws,
             // settings keep the old value.
             settings.RemoteStatusEstablishedCertificateThumbprint = thumbprint;
-            return new Tuple<X509Certificate2, bool>(bundle.X509Cert, true);
+            return new Tuple<X509Certificate2, bool>(bundle.GetX509Certificate(), true);
         }
         else
         {
