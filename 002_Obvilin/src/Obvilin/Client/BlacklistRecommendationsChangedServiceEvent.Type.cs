@@ -7,7 +7,7 @@ namespace Obvilin.Client
         /// <summary>
         /// The event type: the recommendations of one blacklist provider changed.
         /// </summary>
-        public const string TYPE = "BlacklistRecommendationsChanged";
+        public const string TYPE = ServiceEventTypes.BlacklistRecommendationsChanged;
     }
 
     /// <summary>

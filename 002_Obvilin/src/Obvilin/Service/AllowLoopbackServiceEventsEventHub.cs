@@ -61,7 +61,7 @@ namespace Obvilin.Service
                 : new[] { firstEventType };
             var subscription = new Tuple<Action<ServiceEvent[]>, string[]>(serviceEventHandler, eventTypes);
             this._subscriptions.Add(subscription);
-            return new ActionDisposable(() => this._subscriptions.Remove(subscription));
+            return System.Reactive.Disposables.Disposable.Create(() => this._subscriptions.Remove(subscription));
         }
     }
 }

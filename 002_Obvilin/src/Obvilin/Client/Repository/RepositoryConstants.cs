@@ -5,7 +5,7 @@ namespace Obvilin.Client.Repository
         /// <summary>
         /// The service-event type announcing a change of the whitelist table.
         /// </summary>
-        public const string WhitelistDatabaseChangeServiceEventType = "DatabaseChangeWhitelist";
+        public const string WhitelistDatabaseChangeServiceEventType = ServiceEventTypes.DatabaseChangeWhitelist;
     }
 
     internal static class StringLocalizations

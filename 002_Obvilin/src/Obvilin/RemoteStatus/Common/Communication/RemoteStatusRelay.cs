@@ -294,7 +294,7 @@ namespace Obvilin.RemoteStatus.Common.Communication
                 // Built once and reused. Assigning Start or End directly afterwards leaves this
                 // cache stale; only the IPRange setter keeps them in step.
                 if (_range == null)
-                    _range = new IPSpan(Start.IPAddress, End.IPAddress);
+                    _range = new IPRange(Start.IPAddress, End.IPAddress);
 
                 return _range;
             }
