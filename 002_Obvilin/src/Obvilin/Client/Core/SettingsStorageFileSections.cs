@@ -8,6 +8,7 @@ using System.Xml;
 using System.IO;
 using Obvilin.Client.Repository;
 using Obvilin.ClientCommon;
+using Obvilin.Client.Core.XMLModels;
 using Obvilin.ClientCommon.Core;
 using Obvilin.ClientCommon.WPF;
 using Obvilin.ProviderInterface;
