@@ -23,12 +23,12 @@ namespace Obvilin.Client.Core
             var sender = new SmtpClient();
 
             // Setup the SMTP server
-            var smtp = new SmtpServer(mailSettings.Hostname, mailSettings.Port);
+            var smtp = new SmtpServer(mailSettings.GetHostname(), mailSettings.GetPort());
 
             // Setup which SSL strategy to use, if any.
-            if (mailSettings.UseSSL)
+            if (mailSettings.GetUseSSL())
             {
-                switch (mailSettings.UseSSLMethod)
+                switch (mailSettings.GetUseSSLMethod())
                 {
                     case UseSSLMethod.InformedGuess:
                         smtp.ConnectType = SmtpConnectType.ConnectSSLAuto;
@@ -45,28 +45,28 @@ namespace Obvilin.Client.Core
             }
 
             // Provide credentials for the SMTP server.
-            if ((!string.IsNullOrWhiteSpace(mailSettings.Username)))
+            if ((!string.IsNullOrWhiteSpace(mailSettings.GetUsername())))
             {
-                smtp.User = mailSettings.Username;
-                smtp.Password = mailSettings.Password;
+                smtp.User = mailSettings.GetUsername();
+                smtp.Password = mailSettings.GetPassword();
             }
 
             try
             {
                 // Build our EASendMail object.
-                var eaMailMessage = new EASendMail.SmtpMail("EASENDMAIL-LICENSE-CODE-PLACEHOLDER") { Subject = mailMessage.Subject, From = new MailAddress(mailSettings.SenderAddress) };
+                var eaMailMessage = new EASendMail.SmtpMail("EASENDMAIL-LICENSE-CODE-PLACEHOLDER") { Subject = mailMessage.GetSubject(), From = new MailAddress(mailSettings.GetSenderAddress()) };
 
-                foreach (var to in mailMessage.To)
+                foreach (var to in mailMessage.GetTo())
                 {
                     eaMailMessage.To.Add(new MailAddress(to));
                 }
 
-                eaMailMessage.TextBody = mailMessage.Body;
+                eaMailMessage.TextBody = mailMessage.GetBody();
 
                 // Add any attachements
-                if (mailMessage.Attachments.Any())
+                if (mailMessage.GetAttachments().Any())
                 {
-                    foreach (var attachment in mailMessage.Attachments)
+                    foreach (var attachment in mailMessage.GetAttachments())
                     {
                         var eaAttachment = eaMailMessage.AddAttachment(attachment.Filename, attachment.Contents);
                     }
@@ -106,7 +106,7 @@ namespace Obvilin.Client.Core
                 var thing = Guid.NewGuid();
                 try
                 {
-                    wLog2.Log(string.Format("Will send mail {3} from {0} to {1} with subject {2}", mailMessage.From, string.Join(", ", mailMessage.To), mailMessage.Subject, thing));
+                    wLog2.Log(string.Format("Will send mail {3} from {0} to {1} with subject {2}", mailMessage.GetFrom(), string.Join(", ", mailMessage.GetTo()), mailMessage.GetSubject(), thing));
                     // A non-null result is a failure reported by the send action itself;
                     // exceptions from the domain call are caught below.
                     var executionResult = AppDomainHelper.ExecuteInMailAppDomain(Tuple.Create(mailSettings, mailMessage), SendMailAction);

@@ -17,11 +17,11 @@ namespace Obvilin.Client.Core
       System.Net.ServicePointManager.ServerCertificateValidationCallback = VeryAllowingRemoteCertificateValidationCallback;
       
       var smtpClient = new EASendMail.SmtpClient();
-      var smtpServer = new EASendMail.SmtpServer(mailSettings.Hostname, mailSettings.Port);
+      var smtpServer = new EASendMail.SmtpServer(mailSettings.GetHostname(), mailSettings.GetPort());
 
-      if (mailSettings.UseSSL)
+      if (mailSettings.GetUseSSL())
       {
-        switch (mailSettings.UseSSLMethod)
+        switch (mailSettings.GetUseSSLMethod())
         {
           case UseSSLMethod.InformedGuess:
             smtpServer.ConnectType = EASendMail.SmtpConnectType.ConnectSSLAuto;
@@ -40,26 +40,26 @@ namespace Obvilin.Client.Core
       }
 
       // Login is attempted only with a non-blank user name; otherwise the password is ignored.
-      if (!string.IsNullOrWhiteSpace(mailSettings.Username))
+      if (!string.IsNullOrWhiteSpace(mailSettings.GetUsername()))
       {
-        smtpServer.User = mailSettings.Username;
-        smtpServer.Password = mailSettings.Password;
+        smtpServer.User = mailSettings.GetUsername();
+        smtpServer.Password = mailSettings.GetPassword();
       }
 
       try
       {
         var oMail = new EASendMail.SmtpMail("YOUR-EASENDMAIL-LICENSE-CODE");
         
-        oMail.Subject = testMail.Subject;
-        oMail.From = new EASendMail.MailAddress(mailSettings.SenderAddress);
+        oMail.Subject = testMail.GetSubject();
+        oMail.From = new EASendMail.MailAddress(mailSettings.GetSenderAddress());
 
-        foreach (var recipientAddress in testMail.Recipients)
+        foreach (var recipientAddress in testMail.GetRecipients())
           oMail.To.Add(new EASendMail.MailAddress(recipientAddress));
 
-        oMail.TextBody = testMail.Body;
+        oMail.TextBody = testMail.GetBody();
 
-        if (testMail.RemotableMailAttachment != null)
-          oMail.AddAttachment(testMail.RemotableMailAttachment.Filename, testMail.RemotableMailAttachment.Contents);
+        if (testMail.GetAttachment() != null)
+          oMail.AddAttachment(testMail.GetAttachment().Filename, testMail.GetAttachment().Contents);
 
         smtpClient.SendMail(smtpServer, oMail);
 
