@@ -94,7 +94,7 @@ internal static partial class ServiceKeys
   private static bool IsMigrationApplied(string migrationId, RepositoryFactory db)
   {
     var s = new Settings(db);
-    return s.HasDbServiceOperation(ServiceKeys.WithSettingPrefix(migrationId));
+    return s.HasDBService(ServiceKeys.WithSettingPrefix(migrationId));
   }
   #endregion
 
@@ -102,7 +102,7 @@ internal static partial class ServiceKeys
   private static void MarkMigrationApplied(string migrationId, RepositoryFactory db)
   {
     var s = new Settings(db);
-    s.RecordDbServiceOperation(ServiceKeys.WithSettingPrefix(migrationId));
+    s.SetDBServiceDone(ServiceKeys.WithSettingPrefix(migrationId));
   }
   #endregion
 }

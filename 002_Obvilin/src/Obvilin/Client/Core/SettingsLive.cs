@@ -21,7 +21,7 @@ using NotifyIcon = System.Windows.Forms.NotifyIcon;
 
 namespace Obvilin.Client.Core {
 	[SuppressMessage("ReSharper", "InconsistentNaming")]
-	public class SettingsLive {
+	public partial class SettingsLive {
 		/// <summary>
 		/// The load counters are shared by all instances and updated with Interlocked, so they add
 		/// up loads across the whole process.

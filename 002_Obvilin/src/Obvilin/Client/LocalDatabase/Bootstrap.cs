@@ -676,7 +676,7 @@ namespace Obvilin.Client.LocalDatabase
             if (setting.SMTPPassword == null)
                 return;
 
-            setting.EncryptAndStorePassword(setting.SMTPPassword);
+            setting.ForceSetEncryptedSMTPPassword(setting.SMTPPassword);
         }
 
         private static DateTime? DoMigrateArchiveDataForDetector(ObvilinLocalDBContext localizeddb, AllKnownDetectors.DetectorMetadata meta, Action<int> movedProgress)
