@@ -17,6 +17,8 @@ namespace Obvilin.Client
 	{
 		Unavailable,
 		SupportedButNotConfigured,
-		Supported
+		Supported,
+		Unknown,
+		Unsupported = Unavailable
 	}
 }

@@ -248,7 +248,7 @@ namespace Obvilin.Client {
 			bool forceTLS12 = File.Exists(Utilities.GetFullPathToFileNextToProgram("force-tls12.txt"));
 			bool forceTLS10 = File.Exists(Utilities.GetFullPathToFileNextToProgram("force-tls10.txt"));
 			// If both marker files exist, force-tls12.txt wins over force-tls10.txt.
-			Requests.SetGlobalSecurityProtocol(forceTLS12 ? Requests.GlobalSecurityProtocolOverride.ForceTLS12 : forceTLS10 ? Requests.GlobalSecurityProtocolOverride.ForceTLS10 : Requests.GlobalSecurityProtocolOverride.NoOverride);
+			Requests.SetGlobalSecurityProtocol(forceTLS12 ? Requests.GlobalSecurityProtocolOverride.ForceTls12 : forceTLS10 ? Requests.GlobalSecurityProtocolOverride.ForceTls10 : Requests.GlobalSecurityProtocolOverride.None);
 
 			if (File.Exists(Utilities.GetFullPathToFileNextToProgram("run-howsmyssl.txt"))) {
 				Requests.RunHowsMySSLDiagnostic();

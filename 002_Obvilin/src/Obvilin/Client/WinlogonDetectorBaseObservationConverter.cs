@@ -21,12 +21,12 @@ namespace Obvilin.Client
             {
                 DetectorLogID = Guid.NewGuid(),
                 Success = observation.IsSuccess,
-                Account = observation.TargetUserName,
-                Domain = observation.TargetDomainName,
-                FromIPAddress = observation.IPAddress == null ? "" : observation.IPAddress.ToString(),
-                LogTime = observation.TimeCreated,
+                Account = observation.GetTargetUserName(),
+                Domain = observation.GetTargetDomainName(),
+                FromIPAddress = observation.GetIPAddress() == null ? "" : observation.GetIPAddress().ToString(),
+                LogTime = observation.GetTimeCreated(),
                 DetectorType = "Winlogon",
-                WinlogonLogonType = observation.LogonType,
+                WinlogonLogonType = observation.GetLogonType(),
             };
         }
 

@@ -43,10 +43,10 @@ namespace Obvilin.Client
             }
             _targetUserName = dataReading.ReadUsername();
             _targetDomainName = dataReading.ReadString(xNamesOfArchiveableIValueFields.TargetDomainName);
-            _status = dataReading.ReadInt(xNamesOfArchiveableIValueFields.Status);
-            _subStatus = dataReading.ReadInt(xNamesOfArchiveableIValueFields.SubStatus);
+            _status = (int?)dataReading.ReadLong(xNamesOfArchiveableIValueFields.Status);
+            _subStatus = (int?)dataReading.ReadLong(xNamesOfArchiveableIValueFields.SubStatus);
             // A missing logon type reads as 0, while a missing status or substatus stays null.
-            _logonType = dataReading.ReadInt(xNamesOfArchiveableIValueFields.LogonType) ?? 0;
+            _logonType = (int?)dataReading.ReadLong(xNamesOfArchiveableIValueFields.LogonType) ?? 0;
             _workstationName = dataReading.ReadString(xNamesOfArchiveableIValueFields.WorkstationName);
             _ipAddress = dataReading.ReadIPAddress();
             _ipPort = dataReading.ReadString(xNamesOfArchiveableIValueFields.IPPort);
