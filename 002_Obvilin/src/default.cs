@@ -215,7 +215,7 @@ internal sealed class GlobalBlacklistUpdater {
         public UpdateWorker() {
         }
         public void RunUpdate() {
-            Obvilin.Client.Repository.RepositoryFactory factory = owner.host.bqm();
+            Obvilin.Client.Repository.RepositoryFactory factory = owner.host.RepositoryFactory;
             Obvilin.Client.Repository.GlobalBlacklistRepository repository = new Obvilin.Client.Repository.GlobalBlacklistRepository(factory);
             // The repository both adds these entries and removes older ones, so an empty array
             // leaves the local list empty apart from what that call keeps.
@@ -240,7 +240,7 @@ internal sealed class GlobalBlacklistUpdater {
             // The change event is raised only after the repository update returns, so listeners
             // see the new list; an exception from the update means no event.
             Obvilin.Client.BlacklistRecommendationsChangedServiceEvent changedEvent = new Obvilin.Client.BlacklistRecommendationsChangedServiceEvent(StringResolver.GetString(2036237346));
-            owner.host.bpm().__n9f271292362462853a853c18(changedEvent, false);
+            owner.host.ServiceEventsPublisher.SendEvent(changedEvent, false);
         }
     }
 }

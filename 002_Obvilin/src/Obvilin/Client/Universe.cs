@@ -159,7 +159,7 @@ namespace Obvilin.Client
                 var geoReady = evts.OfType<GeographicalDatabaseInfoServiceEvent>().FirstOrDefault();
                 if (geoReady != null)
                 {
-                    _geoProvider.ResyncDatabase(geoReady.ReadableDatabaseType, geoReady.ReadableDatabaseVersion);
+                    _geoProvider.ResyncDatabase(geoReady.GetReadableDatabaseType(), geoReady.GetReadableDatabaseVersion());
                 }
             }, "GeographicalDatabaseInfo");
 
@@ -563,12 +563,12 @@ namespace Obvilin.Client
             // can be seen in the detail log.
             if (wLog2.IfSection("observationDetail"))
             {
-                wLog2.Log(string.Format("$##3N {0} Observation ID={3} UTC={1} {2}", obs.SourceIPAddress, obs.Timestamp, obs.UserName, observationID));
+                wLog2.Log(string.Format("$##3N {0} Observation ID={3} UTC={1} {2}", obs.IPAddress, obs.Timestamp, obs.UserName, observationID));
             }
             _serviceEventsPublisher.SendEvent(new LiveObservationServiceEvent(observationID, obs, accountExtra, extra));
             if (wLog2.IfSection("observationDetail"))
             {
-                wLog2.Log(string.Format("$##3N done sending {0} Observation ID={3} UTC={1} {2}", obs.SourceIPAddress, obs.Timestamp, obs.UserName, observationID));
+                wLog2.Log(string.Format("$##3N done sending {0} Observation ID={3} UTC={1} {2}", obs.IPAddress, obs.Timestamp, obs.UserName, observationID));
             }
         }
 

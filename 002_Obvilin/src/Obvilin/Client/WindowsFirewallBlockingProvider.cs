@@ -105,7 +105,7 @@ namespace Obvilin.Client
                 bool firewallIsEnabledInOneOrMoreActiveProfiles = false;
                 foreach (FirewallProfileType p in profilesToCheck)
                 {
-                    if (netFwPolicy2.FirewallEnabled[(FirewallProfileType)p]) firewallIsEnabledInOneOrMoreActiveProfiles = true;
+                    if (netFwPolicy2[(FirewallProfileType)p]) firewallIsEnabledInOneOrMoreActiveProfiles = true;
                 }
                 if (!firewallIsEnabledInOneOrMoreActiveProfiles)
                 {

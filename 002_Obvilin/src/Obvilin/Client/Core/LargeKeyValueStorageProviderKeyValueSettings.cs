@@ -28,7 +28,7 @@ namespace Obvilin.Client.Core
             // Only the first partition-invalidate event in each batch is handled, and events for
             // other partitions are ignored. A null key clears the cache without reloading it. Any
             // other key reloads just that entry from the database.
-            subscriber.Register(new Action<ServiceEvent[]>(a =>
+            subscriber.Subscribe(new Action<ServiceEvent[]>(a =>
                 {
                     var ev = a.OfType<LargeKeyValueStoragePartitionInvalidateServiceEvent>().FirstOrDefault();
                     if (ev == null) return;

@@ -149,7 +149,7 @@ namespace Obvilin.Client.Core
 					wLog2.Log( string.Format( "- license key found? {0}", foundLicenseKey.HasValue ), wLogLevel.DEBUG );
 
 					// hash the contents
-					var md5 = settingsRoot.ToString( SaveOptions.DisableFormatting ).GetMD5Hash();
+					var md5 = Obvilin.ClientCommon.Core.MD.GetMD5Hash(settingsRoot.ToString( SaveOptions.DisableFormatting ));
 
 					// The hash is taken over the unformatted XML text, so whitespace-only edits to
 					// the file give the same hash and are not treated as new.

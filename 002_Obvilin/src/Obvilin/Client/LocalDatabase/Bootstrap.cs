@@ -224,7 +224,7 @@ namespace Obvilin.Client.LocalDatabase
 
                     var dbMigrator = new DbMigrator(new Configuration());
                     var scriptor = new MigratorScriptingDecorator(dbMigrator);
-                    var initialMigrationId = new Initial().Id;
+                    var initialMigrationId = ((System.Data.Entity.Migrations.Infrastructure.IMigrationMetadata)new Initial()).Id;
                     if (dbMigrator.GetPendingMigrations().Contains(initialMigrationId))
                     {
                         statusReporter(StringResolver.GetString(2036235155));

@@ -286,7 +286,7 @@ namespace Obvilin.Client.Repository
             {
                 if (!suppressPublish && _universe != null)
                 {
-                    _universe.GetServiceEventDistributor().DistributeServiceEvent(new DatabaseChangeServiceEvent(WhitelistConstants.WhitelistDatabaseChangeServiceEventType), false);
+                    _universe.ServiceEventsPublisher.SendEvent(new DatabaseChangeServiceEvent(WhitelistConstants.WhitelistDatabaseChangeServiceEventType), false);
                 }
                 LoadWhitelist();
                 EventHandler handler = WhitelistChanged;
@@ -374,7 +374,7 @@ namespace Obvilin.Client.Repository
             public WhitelistVerdict CheckIPAddress(IPAddress address)
             {
                 var bag = _currentBagIncludingLocalIPs.Value;
-                return bag.Contains(address) ? WhitelistVerdict.Whitelisted : WhitelistVerdict.NotWhitelisted;
+                return bag.Contains(address) ? WhitelistVerdict.Whitelisted : WhitelistVerdict.CanBeBanned;
             }
 
 
@@ -413,8 +413,8 @@ namespace Obvilin.Client.Repository
             public void SetUniverse(Universe universe)
             {
                 _universe = universe;
-                IServiceEventSubscriber subscriber = universe.GetLocalEventCenter();
-                subscriber.AddLocalServiceEventListener(ServiceEventHandler, WhitelistConstants.WhitelistDatabaseChangeServiceEventType, new[] { StringResolver.GetString(2036259095) });
+                IServiceEventsSubscriber subscriber = universe.ServiceEventsSubscriber;
+                subscriber.SubscribeToEvent(ServiceEventHandler, WhitelistConstants.WhitelistDatabaseChangeServiceEventType, new[] { StringResolver.GetString(2036259095) });
             }
 
             public bool WantsEvent(ServiceEvent serviceEvent)
