@@ -19,11 +19,15 @@ namespace Obvilin.Client
         }
 
         /// <summary>
-        /// Stores the value under the key, replacing any value there.
+        /// As ConcurrentDictionary.AddOrUpdate: stores addValue(key) when the key is absent,
+        /// otherwise updateValue(key, old); returns the stored value.
         /// </summary>
-        public static void AddOrUpdate<TKey, TValue>(this IDictionary<TKey, TValue> dictionary, TKey key, TValue value)
+        public static TValue AddOrUpdate<TKey, TValue>(this IDictionary<TKey, TValue> dictionary, TKey key, System.Func<TKey, TValue> addValue, System.Func<TKey, TValue, TValue> updateValue)
         {
+            TValue value;
+            value = dictionary.TryGetValue(key, out value) ? updateValue(key, value) : addValue(key);
             dictionary[key] = value;
+            return value;
         }
     }
 }
