@@ -57,7 +57,7 @@ namespace Obvilin.Client
                 string suspicionDisplayName = null;
 
                 //The firewall product interfaces don't exist before Windows 2008 / Vista.
-                if (WindowsVersion.GetCurrentWindowsVersionAndGeneration().Item2 >= WindowsVersionWithGeneration.Windows2008)
+                if (WindowsVersion.GetCurrentWindowsVersionAndGeneration().Item2 >= WindowsVersion.WindowsVersionGeneration.WinVista)
                 {
                     try
                     {
@@ -105,7 +105,7 @@ namespace Obvilin.Client
                 bool firewallIsEnabledInOneOrMoreActiveProfiles = false;
                 foreach (FirewallProfileType p in profilesToCheck)
                 {
-                    if (netFwPolicy2.FirewallEnabled[(FirewallProfileType)p]) firewallIsEnabledInOneOrMoreActiveProfiles = true;
+                    if (netFwPolicy2[(FirewallProfileType)p]) firewallIsEnabledInOneOrMoreActiveProfiles = true;
                 }
                 if (!firewallIsEnabledInOneOrMoreActiveProfiles)
                 {
