@@ -12,9 +12,9 @@ internal sealed class BlipAuthenticationSession : AuthenticationAttempt
     private readonly string _profileId;
     private readonly string _installationId;
 
-    private readonly ObservableValue3<AuthChallenge?> _identity = new ObservableValue3<AuthChallenge?>(null, null);
+    private readonly MutableCurrentValue<AuthChallenge?> _identity = new MutableCurrentValue<AuthChallenge?>(null, null);
 
-    private readonly ObservableValue3<AuthenticationTicketUserPermission?> _permission = new ObservableValue3<AuthenticationTicketUserPermission?>(default, null);
+    private readonly MutableCurrentValue<AuthenticationTicketUserPermission?> _permission = new MutableCurrentValue<AuthenticationTicketUserPermission?>(default, null);
 
     private readonly IObservable<Guid> _authenticate = Observable.Never<Guid>();
 
@@ -50,9 +50,9 @@ internal sealed class BlipAuthenticationSession : AuthenticationAttempt
         }
     }
 
-    public ObservableValue<AuthChallenge?> Permissions => _identity.AsObservable();
+    public ICurrentValue<AuthChallenge?> Permissions => _identity.AsObservable();
 
-    public ObservableValue<AuthenticationTicketUserPermission?> ActivePermission() => _permission.AsObservable();
+    public ICurrentValue<AuthenticationTicketUserPermission?> ActivePermission() => _permission.AsObservable();
 
     public void Reauthenticate(Action<BlipAuthenticateMessageToService> send, Action<BlipAuthenticateRespondToChallengeMessageToService> respond)
     {

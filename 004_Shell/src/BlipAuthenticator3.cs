@@ -15,8 +15,8 @@ internal sealed class BlipAuthenticator3 : AuthenticationAttempt {
     /// The session starts as a placeholder session rather than null. Restart sets it to null, so
     /// observers must handle both cases.
     /// </summary>
-    private readonly ObservableValue3<AuthChallenge?> session = new ObservableValue3<AuthChallenge?>(NullSession.GetInstance(), null);
-    private readonly ObservableValue3<AuthenticationTicketUserPermission?> activePermission = new ObservableValue3<AuthenticationTicketUserPermission?>(null, null);
+    private readonly MutableCurrentValue<AuthChallenge?> session = new MutableCurrentValue<AuthChallenge?>(NullSession.GetInstance(), null);
+    private readonly MutableCurrentValue<AuthenticationTicketUserPermission?> activePermission = new MutableCurrentValue<AuthenticationTicketUserPermission?>(null, null);
     /// <summary>
     /// Never emits, so subscribers never see a disconnect from this authenticator.
     /// </summary>
@@ -50,13 +50,13 @@ internal sealed class BlipAuthenticator3 : AuthenticationAttempt {
         }
     }
 
-    public ObservableValue<AuthChallenge?> Session {
+    public ICurrentValue<AuthChallenge?> Session {
         get {
             return session.AsObservable();
         }
     }
 
-    public ObservableValue<AuthenticationTicketUserPermission?> GetActivePermission() {
+    public ICurrentValue<AuthenticationTicketUserPermission?> GetActivePermission() {
         return activePermission.AsObservable();
     }
 

@@ -4,42 +4,43 @@ using DynamicData;
 using DynamicData.Binding;
 using ReactiveUI;
 using ReactiveUI.Fody.Helpers;
+using Obvilin.Service.Shared;
 
 /// <summary>
 /// Holds two different numbers. counter counts collection change events, and count sums each blip's
 /// GetCount.
 /// </summary>
 public sealed class BlipCounter {
-    private readonly ObservableValue3<int> counter;
-    private readonly ObservableValue<int> count;
+    private readonly MutableCurrentValue<int> counter;
+    private readonly ICurrentValue<int> count;
     private readonly ReadOnlyObservableCollection<BlipSummary> blips;
-    public BlipCounter(ReadOnlyObservableCollection<BlipSummary> blips, ScopeLifetime lifetime) {
+    public BlipCounter(ReadOnlyObservableCollection<BlipSummary> blips, Lifetime lifetime) {
         this.blips = blips;
-        counter = new ObservableValue3<int>(0, lifetime);
+        counter = new MutableCurrentValue<int>(0, lifetime);
         INotifyCollectionChanged source = blips;
         // Every change event, including removes and resets, adds one, so counter is not the number
         // of items.
         source.CollectionChanged += OnCollectionChanged;
         // The handler is detached when the lifetime is disposed. Until then the collection holds a
         // reference to this instance.
-        lifetime.AddDisposeAction(Unsubscribe);
+        lifetime.AtEnd(Unsubscribe);
         void Unsubscribe() {
             source.CollectionChanged -= OnCollectionChanged;
         }
 
         count = DynamicData.ObservableListEx.ToCollection(blips.ToObservableChangeSet()).SumOf(SelectCount);
-        ObservableValue<int> SelectCount(BlipSummary blip) {
+        ICurrentValue<int> SelectCount(BlipSummary blip) {
             return blip.GetCount();
         }
     }
-    public ObservableValue<int> GetCounter() {
+    public ICurrentValue<int> GetCounter() {
         // Callers get a read-only view and only OnCollectionChanged updates it.
         return counter.AsObservable();
     }
     private void OnCollectionChanged(object? sender, NotifyCollectionChangedEventArgs? args) {
         counter.Update(counter.Value + 1);
     }
-    public ObservableValue<int> GetCount() {
+    public ICurrentValue<int> GetCount() {
         return count;
     }
     public ReadOnlyObservableCollection<BlipSummary> GetBlips() {

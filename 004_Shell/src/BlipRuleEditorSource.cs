@@ -12,13 +12,13 @@ using Obvilin.Console.Common.Connections;
 public sealed partial class BlipRuleEditorSource : IPanelDescriptor
 {
     private readonly IReadOnlyList<(string, long)>? entries;
-    private readonly ObservableValue<string> names;
+    private readonly ICurrentValue<string> names;
     private readonly IReadOnlyList<ServiceConfigurationPhase>? rules;
     private readonly IReadOnlyList<(string, long)>? capabilities;
 
     public string Label => StringTable.Lookup(-274343201);
 
-    public ObservableValue<string> GetNames() => names;
+    public ICurrentValue<string> GetNames() => names;
 
     public string? Group => StringTable.Lookup(-274429210);
 
@@ -66,7 +66,7 @@ public sealed partial class BlipRuleEditorSource : IPanelDescriptor
         public static Action<bool>? BusyChangedHandler;
         public static Func<AdditionalCapability, bool>? CapabilityFilter;
         public static Func<AdditionalCapability, bool>? VersionedCapabilityFilter;
-        public static Func<ServiceConnectionModel, ObservableValue<bool>>? ReadOnlyMapper;
+        public static Func<ServiceConnectionModel, ICurrentValue<bool>>? ReadOnlyMapper;
         public static readonly Callbacks Instance = new();
 
         internal void OnBusyChanged(bool busy)
@@ -90,14 +90,14 @@ public sealed partial class BlipRuleEditorSource : IPanelDescriptor
             return false;
         }
 
-        internal ObservableValue<bool> GetReadOnly(ServiceConnectionModel model) => model.IsReadOnly;
+        internal ICurrentValue<bool> GetReadOnly(ServiceConnectionModel model) => model.IsReadOnly;
     }
 
     private sealed partial class RuleCommandContext
     {
         public CompositeDisposable Disposables = null!;
         public ClientServices editor = null!;
-        public ObservableValue<ServiceEndpoint> ruleSource = null!;
+        public ICurrentValue<ServiceEndpoint> ruleSource = null!;
         public Shell.RuleEditorView host = null!;
         public BadgeElement context = null!;
         public Action<bool> busyCallback = null!;
@@ -144,7 +144,7 @@ public sealed partial class BlipRuleEditorSource : IPanelDescriptor
     /// </summary>
     private sealed class ReadOnlyEditorState
     {
-        public ValueSubject<bool> Subject = null!;
+        public SerialCurrentValue<bool> Subject = null!;
         public bool applied;
         public RuleEditorViewModel ViewModel = null!;
         public RuleCommandContext Context = null!;
@@ -174,8 +174,8 @@ public sealed partial class BlipRuleEditorSource : IPanelDescriptor
     private sealed partial class BadgeUpdater : BadgeElement
     {
         private readonly BadgeRequest request;
-        private ObservableValue<Obvilin.BlipData.ObvilinService.Client.Root>? root;
-        private readonly ScopeLifetime lifetime;
+        private ICurrentValue<Obvilin.BlipData.ObvilinService.Client.Root>? root;
+        private readonly Lifetime lifetime;
 
         /// <summary>
         /// Zero shows a muted badge, any other count a highlighted one; text and tooltip use the
@@ -216,12 +216,12 @@ public sealed partial class BlipRuleEditorSource : IPanelDescriptor
             /// <summary>
             /// Cached like the Callbacks delegates: filled on first use, then shared.
             /// </summary>
-            public static Func<ServiceConnectionModel, ObservableValue<Obvilin.BlipData.ObvilinService.Client.Root>>? SelectRoot;
+            public static Func<ServiceConnectionModel, ICurrentValue<Obvilin.BlipData.ObvilinService.Client.Root>>? SelectRoot;
             public static Func<RuleInfo, bool>? IsEnabledRule;
             public static Func<IReadOnlyCollection<RuleInfo>, int>? CountEnabled;
             public static readonly Selectors Instance = new();
 
-            internal ObservableValue<Obvilin.BlipData.ObvilinService.Client.Root> GetRoot(ServiceConnectionModel model) => model.ClientRoot;
+            internal ICurrentValue<Obvilin.BlipData.ObvilinService.Client.Root> GetRoot(ServiceConnectionModel model) => model.ClientRoot;
 
             /// <summary>
             /// Counts rules whose Enabled is true; null counts as disabled, so true, null, false

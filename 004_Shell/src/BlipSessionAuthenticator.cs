@@ -27,10 +27,10 @@ internal sealed class BlipSessionAuthenticator :
     > fallbackHandler;
     private readonly IMessageSubject<
         AuthChallenge?
-    > challenges = new ObservableValue3<AuthChallenge?>(null, null);
-    private readonly ValueSubject<
+    > challenges = new MutableCurrentValue<AuthChallenge?>(null, null);
+    private readonly SerialCurrentValue<
         AuthenticationTicketUserPermission?
-    > accessLevel = new(default, default(ScopeLifetime));
+    > accessLevel = new(default, default(Lifetime));
     private readonly CompositeDisposable subscriptions = new();
     /// <summary>
     /// Until Authenticate runs, every message goes straight to the given handler.
@@ -58,7 +58,7 @@ internal sealed class BlipSessionAuthenticator :
     }
 
     public
-    ObservableValue<
+    ICurrentValue<
         AuthenticationTicketUserPermission?
     > GetPendingAsync() => accessLevel;
 

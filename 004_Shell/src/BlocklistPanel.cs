@@ -26,15 +26,15 @@ using Obvilin.Service.Shared;
 /// </summary>
 internal sealed class BlocklistPanel
 {
-	private readonly ObservableValue<ServiceEndpoint> _endpoint;
+	private readonly ICurrentValue<ServiceEndpoint> _endpoint;
 
-	private readonly ObservableValue<bool> _isReadOnly;
+	private readonly ICurrentValue<bool> _isReadOnly;
 
 	private readonly StatusRoot _status;
 
 	private readonly SettingsConfigurationRoot _settings;
 
-	public BlocklistPanel(ObservableValue<ServiceEndpoint> endpoint, ObservableValue<bool> isReadOnly, StatusRoot status, SettingsConfigurationRoot settings)
+	public BlocklistPanel(ICurrentValue<ServiceEndpoint> endpoint, ICurrentValue<bool> isReadOnly, StatusRoot status, SettingsConfigurationRoot settings)
 	{
 		_endpoint = endpoint;
 		_isReadOnly = isReadOnly;
@@ -55,7 +55,7 @@ internal sealed class BlocklistPanel
 
 		private readonly CompositeDisposable _entrySubscriptions = new CompositeDisposable();
 
-		private readonly ObservableValue3<(IReadOnlyDictionary<Guid, ICommand> RemoveCommands, DelegateCommand<Guid>? AddCommand, IReadOnlyDictionary<Guid, string> ListNames)> _state = new ObservableValue3<(IReadOnlyDictionary<Guid, ICommand> RemoveCommands, DelegateCommand<Guid>? AddCommand, IReadOnlyDictionary<Guid, string> ListNames)>((ImmutableDictionary<Guid, ICommand>.Empty, null, ImmutableDictionary<Guid, string>.Empty), null);
+		private readonly MutableCurrentValue<(IReadOnlyDictionary<Guid, ICommand> RemoveCommands, DelegateCommand<Guid>? AddCommand, IReadOnlyDictionary<Guid, string> ListNames)> _state = new MutableCurrentValue<(IReadOnlyDictionary<Guid, ICommand> RemoveCommands, DelegateCommand<Guid>? AddCommand, IReadOnlyDictionary<Guid, string> ListNames)>((ImmutableDictionary<Guid, ICommand>.Empty, null, ImmutableDictionary<Guid, string>.Empty), null);
 
 		private readonly SettingsConfigurationRoot _settings;
 
@@ -63,7 +63,7 @@ internal sealed class BlocklistPanel
 
 		private readonly string _ipAddress;
 
-		public ObservableValue<(IReadOnlyDictionary<Guid, ICommand> RemoveCommands, DelegateCommand<Guid>? AddCommand, IReadOnlyDictionary<Guid, string> ListNames)> State => _state.AsObservable();
+		public ICurrentValue<(IReadOnlyDictionary<Guid, ICommand> RemoveCommands, DelegateCommand<Guid>? AddCommand, IReadOnlyDictionary<Guid, string> ListNames)> State => _state.AsObservable();
 
 		public BlocklistSubscription(IObservable<(ServiceEndpoint Endpoint, bool IsReadOnly)> source, StatusRoot status, SettingsConfigurationRoot settings, IPRange ipRange, Window? owner)
 		{

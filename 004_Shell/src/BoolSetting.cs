@@ -1,3 +1,4 @@
+using Obvilin.Service.Shared;
 public sealed class BoolSetting : CommandHostBase, IBoolSetting, IBindable
 {
     private readonly ISettingOwner owner;
@@ -16,5 +17,5 @@ public sealed class BoolSetting : CommandHostBase, IBoolSetting, IBindable
 
     public void SetValue(bool value) => this.value.Publish(value);
 
-    public ObservableValue<bool> Value => value;
+    public ICurrentValue<bool> Value => value;
 }

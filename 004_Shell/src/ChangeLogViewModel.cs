@@ -1,9 +1,10 @@
+using Obvilin.Service.Shared;
 /// <summary>
 /// Loads observable values, or keyed collections, by a string key.
 /// </summary>
 public interface IBlipCollectionLoader
 {
-    ObservableValue<T> Load<T>(string key);
+    ICurrentValue<T> Load<T>(string key);
     Obvilin.Service.Shared.BlipData.BlipClientKeyedCollection<TShape, TKey> LoadKeyed<TShape, TKey>(string key) where TShape : IKeyedShape<TShape, TKey>;
 }
 

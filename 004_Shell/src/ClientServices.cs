@@ -1,4 +1,5 @@
 using Obvilin.Console.Common.Connections;
+using Obvilin.Service.Shared;
 /// <summary>
 /// Holds the services a connected client relies on
 /// </summary>
@@ -8,49 +9,49 @@ public sealed class ClientServices
     /// The first four values are never assigned in the shown code, so their getters return null
     /// until set elsewhere.
     /// </summary>
-    private readonly ObservableValue<ServiceConfigurationPhase> profiles;
-    private readonly ObservableValue<Obvilin.BlipData.ObvilinService.Client.Root> clientRoot;
-    private readonly ObservableValue<BindingSet> bindings;
-    private readonly ObservableValue<DependencyHub> sessions;
+    private readonly ICurrentValue<ServiceConfigurationPhase> profiles;
+    private readonly ICurrentValue<Obvilin.BlipData.ObvilinService.Client.Root> clientRoot;
+    private readonly ICurrentValue<BindingSet> bindings;
+    private readonly ICurrentValue<DependencyHub> sessions;
     /// <summary>
     /// Each setter replaces the reference only and raises no notification, so holders of the old
     /// value keep it.
     /// </summary>
-    private ObservableValue<ServiceConnectionModel> selection;
-    private ScopeLifetime context;
+    private ICurrentValue<ServiceConnectionModel> selection;
+    private Lifetime context;
     private ConnectionHub connections;
-    private ObservableValue<ServiceEndpoint> messages;
+    private ICurrentValue<ServiceEndpoint> messages;
     private BadgeElement monitor;
     private DetailsViewModel logger;
-    public ObservableValue<ServiceConfigurationPhase> GetProfiles()
+    public ICurrentValue<ServiceConfigurationPhase> GetProfiles()
     {
         return this.profiles;
     }
-    public ObservableValue<Obvilin.BlipData.ObvilinService.Client.Root> GetClientRoot()
+    public ICurrentValue<Obvilin.BlipData.ObvilinService.Client.Root> GetClientRoot()
     {
         return this.clientRoot;
     }
-    public ObservableValue<BindingSet> GetBindings()
+    public ICurrentValue<BindingSet> GetBindings()
     {
         return this.bindings;
     }
-    public ObservableValue<DependencyHub> GetSessions()
+    public ICurrentValue<DependencyHub> GetSessions()
     {
         return this.sessions;
     }
-    public ObservableValue<ServiceConnectionModel> GetSelection()
+    public ICurrentValue<ServiceConnectionModel> GetSelection()
     {
         return this.selection;
     }
-    public void SetSelection(ObservableValue<ServiceConnectionModel> a)
+    public void SetSelection(ICurrentValue<ServiceConnectionModel> a)
     {
         this.selection = a;
     }
-    public ScopeLifetime GetContext()
+    public Lifetime GetContext()
     {
         return this.context;
     }
-    public void SetContext(ScopeLifetime a)
+    public void SetContext(Lifetime a)
     {
         this.context = a;
     }
@@ -66,11 +67,11 @@ public sealed class ClientServices
     /// The forwarder below reads the endpoint value at send time, so swapping the inner value
     /// redirects later sends.
     /// </summary>
-    public ObservableValue<ServiceEndpoint> GetMessages()
+    public ICurrentValue<ServiceEndpoint> GetMessages()
     {
         return this.messages;
     }
-    public void SetMessages(ObservableValue<ServiceEndpoint> a)
+    public void SetMessages(ICurrentValue<ServiceEndpoint> a)
     {
         this.messages = a;
     }
@@ -95,8 +96,8 @@ public sealed class ClientServices
     /// </summary>
     private sealed class ServiceMessageForwarder : PeerFilterManager.IMessageSender
     {
-        private readonly ObservableValue<ServiceEndpoint> endpoint;
-        public ServiceMessageForwarder(ObservableValue<ServiceEndpoint> a)
+        private readonly ICurrentValue<ServiceEndpoint> endpoint;
+        public ServiceMessageForwarder(ICurrentValue<ServiceEndpoint> a)
         {
             this.endpoint = a;
         }

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;
 using Obvilin.RelayCommunicationCommon;
+using Obvilin.Service.Shared;
 
 /// <summary>
 /// Maps a four-byte range to its ids and checks whether a string value is known.
@@ -18,5 +19,5 @@ internal interface IIdResolver
 internal interface IHandlerRegistry
 {
     void RegisterHandler(Func<BlipChannelBase, AuthChallenge, Task> handler);
-    ObservableValue<AuthenticationTicketUserPermission?> GetPendingAsync();
+    ICurrentValue<AuthenticationTicketUserPermission?> GetPendingAsync();
 }

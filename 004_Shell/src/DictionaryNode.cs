@@ -4,6 +4,7 @@ using System.Collections.ObjectModel;
 using System.ComponentModel;
 using System.Reactive.Linq;
 using Obvilin.Console.Windows.Controls;
+using Obvilin.Service.Shared;
 
 /// <summary>
 /// Tree node that shows one child per dictionary entry and keeps those children in step with the
@@ -13,10 +14,10 @@ internal sealed class DictionaryNode<TValue, TKey> : BlipElementAsTreeListViewIt
     where TValue : BlipDataShapeInstance
 {
     private readonly string key;
-    private readonly ObservableValue<ImmutableDictionary<TKey, TValue>> observable;
+    private readonly ICurrentValue<ImmutableDictionary<TKey, TValue>> observable;
     private readonly ObservableCollection<BlipElementAsTreeListViewItem> kids = new ObservableCollection<BlipElementAsTreeListViewItem>();
 
-    public DictionaryNode(string key, ObservableValue<ImmutableDictionary<TKey, TValue>> observable)
+    public DictionaryNode(string key, ICurrentValue<ImmutableDictionary<TKey, TValue>> observable)
     {
         this.key = key;
         this.observable = observable;
@@ -28,7 +29,7 @@ internal sealed class DictionaryNode<TValue, TKey> : BlipElementAsTreeListViewIt
     }
 
     public DictionaryNode(string key, ImmutableDictionary<TKey, TValue> dictionary)
-        : this(key, new ObservableValue3<ImmutableDictionary<TKey, TValue>>(dictionary, null))
+        : this(key, new MutableCurrentValue<ImmutableDictionary<TKey, TValue>>(dictionary, null))
     {
     }
 
@@ -114,7 +115,7 @@ internal sealed class DictionaryNode<TValue, TKey> : BlipElementAsTreeListViewIt
     /// </summary>
     public void Update(ImmutableDictionary<TKey, TValue> newValue)
     {
-        if (this.observable is ObservableValue3<ImmutableDictionary<TKey, TValue>> subject)
+        if (this.observable is MutableCurrentValue<ImmutableDictionary<TKey, TValue>> subject)
         {
             subject.Update(newValue);
         }

@@ -11,26 +11,27 @@ using System.Reactive.Subjects;
 using System.Windows;
 using Obvilin.BlipData.ObvilinService.Client;
 using Obvilin.BlipData.Common;
+using Obvilin.Service.Shared;
 
 public sealed class EndpointItemViewModel : Endpoint, INotifyPropertyChanged
 {
 	private Endpoint internalForNextRelease;
-	private ObservableValue3<ServiceConnectionModel>? servicesOverTimeNotNull_;
-	private ObservableValue<Obvilin.BlipData.Common.StartedUpgradeOption> startedUpgradeOption_;
+	private MutableCurrentValue<ServiceConnectionModel>? servicesOverTimeNotNull_;
+	private ICurrentValue<Obvilin.BlipData.Common.StartedUpgradeOption> startedUpgradeOption_;
 	private ReactiveValue<Obvilin.BlipData.Common.StartedUpgradeOption> startedUpgradeOptionMirror_;
 	private readonly bool isLoggingEnabled_;
-	private readonly ValueSubject<ServiceConnectionModel?> availableServicesSubject_;
-	private readonly ObservableValue3<NodeConnectionViewModel?> discoveredEndpointViewModelsOverTime_;
+	private readonly SerialCurrentValue<ServiceConnectionModel?> availableServicesSubject_;
+	private readonly MutableCurrentValue<NodeConnectionViewModel?> discoveredEndpointViewModelsOverTime_;
 	private readonly Guid activeNodeID_;
 
-	public ObservableValue<ServiceConnectionModel?> AvailableObvilinServicesOverTime => this.availableServicesSubject_.AsObservable();
-	public ObservableValue<ServiceConnectionModel>? AvailableObvilinServicesOverTimeNotNull => this.servicesOverTimeNotNull_?.AsObservable();
+	public ICurrentValue<ServiceConnectionModel?> AvailableObvilinServicesOverTime => this.availableServicesSubject_.AsObservable();
+	public ICurrentValue<ServiceConnectionModel>? AvailableObvilinServicesOverTimeNotNull => this.servicesOverTimeNotNull_?.AsObservable();
 	public ServiceConnectionModel? AvailableObvilinServiceOverTimeForBinding => this.servicesOverTimeNotNull_?.AsObservable().Value;
-	public ObservableValue<bool> SupportsUpgrading { get; }
+	public ICurrentValue<bool> SupportsUpgrading { get; }
 
 	public ReactiveValue<Obvilin.BlipData.Common.StartedUpgradeOption> StartedUpgradeOptionMirror => this.startedUpgradeOptionMirror_;
 
-	public ObservableValue<NodeConnectionViewModel?> DiscoveredEndpointViewModelsOverTime => this.discoveredEndpointViewModelsOverTime_.AsObservable();
+	public ICurrentValue<NodeConnectionViewModel?> DiscoveredEndpointViewModelsOverTime => this.discoveredEndpointViewModelsOverTime_.AsObservable();
 	/// <summary>
 	/// Each of these is null unless the wrapped endpoint has that runtime type.
 	/// </summary>
@@ -100,13 +101,13 @@ public sealed class EndpointItemViewModel : Endpoint, INotifyPropertyChanged
 	public string MajorDetail => this.internalForNextRelease.MajorDetail;
 	public LabeledValue<int> BlockDetail => this.internalForNextRelease.BlockDetail;
 
-	public ObservableValue<LampStatus> LampStatus => this.LampStatusSubject_.AsObservable();
+	public ICurrentValue<LampStatus> LampStatus => this.LampStatusSubject_.AsObservable();
 	public IObservable<LampStatus> LampStatusObservable { get; }
-	public ObservableValue<LampStatus> EngineStartedLampStatus => this.EngineStartedLampStatusSubject_.AsObservable();
+	public ICurrentValue<LampStatus> EngineStartedLampStatus => this.EngineStartedLampStatusSubject_.AsObservable();
 	public IObservable<LampStatus> EngineStartedLampStatusObservable { get; }
-	public ObservableValue<BadgeCollection> EngineStartedBadgeModels => this.EngineStartedBadgeModelInfosSubject_.AsObservable();
+	public ICurrentValue<BadgeCollection> EngineStartedBadgeModels => this.EngineStartedBadgeModelInfosSubject_.AsObservable();
 	public IObservable<BadgeCollection> EngineStartedBadgeModelsObservable { get; }
-	public ObservableValue<LicenseStatus> LicenseStatusData => this.LicenseStatusDataSubject_.AsObservable();
+	public ICurrentValue<LicenseStatus> LicenseStatusData => this.LicenseStatusDataSubject_.AsObservable();
 	public IObservable<LicenseStatus> LicenseStatusDataObservable { get; }
 
 	public string OSDetail => this.internalForNextRelease.OSDetail;
@@ -125,10 +126,10 @@ public sealed class EndpointItemViewModel : Endpoint, INotifyPropertyChanged
 		"AgentID " + this.activeNodeID_ + " Internal: " + this.internalForNextRelease.DebugIdentity + "; Window ConnInfo: ";
 
 	public string? EffectiveNameForSortingAndCopying { get; private set; }
-	private readonly ValueSubject<LampStatus> LampStatusSubject_;
-	private readonly ValueSubject<LampStatus> EngineStartedLampStatusSubject_;
-	private readonly ValueSubject<BadgeCollection> EngineStartedBadgeModelInfosSubject_;
-	private readonly ValueSubject<LicenseStatus> LicenseStatusDataSubject_;
+	private readonly SerialCurrentValue<LampStatus> LampStatusSubject_;
+	private readonly SerialCurrentValue<LampStatus> EngineStartedLampStatusSubject_;
+	private readonly SerialCurrentValue<BadgeCollection> EngineStartedBadgeModelInfosSubject_;
+	private readonly SerialCurrentValue<LicenseStatus> LicenseStatusDataSubject_;
 	private readonly SerialDisposable serialDisposable_;
 
 	public event PropertyChangedEventHandler? PropertyChanged;

@@ -4,6 +4,7 @@ using System.Reactive;
 using ReactiveUI;
 using Shell;
 using Obvilin.RelayCommunicationCommon;
+using Obvilin.Service.Shared;
 
 internal sealed class EndpointRemovalViewModel
 {
@@ -37,8 +38,8 @@ internal sealed class EndpointRemovalViewModel
 			});
 		}
 	}
-	public ObservableValue<LicenseState> GetStates()=>states.AsObservable();
-	private readonly ObservableValue3<LicenseState> states;
+	public ICurrentValue<LicenseState> GetStates()=>states.AsObservable();
+	private readonly MutableCurrentValue<LicenseState> states;
 	public ReactiveCommand<Unit, Unit>? RemoveCommand
 {
 		get

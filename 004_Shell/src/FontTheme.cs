@@ -1,15 +1,16 @@
 using System.Collections.ObjectModel;
 using System.Windows;
+using Obvilin.Service.Shared;
 
 public sealed class FontTheme
 {
-	private readonly ObservableValue<int> levels;
+	private readonly ICurrentValue<int> levels;
 	private readonly FontStyle fontStyle;
 	private readonly string label;
 	private readonly RuleGroupEntry owner;
 	private ReadOnlyObservableCollection<BlipItemNode> entries;
 
-	public ObservableValue<int> GetLevels()
+	public ICurrentValue<int> GetLevels()
 	{
 		return levels;
 	}

@@ -11,6 +11,7 @@ using System.Collections.ObjectModel;
 using System.Reflection;
 using Obvilin.Console.Windows.Controls;
 using Obvilin.Service.Shared.BlipData;
+using Obvilin.Service.Shared;
 
 /// <summary>
 /// Row for a settings group. Children are built once, here, by reflection over the group's
@@ -42,9 +43,9 @@ internal sealed class GroupTreeItem : BlipElementAsTreeListViewItem
 				_kids.Add(new GroupTreeItem(childGroup));
 				continue;
 			}
-			// For ObservableValue<T> properties, the wrapper itself is handed to the row, not its
+			// For ICurrentValue<T> properties, the wrapper itself is handed to the row, not its
 			// current value.
-			if (property.PropertyType.IsGenericType && property.PropertyType.GetGenericTypeDefinition() == typeof(ObservableValue<>))
+			if (property.PropertyType.IsGenericType && property.PropertyType.GetGenericTypeDefinition() == typeof(ICurrentValue<>))
 			{
 				Type valueType = property.PropertyType.GetGenericArguments()[0];
 				if (typeof(BlipDataShapeInstance).IsAssignableFrom(valueType))
@@ -62,23 +63,23 @@ internal sealed class GroupTreeItem : BlipElementAsTreeListViewItem
 				}
 				else if (valueType == typeof(bool?))
 				{
-					_kids.Add(new BoolStatusItem(property.Name, (ObservableValue<bool?>)property.GetValue(group)));
+					_kids.Add(new BoolStatusItem(property.Name, (ICurrentValue<bool?>)property.GetValue(group)));
 				}
 				else if (valueType == typeof(string))
 				{
-					_kids.Add(new StringItem(property.Name, (ObservableValue<string>)property.GetValue(group)));
+					_kids.Add(new StringItem(property.Name, (ICurrentValue<string>)property.GetValue(group)));
 				}
 				else if (valueType == typeof(DateTime?))
 				{
-					_kids.Add(new TimestampRow(property.Name, (ObservableValue<DateTime?>)property.GetValue(group)));
+					_kids.Add(new TimestampRow(property.Name, (ICurrentValue<DateTime?>)property.GetValue(group)));
 				}
 				else if (valueType == typeof(byte[]))
 				{
-					_kids.Add(new ByteArrayItem(property.Name, (ObservableValue<byte[]>)property.GetValue(group)));
+					_kids.Add(new ByteArrayItem(property.Name, (ICurrentValue<byte[]>)property.GetValue(group)));
 				}
 				else if (valueType == typeof(Guid?))
 				{
-					_kids.Add(new NullableGuidProperty(property.Name, (ObservableValue<Guid?>)property.GetValue(group)));
+					_kids.Add(new NullableGuidProperty(property.Name, (ICurrentValue<Guid?>)property.GetValue(group)));
 				}
 			}
 			else

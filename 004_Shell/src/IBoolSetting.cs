@@ -1,7 +1,8 @@
+using Obvilin.Service.Shared;
 /// <summary>
 /// A setting holding a bool.
 /// </summary>
 public interface IBoolSetting
 {
-    ObservableValue<bool> Value { get; }
+    ICurrentValue<bool> Value { get; }
 }

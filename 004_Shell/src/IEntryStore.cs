@@ -1,10 +1,11 @@
 using System;
+using Obvilin.Service.Shared;
 
 /// <summary>
 /// Looks up and removes entries keyed by a Guid.
 /// </summary>
 internal interface IEntryStore
 {
-    ObservableValue<(bpp, AuthChallenge)?> FindEntryAsync(Guid id);
+    ICurrentValue<(bpp, AuthChallenge)?> FindEntryAsync(Guid id);
     void RemoveEntry(Guid id);
 }

@@ -1,11 +1,12 @@
 using System;
+using Obvilin.Service.Shared;
 
 /// <summary>
 /// A setting holding one value of an enum.
 /// </summary>
 public interface IEnumSetting<T> where T : Enum
 {
-    ObservableValue<T> Value { get; }
+    ICurrentValue<T> Value { get; }
 
     void SetValue(T value);
 }

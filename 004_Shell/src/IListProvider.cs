@@ -1,9 +1,10 @@
 using System.Collections.Immutable;
+using Obvilin.Service.Shared;
 
 /// <summary>
 /// Supplies the current validation messages as an observable immutable list.
 /// </summary>
 internal interface IListProvider
 {
-    ObservableValue<ImmutableList<ValidationMessage>> GetItemsAsync();
+    ICurrentValue<ImmutableList<ValidationMessage>> GetItemsAsync();
 }

@@ -1,9 +1,10 @@
+using Obvilin.Service.Shared;
 /// <summary>
 /// A setting holding a number.
 /// </summary>
 public interface ISettingMarker
 {
-    ObservableValue<long> Value { get; }
+    ICurrentValue<long> Value { get; }
 
     void SetValue(long value);
 }

@@ -1,9 +1,10 @@
+using Obvilin.Service.Shared;
 /// <summary>
 /// A setting holding a text.
 /// </summary>
 public interface IValueSource
 {
-    ObservableValue<string> Value { get; }
+    ICurrentValue<string> Value { get; }
 
     void SetText(string newText);
 }

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Collections.Immutable;
 using System.ComponentModel;
 using Obvilin.BlipData.Common;
+using Obvilin.Service.Shared;
 
 /// <summary>
 /// Wraps an observable item list and raises a property change whenever the items change; disposing
@@ -10,9 +11,9 @@ using Obvilin.BlipData.Common;
 /// </summary>
 sealed class ItemListViewModel : INotifyPropertyChanged, IDisposable
 {
-    private ObservableValue<IReadOnlyList<HighlightableItem>> _Items;
+    private ICurrentValue<IReadOnlyList<HighlightableItem>> _Items;
     private readonly IDisposable _sub;
-    public ObservableValue<IReadOnlyList<HighlightableItem>> Items => _Items;
+    public ICurrentValue<IReadOnlyList<HighlightableItem>> Items => _Items;
     public event PropertyChangedEventHandler? PropertyChanged;
     [RaisesChange]
     protected void RaisePropertyChanged(string propertyName) => PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(propertyName));

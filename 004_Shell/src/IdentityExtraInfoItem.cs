@@ -10,6 +10,7 @@ using ReactiveUI;
 using System.Runtime.CompilerServices;
 using Obvilin.BlipData.Common;
 using Obvilin.Console.Common.Connections;
+using Obvilin.Service.Shared;
 
 /// <summary>
 /// A panel descriptor with constant label and text and no badge conversion. The lists are nullable,
@@ -18,7 +19,7 @@ using Obvilin.Console.Common.Connections;
 public sealed class IdentityExtraInfoItem : global::IPanelDescriptor
 {
     private readonly global::System.Collections.Generic.IReadOnlyList<global::System.ValueTuple<string, long>>? primaryEntries;
-    private readonly global::ObservableValue<string> names;
+    private readonly global::Obvilin.Service.Shared.ICurrentValue<string> names;
     private readonly global::System.Collections.Generic.IReadOnlyList<global::Obvilin.Console.Common.Connections.ServiceConfigurationPhase>? items;
     private readonly global::System.Collections.Generic.IReadOnlyList<global::System.ValueTuple<string, long>>? secondaryEntries;
 
@@ -30,7 +31,7 @@ public sealed class IdentityExtraInfoItem : global::IPanelDescriptor
         }
     }
 
-    public global::ObservableValue<string> GetNames()
+    public global::Obvilin.Service.Shared.ICurrentValue<string> GetNames()
     {
         return this.names;
     }

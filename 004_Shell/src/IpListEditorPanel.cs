@@ -14,12 +14,12 @@ using Obvilin.Console.Common.Connections;
 
 public sealed partial class IpListEditorPanel : IPanelDescriptor
 {
-    private ObservableValue<ServiceEndpoint> _Messages;
+    private ICurrentValue<ServiceEndpoint> _Messages;
     private IPListType _ListType;
     private readonly IReadOnlyList<(string, long)>? _PrimaryCounts;
     private readonly IReadOnlyList<(string, long)>? _SecondaryCounts;
     private WeakReference<Control>? _Control;
-    private readonly ObservableValue<string> _Names;
+    private readonly ICurrentValue<string> _Names;
     private readonly string? _EntryKey;
     private readonly IReadOnlyList<ServiceConfigurationPhase>? _RangeEntries;
 
@@ -43,7 +43,7 @@ public sealed partial class IpListEditorPanel : IPanelDescriptor
         }
     }
 
-    public ObservableValue<string> GetNames() => _Names;
+    public ICurrentValue<string> GetNames() => _Names;
 
     public string? Group => _EntryKey;
 

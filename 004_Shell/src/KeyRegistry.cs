@@ -5,6 +5,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Security.Cryptography;
 using System.Text;
+using Obvilin.Service.Shared;
 
 sealed class KeyRegistry
 {
@@ -187,13 +188,13 @@ public static class ClockFonts
 
     private sealed class ClockStateHolder
     {
-        private readonly ObservableValue3<TimeSettings> settings;
+        private readonly MutableCurrentValue<TimeSettings> settings;
         private static (Action<TimeSettings>, Func<TimeSettings>)? binding;
         private readonly TimeService timeService;
 
         public ClockStateHolder(TimeSettings initial)
         {
-            settings = new(initial, ScopeLifetime.GetDetached());
+            settings = new(initial, Lifetime.AppLifetime);
             timeService = new(settings.AsObservable(), onTimeChanged => { Microsoft.Win32.SystemEvents.TimeChanged += (_, _) => onTimeChanged(); });
         }
 

@@ -2,6 +2,7 @@
 using System;
 using Microsoft.Extensions.Logging;
 using Microsoft.Extensions.Logging.Abstractions;
+using Obvilin.Service.Shared;
 
 internal static class LoggerExtensions2 {
     /// <summary>
@@ -18,15 +19,15 @@ internal static class LoggerExtensions2 {
     /// <summary>
     /// The observable value is read on every call, so logging follows the switch at run time.
     /// </summary>
-    public static ILogger<T> WhenEnabled<T>(this ILogger<T> logger, ObservableValue<bool> enabled) {
+    public static ILogger<T> WhenEnabled<T>(this ILogger<T> logger, ICurrentValue<bool> enabled) {
         return new ConditionalLogger<T>(logger, enabled);
     }
 
     private sealed class ConditionalLogger<T> : ILogger<T> {
         private readonly ILogger<T> inner;
-        private readonly ObservableValue<bool> enabled;
+        private readonly ICurrentValue<bool> enabled;
 
-        public ConditionalLogger(ILogger<T> inner, ObservableValue<bool> enabled) {
+        public ConditionalLogger(ILogger<T> inner, ICurrentValue<bool> enabled) {
             this.inner = inner;
             this.enabled = enabled;
         }

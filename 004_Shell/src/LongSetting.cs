@@ -1,3 +1,4 @@
+using Obvilin.Service.Shared;
 /// <summary>
 /// Holds a long that can be observed, starting at the constructor's value.
 /// </summary>
@@ -19,5 +20,5 @@ public sealed class LongSetting : CommandHostBase, ISettingMarker, IBindable
     /// </summary>
     public void SetValue(long value) => this.value.Publish(value);
 
-    public ObservableValue<long> Value => value;
+    public ICurrentValue<long> Value => value;
 }

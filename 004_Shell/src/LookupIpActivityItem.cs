@@ -10,13 +10,14 @@ using ReactiveUI;
 using System.Runtime.CompilerServices;
 using Obvilin.BlipData.Common;
 using Obvilin.Console.Common.Connections;
+using Obvilin.Service.Shared;
 
 /// <summary>
 /// A panel descriptor that also filters control messages for its own view.
 /// </summary>
 public sealed class LookupIpActivityItem : global::IPanelDescriptor, global::IControlFilter
 {
-    private readonly global::ObservableValue<string> names;
+    private readonly global::Obvilin.Service.Shared.ICurrentValue<string> names;
     private readonly global::System.Collections.Generic.IReadOnlyList<global::Obvilin.Console.Common.Connections.ServiceConfigurationPhase>? items;
     private readonly global::System.Collections.Generic.IReadOnlyList<global::System.ValueTuple<string, long>>? primaryEntries;
     private readonly global::System.Collections.Generic.IReadOnlyList<global::System.ValueTuple<string, long>>? secondaryEntries;
@@ -29,7 +30,7 @@ public sealed class LookupIpActivityItem : global::IPanelDescriptor, global::ICo
         }
     }
 
-    public global::ObservableValue<string> GetNames()
+    public global::Obvilin.Service.Shared.ICurrentValue<string> GetNames()
     {
         return this.names;
     }

@@ -4,6 +4,7 @@ using System.Collections.Immutable;
 using System.Linq;
 using System.Reactive;
 using System.Text;
+using Obvilin.Service.Shared;
 
 /// <summary>
 /// Chooses one display name per node id from several entries and keeps that choice stable across
@@ -11,13 +12,13 @@ using System.Text;
 /// </summary>
 internal sealed class NameResolver
 {
-    private readonly ObservableValue<ImmutableDictionary<long, NodeEntry>> entries;
+    private readonly ICurrentValue<ImmutableDictionary<long, NodeEntry>> entries;
     private ImmutableDictionary<Guid, string>? names;
-    private ObservableValue<ResolvedSnapshot> snapshot;
-    private readonly ObservableValue3<Unit> changed;
+    private ICurrentValue<ResolvedSnapshot> snapshot;
+    private readonly MutableCurrentValue<Unit> changed;
     private readonly object syncRoot;
 
-    public ObservableValue<ResolvedSnapshot> GetSnapshot()
+    public ICurrentValue<ResolvedSnapshot> GetSnapshot()
         => snapshot;
 
     /// <summary>

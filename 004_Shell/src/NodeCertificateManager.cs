@@ -6,6 +6,7 @@ using System.Linq;
 using System.Security.Cryptography;
 using System.Security.Cryptography.X509Certificates;
 using System.Threading.Tasks;
+using Obvilin.Service.Shared;
 
 internal sealed partial class NodeCertificateManager : IRunnable
 {
@@ -26,11 +27,11 @@ internal sealed partial class NodeCertificateManager : IRunnable
         _ = Task.Run(InitializeInBackground);
     }
 
-    private readonly ObservableValue3<NodeIdentity?> identity = new(null, null);
+    private readonly MutableCurrentValue<NodeIdentity?> identity = new(null, null);
 
     private readonly object renewalLoopLock = new();
 
-    public ObservableValue<NodeIdentity?> Identities => identity.AsObservable();
+    public ICurrentValue<NodeIdentity?> Identities => identity.AsObservable();
 
     private async Task InitializeInBackground()
     {

@@ -15,6 +15,7 @@ using ReactiveUI;
 using Shell;
 using Obvilin.BlipData.Common;
 using Obvilin.BlipData.ObvilinService.Client;
+using Obvilin.Service.Shared;
 
 public sealed class NodeConnectionViewModel : EndpointViewBase, INotifyPropertyChanged
 {
@@ -48,15 +49,15 @@ public sealed class NodeConnectionViewModel : EndpointViewBase, INotifyPropertyC
     private readonly EndpointView EndpointView;
     private Guid nodeId;
     private readonly long hashCodeForDebug;
-    private readonly ObservableValue<ServiceEndpoint?> knownConnection;
-    private readonly ObservableValue<ServiceConnectionModel?> connectionSource;
-    private readonly ValueSubject<LampStatus> engineStartedLampStatus;
+    private readonly ICurrentValue<ServiceEndpoint?> knownConnection;
+    private readonly ICurrentValue<ServiceConnectionModel?> connectionSource;
+    private readonly SerialCurrentValue<LampStatus> engineStartedLampStatus;
     private readonly IObservable<LampStatus> engineStartedLampStatusObservable;
-    private readonly ValueSubject<LicenseDisplay> licenseStatusData;
+    private readonly SerialCurrentValue<LicenseDisplay> licenseStatusData;
     private readonly IObservable<LicenseDisplay> licenseStatusDataObservable;
-    private readonly ValueSubject<BadgeCollection> engineStartedBadges;
+    private readonly SerialCurrentValue<BadgeCollection> engineStartedBadges;
     private readonly IObservable<BadgeCollection> engineStartedBadgesObservable;
-    private readonly ValueSubject<LampStatus> lampStatus;
+    private readonly SerialCurrentValue<LampStatus> lampStatus;
     private readonly IObservable<LampStatus> lampStatusObservable;
     private EndpointView.ConnectionReport? currentReport;
     private LicenseInfo? currentLicense;
@@ -78,11 +79,11 @@ public sealed class NodeConnectionViewModel : EndpointViewBase, INotifyPropertyC
 
         // Each lamp starts with a neutral or offline value, so bindings have something to show
         // before any connection arrives.
-        engineStartedLampStatus = new ValueSubject<LampStatus>((LampStatus)UnknownDetail, (ScopeLifetime?)null);
+        engineStartedLampStatus = new SerialCurrentValue<LampStatus>((LampStatus)UnknownDetail, (Lifetime?)null);
         engineStartedLampStatusObservable = engineStartedLampStatus.AsObservable();
 
         // The license display starts as community until a connection supplies a status.
-        licenseStatusData = new ValueSubject<LicenseDisplay>(new LicenseDisplay((LampStatus)CommunityDetail, null, null), (ScopeLifetime?)null);
+        licenseStatusData = new SerialCurrentValue<LicenseDisplay>(new LicenseDisplay((LampStatus)CommunityDetail, null, null), (Lifetime?)null);
         licenseStatusData.Tracing
             .OnValueChanged(x => Log.Report($"{StringTable.Lookup(-274362206)}{hashCodeForDebug}{StringTable.Lookup(-274345712)}{nodeId}{StringTable.Lookup(-274417523)}{DebugFormatter.Format(x.Item1)}{StringTable.Lookup(-274417452)}{x.Item2}"))
             .OnSourceAssigned(x => Log.Report($"{StringTable.Lookup(-274362206)}{hashCodeForDebug}{StringTable.Lookup(-274345712)}{nodeId}{StringTable.Lookup(-274417470)}{x.Item1}{StringTable.Lookup(-274417452)}{x.Item2}"))
@@ -91,13 +92,13 @@ public sealed class NodeConnectionViewModel : EndpointViewBase, INotifyPropertyC
         licenseStatusDataObservable = licenseStatusData.AsObservable();
 
         var offlineLamp = ServiceExtensions.CreateEndpoint(LampState.Off, StringTable.Lookup(-274356385));
-        lampStatus = new ValueSubject<LampStatus>(offlineLamp, (ScopeLifetime?)null);
+        lampStatus = new SerialCurrentValue<LampStatus>(offlineLamp, (Lifetime?)null);
         lampStatusObservable = lampStatus.AsObservable();
 
         // Placeholder text that is replaced on the first refresh.
         ConnInfo = StringTable.Lookup(-274358661);
 
-        engineStartedBadges = new ValueSubject<BadgeCollection>(BadgeCollection.CreateEmpty(), (ScopeLifetime?)null);
+        engineStartedBadges = new SerialCurrentValue<BadgeCollection>(BadgeCollection.CreateEmpty(), (Lifetime?)null);
         engineStartedBadgesObservable = engineStartedBadges.AsObservable();
 
         ConnectionSource.AsObservable()
@@ -199,9 +200,9 @@ public sealed class NodeConnectionViewModel : EndpointViewBase, INotifyPropertyC
 
     public bool KnownToBeLoopbackOrInSetupPhase => EndpointView.IsSetupPhase();
 
-    public ObservableValue<ServiceEndpoint?> KnownConnection => knownConnection;
+    public ICurrentValue<ServiceEndpoint?> KnownConnection => knownConnection;
 
-    internal ObservableValue<ServiceConnectionModel?> ConnectionSource => connectionSource;
+    internal ICurrentValue<ServiceConnectionModel?> ConnectionSource => connectionSource;
 
     internal ServiceConnectionModel? GetCurrentConnection() => ConnectionSource.Value;
 
@@ -300,10 +301,10 @@ public sealed class NodeConnectionViewModel : EndpointViewBase, INotifyPropertyC
     /// </summary>
     public LabeledValue<int> BlockDetail { get; private set; }
 
-    public ObservableValue<BadgeCollection> EngineStartedBadgeModels => engineStartedBadges.AsObservable();
+    public ICurrentValue<BadgeCollection> EngineStartedBadgeModels => engineStartedBadges.AsObservable();
     public IObservable<BadgeCollection> EngineStartedBadgeModelsObservable => engineStartedBadgesObservable;
 
-    public ObservableValue<LicenseDisplay> LicenseStatusData => licenseStatusData.AsObservable();
+    public ICurrentValue<LicenseDisplay> LicenseStatusData => licenseStatusData.AsObservable();
     public IObservable<LicenseDisplay> LicenseStatusDataObservable => licenseStatusDataObservable;
 
     public string? EndpointTypeForSort => currentReport?.GetPeer().GetTransportKind().ToString();
@@ -311,10 +312,10 @@ public sealed class NodeConnectionViewModel : EndpointViewBase, INotifyPropertyC
     public Visibility IsUdpVisibility => currentReport?.GetPeer().GetTransportKind() == TransportKind.Udp ? Visibility.Visible : Visibility.Collapsed;
 
     public IObservable<LampStatus> LampStatusObservable => lampStatusObservable;
-    public ObservableValue<LampStatus> LampStatus => lampStatus.AsObservable();
+    public ICurrentValue<LampStatus> LampStatus => lampStatus.AsObservable();
 
     public IObservable<LampStatus> EngineStartedLampStatusObservable => engineStartedLampStatusObservable;
-    public ObservableValue<LampStatus> EngineStartedLampStatus => engineStartedLampStatus.AsObservable();
+    public ICurrentValue<LampStatus> EngineStartedLampStatus => engineStartedLampStatus.AsObservable();
 
     public LicenseInfo? CurrentAccountAndLicenseGroup => currentLicense;
 
@@ -322,7 +323,7 @@ public sealed class NodeConnectionViewModel : EndpointViewBase, INotifyPropertyC
 
     internal ConnectionEvent GetEndpointAccountGroup() => GetEndpointAccountGroupSource().Value;
 
-    internal ObservableValue<ConnectionEvent> GetEndpointAccountGroupSource() => EndpointView.CurrentEndpointAccountGroup();
+    internal ICurrentValue<ConnectionEvent> GetEndpointAccountGroupSource() => EndpointView.CurrentEndpointAccountGroup();
 
     public LicenseGroupID LicenseGroupIDGroupKey => EndpointView.LicenseGroupIDGroupKey();
 

@@ -9,6 +9,7 @@ using System.Reactive.Linq;
 using ReactiveUI;
 using System.Runtime.CompilerServices;
 using Obvilin.BlipData.Common;
+using Obvilin.Service.Shared;
 
 /// <summary>
 /// Read-only details for one node. Every field is readonly and nothing shown assigns them, so
@@ -39,13 +40,13 @@ public sealed class NodeInfoViewModel : global::NodeItemBase, global::System.Com
     private readonly global::System.Guid nodeId;
     private readonly string majorDetail;
     private readonly global::LabeledValue<int> blockDetail;
-    private readonly global::ObservableValue<global::LampStatus> lampStatus;
+    private readonly global::Obvilin.Service.Shared.ICurrentValue<global::LampStatus> lampStatus;
     private readonly global::System.IObservable<global::LampStatus> lampStatusObservable;
-    private readonly global::ObservableValue<global::LampStatus> engineStartedLampStatus;
+    private readonly global::Obvilin.Service.Shared.ICurrentValue<global::LampStatus> engineStartedLampStatus;
     private readonly global::System.IObservable<global::LampStatus> engineStartedLampStatusObservable;
-    private readonly global::ObservableValue<global::BadgeCollection> engineStartedBadgeModels;
+    private readonly global::Obvilin.Service.Shared.ICurrentValue<global::BadgeCollection> engineStartedBadgeModels;
     private readonly global::System.IObservable<global::BadgeCollection> engineStartedBadgeModelsObservable;
-    private readonly global::ObservableValue<global::LicenseStatus> licenseStatusData;
+    private readonly global::Obvilin.Service.Shared.ICurrentValue<global::LicenseStatus> licenseStatusData;
     private readonly global::System.IObservable<global::LicenseStatus> licenseStatusDataObservable;
     private readonly string osDetail;
     private readonly string versionDetail;
@@ -97,7 +98,7 @@ public sealed class NodeInfoViewModel : global::NodeItemBase, global::System.Com
         }
     }
 
-    public global::ObservableValue<global::LampStatus> LampStatus
+    public global::Obvilin.Service.Shared.ICurrentValue<global::LampStatus> LampStatus
     {
         get
         {
@@ -113,7 +114,7 @@ public sealed class NodeInfoViewModel : global::NodeItemBase, global::System.Com
         }
     }
 
-    public global::ObservableValue<global::LampStatus> EngineStartedLampStatus
+    public global::Obvilin.Service.Shared.ICurrentValue<global::LampStatus> EngineStartedLampStatus
     {
         get
         {
@@ -129,7 +130,7 @@ public sealed class NodeInfoViewModel : global::NodeItemBase, global::System.Com
         }
     }
 
-    public global::ObservableValue<global::BadgeCollection> EngineStartedBadgeModels
+    public global::Obvilin.Service.Shared.ICurrentValue<global::BadgeCollection> EngineStartedBadgeModels
     {
         get
         {
@@ -145,7 +146,7 @@ public sealed class NodeInfoViewModel : global::NodeItemBase, global::System.Com
         }
     }
 
-    public global::ObservableValue<global::LicenseStatus> LicenseStatusData
+    public global::Obvilin.Service.Shared.ICurrentValue<global::LicenseStatus> LicenseStatusData
     {
         get
         {

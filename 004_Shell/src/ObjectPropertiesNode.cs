@@ -6,6 +6,7 @@ using System.Linq;
 using System.Reactive.Linq;
 using System.Reflection;
 using Obvilin.Console.Windows.Controls;
+using Obvilin.Service.Shared;
 
 /// <summary>
 /// Tree node that shows one child per property of TValue that GroupTreeItem can display.
@@ -14,7 +15,7 @@ internal sealed class ObjectPropertiesNode<TValue> : BlipElementAsTreeListViewIt
     where TValue : BlipDataShapeInstance
 {
     private readonly string key;
-    private readonly ObservableValue<TValue> observable;
+    private readonly ICurrentValue<TValue> observable;
     private IEnumerable<string> propertyNames;
     private bool initialized;
     private readonly IComparable identity;
@@ -22,7 +23,7 @@ internal sealed class ObjectPropertiesNode<TValue> : BlipElementAsTreeListViewIt
     private readonly List<Action<object>> setters = new List<Action<object>>();
     private readonly List<string> boundNames = new List<string>();
 
-    public ObjectPropertiesNode(string key, IComparable identity, ObservableValue<TValue> observable, bool createdFromValue)
+    public ObjectPropertiesNode(string key, IComparable identity, ICurrentValue<TValue> observable, bool createdFromValue)
     {
         // TValue must declare a static non-public method under this name that takes no arguments
         // and returns the property names; otherwise construction throws.
@@ -37,7 +38,7 @@ internal sealed class ObjectPropertiesNode<TValue> : BlipElementAsTreeListViewIt
     }
 
     public ObjectPropertiesNode(string key, IComparable identity, TValue value)
-        : this(key, identity, new ObservableValue3<TValue>(value, null), true)
+        : this(key, identity, new MutableCurrentValue<TValue>(value, null), true)
     {
     }
 
@@ -118,7 +119,7 @@ internal sealed class ObjectPropertiesNode<TValue> : BlipElementAsTreeListViewIt
     /// </summary>
     public void Update(TValue newValue)
     {
-        if (this.observable is ObservableValue3<TValue> subject)
+        if (this.observable is MutableCurrentValue<TValue> subject)
         {
             subject.Update(newValue);
         }

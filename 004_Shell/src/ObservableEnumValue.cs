@@ -1,4 +1,5 @@
 using System;
+using Obvilin.Service.Shared;
 
 /// <summary>
 /// An enum setting whose value follows the updates stream.
@@ -25,7 +26,7 @@ public sealed class ObservableEnumValue<T> : CommandHostBase, IEnumSetting<T>, I
         return new ComboItem(selected.ToString(), ((IConvertible)selected).ToInt32(null));
     }
 
-    public ObservableValue<T> Value => current;
+    public ICurrentValue<T> Value => current;
 
     private void OnUpdate(T newValue)
     {

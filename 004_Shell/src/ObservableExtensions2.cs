@@ -1,13 +1,14 @@
 using System;
 using System.Reactive.Linq;
+using Obvilin.Service.Shared;
 
 public static class ObservableExtensions2
 {
     /// <summary>
     /// The initial value is what readers see until the source emits.
     /// </summary>
-    public static ObservableValue<T> ToRetainedObservable<T>(this IObservable<T> source, T initialValue, ScopeLifetime lifetime)
+    public static ICurrentValue<T> ToRetainedObservable<T>(this IObservable<T> source, T initialValue, Lifetime lifetime)
     {
-        return new CachedObservable<T>(source, initialValue, lifetime);
+        return new CurrentValueFromObservable<T>(source, initialValue, lifetime);
     }
 }

@@ -1,6 +1,7 @@
 using System;
 using System.Reactive.Linq;
 using System.Threading;
+using Obvilin.Service.Shared;
 
 public static class ObservableExtras
 {
@@ -9,15 +10,15 @@ public static class ObservableExtras
     /// </summary>
     private static long bracketCounter = 5000;
 
-    public static IDisposable SubscribeScoped<T>(this IObservable<T> source, Action<T, ScopeLifetime> onScopeChanged)
+    public static IDisposable SubscribeScoped<T>(this IObservable<T> source, Action<T, Lifetime> onScopeChanged)
     {
         // The outer scope owns the subscription; each value gets a fresh child scope of it.
-        ScopeLifetime scope = ScopeLifetime.GetGlobal().CreateChild(), currentScope = scope.CreateChild();
+        Lifetime scope = Lifetime.Forever.SubLifetime(), currentScope = scope.SubLifetime();
         var subscription = source.Subscribe(value =>
         {
             // The next scope is created before the previous one is disposed, and the callback runs
             // after disposal, so resources from one value never overlap those of the next.
-            var nextScope = scope.CreateChild();
+            var nextScope = scope.SubLifetime();
             currentScope.Dispose();
             onScopeChanged(value, nextScope);
             currentScope = nextScope;
@@ -28,18 +29,18 @@ public static class ObservableExtras
         return scope;
     }
 
-    public static void SubscribeScoped<T>(this IObservable<T> source, Action<T, ScopeLifetime> onScopeChanged, ScopeLifetime scope)
+    public static void SubscribeScoped<T>(this IObservable<T> source, Action<T, Lifetime> onScopeChanged, Lifetime scope)
     {
-        var currentScope = scope.CreateChild();
+        var currentScope = scope.SubLifetime();
         var subscription = source.Subscribe(value =>
         {
-            var nextScope = scope.CreateChild();
+            var nextScope = scope.SubLifetime();
             currentScope.Dispose();
             onScopeChanged(value, nextScope);
             currentScope = nextScope;
         });
         // The caller owns this scope, so teardown is registered on it rather than returned.
-        scope.AddDisposeAction(() =>
+        scope.AtEnd(() =>
         {
             currentScope.Dispose();
             subscription.Dispose();

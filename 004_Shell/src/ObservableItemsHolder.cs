@@ -1,16 +1,17 @@
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
+using Obvilin.Service.Shared;
 
 #nullable enable
 public sealed class ObservableItemsHolder : INotifyPropertyChanged, IDisposable
 {
     // Fields
-    private ObservableValue<IReadOnlyList<ObservationViewModel>> m_items;
+    private ICurrentValue<IReadOnlyList<ObservationViewModel>> m_items;
 
     private readonly IDisposable m_subscription;
 
-    public ObservableValue<IReadOnlyList<ObservationViewModel>> Items => m_items;
+    public ICurrentValue<IReadOnlyList<ObservationViewModel>> Items => m_items;
 
     public event PropertyChangedEventHandler? PropertyChanged;
 

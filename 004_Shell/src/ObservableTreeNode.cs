@@ -6,6 +6,7 @@ using System.Linq;
 using System.Reactive.Linq;
 using System.Runtime.CompilerServices;
 using Obvilin.Console.Windows.Controls;
+using Obvilin.Service.Shared;
 
 /// <summary>
 /// Each item in the live list gets a child at the same position, and that child is reused on later
@@ -14,9 +15,9 @@ using Obvilin.Console.Windows.Controls;
 internal sealed class ObservableTreeNode<T0> : BlipElementAsTreeListViewItem, INotifyPropertyChanged where T0 : BlipDataShapeInstance
 {
     private readonly string key;
-    private readonly ObservableValue<ImmutableList<T0>> source;
+    private readonly ICurrentValue<ImmutableList<T0>> source;
     private ObservableCollection<BlipElementAsTreeListViewItem> kids = new ObservableCollection<BlipElementAsTreeListViewItem>();
-    public ObservableTreeNode(string a, ObservableValue<ImmutableList<T0>> b)
+    public ObservableTreeNode(string a, ICurrentValue<ImmutableList<T0>> b)
     {
         this.key = a;
         this.source = b;
@@ -29,7 +30,7 @@ internal sealed class ObservableTreeNode<T0> : BlipElementAsTreeListViewItem, IN
     /// Only nodes built this way can be changed through Update; for other sources Update does
     /// nothing.
     /// </summary>
-    public ObservableTreeNode(string a, ImmutableList<T0> b) : this(a, new ObservableValue3<ImmutableList<T0>>(b, null))
+    public ObservableTreeNode(string a, ImmutableList<T0> b) : this(a, new MutableCurrentValue<ImmutableList<T0>>(b, null))
     {
     }
     private void UpdateKids()
@@ -85,7 +86,7 @@ internal sealed class ObservableTreeNode<T0> : BlipElementAsTreeListViewItem, IN
     public override string Value => CountExtensions.FormatCount(this.kids.Count, StringTable.Lookup(-274397186), StringTable.Lookup(-274397205), StringTable.Lookup(-274397673));
     public void Update(ImmutableList<T0> a)
     {
-        if (this.source is ObservableValue3<ImmutableList<T0>> valueObservable)
+        if (this.source is MutableCurrentValue<ImmutableList<T0>> valueObservable)
         {
             valueObservable.Update(a);
         }

@@ -7,6 +7,7 @@ using DynamicData;
 using DynamicData.Kernel;
 using Obvilin.BlipData.Common;
 using Obvilin.BlipData.ObvilinService.Client;
+using Obvilin.Service.Shared;
 
 /// <summary>
 /// Holds detector observation-list definitions and IP lists, and answers lookups against the latest
@@ -18,8 +19,8 @@ public sealed class ObservationRegistry : IObservationService
   private TextRoot texts;
   private StatusRoot status;
   private readonly ConnectionHub connectionHub;
-  private readonly ObservableValue3<IReadOnlyDictionary<string, DetectorTypeModel>> observationLists;
-  private readonly ObservableValue3<ImmutableDictionary<Guid, IPListUI>> ipLists;
+  private readonly MutableCurrentValue<IReadOnlyDictionary<string, DetectorTypeModel>> observationLists;
+  private readonly MutableCurrentValue<ImmutableDictionary<Guid, IPListUI>> ipLists;
   private readonly SourceCache<IPListUI, Guid> iplistSourceCache;
 
   public ContextObservationInfo? FindContextObservation (long id) =>
@@ -50,7 +51,7 @@ public sealed class ObservationRegistry : IObservationService
     connectionHub.AddListener (refreshAction);
   }
 
-  public ObservableValue<IReadOnlyDictionary<string, DetectorTypeModel>> ObserveObservationLists() => observationLists.AsObservable();
+  public ICurrentValue<IReadOnlyDictionary<string, DetectorTypeModel>> ObserveObservationLists() => observationLists.AsObservable();
 
   private void UpdateObservationLists (IReadOnlyCollection<DetectorInfo> detectors, DetectorNameResolver resolver)
   {

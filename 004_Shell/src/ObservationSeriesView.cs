@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using Obvilin.Console.Common.Connections;
+using Obvilin.Service.Shared;
 
 /// <summary>
 /// A panel that presents a series of observations
@@ -14,7 +15,7 @@ public sealed class ObservationSeriesView : IPanelDescriptor
     /// <summary>
     /// Never assigned in the shown code, so GetNames returns null.
     /// </summary>
-    private readonly ObservableValue<string> names;
+    private readonly ICurrentValue<string> names;
     private readonly IReadOnlyList<ServiceConfigurationPhase>? observations;
     private readonly IReadOnlyList<(string, long)>? totals;
     public string Label
@@ -22,7 +23,7 @@ public sealed class ObservationSeriesView : IPanelDescriptor
         // Label and caption come from the string table on each access; nothing is cached.
         get => StringTable.Lookup(-274368500);
     }
-    public ObservableValue<string> GetNames()
+    public ICurrentValue<string> GetNames()
     {
         return this.names;
     }

@@ -1,4 +1,5 @@
 using System;
+using Obvilin.Service.Shared;
 
 public sealed class ObservedBoolSetting : CommandHostBase, IBoolSetting, IBindable
 {
@@ -19,7 +20,7 @@ public sealed class ObservedBoolSetting : CommandHostBase, IBoolSetting, IBindab
 
     public override ISettingOwner Owner => owner;
 
-    public ObservableValue<bool> Value => value;
+    public ICurrentValue<bool> Value => value;
 
     private void OnSourceChanged(bool value) => this.value.Publish(value);
 }

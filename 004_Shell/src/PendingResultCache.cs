@@ -2,6 +2,7 @@
 using System;
 using System.Collections.Generic;
 using System.Collections.Immutable;
+using Obvilin.Service.Shared;
 
 /// <summary>
 /// Buffers lookups and requests made before a real store is attached, then replays them on Attach.
@@ -9,7 +10,7 @@ using System.Collections.Immutable;
 internal sealed class PendingResultCache : IEntryStore
 {
   private IEntryStore? store;
-  private readonly Dictionary<Guid, ValueSubject<(EntryData, AuthChallenge)?>> pendingResults = new();
+  private readonly Dictionary<Guid, SerialCurrentValue<(EntryData, AuthChallenge)?>> pendingResults = new();
   private readonly object lockStore = new();
 
   private ImmutableHashSet<Guid> pendingRequests = ImmutableHashSet<Guid>.Empty;
@@ -30,7 +31,7 @@ internal sealed class PendingResultCache : IEntryStore
     }
   }
 
-  public ObservableValue<(EntryData, AuthChallenge)?> FindEntryAsync (Guid id)
+  public ICurrentValue<(EntryData, AuthChallenge)?> FindEntryAsync (Guid id)
   {
     lock (lockStore)
     {
@@ -39,7 +40,7 @@ internal sealed class PendingResultCache : IEntryStore
       if (current != null)
         return current.FindEntryAsync (id);
 
-      var subject = new ValueSubject<(EntryData, AuthChallenge)?> (default, (ScopeLifetime?)null);
+      var subject = new SerialCurrentValue<(EntryData, AuthChallenge)?> (default, (Lifetime?)null);
       // A second lookup for the same ID replaces the earlier subject, so only the latest one is
       // followed on Attach.
       pendingResults [id] = subject;

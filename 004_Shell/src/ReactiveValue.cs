@@ -1,23 +1,24 @@
 using System.ComponentModel;
 using System.Reactive.Linq;
 using ReactiveUI;
+using Obvilin.Service.Shared;
 
 public sealed class ReactiveValue<T0> : INotifyPropertyChanged
 {
-	private readonly ValueSubject<T0> _subscription;
+	private readonly SerialCurrentValue<T0> _subscription;
 
-	public ReactiveValue(ObservableValue<T0> source, ScopeLifetime lifetime)
+	public ReactiveValue(ICurrentValue<T0> source, Lifetime lifetime)
 	{
-		_subscription = new ValueSubject<T0>(source, lifetime);
+		_subscription = new SerialCurrentValue<T0>(source, lifetime);
 
 		#region Subscribe with value
 
-		ObservableExtras.SubscribeScoped<T0>(_subscription.ObserveOn(RxApp.MainThreadScheduler), OnValue, lifetime);
+		ObservableExtensions.SubscribeWithLifetime<T0>(_subscription.ObserveOn(RxApp.MainThreadScheduler), OnValue, lifetime);
 
 		#endregion
 	}
 
-	public void SetSource(ObservableValue<T0> source)
+	public void SetSource(ICurrentValue<T0> source)
 	{
 		_subscription.tak(source);
 	}
@@ -27,7 +28,7 @@ public sealed class ReactiveValue<T0> : INotifyPropertyChanged
 		_subscription.tak(value);
 	}
 
-	public ObservableValue<T0> CurrentValue => _subscription.taj();
+	public ICurrentValue<T0> CurrentValue => _subscription.taj();
 
 	#region Implement INotifyPropertyChanged
 
@@ -40,7 +41,7 @@ public sealed class ReactiveValue<T0> : INotifyPropertyChanged
 
 	#endregion
 
-	private void OnValue(T0 value, ScopeLifetime lifetime)
+	private void OnValue(T0 value, Lifetime lifetime)
 	{
 		Value = value;
 

@@ -17,13 +17,13 @@ public sealed class ObservationItem : IPanelDescriptor
 
 	private readonly IReadOnlyList<( string text, long count )>? sapSecondaryCounts;
 
-	private readonly ObservableValue<string> sapNames;
+	private readonly ICurrentValue<string> sapNames;
 
 	private readonly IReadOnlyList<ServiceConfigurationPhase>? sapItems;
 
 	public string Label => StringTable.Lookup(-274403408);
 
-	public ObservableValue<string> GetNames() => sapNames;
+	public ICurrentValue<string> GetNames() => sapNames;
 
 	public string? Group => StringTable.Lookup(-274403416);
 		

@@ -12,7 +12,7 @@ using Obvilin.Console.Common.Connections;
 /// </summary>
 public sealed class SmtpSettingsItem : IPanelDescriptor
 {
-	private readonly ObservableValue<string> sapNames;
+	private readonly ICurrentValue<string> sapNames;
 
 	private readonly IReadOnlyList<ServiceConfigurationPhase>? sapItems;
 
@@ -22,7 +22,7 @@ public sealed class SmtpSettingsItem : IPanelDescriptor
 
 	public string Label => StringTable.Lookup(-274430770);
 
-	public ObservableValue<string> GetNames() => sapNames;
+	public ICurrentValue<string> GetNames() => sapNames;
 	
 	public string? Group => StringTable.Lookup(-274430750);
 		

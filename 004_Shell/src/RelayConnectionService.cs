@@ -8,21 +8,21 @@ using Obvilin.Service.Shared;
 /// </summary>
 internal sealed class RelayConnectionService : ServiceEndpoint
 {
-    private readonly ObservableValue<ConnectionEvent> connectionEvents;
+    private readonly ICurrentValue<ConnectionEvent> connectionEvents;
     private readonly RelayService relayService;
     private readonly CompositeDisposable disposables;
-    private readonly ObservableValue<RelayConnectedServer?> connectedServers;
-    private readonly ObservableValue<IPeer2> localNodes;
+    private readonly ICurrentValue<RelayConnectedServer?> connectedServers;
+    private readonly ICurrentValue<IPeer2> localNodes;
     private readonly IObservable<(IReadOnlyList<BlipMetric>, DateTime)?> metrics;
     private readonly IObservable<LampStatus> readableConnectionStatus;
     private readonly IObservable<ImmutableList<string>> tags;
 
-    public ObservableValue<ConnectionEvent> GetConnectionEvents()
+    public ICurrentValue<ConnectionEvent> GetConnectionEvents()
     {
         return connectionEvents;
     }
 
-    public ObservableValue<RelayConnectedServer?> ConnectedServers => connectedServers;
+    public ICurrentValue<RelayConnectedServer?> ConnectedServers => connectedServers;
 
     /// <summary>
     /// Built from relayService on every read rather than cached.
@@ -30,7 +30,7 @@ internal sealed class RelayConnectionService : ServiceEndpoint
     public string DisplayName =>
         relayService.ene() + StringTable.Lookup(-274345712) + relayService.end().ConnectionType;
 
-    public ObservableValue<IPeer2> LocalNodes => localNodes;
+    public ICurrentValue<IPeer2> LocalNodes => localNodes;
 
     public ServiceConnectionModel GetConnectionInfo()
     {
@@ -122,7 +122,7 @@ internal sealed class RelayConnectionService : ServiceEndpoint
     /// The static lambdas in BindState pick a stream from relayService, and this pushes it into the
     /// target subject.
     /// </summary>
-    private void Bind<T>(Func<RelayService, IObservable<T>> selector, ValueSubject<T> target)
+    private void Bind<T>(Func<RelayService, IObservable<T>> selector, SerialCurrentValue<T> target)
     {
         target.tak(selector(relayService));
     }

@@ -9,7 +9,7 @@ using Obvilin.Console.Common.Connections;
 
 public sealed partial class ReportRecipientsHost : IPanelDescriptor
 {
-	readonly ObservableValue<string> names;
+	readonly ICurrentValue<string> names;
 	readonly IReadOnlyList<ServiceConfigurationPhase>? recipients;
 	readonly IReadOnlyList<(string, long)>? primaryTotals;
 	readonly IReadOnlyList<(string, long)>? secondaryTotals;
@@ -17,7 +17,7 @@ public sealed partial class ReportRecipientsHost : IPanelDescriptor
 	public string Label =>
 		StringTable.Lookup(-274428307);
 
-	public ObservableValue<string> GetNames() =>
+	public ICurrentValue<string> GetNames() =>
 		names;
 
 	public string? Group =>

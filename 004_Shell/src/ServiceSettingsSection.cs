@@ -13,13 +13,13 @@ public sealed partial class ServiceSettingsSection : IPanelDescriptor
 
     private readonly IReadOnlyList<(string, long)>? m_optionalCapabilities;
 
-    private readonly ObservableValue<string> m_names;
+    private readonly ICurrentValue<string> m_names;
 
     private readonly IReadOnlyList<ServiceConfigurationPhase>? m_children;
 
     public string Label => StringTable.Lookup(-274342717);
 
-    public ObservableValue<string> GetNames()
+    public ICurrentValue<string> GetNames()
     {
         return m_names;
     }

@@ -1,3 +1,4 @@
+using Obvilin.Service.Shared;
 /// <summary>
 /// A text setting whose changes are published to observers of Value.
 /// </summary>
@@ -19,5 +20,5 @@ public sealed class TextSetting : CommandHostBase, IValueSource, IBindable
         text.Publish(newText);
     }
 
-    public ObservableValue<string> Value => text;
+    public ICurrentValue<string> Value => text;
 }

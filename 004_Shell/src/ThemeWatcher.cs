@@ -1,10 +1,11 @@
 using System.Windows;
 using System.Windows.Interop;
 using Microsoft.Win32;
+using Obvilin.Service.Shared;
 
 public sealed partial class ThemeWatcher
 {
-    private ObservableValue3<bool> isDarkTheme;
+    private MutableCurrentValue<bool> isDarkTheme;
     private HwndSource hwndSource;
 
     /// <summary>
@@ -12,7 +13,7 @@ public sealed partial class ThemeWatcher
     /// </summary>
     public ThemeWatcher()
     {
-        isDarkTheme = new ObservableValue3<bool>(ReadIsDarkTheme(), ScopeLifetime.GetDetached());
+        isDarkTheme = new MutableCurrentValue<bool>(ReadIsDarkTheme(), Lifetime.AppLifetime);
         WindowHandleHost window = new WindowHandleHost
         {
             Width = 0d,
@@ -75,7 +76,7 @@ public sealed partial class ThemeWatcher
         return false;
     }
 
-    public ObservableValue<bool> GetTheme()
+    public ICurrentValue<bool> GetTheme()
     {
         return isDarkTheme.AsObservable();
     }

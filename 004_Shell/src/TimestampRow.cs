@@ -1,6 +1,7 @@
 using System;
 using System.ComponentModel;
 using System.Reactive.Linq;
+using Obvilin.Service.Shared;
 
 internal sealed class TimestampRow
     : ItemBase
@@ -10,9 +11,9 @@ internal sealed class TimestampRow
     /// Returned as Key and shown unchanged.
     /// </summary>
     private readonly string obvilinIdString;
-    private readonly ObservableValue<DateTime?> observable;
+    private readonly ICurrentValue<DateTime?> observable;
 
-    public TimestampRow(string obvilinIdString, ObservableValue<DateTime?> observable)
+    public TimestampRow(string obvilinIdString, ICurrentValue<DateTime?> observable)
     {
         this.obvilinIdString = obvilinIdString;
         this.observable = observable;

@@ -17,9 +17,9 @@ internal sealed class BlipConnector
 {
 	private readonly BlipClient client;
 
-	private readonly ObservableValue<X509Certificate2?> certificate;
+	private readonly ICurrentValue<X509Certificate2?> certificate;
 
-	public BlipConnector(BlipClient client, ObservableValue<X509Certificate2?> certificate)
+	public BlipConnector(BlipClient client, ICurrentValue<X509Certificate2?> certificate)
 	{
 		this.client = client;
 		this.certificate = certificate;
@@ -30,7 +30,7 @@ internal sealed class BlipConnector
 		return this.client;
 	}
 
-	public ObservableValue<X509Certificate2?> CertificateStore
+	public ICurrentValue<X509Certificate2?> CertificateStore
 	{
 		get
 		{
@@ -53,7 +53,7 @@ internal sealed class BlipConnector
 
 	public static (BlipConnector, BlipChannelAdapter, IHandlerRegistry) CreateConnector(HostIdentity host, ushort? listenPort, StringPair2 identity, SessionPolicy? policy, Action<string>? logger, ThumbprintNotifier? notifier)
 	{
-		var certificateHolder = new ObservableValue3<X509Certificate2?>(null, null);
+		var certificateHolder = new MutableCurrentValue<X509Certificate2?>(null, null);
 		var nodesByThumbprint = new ConcurrentDictionary<string, NodeInfo2>();
 		ushort port = BlipConnector.ClampPort(listenPort);
 		string endpoint = StringTable.Lookup(-274360533) + host.GetDisplayName() + StringTable.Lookup(-274360490) + port.ToString(CultureInfo.InvariantCulture) + StringTable.Lookup(-274360482);

@@ -6,6 +6,7 @@ using System.Collections.Generic;
 using System.Collections.Immutable;
 using System.Linq;
 using System.Reactive.Linq;
+using Obvilin.Service.Shared;
 
 /// <summary>
 /// Singleton store of upgrade releases; entries are only ever added, never removed, so an ID stays
@@ -154,7 +155,7 @@ public sealed class UpgradeOptionCache
     /// <summary>
     /// Starts empty, so observers see an empty list before any connection delivers options.
     /// </summary>
-    private readonly ObservableValue3<ImmutableList<UpgradeEntry>> _releasesBacking = new(ImmutableList<UpgradeEntry>.Empty, null);
+    private readonly MutableCurrentValue<ImmutableList<UpgradeEntry>> _releasesBacking = new(ImmutableList<UpgradeEntry>.Empty, null);
 
     /// <summary>Singleton instance of current-in-use <see cref="UpgradeOptionCache"/>.</summary>
     private static readonly UpgradeOptionCache Instance = new UpgradeOptionCache();
@@ -169,7 +170,7 @@ public sealed class UpgradeOptionCache
     } // .ctor()
 
     /// <summary>Get an observable value for this datastore's <see cref="UpgradeEntry"/> collection.</summary>
-    public ObservableValue<ImmutableList<UpgradeEntry>> ObserveEntries()
+    public ICurrentValue<ImmutableList<UpgradeEntry>> ObserveEntries()
         => _releasesBacking.AsObservable();
 
     /// <summary>Follow the available upgrade options of the connected service and add them to the data store.</summary>

@@ -8,36 +8,37 @@ using System.Runtime.CompilerServices;
 using System.Text;
 using System.Threading;
 using MessagePack;
+using Obvilin.Service.Shared;
 
-public sealed partial class ValueSubject<T> : ObservableValue<T>, IObservable<T>, IAsyncEnumerable<T>, IContextDumpable
+public sealed partial class SerialCurrentValue<T> : ICurrentValue<T>, IObservable<T>, IAsyncEnumerable<T>, IContextDumpable
 {
     private volatile int _version;
 
-    private readonly ObservableValue3<T> _inner;
+    private readonly MutableCurrentValue<T> _inner;
 
     private Action<(T value, int version)>? _changed;
 
-    private Action<(ObservableValue<T> value, int version)>? _replacing;
+    private Action<(ICurrentValue<T> value, int version)>? _replacing;
 
-    private Action<(ObservableValue<T> value, int version, long count)>? _appended;
+    private Action<(ICurrentValue<T> value, int version, long count)>? _appended;
 
-    private Action<(ObservableValue<T> value, int version, long count)>? _prepended;
+    private Action<(ICurrentValue<T> value, int version, long count)>? _prepended;
 
-    private readonly ScopeLifetime _lifeBoundAll;
+    private readonly Lifetime _lifeBoundAll;
 
-    private ScopeLifetime _pointBoundLast;
+    private Lifetime _pointBoundLast;
 
     private bool _isStreaming;
 
     private readonly object _lock = new object();
 
-    public ValueSubject(T value, ScopeLifetime? lifetime = null)
+    public ValueSubject(T value, Lifetime? lifetime = null)
     {
-        _lifeBoundAll = lifetime ?? ScopeLifetime.GetGlobal();
-        _inner = new ObservableValue3<T>(value, _lifeBoundAll);
+        _lifeBoundAll = lifetime ?? Lifetime.Forever;
+        _inner = new MutableCurrentValue<T>(value, _lifeBoundAll);
         // Each binding gets its own child of the whole lifetime; closing the whole lifetime closes
         // every binding.
-        ScopeLifetime child = _lifeBoundAll.CreateChild();
+        Lifetime child = _lifeBoundAll.SubLifetime();
         _pointBoundLast = child;
         if (typeof(T).Name.EndsWith(StringTable.Lookup(-274449766)))
         {
@@ -45,11 +46,11 @@ public sealed partial class ValueSubject<T> : ObservableValue<T>, IObservable<T>
         }
     }
 
-    public ValueSubject(ObservableValue<T> source, ScopeLifetime? lifetime = null)
+    public ValueSubject(ICurrentValue<T> source, Lifetime? lifetime = null)
     {
-        _lifeBoundAll = lifetime ?? ScopeLifetime.GetGlobal();
-        _inner = new ObservableValue3<T>(source.Value, _lifeBoundAll);
-        ScopeLifetime child = _lifeBoundAll.CreateChild();
+        _lifeBoundAll = lifetime ?? Lifetime.Forever;
+        _inner = new MutableCurrentValue<T>(source.Value, _lifeBoundAll);
+        Lifetime child = _lifeBoundAll.SubLifetime();
         _pointBoundLast = child;
         // Attaches with the current version, which is still zero here because no SetSource has run
         // yet.
@@ -67,15 +68,15 @@ public sealed partial class ValueSubject<T> : ObservableValue<T>, IObservable<T>
         }
     }
 
-    public ObservableValue<T> AsObservable()
+    public ICurrentValue<T> AsObservable()
     {
         return this;
     }
 
-    public void SetSource(ObservableValue<T> source)
+    public void SetSource(ICurrentValue<T> source)
     {
-        ScopeLifetime child;
-        if (_lifeBoundAll.IsClosed())
+        Lifetime child;
+        if (_lifeBoundAll.HasEnded)
         {
             // Once the owning lifetime is closed, the last binding is disposed and replaced with
             // the terminated scope, so later calls only dispose that and never attach a new
@@ -83,7 +84,7 @@ public sealed partial class ValueSubject<T> : ObservableValue<T>, IObservable<T>
             lock (_lock)
             {
                 _pointBoundLast.Dispose();
-                _pointBoundLast = ScopeLifetime.GetTerminated();
+                _pointBoundLast = Lifetime.AlreadyEnded;
             }
             return;
         }
@@ -92,7 +93,7 @@ public sealed partial class ValueSubject<T> : ObservableValue<T>, IObservable<T>
             // The previous binding is disposed before its replacement is created, so at most one
             // source is bound at a time.
             _pointBoundLast.Dispose();
-            child = _lifeBoundAll.CreateChild();
+            child = _lifeBoundAll.SubLifetime();
             _pointBoundLast = child;
         }
         SetSource(source, child);
@@ -100,31 +101,31 @@ public sealed partial class ValueSubject<T> : ObservableValue<T>, IObservable<T>
 
     public void SetValue(T value)
     {
-        ScopeLifetime child;
-        if (_lifeBoundAll.IsClosed())
+        Lifetime child;
+        if (_lifeBoundAll.HasEnded)
         {
             lock (_lock)
             {
                 _pointBoundLast.Dispose();
-                _pointBoundLast = ScopeLifetime.GetTerminated();
+                _pointBoundLast = Lifetime.AlreadyEnded;
             }
             return;
         }
         lock (_lock)
         {
             _pointBoundLast.Dispose();
-            child = _lifeBoundAll.CreateChild();
+            child = _lifeBoundAll.SubLifetime();
             _pointBoundLast = child;
         }
         // The wrapper is bound to the same child scope, so it ends when the next SetSource or
         // SetValue replaces it.
-        SetSource(new ObservableValue3<T>(value, child), child);
+        SetSource(new MutableCurrentValue<T>(value, child), child);
     }
 
-    public void ScheduleValue(ScopeLifetime lifetime, T value)
+    public void ScheduleValue(Lifetime lifetime, T value)
     {
         // The value is applied when the lifetime is disposed, not now.
-        lifetime.AddDisposeAction(() =>
+        lifetime.AtEnd(() =>
         {
             SetValue(value);
         });
@@ -139,11 +140,11 @@ public sealed partial class ValueSubject<T> : ObservableValue<T>, IObservable<T>
         }));
     }
 
-    private void SetSource(ObservableValue<T> source, ScopeLifetime lifetime)
+    private void SetSource(ICurrentValue<T> source, Lifetime lifetime)
     {
         // The child scope can be disposed by a concurrent SetSource or SetValue after the caller
         // releases the lock; a closed scope means a newer binding has won, so this one is dropped.
-        if (_lifeBoundAll.IsClosed() || lifetime.IsClosed())
+        if (_lifeBoundAll.HasEnded || lifetime.HasEnded)
         {
             return;
         }
@@ -174,10 +175,10 @@ public sealed partial class ValueSubject<T> : ObservableValue<T>, IObservable<T>
         return _inner.Timestamp();
     }
 
-    public ObservableValue<TProjected> Project<TProjected>(Func<T, TProjected> projection, ScopeLifetime? lifetime = null)
+    public ICurrentValue<TProjected> Project<TProjected>(Func<T, TProjected> projection, Lifetime? lifetime = null)
     {
         // Without an explicit lifetime, the projection lives as long as this subject.
-        ScopeLifetime scope = lifetime ?? _lifeBoundAll;
+        Lifetime scope = lifetime ?? _lifeBoundAll;
         return _inner.Project<TProjected>(projection, scope);
     }
 
@@ -217,9 +218,9 @@ public sealed partial class ValueSubject<T> : ObservableValue<T>, IObservable<T>
 
     internal sealed class CallbackRegistrar
     {
-        private readonly ValueSubject<T> _owner;
+        private readonly SerialCurrentValue<T> _owner;
 
-        public CallbackRegistrar(ValueSubject<T> owner)
+        public CallbackRegistrar(SerialCurrentValue<T> owner)
         {
             _owner = owner;
         }
@@ -232,19 +233,19 @@ public sealed partial class ValueSubject<T> : ObservableValue<T>, IObservable<T>
             return this;
         }
 
-        internal CallbackRegistrar SetSourceHandler(Action<(ObservableValue<T> value, int version)> handler)
+        internal CallbackRegistrar SetSourceHandler(Action<(ICurrentValue<T> value, int version)> handler)
         {
             _owner._replacing = handler;
             return this;
         }
 
-        internal CallbackRegistrar SetStartHandler(Action<(ObservableValue<T> value, int version, long count)> handler)
+        internal CallbackRegistrar SetStartHandler(Action<(ICurrentValue<T> value, int version, long count)> handler)
         {
             _owner._appended = handler;
             return this;
         }
 
-        internal CallbackRegistrar SetEndHandler(Action<(ObservableValue<T> value, int version, long count)> handler)
+        internal CallbackRegistrar SetEndHandler(Action<(ICurrentValue<T> value, int version, long count)> handler)
         {
             _owner._prepended = handler;
             return this;

@@ -2,13 +2,14 @@ using System;
 using System.Collections.Generic;
 using System.Reactive.Subjects;
 using System.Windows.Controls;
+using Obvilin.Service.Shared;
 
 public sealed class ViewFactory : IPanelDescriptor {
 	private readonly IReadOnlyList<(string s, long l)>? counters;
 
 	private readonly IReadOnlyList<(string s, long l)>? gauges;
 
-	private readonly ObservableValue<string> names;
+	private readonly ICurrentValue<string> names;
 
 	/// <summary>
 	/// The label and description come from the string table by numeric id.
@@ -18,7 +19,7 @@ public sealed class ViewFactory : IPanelDescriptor {
 		get { return StringTable.Lookup(-274347037); }
 	}
 
-	public ObservableValue<string> GetNames()
+	public ICurrentValue<string> GetNames()
 	{
 		return names;
 	}

@@ -5,6 +5,7 @@ using System.Linq.Expressions;
 using System.Reactive.Linq;
 using ReactiveUI;
 using Obvilin.Console.Common.Connections;
+using Obvilin.Service.Shared;
 
 /// <summary>
 /// Label is fixed and Tooltip and GetDescription give empty strings; Convert always yields no
@@ -12,14 +13,14 @@ using Obvilin.Console.Common.Connections;
 /// </summary>
 public sealed class ComponentDescriptor : IPanelDescriptor, IComponentSource
 {
-	private readonly ObservableValue<string> _names;
+	private readonly ICurrentValue<string> _names;
 	private readonly IReadOnlyList<ServiceConfigurationPhase>? _items;
 	private readonly IReadOnlyList<(string, long)>? _steps;
 	private readonly IReadOnlyList<(string, long)>? _flags;
 
 	public string Label => "Blip Access Reports";
 
-	public ObservableValue<string> GetNames()
+	public ICurrentValue<string> GetNames()
 	{
 		return _names;
 	}
@@ -93,9 +94,9 @@ public static class ObservablePropertyExtensions
 	/// Seeds the subject with the current value so subscribers see it before any change, then
 	/// follows later changes of that property.
 	/// </summary>
-	public static ObservableValue<TValue> ToObservableProperty<TModel, TValue>(this TModel model, Expression<Func<TModel, TValue>> property) where TModel : INotifyPropertyChanged
+	public static ICurrentValue<TValue> ToObservableProperty<TModel, TValue>(this TModel model, Expression<Func<TModel, TValue>> property) where TModel : INotifyPropertyChanged
 	{
-		var subject = new ValueSubject<TValue>(property.Compile().Invoke(model), null);
+		var subject = new SerialCurrentValue<TValue>(property.Compile().Invoke(model), null);
 		var values = from change in model.ObservableForProperty(property)
 					 select change.Value;
 		subject.Follow(values);

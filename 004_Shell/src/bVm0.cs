@@ -5,17 +5,18 @@ using System.Reactive.Linq;
 using System.Reactive.Subjects;
 using System.Text.RegularExpressions;
 using System.Threading;
+using Obvilin.Service.Shared;
 
 /// <summary>
 /// Holds the latest value with the time it was set; subscribers get the current value first, then
 /// each later update.
 /// </summary>
-public sealed class ObservableValue2<T0> : ObservableValue<T0>, IObservable<T0>, IAsyncEnumerable<T0>
+public sealed class ObservableValue2<T0> : ICurrentValue<T0>, IObservable<T0>, IAsyncEnumerable<T0>
 {
-    private readonly BehaviorSubject<TimedValue<T0>> _subject;
+    private readonly BehaviorSubject<ValueAndChange<T0>> _subject;
 
     private readonly IObservable<T0> _values;
-    private readonly ScopeLifetime _lifetime;
+    private readonly Lifetime _lifetime;
     private readonly object _lock = new object();
 
     /// <summary>
@@ -28,7 +29,7 @@ public sealed class ObservableValue2<T0> : ObservableValue<T0>, IObservable<T0>,
         {
             // The timestamp is taken in UTC when the value is published, not when subscribers
             // receive it.
-            _subject.OnNext(new TimedValue<T0>(value, DateTime.UtcNow));
+            _subject.OnNext(new ValueAndChange<T0>(value, DateTime.UtcNow));
         }
     }
 
@@ -40,27 +41,24 @@ public sealed class ObservableValue2<T0> : ObservableValue<T0>, IObservable<T0>,
         }
     }
 
-    public DateTime LastUpdatedTime()
-    {
-        return _subject.Value.GetTimestamp();
-    }
+    public DateTime LastChanged => _subject.Value.Changed;
 
     /// <summary>
     /// Without a lifetime argument, the projection uses this value's own lifetime.
     /// </summary>
-    public ObservableValue<TProjected> Project<TProjected>(Func<T0, TProjected> selector, ScopeLifetime? lifetime = null)
+    public ICurrentValue<TProjected> ToCurrentValue<TProjected>(Func<T0, TProjected> selector, Lifetime? lifetime = null)
     {
         // Holding the lock means no publish can land between reading the current value and
         // subscribing, so the projection misses no update.
         lock (_lock)
         {
-            ScopeLifetime effectiveLifetime = lifetime ?? _lifetime;
+            Lifetime effectiveLifetime = lifetime ?? _lifetime;
             T0 current = _subject.Value.Value;
             TProjected initial = selector(current);
 
             // Skip(1) drops the replayed current value, which is already passed in as the initial
             // projection, so the selector does not run twice on it.
-            return new CachedObservable<TProjected>(
+            return new CurrentValueFromObservable<TProjected>(
                         from projection in _values.Skip(1).Select(a => selector(a))
                         select projection,
                         initial,

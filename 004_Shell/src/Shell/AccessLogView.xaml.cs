@@ -37,21 +37,21 @@ namespace Shell
             set => SetValue(IPInfoContextProperty, value);
         }
 
-        public ObservableValue<AccessRule?> AccessRules { get; internal set; } = null!;
-        private ValueSubject<IReadOnlyList<ObservationViewModel>> observations;
+        public ICurrentValue<AccessRule?> AccessRules { get; internal set; } = null!;
+        private SerialCurrentValue<IReadOnlyList<ObservationViewModel>> observations;
         private Brush headerBorderBrush;
-        private readonly ValueSubject<bool> queryEnabled;
+        private readonly SerialCurrentValue<bool> queryEnabled;
         private ColumnManager columnManager;
         private bool criteriaInitialized = false;
         public TrackingNode? ActiveTrackingNode { get; private set; }
-        private string columnLayoutKey = string.Empty; private Action arrangeHeaderLabels = () => { }; private ScrollViewer? listScrollViewer; private ScopeLifetime? scope; private readonly CompositeDisposable cleanup = new();
+        private string columnLayoutKey = string.Empty; private Action arrangeHeaderLabels = () => { }; private ScrollViewer? listScrollViewer; private Lifetime? scope; private readonly CompositeDisposable cleanup = new();
 
         public AccessLogView()
         {
             // The subject starts with an empty list, so column visibility and export work before
             // any query has returned.
-            observations = new ValueSubject<IReadOnlyList<ObservationViewModel>>(Array.Empty<ObservationViewModel>(), null);
-            queryEnabled = new ValueSubject<bool>(false, null);
+            observations = new SerialCurrentValue<IReadOnlyList<ObservationViewModel>>(Array.Empty<ObservationViewModel>(), null);
+            queryEnabled = new SerialCurrentValue<bool>(false, null);
 
             InitializeComponent();
 
@@ -190,12 +190,12 @@ namespace Shell
             }
         }
 
-        public ScopeLifetime? GetScope()
+        public Lifetime? GetScope()
         {
             return scope;
         }
 
-        public void SetScope(ScopeLifetime? scope)
+        public void SetScope(Lifetime? scope)
         {
             this.scope = scope;
             // Each scope change replaces the root item, and the new holder is tied to that scope.

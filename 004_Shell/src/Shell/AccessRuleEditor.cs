@@ -26,7 +26,7 @@ namespace Shell
 		/// <summary>
 		/// Starts empty, and BuildRule replaces it on every call with the errors of that attempt.
 		/// </summary>
-		private readonly ObservableValue3<ImmutableList<ValidationMessage>> validationErrors = new ObservableValue3<ImmutableList<ValidationMessage>>(ImmutableList<ValidationMessage>.Empty, null);
+		private readonly MutableCurrentValue<ImmutableList<ValidationMessage>> validationErrors = new MutableCurrentValue<ImmutableList<ValidationMessage>>(ImmutableList<ValidationMessage>.Empty, null);
 
 		public AccessRuleEditor()
 		{
@@ -259,7 +259,7 @@ namespace Shell
 			this.changeNotifier.NotifyChanged();
 		}
 
-		public ObservableValue<ImmutableList<ValidationMessage>> PendingResultSource
+		public ICurrentValue<ImmutableList<ValidationMessage>> PendingResultSource
 		{
 			get
 			{

@@ -14,6 +14,7 @@ using ActiproSoftware.Windows.Controls.Wizard;
 using Microsoft.Win32;
 using ReactiveUI;
 using Obvilin.RelayCommunicationCommon;
+using Obvilin.Service.Shared;
 
 namespace Shell;
 
@@ -28,7 +29,7 @@ public sealed partial class AccountLicenseSetupWindow : Window
 
     private SetupMode mode;
 
-    public ObservableValue<ImmutableList<NodeViewModel>> AccountGroupsSource { get; internal set; }
+    public ICurrentValue<ImmutableList<NodeViewModel>> AccountGroupsSource { get; internal set; }
 
     private NodeViewModel? selectedAccountNode;
 
@@ -142,13 +143,13 @@ public sealed partial class AccountLicenseSetupWindow : Window
     /// or the wizard is cancelled. Work tied to it stops at that point without any explicit
     /// cleanup.
     /// </summary>
-    private ScopeLifetime CreatePageScope(WizardPage a)
+    private Lifetime CreatePageScope(WizardPage a)
     {
         var subscription = new PageChangeHandler
         {
             page = a,
             owner = this,
-            subscription = ScopeLifetime.GetGlobal().CreateChild(),
+            subscription = Lifetime.Forever.SubLifetime(),
         };
 
         setUpWizard.SelectedPageChanged += subscription.OnSelectedPageChanged;
@@ -307,13 +308,13 @@ public sealed partial class AccountLicenseSetupWindow : Window
 
         public AccountLicenseSetupWindow owner = null!;
 
-        public ObservableValue3<ServiceEndpoint?> updateSubject = null!;
+        public MutableCurrentValue<ServiceEndpoint?> updateSubject = null!;
 
-        public ScopeLifetime licenseSubscription = null!;
+        public Lifetime licenseSubscription = null!;
 
         public Guid nodeId;
 
-        public ScopeLifetime accountSubscription = null!;
+        public Lifetime accountSubscription = null!;
 
         public Action<ServiceEndpoint>? onUpdate;
 
@@ -500,7 +501,7 @@ public sealed partial class AccountLicenseSetupWindow : Window
 
         public AccountLicenseSetupWindow owner = null!;
 
-        public ScopeLifetime subscription = null!;
+        public Lifetime subscription = null!;
 
         /// <summary>
         /// This scope belongs to a single page. It ends the first time the wizard shows any other

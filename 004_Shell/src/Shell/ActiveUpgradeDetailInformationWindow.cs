@@ -19,7 +19,7 @@ public sealed partial class ActiveUpgradeDetailInformationWindow : UpgradeStatus
 {
 	private readonly DataModelPanel? dataModelPanel;
 	private readonly UIElement realStatusElement;
-	private ScopeLifetime? upgradeLifetime;
+	private Lifetime? upgradeLifetime;
 
 	private readonly RootNodeList dummyCurrentUpgradesView;
 	private int serviceId = 1;

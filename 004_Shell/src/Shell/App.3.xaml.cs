@@ -9,6 +9,7 @@ using System.Text.RegularExpressions;
 using System.Windows;
 using System.Windows.Threading;
 using ReactiveUI;
+using Obvilin.Service.Shared;
 
 namespace Shell
 {
@@ -170,7 +171,7 @@ namespace Shell
             private readonly Dictionary<Guid, NodeConnectionViewModel> cachedConnections = new();
             private ImmutableHashSet<Guid> LoopbackOrSetupEndpointIDs = ImmutableHashSet<Guid>.Empty;
             private ImmutableList<EndpointItemViewModel> AllEndpoints = ImmutableList<EndpointItemViewModel>.Empty;
-            private readonly ObservableValue3<ImmutableList<EndpointItemViewModel>> AllEndpointsMediator;
+            private readonly MutableCurrentValue<ImmutableList<EndpointItemViewModel>> AllEndpointsMediator;
 
             public DiscoveredNodesTracker(IUpgradeService localNode, NodeHub nodeHub, Dispatcher dispatcher)
             {
@@ -179,7 +180,7 @@ namespace Shell
                 this.dispatcher = dispatcher;
                 this.endpointLogger = LoggerFactory.Create("discovery");
 
-                this.AllEndpointsMediator = new(ImmutableList<EndpointItemViewModel>.Empty, ScopeLifetime.GetDetached());
+                this.AllEndpointsMediator = new(ImmutableList<EndpointItemViewModel>.Empty, Lifetime.AppLifetime);
             }
 
             private void DatabaseDiscoveredEndpointsUpdated(DiscoverySnapshot resultGotFromDatabase)
@@ -349,7 +350,7 @@ namespace Shell
                 AllEndpointsMediator.Update(visibleWindows);
             }
 
-            public ObservableValue<ImmutableList<EndpointItemViewModel>> GetNodesStream()
+            public ICurrentValue<ImmutableList<EndpointItemViewModel>> GetNodesStream()
             {
                 return AllEndpointsMediator.AsObservable();
             }

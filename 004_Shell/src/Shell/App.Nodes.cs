@@ -4,6 +4,7 @@ using System.Threading;
 using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Threading;
+using Obvilin.Service.Shared;
 
 namespace Shell {
 
@@ -192,11 +193,11 @@ namespace Shell {
             {
                 readonly Guid nodeId;
                 DispatcherContext? registry;
-                ObservableValue3<string?> nickname = new ObservableValue3<string?>(null, ScopeLifetime.GetDetached());
+                MutableCurrentValue<string?> nickname = new MutableCurrentValue<string?>(null, Lifetime.AppLifetime);
 
                 public NicknameTracker(Guid nodeId) => this.nodeId = nodeId;
 
-                public ObservableValue<string?> Nickname => nickname.AsObservable();
+                public ICurrentValue<string?> Nickname => nickname.AsObservable();
 
                 /// <summary>
                 /// Refresh runs right after subscribing so the tracker shows a value without

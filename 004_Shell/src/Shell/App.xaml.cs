@@ -27,6 +27,7 @@ using ReactiveUI;
 using Splat;
 using Obvilin.Console.Common;
 using Obvilin.Service.Shared.BlipData;
+using Obvilin.Service.Shared;
 
 namespace Shell
 {
@@ -37,10 +38,10 @@ namespace Shell
     {
         private readonly RootViewModel rootViewModel;
         private DispatcherContext dispatcherContext;
-        private ObservableValue3<Unit> timeChangedSubject;
+        private MutableCurrentValue<Unit> timeChangedSubject;
         public IObservable<Unit> timeChanged;
         private DispatcherTimer clockTimer;
-        public ObservableValue3<Unit> RefreshSignal;
+        public MutableCurrentValue<Unit> RefreshSignal;
         public IObservable<Unit> refreshStream;
         private static AppPaths serviceHost;
         private static CleanupScheduler serviceState;
@@ -69,19 +70,19 @@ namespace Shell
         private readonly NodeNameCache settingsStore = new NodeNameCache();
         private readonly Pipeline pipeline = new Pipeline();
         private Subject<Unit> themeChangedSubject = new Subject<Unit>();
-        private ObservableValue3<ThemeMode> themeModeState = new ObservableValue3<ThemeMode>(ThemeMode.Light, ScopeLifetime.GetDetached());
-        private readonly ObservableValue3<DisplayMode> displayModeState = new ObservableValue3<DisplayMode>(DisplayMode.NicknameInsteadOf, null);
+        private MutableCurrentValue<ThemeMode> themeModeState = new MutableCurrentValue<ThemeMode>(ThemeMode.Light, Lifetime.AppLifetime);
+        private readonly MutableCurrentValue<DisplayMode> displayModeState = new MutableCurrentValue<DisplayMode>(DisplayMode.NicknameInsteadOf, null);
         private TaskCompletionSource<bool> readySignal = new TaskCompletionSource<bool>(TaskCreationOptions.RunContinuationsAsynchronously);
         private readonly TrackingSetting mainScheduler = SchedulerHubFactory.Create();
         private readonly CompositeDisposable subscriptions = new CompositeDisposable();
         private readonly SwitchingObservable<IPeer> loggingSubject = new SwitchingObservable<IPeer>();
         private Dictionary<long, LoginCoordinator> sessionCache = new Dictionary<long, LoginCoordinator>();
-        private readonly ValueSubject<ImmutableHashSet<string>> loggingFlags = new ValueSubject<ImmutableHashSet<string>>(ImmutableHashSet<string>.Empty, (ScopeLifetime?)null);
+        private readonly SerialCurrentValue<ImmutableHashSet<string>> loggingFlags = new SerialCurrentValue<ImmutableHashSet<string>>(ImmutableHashSet<string>.Empty, (Lifetime?)null);
         private Action<ImmutableHashSet<string>> loggingFlagsSink = DelegateCache.Instance.DefaultLoggingFlagsHandler;
-        private readonly ObservableValue3<IReadOnlyList<NodeRef>> availableItems = new ObservableValue3<IReadOnlyList<NodeRef>>(Array.Empty<NodeRef>(), ScopeLifetime.GetDetached());
+        private readonly MutableCurrentValue<IReadOnlyList<NodeRef>> availableItems = new MutableCurrentValue<IReadOnlyList<NodeRef>>(Array.Empty<NodeRef>(), Lifetime.AppLifetime);
         private readonly CompositeDisposable disposables = new CompositeDisposable();
-        private readonly ObservableValue3<NodeBinding<NodeIdentity, CertificateKeyProvider>?> pendingTargets = new ObservableValue3<NodeBinding<NodeIdentity, CertificateKeyProvider>?>(null, ScopeLifetime.GetDetached());
-        private readonly ObservableValue3<AppDataStore?> settingsHolder = new ObservableValue3<AppDataStore?>(null, ScopeLifetime.GetDetached());
+        private readonly MutableCurrentValue<NodeBinding<NodeIdentity, CertificateKeyProvider>?> pendingTargets = new MutableCurrentValue<NodeBinding<NodeIdentity, CertificateKeyProvider>?>(null, Lifetime.AppLifetime);
+        private readonly MutableCurrentValue<AppDataStore?> settingsHolder = new MutableCurrentValue<AppDataStore?>(null, Lifetime.AppLifetime);
 
         /// <summary>
         /// Initializes a new instance of the <see cref="App"/> class.
@@ -104,9 +105,9 @@ namespace Shell
             MessageRouter.Initialize(new BusEndpoint(StringTable.Lookup(-274373735)));
             ChangeStream<NodeConnectionViewModel>.Initialize();
             rootViewModel = new RootViewModel();
-            RefreshSignal = new ObservableValue3<Unit>(Unit.Default, ScopeLifetime.GetDetached());
+            RefreshSignal = new MutableCurrentValue<Unit>(Unit.Default, Lifetime.AppLifetime);
             refreshStream = RefreshSignal.AsObservable();
-            timeChangedSubject = new ObservableValue3<Unit>(Unit.Default, ScopeLifetime.GetDetached());
+            timeChangedSubject = new MutableCurrentValue<Unit>(Unit.Default, Lifetime.AppLifetime);
             timeChanged = timeChangedSubject.AsObservable();
             SystemEvents.TimeChanged += OnSystemTimeChanged;
         }
@@ -256,7 +257,7 @@ namespace Shell
         /// Gets an observable of the color mode setting.
         /// </summary>
         /// <returns></returns>
-        internal ObservableValue<ThemeMode> GetThemeState()
+        internal ICurrentValue<ThemeMode> GetThemeState()
         {
             return themeModeState.AsObservable();
         }
@@ -279,7 +280,7 @@ namespace Shell
             }
         }
 
-        internal ObservableValue<DisplayMode> GetDisplayModeState()
+        internal ICurrentValue<DisplayMode> GetDisplayModeState()
         {
             return displayModeState.AsObservable();
         }
@@ -424,7 +425,7 @@ namespace Shell
             var bridge = new SettingsBridge();
             bridge.settingsSource = store;
             bridge.owner = this;
-            ObservableBindings.BindTo<DisplayMode, ObservableValue3<DisplayMode>>(
+            ObservableBindings.BindTo<DisplayMode, MutableCurrentValue<DisplayMode>>(
                 bridge.settingsSource.GetSettings().NodeNameDisplayModeValues
                     .MapTo<DisplayMode>(DelegateCache.Instance.ParseDisplayMode, null)
                     .ObserveOn(RxApp.MainThreadScheduler),
@@ -495,7 +496,7 @@ namespace Shell
             }
         }
 
-        internal ObservableValue<NodeBinding<NodeIdentity, CertificateKeyProvider>?> PendingTargets => pendingTargets.AsObservable();
+        internal ICurrentValue<NodeBinding<NodeIdentity, CertificateKeyProvider>?> PendingTargets => pendingTargets.AsObservable();
 
         /// <summary>
         /// Gets the simple settings.

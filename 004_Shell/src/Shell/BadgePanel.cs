@@ -13,6 +13,7 @@ using System.Windows.Threading;
 using DynamicData;
 using Obvilin;
 using Obvilin.Console.Common.Connections;
+using Obvilin.Service.Shared;
 
 namespace Shell
 {
@@ -26,7 +27,7 @@ namespace Shell
 		private double opacity;
 		private ServiceGroup group;
 		private System.ValueTuple<BadgeElement, bool> cachedTarget = new System.ValueTuple<BadgeElement, bool>(null, false);
-		private readonly ObservableValue3<System.Collections.Generic.IReadOnlyList<Badge>> badges = new ObservableValue3<System.Collections.Generic.IReadOnlyList<Badge>>(System.Array.Empty<Badge>(), null);
+		private readonly MutableCurrentValue<System.Collections.Generic.IReadOnlyList<Badge>> badges = new MutableCurrentValue<System.Collections.Generic.IReadOnlyList<Badge>>(System.Array.Empty<Badge>(), null);
 		private BadgeCollection currentBadges = BadgeCollection.Empty();
 
 		public BadgePanel(IPanelDescriptor descriptor)
@@ -106,7 +107,7 @@ namespace Shell
 			ServiceLocator.Current().GetPipeline().Open(groupName);
 		}
 
-		public ObservableValue<System.Collections.Generic.IReadOnlyList<Badge>> Badges => badges.AsObservable();
+		public ICurrentValue<System.Collections.Generic.IReadOnlyList<Badge>> Badges => badges.AsObservable();
 
 		public BadgeCollection CurrentBadges
 		{

@@ -35,7 +35,7 @@ public sealed partial class CountryFilterControl : UserControl, ISnapshotSource,
 	private ISet<string> appliedCountryCodes = ImmutableHashSet<string>.Empty;
 
 	// the current validation errors
-	private readonly ObservableValue3<ImmutableList<ValidationMessage>> validationErrors = new(ImmutableList<ValidationMessage>.Empty, null);
+	private readonly MutableCurrentValue<ImmutableList<ValidationMessage>> validationErrors = new(ImmutableList<ValidationMessage>.Empty, null);
 
 
 	/// <summary>
@@ -530,14 +530,14 @@ public sealed partial class CountryFilterControl : UserControl, ISnapshotSource,
 	}
 
 
-	public ObservableValue<ImmutableList<ValidationMessage>> ValidationStream()
+	public ICurrentValue<ImmutableList<ValidationMessage>> ValidationStream()
 	{
 		// Subscribers get every error list that CreateFilter publishes, including the empty list
 		// after a valid composition.
 		return validationErrors.AsObservable();
 	}
 
-	ObservableValue<ImmutableList<ValidationMessage>> IListProvider.GetItemsAsync() => ValidationStream();
+	ICurrentValue<ImmutableList<ValidationMessage>> IListProvider.GetItemsAsync() => ValidationStream();
 
 	(ConditionComponentMsgPack?, ImmutableList<ValidationMessage>) ISnapshotSource.GetSnapshot() => CreateFilter();
 

@@ -11,6 +11,7 @@ using System.Reactive.Subjects;
 using System.Windows.Controls;
 using System.ComponentModel;
 using System.Windows.Input;
+using Obvilin.Service.Shared;
 
 namespace Shell
 {
@@ -36,7 +37,7 @@ namespace Shell
         private LocationNode rootItem;
         private CountryGrouping grouping;
         private bool filterByExpanded;
-        private readonly ObservableValue3<ISet<string>> selectedCountryCodes = new ObservableValue3<ISet<string>>(new HashSet<string>(), null);
+        private readonly MutableCurrentValue<ISet<string>> selectedCountryCodes = new MutableCurrentValue<ISet<string>>(new HashSet<string>(), null);
         private CountryNameFilter filter;
         private bool suppressSelectionChangedInOperation;
 
@@ -91,7 +92,7 @@ namespace Shell
         /// <summary>
         /// 選択中の国コード一覧の現在値を取得します。
         /// </summary>
-        public ObservableValue<ISet<string>> SelectedCountryCodesCurrentValue => this.selectedCountryCodes.AsObservable();
+        public ICurrentValue<ISet<string>> SelectedCountryCodesCurrentValue => this.selectedCountryCodes.AsObservable();
 
         /// <summary>
         /// 選択中の国コード一覧を示す ISet を取得または設定します。

@@ -13,6 +13,7 @@ using System.Windows.Controls;
 using System.Windows.Documents;
 using System.Windows.Input;
 using System.Windows.Media;
+using Obvilin.Service.Shared;
 using static System.String;
 
 namespace Shell
@@ -24,7 +25,7 @@ namespace Shell
 		/// </summary>
 		private static readonly RegionNode RootRegion = new RegionNode(CountryLookup.GetRootRegion());
 
-		private readonly ObservableValue3<ISet<string>> _selectedCountryCodes = new(new HashSet<string>(), null);
+		private readonly MutableCurrentValue<ISet<string>> _selectedCountryCodes = new(new HashSet<string>(), null);
 		private readonly Subject<Unit> _dataChangesSubject = new();
 
 		private bool _hasLoaded;
@@ -98,7 +99,7 @@ namespace Shell
 
 		public bool IsReadOnly { get; set; }
 
-		public ObservableValue<ISet<string>> SelectedCountryCodesCurrentValue => _selectedCountryCodes.AsObservable();
+		public ICurrentValue<ISet<string>> SelectedCountryCodesCurrentValue => _selectedCountryCodes.AsObservable();
 		public ISet<string> SelectedCountryCodes
 		{
 			// Returns a copy so callers cannot change the internal set.

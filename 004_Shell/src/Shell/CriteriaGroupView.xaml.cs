@@ -69,7 +69,7 @@ public sealed partial class CriteriaGroupView : UserControl, ICriteriaView, ICri
     });
 
     private readonly Guid _instanceId = Guid.NewGuid();
-    private readonly ObservableValue3<ImmutableList<ValidationMessage>> _errorsState = new(ImmutableList<ValidationMessage>.Empty, null);
+    private readonly MutableCurrentValue<ImmutableList<ValidationMessage>> _errorsState = new(ImmutableList<ValidationMessage>.Empty, null);
 
     private CompositeDisposable _disposable = new();
 
@@ -1159,7 +1159,7 @@ public sealed partial class CriteriaGroupView : UserControl, ICriteriaView, ICri
         this._optionSource.ApplyDefault(item => this.AddItem(item, -1));
     }
 
-    public ObservableValue<ImmutableList<ValidationMessage>> GetErrors()
+    public ICurrentValue<ImmutableList<ValidationMessage>> GetErrors()
     {
         return this._errorsState.AsObservable();
     }

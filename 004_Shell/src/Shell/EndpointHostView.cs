@@ -3,6 +3,7 @@ using System.Reactive.Linq;
 using System.Windows;
 using System.Windows.Controls;
 using ReactiveUI;
+using Obvilin.Service.Shared;
 
 namespace Shell
 {
@@ -13,7 +14,7 @@ namespace Shell
     {
         #region Fields
 
-        private ScopeLifetime dataModelScope;
+        private Lifetime dataModelScope;
 
         private EndpointDetailView serverSetupView;
 
@@ -72,7 +73,7 @@ namespace Shell
         /// Binds the view to the stream of selected endpoints.
         /// </summary>
         /// <param name="endpoints"></param>
-        public void BindEndpointStream(ObservableValue<EndpointViewModel> endpoints)
+        public void BindEndpointStream(ICurrentValue<EndpointViewModel> endpoints)
         {
             // A null current value is skipped so that selectedEndpoint keeps whatever it held
             // before binding.
@@ -105,7 +106,7 @@ namespace Shell
 
                 this.serverSetupView = null;
 
-                ScopeLifetime scope = this.dataModelScope;
+                Lifetime scope = this.dataModelScope;
                 if (scope != null)
                 {
                     scope.Dispose();
@@ -159,7 +160,7 @@ namespace Shell
                     this.dataModelScope?.Dispose();
 
                     // Create a new data model scope.
-                    ScopeLifetime scope = ScopeLifetime.GetGlobal().CreateChild();
+                    Lifetime scope = Lifetime.Forever.SubLifetime();
                     this.dataModelScope = scope;
                     // Only an endpoint whose AccountOrOrganization has a value gets a fresh scope
                     // and model pair; otherwise the previous scope and CombinedDataModel stay in
@@ -215,7 +216,7 @@ namespace Shell
                 // field keeps it for reuse; only the data model scope is released.
                 this.RootGrid.Children.Remove(this.serverSetupView);
 
-                ScopeLifetime scope = this.dataModelScope;
+                Lifetime scope = this.dataModelScope;
                 if (scope != null)
                 {
                     scope.Dispose();

@@ -51,7 +51,7 @@ namespace Shell
 
         private void SetupBindings(CompositeDisposable disposables)
         {
-            var lifetime = ScopeLifetime.GetGlobal().CreateChild();
+            var lifetime = Lifetime.Forever.SubLifetime();
             lifetime.DisposeWith(disposables);
 
             this.WhenAnyValue(x => x.ViewModel.IPContext)

@@ -17,8 +17,8 @@ namespace Shell
         /// Holds the latest validation messages; GetItemsAsync exposes them, and every GetSnapshot
         /// call replaces them.
         /// </summary>
-        private readonly ObservableValue3<ImmutableList<ValidationMessage>> _selectedOption =
-            new ObservableValue3<ImmutableList<ValidationMessage>>(ImmutableList<ValidationMessage>.Empty, null);
+        private readonly MutableCurrentValue<ImmutableList<ValidationMessage>> _selectedOption =
+            new MutableCurrentValue<ImmutableList<ValidationMessage>>(ImmutableList<ValidationMessage>.Empty, null);
 
         public LicenseModeSelector()
         {
@@ -103,7 +103,7 @@ namespace Shell
             }
         }
 
-        public ObservableValue<ImmutableList<ValidationMessage>> GetItemsAsync()
+        public ICurrentValue<ImmutableList<ValidationMessage>> GetItemsAsync()
         {
             return this._selectedOption.AsObservable();
         }

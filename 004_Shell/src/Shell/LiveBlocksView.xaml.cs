@@ -229,17 +229,17 @@ public sealed partial class LiveBlocksView
 
 		// A child of the global lifetime, owned by this activation, so subscriptions tied to the
 		// scope end when the view deactivates.
-		scope.UpdateSource = ScopeLifetime.GetGlobal().CreateChild();
+		scope.UpdateSource = Lifetime.Forever.SubLifetime();
 		scope.UpdateSource.DisposeWith(disposables);
 
-		ObservableExtras.SubscribeScoped(this.WhenAnyValue(view => view.ViewModel!.LiveBlocks)
+		ObservableExtensions.SubscribeWithLifetime(this.WhenAnyValue(view => view.ViewModel!.LiveBlocks)
 		                                     .ObserveOnDispatcher(),
 		                                 scope.OnLiveBlocksChanged)
 		                .DisposeWith(disposables);
 
 		// Selection changes are marshalled to the dispatcher before OnSelectedItemChanged runs,
 		// because it touches UI elements.
-		ObservableExtras.SubscribeScoped(this.WhenAnyValue(view => view.BlockTree.SelectedItem)
+		ObservableExtensions.SubscribeWithLifetime(this.WhenAnyValue(view => view.BlockTree.SelectedItem)
 		                                     .ObserveOnDispatcher(),
 		                                 OnSelectedItemChanged)
 		                .DisposeWith(disposables);
@@ -425,7 +425,7 @@ public sealed partial class LiveBlocksView
 
 	private sealed partial class BindingScope
 	{
-		public ScopeLifetime UpdateSource;
+		public Lifetime UpdateSource;
 		public LiveBlocksView Owner;
 	}
 

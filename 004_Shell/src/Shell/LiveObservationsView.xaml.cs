@@ -14,6 +14,7 @@ using System.Windows.Documents;
 using System.Windows.Media;
 using ActiproSoftware.Windows.Controls.Grids;
 using System.Collections.Immutable;
+using Obvilin.Service.Shared;
 
 namespace Shell
 {
@@ -23,7 +24,7 @@ namespace Shell
         public static readonly DependencyProperty IPInfoContextProperty
             = DependencyProperty.Register(nameof(IPInfoContext), typeof(PeerFilterManager), typeof(LiveObservationsControl));
         public static readonly DependencyProperty HelpersProperty
-            = DependencyProperty.Register(nameof(Helpers), typeof(ObservableValue<BindingSet>), typeof(LiveObservationsControl));
+            = DependencyProperty.Register(nameof(Helpers), typeof(ICurrentValue<BindingSet>), typeof(LiveObservationsControl));
 
         public PeerFilterManager? IPInfoContext
         {
@@ -32,9 +33,9 @@ namespace Shell
         }
 
         private ObservableCollection<ObservationViewModel> observations = new ObservableCollection<ObservationViewModel>();
-        public ObservableValue<BindingSet> Helpers
+        public ICurrentValue<BindingSet> Helpers
         {
-            get { return (ObservableValue<BindingSet>)GetValue(HelpersProperty); }
+            get { return (ICurrentValue<BindingSet>)GetValue(HelpersProperty); }
             set { SetValue(HelpersProperty, value); }
         }
 
@@ -420,7 +421,7 @@ namespace Shell
             }
         }
 
-        public ObservableValue<AccessRule?> PotentialDetectors { get; internal set; }
+        public ICurrentValue<AccessRule?> PotentialDetectors { get; internal set; }
 
         private Popup? popup;
 

@@ -1,3 +1,4 @@
+using Obvilin.Service.Shared;
 namespace Shell;
 
 using System;
@@ -905,9 +906,9 @@ public sealed partial class MainWindow : Window, ITabHeaderResolver
         /// <summary>
         /// Starts with an empty list, so subscribers see a value before the first node update.
         /// </summary>
-        private readonly ObservableValue3<ImmutableList<NodeViewModel>> _nodes =
-            new ObservableValue3<ImmutableList<NodeViewModel>>(
-                ImmutableList<NodeViewModel>.Empty, ScopeLifetime.GetDetached());
+        private readonly MutableCurrentValue<ImmutableList<NodeViewModel>> _nodes =
+            new MutableCurrentValue<ImmutableList<NodeViewModel>>(
+                ImmutableList<NodeViewModel>.Empty, Lifetime.AppLifetime);
 
         public DockSiteCoordinator(
             Action<NodeViewModel, Guid?, ILabeledItem?> openNode,
@@ -932,7 +933,7 @@ public sealed partial class MainWindow : Window, ITabHeaderResolver
             this._openNode.Invoke(node, endpointId, context);
         }
 
-        public ObservableValue<ImmutableList<NodeViewModel>> GetNodes()
+        public ICurrentValue<ImmutableList<NodeViewModel>> GetNodes()
         {
             return this._nodes.AsObservable();
         }

@@ -18,12 +18,12 @@ namespace Shell
         /// </summary>
         private DetailsViewModel dialogService;
 
-        public ScopeLifetime ServiceHost { get; set; }
+        public Lifetime ServiceHost { get; set; }
 
         /// <summary>
         /// Each send method re-reads Value and does nothing when it is null.
         /// </summary>
-        public ObservableValue<ServiceEndpoint> ServiceClient { get; set; }
+        public ICurrentValue<ServiceEndpoint> ServiceClient { get; set; }
 
         public ReportRecipientsView()
         {

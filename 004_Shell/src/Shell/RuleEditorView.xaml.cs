@@ -42,7 +42,7 @@ namespace Shell
         /// <summary>
         /// Save starts disabled until a rule with detector info is shown.
         /// </summary>
-        private readonly ValueSubject<bool> SaveEnabled = new ValueSubject<bool>(false, null);
+        private readonly SerialCurrentValue<bool> SaveEnabled = new SerialCurrentValue<bool>(false, null);
 
         public RuleEditorView()
         {

@@ -30,7 +30,7 @@ namespace Shell
         /// <summary>
         /// This starts as false, so the control counts as invalid until the first refresh finishes.
         /// </summary>
-        private readonly ObservableValue3<bool> isValid = new ObservableValue3<bool>(false, null);
+        private readonly MutableCurrentValue<bool> isValid = new MutableCurrentValue<bool>(false, null);
         private readonly Subject<Unit> changedSubject = new Subject<Unit>();
         private Action refreshAction = () => { };
         private CompositeDisposable disposables = new CompositeDisposable();
@@ -128,7 +128,7 @@ namespace Shell
             }
         }
 
-        public ObservableValue<bool> EmptyStateStream() => this.isValid;
+        public ICurrentValue<bool> EmptyStateStream() => this.isValid;
 
         private void RequestRefresh()
         {

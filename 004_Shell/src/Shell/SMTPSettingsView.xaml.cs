@@ -16,13 +16,13 @@ namespace Shell
     {
         private static Log Logger = LoggerFactory.Create(StringTable.Lookup(-274349088));
 
-        public ScopeLifetime VerificationSourceProperty
+        public Lifetime VerificationSourceProperty
         {
             get;
             set;
         }
 
-        public ObservableValue<ServiceEndpoint> SendServiceProperty
+        public ICurrentValue<ServiceEndpoint> SendServiceProperty
         {
             get;
             set;

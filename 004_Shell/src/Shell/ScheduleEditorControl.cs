@@ -30,8 +30,8 @@ namespace Shell
         private IOptionSource optionSource = null!;
 
         private bool contentLoaded;
-        private readonly ObservableValue3<ImmutableList<ValidationMessage>> messages =
-            new ObservableValue3<ImmutableList<ValidationMessage>>(ImmutableList<ValidationMessage>.Empty, null);
+        private readonly MutableCurrentValue<ImmutableList<ValidationMessage>> messages =
+            new MutableCurrentValue<ImmutableList<ValidationMessage>>(ImmutableList<ValidationMessage>.Empty, null);
 
         /// <summary>
         /// An empty string means "use the system default zone". ApplySelectedZone and LoadSetting
@@ -524,7 +524,7 @@ namespace Shell
                 }
             }
 
-        public ObservableValue<ImmutableList<ValidationMessage>> GetMessages()
+        public ICurrentValue<ImmutableList<ValidationMessage>> GetMessages()
             {
             return messages.AsObservable();
             }

@@ -5,6 +5,7 @@ using System.Reactive.Linq;
 using System.Windows;
 using System.Windows.Controls;
 using ReactiveUI;
+using Obvilin.Service.Shared;
 
 namespace Shell;
 
@@ -217,7 +218,7 @@ public sealed partial class StatusLampControl : UserControl, IActivatableView
     }
     #endregion
 
-    private readonly ValueSubject<LampStatus?> statusSubject;
+    private readonly SerialCurrentValue<LampStatus?> statusSubject;
     private DateTime? disposedAt;
     private bool isDisposed;
     private (LampState, string)? currentLamp;
@@ -227,7 +228,7 @@ public sealed partial class StatusLampControl : UserControl, IActivatableView
         logger.Seal();
         logger.Report($"{instanceId}: Created");
 
-        statusSubject = new ValueSubject<LampStatus?>(null, (ScopeLifetime?)null);
+        statusSubject = new SerialCurrentValue<LampStatus?>(null, (Lifetime?)null);
         InitializeComponent();
         
         this.WhenActivated(OnActivated);

@@ -1,3 +1,4 @@
+using Obvilin.Service.Shared;
 namespace Shell
 {
     using System;
@@ -33,7 +34,7 @@ namespace Shell
         private Run zoneRun;
         private Run timeRun;
         private Guid instanceId = Guid.NewGuid();
-        private ObservableValue3<string> statusMessage = new ObservableValue3<string>(null, null);
+        private MutableCurrentValue<string> statusMessage = new MutableCurrentValue<string>(null, null);
 
         public TimeDisplayView()
         {
@@ -111,7 +112,7 @@ namespace Shell
             set => SetValue(OverrideTimeZoneToShowProperty, value);
         }
 
-        public ObservableValue<string> StatusMessage => statusMessage.AsObservable();
+        public ICurrentValue<string> StatusMessage => statusMessage.AsObservable();
 
         private void ToggleTimeZone()
         {

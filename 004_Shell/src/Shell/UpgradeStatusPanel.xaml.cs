@@ -12,6 +12,7 @@ using System.Windows.Controls;
 using System.Windows.Data;
 using Obvilin.BlipData.Common;
 using Obvilin.Console.Windows.Controls;
+using Obvilin.Service.Shared;
 
 namespace Shell
 {
@@ -20,7 +21,7 @@ namespace Shell
     /// </summary>
     public sealed partial class UpgradeStatusPanel : UserControl
     {
-        private readonly ValueSubject<bool> isStarted;
+        private readonly SerialCurrentValue<bool> isStarted;
         private readonly ReactiveValue<bool> isStartedValue;
         private Guid? nodeId;
 
@@ -183,10 +184,10 @@ namespace Shell
             InitializeComponent();
             // Starts as not started, so the action border stays disabled until a status reports a
             // started service.
-            isStarted = new ValueSubject<bool>(false, null);
+            isStarted = new SerialCurrentValue<bool>(false, null);
             // A detached lifetime means the wrapper is not tied to a scope that ends with the
             // panel.
-            isStartedValue = new ReactiveValue<bool>(isStarted, ScopeLifetime.GetDetached());
+            isStartedValue = new ReactiveValue<bool>(isStarted, Lifetime.AppLifetime);
         }
 
         private static void OnAvailableOrCurrentUpgradeStatusInfoChanged(DependencyObject sender, DependencyPropertyChangedEventArgs args)
@@ -491,8 +492,8 @@ namespace Shell
         {
             // The shared states are static, so the first panel to load creates them and later
             // panels reuse them.
-            LazyInitializer.EnsureInitialized(ref itemsState, static () => new ReactiveValue<ImmutableList<EndpointItem>>(AppHost.Current().GetRootViewModel().GetEndpointItems(), ScopeLifetime.GetDetached()));
-            LazyInitializer.EnsureInitialized(ref endpointsState, static () => new ReactiveValue<ImmutableList<UpgradeOptionCache.UpgradeEntry>>(AppHost.Current().GetRootViewModel().GetUpgradeEntries(), ScopeLifetime.GetDetached()));
+            LazyInitializer.EnsureInitialized(ref itemsState, static () => new ReactiveValue<ImmutableList<EndpointItem>>(AppHost.Current().GetRootViewModel().GetEndpointItems(), Lifetime.AppLifetime));
+            LazyInitializer.EnsureInitialized(ref endpointsState, static () => new ReactiveValue<ImmutableList<UpgradeOptionCache.UpgradeEntry>>(AppHost.Current().GetRootViewModel().GetUpgradeEntries(), Lifetime.AppLifetime));
             EnsureSharedStateInitialized();
             // The border, and with it the action button, is enabled only while the started flag is
             // true.

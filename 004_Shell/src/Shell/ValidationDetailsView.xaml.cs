@@ -33,7 +33,7 @@ namespace Shell {
 		private sealed class DetailsBinder {
 			public ClientServices Context;
 			public ValidationDetailsView View;
-			public ObservableValue<RelayConnectionService> ServerObservable;
+			public ICurrentValue<RelayConnectionService> ServerObservable;
 			public Action<ConnectionEvent> StatusHandler;
 			public Action<int> HelpHandler;
 			public Action<(DateTime?, string)> TimestampHandler;
@@ -162,11 +162,11 @@ namespace Shell {
 		}
 
 		private static class ObservableSelectors {
-			internal static ObservableValue<RelayConnectedServer> SelectRelayServers(RelayConnectionService service) => service.ConnectedServers;
+			internal static ICurrentValue<RelayConnectedServer> SelectRelayServers(RelayConnectionService service) => service.ConnectedServers;
 
-			internal static ObservableValue<Root> SelectClientRoot(ServiceConnectionModel model) => model.ClientRoot;
+			internal static ICurrentValue<Root> SelectClientRoot(ServiceConnectionModel model) => model.ClientRoot;
 
-			internal static ObservableValue<ConnectionEvent> SelectClients(ServiceConnectionModel model) => model.GetSession();
+			internal static ICurrentValue<ConnectionEvent> SelectClients(ServiceConnectionModel model) => model.GetSession();
 
 			/// <summary>
 			/// Every server change collapses to Unit, so subscribers only learn that something
@@ -174,13 +174,13 @@ namespace Shell {
 			/// </summary>
 			internal static System.Reactive.Unit ToUnit(Change<RelayConnectedServer, Guid> change) => System.Reactive.Unit.Default;
 
-			internal static ObservableValue<(string, bool)> SelectStatus(ServiceConnectionModel model) => model.DisplayNameStatus;
+			internal static ICurrentValue<(string, bool)> SelectStatus(ServiceConnectionModel model) => model.DisplayNameStatus;
 
-			internal static ObservableValue<AccessRule> SelectLicense(ServiceConnectionModel model) => model.Workgroup;
+			internal static ICurrentValue<AccessRule> SelectLicense(ServiceConnectionModel model) => model.Workgroup;
 		}
 
 		private sealed class RefreshCoordinator {
-			public ObservableValue3<bool> RefreshingState;
+			public MutableCurrentValue<bool> RefreshingState;
 			public TimeObservationHandler TimeState;
 
 			/// <summary>
@@ -202,7 +202,7 @@ namespace Shell {
 		}
 
 		private sealed class TimeObservationHandler {
-			public ObservableValue3<DateTime?> LastTimestamp;
+			public MutableCurrentValue<DateTime?> LastTimestamp;
 			public DetailsBinder Binder;
 
 			internal void OnObservationsReceived(BlipObservationList list) {

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Collections.Immutable;
 using System.Globalization;
+using Obvilin.Service.Shared;
 using static Obvilin.Console.Common.SimpleSettings;
 
 namespace Obvilin.Console.Common
@@ -156,28 +157,28 @@ namespace Obvilin.Console.Common
         /// The *Values properties expose the same cached instance the getter reads from, so
         /// subscribers see every Update made through the setter.
         /// </summary>
-        public ObservableValue<string?> RememberedAccountPairValues => _rememberedAccountPair.Value;
+        public ICurrentValue<string?> RememberedAccountPairValues => _rememberedAccountPair.Value;
 
         public bool LicenseNetworkIsolatedMode
         {
             get => _licenseNetworkIsolatedMode.Value.Value;
             set => _licenseNetworkIsolatedMode.Update(value);
         }
-        public ObservableValue<bool> LicenseNetworkIsolatedModeValues => _licenseNetworkIsolatedMode.Value;
+        public ICurrentValue<bool> LicenseNetworkIsolatedModeValues => _licenseNetworkIsolatedMode.Value;
 
         public bool TimeUseSystemFormat
         {
             get => _timeUseSystemFormat.Value.Value;
             set => _timeUseSystemFormat.Update(value);
         }
-        public ObservableValue<bool> TimeUseSystemFormatValues => _timeUseSystemFormat.Value;
+        public ICurrentValue<bool> TimeUseSystemFormatValues => _timeUseSystemFormat.Value;
 
         public string? TimeTimeZoneToShow
         {
             get => _timeTimeZoneToShow.Value.Value;
             set => _timeTimeZoneToShow.Update(value);
         }
-        public ObservableValue<string?> TimeTimeZoneToShowValues => _timeTimeZoneToShow.Value;
+        public ICurrentValue<string?> TimeTimeZoneToShowValues => _timeTimeZoneToShow.Value;
 
         // Temporary Test Access:
 
@@ -186,7 +187,7 @@ namespace Obvilin.Console.Common
             get => _temporaryTestAccessLogSave.Value.Value;
             set => _temporaryTestAccessLogSave.Update(value);
         }
-        public ObservableValue<string?> TemporaryTestAccessLogSaveValues => _temporaryTestAccessLogSave.Value;
+        public ICurrentValue<string?> TemporaryTestAccessLogSaveValues => _temporaryTestAccessLogSave.Value;
 
 
         // UI:
@@ -196,7 +197,7 @@ namespace Obvilin.Console.Common
             get => _uITheme.Value.Value;
             set => _uITheme.Update(value);
         }
-        public ObservableValue<string?> UIThemeValues => _uITheme.Value;
+        public ICurrentValue<string?> UIThemeValues => _uITheme.Value;
 
         /// <summary>
         /// Because sets are immutable, a change means assigning a new set. Editing through a
@@ -207,7 +208,7 @@ namespace Obvilin.Console.Common
             get => _uIExpandedLicenseGroupIDs.Value.Value;
             set => _uIExpandedLicenseGroupIDs.Update(value);
         }
-        public ObservableValue<ImmutableHashSet<string>> UIExpandedLicenseGroupIDsValues => _uIExpandedLicenseGroupIDs.Value;
+        public ICurrentValue<ImmutableHashSet<string>> UIExpandedLicenseGroupIDsValues => _uIExpandedLicenseGroupIDs.Value;
 
 
         // Advanced Settings:
@@ -217,28 +218,28 @@ namespace Obvilin.Console.Common
             get => _useProductionEnvironment.Value.Value;
             set => _useProductionEnvironment.Update(value);
         }
-        public ObservableValue<bool> UseProductionEnvironmentValues => _useProductionEnvironment.Value;
+        public ICurrentValue<bool> UseProductionEnvironmentValues => _useProductionEnvironment.Value;
 
         public ImmutableHashSet<string> PendingCreatedAccountActivations
         {
             get => _pendingCreatedAccountActivations.Value.Value;
             set => _pendingCreatedAccountActivations.Update(value);
         }
-        public ObservableValue<ImmutableHashSet<string>> PendingCreatedAccountActivationsValues => _pendingCreatedAccountActivations.Value;
+        public ICurrentValue<ImmutableHashSet<string>> PendingCreatedAccountActivationsValues => _pendingCreatedAccountActivations.Value;
 
         public ImmutableHashSet<string> LoggingFlags
         {
             get => _loggingFlags.Value.Value;
             set => _loggingFlags.Update(value);
         }
-        public ObservableValue<ImmutableHashSet<string>> LoggingFlagsValues => _loggingFlags.Value;
+        public ICurrentValue<ImmutableHashSet<string>> LoggingFlagsValues => _loggingFlags.Value;
 
         public ImmutableHashSet<string> EndpointsToAutoOpen
         {
             get => _endpointsToAutoOpen.Value.Value;
             set => _endpointsToAutoOpen.Update(value);
         }
-        public ObservableValue<ImmutableHashSet<string>> EndpointsToAutoOpenValues => _endpointsToAutoOpen.Value;
+        public ICurrentValue<ImmutableHashSet<string>> EndpointsToAutoOpenValues => _endpointsToAutoOpen.Value;
 
 
         // Certificates:
@@ -248,14 +249,14 @@ namespace Obvilin.Console.Common
             get => _knownCACertificatesData.Value.Value;
             set => _knownCACertificatesData.Update(value);
         }
-        public ObservableValue<byte[]?> KnownCACertificatesDataValues => _knownCACertificatesData.Value;
+        public ICurrentValue<byte[]?> KnownCACertificatesDataValues => _knownCACertificatesData.Value;
 
         public DateTime? KnownCACertificatesDataFetched
         {
             get => _knownCACertificatesDataFetched.Value.Value;
             set => _knownCACertificatesDataFetched.Update(value);
         }
-        public ObservableValue<DateTime?> KnownCACertificatesDataFetchedValues => _knownCACertificatesDataFetched.Value;
+        public ICurrentValue<DateTime?> KnownCACertificatesDataFetchedValues => _knownCACertificatesDataFetched.Value;
 
 
         // Main View Settings:
@@ -265,14 +266,14 @@ namespace Obvilin.Console.Common
             get => _hasUsedPreparePreviewVersion.Value.Value;
             set => _hasUsedPreparePreviewVersion.Update(value);
         }
-        public ObservableValue<bool> HasUsedPreparePreviewVersionValues => _hasUsedPreparePreviewVersion.Value;
+        public ICurrentValue<bool> HasUsedPreparePreviewVersionValues => _hasUsedPreparePreviewVersion.Value;
 
         public string? NodeNameDisplayMode
         {
             get => _nodeNameDisplayMode.Value.Value;
             set => _nodeNameDisplayMode.Update(value);
         }
-        public ObservableValue<string?> NodeNameDisplayModeValues => _nodeNameDisplayMode.Value;
+        public ICurrentValue<string?> NodeNameDisplayModeValues => _nodeNameDisplayMode.Value;
 
         /// <summary>
         /// Each subclass keeps its database key and a cached observable. The cache holds the
@@ -292,7 +293,7 @@ namespace Obvilin.Console.Common
             private readonly string _key;
             private readonly bool _defaultValue;
 
-            private readonly ObservableValue3<bool> _currentValue;
+            private readonly MutableCurrentValue<bool> _currentValue;
 
             public BooleanSettingsValue(AppDataStore db, string key, bool defaultValue)
             {
@@ -302,7 +303,7 @@ namespace Obvilin.Console.Common
 
                 // Before Read runs, observers see this default. Read then pushes the stored value,
                 // which can raise a change.
-                _currentValue = new ObservableValue3<bool>(defaultValue, null);
+                _currentValue = new MutableCurrentValue<bool>(defaultValue, null);
             }
 
             public override void Read()
@@ -311,7 +312,7 @@ namespace Obvilin.Console.Common
                 _currentValue.Update(value);
             }
 
-            public ObservableValue<bool> Value => _currentValue.AsObservable();
+            public ICurrentValue<bool> Value => _currentValue.AsObservable();
 
             public void Update(bool newValue)
             {
@@ -328,7 +329,7 @@ namespace Obvilin.Console.Common
             private readonly string _key;
             private readonly byte[]? _defaultValue;
 
-            private readonly ObservableValue3<byte[]?> _currentValue;
+            private readonly MutableCurrentValue<byte[]?> _currentValue;
 
             public ByteArraySettingsValueNullableDefault(AppDataStore db, string key, byte[]? defaultValue = null)
             {
@@ -336,7 +337,7 @@ namespace Obvilin.Console.Common
                 _key = key;
                 _defaultValue = defaultValue;
 
-                _currentValue = new ObservableValue3<byte[]?>(defaultValue, null);
+                _currentValue = new MutableCurrentValue<byte[]?>(defaultValue, null);
             }
 
             public override void Read()
@@ -345,7 +346,7 @@ namespace Obvilin.Console.Common
                 _currentValue.Update(value);
             }
 
-            public ObservableValue<byte[]?> Value => _currentValue.AsObservable();
+            public ICurrentValue<byte[]?> Value => _currentValue.AsObservable();
 
             public void Update(byte[]? newValue)
             {
@@ -361,7 +362,7 @@ namespace Obvilin.Console.Common
             private readonly AppDataStore _db;
             private readonly string _key;
 
-            private readonly ObservableValue3<ImmutableHashSet<string>> _currentValue;
+            private readonly MutableCurrentValue<ImmutableHashSet<string>> _currentValue;
 
             public StringSetSettingsValue(AppDataStore db, string key)
             {
@@ -369,7 +370,7 @@ namespace Obvilin.Console.Common
                 _key = key;
 
                 // The set starts empty until Read runs.
-                _currentValue = new ObservableValue3<ImmutableHashSet<string>>(ImmutableHashSet<string>.Empty, null);
+                _currentValue = new MutableCurrentValue<ImmutableHashSet<string>>(ImmutableHashSet<string>.Empty, null);
             }
 
             public override void Read()
@@ -381,7 +382,7 @@ namespace Obvilin.Console.Common
                 _currentValue.Update(value);
             }
 
-            public ObservableValue<ImmutableHashSet<string>> Value => _currentValue.AsObservable();
+            public ICurrentValue<ImmutableHashSet<string>> Value => _currentValue.AsObservable();
 
             public void Update(ImmutableHashSet<string> newValue)
             {
@@ -400,7 +401,7 @@ namespace Obvilin.Console.Common
             private readonly string _key;
             private readonly string? _defaultValue;
 
-            private readonly ObservableValue3<string?> _currentValue;
+            private readonly MutableCurrentValue<string?> _currentValue;
 
             public StringSettingsValueNullableDefault(AppDataStore db, string key, string? defaultValue = null)
             {
@@ -408,7 +409,7 @@ namespace Obvilin.Console.Common
                 _key = key;
                 _defaultValue = defaultValue;
 
-                _currentValue = new ObservableValue3<string?>(defaultValue, null);
+                _currentValue = new MutableCurrentValue<string?>(defaultValue, null);
             }
 
             public override void Read()
@@ -417,7 +418,7 @@ namespace Obvilin.Console.Common
                 _currentValue.Update(value);
             }
 
-            public ObservableValue<string?> Value => _currentValue.AsObservable();
+            public ICurrentValue<string?> Value => _currentValue.AsObservable();
 
             public void Update(string? newValue)
             {
@@ -437,7 +438,7 @@ namespace Obvilin.Console.Common
             private readonly string _key;
             private readonly DateTime? _defaultValue;
 
-            private readonly ObservableValue3<DateTime?> _currentValue;
+            private readonly MutableCurrentValue<DateTime?> _currentValue;
 
             public TimestampUTCSettingsValueNullableDefault(AppDataStore db, string key, DateTime? defaultValue = null)
             {
@@ -445,7 +446,7 @@ namespace Obvilin.Console.Common
                 _key = key;
                 _defaultValue = defaultValue;
 
-                _currentValue = new ObservableValue3<DateTime?>(defaultValue, null);
+                _currentValue = new MutableCurrentValue<DateTime?>(defaultValue, null);
             }
 
             public override void Read()
@@ -464,7 +465,7 @@ namespace Obvilin.Console.Common
                 }
             }
 
-            public ObservableValue<DateTime?> Value => _currentValue.AsObservable();
+            public ICurrentValue<DateTime?> Value => _currentValue.AsObservable();
 
             public void Update(DateTime? newValue)
             {

@@ -5,6 +5,7 @@ using System.Reactive.Linq;
 using System.Runtime.CompilerServices;
 using System.Threading.Channels;
 using MessagePack;
+using Obvilin.Service.Shared;
 
 namespace Obvilin.Service.Shared
 {
@@ -45,8 +46,8 @@ namespace Obvilin.Service.Shared
         /// <summary>
         /// Starts as Connecting, so IsClosed reads false before any real state has been signalled.
         /// </summary>
-        private readonly ObservableValue3<WebSocketState> _currentWebSocketState =
-            new ObservableValue3<WebSocketState>(WebSocketState.Connecting, null);
+        private readonly MutableCurrentValue<WebSocketState> _currentWebSocketState =
+            new MutableCurrentValue<WebSocketState>(WebSocketState.Connecting, null);
 
         private ChannelReader<BlipRead> _incomingReads;
 
@@ -109,7 +110,7 @@ namespace Obvilin.Service.Shared
             }
         }
 
-        public ObservableValue<WebSocketState> CurrentState => _currentWebSocketState.NonBlocking();
+        public ICurrentValue<WebSocketState> CurrentState => _currentWebSocketState.NonBlocking();
 
         public async Task Close()
         {

@@ -3,6 +3,7 @@ using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Collections.Immutable;
 using Obvilin.Service.Shared.BlipData;
+using Obvilin.Service.Shared;
 #nullable enable
 
 namespace Obvilin.BlipData.ObvilinService.Client;
@@ -14,13 +15,13 @@ namespace Obvilin.BlipData.ObvilinService.Client;
 public class GeoIPDatabaseStatusStatusRoot: BlipDataGroup, ICollectionProvider
 {
   /* Property: LatestUpdateCheck */
-  public ObservableValue<DateTime?> LatestUpdateCheck { get; }
+  public ICurrentValue<DateTime?> LatestUpdateCheck { get; }
 
   /* Property: DatabaseType */
-  public ObservableValue<string?> DatabaseType { get; }
+  public ICurrentValue<string?> DatabaseType { get; }
 
   /* Property: DatabaseVersion */
-  public ObservableValue<string?> DatabaseVersion { get; }
+  public ICurrentValue<string?> DatabaseVersion { get; }
 
   /* BlipDataGroup implementation */
   IEnumerable<string> BlipDataGroup.NonIndexedUntypedProperties()

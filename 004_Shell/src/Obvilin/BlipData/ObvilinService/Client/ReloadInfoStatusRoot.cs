@@ -2,6 +2,7 @@ using Obvilin.BlipData.Common;
 using Obvilin.Service.Shared.BlipData;
 using System;
 using System.Collections.Generic;
+using Obvilin.Service.Shared;
 
 #nullable enable
 
@@ -14,7 +15,7 @@ namespace Obvilin.BlipData.ObvilinService.Client
             get;
         }
 
-        public ObservableValue<Boolean?> IsRuleMatchingOrIPActorBusy
+        public ICurrentValue<Boolean?> IsRuleMatchingOrIPActorBusy
         {
             get;
         }

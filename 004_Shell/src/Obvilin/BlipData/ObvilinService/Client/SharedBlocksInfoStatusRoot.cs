@@ -5,6 +5,7 @@ using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Net.Http;
+using Obvilin.Service.Shared;
 
 namespace Obvilin.BlipData.ObvilinService.Client
 {
@@ -14,8 +15,8 @@ namespace Obvilin.BlipData.ObvilinService.Client
     /// </summary>
     public class SharedBlocksInfoStatusRoot : BlipDataGroup, ICollectionProvider
     {
-        public ObservableValue<long?> BucketID { get; }
-        public ObservableValue<Guid?> LicenseGroupIDScope { get; }
+        public ICurrentValue<long?> BucketID { get; }
+        public ICurrentValue<Guid?> LicenseGroupIDScope { get; }
         /// <summary>
         /// Both name lists yield the same two names, as this group has no nested groups or hidden
         /// properties.

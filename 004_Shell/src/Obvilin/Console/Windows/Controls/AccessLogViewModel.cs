@@ -18,17 +18,17 @@ namespace Obvilin.Console.Windows.Controls
 {
   public class AccessLogViewModel : ReactiveObject, IActivatableViewModel
   {
-    private readonly ObservableValue3<(ImmutableList<ConditionContext>, ImmutableList<NamedValueGroups>)?> _detectorInfo
-      = new ObservableValue3<(ImmutableList<ConditionContext>, ImmutableList<NamedValueGroups>)?>(null);
+    private readonly MutableCurrentValue<(ImmutableList<ConditionContext>, ImmutableList<NamedValueGroups>)?> _detectorInfo
+      = new MutableCurrentValue<(ImmutableList<ConditionContext>, ImmutableList<NamedValueGroups>)?>(null);
 
     private static readonly ReportSink _logger = LoggerFactory.CreateLogger(StringTable.Lookup(-274368405));
 
     public AccessLogViewModel(
-      ObservableValue<DependencyHub> rootAndHelpers,
-      ObservableValue<IObservable<BlipQueriedObservationListFromService>> observationsObservableValue,
-      ObservableValue<AccessRule> timeZoneAndOffset,
-      ObservableValue<ServiceEndpoint> endpoint,
-      ScopeLifetime lifetime)
+      ICurrentValue<DependencyHub> rootAndHelpers,
+      ICurrentValue<IObservable<BlipQueriedObservationListFromService>> observationsObservableValue,
+      ICurrentValue<AccessRule> timeZoneAndOffset,
+      ICurrentValue<ServiceEndpoint> endpoint,
+      Lifetime lifetime)
     {
       Endpoint = endpoint;
       Activator = new ViewModelActivator();
@@ -233,7 +233,7 @@ namespace Obvilin.Console.Windows.Controls
       });
     }
 
-    public ObservableValue<ServiceEndpoint> Endpoint { get; }
+    public ICurrentValue<ServiceEndpoint> Endpoint { get; }
 
     public ViewModelActivator Activator { get; }
 
@@ -244,7 +244,7 @@ namespace Obvilin.Console.Windows.Controls
     /// <summary>
     /// Emits the current value first, then every later update, including null on deactivation.
     /// </summary>
-    public ObservableValue<(ImmutableList<ConditionContext>, ImmutableList<NamedValueGroups>)?
+    public ICurrentValue<(ImmutableList<ConditionContext>, ImmutableList<NamedValueGroups>)?
       > CurrentDetectorInfo => _detectorInfo.ReactOnceAndSubsequentValues();
 
     /// <summary>

@@ -31,7 +31,7 @@ namespace Obvilin.Console.Windows.Controls
         /// Null means no detector summary is currently available. It starts out null and goes back
         /// to null at deactivation.
         /// </summary>
-        private readonly ObservableValue3<(ImmutableList<ConditionContext>, ImmutableList<NamedValueGroups>)?> _detectorInfo = new ObservableValue3<(ImmutableList<ConditionContext>, ImmutableList<NamedValueGroups>)?>(default, null);
+        private readonly MutableCurrentValue<(ImmutableList<ConditionContext>, ImmutableList<NamedValueGroups>)?> _detectorInfo = new MutableCurrentValue<(ImmutableList<ConditionContext>, ImmutableList<NamedValueGroups>)?>(default, null);
         private DetectorNameResolver _translationUtilities;
         private readonly Subject<IReadOnlyList<ObservationViewModel>> _observationViewModels = new();
         /// <summary>
@@ -41,8 +41,8 @@ namespace Obvilin.Console.Windows.Controls
         private ImmutableHashSet<Guid> _posedQueries = ImmutableHashSet<Guid>.Empty;
         private Subject<BlipAccessReportResponseMessageFromService> _madeUpObservationsSubject = new();
         private const string _emptyUsername = "";
-        private readonly ObservableValue3<SettingSelection?> _currentSettingSelections = new ObservableValue3<SettingSelection?>(default, null);
-        private readonly ObservableValue3<DateScope?> _currentScope = new ObservableValue3<DateScope?>(default, null);
+        private readonly MutableCurrentValue<SettingSelection?> _currentSettingSelections = new MutableCurrentValue<SettingSelection?>(default, null);
+        private readonly MutableCurrentValue<DateScope?> _currentScope = new MutableCurrentValue<DateScope?>(default, null);
         private bool settingGroupSubnet;
         private bool settingUsernameCaseInsensitive;
         private ViewMode settingView;
@@ -63,11 +63,11 @@ namespace Obvilin.Console.Windows.Controls
         private DiscriminatorKind? _activeDiscriminator;
         private DateScope? previouslyQueriedDateScope;
 
-        public AccessReportViewModel(ObservableValue<DependencyHub> rootAndHelpers,
-            ObservableValue<IObservable<BlipAccessReportResponseMessageFromService>> observationsObservableValue,
-            ObservableValue<AccessRule> timeZoneAndOffset,
-            ObservableValue<ServiceEndpoint> endpoint,
-            ScopeLifetime lifetime)
+        public AccessReportViewModel(ICurrentValue<DependencyHub> rootAndHelpers,
+            ICurrentValue<IObservable<BlipAccessReportResponseMessageFromService>> observationsObservableValue,
+            ICurrentValue<AccessRule> timeZoneAndOffset,
+            ICurrentValue<ServiceEndpoint> endpoint,
+            Lifetime lifetime)
         {
             Endpoint = endpoint;
             #region basics
@@ -425,7 +425,7 @@ namespace Obvilin.Console.Windows.Controls
         private static ReportSink _logger = LoggerFactory.GetLogger(StringTable.Lookup(-274368405));
         private static readonly IPAddress _fallbackAddress = IPAddressParser.Parse(StringTable.Lookup(-274334693));
         #region properties and events with dependent behavior
-        public ObservableValue<ServiceEndpoint> Endpoint { get; }
+        public ICurrentValue<ServiceEndpoint> Endpoint { get; }
         #region activation
         public ViewModelActivator Activator { get; }
         #endregion activation
@@ -601,7 +601,7 @@ namespace Obvilin.Console.Windows.Controls
         {
             get => _translationUtilities;
         }
-        public ObservableValue<(ImmutableList<ConditionContext>, ImmutableList<NamedValueGroups>)?> CurrentDetectorInfo => _detectorInfo.AsObservable();
+        public ICurrentValue<(ImmutableList<ConditionContext>, ImmutableList<NamedValueGroups>)?> CurrentDetectorInfo => _detectorInfo.AsObservable();
         public IObservable<IReadOnlyList<ObservationViewModel>> Observations => _observationViewModels.AsObservable();
         [Reactive]
         public IReadOnlyDictionary<string, DetectorTypeModel> AllDetectorTypeModels

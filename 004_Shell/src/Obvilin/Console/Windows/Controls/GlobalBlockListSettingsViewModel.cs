@@ -12,6 +12,7 @@ using DynamicData;
 using Obvilin.BlipData.ObvilinService.Client;
 using Obvilin.BlipData.Common;
 using Obvilin.BlipData.Lib;
+using Obvilin.Service.Shared;
 
 namespace Obvilin.Console.Windows.Controls
 {
@@ -20,7 +21,7 @@ namespace Obvilin.Console.Windows.Controls
     /// </summary>
     public class GlobalBlockListSettingsViewModel : ReactiveObject, IActivatableViewModel
     {
-        private ValueSubject<int> _days = new ValueSubject<int>(7, null);
+        private SerialCurrentValue<int> _days = new SerialCurrentValue<int>(7, null);
 
         /// <summary>
         /// Constructor.
@@ -30,7 +31,7 @@ namespace Obvilin.Console.Windows.Controls
         /// <param name="endpoint">Endpoint.</param>
         /// <param name="timeZoneInfo">Time zone being used.</param>
         /// <param name="helpers">The helpers object, which is shared among many view models to minimize GC pressure.</param>
-        public GlobalBlockListSettingsViewModel(ObservableValue<Root> root, ObservableValue<bool> isReadOnly, ObservableValue<ServiceEndpoint> endpoint, ObservableValue<AccessRule> timeZoneInfo, ObservableValue<BindingSet> helpers)
+        public GlobalBlockListSettingsViewModel(ICurrentValue<Root> root, ICurrentValue<bool> isReadOnly, ICurrentValue<ServiceEndpoint> endpoint, ICurrentValue<AccessRule> timeZoneInfo, ICurrentValue<BindingSet> helpers)
         {
             this.Activator = new ViewModelActivator();
 
@@ -70,11 +71,11 @@ namespace Obvilin.Console.Windows.Controls
         [ObservableAsProperty]
         public PeerFilterManager? IPContext { get; }
 
-        public ObservableValue<int> Days => _days.AsObservable();
+        public ICurrentValue<int> Days => _days.AsObservable();
 
-        public ObservableValue<ServiceEndpoint> Endpoint { get; }
+        public ICurrentValue<ServiceEndpoint> Endpoint { get; }
 
-        public ObservableValue<bool> IsReadOnly { get; }
+        public ICurrentValue<bool> IsReadOnly { get; }
 
         private static int ToDays(long? value)
         {

@@ -12,6 +12,7 @@ using ReactiveUI.Fody.Helpers;
 using Obvilin.BlipData.Common;
 using Obvilin.BlipData.ObvilinService.Client;
 using Obvilin.Common;
+using Obvilin.Service.Shared;
 
 namespace Obvilin.Console.Windows.Controls
 {
@@ -48,11 +49,11 @@ namespace Obvilin.Console.Windows.Controls
         [Reactive]
         public PeerFilterManager IPInfoContext { get; set; }
 
-        public ObservableValue<bool> IsReadOnly { get; set; }
+        public ICurrentValue<bool> IsReadOnly { get; set; }
 
-        public ObservableValue<ServiceEndpoint> Endpoint { get; set; }
+        public ICurrentValue<ServiceEndpoint> Endpoint { get; set; }
 
-        private LiveBlockViewModel GetPersistent(LiveBlock live, ScopeLifetime lifetime)
+        private LiveBlockViewModel GetPersistent(LiveBlock live, Lifetime lifetime)
         {
             // An existing entry is updated in place, which keeps the same instance in the bound
             // list.
@@ -69,7 +70,7 @@ namespace Obvilin.Console.Windows.Controls
 
         private void SetUpSubscriptions(
             CompositeDisposable disposables,
-            ObservableValue<DependencyHub> observedItems)
+            ICurrentValue<DependencyHub> observedItems)
         {
             // Each SerialDisposable holds a single subscription, and assigning a new one disposes
             // the previous one.
@@ -77,7 +78,7 @@ namespace Obvilin.Console.Windows.Controls
             SerialDisposable forLiveBlocks = new();
             // Every LiveBlockViewModel created here shares this lifetime, and it ends when the
             // disposables are disposed.
-            ScopeLifetime lifetime = ScopeLifetime.GetDetached().CreateChild();
+            Lifetime lifetime = Lifetime.AppLifetime.SubLifetime();
 
             disposables.Add(lifetime);
 
@@ -119,7 +120,7 @@ namespace Obvilin.Console.Windows.Controls
             ObservationRegistry registry,
             SerialDisposable forLiveBlocks,
             CompositeDisposable disposables,
-            ScopeLifetime lifetime)
+            Lifetime lifetime)
         {
             // If there is no rule or no identity, the id is an empty string.
             string id = rule?.GetIdentity()?.Id ?? string.Empty;

@@ -21,8 +21,8 @@ public class LiveObservationsViewModel : ReactiveObject, IActivatableViewModel
     /// </summary>
     private readonly Subject<ObservationViewModel> _observationViewModels = new();
 
-    public LiveObservationsViewModel(ObservableValue<ServiceConnectionModel> availableObvilinService,
-        ObservableValue<DependencyHub> dependenciesRootAndHelpers,
+    public LiveObservationsViewModel(ICurrentValue<ServiceConnectionModel> availableObvilinService,
+        ICurrentValue<DependencyHub> dependenciesRootAndHelpers,
         IObservable<BlipObservationList> observationsObservable)
     {
         Activator = new ViewModelActivator();
