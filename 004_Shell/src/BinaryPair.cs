@@ -1,8 +1,9 @@
 using System;
 using MessagePack;
+using Obvilin.Backend.Client;
 
 [MessagePackObject(false)]
-public sealed class BinaryPair : MessageBase2, IConstructible<IPeer2>, IMarker
+public sealed class BinaryPair : MessageBase2, IConstructible<UdpAnnouncementSignedDataModel>, IMarker
 {
     /// <summary>
     /// Both arrays are stored by reference; keys 0 and 1 fix their order on the wire.

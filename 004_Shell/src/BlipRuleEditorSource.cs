@@ -66,7 +66,7 @@ public sealed partial class BlipRuleEditorSource : IPanelDescriptor
         public static Action<bool>? BusyChangedHandler;
         public static Func<AdditionalCapability, bool>? CapabilityFilter;
         public static Func<AdditionalCapability, bool>? VersionedCapabilityFilter;
-        public static Func<ServiceConnectionModel, ICurrentValue<bool>>? ReadOnlyMapper;
+        public static Func<AvailableObvilinService, ICurrentValue<bool>>? ReadOnlyMapper;
         public static readonly Callbacks Instance = new();
 
         internal void OnBusyChanged(bool busy)
@@ -90,14 +90,14 @@ public sealed partial class BlipRuleEditorSource : IPanelDescriptor
             return false;
         }
 
-        internal ICurrentValue<bool> GetReadOnly(ServiceConnectionModel model) => model.IsReadOnly;
+        internal ICurrentValue<bool> GetReadOnly(AvailableObvilinService model) => model.IsReadOnly;
     }
 
     private sealed partial class RuleCommandContext
     {
         public CompositeDisposable Disposables = null!;
         public ClientServices editor = null!;
-        public ICurrentValue<ServiceEndpoint> ruleSource = null!;
+        public ICurrentValue<IServiceConfigurationConnection> ruleSource = null!;
         public Shell.RuleEditorView host = null!;
         public BadgeElement context = null!;
         public Action<bool> busyCallback = null!;
@@ -216,12 +216,12 @@ public sealed partial class BlipRuleEditorSource : IPanelDescriptor
             /// <summary>
             /// Cached like the Callbacks delegates: filled on first use, then shared.
             /// </summary>
-            public static Func<ServiceConnectionModel, ICurrentValue<Obvilin.BlipData.ObvilinService.Client.Root>>? SelectRoot;
+            public static Func<AvailableObvilinService, ICurrentValue<Obvilin.BlipData.ObvilinService.Client.Root>>? SelectRoot;
             public static Func<RuleInfo, bool>? IsEnabledRule;
             public static Func<IReadOnlyCollection<RuleInfo>, int>? CountEnabled;
             public static readonly Selectors Instance = new();
 
-            internal ICurrentValue<Obvilin.BlipData.ObvilinService.Client.Root> GetRoot(ServiceConnectionModel model) => model.ClientRoot;
+            internal ICurrentValue<Obvilin.BlipData.ObvilinService.Client.Root> GetRoot(AvailableObvilinService model) => model.ClientRoot;
 
             /// <summary>
             /// Counts rules whose Enabled is true; null counts as disabled, so true, null, false

@@ -20,13 +20,14 @@ using Obvilin.BlipData.ObvilinService.Client;
 using Obvilin.Common;
 using ActiproSoftware.Windows.Input;
 using Obvilin.Service.Shared;
+using Obvilin.Console.Common.Connections;
 
 /// <summary>
 /// Holds the shared sources. Each subscription is bound to one IP range.
 /// </summary>
 internal sealed class BlocklistPanel
 {
-	private readonly ICurrentValue<ServiceEndpoint> _endpoint;
+	private readonly ICurrentValue<IServiceConfigurationConnection> _endpoint;
 
 	private readonly ICurrentValue<bool> _isReadOnly;
 
@@ -34,7 +35,7 @@ internal sealed class BlocklistPanel
 
 	private readonly SettingsConfigurationRoot _settings;
 
-	public BlocklistPanel(ICurrentValue<ServiceEndpoint> endpoint, ICurrentValue<bool> isReadOnly, StatusRoot status, SettingsConfigurationRoot settings)
+	public BlocklistPanel(ICurrentValue<IServiceConfigurationConnection> endpoint, ICurrentValue<bool> isReadOnly, StatusRoot status, SettingsConfigurationRoot settings)
 	{
 		_endpoint = endpoint;
 		_isReadOnly = isReadOnly;
@@ -46,7 +47,7 @@ internal sealed class BlocklistPanel
 	{
 		// CombineLatest emits only once both the endpoint and the read-only flag have a value, and
 		// again whenever either changes.
-		return new BlocklistSubscription(ObservableEx.CombineLatest((IObservable<ServiceEndpoint>)_endpoint, (IObservable<bool>)_isReadOnly), _status, _settings, ipRange, owner);
+		return new BlocklistSubscription(ObservableEx.CombineLatest((IObservable<IServiceConfigurationConnection>)_endpoint, (IObservable<bool>)_isReadOnly), _status, _settings, ipRange, owner);
 	}
 
 	public sealed class BlocklistSubscription : IDisposable
@@ -65,7 +66,7 @@ internal sealed class BlocklistPanel
 
 		public ICurrentValue<(IReadOnlyDictionary<Guid, ICommand> RemoveCommands, DelegateCommand<Guid>? AddCommand, IReadOnlyDictionary<Guid, string> ListNames)> State => _state.AsObservable();
 
-		public BlocklistSubscription(IObservable<(ServiceEndpoint Endpoint, bool IsReadOnly)> source, StatusRoot status, SettingsConfigurationRoot settings, IPRange ipRange, Window? owner)
+		public BlocklistSubscription(IObservable<(IServiceConfigurationConnection Endpoint, bool IsReadOnly)> source, StatusRoot status, SettingsConfigurationRoot settings, IPRange ipRange, Window? owner)
 		{
 			_settings = settings;
 			_owner = owner;
@@ -75,9 +76,9 @@ internal sealed class BlocklistPanel
 			_subscription = source.Subscribe(OnStateChanged);
 		}
 
-		private void OnStateChanged((ServiceEndpoint Endpoint, bool IsReadOnly) state)
+		private void OnStateChanged((IServiceConfigurationConnection Endpoint, bool IsReadOnly) state)
 		{
-			ServiceEndpoint endpoint = state.Endpoint;
+			IServiceConfigurationConnection endpoint = state.Endpoint;
 			// Clearing disposes the cache subscription tied to the previous endpoint, so its
 			// commands stop being republished.
 			_entrySubscriptions.Clear();
@@ -101,7 +102,7 @@ internal sealed class BlocklistPanel
 			return entry.IP == _ipAddress;
 		}
 
-		private void ApplyEntries(ServiceEndpoint endpoint, IReadOnlyCollection<BlocklistEntry> collection)
+		private void ApplyEntries(IServiceConfigurationConnection endpoint, IReadOnlyCollection<BlocklistEntry> collection)
 		{
 			(Guid ListId, BlocklistEntry Entry)[] entries = collection
 				.Select(ToKeyedEntry)
@@ -142,7 +143,7 @@ internal sealed class BlocklistPanel
 			return null;
 		}
 
-		private void AddIpEntry(ServiceEndpoint endpoint, Guid listId)
+		private void AddIpEntry(IServiceConfigurationConnection endpoint, Guid listId)
 		{
 			// The prefilled comment is a fixed prefix plus the current UTC time.
 			string defaultComment = StringTable.Lookup(-274397353) + DateTime.UtcNow.ToString(StringTable.Lookup(-274359075));
@@ -161,7 +162,7 @@ internal sealed class BlocklistPanel
 				_owner);
 		}
 
-		private static ICommand CreateRemoveCommand(ServiceEndpoint endpoint, (Guid ListId, BlocklistEntry Entry) item)
+		private static ICommand CreateRemoveCommand(IServiceConfigurationConnection endpoint, (Guid ListId, BlocklistEntry Entry) item)
 		{
 			return ReactiveCommand.Create(() =>
 			{

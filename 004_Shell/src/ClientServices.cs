@@ -17,10 +17,10 @@ public sealed class ClientServices
     /// Each setter replaces the reference only and raises no notification, so holders of the old
     /// value keep it.
     /// </summary>
-    private ICurrentValue<ServiceConnectionModel> selection;
+    private ICurrentValue<AvailableObvilinService> selection;
     private Lifetime context;
     private ConnectionHub connections;
-    private ICurrentValue<ServiceEndpoint> messages;
+    private ICurrentValue<IServiceConfigurationConnection> messages;
     private BadgeElement monitor;
     private DetailsViewModel logger;
     public ICurrentValue<ServiceConfigurationPhase> GetProfiles()
@@ -39,11 +39,11 @@ public sealed class ClientServices
     {
         return this.sessions;
     }
-    public ICurrentValue<ServiceConnectionModel> GetSelection()
+    public ICurrentValue<AvailableObvilinService> GetSelection()
     {
         return this.selection;
     }
-    public void SetSelection(ICurrentValue<ServiceConnectionModel> a)
+    public void SetSelection(ICurrentValue<AvailableObvilinService> a)
     {
         this.selection = a;
     }
@@ -67,11 +67,11 @@ public sealed class ClientServices
     /// The forwarder below reads the endpoint value at send time, so swapping the inner value
     /// redirects later sends.
     /// </summary>
-    public ICurrentValue<ServiceEndpoint> GetMessages()
+    public ICurrentValue<IServiceConfigurationConnection> GetMessages()
     {
         return this.messages;
     }
-    public void SetMessages(ICurrentValue<ServiceEndpoint> a)
+    public void SetMessages(ICurrentValue<IServiceConfigurationConnection> a)
     {
         this.messages = a;
     }
@@ -96,8 +96,8 @@ public sealed class ClientServices
     /// </summary>
     private sealed class ServiceMessageForwarder : PeerFilterManager.IMessageSender
     {
-        private readonly ICurrentValue<ServiceEndpoint> endpoint;
-        public ServiceMessageForwarder(ICurrentValue<ServiceEndpoint> a)
+        private readonly ICurrentValue<IServiceConfigurationConnection> endpoint;
+        public ServiceMessageForwarder(ICurrentValue<IServiceConfigurationConnection> a)
         {
             this.endpoint = a;
         }

@@ -12,21 +12,22 @@ using System.Windows;
 using Obvilin.BlipData.ObvilinService.Client;
 using Obvilin.BlipData.Common;
 using Obvilin.Service.Shared;
+using Obvilin.Console.Common.Connections;
 
 public sealed class EndpointItemViewModel : Endpoint, INotifyPropertyChanged
 {
 	private Endpoint internalForNextRelease;
-	private MutableCurrentValue<ServiceConnectionModel>? servicesOverTimeNotNull_;
+	private MutableCurrentValue<AvailableObvilinService>? servicesOverTimeNotNull_;
 	private ICurrentValue<Obvilin.BlipData.Common.StartedUpgradeOption> startedUpgradeOption_;
 	private ReactiveValue<Obvilin.BlipData.Common.StartedUpgradeOption> startedUpgradeOptionMirror_;
 	private readonly bool isLoggingEnabled_;
-	private readonly SerialCurrentValue<ServiceConnectionModel?> availableServicesSubject_;
+	private readonly SerialCurrentValue<AvailableObvilinService?> availableServicesSubject_;
 	private readonly MutableCurrentValue<NodeConnectionViewModel?> discoveredEndpointViewModelsOverTime_;
 	private readonly Guid activeNodeID_;
 
-	public ICurrentValue<ServiceConnectionModel?> AvailableObvilinServicesOverTime => this.availableServicesSubject_.AsObservable();
-	public ICurrentValue<ServiceConnectionModel>? AvailableObvilinServicesOverTimeNotNull => this.servicesOverTimeNotNull_?.AsObservable();
-	public ServiceConnectionModel? AvailableObvilinServiceOverTimeForBinding => this.servicesOverTimeNotNull_?.AsObservable().Value;
+	public ICurrentValue<AvailableObvilinService?> AvailableObvilinServicesOverTime => this.availableServicesSubject_.AsObservable();
+	public ICurrentValue<AvailableObvilinService>? AvailableObvilinServicesOverTimeNotNull => this.servicesOverTimeNotNull_?.AsObservable();
+	public AvailableObvilinService? AvailableObvilinServiceOverTimeForBinding => this.servicesOverTimeNotNull_?.AsObservable().Value;
 	public ICurrentValue<bool> SupportsUpgrading { get; }
 
 	public ReactiveValue<Obvilin.BlipData.Common.StartedUpgradeOption> StartedUpgradeOptionMirror => this.startedUpgradeOptionMirror_;

@@ -14,7 +14,7 @@ using Obvilin.Console.Common.Connections;
 
 public sealed partial class IpListEditorPanel : IPanelDescriptor
 {
-    private ICurrentValue<ServiceEndpoint> _Messages;
+    private ICurrentValue<IServiceConfigurationConnection> _Messages;
     private IPListType _ListType;
     private readonly IReadOnlyList<(string, long)>? _PrimaryCounts;
     private readonly IReadOnlyList<(string, long)>? _SecondaryCounts;

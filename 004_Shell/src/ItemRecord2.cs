@@ -1,11 +1,12 @@
+using Obvilin.Console.Common.Connections;
 public sealed class ItemRecord2 : System.IEquatable<ItemRecord2>
 {
-	private ServiceConnectionModel owner;
+	private AvailableObvilinService owner;
 	private string name;
 	private System.Guid id;
 	private UpdateTargetStatus kind;
 
-	public ItemRecord2(ServiceConnectionModel owner, string name, System.Guid id, UpdateTargetStatus kind)
+	public ItemRecord2(AvailableObvilinService owner, string name, System.Guid id, UpdateTargetStatus kind)
 	{
 		this.owner = owner;
 		this.name = name;
@@ -23,9 +24,9 @@ public sealed class ItemRecord2 : System.IEquatable<ItemRecord2>
 
 	protected System.Type EqualityContract() => typeof(ItemRecord2);
 
-	public ServiceConnectionModel GetOwner() => owner;
+	public AvailableObvilinService GetOwner() => owner;
 
-	public void SetOwner(ServiceConnectionModel available)
+	public void SetOwner(AvailableObvilinService available)
 	{
 		owner = available;
 	}
@@ -98,7 +99,7 @@ public sealed class ItemRecord2 : System.IEquatable<ItemRecord2>
 		// Hash of the type, then owner, name, id and kind, each step multiplied by -1521134295. It
 		// must use the same fields as Equals. The setters change these fields, so changing one
 		// while the record is a dictionary key or set member strands it there.
-		return (((System.Collections.Generic.EqualityComparer<System.Type>.Default.GetHashCode(EqualityContract()) * -1521134295 + System.Collections.Generic.EqualityComparer<ServiceConnectionModel>.Default.GetHashCode(owner)) * -1521134295 + System.Collections.Generic.EqualityComparer<string>.Default.GetHashCode(name)) * -1521134295 + System.Collections.Generic.EqualityComparer<System.Guid>.Default.GetHashCode(id)) * -1521134295 + System.Collections.Generic.EqualityComparer<UpdateTargetStatus>.Default.GetHashCode(kind);
+		return (((System.Collections.Generic.EqualityComparer<System.Type>.Default.GetHashCode(EqualityContract()) * -1521134295 + System.Collections.Generic.EqualityComparer<AvailableObvilinService>.Default.GetHashCode(owner)) * -1521134295 + System.Collections.Generic.EqualityComparer<string>.Default.GetHashCode(name)) * -1521134295 + System.Collections.Generic.EqualityComparer<System.Guid>.Default.GetHashCode(id)) * -1521134295 + System.Collections.Generic.EqualityComparer<UpdateTargetStatus>.Default.GetHashCode(kind);
 	}
 
 	public override bool Equals(object other) => Equals(other as ItemRecord2);
@@ -107,7 +108,7 @@ public sealed class ItemRecord2 : System.IEquatable<ItemRecord2>
 	{
 		// The names match only if equal ordinally and case-sensitively; two null names count as
 		// equal.
-		return ReferenceEquals(this, other) || other is not null && EqualityContract() == other.EqualityContract() && System.Collections.Generic.EqualityComparer<ServiceConnectionModel>.Default.Equals(owner, other.owner) && System.Collections.Generic.EqualityComparer<string>.Default.Equals(name, other.name) && System.Collections.Generic.EqualityComparer<System.Guid>.Default.Equals(id, other.id) && System.Collections.Generic.EqualityComparer<UpdateTargetStatus>.Default.Equals(kind, other.kind);
+		return ReferenceEquals(this, other) || other is not null && EqualityContract() == other.EqualityContract() && System.Collections.Generic.EqualityComparer<AvailableObvilinService>.Default.Equals(owner, other.owner) && System.Collections.Generic.EqualityComparer<string>.Default.Equals(name, other.name) && System.Collections.Generic.EqualityComparer<System.Guid>.Default.Equals(id, other.id) && System.Collections.Generic.EqualityComparer<UpdateTargetStatus>.Default.Equals(kind, other.kind);
 	}
 
 	/// <summary>
@@ -115,7 +116,7 @@ public sealed class ItemRecord2 : System.IEquatable<ItemRecord2>
 	/// </summary>
 	public ItemRecord2 Clone() => new(this);
 
-	public void Deconstruct(out ServiceConnectionModel ownerValue, out string nameValue, out System.Guid idValue, out UpdateTargetStatus kindValue)
+	public void Deconstruct(out AvailableObvilinService ownerValue, out string nameValue, out System.Guid idValue, out UpdateTargetStatus kindValue)
 	{
 		ownerValue = GetOwner();
 		nameValue = GetName();

@@ -16,6 +16,7 @@ using Shell;
 using Obvilin.BlipData.Common;
 using Obvilin.BlipData.ObvilinService.Client;
 using Obvilin.Service.Shared;
+using Obvilin.Console.Common.Connections;
 
 public sealed class NodeConnectionViewModel : EndpointViewBase, INotifyPropertyChanged
 {
@@ -49,8 +50,8 @@ public sealed class NodeConnectionViewModel : EndpointViewBase, INotifyPropertyC
     private readonly EndpointView EndpointView;
     private Guid nodeId;
     private readonly long hashCodeForDebug;
-    private readonly ICurrentValue<ServiceEndpoint?> knownConnection;
-    private readonly ICurrentValue<ServiceConnectionModel?> connectionSource;
+    private readonly ICurrentValue<IServiceConfigurationConnection?> knownConnection;
+    private readonly ICurrentValue<AvailableObvilinService?> connectionSource;
     private readonly SerialCurrentValue<LampStatus> engineStartedLampStatus;
     private readonly IObservable<LampStatus> engineStartedLampStatusObservable;
     private readonly SerialCurrentValue<LicenseDisplay> licenseStatusData;
@@ -200,11 +201,11 @@ public sealed class NodeConnectionViewModel : EndpointViewBase, INotifyPropertyC
 
     public bool KnownToBeLoopbackOrInSetupPhase => EndpointView.IsSetupPhase();
 
-    public ICurrentValue<ServiceEndpoint?> KnownConnection => knownConnection;
+    public ICurrentValue<IServiceConfigurationConnection?> KnownConnection => knownConnection;
 
-    internal ICurrentValue<ServiceConnectionModel?> ConnectionSource => connectionSource;
+    internal ICurrentValue<AvailableObvilinService?> ConnectionSource => connectionSource;
 
-    internal ServiceConnectionModel? GetCurrentConnection() => ConnectionSource.Value;
+    internal AvailableObvilinService? GetCurrentConnection() => ConnectionSource.Value;
 
     public Guid NodeID => nodeId;
 

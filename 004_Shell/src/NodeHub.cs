@@ -4,6 +4,8 @@ using System.Reactive.Concurrency;
 using System.Reactive.Linq;
 using System.Reactive.Subjects;
 using System.Threading;
+using Obvilin.Console.Common;
+using Obvilin.Console.Common.Connections;
 
 /// <summary>
 /// A hub of nodes ("V-nodes").
@@ -24,8 +26,8 @@ internal sealed class NodeHub
   private readonly Services server;
   private readonly StringPair2 state;
   private readonly IUpgradeService stateSketch;
-  private readonly IObservable<IPeer> appNodes;
-  private readonly UdpDiscoveryService discovery;
+  private readonly IObservable<IDiscoveredEndpoint> appNodes;
+  private readonly UdpAnnouncementReceiver discovery;
   private readonly EventLoopScheduler eventLoop;
   private readonly Action<string>? consoleLog;
 
@@ -34,7 +36,7 @@ internal sealed class NodeHub
     Services server,
     StringPair2 state,
     IUpgradeService stateSketch,
-    IObservable<IPeer> appNodes,
+    IObservable<IDiscoveredEndpoint> appNodes,
     Action<string>? consoleLog = null)
   {
     this.server = server;
@@ -101,16 +103,16 @@ internal sealed class NodeHub
 
   private readonly Subject<VNodeGraphEvent> graphEvents = new();
 
-  public void Dispatch(IPeer data)
+  public void Dispatch(IDiscoveredEndpoint data)
   {
     var id = data.NodeID;
     GetOrCreateNode(id).UpdateByCollectedItem(data, this, stateSketch);
   }
 
-  public RelayService Resolve(IPeer peer)
+  public EndpointConnection Resolve(IDiscoveredEndpoint peer)
     => server.CreateRelay(peer, state);
 
-  public void Persist(RelayService relay)
+  public void Persist(EndpointConnection relay)
     => server.StoreRelay(relay.PeerId, relay);
 
   public IObservable<VNodeGraphEvent> ObserveChanges()

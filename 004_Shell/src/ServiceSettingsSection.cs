@@ -47,7 +47,7 @@ public sealed partial class ServiceSettingsSection : IPanelDescriptor
 
     public Control CreateControl(ClientServices services, BadgeElement? element)
     {
-        ServiceEndpoint endpoint = services.GetMessages().Value;
+        IServiceConfigurationConnection endpoint = services.GetMessages().Value;
         // The endpoint was read once above and captured, so this view model keeps sending through
         // it even if the value changes later.
         ServiceSettingsViewModel viewModel = new ServiceSettingsViewModel(services.GetSelection(), settings =>

@@ -10,6 +10,7 @@ using System.Threading;
 using System.Threading.Tasks;
 using MessagePack;
 using Obvilin.Service.Shared;
+using Obvilin.Console.Common;
 
 #nullable enable
 
@@ -51,7 +52,7 @@ internal sealed class BlipConnector
 		return 8777;
 	}
 
-	public static (BlipConnector, BlipChannelAdapter, IHandlerRegistry) CreateConnector(HostIdentity host, ushort? listenPort, StringPair2 identity, SessionPolicy? policy, Action<string>? logger, ThumbprintNotifier? notifier)
+	public static (BlipConnector, BlipMessageHandlerBlipClientTransport, IBlipClientSerialAuthenticationHandler) CreateConnector(HostIdentity host, ushort? listenPort, StringPair2 identity, BlipMessageHandler? policy, Action<string>? logger, ThumbprintNotifier? notifier)
 	{
 		var certificateHolder = new MutableCurrentValue<X509Certificate2?>(null, null);
 		var nodesByThumbprint = new ConcurrentDictionary<string, NodeInfo2>();
@@ -105,9 +106,9 @@ internal sealed class BlipConnector
 				return flag;
 			};
 		}, logger ?? (_ => { }));
-		BlipChannelAdapter channel = new BlipChannelAdapter(client);
-		IHandlerRegistry item2 = SubscriptionBridge.CreateBridge(policy, channel);
-		return (new BlipConnector(client, certificateHolder.AsObservable()), channel, item2);
+		BlipMessageHandlerBlipClientTransport channel = new BlipMessageHandlerBlipClientTransport(client);
+		IBlipClientSerialAuthenticationHandler item2 = BlipMessageHandling.HandleMessages(policy, channel);
+		return (new BlipConnector(client, certificateHolder.CurrentValue), channel, item2);
 	}
 }
 

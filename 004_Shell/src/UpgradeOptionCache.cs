@@ -7,6 +7,7 @@ using System.Collections.Immutable;
 using System.Linq;
 using System.Reactive.Linq;
 using Obvilin.Service.Shared;
+using Obvilin.Console.Common.Connections;
 
 /// <summary>
 /// Singleton store of upgrade releases; entries are only ever added, never removed, so an ID stays
@@ -174,7 +175,7 @@ public sealed class UpgradeOptionCache
         => _releasesBacking.AsObservable();
 
     /// <summary>Follow the available upgrade options of the connected service and add them to the data store.</summary>
-    public void Connect2(ServiceConnectionModel connection)
+    public void Connect2(AvailableObvilinService connection)
     {
         // convert the incoming collection of the latest root to a datastore-ready list
         connection.ClientRoot.AsObservable()

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Reactive.Subjects;
 using System.Windows.Controls;
 using Obvilin.Service.Shared;
+using Obvilin.Console.Common.Connections;
 
 public sealed class ViewFactory : IPanelDescriptor {
 	private readonly IReadOnlyList<(string s, long l)>? counters;
@@ -74,7 +75,7 @@ public sealed class ViewFactory : IPanelDescriptor {
 		/// <summary>
 		/// Each service message replaces the view's current endpoint.
 		/// </summary>
-		internal void OnUpdate(ServiceEndpoint endpoint)
+		internal void OnUpdate(IServiceConfigurationConnection endpoint)
 		{
 			view.Endpoint = endpoint;
 		}

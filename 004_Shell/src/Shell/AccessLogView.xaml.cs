@@ -23,6 +23,7 @@ using Microsoft.Win32;
 using ReactiveUI;
 using Obvilin.Console.Windows.Controls;
 using Obvilin.Service.Shared;
+using Obvilin.Console.Common.Connections;
 
 namespace Shell
 {
@@ -37,7 +38,7 @@ namespace Shell
             set => SetValue(IPInfoContextProperty, value);
         }
 
-        public ICurrentValue<AccessRule?> AccessRules { get; internal set; } = null!;
+        public ICurrentValue<ParsedTZInfo?> AccessRules { get; internal set; } = null!;
         private SerialCurrentValue<IReadOnlyList<ObservationViewModel>> observations;
         private Brush headerBorderBrush;
         private readonly SerialCurrentValue<bool> queryEnabled;
@@ -150,7 +151,7 @@ namespace Shell
                 // created.
                 if (criteria == null)
                     return;
-                ServiceEndpoint? endpoint = this.ViewModel!.Endpoint.Value;
+                IServiceConfigurationConnection? endpoint = this.ViewModel!.Endpoint.Value;
                 if (endpoint == null)
                     return;
                 activeQuery = this.TrackingView.TrackItem("ExamineBlips", TrackingKind.Default, null);

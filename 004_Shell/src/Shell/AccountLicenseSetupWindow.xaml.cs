@@ -15,6 +15,7 @@ using Microsoft.Win32;
 using ReactiveUI;
 using Obvilin.RelayCommunicationCommon;
 using Obvilin.Service.Shared;
+using Obvilin.Console.Common.Connections;
 
 namespace Shell;
 
@@ -308,7 +309,7 @@ public sealed partial class AccountLicenseSetupWindow : Window
 
         public AccountLicenseSetupWindow owner = null!;
 
-        public MutableCurrentValue<ServiceEndpoint?> updateSubject = null!;
+        public MutableCurrentValue<IServiceConfigurationConnection?> updateSubject = null!;
 
         public Lifetime licenseSubscription = null!;
 
@@ -316,17 +317,17 @@ public sealed partial class AccountLicenseSetupWindow : Window
 
         public Lifetime accountSubscription = null!;
 
-        public Action<ServiceEndpoint>? onUpdate;
+        public Action<IServiceConfigurationConnection>? onUpdate;
 
         public Func<NodeViewModel, bool>? nodeMatcher;
 
-        internal void OnUpdate(ServiceEndpoint? a)
+        internal void OnUpdate(IServiceConfigurationConnection? a)
         {
             if (a is not null)
                 updateSubject.Update(a);
         }
 
-        internal void OnLicenseCompleted(ServiceEndpoint a)
+        internal void OnLicenseCompleted(IServiceConfigurationConnection a)
         {
             // The license subscription is disposed before the license is applied, so a second
             // endpoint update cannot apply it twice.
@@ -388,7 +389,7 @@ public sealed partial class AccountLicenseSetupWindow : Window
 
         public static Func<ImmutableList<NodeViewModel>, IReadOnlyList<NodeViewModel>>? nodeListProjector;
 
-        public static Func<ServiceEndpoint?, bool>? notNullFilter;
+        public static Func<IServiceConfigurationConnection?, bool>? notNullFilter;
 
         public static Func<AccountSummary, string>? accountNameSelector;
 
@@ -406,7 +407,7 @@ public sealed partial class AccountLicenseSetupWindow : Window
 
         internal bool MatchesLicenseGroupId(NodeViewModel a) => a.LicenseGroupIDGroupKey == LicenseGroupKey.None();
 
-        internal bool IsNotNull(ServiceEndpoint? a) => a is not null;
+        internal bool IsNotNull(IServiceConfigurationConnection? a) => a is not null;
 
         internal string GetAccountName(AccountSummary a) => a.GetName();
 

@@ -12,6 +12,7 @@ using System.Windows.Controls;
 using System.Threading.Tasks;
 using System.Globalization;
 using System.Collections;
+using Obvilin.Console.Common.Connections;
 
 namespace Shell;
 
@@ -181,7 +182,7 @@ public sealed partial class ActiveUpgradeDetailInformationWindow : UpgradeStatus
 		return (Math.Sign(byteCount) * num).ToString(CultureInfo.InvariantCulture) + StringTable.Lookup(-274345712) + suf[place];
 	}
 
-	public void SetUpgradeFailure(ServiceConnectionModel connection, string releaseId, Guid upgradeId, UpdateTargetStatus reason)
+	public void SetUpgradeFailure(AvailableObvilinService connection, string releaseId, Guid upgradeId, UpdateTargetStatus reason)
 	{
 		// Only the first node with a matching upgrade ID is marked; if none matches, the failure
 		// is silently dropped.

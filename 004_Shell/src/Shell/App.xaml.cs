@@ -75,7 +75,7 @@ namespace Shell
         private TaskCompletionSource<bool> readySignal = new TaskCompletionSource<bool>(TaskCreationOptions.RunContinuationsAsynchronously);
         private readonly TrackingSetting mainScheduler = SchedulerHubFactory.Create();
         private readonly CompositeDisposable subscriptions = new CompositeDisposable();
-        private readonly SwitchingObservable<IPeer> loggingSubject = new SwitchingObservable<IPeer>();
+        private readonly SwitchingObservable<IDiscoveredEndpoint> loggingSubject = new SwitchingObservable<IDiscoveredEndpoint>();
         private Dictionary<long, LoginCoordinator> sessionCache = new Dictionary<long, LoginCoordinator>();
         private readonly SerialCurrentValue<ImmutableHashSet<string>> loggingFlags = new SerialCurrentValue<ImmutableHashSet<string>>(ImmutableHashSet<string>.Empty, (Lifetime?)null);
         private Action<ImmutableHashSet<string>> loggingFlagsSink = DelegateCache.Instance.DefaultLoggingFlagsHandler;
@@ -337,7 +337,7 @@ namespace Shell
             return mainScheduler;
         }
 
-        internal IObservable<IPeer> GetLoggingStream()
+        internal IObservable<IDiscoveredEndpoint> GetLoggingStream()
         {
             return loggingSubject.GetMerged();
         }

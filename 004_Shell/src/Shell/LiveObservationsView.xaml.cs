@@ -15,6 +15,7 @@ using System.Windows.Media;
 using ActiproSoftware.Windows.Controls.Grids;
 using System.Collections.Immutable;
 using Obvilin.Service.Shared;
+using Obvilin.Console.Common.Connections;
 
 namespace Shell
 {
@@ -421,7 +422,7 @@ namespace Shell
             }
         }
 
-        public ICurrentValue<AccessRule?> PotentialDetectors { get; internal set; }
+        public ICurrentValue<ParsedTZInfo?> PotentialDetectors { get; internal set; }
 
         private Popup? popup;
 

@@ -8,6 +8,7 @@ using System.Windows;
 using System.Windows.Controls;
 using Obvilin.Console.Windows.Windows;
 using Obvilin.Console.Windows.SharedResources;
+using Obvilin.Console.Common.Connections;
 
 namespace Shell;
 
@@ -22,7 +23,7 @@ public sealed partial class PairingKeyView
     private readonly Dictionary<Control, ValidationNoteView> _markers;
     private readonly IReadOnlyDictionary<SetUpServiceViewModel.Field, Control> _controlByField;
     private readonly IReadOnlyDictionary<Control, SetUpServiceViewModel.Field> _fieldByControl;
-    private ServiceEndpoint? _serviceEndpoint;
+    private IServiceConfigurationConnection? _serviceEndpoint;
 
     public PairingKeyView()
     {
@@ -118,7 +119,7 @@ public sealed partial class PairingKeyView
     /// Replaces the view model on every call, so bindings made in WhenActivated act on whatever
     /// ViewModel is set at that point.
     /// </summary>
-    public void BindService(ServiceEndpoint serviceEndpoint)
+    public void BindService(IServiceConfigurationConnection serviceEndpoint)
     {
         this._serviceEndpoint = serviceEndpoint;
         this.ViewModel = new(serviceEndpoint);

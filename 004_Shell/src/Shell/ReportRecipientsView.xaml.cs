@@ -5,6 +5,7 @@ using Obvilin.Service.Shared;
 using Obvilin.Console.Windows.Controls;
 using ReactiveUI;
 using System.Threading.Tasks;
+using Obvilin.Console.Common.Connections;
 
 namespace Shell
 {
@@ -23,7 +24,7 @@ namespace Shell
         /// <summary>
         /// Each send method re-reads Value and does nothing when it is null.
         /// </summary>
-        public ICurrentValue<ServiceEndpoint> ServiceClient { get; set; }
+        public ICurrentValue<IServiceConfigurationConnection> ServiceClient { get; set; }
 
         public ReportRecipientsView()
         {

@@ -7,6 +7,7 @@ using System.Text.RegularExpressions;
 using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Controls;
+using Obvilin.Console.Common.Connections;
 using SmtpFieldError = Obvilin.Console.Windows.Controls.SMTPSettingsViewModel.SmtpFieldError;
 using SmtpSettingsViewModel = Obvilin.Console.Windows.Controls.SMTPSettingsViewModel.SmtpSettingsViewModel;
 
@@ -22,7 +23,7 @@ namespace Shell
             set;
         }
 
-        public ICurrentValue<ServiceEndpoint> SendServiceProperty
+        public ICurrentValue<IServiceConfigurationConnection> SendServiceProperty
         {
             get;
             set;
@@ -178,7 +179,7 @@ namespace Shell
             string verificationAddress = request.VerificationAddress;
             if (verificationAddress != null)
             {
-                ServiceEndpoint widgetactorref = SendServiceProperty?.Value;
+                IServiceConfigurationConnection widgetactorref = SendServiceProperty?.Value;
                 if (widgetactorref is null)
                 {
                     return;
@@ -204,7 +205,7 @@ namespace Shell
                 VerificationOperation soophandler = new VerificationOperation(vmdriver, token, msg, verificationAddress,
                     blipsettings =>
                     {
-                        ServiceEndpoint endpoint = SendServiceProperty?.Value;
+                        IServiceConfigurationConnection endpoint = SendServiceProperty?.Value;
                         if (endpoint is null)
                         {
                             return;
@@ -220,7 +221,7 @@ namespace Shell
             }
             else
             {
-                ServiceEndpoint widgetactorref = SendServiceProperty?.Value;
+                IServiceConfigurationConnection widgetactorref = SendServiceProperty?.Value;
                 if (widgetactorref is null)
                 {
                     return;

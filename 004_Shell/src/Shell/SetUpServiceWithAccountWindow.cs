@@ -12,6 +12,7 @@ using System.Windows.Input;
 using Microsoft.Win32;
 using ReactiveUI;
 using Obvilin.Console.Windows.Windows;
+using Obvilin.Console.Common.Connections;
 
 namespace Shell
 {
@@ -25,7 +26,7 @@ namespace Shell
         private Dictionary<Control, SetUpServiceWithAccountViewModel.AccountKey> _controlToKeyMap;
         private Dictionary<Control, ValidationNoteView> _validationKeyToInfoMap;
         private Action<SetUpResult>? _submitAction;
-        private ServiceEndpoint? _serviceEndpoint;
+        private IServiceConfigurationConnection? _serviceEndpoint;
         private TrackingHandle? _trackingHandle;
 
         readonly System.Reactive.Disposables.CompositeDisposable _disposable = new System.Reactive.Disposables.CompositeDisposable();
@@ -209,7 +210,7 @@ namespace Shell
             _disposable.Dispose();
         }
 
-        public void ShowForService(ServiceEndpoint serviceEndpoint, IReadOnlyList<AccountInfo> accountReadOnlyList, IReadOnlyList<ServiceInfo2> serviceReadOnlyList, Guid? initialGroupId)
+        public void ShowForService(IServiceConfigurationConnection serviceEndpoint, IReadOnlyList<AccountInfo> accountReadOnlyList, IReadOnlyList<ServiceInfo2> serviceReadOnlyList, Guid? initialGroupId)
         {
             // Disposes the handle from any earlier show before the window is reused, and makes the
             // overlay visible again.

@@ -13,6 +13,7 @@ using System.Windows.Data;
 using Obvilin.BlipData.Common;
 using Obvilin.Console.Windows.Controls;
 using Obvilin.Service.Shared;
+using Obvilin.Console.Common.Connections;
 
 namespace Shell
 {
@@ -276,13 +277,13 @@ namespace Shell
         {
             private string name;
             private Guid nodeId;
-            private ServiceConnectionModel? status;
+            private AvailableObvilinService? status;
             private StartedUpgradeOption? upgradeOption;
             private ImmutableList<EndpointItem> items;
             private ImmutableList<UpgradeOptionCache.UpgradeEntry> endpoints;
             private CurrentUpgradeStatusServiceViewModel viewModel;
 
-            public CombinedUpgradeInfo(string name, Guid nodeId, ServiceConnectionModel? status, StartedUpgradeOption? upgradeOption, ImmutableList<EndpointItem> items, ImmutableList<UpgradeOptionCache.UpgradeEntry> endpoints, CurrentUpgradeStatusServiceViewModel viewModel)
+            public CombinedUpgradeInfo(string name, Guid nodeId, AvailableObvilinService? status, StartedUpgradeOption? upgradeOption, ImmutableList<EndpointItem> items, ImmutableList<UpgradeOptionCache.UpgradeEntry> endpoints, CurrentUpgradeStatusServiceViewModel viewModel)
             {
                 this.name = name;
                 this.nodeId = nodeId;
@@ -339,7 +340,7 @@ namespace Shell
                 }
             }
 
-            public ServiceConnectionModel? Status
+            public AvailableObvilinService? Status
             {
                 get
                 {
@@ -446,7 +447,7 @@ namespace Shell
             {
                 // Combines field hashes in declaration order with a fixed multiplier; the product
                 // may overflow and wrap, which is harmless in an unchecked context.
-                return ((((((EqualityComparer<Type>.Default.GetHashCode(GetRuntimeType()) * -1521134295 + EqualityComparer<string>.Default.GetHashCode(name)) * -1521134295 + EqualityComparer<Guid>.Default.GetHashCode(nodeId)) * -1521134295 + EqualityComparer<ServiceConnectionModel?>.Default.GetHashCode(status)) * -1521134295 + EqualityComparer<StartedUpgradeOption?>.Default.GetHashCode(upgradeOption)) * -1521134295 + EqualityComparer<ImmutableList<EndpointItem>>.Default.GetHashCode(items)) * -1521134295 + EqualityComparer<ImmutableList<UpgradeOptionCache.UpgradeEntry>>.Default.GetHashCode(endpoints)) * -1521134295 + EqualityComparer<CurrentUpgradeStatusServiceViewModel>.Default.GetHashCode(viewModel);
+                return ((((((EqualityComparer<Type>.Default.GetHashCode(GetRuntimeType()) * -1521134295 + EqualityComparer<string>.Default.GetHashCode(name)) * -1521134295 + EqualityComparer<Guid>.Default.GetHashCode(nodeId)) * -1521134295 + EqualityComparer<AvailableObvilinService?>.Default.GetHashCode(status)) * -1521134295 + EqualityComparer<StartedUpgradeOption?>.Default.GetHashCode(upgradeOption)) * -1521134295 + EqualityComparer<ImmutableList<EndpointItem>>.Default.GetHashCode(items)) * -1521134295 + EqualityComparer<ImmutableList<UpgradeOptionCache.UpgradeEntry>>.Default.GetHashCode(endpoints)) * -1521134295 + EqualityComparer<CurrentUpgradeStatusServiceViewModel>.Default.GetHashCode(viewModel);
             }
 
             public override bool Equals(object? obj)
@@ -456,7 +457,7 @@ namespace Shell
 
             public bool Equals(CombinedUpgradeInfo? other)
             {
-                return (object?)this == other || ((object?)other != null && GetRuntimeType() == other.GetRuntimeType() && EqualityComparer<string>.Default.Equals(name, other.name) && EqualityComparer<Guid>.Default.Equals(nodeId, other.nodeId) && EqualityComparer<ServiceConnectionModel?>.Default.Equals(status, other.status) && EqualityComparer<StartedUpgradeOption?>.Default.Equals(upgradeOption, other.upgradeOption) && EqualityComparer<ImmutableList<EndpointItem>>.Default.Equals(items, other.items) && EqualityComparer<ImmutableList<UpgradeOptionCache.UpgradeEntry>>.Default.Equals(endpoints, other.endpoints) && EqualityComparer<CurrentUpgradeStatusServiceViewModel>.Default.Equals(viewModel, other.viewModel));
+                return (object?)this == other || ((object?)other != null && GetRuntimeType() == other.GetRuntimeType() && EqualityComparer<string>.Default.Equals(name, other.name) && EqualityComparer<Guid>.Default.Equals(nodeId, other.nodeId) && EqualityComparer<AvailableObvilinService?>.Default.Equals(status, other.status) && EqualityComparer<StartedUpgradeOption?>.Default.Equals(upgradeOption, other.upgradeOption) && EqualityComparer<ImmutableList<EndpointItem>>.Default.Equals(items, other.items) && EqualityComparer<ImmutableList<UpgradeOptionCache.UpgradeEntry>>.Default.Equals(endpoints, other.endpoints) && EqualityComparer<CurrentUpgradeStatusServiceViewModel>.Default.Equals(viewModel, other.viewModel));
             }
 
             public CombinedUpgradeInfo Clone()
@@ -467,7 +468,7 @@ namespace Shell
             /// <summary>
             /// Yields the fields in constructor order, for positional deconstruction.
             /// </summary>
-            public void Deconstruct(out string name, out Guid nodeId, out ServiceConnectionModel? status, out StartedUpgradeOption? upgradeOption, out ImmutableList<EndpointItem> items, out ImmutableList<UpgradeOptionCache.UpgradeEntry> endpoints, out CurrentUpgradeStatusServiceViewModel viewModel)
+            public void Deconstruct(out string name, out Guid nodeId, out AvailableObvilinService? status, out StartedUpgradeOption? upgradeOption, out ImmutableList<EndpointItem> items, out ImmutableList<UpgradeOptionCache.UpgradeEntry> endpoints, out CurrentUpgradeStatusServiceViewModel viewModel)
             {
                 name = GetName();
                 nodeId = NodeID;

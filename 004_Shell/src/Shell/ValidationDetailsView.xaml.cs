@@ -10,6 +10,7 @@ using Obvilin.BlipData.Common;
 using Obvilin.BlipData.ObvilinService.Client;
 using Obvilin.Service.Shared;
 using Obvilin.RelayCommunicationCommon;
+using Obvilin.Console.Common.Connections;
 
 namespace Shell {
 	public sealed partial class ValidationDetailsView : UserControl, ICriteriaView {
@@ -156,7 +157,7 @@ namespace Shell {
 				View.ValueLabel.Visibility = !value.Item2 ? System.Windows.Visibility.Collapsed : System.Windows.Visibility.Visible;
 			}
 
-			internal void UpdateTimeZone(AccessRule rule) {
+			internal void UpdateTimeZone(ParsedTZInfo rule) {
 				View.TimeZoneField.TimeZoneAndOffset = rule;
 			}
 		}
@@ -164,9 +165,9 @@ namespace Shell {
 		private static class ObservableSelectors {
 			internal static ICurrentValue<RelayConnectedServer> SelectRelayServers(RelayConnectionService service) => service.ConnectedServers;
 
-			internal static ICurrentValue<Root> SelectClientRoot(ServiceConnectionModel model) => model.ClientRoot;
+			internal static ICurrentValue<Root> SelectClientRoot(AvailableObvilinService model) => model.ClientRoot;
 
-			internal static ICurrentValue<ConnectionEvent> SelectClients(ServiceConnectionModel model) => model.GetSession();
+			internal static ICurrentValue<ConnectionEvent> SelectClients(AvailableObvilinService model) => model.GetSession();
 
 			/// <summary>
 			/// Every server change collapses to Unit, so subscribers only learn that something
@@ -174,9 +175,9 @@ namespace Shell {
 			/// </summary>
 			internal static System.Reactive.Unit ToUnit(Change<RelayConnectedServer, Guid> change) => System.Reactive.Unit.Default;
 
-			internal static ICurrentValue<(string, bool)> SelectStatus(ServiceConnectionModel model) => model.DisplayNameStatus;
+			internal static ICurrentValue<(string, bool)> SelectStatus(AvailableObvilinService model) => model.DisplayNameStatus;
 
-			internal static ICurrentValue<AccessRule> SelectLicense(ServiceConnectionModel model) => model.Workgroup;
+			internal static ICurrentValue<ParsedTZInfo> SelectLicense(AvailableObvilinService model) => model.Workgroup;
 		}
 
 		private sealed class RefreshCoordinator {

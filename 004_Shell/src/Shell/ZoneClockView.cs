@@ -9,6 +9,7 @@ using System.Windows.Threading;
 using NodaTime;
 using ReactiveUI;
 using NodaTime.TimeZones;
+using Obvilin.Console.Common.Connections;
 
 namespace Shell
 {
@@ -23,11 +24,11 @@ namespace Shell
     }
 
 
-    public static readonly DependencyProperty TimeZoneAndOffsetProperty = DependencyProperty.Register(nameof(TimeZoneAndOffset), typeof(AccessRule), typeof(ZoneClockView), new PropertyMetadata(null));
+    public static readonly DependencyProperty TimeZoneAndOffsetProperty = DependencyProperty.Register(nameof(TimeZoneAndOffset), typeof(ParsedTZInfo), typeof(ZoneClockView), new PropertyMetadata(null));
 
-    public AccessRule? TimeZoneAndOffset
+    public ParsedTZInfo? TimeZoneAndOffset
     {
-      get => (AccessRule?)GetValue(TimeZoneAndOffsetProperty);
+      get => (ParsedTZInfo?)GetValue(TimeZoneAndOffsetProperty);
       set => SetValue(TimeZoneAndOffsetProperty, value);
     }
 

@@ -13,6 +13,7 @@ using System.Reactive.Disposables;
 using System.Reactive.Linq;
 using System.Reactive.Subjects;
 using System.Collections.Specialized;
+using Obvilin.Console.Common.Connections;
 
 namespace Obvilin.Console.Windows.Controls
 {
@@ -26,8 +27,8 @@ namespace Obvilin.Console.Windows.Controls
     public AccessLogViewModel(
       ICurrentValue<DependencyHub> rootAndHelpers,
       ICurrentValue<IObservable<BlipQueriedObservationListFromService>> observationsObservableValue,
-      ICurrentValue<AccessRule> timeZoneAndOffset,
-      ICurrentValue<ServiceEndpoint> endpoint,
+      ICurrentValue<ParsedTZInfo> timeZoneAndOffset,
+      ICurrentValue<IServiceConfigurationConnection> endpoint,
       Lifetime lifetime)
     {
       Endpoint = endpoint;
@@ -233,7 +234,7 @@ namespace Obvilin.Console.Windows.Controls
       });
     }
 
-    public ICurrentValue<ServiceEndpoint> Endpoint { get; }
+    public ICurrentValue<IServiceConfigurationConnection> Endpoint { get; }
 
     public ViewModelActivator Activator { get; }
 

@@ -18,6 +18,7 @@ using System.Reactive.Subjects;
 using System.Runtime.InteropServices;
 using System.Text;
 using System.Threading.Tasks;
+using Obvilin.Console.Common.Connections;
 
 namespace Obvilin.Console.Windows.Controls
 {
@@ -65,8 +66,8 @@ namespace Obvilin.Console.Windows.Controls
 
         public AccessReportViewModel(ICurrentValue<DependencyHub> rootAndHelpers,
             ICurrentValue<IObservable<BlipAccessReportResponseMessageFromService>> observationsObservableValue,
-            ICurrentValue<AccessRule> timeZoneAndOffset,
-            ICurrentValue<ServiceEndpoint> endpoint,
+            ICurrentValue<ParsedTZInfo> timeZoneAndOffset,
+            ICurrentValue<IServiceConfigurationConnection> endpoint,
             Lifetime lifetime)
         {
             Endpoint = endpoint;
@@ -233,7 +234,7 @@ namespace Obvilin.Console.Windows.Controls
                                 .ToDictionary(x => x.Identifier, x => BuildDetectorModel(x));
                         }
 
-                        void ApplyTimeZone(AccessRule timeZone)
+                        void ApplyTimeZone(ParsedTZInfo timeZone)
                         {
                             // If the rule matches no time zone, the id becomes the empty string
                             // instead of null.
@@ -425,7 +426,7 @@ namespace Obvilin.Console.Windows.Controls
         private static ReportSink _logger = LoggerFactory.GetLogger(StringTable.Lookup(-274368405));
         private static readonly IPAddress _fallbackAddress = IPAddressParser.Parse(StringTable.Lookup(-274334693));
         #region properties and events with dependent behavior
-        public ICurrentValue<ServiceEndpoint> Endpoint { get; }
+        public ICurrentValue<IServiceConfigurationConnection> Endpoint { get; }
         #region activation
         public ViewModelActivator Activator { get; }
         #endregion activation

@@ -13,6 +13,7 @@ using Obvilin.BlipData.ObvilinService.Client;
 using Obvilin.BlipData.Common;
 using Obvilin.BlipData.Lib;
 using Obvilin.Service.Shared;
+using Obvilin.Console.Common.Connections;
 
 namespace Obvilin.Console.Windows.Controls
 {
@@ -31,7 +32,7 @@ namespace Obvilin.Console.Windows.Controls
         /// <param name="endpoint">Endpoint.</param>
         /// <param name="timeZoneInfo">Time zone being used.</param>
         /// <param name="helpers">The helpers object, which is shared among many view models to minimize GC pressure.</param>
-        public GlobalBlockListSettingsViewModel(ICurrentValue<Root> root, ICurrentValue<bool> isReadOnly, ICurrentValue<ServiceEndpoint> endpoint, ICurrentValue<AccessRule> timeZoneInfo, ICurrentValue<BindingSet> helpers)
+        public GlobalBlockListSettingsViewModel(ICurrentValue<Root> root, ICurrentValue<bool> isReadOnly, ICurrentValue<IServiceConfigurationConnection> endpoint, ICurrentValue<ParsedTZInfo> timeZoneInfo, ICurrentValue<BindingSet> helpers)
         {
             this.Activator = new ViewModelActivator();
 
@@ -73,7 +74,7 @@ namespace Obvilin.Console.Windows.Controls
 
         public ICurrentValue<int> Days => _days.AsObservable();
 
-        public ICurrentValue<ServiceEndpoint> Endpoint { get; }
+        public ICurrentValue<IServiceConfigurationConnection> Endpoint { get; }
 
         public ICurrentValue<bool> IsReadOnly { get; }
 

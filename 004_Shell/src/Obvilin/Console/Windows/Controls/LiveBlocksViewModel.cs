@@ -13,6 +13,7 @@ using Obvilin.BlipData.Common;
 using Obvilin.BlipData.ObvilinService.Client;
 using Obvilin.Common;
 using Obvilin.Service.Shared;
+using Obvilin.Console.Common.Connections;
 
 namespace Obvilin.Console.Windows.Controls
 {
@@ -51,7 +52,7 @@ namespace Obvilin.Console.Windows.Controls
 
         public ICurrentValue<bool> IsReadOnly { get; set; }
 
-        public ICurrentValue<ServiceEndpoint> Endpoint { get; set; }
+        public ICurrentValue<IServiceConfigurationConnection> Endpoint { get; set; }
 
         private LiveBlockViewModel GetPersistent(LiveBlock live, Lifetime lifetime)
         {
@@ -115,7 +116,7 @@ namespace Obvilin.Console.Windows.Controls
         }
 
         private void SubscribeContinuousBlocks(
-            AccessRule rule,
+            ParsedTZInfo rule,
             Root client,
             ObservationRegistry registry,
             SerialDisposable forLiveBlocks,

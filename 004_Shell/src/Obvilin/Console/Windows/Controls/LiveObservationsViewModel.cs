@@ -10,6 +10,7 @@ using System.Linq;
 using System.Reactive.Disposables;
 using System.Reactive.Linq;
 using System.Reactive.Subjects;
+using Obvilin.Console.Common.Connections;
 
 namespace Obvilin.Console.Windows.Controls;
 
@@ -21,7 +22,7 @@ public class LiveObservationsViewModel : ReactiveObject, IActivatableViewModel
     /// </summary>
     private readonly Subject<ObservationViewModel> _observationViewModels = new();
 
-    public LiveObservationsViewModel(ICurrentValue<ServiceConnectionModel> availableObvilinService,
+    public LiveObservationsViewModel(ICurrentValue<AvailableObvilinService> availableObvilinService,
         ICurrentValue<DependencyHub> dependenciesRootAndHelpers,
         IObservable<BlipObservationList> observationsObservable)
     {
@@ -144,7 +145,7 @@ public class LiveObservationsViewModel : ReactiveObject, IActivatableViewModel
             _owner.AllDetectorTypeModels = detectorsWithCount.Item1.ToDictionary(detector => detector.Identifier, BuildModel);
         }
 
-        public void SubscribeObservations(AccessRule? accessRule)
+        public void SubscribeObservations(ParsedTZInfo? accessRule)
         {
             var selectedId = accessRule?.nzv()?.Id ?? string.Empty;
 

@@ -5,6 +5,7 @@ using System.Reactive;
 using System.Reactive.Linq;
 using System.Threading.Tasks;
 using System.Text.RegularExpressions;
+using Obvilin.Console.Common.Connections;
 
 namespace Obvilin.Console.Windows.Windows;
 
@@ -14,7 +15,7 @@ public partial class SetUpServiceViewModel : ReactiveObject, IActivatableViewMod
     string _pairingKey;
     bool _rememberPairingKey;
 
-    public SetUpServiceViewModel(ServiceEndpoint startedEndpoint)
+    public SetUpServiceViewModel(IServiceConfigurationConnection startedEndpoint)
     {
         Activator = new();
         ServiceName = "Local";
