@@ -102,10 +102,10 @@ public sealed class EndpointItemViewModel : Endpoint, INotifyPropertyChanged
 	public string MajorDetail => this.internalForNextRelease.MajorDetail;
 	public LabeledValue<int> BlockDetail => this.internalForNextRelease.BlockDetail;
 
-	public ICurrentValue<LampStatus> LampStatus => this.LampStatusSubject_.AsObservable();
-	public IObservable<LampStatus> LampStatusObservable { get; }
-	public ICurrentValue<LampStatus> EngineStartedLampStatus => this.EngineStartedLampStatusSubject_.AsObservable();
-	public IObservable<LampStatus> EngineStartedLampStatusObservable { get; }
+	public ICurrentValue<ILampStatus> LampStatus => this.LampStatusSubject_.AsObservable();
+	public IObservable<ILampStatus> LampStatusObservable { get; }
+	public ICurrentValue<ILampStatus> EngineStartedLampStatus => this.EngineStartedLampStatusSubject_.AsObservable();
+	public IObservable<ILampStatus> EngineStartedLampStatusObservable { get; }
 	public ICurrentValue<BadgeCollection> EngineStartedBadgeModels => this.EngineStartedBadgeModelInfosSubject_.AsObservable();
 	public IObservable<BadgeCollection> EngineStartedBadgeModelsObservable { get; }
 	public ICurrentValue<LicenseStatus> LicenseStatusData => this.LicenseStatusDataSubject_.AsObservable();
@@ -127,8 +127,8 @@ public sealed class EndpointItemViewModel : Endpoint, INotifyPropertyChanged
 		"AgentID " + this.activeNodeID_ + " Internal: " + this.internalForNextRelease.DebugIdentity + "; Window ConnInfo: ";
 
 	public string? EffectiveNameForSortingAndCopying { get; private set; }
-	private readonly SerialCurrentValue<LampStatus> LampStatusSubject_;
-	private readonly SerialCurrentValue<LampStatus> EngineStartedLampStatusSubject_;
+	private readonly SerialCurrentValue<ILampStatus> LampStatusSubject_;
+	private readonly SerialCurrentValue<ILampStatus> EngineStartedLampStatusSubject_;
 	private readonly SerialCurrentValue<BadgeCollection> EngineStartedBadgeModelInfosSubject_;
 	private readonly SerialCurrentValue<LicenseStatus> LicenseStatusDataSubject_;
 	private readonly SerialDisposable serialDisposable_;

@@ -11,6 +11,7 @@ using DynamicData;
 using DynamicData.Binding;
 using ReactiveUI;
 using Shell;
+using Obvilin.Console.Common.Connections;
 
 public sealed class EntryRowViewModel : ViewModelBase, INotifyPropertyChanged
 {
@@ -243,7 +244,7 @@ public sealed class EntryRowViewModel : ViewModelBase, INotifyPropertyChanged
     /// <summary>
     /// Header rows have no lamp: the stream never emits and the lamp is hidden.
     /// </summary>
-    public IObservable<LampStatus> LampStatusObservable => Observable.Never<LampStatus>();
+    public IObservable<ILampStatus> LampStatusObservable => Observable.Never<ILampStatus>();
 
     public Visibility LampVisibility => Visibility.Hidden;
 

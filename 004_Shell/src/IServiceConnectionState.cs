@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Security.Cryptography.X509Certificates;
 using Obvilin.RelayCommunicationCommon;
+using Obvilin.Console.Common.Connections;
 
 /// <summary>
 /// Shared, mutable state for one service connection. Each getter and setter pair holds a nullable
@@ -30,5 +31,5 @@ internal interface IServiceConnectionState
     /// <summary>
     /// The connection status in the form the console shows.
     /// </summary>
-    LampStatus ReadableConnectionStatus { get; set; }
+    ILampStatus ReadableConnectionStatus { get; set; }
 }

@@ -1,7 +1,8 @@
 #nullable enable
 using System;
+using Obvilin.Console.Common.Connections;
 
-public sealed record LicenseStatus(LampStatus? Key, (string, double, bool)? Details, string? Label)
+public sealed record LicenseStatus(ILampStatus? Key, (string, double, bool)? Details, string? Label)
 {
     public bool Equals(LicenseStatus? other)
     {
@@ -14,7 +15,7 @@ public sealed record LicenseStatus(LampStatus? Key, (string, double, bool)? Deta
             return true;
         }
         // Keys match by their ToApi result, not by reference.
-        return Nullable.Equals(Key?.ToApi(), other.Key?.ToApi())
+        return Nullable.Equals(Key?.GetLampStatus(), other.Key?.GetLampStatus())
             && Nullable.Equals(Details, other.Details)
             && Label == other.Label;
     }
@@ -22,16 +23,16 @@ public sealed record LicenseStatus(LampStatus? Key, (string, double, bool)? Deta
     public override int GetHashCode()
     {
         // Hashes ToApi rather than Key, to stay consistent with Equals.
-        return HashCode.Combine(Key?.ToApi(), Details, Label);
+        return HashCode.Combine(Key?.GetLampStatus(), Details, Label);
     }
 
     public string BuildDescription()
     {
         // Only the first set part is described: Key, then Details, then Label.
-        LampStatus? key = Key;
+        ILampStatus? key = Key;
         if (key != null)
         {
-            return string.Concat(StringTable.Lookup(-274425317), key.GetName());
+            return string.Concat(StringTable.Lookup(-274425317), key.TextValue);
         }
         (string, double, bool)? details = Details;
         if (details.HasValue)

@@ -23,18 +23,18 @@ public sealed class NodeConnectionViewModel : EndpointViewBase, INotifyPropertyC
     private static long UniqueCounter = 1000;
     private static ReportSink Log = LoggerFactory.Create(StringTable.Lookup(-274417088));
 
-    private static readonly PageKey UnknownDetail = new(LampState.Neutral, StringTable.Lookup(-274417050));
-    private static readonly PageKey AutoStartOffDetail = new(LampState.Warning, StringTable.Lookup(-274417044));
-    private static readonly PageKey AutoStartOnDetail = new(LampState.Ok, StringTable.Lookup(-274417022));
-    private static readonly PageKey NotActivatedDetail = new(LampState.Neutral, StringTable.Lookup(-274417012));
-    private static readonly PageKey CommunityDetail = new(LampState.Neutral, StringTable.Lookup(-274356385));
+    private static readonly WrappedLampStatus UnknownDetail = new(StatusColor.Dim, StringTable.Lookup(-274417050));
+    private static readonly WrappedLampStatus AutoStartOffDetail = new(StatusColor.Yellow, StringTable.Lookup(-274417044));
+    private static readonly WrappedLampStatus AutoStartOnDetail = new(StatusColor.Green, StringTable.Lookup(-274417022));
+    private static readonly WrappedLampStatus NotActivatedDetail = new(StatusColor.Dim, StringTable.Lookup(-274417012));
+    private static readonly WrappedLampStatus CommunityDetail = new(StatusColor.Dim, StringTable.Lookup(-274356385));
     /// <summary>
     /// Shares its text with NotActivatedDetail but is a separate instance, used when a status
     /// exists and the node is not activated.
     /// </summary>
-    private static readonly PageKey UnrenderedLicenseDetail = new(LampState.Neutral, StringTable.Lookup(-274417012));
-    private static readonly PageKey EnterpriseDetail = new(LampState.Ok, StringTable.Lookup(-274416985));
-    private static readonly PageKey TrialExpiredDetail = new(LampState.Error, StringTable.Lookup(-274416944));
+    private static readonly WrappedLampStatus UnrenderedLicenseDetail = new(StatusColor.Dim, StringTable.Lookup(-274417012));
+    private static readonly WrappedLampStatus EnterpriseDetail = new(StatusColor.Green, StringTable.Lookup(-274416985));
+    private static readonly WrappedLampStatus TrialExpiredDetail = new(StatusColor.Red, StringTable.Lookup(-274416944));
     private static LicenseStatus BlankLicenseStatus = LicenseStatus.CreateBlankSlate();
     private static readonly BadgeCollection ProviderBadges = new BadgeCollection(new[]
     {
@@ -52,14 +52,14 @@ public sealed class NodeConnectionViewModel : EndpointViewBase, INotifyPropertyC
     private readonly long hashCodeForDebug;
     private readonly ICurrentValue<IServiceConfigurationConnection?> knownConnection;
     private readonly ICurrentValue<AvailableObvilinService?> connectionSource;
-    private readonly SerialCurrentValue<LampStatus> engineStartedLampStatus;
-    private readonly IObservable<LampStatus> engineStartedLampStatusObservable;
+    private readonly SerialCurrentValue<ILampStatus> engineStartedLampStatus;
+    private readonly IObservable<ILampStatus> engineStartedLampStatusObservable;
     private readonly SerialCurrentValue<LicenseDisplay> licenseStatusData;
     private readonly IObservable<LicenseDisplay> licenseStatusDataObservable;
     private readonly SerialCurrentValue<BadgeCollection> engineStartedBadges;
     private readonly IObservable<BadgeCollection> engineStartedBadgesObservable;
-    private readonly SerialCurrentValue<LampStatus> lampStatus;
-    private readonly IObservable<LampStatus> lampStatusObservable;
+    private readonly SerialCurrentValue<ILampStatus> lampStatus;
+    private readonly IObservable<ILampStatus> lampStatusObservable;
     private EndpointView.ConnectionReport? currentReport;
     private LicenseInfo? currentLicense;
     private LicenseInfo? previousLicense;
@@ -80,11 +80,11 @@ public sealed class NodeConnectionViewModel : EndpointViewBase, INotifyPropertyC
 
         // Each lamp starts with a neutral or offline value, so bindings have something to show
         // before any connection arrives.
-        engineStartedLampStatus = new SerialCurrentValue<LampStatus>((LampStatus)UnknownDetail, (Lifetime?)null);
+        engineStartedLampStatus = new SerialCurrentValue<ILampStatus>((ILampStatus)UnknownDetail, (Lifetime?)null);
         engineStartedLampStatusObservable = engineStartedLampStatus.AsObservable();
 
         // The license display starts as community until a connection supplies a status.
-        licenseStatusData = new SerialCurrentValue<LicenseDisplay>(new LicenseDisplay((LampStatus)CommunityDetail, null, null), (Lifetime?)null);
+        licenseStatusData = new SerialCurrentValue<LicenseDisplay>(new LicenseDisplay((ILampStatus)CommunityDetail, null, null), (Lifetime?)null);
         licenseStatusData.Tracing
             .OnValueChanged(x => Log.Report($"{StringTable.Lookup(-274362206)}{hashCodeForDebug}{StringTable.Lookup(-274345712)}{nodeId}{StringTable.Lookup(-274417523)}{DebugFormatter.Format(x.Item1)}{StringTable.Lookup(-274417452)}{x.Item2}"))
             .OnSourceAssigned(x => Log.Report($"{StringTable.Lookup(-274362206)}{hashCodeForDebug}{StringTable.Lookup(-274345712)}{nodeId}{StringTable.Lookup(-274417470)}{x.Item1}{StringTable.Lookup(-274417452)}{x.Item2}"))
@@ -92,8 +92,8 @@ public sealed class NodeConnectionViewModel : EndpointViewBase, INotifyPropertyC
             .OnSourceCompleted(x => Log.Report($"{StringTable.Lookup(-274362206)}{hashCodeForDebug}{StringTable.Lookup(-274345712)}{nodeId}{StringTable.Lookup(-274416827)}{x.Item1}{StringTable.Lookup(-274417452)}{x.Item2}{StringTable.Lookup(-274416812)}{x.Item3}"));
         licenseStatusDataObservable = licenseStatusData.AsObservable();
 
-        var offlineLamp = ServiceExtensions.CreateEndpoint(LampState.Off, StringTable.Lookup(-274356385));
-        lampStatus = new SerialCurrentValue<LampStatus>(offlineLamp, (Lifetime?)null);
+        var offlineLamp = LampStatusConstruction.Status(StatusColor.Dim, StringTable.Lookup(-274356385));
+        lampStatus = new SerialCurrentValue<ILampStatus>(offlineLamp, (Lifetime?)null);
         lampStatusObservable = lampStatus.AsObservable();
 
         // Placeholder text that is replaced on the first refresh.
@@ -132,7 +132,7 @@ public sealed class NodeConnectionViewModel : EndpointViewBase, INotifyPropertyC
 
                 Log.Report($"{StringTable.Lookup(-274362206)}{hashCodeForDebug}{StringTable.Lookup(-274417103)}");
                 lampStatus.Assign(offlineLamp);
-                engineStartedLampStatus.Assign((LampStatus)UnknownDetail);
+                engineStartedLampStatus.Assign((ILampStatus)UnknownDetail);
             });
 
         // Each Switch drops the previous connection's root and cache, so counts from an old
@@ -215,7 +215,7 @@ public sealed class NodeConnectionViewModel : EndpointViewBase, INotifyPropertyC
     /// Activation takes priority over the auto-start flag. A null flag means the value is not yet
     /// known.
     /// </summary>
-    private static LampStatus GetLampState(bool? autoStart, bool activated, Guid endpointRef, long viewRef)
+    private static ILampStatus GetLampState(bool? autoStart, bool activated, Guid endpointRef, long viewRef)
     {
         var result = !activated
             ? NotActivatedDetail
@@ -227,7 +227,7 @@ public sealed class NodeConnectionViewModel : EndpointViewBase, INotifyPropertyC
             };
 
         Log.Report($"{StringTable.Lookup(-274416955)}{endpointRef}{StringTable.Lookup(-274416923)}{autoStart}{StringTable.Lookup(-274418413)}{viewRef}{StringTable.Lookup(-274418402)}{activated}{StringTable.Lookup(-274418383)}{result.GetDetails()}");
-        return (LampStatus)result;
+        return (ILampStatus)result;
     }
 
     /// <summary>
@@ -237,18 +237,18 @@ public sealed class NodeConnectionViewModel : EndpointViewBase, INotifyPropertyC
     private static LicenseDisplay GetLicenseDetail(LicenseStatus? status, bool fractioned)
     {
         if (status == null)
-            return new((LampStatus)CommunityDetail, null, null);
+            return new((ILampStatus)CommunityDetail, null, null);
 
         // A blank-slate status, compared by Equals, means no license data has arrived yet.
         if (status.Equals(BlankLicenseStatus))
-            return new((LampStatus)CommunityDetail, null, null);
+            return new((ILampStatus)CommunityDetail, null, null);
 
         // Without activation the license lamp stays neutral, even if the status claims a license.
         if (!fractioned)
-            return new((LampStatus)UnrenderedLicenseDetail, null, null);
+            return new((ILampStatus)UnrenderedLicenseDetail, null, null);
 
         if (status.IsLicensed.GetValueOrDefault())
-            return new((LampStatus)EnterpriseDetail, null, null);
+            return new((ILampStatus)EnterpriseDetail, null, null);
 
         // Trial window is a fixed 30 days ending at TrialExpiry, so start = expiry - 30 days.
         // Example: expiry 9 days from now gives past = 21 days, fraction = 0.7, remainingFraction
@@ -294,7 +294,7 @@ public sealed class NodeConnectionViewModel : EndpointViewBase, INotifyPropertyC
 
         // Reached when the status is neither licensed nor trial, or is a trial without an expiry
         // date; both show the expired-trial lamp.
-        return new((LampStatus)TrialExpiredDetail, null, null);
+        return new((ILampStatus)TrialExpiredDetail, null, null);
     }
 
     /// <summary>
@@ -312,11 +312,11 @@ public sealed class NodeConnectionViewModel : EndpointViewBase, INotifyPropertyC
     public Visibility IsRelayVisibility => currentReport?.GetPeer().GetTransportKind() == TransportKind.RelayTunnel ? Visibility.Visible : Visibility.Collapsed;
     public Visibility IsUdpVisibility => currentReport?.GetPeer().GetTransportKind() == TransportKind.Udp ? Visibility.Visible : Visibility.Collapsed;
 
-    public IObservable<LampStatus> LampStatusObservable => lampStatusObservable;
-    public ICurrentValue<LampStatus> LampStatus => lampStatus.AsObservable();
+    public IObservable<ILampStatus> LampStatusObservable => lampStatusObservable;
+    public ICurrentValue<ILampStatus> LampStatus => lampStatus.AsObservable();
 
-    public IObservable<LampStatus> EngineStartedLampStatusObservable => engineStartedLampStatusObservable;
-    public ICurrentValue<LampStatus> EngineStartedLampStatus => engineStartedLampStatus.AsObservable();
+    public IObservable<ILampStatus> EngineStartedLampStatusObservable => engineStartedLampStatusObservable;
+    public ICurrentValue<ILampStatus> EngineStartedLampStatus => engineStartedLampStatus.AsObservable();
 
     public LicenseInfo? CurrentAccountAndLicenseGroup => currentLicense;
 

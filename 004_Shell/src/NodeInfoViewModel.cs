@@ -10,6 +10,7 @@ using ReactiveUI;
 using System.Runtime.CompilerServices;
 using Obvilin.BlipData.Common;
 using Obvilin.Service.Shared;
+using Obvilin.Console.Common.Connections;
 
 /// <summary>
 /// Read-only details for one node. Every field is readonly and nothing shown assigns them, so
@@ -22,11 +23,11 @@ public sealed class NodeInfoViewModel : global::NodeItemBase, global::System.Com
     /// </summary>
     private static readonly global::LabeledValue<int> defaultBlockDetail = new global::LabeledValue<int>(global::StringTable.Lookup(-274421161), -1);
     /// <summary>
-    /// Lamp and licence fallbacks start in LampState.Unknown so a lamp reads as unknown, not
+    /// Lamp and licence fallbacks start in StatusColor.Missing so a lamp reads as unknown, not
     /// healthy, until a status arrives.
     /// </summary>
-    private static readonly global::LampStatus defaultLampStatus = new global::PageKey(global::LampState.Unknown, global::StringTable.Lookup(-274358661));
-    private static readonly global::LampStatus defaultEngineStartedLampStatus = new global::PageKey(global::LampState.Unknown, global::StringTable.Lookup(-274358661));
+    private static readonly global::Obvilin.Console.Common.Connections.LampStatus defaultLampStatus = new global::Obvilin.Console.Common.Connections.WrappedLampStatus(global::Obvilin.Console.Common.Connections.StatusColor.Missing, global::StringTable.Lookup(-274358661));
+    private static readonly global::Obvilin.Console.Common.Connections.LampStatus defaultEngineStartedLampStatus = new global::Obvilin.Console.Common.Connections.WrappedLampStatus(global::Obvilin.Console.Common.Connections.StatusColor.Missing, global::StringTable.Lookup(-274358661));
     /// <summary>
     /// One shared empty badge collection, so no per-node empty array is allocated.
     /// </summary>
@@ -35,15 +36,15 @@ public sealed class NodeInfoViewModel : global::NodeItemBase, global::System.Com
     /// The fallback licence status has no tuple details and a null last argument, so readers must
     /// handle both being absent.
     /// </summary>
-    private static readonly global::LicenseStatus defaultLicenseStatus = new global::LicenseStatus(new global::PageKey(global::LampState.Unknown, global::StringTable.Lookup(-274358661)), default((string, double, bool)?), null);
+    private static readonly global::LicenseStatus defaultLicenseStatus = new global::LicenseStatus(new global::Obvilin.Console.Common.Connections.WrappedLampStatus(global::Obvilin.Console.Common.Connections.StatusColor.Missing, global::StringTable.Lookup(-274358661)), default((string, double, bool)?), null);
 
     private readonly global::System.Guid nodeId;
     private readonly string majorDetail;
     private readonly global::LabeledValue<int> blockDetail;
-    private readonly global::Obvilin.Service.Shared.ICurrentValue<global::LampStatus> lampStatus;
-    private readonly global::System.IObservable<global::LampStatus> lampStatusObservable;
-    private readonly global::Obvilin.Service.Shared.ICurrentValue<global::LampStatus> engineStartedLampStatus;
-    private readonly global::System.IObservable<global::LampStatus> engineStartedLampStatusObservable;
+    private readonly global::Obvilin.Service.Shared.ICurrentValue<global::Obvilin.Console.Common.Connections.LampStatus> lampStatus;
+    private readonly global::System.IObservable<global::Obvilin.Console.Common.Connections.LampStatus> lampStatusObservable;
+    private readonly global::Obvilin.Service.Shared.ICurrentValue<global::Obvilin.Console.Common.Connections.LampStatus> engineStartedLampStatus;
+    private readonly global::System.IObservable<global::Obvilin.Console.Common.Connections.LampStatus> engineStartedLampStatusObservable;
     private readonly global::Obvilin.Service.Shared.ICurrentValue<global::BadgeCollection> engineStartedBadgeModels;
     private readonly global::System.IObservable<global::BadgeCollection> engineStartedBadgeModelsObservable;
     private readonly global::Obvilin.Service.Shared.ICurrentValue<global::LicenseStatus> licenseStatusData;
@@ -98,7 +99,7 @@ public sealed class NodeInfoViewModel : global::NodeItemBase, global::System.Com
         }
     }
 
-    public global::Obvilin.Service.Shared.ICurrentValue<global::LampStatus> LampStatus
+    public global::Obvilin.Service.Shared.ICurrentValue<global::Obvilin.Console.Common.Connections.LampStatus> LampStatus
     {
         get
         {
@@ -106,7 +107,7 @@ public sealed class NodeInfoViewModel : global::NodeItemBase, global::System.Com
         }
     }
 
-    public global::System.IObservable<global::LampStatus> LampStatusObservable
+    public global::System.IObservable<global::Obvilin.Console.Common.Connections.LampStatus> LampStatusObservable
     {
         get
         {
@@ -114,7 +115,7 @@ public sealed class NodeInfoViewModel : global::NodeItemBase, global::System.Com
         }
     }
 
-    public global::Obvilin.Service.Shared.ICurrentValue<global::LampStatus> EngineStartedLampStatus
+    public global::Obvilin.Service.Shared.ICurrentValue<global::Obvilin.Console.Common.Connections.LampStatus> EngineStartedLampStatus
     {
         get
         {
@@ -122,7 +123,7 @@ public sealed class NodeInfoViewModel : global::NodeItemBase, global::System.Com
         }
     }
 
-    public global::System.IObservable<global::LampStatus> EngineStartedLampStatusObservable
+    public global::System.IObservable<global::Obvilin.Console.Common.Connections.LampStatus> EngineStartedLampStatusObservable
     {
         get
         {

@@ -2,6 +2,7 @@ using System.Collections.Immutable;
 using System.Reactive.Disposables;
 using Obvilin.BlipData.Common;
 using Obvilin.Service.Shared;
+using Obvilin.Console.Common.Connections;
 
 /// <summary>
 /// Exposes one relay connection's state and commands by forwarding to RelayService.
@@ -14,7 +15,7 @@ internal sealed class RelayConnectionService : ServiceEndpoint
     private readonly ICurrentValue<RelayConnectedServer?> connectedServers;
     private readonly ICurrentValue<IPeer2> localNodes;
     private readonly IObservable<(IReadOnlyList<BlipMetric>, DateTime)?> metrics;
-    private readonly IObservable<LampStatus> readableConnectionStatus;
+    private readonly IObservable<ILampStatus> readableConnectionStatus;
     private readonly IObservable<ImmutableList<string>> tags;
 
     public ICurrentValue<ConnectionEvent> GetConnectionEvents()
@@ -81,7 +82,7 @@ internal sealed class RelayConnectionService : ServiceEndpoint
         state.readableStatus.tak(relayService.ReadableConnectionStatus);
     }
 
-    public IObservable<LampStatus> ReadableConnectionStatus => readableConnectionStatus;
+    public IObservable<ILampStatus> ReadableConnectionStatus => readableConnectionStatus;
 
     public IObservable<ImmutableList<string>> Tags => tags;
 

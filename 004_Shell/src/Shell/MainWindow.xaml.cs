@@ -1,4 +1,5 @@
 using Obvilin.Service.Shared;
+using Obvilin.Console.Common.Connections;
 namespace Shell;
 
 using System;
@@ -107,7 +108,7 @@ public sealed partial class MainWindow : Window, ITabHeaderResolver
         var items = new List<NodeListView.NodeMenuItem>();
         // True while the last added item is a separator; blocks doubled separators.
         var separatorAdded = false;
-        if (node.LampStatus.Value.ToApi().GetLampState() == LampState.Connected)
+        if (node.LampStatus.Value.GetLampStatus().Color == StatusColor.Green)
         {
             var services = node.AvailableObvilinServicesOverTimeNotNull;
             // When services are null the connected branch is skipped and the node falls through to

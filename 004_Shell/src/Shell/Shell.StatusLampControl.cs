@@ -6,6 +6,7 @@ using System.Windows;
 using System.Windows.Controls;
 using ReactiveUI;
 using Obvilin.Service.Shared;
+using Obvilin.Console.Common.Connections;
 
 namespace Shell;
 
@@ -30,7 +31,7 @@ public sealed partial class StatusLampControl : UserControl, IActivatableView
     #region LampStatusSource
 
     public static readonly DependencyProperty LampStatusSourceProperty =
-        DependencyProperty.Register(nameof(LampStatusSource), typeof(IObservable<LampStatus>), typeof(StatusLampControl),
+        DependencyProperty.Register(nameof(LampStatusSource), typeof(IObservable<ILampStatus>), typeof(StatusLampControl),
             new UIPropertyMetadata(OnLampStatusSourceChanged));
 
     private void SubscribeToSource()
@@ -68,13 +69,13 @@ public sealed partial class StatusLampControl : UserControl, IActivatableView
 
     #region LampStatusProperty
 
-    public IObservable<LampStatus>? LampStatusSource
+    public IObservable<ILampStatus>? LampStatusSource
     {
-        get { return (IObservable<LampStatus>?)GetValue(LampStatusSourceProperty); }
+        get { return (IObservable<ILampStatus>?)GetValue(LampStatusSourceProperty); }
         set { SetValue(LampStatusSourceProperty, value); }
     }
 
-    public LampStatus? CurrentStatus
+    public ILampStatus? CurrentStatus
     {
         get { return null; }
         set
@@ -89,10 +90,10 @@ public sealed partial class StatusLampControl : UserControl, IActivatableView
 
     #region Color
 
-    private void SetLamp(LampState state, string text)
+    private void SetLamp(StatusColor state, string text)
     {
         // The last state and text are kept so a theme change can redraw without a new status.
-        currentLamp = new ValueTuple<LampState, string>(state, text);
+        currentLamp = new ValueTuple<StatusColor, string>(state, text);
 
         UpdateLamp();
     }
@@ -116,7 +117,7 @@ public sealed partial class StatusLampControl : UserControl, IActivatableView
     {
         string? valueStyle;
         string? text;
-        LampState state;
+        StatusColor state;
         if (currentLamp is {} lamp)
         {
             state = lamp.Item1;
@@ -129,30 +130,30 @@ public sealed partial class StatusLampControl : UserControl, IActivatableView
         
             switch (state)
             {
-                case LampState.Off:
+                case StatusColor.Dim:
                     valueStyle = "mby-status-lamp-value-off";
                     labelStyle = "mby-status-lamp-label-off";
                     break;
-                case LampState.Ok:
+                case StatusColor.Green:
                     valueStyle = "mby-status-lamp-value-ok";
                     labelStyle = "mby-status-lamp-label-off";
                     lampLine.Visibility = Visibility.Visible;
                     break;
-                case LampState.Warn:
+                case StatusColor.Yellow:
                     valueStyle = "mby-status-lamp-value-warn";
                     labelStyle = "mby-status-lamp-label-warn";
                     break;
-                case LampState.Bad:
+                case StatusColor.Red:
                     valueStyle = "mby-status-lamp-value-bad";
                     labelStyle = "mby-status-lamp-label-bad";
                     break;
-                case LampState.Ignore:
+                case StatusColor.Missing:
                     valueStyle = "mby-status-lamp-value-ignore";
                     labelStyle = "mby-status-lamp-label-ignore";
 
                     break;
                 default:
-                    // An undefined LampState value fails loudly rather than drawing a default
+                    // An undefined StatusColor value fails loudly rather than drawing a default
                     // colour.
                     throw new ArgumentOutOfRangeException();
             }
@@ -218,17 +219,17 @@ public sealed partial class StatusLampControl : UserControl, IActivatableView
     }
     #endregion
 
-    private readonly SerialCurrentValue<LampStatus?> statusSubject;
+    private readonly SerialCurrentValue<ILampStatus?> statusSubject;
     private DateTime? disposedAt;
     private bool isDisposed;
-    private (LampState, string)? currentLamp;
+    private (StatusColor, string)? currentLamp;
 
     public StatusLampControl()
     {
         logger.Seal();
         logger.Report($"{instanceId}: Created");
 
-        statusSubject = new SerialCurrentValue<LampStatus?>(null, (Lifetime?)null);
+        statusSubject = new SerialCurrentValue<ILampStatus?>(null, (Lifetime?)null);
         InitializeComponent();
         
         this.WhenActivated(OnActivated);
@@ -263,7 +264,7 @@ public sealed partial class StatusLampControl : UserControl, IActivatableView
         {
             // A status cached in the subject before activation is drawn at once, so the lamp does
             // not stay blank until the next push.
-            var (state, text) = status!.Status();
+            var (state, text) = status!.GetLampStatus();
             SetLamp(state,text);
         }
         else
@@ -281,7 +282,7 @@ public sealed partial class StatusLampControl : UserControl, IActivatableView
         UpdateLamp();
     }
 
-    private void OnStatus(LampStatus? status)
+    private void OnStatus(ILampStatus? status)
     {
         logger.Report($"{instanceId}: {statusText} -- MbyLampControl APP STARTED {DebugFormatter.Format(status)} {DebugFormatter.Format(statusSubject)}");
 
@@ -294,7 +295,7 @@ public sealed partial class StatusLampControl : UserControl, IActivatableView
         // queued onto the UI dispatcher.
         Dispatcher.BeginInvoke(() =>
         {
-            var (state, text) = status!.Status();
+            var (state, text) = status!.GetLampStatus();
             SetLamp(state,text);
         });
     }
@@ -303,7 +304,7 @@ public sealed partial class StatusLampControl : UserControl, IActivatableView
     {
         // Clearing the subject on deactivation stops a later activation from redrawing a stale
         // status. OnStatus ignores this null, so the current drawing is left as it is.
-        statusSubject.Push((LampStatus?)null);
+        statusSubject.Push((ILampStatus?)null);
         disposedAt = DateTime.UtcNow;
         isDisposed = true;
 

@@ -1,9 +1,0 @@
-/// <summary>
-/// A lamp state with the text shown beside it.
-/// </summary>
-public interface LampStatus
-{
-    StatusDetails ToApi();
-
-    string GetName();
-}
