@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Runtime.CompilerServices;
 using System.Text;
+using Obvilin.Console.Windows;
 
 [ByteData(0)]
 [Kind(1)]

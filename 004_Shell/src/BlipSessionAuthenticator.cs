@@ -4,6 +4,7 @@ using System.Threading;
 using System.Threading.Tasks;
 using Obvilin.Service.Shared;
 using Obvilin.RelayCommunicationCommon;
+using Obvilin.Console.Common;
 
 /// <summary>
 /// Routes authentication messages from the service to the latest attempt, and passes all other
@@ -201,7 +202,7 @@ internal sealed class BlipSessionAuthenticator :
     private sealed class MessageGate<T>
     {
         private readonly Action<T> deliver;
-        private readonly GateLock gateLock;
+        private readonly SingleUseFlag gateLock;
         private readonly object gateSync = new();
 
         public
@@ -210,21 +211,21 @@ internal sealed class BlipSessionAuthenticator :
         )
         {
             this.deliver = deliver;
-            gateLock = new GateLock(gateSync);
+            gateLock = new SingleUseFlag(gateSync);
         }
 
         public
-        void Hold() => gateLock.llk();
+        void Hold() => gateLock.Set();
 
         public
-        void Release() => gateLock.lll();
+        void Release() => gateLock.Get();
 
         public
         bool TryDeliver(
             T message
         )
         {
-            if (gateLock.lll())
+            if (gateLock.Get())
             {
                 deliver(message);
                 return true;

@@ -13,6 +13,7 @@ using Obvilin.BlipData.ObvilinService.Client;
 using Obvilin.BlipData.Common;
 using Obvilin.Service.Shared;
 using Obvilin.Console.Common.Connections;
+using Obvilin.Known;
 
 public sealed class EndpointItemViewModel : Endpoint, INotifyPropertyChanged
 {
@@ -49,7 +50,7 @@ public sealed class EndpointItemViewModel : Endpoint, INotifyPropertyChanged
 		}
 	}
 
-	private static readonly ReportSink Logger_ = LoggerFactory.CreateNamedLogger("WindowViewModel");
+	private static readonly InAppLogger Logger_ = InAppLog.MakeLogger("WindowViewModel");
 
 	/// <summary>
 	/// Swaps the wrapped endpoint in place so bindings to this item survive. The four status

@@ -18,13 +18,13 @@ internal sealed class EndpointRemovalViewModel
 
 			RemoveCommand=ReactiveCommand.CreateFromTask(async ()=>
 			{
-				var upgradeService=ShellHost.Current().GetActivityTracker();
+				var upgradeService=Shell.App.Current().GetActivityTracker();
 				// Picks the first edited account whose group matches the endpoint's current
 				// license group; when group is null the comparison is against null.
-				EditedAccount? membership=EditedAccount.rdw(upgradeService.oln().igo().Value.iii(upgradeService),upgradeService.ols(),upgradeService,ShellHost.Current().ActiveTarget).FirstOrDefault(a=>a.rdm()==group?.qop()&&a.rfe());
+				EditedAccount? membership=EditedAccount.rdw(upgradeService.oln().igo().Value.iii(upgradeService),upgradeService.ols(),upgradeService,Shell.App.Current().ActiveTarget).FirstOrDefault(a=>a.rdm()==group?.qop()&&a.rfe());
 				if(membership is not null)
 				{
-					membership.reg(ShellHost.Current().GetAppLogger());
+					membership.reg(Shell.App.Current().GetAppLogger());
 					// The endpoint is removed only when the user confirms with OK; any other
 					// dialog result leaves the membership untouched.
 					if(DialogHelper.gee(StringTable.Lookup(-274403283)+knownEndpointViewModel.MajorDetail+StringTable.Lookup(-274403228),StringTable.Lookup(-274402441), StringTable.Lookup(-274402408), StringTable.Lookup(-274413991))==System.Windows.MessageBoxResult.OK)
@@ -32,7 +32,7 @@ internal sealed class EndpointRemovalViewModel
 						// Removal runs before the second membership call, so that call sees the
 						// endpoint already gone.
 						await membership.rff(knownEndpointViewModel.NodeID);
-						await membership.reh(ShellHost.Current().GetAppLogger(), null);
+						await membership.reh(Shell.App.Current().GetAppLogger(), null);
 					}
 				}
 			});

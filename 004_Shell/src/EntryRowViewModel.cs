@@ -12,10 +12,11 @@ using DynamicData.Binding;
 using ReactiveUI;
 using Shell;
 using Obvilin.Console.Common.Connections;
+using Obvilin.Known;
 
 public sealed class EntryRowViewModel : ViewModelBase, INotifyPropertyChanged
 {
-    private readonly ReportSink _reportSink;
+    private readonly InAppLogger _reportSink;
     private static int _debug_instanceCount;
     private readonly int _debug_instanceNumber;
     private readonly object _guiVisual;
@@ -33,7 +34,7 @@ public sealed class EntryRowViewModel : ViewModelBase, INotifyPropertyChanged
     private readonly bool _isActualGroup;
     private readonly Guid? _groupID_mostlyUsefulIfActualGroup;
 
-    internal EntryRowViewModel(ConnectionEvent connectionEvent, IObservableList<EndpointItemViewModel> collection, IUpgradeService upgradeService, ColumnBuilder<EntryRowViewModel, ColumnKey> owningView, ReportSink reportSink)
+    internal EntryRowViewModel(ConnectionEvent connectionEvent, IObservableList<EndpointItemViewModel> collection, IUpgradeService upgradeService, ColumnBuilder<EntryRowViewModel, ColumnKey> owningView, InAppLogger reportSink)
     {
         _reportSink = reportSink;
         // Instance counter is not thread-safe; it is only used to tag report lines.

@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 
 using MessagePack;
+using Obvilin.RelayCommunicationCommon;
 
 /// <summary>
 /// A message carrying a list of node references.
@@ -8,7 +9,7 @@ using MessagePack;
 [MessagePackObject]
 public sealed class ItemListPayload : MessageBase2
 {
-    public ItemListPayload(IReadOnlyList<NodeRef> items)
+    public ItemListPayload(IReadOnlyList<AuthenticationTicket> items)
         => Items = items;
 
     /// <summary>
@@ -16,5 +17,5 @@ public sealed class ItemListPayload : MessageBase2
     /// current layout.
     /// </summary>
     [Key(0)]
-    public IReadOnlyList<NodeRef> Items { get; }
+    public IReadOnlyList<AuthenticationTicket> Items { get; }
 }

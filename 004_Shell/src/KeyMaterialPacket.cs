@@ -3,6 +3,8 @@ using System.Collections.Generic;
 using System.Net;
 using MessagePack;
 using Obvilin.Common;
+using Obvilin.RelayCommunicationCommon;
+using Obvilin.Service.Shared;
 
 [MessagePackObject(false)]
 public sealed class KeyMaterialPacket:RecordBase
@@ -44,16 +46,16 @@ public static class IPAddressComparisonExtensions
 [MessagePackObject(false)]
 public sealed class UserSessionInfo:MessageBase2
 {
-	public UserSessionInfo(NodeRef session, Guid userId, ProjectDefinition user)
+	public UserSessionInfo(AuthenticationTicket session, Guid userId, ProjectDefinition user)
 	{
 		this.session=session;
 		this.userId=userId;
 		this.user=user;
 	}
-	private readonly NodeRef session;
+	private readonly AuthenticationTicket session;
 	private readonly Guid userId;
 	private readonly ProjectDefinition user;
-	[MessagePack.Key(0)]public NodeRef Session=>this.session;
+	[MessagePack.Key(0)]public AuthenticationTicket Session=>this.session;
 	[MessagePack.Key(1)]public Guid UserId=>this.userId;
 	[MessagePack.Key(2)]public ProjectDefinition User=>this.user;
 }
@@ -95,7 +97,7 @@ public abstract class CommandHostBase:IBindable{protected CommandHostBase()
 );
 }
 
-	public abstract ISettingOwner Owner{get;}}
+	public abstract IMetricKey Owner{get;}}
 [MessagePackObject(false)]
 public sealed class ItemListInfo:EnvelopeBase
 {

@@ -4,16 +4,16 @@ using Obvilin.Service.Shared;
 /// </summary>
 public sealed class LongSetting : CommandHostBase, ISettingMarker, IBindable
 {
-    private readonly ISettingOwner owner;
+    private readonly IMetricKey owner;
     private readonly ObservableValue2<long> value;
 
-    public LongSetting(ISettingOwner owner, long value)
+    public LongSetting(IMetricKey owner, long value)
     {
         this.owner = owner;
         this.value = new ObservableValue2<long>(value, null);
     }
 
-    public override ISettingOwner Owner => owner;
+    public override IMetricKey Owner => owner;
 
     /// <summary>
     /// Publishing goes through the observable so bound views see the change.

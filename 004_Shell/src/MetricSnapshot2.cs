@@ -8,35 +8,35 @@ using Obvilin.Service.Shared;
 public sealed class MetricSnapshot2 {
     private readonly int count;
 
-    private readonly IReadOnlyDictionary<ISettingOwner, ComboItem> enumMetrics;
+    private readonly IReadOnlyDictionary<IMetricKey, EnumMetricValue> enumMetrics;
 
-    private readonly IReadOnlyDictionary<ISettingOwner, long> longMetrics;
+    private readonly IReadOnlyDictionary<IMetricKey, long> longMetrics;
 
-    private readonly IReadOnlyDictionary<ISettingOwner, string> textMetrics;
+    private readonly IReadOnlyDictionary<IMetricKey, string> textMetrics;
 
-    private readonly IReadOnlyDictionary<ISettingOwner, bool> booleanMetrics;
+    private readonly IReadOnlyDictionary<IMetricKey, bool> booleanMetrics;
 
     public int GetCount()
     {
         return count;
     }
 
-    public IReadOnlyDictionary<ISettingOwner, ComboItem> GetEnumMetrics()
+    public IReadOnlyDictionary<IMetricKey, EnumMetricValue> GetEnumMetrics()
     {
         return enumMetrics;
     }
 
-    public IReadOnlyDictionary<ISettingOwner, long> GetLongMetrics()
+    public IReadOnlyDictionary<IMetricKey, long> GetLongMetrics()
     {
         return longMetrics;
     }
 
-    public IReadOnlyDictionary<ISettingOwner, string> GetTextMetrics()
+    public IReadOnlyDictionary<IMetricKey, string> GetTextMetrics()
     {
         return textMetrics;
     }
 
-    public IReadOnlyDictionary<ISettingOwner, bool> GetBooleanMetrics()
+    public IReadOnlyDictionary<IMetricKey, bool> GetBooleanMetrics()
     {
         return booleanMetrics;
     }
@@ -52,29 +52,29 @@ public sealed class MetricSnapshot2 {
         // Count is only the starting capacity. The list still grows if the dictionaries hold more
         // entries than that.
         List<BlipMetric> metrics = new List<BlipMetric>(snapshot.GetCount());
-        foreach (KeyValuePair<ISettingOwner, ComboItem> enumEntry in snapshot.GetEnumMetrics()) {
+        foreach (KeyValuePair<IMetricKey, EnumMetricValue> enumEntry in snapshot.GetEnumMetrics()) {
             // Exclusion matches the owner's name exactly as a set member. For example, excluding
             // "A" drops every entry named "A" from all four groups.
-            if (!excluded.Contains(enumEntry.Key.GetName())) {
-                metrics.Add(new BlipEnumMetric(enumEntry.Key.GetName(),
-                    enumEntry.Value.GetValue(), enumEntry.Value.Text));
+            if (!excluded.Contains(enumEntry.Key.MetricName)) {
+                metrics.Add(new BlipEnumMetric(enumEntry.Key.MetricName,
+                    enumEntry.Value.IntValue, enumEntry.Value.Text));
             }
         }
-        foreach (KeyValuePair<ISettingOwner, bool> booleanEntry in snapshot.GetBooleanMetrics()) {
-            if (!excluded.Contains(booleanEntry.Key.GetName())) {
-                metrics.Add(new BlipBooleanMetric(booleanEntry.Key.GetName(),
+        foreach (KeyValuePair<IMetricKey, bool> booleanEntry in snapshot.GetBooleanMetrics()) {
+            if (!excluded.Contains(booleanEntry.Key.MetricName)) {
+                metrics.Add(new BlipBooleanMetric(booleanEntry.Key.MetricName,
                     booleanEntry.Value));
             }
         }
-        foreach (KeyValuePair<ISettingOwner, long> longEntry in snapshot.GetLongMetrics()) {
-            if (!excluded.Contains(longEntry.Key.GetName())) {
-                metrics.Add(new BlipLongMetric(longEntry.Key.GetName(),
+        foreach (KeyValuePair<IMetricKey, long> longEntry in snapshot.GetLongMetrics()) {
+            if (!excluded.Contains(longEntry.Key.MetricName)) {
+                metrics.Add(new BlipLongMetric(longEntry.Key.MetricName,
                     longEntry.Value));
             }
         }
-        foreach (KeyValuePair<ISettingOwner, string> textEntry in snapshot.GetTextMetrics()) {
-            if (!excluded.Contains(textEntry.Key.GetName())) {
-                metrics.Add(new BlipTextMetric(textEntry.Key.GetName(),
+        foreach (KeyValuePair<IMetricKey, string> textEntry in snapshot.GetTextMetrics()) {
+            if (!excluded.Contains(textEntry.Key.MetricName)) {
+                metrics.Add(new BlipTextMetric(textEntry.Key.MetricName,
                     textEntry.Value));
             }
         }

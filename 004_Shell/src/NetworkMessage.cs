@@ -1,5 +1,6 @@
 using System;
 using MessagePack;
+using Obvilin.RelayCommunicationCommon;
 
 /// <summary>
 /// Key numbers are the wire positions; renumbering breaks peers that read older payloads.
@@ -7,7 +8,7 @@ using MessagePack;
 [MessagePack.MessagePackObject(false)]
 public sealed class EndpointInfo : MessageBase2 {
 	[MessagePack.Key(0)]
-	public NodeRef OwnerKey => ownerKey;
+	public AuthenticationTicket OwnerKey => ownerKey;
 
 	[MessagePack.Key(1)]
 	public string HostName => hostName;
@@ -18,7 +19,7 @@ public sealed class EndpointInfo : MessageBase2 {
 	[MessagePack.Key(3)]
 	public string DisplayName => displayName;
 
-	readonly NodeRef ownerKey;
+	readonly AuthenticationTicket ownerKey;
 	readonly string hostName;
 	readonly string domainName;
 	readonly string displayName;
@@ -26,7 +27,7 @@ public sealed class EndpointInfo : MessageBase2 {
 	/// <summary>
 	/// Values are stored as given; null host, domain or display names are not rejected.
 	/// </summary>
-	public EndpointInfo(NodeRef ownerKey, string hostName, string domainName, string displayName) {
+	public EndpointInfo(AuthenticationTicket ownerKey, string hostName, string domainName, string displayName) {
 		this.ownerKey = ownerKey;
 		this.hostName = hostName;
 		this.domainName = domainName;
@@ -55,16 +56,16 @@ public sealed class NodeInfo : EnvelopeBase {
 }
 
 /// <summary>
-/// Carries a single NodeRef at key 0 and nothing else.
+/// Carries a single AuthenticationTicket at key 0 and nothing else.
 /// </summary>
 [MessagePack.MessagePackObject(false)]
 public sealed class KeyEnvelope : MessageBase2 {
 	[MessagePack.Key(0)]
-	public NodeRef Key => key;
+	public AuthenticationTicket Key => key;
 
-	readonly NodeRef key;
+	readonly AuthenticationTicket key;
 
-	public KeyEnvelope(NodeRef key) {
+	public KeyEnvelope(AuthenticationTicket key) {
 		this.key = key;
 	}
 }

@@ -1,5 +1,6 @@
 using System;
 using MessagePack;
+using Obvilin.RelayCommunicationCommon;
 
 /// <summary>
 /// Serialized by the integer keys below; a null group id is carried as nil.
@@ -7,17 +8,17 @@ using MessagePack;
 [MessagePackObject(false)]
 public sealed class NodeBinding : RecordBase
 {
-    private readonly NodeRef _node;
+    private readonly AuthenticationTicket _node;
     private readonly Guid? _groupId;
 
-    public NodeBinding(NodeRef node, Guid? groupId)
+    public NodeBinding(AuthenticationTicket node, Guid? groupId)
     {
         this._node = node;
         this._groupId = groupId;
     }
     
     [Key(0)]
-    public NodeRef Node => this._node;
+    public AuthenticationTicket Node => this._node;
     
     [Key(1)]
     public Guid? GroupId => this._groupId;

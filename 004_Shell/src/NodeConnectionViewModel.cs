@@ -17,11 +17,12 @@ using Obvilin.BlipData.Common;
 using Obvilin.BlipData.ObvilinService.Client;
 using Obvilin.Service.Shared;
 using Obvilin.Console.Common.Connections;
+using Obvilin.Known;
 
 public sealed class NodeConnectionViewModel : EndpointViewBase, INotifyPropertyChanged
 {
     private static long UniqueCounter = 1000;
-    private static ReportSink Log = LoggerFactory.Create(StringTable.Lookup(-274417088));
+    private static InAppLogger Log = InAppLog.MakeLogger(StringTable.Lookup(-274417088));
 
     private static readonly WrappedLampStatus UnknownDetail = new(StatusColor.Dim, StringTable.Lookup(-274417050));
     private static readonly WrappedLampStatus AutoStartOffDetail = new(StatusColor.Yellow, StringTable.Lookup(-274417044));
@@ -123,7 +124,7 @@ public sealed class NodeConnectionViewModel : EndpointViewBase, INotifyPropertyC
                     // detail, which matters because the trial countdown depends on the current
                     // time. Its value is ignored.
                     licenseStatusData.Assign(connection.GetLicenseStatus().AsObservable()
-                        .CombineLatest<LicenseStatus, Unit, bool>(LicenseRefreshHub.Current().GetRefreshStream(), connection.IsActivated)
+                        .CombineLatest<LicenseStatus, Unit, bool>(Shell.App.Current().GetRefreshStream(), connection.IsActivated)
                         .Select(x => GetLicenseDetail(x.Item1, x.Item3))
                         .DistinctUntilChanged()
                         .Do(result => Log.Report($"{StringTable.Lookup(-274362206)}{hashCodeForDebug}{StringTable.Lookup(-274345712)}{nodeId}{StringTable.Lookup(-274416764)}{DebugFormatter.Format(result)}")));

@@ -1,5 +1,6 @@
 using System;
 using MessagePack;
+using Obvilin.RelayCommunicationCommon;
 
 /// <summary>
 /// Owner, node id and endpoint travel at keys 0 to 2; keep these indexes stable.
@@ -8,7 +9,7 @@ using MessagePack;
 public sealed class NodeRegistration : MessageBase2
 {
     [Key(0)]
-    public NodeRef Owner { get; }
+    public AuthenticationTicket Owner { get; }
 
     [Key(1)]
     public Guid NodeId { get; }
@@ -17,7 +18,7 @@ public sealed class NodeRegistration : MessageBase2
     public BlipExternalization Endpoint { get; }
 
     public NodeRegistration(
-        NodeRef owner,
+        AuthenticationTicket owner,
         Guid nodeId,
         BlipExternalization endpoint)
     {

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using MessagePack;
+using Obvilin.RelayCommunicationCommon;
 
 /// <summary>
 /// Keys 0 to 3 fix the wire order; changing or reusing a key breaks compatibility with peers
@@ -12,13 +13,13 @@ public sealed class NodeSnapshot : EnvelopeBase
     private readonly Guid             _nodeId;
     private readonly byte[]           _payload;
     private readonly int              _version;
-    private readonly IReadOnlyList<NodeRef> _entries;
+    private readonly IReadOnlyList<AuthenticationTicket> _entries;
 
     public NodeSnapshot(
         Guid                      nodeId,
         byte[]                    payload,
         int                       version,
-        IReadOnlyList<NodeRef>    entries)
+        IReadOnlyList<AuthenticationTicket>    entries)
     {
         this._nodeId  = nodeId;
         // The array is stored as given, so later changes by the caller are visible through
@@ -38,5 +39,5 @@ public sealed class NodeSnapshot : EnvelopeBase
     public int Version => this._version;
 
     [Key(3)]
-    public IReadOnlyList<NodeRef> Entries => this._entries;
+    public IReadOnlyList<AuthenticationTicket> Entries => this._entries;
 }

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using MessagePack;
+using Obvilin.RelayCommunicationCommon;
 
 [MessagePackObject(false)]
 public sealed class NodeSnapshot2 : EnvelopeBase
@@ -9,7 +10,7 @@ public sealed class NodeSnapshot2 : EnvelopeBase
     /// Arrays and lists are kept by reference, not copied. Children and ChildIds are separate
     /// lists, and nothing here requires them to have equal lengths.
     /// </summary>
-    public NodeSnapshot2(Guid graphId, Guid nodeID, Byte[] data, HostKind meta, IReadOnlyList<NodeRef> children, IReadOnlyList<Guid> childIds)
+    public NodeSnapshot2(Guid graphId, Guid nodeID, Byte[] data, HostKind meta, IReadOnlyList<AuthenticationTicket> children, IReadOnlyList<Guid> childIds)
     {
         GraphId = graphId;
         NodeID = nodeID;
@@ -44,7 +45,7 @@ public sealed class NodeSnapshot2 : EnvelopeBase
     }
 
     [Key(4)]
-    public IReadOnlyList<NodeRef> Children
+    public IReadOnlyList<AuthenticationTicket> Children
     {
         get;
     }

@@ -1,5 +1,6 @@
 using System.Collections.Concurrent;
 using MessagePack;
+using Obvilin.RelayCommunicationCommon;
 
 /// <summary>
 /// The two parts serialize at keys 0 and 1 in constructor order.
@@ -8,9 +9,9 @@ using MessagePack;
 public sealed class PairMessage : MessageBase2
 {
     private readonly bwk first;
-    private readonly NodeRef second;
+    private readonly AuthenticationTicket second;
 
-    public PairMessage(bwk first, NodeRef second)
+    public PairMessage(bwk first, AuthenticationTicket second)
     {
         this.first = first;
         this.second = second;
@@ -26,7 +27,7 @@ public sealed class PairMessage : MessageBase2
     }
 
     [MessagePack.Key((byte)1)]
-    public NodeRef Second
+    public AuthenticationTicket Second
     {
         get
         {

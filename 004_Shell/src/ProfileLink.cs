@@ -1,10 +1,11 @@
 using System;
 using MessagePack;
+using Obvilin.RelayCommunicationCommon;
 
 [MessagePackObject(false)]
 public sealed class ProfileLink : MessageBase2
 {
-    public ProfileLink(NodeRef profile, String label, String? token)
+    public ProfileLink(AuthenticationTicket profile, String label, String? token)
     {
         Profile = profile;
         Label = label;
@@ -15,7 +16,7 @@ public sealed class ProfileLink : MessageBase2
     /// Keys 0 to 2 set wire positions, so existing peers depend on this order staying stable.
     /// </summary>
     [Key(0)]
-    public NodeRef Profile
+    public AuthenticationTicket Profile
     {
         get;
     }

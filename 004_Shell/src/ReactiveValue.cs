@@ -13,22 +13,22 @@ public sealed class ReactiveValue<T0> : INotifyPropertyChanged
 
 		#region Subscribe with value
 
-		ObservableExtensions.SubscribeWithLifetime<T0>(_subscription.ObserveOn(RxApp.MainThreadScheduler), OnValue, lifetime);
+		Obvilin.Service.Shared.ObservableExtensions.SubscribeWithLifetime<T0>(_subscription.ObserveOn(RxApp.MainThreadScheduler), OnValue, lifetime);
 
 		#endregion
 	}
 
 	public void SetSource(ICurrentValue<T0> source)
 	{
-		_subscription.tak(source);
+		_subscription.Succeed(source);
 	}
 
 	public void SetValue(T0 value)
 	{
-		_subscription.tak(value);
+		_subscription.Succeed(value);
 	}
 
-	public ICurrentValue<T0> CurrentValue => _subscription.taj();
+	public ICurrentValue<T0> CurrentValue => _subscription.CurrentValue;
 
 	#region Implement INotifyPropertyChanged
 

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Concurrent;
 using MessagePack;
+using Obvilin.RelayCommunicationCommon;
 
 /// <summary>
 /// Owner, target and address are stored at keys 0, 1 and 2.
@@ -8,11 +9,11 @@ using MessagePack;
 [MessagePackObject(false)]
 public sealed class ReferenceRecord : MessageBase2
 {
-    private readonly NodeRef owner;
+    private readonly AuthenticationTicket owner;
     private readonly Guid targetId;
     private readonly string address;
 
-    public ReferenceRecord(NodeRef owner, Guid targetId, string address)
+    public ReferenceRecord(AuthenticationTicket owner, Guid targetId, string address)
     {
         this.owner = owner;
         this.targetId = targetId;
@@ -20,7 +21,7 @@ public sealed class ReferenceRecord : MessageBase2
     }
 
     [MessagePack.Key((byte)0)]
-    public NodeRef Owner
+    public AuthenticationTicket Owner
     {
         get
         {

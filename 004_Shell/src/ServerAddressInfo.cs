@@ -1,6 +1,7 @@
 using System.Windows;
 using System.Windows.Interop;
 using MessagePack;
+using Obvilin.Service.Shared;
 
 /// <summary>
 /// Key indexes fix the MessagePack wire layout, so reordering or renumbering them breaks reading
@@ -23,7 +24,7 @@ public sealed class ServerAddressInfo:MessageBase2
 	[MessagePack.Key(2)]public string DisplayName=>this.displayName;
 }
 internal sealed class VersionParser{internal static global::System.Version? ParseVersion(string v){if(global::System.Version.TryParse(v,out var version)){var major=version.Major;var minor=version.Minor;var revision=version.Revision;var build=version.Build;if(minor==-1)minor=0;if(revision==-1)revision=0;if(build==-1)build=0;return new(major,minor,build,revision);}return null;}internal static global::System.Version ParseVersionOrZero(string v)=>ParseVersion(v)??new(0,0,0,0);}
-internal sealed class DefaultStatusReporter:ScopeBase{public DefaultStatusReporter(string name, Origin origin):base(name,origin,Context.Utf8){}}
+internal sealed class DefaultStatusReporter:MetricKey{public DefaultStatusReporter(string name, MetricSensitivity origin):base(name,origin,MetricMode.Accumulated){}}
 [MessagePackObject(false)]
 public sealed class DeviceListResult
 {

@@ -1,5 +1,6 @@
 using System;
 using MessagePack;
+using Obvilin.RelayCommunicationCommon;
 
 /// <summary>
 /// Immutable message; MessagePack writes fields by integer key, so Key numbers must stay fixed for
@@ -8,17 +9,17 @@ using MessagePack;
 [MessagePackObject(false)]
 public sealed class SessionBinding : MessageBase2
 {
-    private readonly NodeRef node;
+    private readonly AuthenticationTicket node;
     private readonly Guid sessionId;
 
-    public SessionBinding(NodeRef a, Guid b)
+    public SessionBinding(AuthenticationTicket a, Guid b)
     {
         node = a;
         sessionId = b;
     }
 
     [Key(0)]
-    public NodeRef Node
+    public AuthenticationTicket Node
     {
         get
         {

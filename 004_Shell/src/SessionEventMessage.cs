@@ -1,5 +1,6 @@
 using System;
 using MessagePack;
+using Obvilin.RelayCommunicationCommon;
 
 /// <summary>
 /// The payload is serialized at key 2, after the session and identifier. The key numbers define the
@@ -7,13 +8,13 @@ using MessagePack;
 /// </summary>
 [MessagePackObject]
 public sealed class SessionEventMessage : MessageBase2 {
-	private readonly NodeRef session;
+	private readonly AuthenticationTicket session;
 
 	private readonly Guid identifier;
 
 	private readonly BucketScope payload;
 
-	public SessionEventMessage(NodeRef session, Guid identifier, BucketScope payload)
+	public SessionEventMessage(AuthenticationTicket session, Guid identifier, BucketScope payload)
 	{
 		this.session	= session;
 		this.identifier	= identifier;
@@ -21,7 +22,7 @@ public sealed class SessionEventMessage : MessageBase2 {
 	}
 
 	[Key(0)]
-	public NodeRef Session {
+	public AuthenticationTicket Session {
 		get { return session; }
 	}
 

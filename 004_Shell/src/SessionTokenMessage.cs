@@ -1,5 +1,6 @@
 using System;
 using MessagePack;
+using Obvilin.RelayCommunicationCommon;
 
 /// <summary>
 /// The Key numbers fix the wire layout. Renumbering them breaks exchange with peers built on the
@@ -7,18 +8,18 @@ using MessagePack;
 /// </summary>
 [MessagePackObject]
 public sealed class SessionTokenMessage : MessageBase2 {
-	private readonly NodeRef session;
+	private readonly AuthenticationTicket session;
 
 	private readonly Guid token;
 
-	public SessionTokenMessage(NodeRef session, Guid token)
+	public SessionTokenMessage(AuthenticationTicket session, Guid token)
 	{
 		this.session	= session;
 		this.token	= token;
 	}
 
 	[Key(0)]
-	public NodeRef Session {
+	public AuthenticationTicket Session {
 		get { return session; }
 	}
 

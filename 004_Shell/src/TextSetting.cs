@@ -4,16 +4,16 @@ using Obvilin.Service.Shared;
 /// </summary>
 public sealed class TextSetting : CommandHostBase, IValueSource, IBindable
 {
-    private readonly ISettingOwner owner;
+    private readonly IMetricKey owner;
     private readonly ObservableValue2<string> text;
 
-    public TextSetting(ISettingOwner owner, string text)
+    public TextSetting(IMetricKey owner, string text)
     {
         this.owner = owner;
         this.text = new ObservableValue2<string>(text, null);
     }
 
-    public override ISettingOwner Owner => owner;
+    public override IMetricKey Owner => owner;
 
     public void SetText(string newText)
     {

@@ -78,7 +78,7 @@ public sealed partial class ThemeWatcher
 
     public ICurrentValue<bool> GetTheme()
     {
-        return isDarkTheme.AsObservable();
+        return isDarkTheme.CurrentValue;
     }
 
     private void RefreshTheme()

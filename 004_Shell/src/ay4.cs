@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Security.Cryptography;
 using MessagePack;
+using Obvilin.RelayCommunicationCommon;
 
 /// <summary>
 /// Key indexes 0 to 4 set the field order on the wire; add new fields at new keys.
@@ -60,17 +61,17 @@ public sealed class ToggleMessage : MessageBase2
 [MessagePackObject(false)]
 public sealed class DescriptorReference : MessageBase2
 {
-	private readonly NodeRef descriptor;
+	private readonly AuthenticationTicket descriptor;
 	private readonly Guid sessionId;
 
-	public DescriptorReference(NodeRef node, Guid session)
+	public DescriptorReference(AuthenticationTicket node, Guid session)
 	{
 		descriptor = node;
 		sessionId = session;
 	}
 
 	[MessagePack.KeyAttribute(0)]
-	public NodeRef Descriptor => descriptor;
+	public AuthenticationTicket Descriptor => descriptor;
 
 	[MessagePack.KeyAttribute(1)]
 	public Guid SessionId => sessionId;

@@ -108,7 +108,7 @@ namespace Shell
     private void OnViewLicenseButtonClick(object sender, RoutedEventArgs e)
     {
       const string key = "license__$";
-      var text = Services.GetServiceHost().GetResourceProvider().CurrentAssembly().GetManifestResourceString(key).GetValueOrThrow();
+      var text = App.GetServiceHost().GetResourceProvider().CurrentAssembly().GetManifestResourceString(key).GetValueOrThrow();
       BrowserWindow.OpenWindow(StringTable.Lookup(-274446990), text, new BrowserWindow.WindowSize(700, 720));
     }
   }

@@ -24,12 +24,13 @@ using ReactiveUI;
 using Obvilin.Console.Windows.Controls;
 using Obvilin.Service.Shared;
 using Obvilin.Console.Common.Connections;
+using Obvilin.Known;
 
 namespace Shell
 {
     public sealed partial class AccessLogView : AccessLogViewBase, ICriteriaView
     {
-        private static Log Logger = LoggerFactory.GetLogger(StringTable.Lookup(-274366803));
+        private static InAppLogger Logger = InAppLog.MakeLogger(StringTable.Lookup(-274366803));
 
         public static readonly DependencyProperty IPInfoContextProperty = DependencyProperty.Register(nameof(IPInfoContext), typeof(PeerFilterManager), typeof(AccessLogView), new PropertyMetadata(null));
         public PeerFilterManager? IPInfoContext
@@ -135,7 +136,7 @@ namespace Shell
                     this.observations.SetSource(viewModel.Observations);
                 }).DisposeWith(disposables);
 
-                SettingsProvider.Current().GetSimpleSettings().TemporaryTestAccessLogSaveValues.ObserveOnDispatcher().Subscribe(value =>
+                App.Current().GetSimpleSettings().TemporaryTestAccessLogSaveValues.ObserveOnDispatcher().Subscribe(value =>
                 {
                     this.TestSaveButton.IsEnabled = value != null;
                 }).DisposeWith(disposables);

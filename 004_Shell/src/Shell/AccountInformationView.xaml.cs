@@ -10,6 +10,7 @@ using static Obvilin.Console.Windows.Controls.ObvilinAccountAccountInformationVi
 using System.Linq.Expressions;
 using System.Reactive.Linq;
 using System.Reactive.Disposables;
+using Obvilin.RelayCommunicationCommon;
 
 namespace Shell
 {
@@ -66,11 +67,11 @@ namespace Shell
             return control.Events().GotFocus.Merge(control.Events().LostFocus);
         }
 
-        private void UpdateRadioSelection(PermissionLevel x)
+        private void UpdateRadioSelection(AuthenticationTicketPermissionTieBreakerMode x)
         {
             isSyncing = true;
-            if (x == PermissionLevel.LeastPermission) LeastPermissionRadio.IsChecked = true;
-            else if (x == PermissionLevel.MostPermission) MostPermissionRadio.IsChecked = true;
+            if (x == AuthenticationTicketPermissionTieBreakerMode.LeastPermission) LeastPermissionRadio.IsChecked = true;
+            else if (x == AuthenticationTicketPermissionTieBreakerMode.MostPermission) MostPermissionRadio.IsChecked = true;
             isSyncing = false;
         }
 
@@ -79,11 +80,11 @@ namespace Shell
             if (isSyncing) return;
             if (x.Item1 == true)
             {
-                ViewModel.TieBreakerMode = PermissionLevel.LeastPermission;
+                ViewModel.TieBreakerMode = AuthenticationTicketPermissionTieBreakerMode.LeastPermission;
             }
             else if (x.Item2 == true)
             {
-                ViewModel.TieBreakerMode = PermissionLevel.MostPermission;
+                ViewModel.TieBreakerMode = AuthenticationTicketPermissionTieBreakerMode.MostPermission;
             }
         }
     }

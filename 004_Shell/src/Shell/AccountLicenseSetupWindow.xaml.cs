@@ -70,7 +70,7 @@ public sealed partial class AccountLicenseSetupWindow : Window
 
     private void OnAccountPageSelecting(object? a, WizardSelectedPageChangeEventArgs b)
     {
-        loadingIndicator.Initialize(AppHost.Current().GetAppLogger());
+        loadingIndicator.Initialize(App.Current().GetAppLogger());
 
         loadingIndicator.Completed = () =>
         {
@@ -268,7 +268,7 @@ public sealed partial class AccountLicenseSetupWindow : Window
 
     private void OnWizardHelp(object a, RoutedEventArgs b)
     {
-        var pipeline = AppHost.Current().GetPipeline();
+        var pipeline = App.Current().GetPipeline();
 
         var v = mode == SetupMode.Login ? StringTable.Lookup(-274443508) : StringTable.Lookup(-274443473);
 
@@ -465,9 +465,9 @@ public sealed partial class AccountLicenseSetupWindow : Window
         internal async Task LoadAccountsAsync()
         {
             var context = new AccountLoadContext { loader = this };
-            var tracker = AppHost.Current().GetActivityTracker();
+            var tracker = App.Current().GetActivityTracker();
             var editedAccounts = EditedAccount.CreateAll(tracker.GetStore().GetSnapshot().Value.GetAccounts(tracker),
-                tracker.GetOptions(), tracker, AppHost.Current().ActiveTarget);
+                tracker.GetOptions(), tracker, App.Current().ActiveTarget);
 
             context.accounts      = new List<AccountSummary>();
             context.licenseGroups = new List<LicenseGroupSummary>();
@@ -476,7 +476,7 @@ public sealed partial class AccountLicenseSetupWindow : Window
             {
                 // Accounts are loaded one after another. An exception here faults the detached
                 // task, and the loaded result is never shown.
-                await editedAccount.LoadAsync(AppHost.Current().GetAppLogger(), null);
+                await editedAccount.LoadAsync(App.Current().GetAppLogger(), null);
 
                 context.accounts.Add(new AccountSummary(editedAccount.GetName(), editedAccount.GetLabel(), editedAccount.GetId()));
 

@@ -10,6 +10,8 @@ using System.Windows;
 using System.Windows.Threading;
 using ReactiveUI;
 using Obvilin.Service.Shared;
+using Obvilin.Known;
+using Obvilin.RelayCommunicationCommon;
 
 namespace Shell
 {
@@ -166,7 +168,7 @@ namespace Shell
             private readonly IUpgradeService localNode;
             private readonly NodeHub nodeHub;
             private readonly Dispatcher dispatcher;
-            private readonly ReportSink endpointLogger;
+            private readonly InAppLogger endpointLogger;
 
             private readonly Dictionary<Guid, NodeConnectionViewModel> cachedConnections = new();
             private ImmutableHashSet<Guid> LoopbackOrSetupEndpointIDs = ImmutableHashSet<Guid>.Empty;
@@ -178,7 +180,7 @@ namespace Shell
                 this.localNode = localNode;
                 this.nodeHub = nodeHub;
                 this.dispatcher = dispatcher;
-                this.endpointLogger = LoggerFactory.Create("discovery");
+                this.endpointLogger = InAppLog.MakeLogger("discovery");
 
                 this.AllEndpointsMediator = new(ImmutableList<EndpointItemViewModel>.Empty, Lifetime.AppLifetime);
             }
@@ -277,7 +279,7 @@ namespace Shell
                     .Throttle(TimeSpan.FromSeconds(0.9))
                     .Subscribe(LicenseDatabaseUpdated);
 
-                LoggerFactory.Create("changes");
+                InAppLog.MakeLogger("changes");
 
                 nodeHub.ObserveChanges()
                     .Buffer(TimeSpan.FromSeconds(0.25))
@@ -367,7 +369,7 @@ namespace Shell
                 localNode.ExecuteWhenDatabaseGathersInfo(DatabaseGathersInfo);
             }
 
-            private void DatabaseGathersInfo(DiscoverySnapshot snapshot, IReadOnlyList<NodeRef> endpoints)
+            private void DatabaseGathersInfo(DiscoverySnapshot snapshot, IReadOnlyList<AuthenticationTicket> endpoints)
             {
                 var context = new DispatchContext();
                 context.owner = this;
@@ -381,7 +383,7 @@ namespace Shell
 
             internal sealed partial class DispatchContext
             {
-                public IReadOnlyList<NodeRef> endpoints;
+                public IReadOnlyList<AuthenticationTicket> endpoints;
                 public DiscoverySnapshot snapshot;
                 public DiscoveredNodesTracker owner;
             }

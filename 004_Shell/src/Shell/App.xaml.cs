@@ -28,6 +28,8 @@ using Splat;
 using Obvilin.Console.Common;
 using Obvilin.Service.Shared.BlipData;
 using Obvilin.Service.Shared;
+using Obvilin.Known;
+using Obvilin.RelayCommunicationCommon;
 
 namespace Shell
 {
@@ -79,7 +81,7 @@ namespace Shell
         private Dictionary<long, LoginCoordinator> sessionCache = new Dictionary<long, LoginCoordinator>();
         private readonly SerialCurrentValue<ImmutableHashSet<string>> loggingFlags = new SerialCurrentValue<ImmutableHashSet<string>>(ImmutableHashSet<string>.Empty, (Lifetime?)null);
         private Action<ImmutableHashSet<string>> loggingFlagsSink = DelegateCache.Instance.DefaultLoggingFlagsHandler;
-        private readonly MutableCurrentValue<IReadOnlyList<NodeRef>> availableItems = new MutableCurrentValue<IReadOnlyList<NodeRef>>(Array.Empty<NodeRef>(), Lifetime.AppLifetime);
+        private readonly MutableCurrentValue<IReadOnlyList<AuthenticationTicket>> availableItems = new MutableCurrentValue<IReadOnlyList<AuthenticationTicket>>(Array.Empty<AuthenticationTicket>(), Lifetime.AppLifetime);
         private readonly CompositeDisposable disposables = new CompositeDisposable();
         private readonly MutableCurrentValue<NodeBinding<NodeIdentity, CertificateKeyProvider>?> pendingTargets = new MutableCurrentValue<NodeBinding<NodeIdentity, CertificateKeyProvider>?>(null, Lifetime.AppLifetime);
         private readonly MutableCurrentValue<AppDataStore?> settingsHolder = new MutableCurrentValue<AppDataStore?>(null, Lifetime.AppLifetime);
@@ -304,7 +306,7 @@ namespace Shell
             dataStore = new MainWindow2();
             ExternalLauncher.SetErrorHandler(ShowErrorMessage);
             logger = new AppPaths2(null);
-            LoggerFactory.SetPairHandler(LogPair);
+            InAppLog.SetInAppLogger(LogPair);
             AppDomain.CurrentDomain.FirstChanceException += OnFirstChanceException;
             AppDomain.CurrentDomain.UnhandledException += OnUnhandledException;
             Services.GetCurrent().SetMessageHandler(LogIfMatch);

@@ -104,7 +104,7 @@ namespace Shell
 			// Marking the command handled stops it from routing further before the group is
 			// opened.
 			e.Handled = true;
-			ServiceLocator.Current().GetPipeline().Open(groupName);
+			App.Current().GetPipeline().Open(groupName);
 		}
 
 		public ICurrentValue<System.Collections.Generic.IReadOnlyList<Badge>> Badges => badges.AsObservable();

@@ -122,8 +122,8 @@ namespace Shell
             // null topic falls back to general help.
             InnerButton.Command = topicID switch
             {
-                not null => new DelegateCommand<object>(_ => ViewService.Current().GetPipeline().ShowHelpTopic(topicID)),
-                _ => new DelegateCommand<object>(_ => ViewService.Current().GetPipeline().ShowHelp()),
+                not null => new DelegateCommand<object>(_ => App.Current().GetPipeline().ShowHelpTopic(topicID)),
+                _ => new DelegateCommand<object>(_ => App.Current().GetPipeline().ShowHelp()),
             };
         }
 

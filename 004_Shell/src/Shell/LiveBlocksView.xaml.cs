@@ -232,14 +232,14 @@ public sealed partial class LiveBlocksView
 		scope.UpdateSource = Lifetime.Forever.SubLifetime();
 		scope.UpdateSource.DisposeWith(disposables);
 
-		ObservableExtensions.SubscribeWithLifetime(this.WhenAnyValue(view => view.ViewModel!.LiveBlocks)
+		Obvilin.Service.Shared.ObservableExtensions.SubscribeWithLifetime(this.WhenAnyValue(view => view.ViewModel!.LiveBlocks)
 		                                     .ObserveOnDispatcher(),
 		                                 scope.OnLiveBlocksChanged)
 		                .DisposeWith(disposables);
 
 		// Selection changes are marshalled to the dispatcher before OnSelectedItemChanged runs,
 		// because it touches UI elements.
-		ObservableExtensions.SubscribeWithLifetime(this.WhenAnyValue(view => view.BlockTree.SelectedItem)
+		Obvilin.Service.Shared.ObservableExtensions.SubscribeWithLifetime(this.WhenAnyValue(view => view.BlockTree.SelectedItem)
 		                                     .ObserveOnDispatcher(),
 		                                 OnSelectedItemChanged)
 		                .DisposeWith(disposables);

@@ -15,6 +15,7 @@ using System.Windows.Media;
 using ActiproSoftware.Windows.Controls.Grids;
 using DynamicData;
 using DynamicData.Binding;
+using Obvilin.Known;
 
 #nullable enable
 #pragma warning disable 1591
@@ -57,7 +58,7 @@ namespace Shell
             _ = global::System.Threading.Tasks.Task.Run (PumpEntriesAsync);
 
             // Listen to log records.
-            LoggerFactory.qln (OnLogRecord);
+            InAppLog.SetInAppLogger(OnLogRecord);
         }
 
         /// <summary>

@@ -11,6 +11,7 @@ using System.Text.RegularExpressions;
 using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Controls;
+using Obvilin.RelayCommunicationCommon;
 
 namespace Shell
 {
@@ -57,7 +58,7 @@ namespace Shell
         ReactiveCommand<Unit, Unit> doLogin;
         private async Task PerformLogin()
         {
-            NodeIdentity target = ClientControllers.Current().ActiveTarget;
+            NodeIdentity target = App.Current().ActiveTarget;
 
             using (this.hostBehavior.TrackItem(StringTable.Lookup(-274404360), TrackingKind.Default, null))
             {
@@ -97,7 +98,7 @@ namespace Shell
                         {
                             SessionContext? session = SessionContext.Derive(
                                 verification.Profile,
-                                ClientControllers.Current().ActiveTarget.GetState().Keys,
+                                App.Current().ActiveTarget.GetState().Keys,
                                 null
                                 );
                             // Derive may return null. Then success stays false and the outcome
@@ -109,12 +110,12 @@ namespace Shell
                                 // activity tracker.
                                 if (this.ViewModel.LoginVerification?.GetQueryId() is long queryId)
                                 {
-                                    ClientControllers.Current().ReleaseSession(queryId, session);
+                                    App.Current().ReleaseSession(queryId, session);
                                 }
                                 else
                                 {
-                                    AccountNodeInfo acct = session.GetTransport();
-                                    ClientControllers.Current().GetActivityTracker().AddSession(
+                                    AuthenticationTicketData acct = session.GetTransport();
+                                    App.Current().GetActivityTracker().AddSession(
                                         new EndpointInfo2(new AccountStatusModel(acct.Account.FullEmailAddress, acct.Account.Discriminator, verification.Label),
                                             acct.SecondaryAccount == null ? null : new UserInfo(acct.SecondaryAccount.FullEmailAddress, acct.SecondaryAccount.Discriminator), requiresTotp, session.GetPayload()),
                                         verification.Token
@@ -249,7 +250,7 @@ namespace Shell
             // session when the view closes.
             if (locked != null && !IsViewModelDirty)
             {
-                ClientControllers.Current().ReleaseSession(locked.GetQueryId(), null);
+                App.Current().ReleaseSession(locked.GetQueryId(), null);
             }
             this.hostBehavior.TearDown();
         }
@@ -279,7 +280,7 @@ namespace Shell
 
         internal static string? FindAccountDisplayName(string alternative)
         {
-            return ClientControllers.Current().GetActivityTracker().GetSessions().Value.Values
+            return App.Current().GetActivityTracker().GetSessions().Value.Values
                 .FirstOrDefault(s => s.GetEndpoint().Record.Discriminator == alternative)?.GetEndpoint().Record.Label;
         }
 

@@ -1,5 +1,6 @@
 using Obvilin.Service.Shared;
 using Obvilin.Console.Common.Connections;
+using Obvilin.Known;
 namespace Shell;
 
 using System;
@@ -66,7 +67,7 @@ public sealed partial class MainWindow : Window, ITabHeaderResolver
     /// </summary>
     private bool _previewMenuEnabled;
 
-    private readonly Log _log = LoggerFactory.CreateLogger(nameof(MainWindow));
+    private readonly InAppLogger _log = InAppLog.MakeLogger(nameof(MainWindow));
 
     public MainWindow()
     {
@@ -326,7 +327,7 @@ public sealed partial class MainWindow : Window, ITabHeaderResolver
             async () =>
             {
                 var statusShown = false;
-                while (ClientCore.Current().GetActivityTracker() == null)
+                while (App.Current().GetActivityTracker() == null)
                 {
                     if (!statusShown)
                     {
@@ -385,7 +386,7 @@ public sealed partial class MainWindow : Window, ITabHeaderResolver
     /// </summary>
     private void InitializeDocking()
     {
-        var endpoint = ClientCore.GetServiceHost().Options;
+        var endpoint = App.GetServiceHost().Options;
         if (endpoint != null)
         {
             this.Title +=
@@ -450,7 +451,7 @@ public sealed partial class MainWindow : Window, ITabHeaderResolver
     /// </summary>
     private void SubscribeToReleases()
     {
-        if (ClientCore.Current().GetServiceInfo() == null)
+        if (App.Current().GetServiceInfo() == null)
         {
             Task.Run(
                 async () =>
@@ -461,7 +462,7 @@ public sealed partial class MainWindow : Window, ITabHeaderResolver
             return;
         }
 
-        ClientCore.Current()
+        App.Current()
                   .GetServiceInfo()
                   .GetReleases()
                   .ObserveOnDispatcher()
@@ -478,14 +479,14 @@ public sealed partial class MainWindow : Window, ITabHeaderResolver
         Application.Current.MainWindow = this;
         Application.Current.ShutdownMode = ShutdownMode.OnMainWindowClose;
         HelpAwareWindowChrome.ApplyChromeToWindow(this);
-        var clientInfo = ClientCore.Current().ClientInfo;
+        var clientInfo = App.Current().ClientInfo;
         if (clientInfo != null)
         {
             this.progressGrid.Visibility = Visibility.Visible;
             this.contentGrid.Visibility = Visibility.Hidden;
             this.dockPanel.Visibility = Visibility.Hidden;
             var folders = Directory
-                          .EnumerateDirectories(ClientCore.AppPaths.GetBaseFolder().GetFullPath(), StringTable.Lookup(-274419363))
+                          .EnumerateDirectories(App.GetServiceHost().GetBaseFolder().GetFullPath(), StringTable.Lookup(-274419363))
                           .Select(path => new PathResolver(path))
                           .OrderBy(folder => folder.GetName())
                           .ToArray();
@@ -609,12 +610,12 @@ public sealed partial class MainWindow : Window, ITabHeaderResolver
             }
         }
 
-        ClientCore.Current().WhenReady(this.ShowWaitingStatus);
+        App.Current().WhenReady(this.ShowWaitingStatus);
     }
 
     private void SubscribeToNodes()
     {
-        ClientCore.Current()
+        App.Current()
                   .GetNotifyHub()
                   .GetNodeStream()
                   .ObserveOn(this.Dispatcher)
@@ -630,7 +631,7 @@ public sealed partial class MainWindow : Window, ITabHeaderResolver
         // Shuts the client down only when the dispatcher is not already shutting down.
         if (!this.Dispatcher.HasShutdownStarted)
         {
-            ClientCore.Current().Shutdown();
+            App.Current().Shutdown();
         }
     }
 
@@ -668,7 +669,7 @@ public sealed partial class MainWindow : Window, ITabHeaderResolver
 
     private void OnOpenFolderClick(object sender, RoutedEventArgs e)
     {
-        Process.Start(new ProcessStartInfo(ClientCore.Current().GetPathResolver().GetFullPath()) { UseShellExecute = true });
+        Process.Start(new ProcessStartInfo(App.Current().GetPathResolver().GetFullPath()) { UseShellExecute = true });
     }
 
     private void OnAboutClick(object sender, RoutedEventArgs e)
@@ -692,13 +693,13 @@ public sealed partial class MainWindow : Window, ITabHeaderResolver
     /// </summary>
     private void OnCloseCommandExecuted(object sender, ExecutedRoutedEventArgs e)
     {
-        ClientCore.Current().GetPipeline().RequestClose();
+        App.Current().GetPipeline().RequestClose();
         e.Handled = true;
     }
 
     private void OnCloseMenuItemClick(object sender, RoutedEventArgs e)
     {
-        ClientCore.Current().GetPipeline().RequestClose();
+        App.Current().GetPipeline().RequestClose();
     }
 
     private void OnBadgeButtonClick(object sender, RoutedEventArgs e)
@@ -718,7 +719,7 @@ public sealed partial class MainWindow : Window, ITabHeaderResolver
 
     private void OnCheckForUpdatesClick(object sender, RoutedEventArgs e)
     {
-        Task.Run(async () => await ClientCore.Current().GetServiceInfo().CheckForUpdatesAsync());
+        Task.Run(async () => await App.Current().GetServiceInfo().CheckForUpdatesAsync());
     }
 
     private void OnOpenPreviewFileClick(object sender, RoutedEventArgs e)
@@ -790,7 +791,7 @@ public sealed partial class MainWindow : Window, ITabHeaderResolver
             if (info.Exists && info.Length < 4096L)
             {
                 var content = File.ReadAllText(path, Encoding.UTF8);
-                ClientCore.Current().GetRootViewModel().ApplyPreparePreview(content);
+                App.Current().GetRootViewModel().ApplyPreparePreview(content);
                 this.MarkPreviewUsed();
                 return true;
             }
@@ -801,7 +802,7 @@ public sealed partial class MainWindow : Window, ITabHeaderResolver
 
     private void MarkPreviewUsed()
     {
-        ClientCore.Current().GetSimpleSettings().HasUsedPreparePreviewVersion = true;
+        App.Current().GetSimpleSettings().HasUsedPreparePreviewVersion = true;
         this.EnablePreviewMenu();
     }
 
@@ -810,7 +811,7 @@ public sealed partial class MainWindow : Window, ITabHeaderResolver
     /// </summary>
     private void EnablePreviewMenu()
     {
-        if (ClientCore.Current().GetSimpleSettings().HasUsedPreparePreviewVersion && !this._previewMenuEnabled)
+        if (App.Current().GetSimpleSettings().HasUsedPreparePreviewVersion && !this._previewMenuEnabled)
         {
             this._previewMenuEnabled = true;
             this.openFileMenuItem.Visibility = Visibility.Visible;

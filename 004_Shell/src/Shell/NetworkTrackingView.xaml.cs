@@ -9,6 +9,7 @@ using ReactiveUI;
 using System.Reactive.Disposables;
 using System.Reactive.Linq;
 using System.Collections.Generic;
+using Obvilin.Known;
 
 namespace Shell
 {
@@ -21,7 +22,7 @@ namespace Shell
 
 		public static readonly System.Windows.DependencyProperty BaseNetworkTrackingProperty = DependencyProperty.Register(StringTable.Lookup(-274399238), typeof(TrackingSetting), typeof(NetworkTrackingView), new PropertyMetadata((object)null));
 
-		private static Log log = LoggerFactory.GetLogger(StringTable.Lookup(-274399728));
+		private static InAppLogger log = InAppLog.MakeLogger(StringTable.Lookup(-274399728));
 
 		private IReadOnlyList<WeakReference<NetworkTrackingView>> childViews = Array.Empty<WeakReference<NetworkTrackingView>>();
 		private readonly HashSet<System.Guid> knownNodeIds = new HashSet<System.Guid>();

@@ -15,7 +15,7 @@ namespace Shell
             // default style.
             if (item is EntryRowViewModel)
             {
-                System.Windows.Style style = MainShell.Current().TryFindResource(StringTable.Lookup(-274416261)) as System.Windows.Style;
+                System.Windows.Style style = App.Current().TryFindResource(StringTable.Lookup(-274416261)) as System.Windows.Style;
                 // Falls back to null when the resource is not found or is not a Style.
                 if (style != null)
                 {

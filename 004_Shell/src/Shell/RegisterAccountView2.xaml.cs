@@ -83,7 +83,7 @@ namespace Shell {
         private async Task<RegistrationOutcome?> SubmitRegistrationAsync() {
             MessageWrapper? awt;
             RegistrationOutcome? res;
-            awt = await ((new HttpDataClient((new JsonHttpTransport()), (new StringPair(AppServices.Current().GetPlatform().eak(), AppServices.Current().GetPlatform().eal())), Microsoft.Extensions.Logging.Abstractions.NullLogger.Instance).ExecuteAsync((new NamedItem(this.ViewModel.Email, this.ViewModel.Name, this.ViewModel.Password)))));
+            awt = await ((new HttpDataClient((new JsonHttpTransport()), (new StringPair(App.Current().GetPlatform().eak(), App.Current().GetPlatform().eal())), Microsoft.Extensions.Logging.Abstractions.NullLogger.Instance).ExecuteAsync((new NamedItem(this.ViewModel.Email, this.ViewModel.Name, this.ViewModel.Password)))));
             res = (awt == null ? default(RegistrationOutcome?) : awt.Payload);
             return res;
         }
@@ -121,7 +121,7 @@ namespace Shell {
                         wnd.ViewModel.Email = this.ViewModel.Email;
                         var email = this.ViewModel.Email;
                         var password = this.ViewModel.Password;
-                        var provider = (AppServices.Current().GetActivityTracker().olm());
+                        var provider = (App.Current().GetActivityTracker().olm());
                         // The invite is created with an expiry two days after the current UTC
                         // time. For example, a sign-up at 10:00 UTC on one day expires at 10:00
                         // UTC two days later.
@@ -151,7 +151,7 @@ namespace Shell {
                                 // LoginCompleted is handed on as it stands. The sign-in window
                                 // receives whatever delegate the host assigned, including null.
                                 wd2.SetCloseAction(this.LoginCompleted);
-                                wd2.SetCommandMap(AppServices.Current().GetAppLogger());
+                                wd2.SetCommandMap(App.Current().GetAppLogger());
                                 wd2.Show();
 
                                 // The form reset is queued on the dispatcher after a 35 ms delay,

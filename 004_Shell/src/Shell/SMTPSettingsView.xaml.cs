@@ -8,6 +8,7 @@ using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Controls;
 using Obvilin.Console.Common.Connections;
+using Obvilin.Known;
 using SmtpFieldError = Obvilin.Console.Windows.Controls.SMTPSettingsViewModel.SmtpFieldError;
 using SmtpSettingsViewModel = Obvilin.Console.Windows.Controls.SMTPSettingsViewModel.SmtpSettingsViewModel;
 
@@ -15,7 +16,7 @@ namespace Shell
 {
     public sealed partial class SMTPSettingsView : SmtpSettingsViewBase, IValidatingView<SmtpSettingsViewModel, SmtpFieldError>, ICriteriaView
     {
-        private static Log Logger = LoggerFactory.Create(StringTable.Lookup(-274349088));
+        private static InAppLogger Logger = InAppLog.MakeLogger(StringTable.Lookup(-274349088));
 
         public Lifetime VerificationSourceProperty
         {

@@ -7,6 +7,7 @@ using System.Windows.Controls;
 using ReactiveUI;
 using Obvilin.Service.Shared;
 using Obvilin.Console.Common.Connections;
+using Obvilin.Known;
 
 namespace Shell;
 
@@ -18,7 +19,7 @@ public sealed partial class StatusLampControl : UserControl, IActivatableView
     /// </summary>
     private readonly string instanceId = Guid.NewGuid().ToString().Split('-')[0];
 
-    private static Log logger = LoggerFactory.Create(StringTable.Lookup(-274425448));
+    private static InAppLogger logger = InAppLog.MakeLogger(StringTable.Lookup(-274425448));
 
     #region OnlyLamp
 
@@ -239,7 +240,7 @@ public sealed partial class StatusLampControl : UserControl, IActivatableView
     {
         // Reactivation resets the flag that OnDeactivated sets.
         isDisposed = false;
-        var themeMonitor = ThemeMonitor.Current();
+        var themeMonitor = App.Current();
 
 
         if (themeMonitor != null)

@@ -1,4 +1,5 @@
 using Obvilin.Service.Shared;
+using Obvilin.Known;
 namespace Shell
 {
     using System;
@@ -24,7 +25,7 @@ namespace Shell
         public static readonly DependencyProperty OverrideTimeZoneToShowProperty = DependencyProperty.Register(
             StringTable.Lookup(-274405120), typeof(TimeReference?), typeof(TimeDisplayView), new PropertyMetadata(null));
 
-        private static readonly ReportSink Log = LoggerFactory.qlp(StringTable.Lookup(-274405085));
+        private static readonly InAppLogger Log = InAppLog.MakeLogger(StringTable.Lookup(-274405085));
 
         private readonly Grid layoutRoot;
         private readonly TextBlock timeTextBlock;

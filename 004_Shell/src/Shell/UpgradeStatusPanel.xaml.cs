@@ -14,6 +14,7 @@ using Obvilin.BlipData.Common;
 using Obvilin.Console.Windows.Controls;
 using Obvilin.Service.Shared;
 using Obvilin.Console.Common.Connections;
+using Obvilin.Known;
 
 namespace Shell
 {
@@ -72,7 +73,7 @@ namespace Shell
             }
         }
 
-        private static readonly Log log = LoggerFactory.Create(StringTable.Lookup(-274416413));
+        private static readonly InAppLogger log = InAppLog.MakeLogger(StringTable.Lookup(-274416413));
 
         public NodeViewModel? PotentialEndpointViewModel
         {
@@ -493,8 +494,8 @@ namespace Shell
         {
             // The shared states are static, so the first panel to load creates them and later
             // panels reuse them.
-            LazyInitializer.EnsureInitialized(ref itemsState, static () => new ReactiveValue<ImmutableList<EndpointItem>>(AppHost.Current().GetRootViewModel().GetEndpointItems(), Lifetime.AppLifetime));
-            LazyInitializer.EnsureInitialized(ref endpointsState, static () => new ReactiveValue<ImmutableList<UpgradeOptionCache.UpgradeEntry>>(AppHost.Current().GetRootViewModel().GetUpgradeEntries(), Lifetime.AppLifetime));
+            LazyInitializer.EnsureInitialized(ref itemsState, static () => new ReactiveValue<ImmutableList<EndpointItem>>(App.Current().GetRootViewModel().GetEndpointItems(), Lifetime.AppLifetime));
+            LazyInitializer.EnsureInitialized(ref endpointsState, static () => new ReactiveValue<ImmutableList<UpgradeOptionCache.UpgradeEntry>>(App.Current().GetRootViewModel().GetUpgradeEntries(), Lifetime.AppLifetime));
             EnsureSharedStateInitialized();
             // The border, and with it the action button, is enabled only while the started flag is
             // true.

@@ -70,7 +70,7 @@ namespace Shell
         disposable =>
         {
           //React to changes in the systemTimeZone.
-          _ = ApplicationSettings.Current().GetTimeChanged()
+          _ = App.Current().GetTimeChanged()
             .ObserveOn(RxApp.MainThreadScheduler)
             .Subscribe(_ =>
             {

@@ -312,7 +312,7 @@ namespace Obvilin.Console.Common
                 _currentValue.Update(value);
             }
 
-            public ICurrentValue<bool> Value => _currentValue.AsObservable();
+            public ICurrentValue<bool> Value => _currentValue.CurrentValue;
 
             public void Update(bool newValue)
             {
@@ -346,7 +346,7 @@ namespace Obvilin.Console.Common
                 _currentValue.Update(value);
             }
 
-            public ICurrentValue<byte[]?> Value => _currentValue.AsObservable();
+            public ICurrentValue<byte[]?> Value => _currentValue.CurrentValue;
 
             public void Update(byte[]? newValue)
             {
@@ -382,7 +382,7 @@ namespace Obvilin.Console.Common
                 _currentValue.Update(value);
             }
 
-            public ICurrentValue<ImmutableHashSet<string>> Value => _currentValue.AsObservable();
+            public ICurrentValue<ImmutableHashSet<string>> Value => _currentValue.CurrentValue;
 
             public void Update(ImmutableHashSet<string> newValue)
             {
@@ -418,7 +418,7 @@ namespace Obvilin.Console.Common
                 _currentValue.Update(value);
             }
 
-            public ICurrentValue<string?> Value => _currentValue.AsObservable();
+            public ICurrentValue<string?> Value => _currentValue.CurrentValue;
 
             public void Update(string? newValue)
             {
@@ -465,7 +465,7 @@ namespace Obvilin.Console.Common
                 }
             }
 
-            public ICurrentValue<DateTime?> Value => _currentValue.AsObservable();
+            public ICurrentValue<DateTime?> Value => _currentValue.CurrentValue;
 
             public void Update(DateTime? newValue)
             {

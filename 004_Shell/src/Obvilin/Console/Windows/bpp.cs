@@ -1,6 +1,8 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using Obvilin.RelayCommunicationCommon;
+using Obvilin.Console.Common;
 
 namespace Obvilin.Console.Windows;
 
@@ -13,16 +15,16 @@ internal sealed class SessionContext
     /// Session ID, when available. This can be null.
     /// </summary>
     private readonly Guid? sessionId;
-    private readonly GateLock primaryGate;
-    private readonly GateLock secondaryGate;
+    private readonly SingleUseFlag primaryGate;
+    private readonly SingleUseFlag secondaryGate;
     private readonly object stateLock = new();
-    private readonly NodeRef peerInfo;
-    private readonly AccountNodeInfo transport;
+    private readonly AuthenticationTicket peerInfo;
+    private readonly AuthenticationTicketData transport;
     private readonly byte[] payload;
 
     private SessionContext(
-        AccountNodeInfo transport,
-        NodeRef peerInfo,
+        AuthenticationTicketData transport,
+        AuthenticationTicket peerInfo,
         byte[] payload,
         Guid? sessionId = null)
     {
@@ -32,8 +34,8 @@ internal sealed class SessionContext
 
         // Both gates are built on the same lock object, so they share one monitor instead of each
         // having its own.
-        primaryGate = new GateLock(this.stateLock);
-        secondaryGate = new GateLock(this.stateLock);
+        primaryGate = new SingleUseFlag(this.stateLock);
+        secondaryGate = new SingleUseFlag(this.stateLock);
         this.sessionId = sessionId;
     }
 
@@ -45,22 +47,22 @@ internal sealed class SessionContext
         return sessionId;
     }
 
-    internal GateLock GetPrimaryGate()
+    internal SingleUseFlag GetPrimaryGate()
     {
         return primaryGate;
     }
 
-    internal GateLock GetSecondaryGate()
+    internal SingleUseFlag GetSecondaryGate()
     {
         return secondaryGate;
     }
 
-    public NodeRef GetPeerInfo()
+    public AuthenticationTicket GetPeerInfo()
     {
         return peerInfo;
     }
 
-    public AccountNodeInfo GetTransport()
+    public AuthenticationTicketData GetTransport()
     {
         return transport;
     }

@@ -14,6 +14,7 @@ using System.Reactive.Linq;
 using System.Reactive.Subjects;
 using System.Collections.Specialized;
 using Obvilin.Console.Common.Connections;
+using Obvilin.Known;
 
 namespace Obvilin.Console.Windows.Controls
 {
@@ -22,7 +23,7 @@ namespace Obvilin.Console.Windows.Controls
     private readonly MutableCurrentValue<(ImmutableList<ConditionContext>, ImmutableList<NamedValueGroups>)?> _detectorInfo
       = new MutableCurrentValue<(ImmutableList<ConditionContext>, ImmutableList<NamedValueGroups>)?>(null);
 
-    private static readonly ReportSink _logger = LoggerFactory.CreateLogger(StringTable.Lookup(-274368405));
+    private static readonly InAppLogger _logger = InAppLog.MakeLogger(StringTable.Lookup(-274368405));
 
     public AccessLogViewModel(
       ICurrentValue<DependencyHub> rootAndHelpers,

@@ -19,6 +19,7 @@ using System.Runtime.InteropServices;
 using System.Text;
 using System.Threading.Tasks;
 using Obvilin.Console.Common.Connections;
+using Obvilin.Known;
 
 namespace Obvilin.Console.Windows.Controls
 {
@@ -423,7 +424,7 @@ namespace Obvilin.Console.Windows.Controls
             [ViewMode.AccountIP] = (DetailSortKind.IPLogCount, DetailSortOptions_AccountIP),
         };
 
-        private static ReportSink _logger = LoggerFactory.GetLogger(StringTable.Lookup(-274368405));
+        private static InAppLogger _logger = InAppLog.MakeLogger(StringTable.Lookup(-274368405));
         private static readonly IPAddress _fallbackAddress = IPAddressParser.Parse(StringTable.Lookup(-274334693));
         #region properties and events with dependent behavior
         public ICurrentValue<IServiceConfigurationConnection> Endpoint { get; }

@@ -8,6 +8,7 @@ using System.Linq;
 using System.Reactive;
 using System.Reactive.Disposables;
 using System.Threading.Tasks;
+using Obvilin.RelayCommunicationCommon;
 
 namespace Obvilin.Console.Windows.Controls
 {
@@ -118,7 +119,7 @@ namespace Obvilin.Console.Windows.Controls
 
             // This is read once. A later change of the account's tie-breaker is not reflected
             // here.
-            TieBreakerIsMost = (currentEditedObvilinAccount.GetTieBreaker() == PermissionLevel.MostPermission);
+            TieBreakerIsMost = (currentEditedObvilinAccount.GetTieBreaker() == AuthenticationTicketPermissionTieBreakerMode.MostPermission);
 
             LicenseGroupPresences = licenseGroupPresences;
             TagPresences = tagPresences;

@@ -1,6 +1,0 @@
-/// <summary>
-/// The model a setting belongs to.
-/// </summary>
-public interface ISettingOwner
-{
-}

@@ -1,8 +1,0 @@
-/// <summary>
-/// Which permission wins when several apply.
-/// </summary>
-public enum PermissionLevel
-{
-    LeastPermission,
-    MostPermission,
-}
