@@ -11,7 +11,7 @@ using Obvilin.Service.Shared;
 /// observed dictionary.
 /// </summary>
 internal sealed class DictionaryNode<TValue, TKey> : BlipElementAsTreeListViewItem, INotifyPropertyChanged
-    where TValue : BlipDataShapeInstance
+    where TValue : IBlipDataShape
 {
     private readonly string key;
     private readonly ICurrentValue<ImmutableDictionary<TKey, TValue>> observable;

@@ -19,27 +19,27 @@ using Obvilin.Service.Shared;
 /// </summary>
 internal sealed class GroupTreeItem : BlipElementAsTreeListViewItem
 {
-	private BlipDataGroup _group;
+	private IHasGroupPath _group;
 
 	private ObservableCollection<BlipElementAsTreeListViewItem> _kids = new ObservableCollection<BlipElementAsTreeListViewItem>();
 
-	public GroupTreeItem(BlipDataGroup group)
+	public GroupTreeItem(IHasGroupPath group)
 	{
 		_group = group;
 		Type type = group.GetType();
 		IsExpanded = true;
-		// Rows follow the order of GetPropertyNames. A property whose type matches none of the
+		// Rows follow the order of EnumerateSubItems. A property whose type matches none of the
 		// branches below gets no row.
-		foreach (string name in group.GetPropertyNames())
+		foreach (string name in group.EnumerateSubItems())
 		{
 			// Each name must be a public property of the group's runtime type. Otherwise
 			// GetProperty returns null and the next line throws.
 			PropertyInfo property = type.GetProperty(name);
-			if (typeof(BlipDataGroup).IsAssignableFrom(property.PropertyType))
+			if (typeof(IHasGroupPath).IsAssignableFrom(property.PropertyType))
 			{
 				// The child group must be non-null, because the nested constructor calls GetType
 				// on it.
-				BlipDataGroup childGroup = (BlipDataGroup)property.GetValue(group);
+				IHasGroupPath childGroup = (IHasGroupPath)property.GetValue(group);
 				_kids.Add(new GroupTreeItem(childGroup));
 				continue;
 			}
@@ -48,7 +48,7 @@ internal sealed class GroupTreeItem : BlipElementAsTreeListViewItem
 			if (property.PropertyType.IsGenericType && property.PropertyType.GetGenericTypeDefinition() == typeof(ICurrentValue<>))
 			{
 				Type valueType = property.PropertyType.GetGenericArguments()[0];
-				if (typeof(BlipDataShapeInstance).IsAssignableFrom(valueType))
+				if (typeof(IBlipDataShape).IsAssignableFrom(valueType))
 				{
 					// Activator picks the constructor by argument list at runtime, so a signature
 					// change shows up only as MissingMethodException.
@@ -106,10 +106,10 @@ internal sealed class GroupTreeItem : BlipElementAsTreeListViewItem
 	internal static BlipElementAsTreeListViewItem? CreateChild(Type ownerType, PropertyInfo property, object owner)
 	{
 		Type propertyType = property.PropertyType;
-		if (typeof(BlipDataShapeInstance).IsAssignableFrom(propertyType))
+		if (typeof(IBlipDataShape).IsAssignableFrom(propertyType))
 		{
 			Type type = typeof(ObjectPropertiesNode<>).MakeGenericType(propertyType);
-			BlipDataShapeInstance shapeInstance = (BlipDataShapeInstance)property.GetValue(owner);
+			IBlipDataShape shapeInstance = (IBlipDataShape)property.GetValue(owner);
 			return (BlipElementAsTreeListViewItem)Activator.CreateInstance(type, property.Name, property.Name, shapeInstance);
 		}
 		if (propertyType.IsGenericType && propertyType.GetGenericTypeDefinition() == typeof(ImmutableList<>))
@@ -158,7 +158,7 @@ internal sealed class GroupTreeItem : BlipElementAsTreeListViewItem
 		return null;
 	}
 
-	internal override BlipDataGroup? TryGetGroup()
+	internal override IHasGroupPath? TryGetGroup()
 	{
 		return _group;
 	}

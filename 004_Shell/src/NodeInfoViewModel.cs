@@ -26,8 +26,8 @@ public sealed class NodeInfoViewModel : global::NodeItemBase, global::System.Com
     /// Lamp and licence fallbacks start in StatusColor.Missing so a lamp reads as unknown, not
     /// healthy, until a status arrives.
     /// </summary>
-    private static readonly global::Obvilin.Console.Common.Connections.LampStatus defaultLampStatus = new global::Obvilin.Console.Common.Connections.WrappedLampStatus(global::Obvilin.Console.Common.Connections.StatusColor.Missing, global::StringTable.Lookup(-274358661));
-    private static readonly global::Obvilin.Console.Common.Connections.LampStatus defaultEngineStartedLampStatus = new global::Obvilin.Console.Common.Connections.WrappedLampStatus(global::Obvilin.Console.Common.Connections.StatusColor.Missing, global::StringTable.Lookup(-274358661));
+    private static readonly global::Obvilin.Console.Common.Connections.ILampStatus defaultLampStatus = new global::Obvilin.Console.Common.Connections.WrappedLampStatus(global::Obvilin.Console.Common.Connections.StatusColor.Missing, global::StringTable.Lookup(-274358661));
+    private static readonly global::Obvilin.Console.Common.Connections.ILampStatus defaultEngineStartedLampStatus = new global::Obvilin.Console.Common.Connections.WrappedLampStatus(global::Obvilin.Console.Common.Connections.StatusColor.Missing, global::StringTable.Lookup(-274358661));
     /// <summary>
     /// One shared empty badge collection, so no per-node empty array is allocated.
     /// </summary>
@@ -41,10 +41,10 @@ public sealed class NodeInfoViewModel : global::NodeItemBase, global::System.Com
     private readonly global::System.Guid nodeId;
     private readonly string majorDetail;
     private readonly global::LabeledValue<int> blockDetail;
-    private readonly global::Obvilin.Service.Shared.ICurrentValue<global::Obvilin.Console.Common.Connections.LampStatus> lampStatus;
-    private readonly global::System.IObservable<global::Obvilin.Console.Common.Connections.LampStatus> lampStatusObservable;
-    private readonly global::Obvilin.Service.Shared.ICurrentValue<global::Obvilin.Console.Common.Connections.LampStatus> engineStartedLampStatus;
-    private readonly global::System.IObservable<global::Obvilin.Console.Common.Connections.LampStatus> engineStartedLampStatusObservable;
+    private readonly global::Obvilin.Service.Shared.ICurrentValue<global::Obvilin.Console.Common.Connections.ILampStatus> lampStatus;
+    private readonly global::System.IObservable<global::Obvilin.Console.Common.Connections.ILampStatus> lampStatusObservable;
+    private readonly global::Obvilin.Service.Shared.ICurrentValue<global::Obvilin.Console.Common.Connections.ILampStatus> engineStartedLampStatus;
+    private readonly global::System.IObservable<global::Obvilin.Console.Common.Connections.ILampStatus> engineStartedLampStatusObservable;
     private readonly global::Obvilin.Service.Shared.ICurrentValue<global::BadgeCollection> engineStartedBadgeModels;
     private readonly global::System.IObservable<global::BadgeCollection> engineStartedBadgeModelsObservable;
     private readonly global::Obvilin.Service.Shared.ICurrentValue<global::LicenseStatus> licenseStatusData;
@@ -99,7 +99,7 @@ public sealed class NodeInfoViewModel : global::NodeItemBase, global::System.Com
         }
     }
 
-    public global::Obvilin.Service.Shared.ICurrentValue<global::Obvilin.Console.Common.Connections.LampStatus> LampStatus
+    public global::Obvilin.Service.Shared.ICurrentValue<global::Obvilin.Console.Common.Connections.ILampStatus> LampStatus
     {
         get
         {
@@ -107,7 +107,7 @@ public sealed class NodeInfoViewModel : global::NodeItemBase, global::System.Com
         }
     }
 
-    public global::System.IObservable<global::Obvilin.Console.Common.Connections.LampStatus> LampStatusObservable
+    public global::System.IObservable<global::Obvilin.Console.Common.Connections.ILampStatus> LampStatusObservable
     {
         get
         {
@@ -115,7 +115,7 @@ public sealed class NodeInfoViewModel : global::NodeItemBase, global::System.Com
         }
     }
 
-    public global::Obvilin.Service.Shared.ICurrentValue<global::Obvilin.Console.Common.Connections.LampStatus> EngineStartedLampStatus
+    public global::Obvilin.Service.Shared.ICurrentValue<global::Obvilin.Console.Common.Connections.ILampStatus> EngineStartedLampStatus
     {
         get
         {
@@ -123,7 +123,7 @@ public sealed class NodeInfoViewModel : global::NodeItemBase, global::System.Com
         }
     }
 
-    public global::System.IObservable<global::Obvilin.Console.Common.Connections.LampStatus> EngineStartedLampStatusObservable
+    public global::System.IObservable<global::Obvilin.Console.Common.Connections.ILampStatus> EngineStartedLampStatusObservable
     {
         get
         {

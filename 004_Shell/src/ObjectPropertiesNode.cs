@@ -12,7 +12,7 @@ using Obvilin.Service.Shared;
 /// Tree node that shows one child per property of TValue that GroupTreeItem can display.
 /// </summary>
 internal sealed class ObjectPropertiesNode<TValue> : BlipElementAsTreeListViewItem, INotifyPropertyChanged, IShapeComponentUpdater<TValue>
-    where TValue : BlipDataShapeInstance
+    where TValue : IBlipDataShape
 {
     private readonly string key;
     private readonly ICurrentValue<TValue> observable;

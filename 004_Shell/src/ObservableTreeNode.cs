@@ -12,7 +12,7 @@ using Obvilin.Service.Shared;
 /// Each item in the live list gets a child at the same position, and that child is reused on later
 /// updates.
 /// </summary>
-internal sealed class ObservableTreeNode<T0> : BlipElementAsTreeListViewItem, INotifyPropertyChanged where T0 : BlipDataShapeInstance
+internal sealed class ObservableTreeNode<T0> : BlipElementAsTreeListViewItem, INotifyPropertyChanged where T0 : IBlipDataShape
 {
     private readonly string key;
     private readonly ICurrentValue<ImmutableList<T0>> source;
