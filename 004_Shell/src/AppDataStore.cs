@@ -27,7 +27,7 @@ sealed class AppDataStore: LocalDatabase
 
 	#region Database access 
 
-	public AppDataStore(DirectoryPath directory, string fileName, ILogger logger) 
+	public AppDataStore(FolderPath directory, string fileName, ILogger logger) 
 		: base(directory, fileName, logger) 
 	{
 		_lock = new ();
