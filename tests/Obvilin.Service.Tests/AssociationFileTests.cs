@@ -7,7 +7,7 @@ namespace Obvilin.Service.Tests
     public class AssociationFileTests
     {
         [Fact]
-        public void A_written_association_file_reads_back_with_its_hash()
+        public void AWrittenAssociationFileReadsBackWithItsHash()
         {
             var file = AssociationFileHandler.TryGenerateFile(new AssociationFileHandler.Data("key-1234", true));
 
@@ -23,13 +23,13 @@ namespace Obvilin.Service.Tests
         [InlineData("com.obvilin.association-file\nassociation-key=k!y\nremember=Y\n")]
         [InlineData("com.obvilin.association-file\nassociation-key=key-1234\nassociation-key=key-5678\nremember=N\n")]
         [InlineData("other-file\nassociation-key=key-1234\nremember=Y\n")]
-        public void A_file_missing_a_value_or_holding_a_bad_or_repeated_one_is_refused(string text)
+        public void AFileMissingAValueOrHoldingABadOrRepeatedOneIsRefused(string text)
         {
             Assert.Null(AssociationFileHandler.TryParseFile(Encoding.UTF8.GetBytes(text)));
         }
 
         [Fact]
-        public void No_file_is_written_for_an_invalid_key()
+        public void NoFileIsWrittenForAnInvalidKey()
         {
             Assert.Null(AssociationFileHandler.TryGenerateFile(new AssociationFileHandler.Data("no", false)));
         }

@@ -16,7 +16,7 @@ namespace Obvilin.Service.Tests
             => (T)MessagePackSerializer.Deserialize<BlipMessageFromService>(MessagePackSerializer.Serialize(message));
 
         [Fact]
-        public void A_client_mirrors_the_hosts_snapshot_and_then_its_increments()
+        public void AClientMirrorsTheHostsSnapshotAndThenItsIncrements()
         {
             var hostRoot = new Hoster.Root();
             hostRoot.Basic.Environment.OSPlatform.Update("Linux");
@@ -41,7 +41,7 @@ namespace Obvilin.Service.Tests
         }
 
         [Fact]
-        public void A_host_reports_a_change_once()
+        public void AHostReportsAChangeOnce()
         {
             var hostRoot = new Hoster.Root();
             var host = new BlipDataHost(hostRoot, VocabularyCalculator.CalculateVocabulary(hostRoot));

@@ -28,7 +28,7 @@ namespace Obvilin.Service.Tests
         }
 
         [Fact]
-        public void Frames_arriving_out_of_order_give_the_message_once_all_are_in()
+        public void FramesArrivingOutOfOrderGiveTheMessageOnceAllAreIn()
         {
             var framer = new BlipFramer(_ => { });
             var frames = Frames(new BlipUpgradeFailureResponseMessageFromService("4.2", "E17", Guid.NewGuid()), 3, Guid.NewGuid());
@@ -40,7 +40,7 @@ namespace Obvilin.Service.Tests
         }
 
         [Fact]
-        public void An_unframed_message_is_unmasked_and_read_at_once()
+        public void AnUnframedMessageIsUnmaskedAndReadAtOnce()
         {
             var frame = Frames(new BlipForwardedLog(BlipLogLevel.Warning, DateTime.UtcNow, "disk full", "disk"), 1, Guid.NewGuid())[0];
 
@@ -49,7 +49,7 @@ namespace Obvilin.Service.Tests
         }
 
         [Fact]
-        public void A_frame_with_another_frame_count_for_the_same_message_is_refused()
+        public void AFrameWithAnotherFrameCountForTheSameMessageIsRefused()
         {
             var framer = new BlipFramer(_ => { });
             var id = Guid.NewGuid();
@@ -60,7 +60,7 @@ namespace Obvilin.Service.Tests
         }
 
         [Fact]
-        public void Messages_to_the_service_keep_their_union_tag()
+        public void MessagesToTheServiceKeepTheirUnionTag()
         {
             BlipMessageToService sent = new BlipUpdateSharedBlockSettingsMessageToService(true, false, 30, "lan-1");
 

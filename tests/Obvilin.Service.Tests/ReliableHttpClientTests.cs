@@ -45,7 +45,7 @@ namespace Obvilin.Service.Tests
         }
 
         [Fact]
-        public async Task Registering_an_account_retries_after_a_failed_answer()
+        public async Task RegisteringAnAccountRetriesAfterAFailedAnswer()
         {
             var answer = new DirectoryAccountCreateResponseModel(DirectoryAccountCreateOutcome.ErrorEmailConflict, null);
             var (url, requests) = Directory(MessagePackSerializer.Serialize(answer), HttpStatusCode.ServiceUnavailable, HttpStatusCode.OK);
@@ -58,7 +58,7 @@ namespace Obvilin.Service.Tests
         }
 
         [Fact]
-        public async Task When_every_attempt_fails_the_result_is_null_after_one_try_per_delay_plus_one()
+        public async Task WhenEveryAttemptFailsTheResultIsNullAfterOneTryPerDelayPlusOne()
         {
             var (url, requests) = Directory(Array.Empty<byte>(), HttpStatusCode.InternalServerError);
             var client = new HttpClient().Reliable(() => new[] { TimeSpan.FromMilliseconds(5), TimeSpan.FromMilliseconds(5) }, null);

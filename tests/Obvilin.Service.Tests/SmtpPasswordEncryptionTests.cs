@@ -7,7 +7,7 @@ namespace Obvilin.Service.Tests
     public class SmtpPasswordEncryptionTests
     {
         [Fact]
-        public void An_encrypted_password_decrypts_with_its_own_salt_only()
+        public void AnEncryptedPasswordDecryptsWithItsOwnSaltOnly()
         {
             var encrypted = SMTPSettingsPasswordEncryption.TryEncryptPassword("glass är gott").Value;
             var other = SMTPSettingsPasswordEncryption.TryEncryptPassword("glass är gott").Value;

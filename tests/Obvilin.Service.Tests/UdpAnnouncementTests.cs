@@ -41,7 +41,7 @@ namespace Obvilin.Service.Tests
         }
 
         [Fact]
-        public async Task An_announcement_on_loopback_becomes_an_available_service()
+        public async Task AnAnnouncementOnLoopbackBecomesAnAvailableService()
         {
             var receiver = new UdpAnnouncementReceiver(new NoLicenseGroups());
             var seen = receiver.EndpointsObservable.FirstAsync().Timeout(TimeSpan.FromSeconds(10)).ToTask();
