@@ -70,5 +70,23 @@ namespace Obvilin.Service.Tests
             Assert.StartsWith("[52,", MessagePackSerializer.ConvertToJson(bytes));
             Assert.Equal("lan-1", read.LocalNetworkID);
         }
+
+        [Fact]
+        public void ARuleConditionTreeTravelsInsideASetRuleMessage()
+        {
+            var condition = new ProofChain(CombineKind.And, new ConditionComponentMsgPack[]
+            {
+                new EmptyCondition("rdp"),
+                new ServiceConfigRecord(null, "IPAddress", default, new RuleValue("10.0.0.0/8"), ConditionComponentFieldOperatorFlags.Invert, null),
+            });
+            BlipMessageToService sent = new BlipSetRuleMessageToService(Guid.NewGuid(), "r", true, 5, 3, 60, condition, 0, Guid.NewGuid(), 1, true);
+
+            var read = (BlipSetRuleMessageToService)MessagePackSerializer.Deserialize<BlipMessageToService>(MessagePackSerializer.Serialize(sent));
+
+            var chain = Assert.IsType<ProofChain>(read.ConditionComponent);
+            var field = Assert.IsType<ServiceConfigRecord>(chain.Items[1]);
+            Assert.Equal("10.0.0.0/8", Assert.IsType<RuleValue>(field.Schedule).Value);
+            Assert.True(read.PreventShare);
+        }
     }
 }
