@@ -33,7 +33,7 @@ namespace Obvilin.Client.Wpf
 
 			// Reloads the token whenever the service reports changed "Settings" database items,
 			// which also runs after this panel's own save.
-			_universe.GetEventSubscriber().Subscribe(this.HandleServiceEventReportingToken, KnownServiceEvents.DatabaseItemsChanged, "Settings");
+			_universe.ServiceEventsSubscriber.SubscribeToEvent(this.HandleServiceEventReportingToken, KnownServiceEvents.DatabaseItemsChanged, "Settings");
 
 			LoadReportingToken();
 		}
@@ -45,7 +45,7 @@ namespace Obvilin.Client.Wpf
 
 		void LoadReportingToken()
 		{
-			var settings = new Obvilin.Client.Core.Settings(_universe.GetDatabase());
+			var settings = new Obvilin.Client.Core.Settings(_universe.RepositoryFactory);
 			var token = settings.DetectorReportingToken;
 
 			// Both the saved and edited token are reset here, so a settings change from the
@@ -192,14 +192,14 @@ namespace Obvilin.Client.Wpf
 			// Save this to the database
 			var editedToken = _editedToken;
 
-			var settings = new Obvilin.Client.Core.Settings(_universe.GetDatabase());
+			var settings = new Obvilin.Client.Core.Settings(_universe.RepositoryFactory);
 			settings.DetectorReportingToken = editedToken;
 
 			// Notify service of change
 			var e2 = new DatabaseChangeServiceEvent(KnownServiceEvents.DatabaseItemsChanged);
 			// The change is published to the service and also broadcast locally, so other open
 			// panels can refresh too.
-			_universe.GetEventPublisher().Publish(e2, false);
+			_universe.ServiceEventsPublisher.SendEvent(e2, false);
 			UILocalServiceEventCenter.BroadcastLocalServiceEvent(e2, null);
 
 			// The saved value becomes the new baseline before redrawing, so both buttons turn

@@ -101,7 +101,7 @@ namespace Obvilin.Client.Wpf
 		{
 			var regClient = new IpFilter(_universe);
 			//Get or create the local license
-			Tuple<LicenseState, License> result = regClient.GetOrCreateLocalLicense(_universe.GetDbContextFactory().Invoke());
+			Tuple<LicenseState, License> result = regClient.GetOrCreateLocalLicense(_universe.RepositoryFactory.Invoke());
 
 			// Counts as found only if the state is Ok and the last stored status is not
 			// NoValidLicense.
@@ -164,7 +164,7 @@ namespace Obvilin.Client.Wpf
 				var activateLicenseTask = Task.Factory.StartNew(() =>
 				{
 					//This is closed after task so the main window app thread may utilize the database.
-					using (ObvilinLocalDBContext dbContext = _universe.GetDbContextFactory().Invoke())
+					using (ObvilinLocalDBContext dbContext = _universe.RepositoryFactory.Invoke())
 					{
 						var regClient = new IpFilter(_universe);
 						return regClient.ActivateLicense(dbContext, licenseKey);
@@ -243,7 +243,7 @@ namespace Obvilin.Client.Wpf
 				regForm.ShowDialog();
 			};
 
-			var settings = new Settings(_universe.GetDbContextFactory());
+			var settings = new Settings(_universe.RepositoryFactory);
 
 			// An earlier registration on this machine is confirmed in a warning window first,
 			// which runs the registration form only as its continue action.

@@ -35,7 +35,7 @@ namespace Obvilin.Client.Wpf.UserControls
 
         private void OnChange()
         {
-            _universe.bpm().__n9f271292362462853a853c18(new DetectorRulesChangedServiceEvent(global::StringResolver.GetString(2036229889)), false);
+            _universe.ServiceEventsPublisher.SendEvent(new DetectorRulesChangedServiceEvent(global::StringResolver.GetString(2036229889)), false);
         }
 
         public override void ProvideStatus()
@@ -89,7 +89,7 @@ namespace Obvilin.Client.Wpf.UserControls
             else
                 LoginRules.Clear();
 
-            SQLLogonRuleRepository repo = new SQLLogonRuleRepository(_universe.bqm());
+            SQLLogonRuleRepository repo = new SQLLogonRuleRepository(_universe.RepositoryFactory);
 
             // Rules are shown in ascending Priority order, so a rule's position in the list
             // matches its Priority rank and the Up/Down buttons can swap neighbours by list index.
@@ -234,7 +234,7 @@ namespace Obvilin.Client.Wpf.UserControls
             // but the reload still happens.
             if (selectedModel != null && switchingModel != null)
             {
-                SQLLogonRuleRepository repo = new SQLLogonRuleRepository(_universe.bqm());
+                SQLLogonRuleRepository repo = new SQLLogonRuleRepository(_universe.RepositoryFactory);
                 repo.OrderingSwapPlaces(selectedModel.ID, switchingModel.ID);
             }
 
@@ -258,7 +258,7 @@ namespace Obvilin.Client.Wpf.UserControls
             var switchingModel = (lbRules.Items[selectedIndex + 1] as SQLLoginRuleViewModel);
             if (selectedModel != null && switchingModel != null)
             {
-                SQLLogonRuleRepository repo = new SQLLogonRuleRepository(_universe.bqm());
+                SQLLogonRuleRepository repo = new SQLLogonRuleRepository(_universe.RepositoryFactory);
                 repo.OrderingSwapPlaces(selectedModel.ID, switchingModel.ID);
             }
 
@@ -271,7 +271,7 @@ namespace Obvilin.Client.Wpf.UserControls
         private void btnDeleteRule_Click(object sender, RoutedEventArgs e)
         {
             var model = lbRules.SelectedItem as SQLLoginRuleViewModel;
-            SQLLogonRuleRepository repo = new SQLLogonRuleRepository(_universe.bqm());
+            SQLLogonRuleRepository repo = new SQLLogonRuleRepository(_universe.RepositoryFactory);
             repo.RemoveRule(model.ID);
             OnChange();
             bool giveFocus = true;
@@ -372,7 +372,7 @@ namespace Obvilin.Client.Wpf.UserControls
             // renaming an existing rule to a name already in use is not checked here.
             if (InputMode == InputModes.Create)
             {
-                SQLLogonRuleRepository repo = new SQLLogonRuleRepository(_universe.bqm());
+                SQLLogonRuleRepository repo = new SQLLogonRuleRepository(_universe.RepositoryFactory);
                 bool hasRuleWithGivenName = repo.HasRuleWithName(ruleName);
                 if (hasRuleWithGivenName)
                 {
@@ -459,7 +459,7 @@ namespace Obvilin.Client.Wpf.UserControls
             if (!bValidated)
                 return;
 
-            SQLLogonRuleRepository repo = new SQLLogonRuleRepository(_universe.bqm());
+            SQLLogonRuleRepository repo = new SQLLogonRuleRepository(_universe.RepositoryFactory);
             var editValues = new Action<SQLLogonRule>(sqlLogonRule =>
             {
                 sqlLogonRule.RuleName = model.Name;

@@ -143,7 +143,7 @@ namespace Obvilin.Client.Wpf.UserControls
 
             Task.Factory.StartNew(() =>
             {
-                DetectorLogRepository repository = new DetectorLogRepository(_universe.ModelContainer());
+                DetectorLogRepository repository = new DetectorLogRepository(_universe.RepositoryFactory);
 
                 var logs = repository.GetAllLogs(dateFrom, dateTo).ToList();
 
@@ -263,7 +263,7 @@ namespace Obvilin.Client.Wpf.UserControls
 
             Task.Factory.StartNew(() =>
             {
-                DetectorLogRepository repository = new DetectorLogRepository(_universe.ModelContainer());
+                DetectorLogRepository repository = new DetectorLogRepository(_universe.RepositoryFactory);
 
                 var logs = repository.GetAllLogs(dateFrom, dateTo).ToList();
 
@@ -395,7 +395,7 @@ namespace Obvilin.Client.Wpf.UserControls
 
             var dateFrom = DateFrom.SelectedDate.Value;
             var dateTo = DateTo.SelectedDate.Value;
-            DetectorLogRepository repository = new DetectorLogRepository(_universe.ModelContainer());
+            DetectorLogRepository repository = new DetectorLogRepository(_universe.RepositoryFactory);
 
             DetectorLog[] Logs = repository.GetLogsByFilter(ipAddress, account, dateFrom, dateTo, _TrackLoginOK);
 

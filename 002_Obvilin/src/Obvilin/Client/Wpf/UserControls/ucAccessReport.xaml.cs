@@ -245,7 +245,7 @@ namespace Obvilin.Client.Wpf.UserControls
                 if (SelDtl.Content.ToString() == "Accounts") desc = true;
 
                 TV.Items.Clear();
-                var cnt = new GlobalBlacklistRepository(_universe.GetDatabaseConnection());
+                var cnt = new GlobalBlacklistRepository(_universe.RepositoryFactory);
                 var globalBlacklistAddresses = cnt.GetGlobalBlacklistAddresses();
 
                 foreach (var ips in sorted2)
@@ -390,7 +390,7 @@ namespace Obvilin.Client.Wpf.UserControls
                 if (SelDtl.Content.ToString() == "IP Address") desc = true;
 
                 TV.Items.Clear();
-                var cnt = new GlobalBlacklistRepository(_universe.GetDatabaseConnection());
+                var cnt = new GlobalBlacklistRepository(_universe.RepositoryFactory);
                 var globalBlacklistAddresses = cnt.GetGlobalBlacklistAddresses();
 
                 foreach (var ips in sorted2)

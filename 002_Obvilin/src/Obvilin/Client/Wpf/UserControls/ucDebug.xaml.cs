@@ -38,7 +38,7 @@ namespace Obvilin.Client.Wpf.UserControls
         {
             _universe = universe;
             App app = Application.Current as App;
-            var settings = new Core.Settings(universe.bqm());
+            var settings = new Core.Settings(universe.RepositoryFactory);
 
             // Setting IsChecked here raises the Checked handlers, which write the same values
             // straight back.
@@ -111,12 +111,12 @@ namespace Obvilin.Client.Wpf.UserControls
 
         private void buttonSendReports_Click(object sender, RoutedEventArgs e)
         {
-            _universe.bpm().__n9f271292362462853a853c18(new ForceReportTimerSenderServiceEvent(), false);
+            _universe.ServiceEventsPublisher.SendEvent(new ForceReportTimerSenderServiceEvent(), false);
         }
 
         private void CheckBoxTrace_OnChecked(object sender, RoutedEventArgs e)
         {
-            var settings = new Core.Settings(_universe.bqm());
+            var settings = new Core.Settings(_universe.RepositoryFactory);
             settings.DiagnosticsTracingEnabled = checkBoxTrace.IsChecked.GetValueOrDefault();
         }
 

@@ -96,8 +96,8 @@ namespace Obvilin.Client.Wpf.UserControls
                 _observationType = detectorMetadata.ObservationTypeName;
                 // Every call to SetDetectorMetadata builds a new contract, and each one registers
                 // its own handler here.
-                _universe.bqo().__n2c914bb72735117afee7189d(new Action<ServiceEvent[]>(ServiceEventHandler), StringResolver.GetString(2036242494), new string[] { StringResolver.GetString(2036259095) });
-                _repository = new Obvilin.Client.Repository.DetectorRuleRepositoryFactory(_universe.bqm()).GetNonSpecificRepository(_detectorType, _observationType, detectorMetadata.RuleCriteriaFields);
+                _universe.ServiceEventsSubscriber.SubscribeToEvent(new Action<ServiceEvent[]>(ServiceEventHandler), StringResolver.GetString(2036242494), new string[] { StringResolver.GetString(2036259095) });
+                _repository = new Obvilin.Client.Repository.DetectorRuleRepositoryFactory(_universe.RepositoryFactory).GetNonSpecificRepository(_detectorType, _observationType, detectorMetadata.RuleCriteriaFields);
             }
 
             private void ServiceEventHandler(ServiceEvent[] events)
@@ -116,7 +116,7 @@ namespace Obvilin.Client.Wpf.UserControls
             public void AnnounceChange()
             {
                 DetectorRulesChangedServiceEvent ev = new DetectorRulesChangedServiceEvent(_detectorType);
-                _universe.bpm().__n9f271292362462853a853c18(ev, false);
+                _universe.ServiceEventsPublisher.SendEvent(ev, false);
                 // The same event goes to the service host and to local listeners, so both sides
                 // hear about the change.
                 _settingsControl.SendEventLocal(ev);

@@ -150,7 +150,7 @@ namespace Obvilin.Client.Wpf.UserControls
         /// </summary>
         private LicensedHostViewModel[] LoadLicenseData()
         {
-            using (var slCtx = _universe.bqm().Invoke())
+            using (var slCtx = _universe.RepositoryFactory.Invoke())
             {
                 var license = slCtx.Licenses.FirstOrDefault();
 
@@ -228,7 +228,7 @@ namespace Obvilin.Client.Wpf.UserControls
             if (msgResult != MessageBoxResult.Yes)
                 return;
 
-            using (var slCtx = _universe.bqm().Invoke())
+            using (var slCtx = _universe.RepositoryFactory.Invoke())
             {
                 // Both tables are emptied in one SaveChanges call, so the licence rows and host
                 // rows are deleted together.

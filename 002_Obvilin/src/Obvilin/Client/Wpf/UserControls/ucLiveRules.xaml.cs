@@ -100,8 +100,8 @@ namespace Obvilin.Client.Wpf.UserControls
                     // Subscribing before reading the current rules means a change that lands
                     // during the initial load is still delivered. Each call of the handler
                     // replaces the whole list, so seeing the same change twice is harmless.
-                    _universe.GetFirewallInstructions().AddBanInstructionsChangedHandler(new BanInstructionsHandler(FirewallInstructionsOnBanInstructionsChanged));
-                    FirewallInstructionsOnBanInstructionsChanged(_universe.GetFirewallInstructions().GetBanInstructions());
+                    _universe.FirewallInstructions.BanInstructionsChanged += FirewallInstructionsOnBanInstructionsChanged;
+                    FirewallInstructionsOnBanInstructionsChanged(_universe.FirewallInstructions.BanInstructions);
                 }
 
                 private void FirewallInstructionsOnBanInstructionsChanged(BanInstruction[] instructions)
@@ -123,17 +123,17 @@ namespace Obvilin.Client.Wpf.UserControls
                 public void AddPardon(RBanInstruction banInstruction)
                 {
                     // Only the first address of the blocked range is pardoned, stamped in UTC.
-                    _universe.GetPardonManager().AddPardon(new BanPardon(banInstruction.FilteredIPRange.FirstAddress, DateTime.UtcNow), false);
+                    _universe.PardonHandler.AddPardon(new BanPardon(banInstruction.FilteredIPRange.FirstAddress, DateTime.UtcNow), false);
                 }
 
                 public void AddToWhitelist(RBanInstruction banInstruction, string description)
                 {
-                    var whitelistRepository = new WhitelistRepository(_universe.GetDatabase());
+                    var whitelistRepository = new WhitelistRepository(_universe.RepositoryFactory);
                     whitelistRepository.AddIPRange(banInstruction.FilteredIPRange, StringResolver.GetString2(2036243650) + DateTime.Now.ToString(StringResolver.GetString2(2036258816)));
                     var evt = new DatabaseChangeServiceEvent(StringResolver.GetString2(2036244123));
                     // The same event goes to the background service and then to this settings
                     // control, so both see the allow-list change.
-                    _universe.GetEventBroadcaster().Broadcast(evt, false);
+                    _universe.ServiceEventsPublisher.SendEvent(evt, false);
                     _settingsModel.AnnounceChangeLocally(evt);
                 }
 

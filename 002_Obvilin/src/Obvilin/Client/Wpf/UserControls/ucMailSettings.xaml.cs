@@ -35,7 +35,7 @@ namespace Obvilin.Client.Wpf.UserControls
 
         private void LoadSettings()
         {
-            Settings settings = new Settings(_universe.bqm());
+            Settings settings = new Settings(_universe.RepositoryFactory);
             _currentSettings = new MailSettingsViewModel(settings);
             this.txtBoxHost.Text = _currentSettings.Host;
             this.txtBoxFrom.Text = _currentSettings.From;
@@ -231,7 +231,7 @@ namespace Obvilin.Client.Wpf.UserControls
         {
             if (ValidateSettingsModel())
             {
-                Settings settings = new Settings(_universe.bqm());
+                Settings settings = new Settings(_universe.RepositoryFactory);
                 // Read before SMTPHost is overwritten, so this tells whether a server was stored
                 // before this save. Only a first setup, or one after "No server", offers to open
                 // the Messages feature.
@@ -287,7 +287,7 @@ namespace Obvilin.Client.Wpf.UserControls
             _currentSettings.UseSSL = false;
 
             // write to DB
-            Settings settings = new Settings(_universe.bqm());
+            Settings settings = new Settings(_universe.RepositoryFactory);
 
             settings.SMTPHost = _currentSettings.Host;
             settings.SetAndEncryptSMTPPassword(_currentSettings.Password);

@@ -181,7 +181,7 @@ namespace Obvilin.Client.Wpf.UserControls
 				}
 			}
 
-			var settings = new Core.Settings(_universe.EntityModel());
+			var settings = new Core.Settings(_universe.RepositoryFactory);
 			settings.SendAddRuleTo = mailRuleAdded;
 			settings.SendRemoveRuleTo = mailRuleRemoved;
 			settings.SendStartStopTo = mailStartStop;
@@ -351,7 +351,7 @@ namespace Obvilin.Client.Wpf.UserControls
 
 		private MailSettings ReadMailSettingsFromSettings()
 		{
-			var settings = new Core.Settings(_universe.EntityModel());
+			var settings = new Core.Settings(_universe.RepositoryFactory);
 
 			var smtp = new MailSettings(settings.SMTPPort, settings.SMTPHost, settings.SMTPUseSSL, settings.SMTPUseSSLMethod, settings.SMTPUsername, settings.GetDecryptedSMTPPassword(), settings.SMTPSenderAddress);
 			return smtp;
@@ -407,7 +407,7 @@ namespace Obvilin.Client.Wpf.UserControls
 		private void UpdateIsMissing(bool forceReload = false)
 		{
 			// may be the settings edited from another place
-			var settings = new Core.Settings(_universe.EntityModel());
+			var settings = new Core.Settings(_universe.RepositoryFactory);
 
 			bool missingSmtp = false;
 			// Outgoing mail counts as unconfigured when the host is blank, the port is zero or

@@ -37,10 +37,10 @@ namespace Obvilin.Client.Wpf.UserControls
 			CurrentService.ChangedState += CurrentServiceOnChangedState;
 
 			// subscribe to further events
-			_universe.GetEventSubscriber().AddServiceEventHandler(HandleMatchingPhaseChanged, StringResolver.GetString(2036221662), new string[0]);
+			_universe.ServiceEventsSubscriber.SubscribeToEvent(HandleMatchingPhaseChanged, StringResolver.GetString(2036221662), new string[0]);
 
 			// ask for the current status
-			_universe.GetEventPublisher().Publish(new MatchingPhaseInquiryServiceEvent(), false);
+			_universe.ServiceEventsPublisher.SendEvent(new MatchingPhaseInquiryServiceEvent(), false);
 
 			LoadShowSettings();
 
@@ -155,7 +155,7 @@ namespace Obvilin.Client.Wpf.UserControls
 
 		void LoadShowSettings()
 		{
-			var s = new Settings(_universe.GetDataStore());
+			var s = new Settings(_universe.RepositoryFactory);
 			chkBoxReset.IsChecked = s.ResetFailCountOnSuccessfulLogin;
 			chkBoxCoalesce.IsChecked = s.CoalesceWinlogonNetworkSuccess;
 			chkBoxRDP.IsChecked = s.EnableTrafficBasedRDPDetection;
@@ -173,7 +173,7 @@ namespace Obvilin.Client.Wpf.UserControls
 
 		private void btnSave_Click(object sender, RoutedEventArgs e)
 		{
-			var s = new Settings(_universe.GetDataStore());
+			var s = new Settings(_universe.RepositoryFactory);
 			// An indeterminate Reset box saves as true, while the other checkboxes save as false.
 			s.ResetFailCountOnSuccessfulLogin = chkBoxReset.IsChecked.GetValueOrDefault(true);
 			s.CoalesceWinlogonNetworkSuccess = chkBoxCoalesce.IsChecked.GetValueOrDefault(false);
@@ -189,7 +189,7 @@ namespace Obvilin.Client.Wpf.UserControls
 			// The service is told both "Settings" and "ThreatEssentials" changed, and the local
 			// client gets its own "ThreatEssentials" notice, so both sides reload from the data
 			// store.
-			_universe.GetEventPublisher().SendEvents(new ServiceEvent[]
+			_universe.ServiceEventsPublisher.SendManyEvents(new ServiceEvent[]
 			{
 				new DatabaseChangeServiceEvent("Settings"),
 				new DatabaseChangeServiceEvent("ThreatEssentials")

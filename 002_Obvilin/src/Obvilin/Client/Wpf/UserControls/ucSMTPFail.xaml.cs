@@ -116,7 +116,7 @@ namespace Obvilin.Client.Wpf.UserControls
             else
                 LoginRules.Clear();
 
-            var repo = new SMTPExchangeRuleRepository(_universe.GetClientDatabaseConnection());
+            var repo = new SMTPExchangeRuleRepository(_universe.RepositoryFactory);
 
             // Rules are listed in ascending Priority. Up and Down swap stored ordering, and the
             // list is then rebuilt from the database instead of being moved in memory.
@@ -249,7 +249,7 @@ namespace Obvilin.Client.Wpf.UserControls
 
             if (selectedModel != null && upperModel != null)
             {
-                SMTPExchangeRuleRepository repo = new SMTPExchangeRuleRepository(_universe.GetClientDatabaseConnection());
+                SMTPExchangeRuleRepository repo = new SMTPExchangeRuleRepository(_universe.RepositoryFactory);
                 repo.OrderingSwapPlaces(selectedModel.ID, upperModel.ID);
             }
 
@@ -273,7 +273,7 @@ namespace Obvilin.Client.Wpf.UserControls
 
             if (selectedModel != null && lowerModel != null)
             {
-                SMTPExchangeRuleRepository repo = new SMTPExchangeRuleRepository(_universe.GetClientDatabaseConnection());
+                SMTPExchangeRuleRepository repo = new SMTPExchangeRuleRepository(_universe.RepositoryFactory);
                 repo.OrderingSwapPlaces(selectedModel.ID, lowerModel.ID);
             }
 
@@ -285,7 +285,7 @@ namespace Obvilin.Client.Wpf.UserControls
         {
             SMTPRuleViewModel selectedModel = lbRules.SelectedItem as SMTPRuleViewModel;
 
-            SMTPExchangeRuleRepository repo = new SMTPExchangeRuleRepository(_universe.GetClientDatabaseConnection());
+            SMTPExchangeRuleRepository repo = new SMTPExchangeRuleRepository(_universe.RepositoryFactory);
             repo.RemoveRule(selectedModel.ID);
             OnChange();
             LoadLoginRules(default(Guid?));
@@ -357,7 +357,7 @@ namespace Obvilin.Client.Wpf.UserControls
             {
                 if (InputMode == Obvilin.ClientCommon.InputModes.Create)
                 {
-                    var repo = new SMTPExchangeRuleRepository(_universe.GetClientDatabaseConnection());
+                    var repo = new SMTPExchangeRuleRepository(_universe.RepositoryFactory);
 
                     var res = repo.HasRuleWithName(name);
                     if (res)
@@ -446,7 +446,7 @@ namespace Obvilin.Client.Wpf.UserControls
             if (!modelIsValid)
                 return;
 
-            var repo = new SMTPExchangeRuleRepository(_universe.GetClientDatabaseConnection());
+            var repo = new SMTPExchangeRuleRepository(_universe.RepositoryFactory);
 
             // Runs inside the repository for both create and edit. Scalar fields are copied from
             // the validated model, and connectors are reconciled against the ones the panel shows.

@@ -100,7 +100,7 @@ namespace Obvilin.Client.Wpf.UserControls
 
         private void LoadSettings()
         {
-            Obvilin.Client.Core.Settings settings = new Settings(_universe.GetAdapter());
+            Obvilin.Client.Core.Settings settings = new Settings(_universe.RepositoryFactory);
 
             _settingsModel = new SystemSettingsViewModel(settings);
             _initialSettingsModel = new SystemSettingsViewModel(settings);
@@ -108,7 +108,7 @@ namespace Obvilin.Client.Wpf.UserControls
             IpFilter dbUtil = new IpFilter(_universe);
             // The latest version comes from a license lookup on every load, including after Save
             // and Cancel.
-            Tuple<LicenseState, License> versionResult = dbUtil.GetNewVersion(_universe.GetAdapter()());
+            Tuple<LicenseState, License> versionResult = dbUtil.GetNewVersion(_universe.RepositoryFactory());
             // If parsing fails, _latestVersion becomes null and the latest-version label is shown
             // empty.
             Version.TryParse(versionResult.Item2.CurrentVersion, out _latestVersion);
@@ -220,7 +220,7 @@ namespace Obvilin.Client.Wpf.UserControls
 
         private void btnSave_Click(object sender, RoutedEventArgs e)
         {
-            Settings settings = new Settings(_universe.GetAdapter());
+            Settings settings = new Settings(_universe.RepositoryFactory);
 
             settings.LogLevel = _settingsModel.LogLevelCode;
 
@@ -245,7 +245,7 @@ namespace Obvilin.Client.Wpf.UserControls
             }
 
             // Register our own change, so we don't need to notify ourselves of changes in a future service event.
-            _universe.GetServiceModel().RegisterChange(new DatabaseChangeServiceEvent("Settings"), false);
+            _universe.ServiceEventsPublisher.SendEvent(new DatabaseChangeServiceEvent("Settings"), false);
 
             // The provider is written, and its event raised, only when it actually changed.
             // Otherwise, saving logging alone would trigger a provider change.
@@ -255,7 +255,7 @@ namespace Obvilin.Client.Wpf.UserControls
 
                 // The Blocking Provider change must be served immediately.
                 var changedBP = new DatabaseChangeServiceEvent("BlockingProvider");
-                _universe.GetServiceModel().RegisterChange(changedBP, false);
+                _universe.ServiceEventsPublisher.SendEvent(changedBP, false);
                 // Besides registering the change, the event is also sent locally so that it is
                 // handled at once.
                 SendEventLocal(changedBP);
@@ -291,12 +291,12 @@ namespace Obvilin.Client.Wpf.UserControls
         {
             _universe = universe;
 
-            _universe.GetEventListener().RegisterEvents(ServiceEventHandler, "Settings", new string[] { "Settings" });
+            _universe.ServiceEventsSubscriber.SubscribeToEvent(ServiceEventHandler, "Settings", new string[] { "Settings" });
             // The empty array, unlike "Settings" above, subscribes to the remote status response
             // with no extra keys.
-            _universe.GetEventListener().RegisterEvents(HandleRemoteStatusInfo, "RemoteStatusResponse", new string[0]);
+            _universe.ServiceEventsSubscriber.SubscribeToEvent(HandleRemoteStatusInfo, "RemoteStatusResponse", new string[0]);
 
-            Settings settings = new Settings(_universe.GetAdapter());
+            Settings settings = new Settings(_universe.RepositoryFactory);
             bool isRemoteStatusEnabled = settings.RemoteStatusEnabled;
             _isRemoteStatusEnabled = isRemoteStatusEnabled;
 
@@ -323,7 +323,7 @@ namespace Obvilin.Client.Wpf.UserControls
                 });
 
             // Tell eventhandler thread to get info about current status
-            _universe.GetServiceModel().RegisterChange(new RemoteStatusCheckRelayActiveServiceEvent(), false);
+            _universe.ServiceEventsPublisher.SendEvent(new RemoteStatusCheckRelayActiveServiceEvent(), false);
             // Until that answer arrives, the control shows the no-connection state using the flag
             // read from settings.
             SetRemoteStatusInfo(null, _isRemoteStatusEnabled);
