@@ -101,14 +101,14 @@ namespace Obvilin.Client.Wpf.UserControls
 			MessageBoxResult wykonacPomimo = MessageBox.Show(SettingsWindow, "<< Czy za jednym razem wysłać wszystkie raporty - także za tydzień i miesiąc? >>", "Obvilin", MessageBoxButton.YesNo);
 			// Yes asks for every period (week and month too) in one go; No sends only the regular
 			// report.
-			var forcePeriod = wykonacPomimo == MessageBoxResult.Yes ? ReportMailer.ReportPeriodKind.AllPeriods : ReportMailer.ReportPeriodKind.Regular;
+			var forcePeriod = wykonacPomimo == MessageBoxResult.Yes ? ReportManager.ForceSendingMode.CurrentPeriod : ReportManager.ForceSendingMode.LastPeriod;
 
 			// Sending stays blocked until the background work ends. If no report is built, the
 			// dispatcher call below is the only thing that re-enables it.
 			SendingAllowed = false;
 			System.Threading.Tasks.Task.Factory.StartNew(() =>
 			{
-				var reportBuilder = new ReportMailer();
+				var reportBuilder = new ReportManager();
 				var report = reportBuilder.CreateDailyReport(_universe, email, forcePeriod);
 				if (report != null)
 				{
@@ -135,12 +135,12 @@ namespace Obvilin.Client.Wpf.UserControls
 			}
 
 			MessageBoxResult wykonacPomimo = MessageBox.Show(SettingsWindow, "<< Czy za jednym razem wysłać wszystkie raporty - także za tydzień i miesiąc? >>", "Obvilin", MessageBoxButton.YesNo);
-			var forcePeriod = wykonacPomimo == MessageBoxResult.Yes ? ReportMailer.ReportPeriodKind.AllPeriods : ReportMailer.ReportPeriodKind.Regular;
+			var forcePeriod = wykonacPomimo == MessageBoxResult.Yes ? ReportManager.ForceSendingMode.CurrentPeriod : ReportManager.ForceSendingMode.LastPeriod;
 
 			SendingAllowed = false;
 			System.Threading.Tasks.Task.Factory.StartNew(() =>
 			{
-				var reportBuilder = new ReportMailer();
+				var reportBuilder = new ReportManager();
 				var report = reportBuilder.CreateWeeklyReport(_universe, email, forcePeriod);
 				if (report != null)
 				{
@@ -357,16 +357,16 @@ namespace Obvilin.Client.Wpf.UserControls
 			return smtp;
 		}
 
-		private void SendReport(ReportMailer.MailReport report)
+		private void SendReport(ReportManager.Report report)
 		{
 			var smtp = ReadMailSettingsFromSettings();
 
-			var subject = report.GetMessage().Subject;
-			var body = report.GetMessage().Body;
+			var subject = report.MailMessage.Subject;
+			var body = report.MailMessage.Body;
 
 			// The recipient list is passed on as one string taken from the built message.
-			string toAddress = report.GetMessage().To.ToString();
-			var attachment = report.CreateAttachment();
+			string toAddress = report.MailMessage.To.ToString();
+			var attachment = report.CSVReportAsAttachment;
 			// A report without an attachment is sent as plain mail.
 			var mail = new TestMail(toAddress, subject, body, attachment == null ? null : new RemotableMailAttachment(attachment));
 
