@@ -10,6 +10,7 @@ using Obvilin.BlipData.Common;
 using Obvilin.Common;
 using Obvilin.Console.Windows.Controls;
 using Obvilin.Service.Shared;
+using Obvilin.Console.Common.Connections;
 
 public sealed partial class IpListEditorPanel : IPanelDescriptor
 {
@@ -20,11 +21,11 @@ public sealed partial class IpListEditorPanel : IPanelDescriptor
     private WeakReference<Control>? _Control;
     private readonly ObservableValue<string> _Names;
     private readonly string? _EntryKey;
-    private readonly IReadOnlyList<ChildItem2>? _RangeEntries;
+    private readonly IReadOnlyList<ServiceConfigurationPhase>? _RangeEntries;
 
     public IReadOnlyList<(string, long)>? PrimaryCounts => _PrimaryCounts;
     public IReadOnlyList<(string, long)>? SecondaryCounts => _SecondaryCounts;
-    public IReadOnlyList<ChildItem2>? RangeEntries => _RangeEntries;
+    public IReadOnlyList<ServiceConfigurationPhase>? Children => _RangeEntries;
 
     public string Label
     {
@@ -44,7 +45,7 @@ public sealed partial class IpListEditorPanel : IPanelDescriptor
 
     public ObservableValue<string> GetNames() => _Names;
 
-    public string? EntryKey => _EntryKey;
+    public string? Group => _EntryKey;
 
     public string GetDescription()
     {
@@ -179,7 +180,7 @@ public sealed partial class IpListEditorPanel : IPanelDescriptor
         /// </summary>
         private void _SetCount(int count)
         {
-            _Request.ilj().__nfb971d7e07b85048d8383853(new Badge[] { new Badge(BadgeStyle.ItemCountMutedNeutral, count.ToString(StringTable.Lookup(-274345634)), null, null, null, BadgeStyle2.Badge) });
+            _Request.GetPanel().SetBadges(new Badge[] { new Badge(BadgeStyle.ItemCountMutedNeutral, count.ToString(StringTable.Lookup(-274345634)), null, null, null, BadgeStyle2.Badge) });
         }
 
         public override void Refresh()

@@ -5,6 +5,7 @@ using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
 using Obvilin.Common;
+using Obvilin.Service.Shared;
 
 namespace Shell
 {
@@ -25,7 +26,7 @@ namespace Shell
 		/// <summary>
 		/// Starts empty, and BuildRule replaces it on every call with the errors of that attempt.
 		/// </summary>
-		private readonly ObservableValue3<ImmutableList<ValidationError2>> validationErrors = new ObservableValue3<ImmutableList<ValidationError2>>(ImmutableList<ValidationError2>.Empty, null);
+		private readonly ObservableValue3<ImmutableList<ValidationMessage>> validationErrors = new ObservableValue3<ImmutableList<ValidationMessage>>(ImmutableList<ValidationMessage>.Empty, null);
 
 		public AccessRuleEditor()
 		{
@@ -85,7 +86,7 @@ namespace Shell
 			bool isAddress = false;
 			// Inversion travels in the Invert flag, not in the kind, so one stored kind maps to a
 			// plain or a "not" item in the combo.
-			bool inverted = (rule.Flags & QueryOptions.Invert) == QueryOptions.Invert;
+			bool inverted = (rule.Flags & ConditionComponentFieldOperatorFlags.Invert) == ConditionComponentFieldOperatorFlags.Invert;
 			switch (rule.Kind)
 			{
 			case CombineMode.IpAddressOrRange:
@@ -130,8 +131,8 @@ namespace Shell
 			this.ipTextBox.IsReadOnly = this.isReadOnly;
 			// The option flags are copied into fields here because BuildRule writes them back from
 			// the fields, not from the loaded rule.
-			this.typeSpecific2Enabled = ((rule.Flags & QueryOptions.TypeSpecific2) == QueryOptions.TypeSpecific2);
-			this.typeSpecific1Enabled = ((rule.Flags & QueryOptions.TypeSpecific1) == QueryOptions.TypeSpecific1);
+			this.typeSpecific2Enabled = ((rule.Flags & ConditionComponentFieldOperatorFlags.TypeSpecific2) == ConditionComponentFieldOperatorFlags.TypeSpecific2);
+			this.typeSpecific1Enabled = ((rule.Flags & ConditionComponentFieldOperatorFlags.TypeSpecific1) == ConditionComponentFieldOperatorFlags.TypeSpecific1);
 			this.BuildOptionsMenu();
 		}
 
@@ -258,7 +259,7 @@ namespace Shell
 			this.changeNotifier.NotifyChanged();
 		}
 
-		public ObservableValue<ImmutableList<ValidationError2>> PendingResultSource
+		public ObservableValue<ImmutableList<ValidationMessage>> PendingResultSource
 		{
 			get
 			{
@@ -266,20 +267,20 @@ namespace Shell
 			}
 		}
 
-		EditorMetadata ICriteriaNode.GetMetadata()
+		EditorMetadata ICriteriaNode.GetProvider()
 		{
 			return this;
 		}
 
-		public ValueTuple<Message, ImmutableList<ValidationError2>> BuildRule()
+		public ValueTuple<ConditionComponentMsgPack, ImmutableList<ValidationMessage>> GetSnapshot()
 		{
 			// Until LoadRule has run, there is no rule, attribute or selection to build from, so a
 			// single error is reported instead of a node.
 			if (this.rule == null || this.kindCombo.SelectedItem == null || this.attribute == null)
 			{
-				ImmutableList<ValidationError2> immutableList = ImmutableList<ValidationError2>.Empty.Add(new ValidationError2(StringTable.Lookup(-274398629)));
+				ImmutableList<ValidationMessage> immutableList = ImmutableList<ValidationMessage>.Empty.Add(new ValidationMessage(StringTable.Lookup(-274398629)));
 				this.validationErrors.Update(immutableList);
-				return new ValueTuple<Message, ImmutableList<ValidationError2>>(null, immutableList);
+				return new ValueTuple<ConditionComponentMsgPack, ImmutableList<ValidationMessage>>(null, immutableList);
 			}
 			ChoiceItem item = (ChoiceItem)this.kindCombo.SelectedItem;
 			// Only the four address items are keys in this map.
@@ -295,18 +296,18 @@ namespace Shell
 				// it reflects the current text and item.
 				if (!this.isInputValid)
 				{
-					ImmutableList<ValidationError2> immutableList = ImmutableList<ValidationError2>.Empty.Add(new ValidationError2(StringTable.Lookup(-274392968)));
+					ImmutableList<ValidationMessage> immutableList = ImmutableList<ValidationMessage>.Empty.Add(new ValidationMessage(StringTable.Lookup(-274392968)));
 					this.validationErrors.Update(immutableList);
-					return new ValueTuple<Message, ImmutableList<ValidationError2>>(null, immutableList);
+					return new ValueTuple<ConditionComponentMsgPack, ImmutableList<ValidationMessage>>(null, immutableList);
 				}
 				text = this.ipTextBox.Text;
 			}
 			// A successful build clears earlier errors so observers of PendingResultSource stop
 			// showing them.
-			this.validationErrors.Update(ImmutableList<ValidationError2>.Empty);
+			this.validationErrors.Update(ImmutableList<ValidationMessage>.Empty);
 			// Flags are rebuilt from scratch, so any flag other than these three on the loaded
 			// rule is not carried over.
-			return new ValueTuple<Message, ImmutableList<ValidationError2>>(new ServiceConfigRecord(this.attribute.GetId(), this.attribute.Name, kind, new RuleValue(text), (inverted ? QueryOptions.Invert : QueryOptions.None) | (this.typeSpecific2Enabled ? QueryOptions.TypeSpecific2 : QueryOptions.None) | (this.typeSpecific1Enabled ? QueryOptions.TypeSpecific1 : QueryOptions.None), null), ImmutableList<ValidationError2>.Empty);
+			return new ValueTuple<ConditionComponentMsgPack, ImmutableList<ValidationMessage>>(new ServiceConfigRecord(this.attribute.GetId(), this.attribute.Name, kind, new RuleValue(text), (inverted ? ConditionComponentFieldOperatorFlags.Invert : ConditionComponentFieldOperatorFlags.None) | (this.typeSpecific2Enabled ? ConditionComponentFieldOperatorFlags.TypeSpecific2 : ConditionComponentFieldOperatorFlags.None) | (this.typeSpecific1Enabled ? ConditionComponentFieldOperatorFlags.TypeSpecific1 : ConditionComponentFieldOperatorFlags.None), null), ImmutableList<ValidationMessage>.Empty);
 		}
 
 		/// <summary>

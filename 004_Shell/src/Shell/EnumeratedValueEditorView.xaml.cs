@@ -4,6 +4,7 @@ using System.Collections.Generic;
 using System.Collections.Immutable;
 using System.Linq;
 using System.Windows.Controls;
+using Obvilin.Service.Shared;
 
 namespace Shell
 {
@@ -92,7 +93,7 @@ namespace Shell
             IReadOnlyList<long>? longs = null;
             // Only the Invert bit is tested. Any other bits in Policy do not affect which combobox
             // option is chosen.
-            var isInverted = (descriptor.Policy & QueryOptions.Invert) == QueryOptions.Invert;
+            var isInverted = (descriptor.Policy & ConditionComponentFieldOperatorFlags.Invert) == ConditionComponentFieldOperatorFlags.Invert;
 
             // A descriptor that is already a list keeps its values and polarity. Any other kind
             // starts an empty list typed from the attribute, with the including option selected.
@@ -168,7 +169,7 @@ namespace Shell
         /// <summary>
         /// Fulfills an optional interface.
         /// </summary>
-        EditorMetadata? ICriteriaNode.GetEditorState()
+        EditorMetadata? ICriteriaNode.GetProvider()
         {
             // Returning null means this editor keeps no extra state beyond the value that
             // BuildValue returns.
@@ -178,16 +179,16 @@ namespace Shell
         /// <summary>
         /// Builds the criterion from the user selection.
         /// </summary>
-        public (Message?, ImmutableList<ValidationError2>) BuildValue()
+        public (ConditionComponentMsgPack?, ImmutableList<ValidationMessage>) GetSnapshot()
         {
             // Before Bind has run, descriptor and attribute are null, so the view reports an error
             // instead of building a criterion.
             if (descriptor is null || ValueComboBox.SelectedItem is null || attribute is null)
-                return (null, ImmutableList<ValidationError2>.Empty.Add(new ValidationError2("Internal validation error")));
+                return (null, ImmutableList<ValidationMessage>.Empty.Add(new ValidationMessage("Internal validation error")));
 
             // The comparison is by reference. Any selected item other than IncludeOption produces
             // an inverted criterion.
-            var flags = ValueComboBox.SelectedItem == IncludeOption ? QueryOptions.None : QueryOptions.Invert;
+            var flags = ValueComboBox.SelectedItem == IncludeOption ? ConditionComponentFieldOperatorFlags.None : ConditionComponentFieldOperatorFlags.Invert;
 
             if (selectionKind == SelectionKind.Strings)
             {
@@ -195,13 +196,13 @@ namespace Shell
                 // The result is always a List descriptor, even when the bound descriptor was of
                 // another kind.
                 return (new ServiceConfigRecord(attribute.GetName(), attribute.Scope, CombineMode.List,
-                    new CountryCodeList(strings), flags, null), ImmutableList<ValidationError2>.Empty);
+                    new CountryCodeList(strings), flags, null), ImmutableList<ValidationMessage>.Empty);
             }
 
             // Every selectionKind other than Strings reaches this path.
             var longs = ValueSelector.GetSelectedLongs();
             return (new ServiceConfigRecord(attribute.GetName(), attribute.Scope, CombineMode.List,
-                new LongListPayload(longs), flags, null), ImmutableList<ValidationError2>.Empty);
+                new LongListPayload(longs), flags, null), ImmutableList<ValidationMessage>.Empty);
         }
 
         /// <summary>

@@ -9,13 +9,14 @@ using System.Reactive.Subjects;
 using System.Text;
 using System.Windows;
 using System.Windows.Controls;
+using Obvilin.Service.Shared;
 
 namespace Shell
 {
     /// <summary>
     /// Editor for a tree of rule conditions, with validation notes.
     /// </summary>
-    public sealed partial class RuleTreeEditor : UserControl, IRuleHost, ITearDownable
+    public sealed partial class RuleTreeEditor : UserControl, IRuleHost, ICriteriaView
     {
         private (TreeSignature, IReadOnlyList<IReadOnlyList<IFilterNodeModel>>)? cachedClauses;
         private int refreshCount;
@@ -29,7 +30,7 @@ namespace Shell
         /// <summary>
         /// This starts as false, so the control counts as invalid until the first refresh finishes.
         /// </summary>
-        private readonly ObservableValue3<bool> isValid = new ObservableValue3<bool>(false, default(EqualityComparer<bool>));
+        private readonly ObservableValue3<bool> isValid = new ObservableValue3<bool>(false, null);
         private readonly Subject<Unit> changedSubject = new Subject<Unit>();
         private Action refreshAction = () => { };
         private CompositeDisposable disposables = new CompositeDisposable();
@@ -89,7 +90,7 @@ namespace Shell
         {
             foreach (var child in this.EditorPanel.Children)
             {
-                if (child is ITearDownable editor)
+                if (child is ICriteriaView editor)
                     editor.TearDown();
             }
         }
@@ -259,40 +260,40 @@ namespace Shell
         {
             var sample = new ProofChain(
                 CombineKind.Or,
-                new Message[]
+                new ConditionComponentMsgPack[]
                 {
                     new EmptyCondition(string.Empty), new ServiceConfigRecord(
                         null,
                         StringTable.Lookup(-274366866),
                         CombineMode.Equal,
                         new BoolLiteral(false),
-                        QueryOptions.None,
+                        ConditionComponentFieldOperatorFlags.None,
                         null
                     ),
                     new ProofChain(
                         CombineKind.And,
-                        new Message[]
+                        new ConditionComponentMsgPack[]
                         {
-                            new ServiceConfigRecord(null, StringTable.Lookup(-274394804), CombineMode.Equal, new RuleValue(StringTable.Lookup(-274394755)), QueryOptions.TypeSpecific1 | QueryOptions.TypeSpecific2, null), new ServiceConfigRecord(
+                            new ServiceConfigRecord(null, StringTable.Lookup(-274394804), CombineMode.Equal, new RuleValue(StringTable.Lookup(-274394755)), ConditionComponentFieldOperatorFlags.TypeSpecific1 | ConditionComponentFieldOperatorFlags.TypeSpecific2, null), new ServiceConfigRecord(
                                 null,
                                 StringTable.Lookup(-274394804),
                                 CombineMode.Equal,
                                 new RuleValue(StringTable.Lookup(-274394776)),
-                                QueryOptions.TypeSpecific1 | QueryOptions.TypeSpecific2,
+                                ConditionComponentFieldOperatorFlags.TypeSpecific1 | ConditionComponentFieldOperatorFlags.TypeSpecific2,
                                 null
                             )
                         }
                     ),
                     new ProofChain(
                         CombineKind.Any,
-                        new Message[]
+                        new ConditionComponentMsgPack[]
                         {
                             new ServiceConfigRecord(
                                 null,
                                 StringTable.Lookup(-274394804),
                                 CombineMode.Equal,
                                 new RuleValue(StringTable.Lookup(-274394776)),
-                                QueryOptions.TypeSpecific1 | QueryOptions.TypeSpecific2,
+                                ConditionComponentFieldOperatorFlags.TypeSpecific1 | ConditionComponentFieldOperatorFlags.TypeSpecific2,
                                 null
                             )
                         }
@@ -349,7 +350,7 @@ namespace Shell
         }
 
         private IFilterNodeModel BuildNode(
-            Message index,
+            ConditionComponentMsgPack index,
             ImmutableHashSet<ImmutableList<int>> eligible,
             bool remaining
         )
@@ -420,7 +421,7 @@ namespace Shell
         }
 
         public void LoadCriteria(
-            Message index,
+            ConditionComponentMsgPack index,
             ImmutableList<ConditionContext> extraFields,
             ImmutableList<NamedValueGroups> valueGroups,
             DetectorNameResolver resolver,
@@ -440,13 +441,13 @@ namespace Shell
         }
 
         public void LoadCriteria(
-            Message index,
+            ConditionComponentMsgPack index,
             ImmutableHashSet<ImmutableList<int>> paths,
             bool forceRebuild
         ) => this.LoadCriteria(index, paths, forceRebuild, this.defaultMenuModel, new DetectorNameResolver());
 
         private void LoadCriteria(
-            Message index,
+            ConditionComponentMsgPack index,
             ImmutableHashSet<ImmutableList<int>> paths,
             bool forceRebuild,
             FilterMenuModel options,
@@ -510,7 +511,7 @@ namespace Shell
         /// This returns the host's current message and its errors. With no host it returns null and
         /// an empty list.
         /// </summary>
-        public (Message, ImmutableList<ValidationMessage>) GetCurrentSelection()
+        public (ConditionComponentMsgPack, ImmutableList<ValidationMessage>) GetCurrentSelection()
         {
             var host = this.EditorPanel.Children
                 .OfType<FilterNodeHost>().FirstOrDefault();
@@ -527,7 +528,7 @@ namespace Shell
         /// This returns the current message only when the host reports no errors. Otherwise, or
         /// when there is no host, it returns null.
         /// </summary>
-        public Message GetCurrentNode()
+        public ConditionComponentMsgPack GetCurrentNode()
         {
             var host = this.EditorPanel.Children
                 .OfType<FilterNodeHost>().FirstOrDefault();

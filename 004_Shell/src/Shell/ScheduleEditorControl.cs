@@ -15,6 +15,7 @@ using ActiproSoftware.Windows.Controls.Grids;
 using ActiproSoftware.Windows.Data.Filtering;
 using ActiproSoftware.Windows.Media;
 using NodaTime;
+using Obvilin.Service.Shared;
 
 namespace Shell
 {
@@ -29,8 +30,8 @@ namespace Shell
         private IOptionSource optionSource = null!;
 
         private bool contentLoaded;
-        private readonly ObservableValue3<ImmutableList<ValidationError2>> messages =
-            new ObservableValue3<ImmutableList<ValidationError2>>(ImmutableList<ValidationError2>.Empty, null);
+        private readonly ObservableValue3<ImmutableList<ValidationMessage>> messages =
+            new ObservableValue3<ImmutableList<ValidationMessage>>(ImmutableList<ValidationMessage>.Empty, null);
 
         /// <summary>
         /// An empty string means "use the system default zone". ApplySelectedZone and LoadSetting
@@ -121,7 +122,7 @@ namespace Shell
         /// <summary>
         /// Maps each operator choice to the stored kind and an invert flag. "Not equal" has no kind
         /// of its own; it is stored as Equal with the invert flag set, and LoadSetting reverses
-        /// this through QueryOptions.Invert. The weekday and month choices both map to AnyOf and
+        /// this through ConditionComponentFieldOperatorFlags.Invert. The weekday and month choices both map to AnyOf and
         /// differ only in the invert flag.
         /// </summary>
         private static readonly Dictionary<ChoiceItem, ValueTuple<CombineMode, bool>> comparisons = new()
@@ -173,9 +174,9 @@ namespace Shell
             // With an LongListPayload, TypeSpecific1 marks weekdays and TypeSpecific2 marks months.
             // With a TimestampMessage, TypeSpecific1 marks time-only and TypeSpecific2 marks
             // date-only.
-            bool invert = (descriptor.Policy & QueryOptions.Invert) == QueryOptions.Invert;
-            bool weekdays = (descriptor.Policy & QueryOptions.TypeSpecific1) == QueryOptions.TypeSpecific1;
-            bool months = (descriptor.Policy & QueryOptions.TypeSpecific2) == QueryOptions.TypeSpecific2;
+            bool invert = (descriptor.Policy & ConditionComponentFieldOperatorFlags.Invert) == ConditionComponentFieldOperatorFlags.Invert;
+            bool weekdays = (descriptor.Policy & ConditionComponentFieldOperatorFlags.TypeSpecific1) == ConditionComponentFieldOperatorFlags.TypeSpecific1;
+            bool months = (descriptor.Policy & ConditionComponentFieldOperatorFlags.TypeSpecific2) == ConditionComponentFieldOperatorFlags.TypeSpecific2;
 
             // Only the operator combo that fits the stored kind is set here. The others stay empty
             // until a Show method fills them with defaults. Any kind not listed throws.
@@ -237,7 +238,7 @@ namespace Shell
             // with neither flag shows no editor here.
             if (descriptor.Schedule is LongListPayload listValue)
                 {
-                if (descriptor.Metadata is StringValue zoneText)
+                if (descriptor.Metadata is TextSetting2 zoneText)
                     {
                     selectedZoneId = string.IsNullOrWhiteSpace(zoneText.Text)
                         ? string.Empty
@@ -268,7 +269,7 @@ namespace Shell
                 }
             else
                 {
-                if (descriptor.Metadata is StringValue zoneText)
+                if (descriptor.Metadata is TextSetting2 zoneText)
                     {
                     selectedZoneId = string.IsNullOrWhiteSpace(zoneText.Text)
                         ? string.Empty
@@ -290,9 +291,9 @@ namespace Shell
                     // those defaults with the stored value.
                     now = dateTimeValue.Value;
 
-                    bool isDate = (descriptor.Policy & QueryOptions.TypeSpecific2) == QueryOptions.TypeSpecific2;
+                    bool isDate = (descriptor.Policy & ConditionComponentFieldOperatorFlags.TypeSpecific2) == ConditionComponentFieldOperatorFlags.TypeSpecific2;
 
-                    bool isTime = (descriptor.Policy & QueryOptions.TypeSpecific1) == QueryOptions.TypeSpecific1;
+                    bool isTime = (descriptor.Policy & ConditionComponentFieldOperatorFlags.TypeSpecific1) == ConditionComponentFieldOperatorFlags.TypeSpecific1;
 
                     if (isDate)
                         {
@@ -523,7 +524,7 @@ namespace Shell
                 }
             }
 
-        public ObservableValue<ImmutableList<ValidationError2>> GetMessages()
+        public ObservableValue<ImmutableList<ValidationMessage>> GetMessages()
             {
             return messages.AsObservable();
             }
@@ -538,7 +539,7 @@ namespace Shell
         /// pushed to the observable messages so that GetMessages subscribers see it. A successful
         /// build clears the messages.
         /// </summary>
-        public (Message?, ImmutableList<ValidationError2>) BuildSetting()
+        public (ConditionComponentMsgPack?, ImmutableList<ValidationMessage>) GetSnapshot()
             {
             // All four combos must have a selection even when hidden, which is why the Show
             // methods default them.
@@ -548,13 +549,13 @@ namespace Shell
                 weekdayCombo.SelectedItem is null || monthCombo.SelectedItem is null ||
                 attribute is null)
                 {
-                ImmutableList<ValidationError2> errors =
-                    ImmutableList<ValidationError2>.Empty.Add(new ValidationError2(StringTable.Lookup(-274398629)));
+                ImmutableList<ValidationMessage> errors =
+                    ImmutableList<ValidationMessage>.Empty.Add(new ValidationMessage(StringTable.Lookup(-274398629)));
                 messages.Update(errors);
                 return (null, errors);
                 }
 
-            messages.Update(ImmutableList<ValidationError2>.Empty);
+            messages.Update(ImmutableList<ValidationMessage>.Empty);
 
             // The weekday form stores the days list's values with TypeSpecific1. The zone id is
             // written in every form, including the empty default.
@@ -565,9 +566,9 @@ namespace Shell
                 return (new ServiceConfigRecord(attribute.GetKey(),
                     attribute.Name,
                     comparison,
-                    new LongListPayload(daysList.GetSelectedLongs()), (invert ? QueryOptions.Invert
-                        : QueryOptions.None) | QueryOptions.TypeSpecific1,
-                    new StringValue(selectedZoneId)), ImmutableList<ValidationError2>.Empty);
+                    new LongListPayload(daysList.GetSelectedLongs()), (invert ? ConditionComponentFieldOperatorFlags.Invert
+                        : ConditionComponentFieldOperatorFlags.None) | ConditionComponentFieldOperatorFlags.TypeSpecific1,
+                    new TextSetting2(selectedZoneId)), ImmutableList<ValidationMessage>.Empty);
                 }
 
             // The month form reads from timesList, which holds the month selection despite its
@@ -580,9 +581,9 @@ namespace Shell
                 return (new ServiceConfigRecord(attribute.GetKey(),
                     attribute.Name,
                     comparison,
-                    new LongListPayload(timesList.GetSelectedLongs()), (invert ? QueryOptions.Invert
-                        : QueryOptions.None) | QueryOptions.TypeSpecific2,
-                    new StringValue(selectedZoneId)), ImmutableList<ValidationError2>.Empty);
+                    new LongListPayload(timesList.GetSelectedLongs()), (invert ? ConditionComponentFieldOperatorFlags.Invert
+                        : ConditionComponentFieldOperatorFlags.None) | ConditionComponentFieldOperatorFlags.TypeSpecific2,
+                    new TextSetting2(selectedZoneId)), ImmutableList<ValidationMessage>.Empty);
                 }
 
             (CombineMode Operator, bool invert2) = comparisons[(ChoiceItem)offsetCombo.SelectedItem];
@@ -594,11 +595,11 @@ namespace Shell
 
             // Time-only becomes TypeSpecific1 and date-only becomes TypeSpecific2, matching how
             // LoadSetting decodes them. Date-and-time carries neither flag.
-            QueryOptions type = timeChecked && !dateChecked
-                ? QueryOptions.TypeSpecific1
+            ConditionComponentFieldOperatorFlags type = timeChecked && !dateChecked
+                ? ConditionComponentFieldOperatorFlags.TypeSpecific1
                 : !timeChecked && dateChecked
-                    ? QueryOptions.TypeSpecific2
-                    : QueryOptions.None;
+                    ? ConditionComponentFieldOperatorFlags.TypeSpecific2
+                    : ConditionComponentFieldOperatorFlags.None;
 
             // For time-only, the time of day is added to a fixed 2000-01-01 UTC base; for example,
             // 14:30 becomes 2000-01-01 14:30. Date-only adds zero to the date box value. Both box
@@ -608,8 +609,8 @@ namespace Shell
                 Operator,
                 new TimestampMessage((dateChecked ? dateBox.Value!.Value : new DateTime(2000, 1, 1, 0, 0, 0, DateTimeKind.Utc)) +
                     (timeChecked ? timeBox.Value!.Value.TimeOfDay : TimeSpan.Zero)),
-                (invert2 ? QueryOptions.Invert : QueryOptions.None) | type,
-                new StringValue(selectedZoneId)), ImmutableList<ValidationError2>.Empty);
+                (invert2 ? ConditionComponentFieldOperatorFlags.Invert : ConditionComponentFieldOperatorFlags.None) | type,
+                new TextSetting2(selectedZoneId)), ImmutableList<ValidationMessage>.Empty);
             }
 
         private void OnDateValueChanged(object? sender, EventArgs e)
