@@ -1,28 +1,12 @@
-// Stand-in for SQL Server Compact (not served on NuGet): the members the project calls. Connections are SQLite
-// connections on the same "Data Source" file. Written from the project's callers.
+// Stand-in for SQL Server Compact (not served on NuGet): the members the project calls, working on SQLite files
+// named by the connection string's "Data Source". Written from the project's callers.
 using System;
 using System.Data;
 using System.Data.Common;
-using System.Data.Entity.Infrastructure;
 using System.Data.SQLite;
 
 namespace System.Data.SqlServerCe
 {
-    public sealed class SqlCeConnectionFactory : IDbConnectionFactory
-    {
-        public SqlCeConnectionFactory(string providerInvariantName)
-        {
-            ProviderInvariantName = providerInvariantName;
-        }
-
-        public string ProviderInvariantName { get; }
-
-        public DbConnection CreateConnection(string nameOrConnectionString)
-        {
-            return new SQLiteConnection(nameOrConnectionString.Contains("=") ? nameOrConnectionString : $"Data Source={nameOrConnectionString}.sdf");
-        }
-    }
-
     public sealed class SqlCeEngine : IDisposable
     {
         readonly string _connectionString;
