@@ -1,19 +1,26 @@
 using System;
 using System.Diagnostics;
 
-/// <summary>
-/// Measures the time since it was started.
-/// </summary>
-public sealed class ElapsedTimer
+public readonly struct ElapsedTimer
 {
-    private readonly Stopwatch stopwatch;
+    private static readonly double TicksPerTimestamp = 1e7 / Stopwatch.Frequency;
 
-    private ElapsedTimer()
+    private readonly long startTimestamp;
+
+    private ElapsedTimer(long startTimestamp)
     {
-        stopwatch = Stopwatch.StartNew();
+        this.startTimestamp = startTimestamp;
     }
 
-    public static ElapsedTimer StartNew() => new ElapsedTimer();
+    public bool IsRunning() => startTimestamp != 0L;
 
-    public TimeSpan Elapsed() => stopwatch.Elapsed;
+    public static ElapsedTimer StartNew() => new(Stopwatch.GetTimestamp());
+
+    public TimeSpan Elapsed()
+    {
+        if (!IsRunning())
+            throw new InvalidOperationException(StringTable.GetPropertyName(-1584554654));
+        long delta = Stopwatch.GetTimestamp() - startTimestamp;
+        return new TimeSpan((long)(TicksPerTimestamp * delta));
+    }
 }
