@@ -100,7 +100,11 @@ internal sealed partial class BlockDatabase
             this.reason = reason;
         }
 
+        public long GetId() => id;
+
         public IPRange GetRange() => range;
+
+        public string GetReason() => reason;
 
         public override string ToString() => id.ToString(CultureInfo.InvariantCulture) + " " + range + " " + reason;
     }

@@ -61,6 +61,8 @@ internal sealed partial class BlockDatabase : LocalDatabase
         public string culledBlockIDs { get; set; }
         public string effectiveBlockIDs { get; set; }
         public string recommendedBlockIDs { get; set; }
+        public long blockEndTimestamp { get; set; }
+        public long generatedTimestamp { get; set; }
     }
 
     internal sealed class ContinuousBlockValues

@@ -69,7 +69,7 @@ public sealed class BlockRule
 
     public long GetSortOrder() => sortOrder;
 
-    public long GetPriority() => sortOrder;
+    public int GetPriority() => (int)sortOrder;
 
     public long GetRuleGroupId() => sortOrder;
 

@@ -12,6 +12,7 @@ using Microsoft.Extensions.Logging;
 using Microsoft.Extensions.Logging.Abstractions;
 using Obvilin.Common;
 using Obvilin.Core.Common;
+using LocalDatabase = Obvilin.Core.Common.LocalDatabase;
 
 internal sealed partial class BlockStateManager
 {
@@ -138,7 +139,7 @@ internal sealed partial class BlockStateManager
         // An empty set skips the database call.
         if (addresses.Count > 0)
         {
-            BlockDatabase.AddressSnapshot snapshot = database.LoadAddressSnapshot(addresses.ToArray(), clock);
+            BlockDatabase.BlockSnapshot2 snapshot = database.LoadAddressSnapshot(addresses.ToArray(), clock);
             ILookup<string, BlockDatabase.RecommendedBlockValues> recommended = snapshot.GetRecommendedValues().ToLookup(v => v.ip);
             ILookup<string, BlockDatabase.EffectiveBlockValues> effective = snapshot.GetEffectiveValues().ToLookup(v => v.ip);
             // Culled rows whose ip was rewritten are indexed twice, by the new address and by the
@@ -241,7 +242,7 @@ internal sealed partial class BlockStateManager
 
     public void ApplyRecommendations(IReadOnlyList<BlockDatabase.RecommendedBlockValues> recommendations, IReadOnlyList<(string sourceID, string entryID, string entryIP)> entries)
     {
-        database.RunOperation("IncursionRecommender Recommend BlockValues", () =>
+        database.RunInTransaction("IncursionRecommender Recommend BlockValues", () =>
         {
             using (LocalDatabase.TransactionStackTransaction transaction = database.BeginTransaction())
             {
@@ -314,7 +315,7 @@ internal sealed partial class BlockStateManager
         using (LocalDatabase.TransactionStackTransaction transaction = database.BeginTransaction())
         {
             logger.LogInformation("LoadFromDatabase: Clearing cache");
-            BlockDatabase.BlockSnapshot2 snapshot = database.LoadSnapshot(clock);
+            BlockDatabase.BlockSnapshot2 snapshot = database.GetLatestBlockValues(clock);
             logger.LogInformation(StringTable.GetPropertyName(-1584628367), ObjectDumper.DumpToString(snapshot));
             ILookup<string, BlockDatabase.RecommendedBlockValues> recommended = snapshot.GetRecommendedValues().ToLookup(
                 v => v.ip);
@@ -379,7 +380,7 @@ internal sealed partial class BlockStateManager
 
     public void ScheduleFullRecalculation()
     {
-        database.RunOperation("IncursionRecommender Cull", () =>
+        database.RunInTransaction("IncursionRecommender Cull", () =>
         {
             Cull();
         });
@@ -410,7 +411,7 @@ internal sealed partial class BlockStateManager
 
     public void ScheduleIncrementalRecalculation()
     {
-        database.RunOperation("IncursionRecommender UndoCulls", () =>
+        database.RunInTransaction("IncursionRecommender UndoCulls", () =>
         {
             UndoCulls();
         });

@@ -68,7 +68,7 @@ internal sealed partial class RuleSyncManager
                     new AcceptedResult(StringTable.GetPropertyName(-1584621546), StringTable.GetPropertyName(-1584620196), ComparisonOperator.StringEndsWith, new CaseOneType(StringTable.GetPropertyName(-1584620275)), FilterFlags.Invert, null),
                     new AcceptedResult(StringTable.GetPropertyName(-1584621546), StringTable.GetPropertyName(-1584620196), ComparisonOperator.StringStartsWith, new CaseOneType(StringTable.GetPropertyName(-1584620286)), FilterFlags.Invert, null),
                     new AcceptedResult(StringTable.GetPropertyName(-1584621546), StringTable.GetPropertyName(-1584620196), ComparisonOperator.StringContains, new CaseOneType(StringTable.GetPropertyName(-1584620251)), FilterFlags.Invert | FilterFlags.TypeSpecific2, null),
-                    new AcceptedResult(null, DefaultCalendar.GetDefault().GetFieldName(), ComparisonOperator.StringContains, new CaseOneType(StringTable.GetPropertyName(-1584620307)), FilterFlags.TypeSpecific2, null),
+                    new AcceptedResult(null, DefaultCalendar.GetDefault().GetName(), ComparisonOperator.StringContains, new CaseOneType(StringTable.GetPropertyName(-1584620307)), FilterFlags.TypeSpecific2, null),
                 }),
             this._conditionConverter);
         this._database.ApplyRule(rule, this._siteResolver, this._consistencyPolicy, -1);
@@ -240,7 +240,7 @@ internal sealed partial class RuleSyncManager
 
         this._logger.LogInformation(StringTable.GetPropertyName(-1584619716));
 
-        (List<(long ruleId, long ruleGroupId, ImmutableHashSet<IPAddress> blockedIpAddresses, Dictionary<IPAddress, ProbeResult2> newlyStartedPlaythroughs)> itemsToTransmitNewPlaythroughs, DateTime? minProcTime) = this._database.EvaluateBlocks();
+        (List<(long ruleId, long ruleGroupId, ImmutableHashSet<IPAddress> blockedIpAddresses, Dictionary<IPAddress, ProbeResult2> newlyStartedPlaythroughs)> itemsToTransmitNewPlaythroughs, DateTime? minProcTime) = this._database.LoadActiveBlocks();
 
         Dictionary<long, BlockRule> ruleById = this._ruleApplicatorByRuleIdMap.ToDictionary(kvp => kvp.Key, kvp => kvp.Value.GetCurrent());
 
@@ -637,10 +637,10 @@ internal sealed partial class RuleSyncManager
             {
                 RuleSlot slot = this.RuleStates[ruleId];
                 BlockRule rule = this.RuleDefinitions[ruleId];
-                if (slot.GetCurrentPriority() == rule.GetRevision())
+                if (slot.GetCurrentPriority() == rule.GetPriority())
                 {
                     // Skipped when an identical revision is already staged, so it stays pending.
-                    if (slot.GetPendingPriority() != rule.GetRevision())
+                    if (slot.GetPendingPriority() != rule.GetPriority())
                     {
                         slot.StagePending(rule);
                         slot.Commit(rule);
