@@ -359,7 +359,7 @@ internal sealed partial class BlockDatabase : Obvilin.Core.Common.LocalDatabase.
 			return GetTable().GetUpdater(connection);
 		}
 
-		private static readonly SqliteTableColumnDef<long?> accountIdColumn = new SqliteTableColumnDef<long?>("accountID", "INTEGER", true);
+		private static readonly SqliteTableColumnDef<long?> accountIdColumn = GetTable().Add(new SqliteTableColumnDef<long?>("accountID", "INTEGER", true));
 
 		public static SqliteTableColumnDef<string> GetIpColumn() => GetNameColumn();
 
@@ -435,9 +435,9 @@ internal sealed partial class BlockDatabase : Obvilin.Core.Common.LocalDatabase.
 			return GetTable().GetUpdater(connection);
 		}
 
-		private static readonly SqliteTableColumnDef<string> newColumn = new SqliteTableColumnDef<string>("sharedKeyPacket", "TEXT", true);
+		private static readonly SqliteTableColumnDef<string> newColumn = GetTable().Add(new SqliteTableColumnDef<string>("sharedKeyPacket", "TEXT", true));
 
-		private static readonly SqliteTableColumnDef<string> earliestImpulseColumn = new SqliteTableColumnDef<string>("earliestImpulse", "TEXT", true);
+		private static readonly SqliteTableColumnDef<string> earliestImpulseColumn = GetTable().Add(new SqliteTableColumnDef<string>("earliestImpulse", "TEXT", true));
 
 		public static SqliteTableColumnDef<string> GetNewColumn() => newColumn;
 

@@ -5,6 +5,7 @@ using System;
 using System.Collections.Generic;
 using System.Runtime.CompilerServices;
 using System.Threading;
+using System.Threading.Tasks;
 
 // The fields, constructor and plumbing of BlockDatabase that its other pieces use: the lock
 // every access takes, the scopes that time and anchor each piece of work, the migration list,
@@ -42,14 +43,15 @@ internal sealed partial class BlockDatabase : LocalDatabase
             new CreateBaseTablesOperation(),
             new CreateExtendedTablesOperation(),
             new CreateSupportTablesOperation(),
-            new CreateTablesOperation(),
             new CreateTablesOperation2(),
+            new CreateTablesOperation(),
             new CreateTablesOperation3(),
             new CreateAllTablesOperation(),
             new CreateCacheTableOperation(),
             new CreateSessionTableOperation(),
             new CreateTableMigration(),
             new EnsureTableOperation(),
+            new CreateRemainingTablesOperation(),
             new AddLongColumnMigration(),
             new AddDefaultColumnMigration(),
             new AddMissingColumnOperation(),
@@ -65,10 +67,27 @@ internal sealed partial class BlockDatabase : LocalDatabase
             new CreateIndexMigration(),
             new CreateImpulseIndexOperation(),
             new CreateRecordIndexOperation(),
-            new CopyObservationsOperation(),
             new PardonDeduplicationOperation(),
             new ReloadOperation(),
+            new CopyObservationsOperation(),
         };
+    }
+
+    /// <summary>
+    /// Creates the tables whose definitions stand in BlockDatabase and that no other step creates.
+    /// </summary>
+    private sealed class CreateRemainingTablesOperation : DatabaseOperation
+    {
+        public override string OperationName => "Create remaining tables";
+
+        public override async Task<bool> Perform(BlockDatabase database, SqliteConnection connection, Action<string> log)
+        {
+            foreach (SqliteTableDef table in new[] { AccountTableDefs.GetTable(), AccountTableOperations.GetTable(), BlobRecordTableSchema.table, BlockListTableSchema.Table, CombinedCulledBlockTable.GetTable(), ContentTableSchema.GetTable(), ContinuousBlockTable.GetTable(), CulledBlockTable.GetTable(), EntryTable.Table, EntryTableSchema.Table, KeyValueTableSchema.Table, PardonTableDefinitions.Table, RecommendedBlockTable.GetTable(), RecordTableAccessors.GetTable(), RecordTableSchema.Schema, SchemaAccessor.Instance2(), SnapshotTableSchema.GetTable(), TableDefinitions.GetTable() })
+            {
+                table.CreateTableIfNotExists(connection);
+            }
+            return true;
+        }
     }
 
     protected override void AfterInitialized()

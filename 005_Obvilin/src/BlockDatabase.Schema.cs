@@ -310,7 +310,50 @@ internal sealed partial class BlockDatabase : LocalDatabase
     }
 
     /// <summary>
-    /// Observation kinds, by detector name.
+    /// The list buckets of the paired account: bucket id and server, account, licence group, when
+    /// created, its cursor, and when it was replaced.
+    /// </summary>
+    private static partial class MessageTableSchema
+    {
+        static MessageTableSchema()
+        {
+            SubjectColumn = new SqliteTableColumnDef<string>("bucketServer", Text, false);
+            SenderColumn = new SqliteTableColumnDef<long>("listBucketID", Integer, false);
+            BodyColumn = new SqliteTableColumnDef<string>("accountID", Text, false);
+            StatusColumn = new SqliteTableColumnDef<string>("licenseGroupID", Text, false);
+            CreatedColumn = new SqliteTableColumnDef<long>("created", Integer, false);
+            ReadAtColumn = new SqliteTableColumnDef<long?>("ended", Integer, true);
+            DeletedAtColumn = new SqliteTableColumnDef<long?>("bucketCursor", Integer, true);
+            var table = new SqliteTableDef("AccountListBucket", "id");
+            table.Add(SubjectColumn);
+            table.Add(SenderColumn);
+            table.Add(BodyColumn);
+            table.Add(StatusColumn);
+            table.Add(CreatedColumn);
+            table.Add(ReadAtColumn);
+            table.Add(DeletedAtColumn);
+            Table = table;
+        }
+    }
+
+    /// <summary>
+    /// Observation kinds, by detector name and display name.
+    /// </summary>
+    private static partial class KeyValueTableDefinitions
+    {
+        static KeyValueTableDefinitions()
+        {
+            KeyColumn = new SqliteTableColumnDef<string>("name", Text, false);
+            ValueColumn = new SqliteTableColumnDef<string>("displayName", Text, true);
+            var table = new SqliteTableDef("ObservationType", "id");
+            table.Add(KeyColumn);
+            table.Add(ValueColumn);
+            Table = table;
+        }
+    }
+
+    /// <summary>
+    /// The fields of each observation kind: identifier and observation type.
     /// </summary>
     private static class ReferenceTables
     {
@@ -320,9 +363,9 @@ internal sealed partial class BlockDatabase : LocalDatabase
 
         static ReferenceTables()
         {
-            NameColumn = new SqliteTableColumnDef<string>("name", Text, false);
-            CountColumn = new SqliteTableColumnDef<long>("count", Integer, false);
-            var table = new SqliteTableDef("ObservationType", "id");
+            NameColumn = new SqliteTableColumnDef<string>("identifier", Text, false);
+            CountColumn = new SqliteTableColumnDef<long>("observationTypeID", Integer, false);
+            var table = new SqliteTableDef("ObservationField", "id");
             table.Add(NameColumn);
             table.Add(CountColumn);
             Table = table;

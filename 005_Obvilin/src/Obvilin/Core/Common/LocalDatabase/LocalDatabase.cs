@@ -83,11 +83,11 @@ namespace Obvilin.Core.Common.LocalDatabase
         /// Records every migration that has been applied; UNIQUE(name) stops a name from being
         /// recorded twice.
         /// </summary>
-        public static SqliteTableDef _databaseOperationsTable = new SqliteTableDef("database_operations", "UNIQUE(name)")
+        public static SqliteTableDef _databaseOperationsTable = new SqliteTableDef("database_operations", "id")
         {
             _databaseOperationsTable_name,
             _databaseOperationsTable_timestampUTC,
-        };
+        }.Configure(table => table.AddIndex(true, index => index.AddColumn(_databaseOperationsTable_name, true)));
 
         /// <summary>
         /// Call this once before any query, so that Dapper maps Guid? from blobs and long? from

@@ -87,13 +87,13 @@ namespace Obvilin.Core.Common.LocalDatabase
 
         internal static SqliteTransaction GetDirectTransactionFromConnection(SqliteConnection conn)
         {
-            // Reflection lookup of the non-public "SqliteTransaction" property runs once and is
+            // Reflection lookup of the non-public "Transaction" property runs once and is
             // cached. If the library renames that property, propInfo is null and the first call
             // throws.
             return LazyInitializer.EnsureInitialized(ref _directTransactionAccessor, ref _directTransactionAccessor_L, () =>
             {
                 var connType = typeof(SqliteConnection);
-                var propInfo = connType.GetProperty("SqliteTransaction", BindingFlags.Instance | BindingFlags.NonPublic);
+                var propInfo = connType.GetProperty("Transaction", BindingFlags.Instance | BindingFlags.NonPublic);
                 return cx => (SqliteTransaction)propInfo.GetValue(cx);
             })(conn);
         }
