@@ -1,3 +1,4 @@
+using Dapper;
 using Microsoft.Data.Sqlite;
 using Microsoft.Extensions.Logging;
 using Obvilin.Core.Common.LocalDatabase;
@@ -92,6 +93,10 @@ internal sealed partial class BlockDatabase : LocalDatabase
 
     protected override void AfterInitialized()
     {
+        foreach (var (id, name, displayName) in _sqliteConnection.Query<(long, string, string)>("SELECT " + BlockImpulseTableDefinitions.GetIdColumn().ColumnName + ", " + BlockImpulseTableDefinitions.GetTextColumn().ColumnName + ", " + BlockImpulseTableDefinitions.GetOtherTextColumn().ColumnName + " FROM " + BlockImpulseTableDefinitions.GetTable()))
+        {
+            CacheObservationType(id, new NamePair(name, displayName));
+        }
     }
 
     private DatabaseScope OpenScope(string name, bool readOnly, bool quiet) => CreateScope(name, readOnly, quiet);

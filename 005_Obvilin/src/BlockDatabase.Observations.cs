@@ -51,13 +51,18 @@ internal sealed partial class BlockDatabase : LocalDatabase
         using (var inserter = BlockImpulseTableDefinitions.CreateInserter(_sqliteConnection))
         {
             inserter.Set(BlockImpulseTableDefinitions.GetTextColumn().Value(type.GetFirst()), BlockImpulseTableDefinitions.GetOtherTextColumn().Value(type.GetSecond()));
-            return inserter.Insert(null, true, false);
+            long id = inserter.Insert(null, true, false);
+            CacheObservationType(id, type);
+            return id;
         }
     }
 
-    private NamePair LoadObservationType(long id)
+    /// <summary>
+    /// Observation rows name their type by id; GetCachedEntry turns the id back into the type.
+    /// </summary>
+    private void CacheObservationType(long id, NamePair type)
     {
-        return _sqliteConnection.Query<(string, string)>("SELECT " + BlockImpulseTableDefinitions.GetTextColumn().ColumnName + ", " + BlockImpulseTableDefinitions.GetOtherTextColumn().ColumnName + " FROM " + BlockImpulseTableDefinitions.GetTable() + " WHERE " + BlockImpulseTableDefinitions.GetIdColumn().ColumnName + " = @id", new { id }).Select(row => new NamePair(row.Item1, row.Item2)).FirstOrDefault();
+        cacheEntries[id] = new CacheEntry(id, type.GetFirst(), type, ImmutableDictionary<string, BlockRangeKey>.Empty);
     }
 
     /// <summary>
@@ -255,7 +260,7 @@ internal sealed partial class BlockDatabase : LocalDatabase
                 {
                     _sqliteConnection.Execute("UPDATE " + ContinuousBlockTable.GetTable() + " SET endedTimestamp = @now, endReason = @reason WHERE id = @id", new { now, reason = entry.GetReason(), id = entry.GetId() });
                 }
-                _sqliteConnection.Execute("INSERT OR REPLACE INTO " + RecommendedBlockTable.uvz() + " (id, ip, source, sourceID, blockEndTimestamp, blockConditions, generatedTimestamp, sourcePriority, earliestImpulseTimestamp) VALUES (@id, @ip, @source, @sourceID, @blockEndTimestamp, @blockConditions, @generatedTimestamp, @sourcePriority, @earliestImpulseTimestamp)", snapshot.GetRecommended());
+                _sqliteConnection.Execute("INSERT OR REPLACE INTO " + RecommendedBlockTable.uvz() + " (id, ip, source, sourceID, blockEndTimestamp, blockConditions, generatedTimestamp, sourcePriority, earliestImpulseTimestamp, CreatedAt, ClosedAt) VALUES (@id, @ip, @source, @sourceID, @blockEndTimestamp, @blockConditions, @generatedTimestamp, @sourcePriority, @earliestImpulseTimestamp, @generatedTimestamp, @blockEndTimestamp)", snapshot.GetRecommended());
                 _sqliteConnection.Execute("INSERT OR REPLACE INTO " + ContentTableSchema.GetTable() + " (id, ip, blockEndTimestamp, generatedTimestamp, recommendedBlockIDs, blockConditions) VALUES (@id, @ip, @blockEndTimestamp, @generatedTimestamp, @recommendedBlockIDs, @blockConditions)", snapshot.GetEffective());
                 _sqliteConnection.Execute("INSERT OR REPLACE INTO " + CulledBlockTable.uun() + " (id, ip, originalIP, effectiveBlockID, recommendedBlockIDs, generatedTimestamp, blockEndTimestamp) VALUES (@id, @ip, @originalIP, @effectiveBlockID, @recommendedBlockIDs, @generatedTimestamp, @blockEndTimestamp)", snapshot.GetCulled());
                 _sqliteConnection.Execute("INSERT OR REPLACE INTO " + CombinedCulledBlockTable.vzm() + " (id, ip, blockEndTimestamp, culledBlockIDs, effectiveBlockIDs, recommendedBlockIDs, generatedTimestamp) VALUES (@id, @ip, @blockEndTimestamp, @culledBlockIDs, @effectiveBlockIDs, @recommendedBlockIDs, @generatedTimestamp)", snapshot.GetCombinedCulled());

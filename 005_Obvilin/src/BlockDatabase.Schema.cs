@@ -492,6 +492,14 @@ internal sealed partial class BlockDatabase : LocalDatabase
             table.Add(LabelColumn);
             table.Add(SizeColumn);
             table.Add(WeightColumn);
+            // The recommendation itself, as the block state writes it.
+            table.Add(new SqliteTableColumnDef<string>("source", Text, true));
+            table.Add(new SqliteTableColumnDef<string>("sourceID", Text, true));
+            table.Add(new SqliteTableColumnDef<long?>("blockEndTimestamp", Integer, true));
+            table.Add(new SqliteTableColumnDef<byte[]>("blockConditions", Blob, true));
+            table.Add(new SqliteTableColumnDef<long?>("generatedTimestamp", Integer, true));
+            table.Add(new SqliteTableColumnDef<long?>("sourcePriority", Integer, true));
+            table.Add(new SqliteTableColumnDef<long?>("earliestImpulseTimestamp", Integer, true));
             Table = table.Configure(_ =>
             {
                 PrimaryIndex = _.AddIndex(false, index => index.AddColumn(KeyColumn, true));
