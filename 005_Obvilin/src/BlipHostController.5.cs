@@ -941,17 +941,6 @@ internal sealed partial class BlipHostController : ConfiguredService
 		{
 		}
 		
-		[System.Runtime.CompilerServices.AsyncStateMachineAttribute(typeof(ProgressPumpStateMachine))]
-		internal Task RunAsync()
-		{
-			ProgressPumpStateMachine a = default(ProgressPumpStateMachine);
-			a.Builder = System.Runtime.CompilerServices.AsyncTaskMethodBuilder.Create();
-			a.Owner = this;
-			a.State = -1;
-			a.Builder.Start(ref a);
-			return a.Builder.Task;
-		}
-		
 		internal void SetSettings(DownloadProgressSnapshot a)
 		{
 			this.currentSettings = a;
@@ -991,17 +980,6 @@ internal sealed partial class BlipHostController : ConfiguredService
 			{
 				this.upgradeContext.iar.hsm.Basic.Operations.AttemptedUpgradeOptionFailure.Update(new AttemptedUpgradeOptionFailure(this.upgradeContext.iaq, new Guid?(this.upgradeContext.ias), "Exception: " + a.Exception.InnerExceptions.First().ToString()));
 			}
-		}
-		
-		[System.Runtime.InteropServices.StructLayout(System.Runtime.InteropServices.LayoutKind.Auto)]
-		internal partial struct ProgressPumpStateMachine : System.Runtime.CompilerServices.IAsyncStateMachine
-		{
-			public int State;
-			public System.Runtime.CompilerServices.AsyncTaskMethodBuilder Builder;
-			
-			public DownloadProgressPump Owner;
-			
-			private TaskAwaiter awaiter;
 		}
 	}
 }

@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 
-internal sealed class BlipHostController : ConfiguredService
+internal sealed partial class BlipHostController : ConfiguredService
 {
   private static TKey Identity<TKey>(TKey key)
   {
