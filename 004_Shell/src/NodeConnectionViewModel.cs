@@ -15,24 +15,27 @@ using ReactiveUI;
 using Shell;
 using Obvilin.BlipData.Common;
 using Obvilin.BlipData.ObvilinService.Client;
+using Obvilin.Service.Shared;
+using Obvilin.Console.Common.Connections;
+using Obvilin.Known;
 
 public sealed class NodeConnectionViewModel : EndpointViewBase, INotifyPropertyChanged
 {
     private static long UniqueCounter = 1000;
-    private static ReportSink Log = LoggerFactory.Create(StringTable.Lookup(-274417088));
+    private static InAppLogger Log = InAppLog.MakeLogger(StringTable.Lookup(-274417088));
 
-    private static readonly PageKey UnknownDetail = new(LampState.Neutral, StringTable.Lookup(-274417050));
-    private static readonly PageKey AutoStartOffDetail = new(LampState.Warning, StringTable.Lookup(-274417044));
-    private static readonly PageKey AutoStartOnDetail = new(LampState.Ok, StringTable.Lookup(-274417022));
-    private static readonly PageKey NotActivatedDetail = new(LampState.Neutral, StringTable.Lookup(-274417012));
-    private static readonly PageKey CommunityDetail = new(LampState.Neutral, StringTable.Lookup(-274356385));
+    private static readonly WrappedLampStatus UnknownDetail = new(StatusColor.Dim, StringTable.Lookup(-274417050));
+    private static readonly WrappedLampStatus AutoStartOffDetail = new(StatusColor.Yellow, StringTable.Lookup(-274417044));
+    private static readonly WrappedLampStatus AutoStartOnDetail = new(StatusColor.Green, StringTable.Lookup(-274417022));
+    private static readonly WrappedLampStatus NotActivatedDetail = new(StatusColor.Dim, StringTable.Lookup(-274417012));
+    private static readonly WrappedLampStatus CommunityDetail = new(StatusColor.Dim, StringTable.Lookup(-274356385));
     /// <summary>
     /// Shares its text with NotActivatedDetail but is a separate instance, used when a status
     /// exists and the node is not activated.
     /// </summary>
-    private static readonly PageKey UnrenderedLicenseDetail = new(LampState.Neutral, StringTable.Lookup(-274417012));
-    private static readonly PageKey EnterpriseDetail = new(LampState.Ok, StringTable.Lookup(-274416985));
-    private static readonly PageKey TrialExpiredDetail = new(LampState.Error, StringTable.Lookup(-274416944));
+    private static readonly WrappedLampStatus UnrenderedLicenseDetail = new(StatusColor.Dim, StringTable.Lookup(-274417012));
+    private static readonly WrappedLampStatus EnterpriseDetail = new(StatusColor.Green, StringTable.Lookup(-274416985));
+    private static readonly WrappedLampStatus TrialExpiredDetail = new(StatusColor.Red, StringTable.Lookup(-274416944));
     private static LicenseStatus BlankLicenseStatus = LicenseStatus.CreateBlankSlate();
     private static readonly BadgeCollection ProviderBadges = new BadgeCollection(new[]
     {
@@ -48,16 +51,16 @@ public sealed class NodeConnectionViewModel : EndpointViewBase, INotifyPropertyC
     private readonly EndpointView EndpointView;
     private Guid nodeId;
     private readonly long hashCodeForDebug;
-    private readonly ObservableValue<ServiceEndpoint?> knownConnection;
-    private readonly ObservableValue<ServiceConnectionModel?> connectionSource;
-    private readonly ValueSubject<LampStatus> engineStartedLampStatus;
-    private readonly IObservable<LampStatus> engineStartedLampStatusObservable;
-    private readonly ValueSubject<LicenseDisplay> licenseStatusData;
+    private readonly ICurrentValue<IServiceConfigurationConnection?> knownConnection;
+    private readonly ICurrentValue<AvailableObvilinService?> connectionSource;
+    private readonly SerialCurrentValue<ILampStatus> engineStartedLampStatus;
+    private readonly IObservable<ILampStatus> engineStartedLampStatusObservable;
+    private readonly SerialCurrentValue<LicenseDisplay> licenseStatusData;
     private readonly IObservable<LicenseDisplay> licenseStatusDataObservable;
-    private readonly ValueSubject<BadgeCollection> engineStartedBadges;
+    private readonly SerialCurrentValue<BadgeCollection> engineStartedBadges;
     private readonly IObservable<BadgeCollection> engineStartedBadgesObservable;
-    private readonly ValueSubject<LampStatus> lampStatus;
-    private readonly IObservable<LampStatus> lampStatusObservable;
+    private readonly SerialCurrentValue<ILampStatus> lampStatus;
+    private readonly IObservable<ILampStatus> lampStatusObservable;
     private EndpointView.ConnectionReport? currentReport;
     private LicenseInfo? currentLicense;
     private LicenseInfo? previousLicense;
@@ -78,11 +81,11 @@ public sealed class NodeConnectionViewModel : EndpointViewBase, INotifyPropertyC
 
         // Each lamp starts with a neutral or offline value, so bindings have something to show
         // before any connection arrives.
-        engineStartedLampStatus = new ValueSubject<LampStatus>((LampStatus)UnknownDetail, (ScopeLifetime?)null);
+        engineStartedLampStatus = new SerialCurrentValue<ILampStatus>((ILampStatus)UnknownDetail, (Lifetime?)null);
         engineStartedLampStatusObservable = engineStartedLampStatus.AsObservable();
 
         // The license display starts as community until a connection supplies a status.
-        licenseStatusData = new ValueSubject<LicenseDisplay>(new LicenseDisplay((LampStatus)CommunityDetail, null, null), (ScopeLifetime?)null);
+        licenseStatusData = new SerialCurrentValue<LicenseDisplay>(new LicenseDisplay((ILampStatus)CommunityDetail, null, null), (Lifetime?)null);
         licenseStatusData.Tracing
             .OnValueChanged(x => Log.Report($"{StringTable.Lookup(-274362206)}{hashCodeForDebug}{StringTable.Lookup(-274345712)}{nodeId}{StringTable.Lookup(-274417523)}{DebugFormatter.Format(x.Item1)}{StringTable.Lookup(-274417452)}{x.Item2}"))
             .OnSourceAssigned(x => Log.Report($"{StringTable.Lookup(-274362206)}{hashCodeForDebug}{StringTable.Lookup(-274345712)}{nodeId}{StringTable.Lookup(-274417470)}{x.Item1}{StringTable.Lookup(-274417452)}{x.Item2}"))
@@ -90,14 +93,14 @@ public sealed class NodeConnectionViewModel : EndpointViewBase, INotifyPropertyC
             .OnSourceCompleted(x => Log.Report($"{StringTable.Lookup(-274362206)}{hashCodeForDebug}{StringTable.Lookup(-274345712)}{nodeId}{StringTable.Lookup(-274416827)}{x.Item1}{StringTable.Lookup(-274417452)}{x.Item2}{StringTable.Lookup(-274416812)}{x.Item3}"));
         licenseStatusDataObservable = licenseStatusData.AsObservable();
 
-        var offlineLamp = ServiceExtensions.CreateEndpoint(LampState.Off, StringTable.Lookup(-274356385));
-        lampStatus = new ValueSubject<LampStatus>(offlineLamp, (ScopeLifetime?)null);
+        var offlineLamp = LampStatusConstruction.Status(StatusColor.Dim, StringTable.Lookup(-274356385));
+        lampStatus = new SerialCurrentValue<ILampStatus>(offlineLamp, (Lifetime?)null);
         lampStatusObservable = lampStatus.AsObservable();
 
         // Placeholder text that is replaced on the first refresh.
         ConnInfo = StringTable.Lookup(-274358661);
 
-        engineStartedBadges = new ValueSubject<BadgeCollection>(BadgeCollection.CreateEmpty(), (ScopeLifetime?)null);
+        engineStartedBadges = new SerialCurrentValue<BadgeCollection>(BadgeCollection.CreateEmpty(), (Lifetime?)null);
         engineStartedBadgesObservable = engineStartedBadges.AsObservable();
 
         ConnectionSource.AsObservable()
@@ -121,7 +124,7 @@ public sealed class NodeConnectionViewModel : EndpointViewBase, INotifyPropertyC
                     // detail, which matters because the trial countdown depends on the current
                     // time. Its value is ignored.
                     licenseStatusData.Assign(connection.GetLicenseStatus().AsObservable()
-                        .CombineLatest<LicenseStatus, Unit, bool>(LicenseRefreshHub.Current().GetRefreshStream(), connection.IsActivated)
+                        .CombineLatest<LicenseStatus, Unit, bool>(Shell.App.Current().GetRefreshStream(), connection.IsActivated)
                         .Select(x => GetLicenseDetail(x.Item1, x.Item3))
                         .DistinctUntilChanged()
                         .Do(result => Log.Report($"{StringTable.Lookup(-274362206)}{hashCodeForDebug}{StringTable.Lookup(-274345712)}{nodeId}{StringTable.Lookup(-274416764)}{DebugFormatter.Format(result)}")));
@@ -130,7 +133,7 @@ public sealed class NodeConnectionViewModel : EndpointViewBase, INotifyPropertyC
 
                 Log.Report($"{StringTable.Lookup(-274362206)}{hashCodeForDebug}{StringTable.Lookup(-274417103)}");
                 lampStatus.Assign(offlineLamp);
-                engineStartedLampStatus.Assign((LampStatus)UnknownDetail);
+                engineStartedLampStatus.Assign((ILampStatus)UnknownDetail);
             });
 
         // Each Switch drops the previous connection's root and cache, so counts from an old
@@ -199,11 +202,11 @@ public sealed class NodeConnectionViewModel : EndpointViewBase, INotifyPropertyC
 
     public bool KnownToBeLoopbackOrInSetupPhase => EndpointView.IsSetupPhase();
 
-    public ObservableValue<ServiceEndpoint?> KnownConnection => knownConnection;
+    public ICurrentValue<IServiceConfigurationConnection?> KnownConnection => knownConnection;
 
-    internal ObservableValue<ServiceConnectionModel?> ConnectionSource => connectionSource;
+    internal ICurrentValue<AvailableObvilinService?> ConnectionSource => connectionSource;
 
-    internal ServiceConnectionModel? GetCurrentConnection() => ConnectionSource.Value;
+    internal AvailableObvilinService? GetCurrentConnection() => ConnectionSource.Value;
 
     public Guid NodeID => nodeId;
 
@@ -213,7 +216,7 @@ public sealed class NodeConnectionViewModel : EndpointViewBase, INotifyPropertyC
     /// Activation takes priority over the auto-start flag. A null flag means the value is not yet
     /// known.
     /// </summary>
-    private static LampStatus GetLampState(bool? autoStart, bool activated, Guid endpointRef, long viewRef)
+    private static ILampStatus GetLampState(bool? autoStart, bool activated, Guid endpointRef, long viewRef)
     {
         var result = !activated
             ? NotActivatedDetail
@@ -225,7 +228,7 @@ public sealed class NodeConnectionViewModel : EndpointViewBase, INotifyPropertyC
             };
 
         Log.Report($"{StringTable.Lookup(-274416955)}{endpointRef}{StringTable.Lookup(-274416923)}{autoStart}{StringTable.Lookup(-274418413)}{viewRef}{StringTable.Lookup(-274418402)}{activated}{StringTable.Lookup(-274418383)}{result.GetDetails()}");
-        return (LampStatus)result;
+        return (ILampStatus)result;
     }
 
     /// <summary>
@@ -235,18 +238,18 @@ public sealed class NodeConnectionViewModel : EndpointViewBase, INotifyPropertyC
     private static LicenseDisplay GetLicenseDetail(LicenseStatus? status, bool fractioned)
     {
         if (status == null)
-            return new((LampStatus)CommunityDetail, null, null);
+            return new((ILampStatus)CommunityDetail, null, null);
 
         // A blank-slate status, compared by Equals, means no license data has arrived yet.
         if (status.Equals(BlankLicenseStatus))
-            return new((LampStatus)CommunityDetail, null, null);
+            return new((ILampStatus)CommunityDetail, null, null);
 
         // Without activation the license lamp stays neutral, even if the status claims a license.
         if (!fractioned)
-            return new((LampStatus)UnrenderedLicenseDetail, null, null);
+            return new((ILampStatus)UnrenderedLicenseDetail, null, null);
 
         if (status.IsLicensed.GetValueOrDefault())
-            return new((LampStatus)EnterpriseDetail, null, null);
+            return new((ILampStatus)EnterpriseDetail, null, null);
 
         // Trial window is a fixed 30 days ending at TrialExpiry, so start = expiry - 30 days.
         // Example: expiry 9 days from now gives past = 21 days, fraction = 0.7, remainingFraction
@@ -292,7 +295,7 @@ public sealed class NodeConnectionViewModel : EndpointViewBase, INotifyPropertyC
 
         // Reached when the status is neither licensed nor trial, or is a trial without an expiry
         // date; both show the expired-trial lamp.
-        return new((LampStatus)TrialExpiredDetail, null, null);
+        return new((ILampStatus)TrialExpiredDetail, null, null);
     }
 
     /// <summary>
@@ -300,21 +303,21 @@ public sealed class NodeConnectionViewModel : EndpointViewBase, INotifyPropertyC
     /// </summary>
     public LabeledValue<int> BlockDetail { get; private set; }
 
-    public ObservableValue<BadgeCollection> EngineStartedBadgeModels => engineStartedBadges.AsObservable();
+    public ICurrentValue<BadgeCollection> EngineStartedBadgeModels => engineStartedBadges.AsObservable();
     public IObservable<BadgeCollection> EngineStartedBadgeModelsObservable => engineStartedBadgesObservable;
 
-    public ObservableValue<LicenseDisplay> LicenseStatusData => licenseStatusData.AsObservable();
+    public ICurrentValue<LicenseDisplay> LicenseStatusData => licenseStatusData.AsObservable();
     public IObservable<LicenseDisplay> LicenseStatusDataObservable => licenseStatusDataObservable;
 
     public string? EndpointTypeForSort => currentReport?.GetPeer().GetTransportKind().ToString();
     public Visibility IsRelayVisibility => currentReport?.GetPeer().GetTransportKind() == TransportKind.RelayTunnel ? Visibility.Visible : Visibility.Collapsed;
     public Visibility IsUdpVisibility => currentReport?.GetPeer().GetTransportKind() == TransportKind.Udp ? Visibility.Visible : Visibility.Collapsed;
 
-    public IObservable<LampStatus> LampStatusObservable => lampStatusObservable;
-    public ObservableValue<LampStatus> LampStatus => lampStatus.AsObservable();
+    public IObservable<ILampStatus> LampStatusObservable => lampStatusObservable;
+    public ICurrentValue<ILampStatus> LampStatus => lampStatus.AsObservable();
 
-    public IObservable<LampStatus> EngineStartedLampStatusObservable => engineStartedLampStatusObservable;
-    public ObservableValue<LampStatus> EngineStartedLampStatus => engineStartedLampStatus.AsObservable();
+    public IObservable<ILampStatus> EngineStartedLampStatusObservable => engineStartedLampStatusObservable;
+    public ICurrentValue<ILampStatus> EngineStartedLampStatus => engineStartedLampStatus.AsObservable();
 
     public LicenseInfo? CurrentAccountAndLicenseGroup => currentLicense;
 
@@ -322,7 +325,7 @@ public sealed class NodeConnectionViewModel : EndpointViewBase, INotifyPropertyC
 
     internal ConnectionEvent GetEndpointAccountGroup() => GetEndpointAccountGroupSource().Value;
 
-    internal ObservableValue<ConnectionEvent> GetEndpointAccountGroupSource() => EndpointView.CurrentEndpointAccountGroup();
+    internal ICurrentValue<ConnectionEvent> GetEndpointAccountGroupSource() => EndpointView.CurrentEndpointAccountGroup();
 
     public LicenseGroupID LicenseGroupIDGroupKey => EndpointView.LicenseGroupIDGroupKey();
 

@@ -9,6 +9,8 @@ using System.Reactive.Linq;
 using ReactiveUI;
 using System.Runtime.CompilerServices;
 using Obvilin.BlipData.Common;
+using Obvilin.Service.Shared;
+using Obvilin.Console.Common.Connections;
 
 /// <summary>
 /// Read-only details for one node. Every field is readonly and nothing shown assigns them, so
@@ -21,11 +23,11 @@ public sealed class NodeInfoViewModel : global::NodeItemBase, global::System.Com
     /// </summary>
     private static readonly global::LabeledValue<int> defaultBlockDetail = new global::LabeledValue<int>(global::StringTable.Lookup(-274421161), -1);
     /// <summary>
-    /// Lamp and licence fallbacks start in LampState.Unknown so a lamp reads as unknown, not
+    /// Lamp and licence fallbacks start in StatusColor.Missing so a lamp reads as unknown, not
     /// healthy, until a status arrives.
     /// </summary>
-    private static readonly global::LampStatus defaultLampStatus = new global::PageKey(global::LampState.Unknown, global::StringTable.Lookup(-274358661));
-    private static readonly global::LampStatus defaultEngineStartedLampStatus = new global::PageKey(global::LampState.Unknown, global::StringTable.Lookup(-274358661));
+    private static readonly global::Obvilin.Console.Common.Connections.ILampStatus defaultLampStatus = new global::Obvilin.Console.Common.Connections.WrappedLampStatus(global::Obvilin.Console.Common.Connections.StatusColor.Missing, global::StringTable.Lookup(-274358661));
+    private static readonly global::Obvilin.Console.Common.Connections.ILampStatus defaultEngineStartedLampStatus = new global::Obvilin.Console.Common.Connections.WrappedLampStatus(global::Obvilin.Console.Common.Connections.StatusColor.Missing, global::StringTable.Lookup(-274358661));
     /// <summary>
     /// One shared empty badge collection, so no per-node empty array is allocated.
     /// </summary>
@@ -34,18 +36,18 @@ public sealed class NodeInfoViewModel : global::NodeItemBase, global::System.Com
     /// The fallback licence status has no tuple details and a null last argument, so readers must
     /// handle both being absent.
     /// </summary>
-    private static readonly global::LicenseStatus defaultLicenseStatus = new global::LicenseStatus(new global::PageKey(global::LampState.Unknown, global::StringTable.Lookup(-274358661)), default((string, double, bool)?), null);
+    private static readonly global::LicenseStatus defaultLicenseStatus = new global::LicenseStatus(new global::Obvilin.Console.Common.Connections.WrappedLampStatus(global::Obvilin.Console.Common.Connections.StatusColor.Missing, global::StringTable.Lookup(-274358661)), default((string, double, bool)?), null);
 
     private readonly global::System.Guid nodeId;
     private readonly string majorDetail;
     private readonly global::LabeledValue<int> blockDetail;
-    private readonly global::ObservableValue<global::LampStatus> lampStatus;
-    private readonly global::System.IObservable<global::LampStatus> lampStatusObservable;
-    private readonly global::ObservableValue<global::LampStatus> engineStartedLampStatus;
-    private readonly global::System.IObservable<global::LampStatus> engineStartedLampStatusObservable;
-    private readonly global::ObservableValue<global::BadgeCollection> engineStartedBadgeModels;
+    private readonly global::Obvilin.Service.Shared.ICurrentValue<global::Obvilin.Console.Common.Connections.ILampStatus> lampStatus;
+    private readonly global::System.IObservable<global::Obvilin.Console.Common.Connections.ILampStatus> lampStatusObservable;
+    private readonly global::Obvilin.Service.Shared.ICurrentValue<global::Obvilin.Console.Common.Connections.ILampStatus> engineStartedLampStatus;
+    private readonly global::System.IObservable<global::Obvilin.Console.Common.Connections.ILampStatus> engineStartedLampStatusObservable;
+    private readonly global::Obvilin.Service.Shared.ICurrentValue<global::BadgeCollection> engineStartedBadgeModels;
     private readonly global::System.IObservable<global::BadgeCollection> engineStartedBadgeModelsObservable;
-    private readonly global::ObservableValue<global::LicenseStatus> licenseStatusData;
+    private readonly global::Obvilin.Service.Shared.ICurrentValue<global::LicenseStatus> licenseStatusData;
     private readonly global::System.IObservable<global::LicenseStatus> licenseStatusDataObservable;
     private readonly string osDetail;
     private readonly string versionDetail;
@@ -97,7 +99,7 @@ public sealed class NodeInfoViewModel : global::NodeItemBase, global::System.Com
         }
     }
 
-    public global::ObservableValue<global::LampStatus> LampStatus
+    public global::Obvilin.Service.Shared.ICurrentValue<global::Obvilin.Console.Common.Connections.ILampStatus> LampStatus
     {
         get
         {
@@ -105,7 +107,7 @@ public sealed class NodeInfoViewModel : global::NodeItemBase, global::System.Com
         }
     }
 
-    public global::System.IObservable<global::LampStatus> LampStatusObservable
+    public global::System.IObservable<global::Obvilin.Console.Common.Connections.ILampStatus> LampStatusObservable
     {
         get
         {
@@ -113,7 +115,7 @@ public sealed class NodeInfoViewModel : global::NodeItemBase, global::System.Com
         }
     }
 
-    public global::ObservableValue<global::LampStatus> EngineStartedLampStatus
+    public global::Obvilin.Service.Shared.ICurrentValue<global::Obvilin.Console.Common.Connections.ILampStatus> EngineStartedLampStatus
     {
         get
         {
@@ -121,7 +123,7 @@ public sealed class NodeInfoViewModel : global::NodeItemBase, global::System.Com
         }
     }
 
-    public global::System.IObservable<global::LampStatus> EngineStartedLampStatusObservable
+    public global::System.IObservable<global::Obvilin.Console.Common.Connections.ILampStatus> EngineStartedLampStatusObservable
     {
         get
         {
@@ -129,7 +131,7 @@ public sealed class NodeInfoViewModel : global::NodeItemBase, global::System.Com
         }
     }
 
-    public global::ObservableValue<global::BadgeCollection> EngineStartedBadgeModels
+    public global::Obvilin.Service.Shared.ICurrentValue<global::BadgeCollection> EngineStartedBadgeModels
     {
         get
         {
@@ -145,7 +147,7 @@ public sealed class NodeInfoViewModel : global::NodeItemBase, global::System.Com
         }
     }
 
-    public global::ObservableValue<global::LicenseStatus> LicenseStatusData
+    public global::Obvilin.Service.Shared.ICurrentValue<global::LicenseStatus> LicenseStatusData
     {
         get
         {

@@ -9,6 +9,9 @@ using System.Text.RegularExpressions;
 using System.Windows;
 using System.Windows.Threading;
 using ReactiveUI;
+using Obvilin.Service.Shared;
+using Obvilin.Known;
+using Obvilin.RelayCommunicationCommon;
 
 namespace Shell
 {
@@ -165,21 +168,21 @@ namespace Shell
             private readonly IUpgradeService localNode;
             private readonly NodeHub nodeHub;
             private readonly Dispatcher dispatcher;
-            private readonly ReportSink endpointLogger;
+            private readonly InAppLogger endpointLogger;
 
             private readonly Dictionary<Guid, NodeConnectionViewModel> cachedConnections = new();
             private ImmutableHashSet<Guid> LoopbackOrSetupEndpointIDs = ImmutableHashSet<Guid>.Empty;
             private ImmutableList<EndpointItemViewModel> AllEndpoints = ImmutableList<EndpointItemViewModel>.Empty;
-            private readonly ObservableValue3<ImmutableList<EndpointItemViewModel>> AllEndpointsMediator;
+            private readonly MutableCurrentValue<ImmutableList<EndpointItemViewModel>> AllEndpointsMediator;
 
             public DiscoveredNodesTracker(IUpgradeService localNode, NodeHub nodeHub, Dispatcher dispatcher)
             {
                 this.localNode = localNode;
                 this.nodeHub = nodeHub;
                 this.dispatcher = dispatcher;
-                this.endpointLogger = LoggerFactory.Create("discovery");
+                this.endpointLogger = InAppLog.MakeLogger("discovery");
 
-                this.AllEndpointsMediator = new(ImmutableList<EndpointItemViewModel>.Empty, ScopeLifetime.GetDetached());
+                this.AllEndpointsMediator = new(ImmutableList<EndpointItemViewModel>.Empty, Lifetime.AppLifetime);
             }
 
             private void DatabaseDiscoveredEndpointsUpdated(DiscoverySnapshot resultGotFromDatabase)
@@ -276,7 +279,7 @@ namespace Shell
                     .Throttle(TimeSpan.FromSeconds(0.9))
                     .Subscribe(LicenseDatabaseUpdated);
 
-                LoggerFactory.Create("changes");
+                InAppLog.MakeLogger("changes");
 
                 nodeHub.ObserveChanges()
                     .Buffer(TimeSpan.FromSeconds(0.25))
@@ -349,7 +352,7 @@ namespace Shell
                 AllEndpointsMediator.Update(visibleWindows);
             }
 
-            public ObservableValue<ImmutableList<EndpointItemViewModel>> GetNodesStream()
+            public ICurrentValue<ImmutableList<EndpointItemViewModel>> GetNodesStream()
             {
                 return AllEndpointsMediator.AsObservable();
             }
@@ -366,7 +369,7 @@ namespace Shell
                 localNode.ExecuteWhenDatabaseGathersInfo(DatabaseGathersInfo);
             }
 
-            private void DatabaseGathersInfo(DiscoverySnapshot snapshot, IReadOnlyList<NodeRef> endpoints)
+            private void DatabaseGathersInfo(DiscoverySnapshot snapshot, IReadOnlyList<AuthenticationTicket> endpoints)
             {
                 var context = new DispatchContext();
                 context.owner = this;
@@ -380,7 +383,7 @@ namespace Shell
 
             internal sealed partial class DispatchContext
             {
-                public IReadOnlyList<NodeRef> endpoints;
+                public IReadOnlyList<AuthenticationTicket> endpoints;
                 public DiscoverySnapshot snapshot;
                 public DiscoveredNodesTracker owner;
             }

@@ -5,6 +5,7 @@ using Obvilin.Service.Shared;
 using Obvilin.Console.Windows.Controls;
 using ReactiveUI;
 using System.Threading.Tasks;
+using Obvilin.Console.Common.Connections;
 
 namespace Shell
 {
@@ -18,12 +19,12 @@ namespace Shell
         /// </summary>
         private DetailsViewModel dialogService;
 
-        public ScopeLifetime ServiceHost { get; set; }
+        public Lifetime ServiceHost { get; set; }
 
         /// <summary>
         /// Each send method re-reads Value and does nothing when it is null.
         /// </summary>
-        public ObservableValue<ServiceEndpoint> ServiceClient { get; set; }
+        public ICurrentValue<IServiceConfigurationConnection> ServiceClient { get; set; }
 
         public ReportRecipientsView()
         {

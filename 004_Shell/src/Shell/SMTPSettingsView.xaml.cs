@@ -7,6 +7,8 @@ using System.Text.RegularExpressions;
 using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Controls;
+using Obvilin.Console.Common.Connections;
+using Obvilin.Known;
 using SmtpFieldError = Obvilin.Console.Windows.Controls.SMTPSettingsViewModel.SmtpFieldError;
 using SmtpSettingsViewModel = Obvilin.Console.Windows.Controls.SMTPSettingsViewModel.SmtpSettingsViewModel;
 
@@ -14,15 +16,15 @@ namespace Shell
 {
     public sealed partial class SMTPSettingsView : SmtpSettingsViewBase, IValidatingView<SmtpSettingsViewModel, SmtpFieldError>, ICriteriaView
     {
-        private static Log Logger = LoggerFactory.Create(StringTable.Lookup(-274349088));
+        private static InAppLogger Logger = InAppLog.MakeLogger(StringTable.Lookup(-274349088));
 
-        public ScopeLifetime VerificationSourceProperty
+        public Lifetime VerificationSourceProperty
         {
             get;
             set;
         }
 
-        public ObservableValue<ServiceEndpoint> SendServiceProperty
+        public ICurrentValue<IServiceConfigurationConnection> SendServiceProperty
         {
             get;
             set;
@@ -178,7 +180,7 @@ namespace Shell
             string verificationAddress = request.VerificationAddress;
             if (verificationAddress != null)
             {
-                ServiceEndpoint widgetactorref = SendServiceProperty?.Value;
+                IServiceConfigurationConnection widgetactorref = SendServiceProperty?.Value;
                 if (widgetactorref is null)
                 {
                     return;
@@ -204,7 +206,7 @@ namespace Shell
                 VerificationOperation soophandler = new VerificationOperation(vmdriver, token, msg, verificationAddress,
                     blipsettings =>
                     {
-                        ServiceEndpoint endpoint = SendServiceProperty?.Value;
+                        IServiceConfigurationConnection endpoint = SendServiceProperty?.Value;
                         if (endpoint is null)
                         {
                             return;
@@ -220,7 +222,7 @@ namespace Shell
             }
             else
             {
-                ServiceEndpoint widgetactorref = SendServiceProperty?.Value;
+                IServiceConfigurationConnection widgetactorref = SendServiceProperty?.Value;
                 if (widgetactorref is null)
                 {
                     return;

@@ -12,6 +12,9 @@ using System.Windows.Controls;
 using System.Windows.Data;
 using Obvilin.BlipData.Common;
 using Obvilin.Console.Windows.Controls;
+using Obvilin.Service.Shared;
+using Obvilin.Console.Common.Connections;
+using Obvilin.Known;
 
 namespace Shell
 {
@@ -20,7 +23,7 @@ namespace Shell
     /// </summary>
     public sealed partial class UpgradeStatusPanel : UserControl
     {
-        private readonly ValueSubject<bool> isStarted;
+        private readonly SerialCurrentValue<bool> isStarted;
         private readonly ReactiveValue<bool> isStartedValue;
         private Guid? nodeId;
 
@@ -70,7 +73,7 @@ namespace Shell
             }
         }
 
-        private static readonly Log log = LoggerFactory.Create(StringTable.Lookup(-274416413));
+        private static readonly InAppLogger log = InAppLog.MakeLogger(StringTable.Lookup(-274416413));
 
         public NodeViewModel? PotentialEndpointViewModel
         {
@@ -183,10 +186,10 @@ namespace Shell
             InitializeComponent();
             // Starts as not started, so the action border stays disabled until a status reports a
             // started service.
-            isStarted = new ValueSubject<bool>(false, null);
+            isStarted = new SerialCurrentValue<bool>(false, null);
             // A detached lifetime means the wrapper is not tied to a scope that ends with the
             // panel.
-            isStartedValue = new ReactiveValue<bool>(isStarted, ScopeLifetime.GetDetached());
+            isStartedValue = new ReactiveValue<bool>(isStarted, Lifetime.AppLifetime);
         }
 
         private static void OnAvailableOrCurrentUpgradeStatusInfoChanged(DependencyObject sender, DependencyPropertyChangedEventArgs args)
@@ -275,13 +278,13 @@ namespace Shell
         {
             private string name;
             private Guid nodeId;
-            private ServiceConnectionModel? status;
+            private AvailableObvilinService? status;
             private StartedUpgradeOption? upgradeOption;
             private ImmutableList<EndpointItem> items;
             private ImmutableList<UpgradeOptionCache.UpgradeEntry> endpoints;
             private CurrentUpgradeStatusServiceViewModel viewModel;
 
-            public CombinedUpgradeInfo(string name, Guid nodeId, ServiceConnectionModel? status, StartedUpgradeOption? upgradeOption, ImmutableList<EndpointItem> items, ImmutableList<UpgradeOptionCache.UpgradeEntry> endpoints, CurrentUpgradeStatusServiceViewModel viewModel)
+            public CombinedUpgradeInfo(string name, Guid nodeId, AvailableObvilinService? status, StartedUpgradeOption? upgradeOption, ImmutableList<EndpointItem> items, ImmutableList<UpgradeOptionCache.UpgradeEntry> endpoints, CurrentUpgradeStatusServiceViewModel viewModel)
             {
                 this.name = name;
                 this.nodeId = nodeId;
@@ -338,7 +341,7 @@ namespace Shell
                 }
             }
 
-            public ServiceConnectionModel? Status
+            public AvailableObvilinService? Status
             {
                 get
                 {
@@ -445,7 +448,7 @@ namespace Shell
             {
                 // Combines field hashes in declaration order with a fixed multiplier; the product
                 // may overflow and wrap, which is harmless in an unchecked context.
-                return ((((((EqualityComparer<Type>.Default.GetHashCode(GetRuntimeType()) * -1521134295 + EqualityComparer<string>.Default.GetHashCode(name)) * -1521134295 + EqualityComparer<Guid>.Default.GetHashCode(nodeId)) * -1521134295 + EqualityComparer<ServiceConnectionModel?>.Default.GetHashCode(status)) * -1521134295 + EqualityComparer<StartedUpgradeOption?>.Default.GetHashCode(upgradeOption)) * -1521134295 + EqualityComparer<ImmutableList<EndpointItem>>.Default.GetHashCode(items)) * -1521134295 + EqualityComparer<ImmutableList<UpgradeOptionCache.UpgradeEntry>>.Default.GetHashCode(endpoints)) * -1521134295 + EqualityComparer<CurrentUpgradeStatusServiceViewModel>.Default.GetHashCode(viewModel);
+                return ((((((EqualityComparer<Type>.Default.GetHashCode(GetRuntimeType()) * -1521134295 + EqualityComparer<string>.Default.GetHashCode(name)) * -1521134295 + EqualityComparer<Guid>.Default.GetHashCode(nodeId)) * -1521134295 + EqualityComparer<AvailableObvilinService?>.Default.GetHashCode(status)) * -1521134295 + EqualityComparer<StartedUpgradeOption?>.Default.GetHashCode(upgradeOption)) * -1521134295 + EqualityComparer<ImmutableList<EndpointItem>>.Default.GetHashCode(items)) * -1521134295 + EqualityComparer<ImmutableList<UpgradeOptionCache.UpgradeEntry>>.Default.GetHashCode(endpoints)) * -1521134295 + EqualityComparer<CurrentUpgradeStatusServiceViewModel>.Default.GetHashCode(viewModel);
             }
 
             public override bool Equals(object? obj)
@@ -455,7 +458,7 @@ namespace Shell
 
             public bool Equals(CombinedUpgradeInfo? other)
             {
-                return (object?)this == other || ((object?)other != null && GetRuntimeType() == other.GetRuntimeType() && EqualityComparer<string>.Default.Equals(name, other.name) && EqualityComparer<Guid>.Default.Equals(nodeId, other.nodeId) && EqualityComparer<ServiceConnectionModel?>.Default.Equals(status, other.status) && EqualityComparer<StartedUpgradeOption?>.Default.Equals(upgradeOption, other.upgradeOption) && EqualityComparer<ImmutableList<EndpointItem>>.Default.Equals(items, other.items) && EqualityComparer<ImmutableList<UpgradeOptionCache.UpgradeEntry>>.Default.Equals(endpoints, other.endpoints) && EqualityComparer<CurrentUpgradeStatusServiceViewModel>.Default.Equals(viewModel, other.viewModel));
+                return (object?)this == other || ((object?)other != null && GetRuntimeType() == other.GetRuntimeType() && EqualityComparer<string>.Default.Equals(name, other.name) && EqualityComparer<Guid>.Default.Equals(nodeId, other.nodeId) && EqualityComparer<AvailableObvilinService?>.Default.Equals(status, other.status) && EqualityComparer<StartedUpgradeOption?>.Default.Equals(upgradeOption, other.upgradeOption) && EqualityComparer<ImmutableList<EndpointItem>>.Default.Equals(items, other.items) && EqualityComparer<ImmutableList<UpgradeOptionCache.UpgradeEntry>>.Default.Equals(endpoints, other.endpoints) && EqualityComparer<CurrentUpgradeStatusServiceViewModel>.Default.Equals(viewModel, other.viewModel));
             }
 
             public CombinedUpgradeInfo Clone()
@@ -466,7 +469,7 @@ namespace Shell
             /// <summary>
             /// Yields the fields in constructor order, for positional deconstruction.
             /// </summary>
-            public void Deconstruct(out string name, out Guid nodeId, out ServiceConnectionModel? status, out StartedUpgradeOption? upgradeOption, out ImmutableList<EndpointItem> items, out ImmutableList<UpgradeOptionCache.UpgradeEntry> endpoints, out CurrentUpgradeStatusServiceViewModel viewModel)
+            public void Deconstruct(out string name, out Guid nodeId, out AvailableObvilinService? status, out StartedUpgradeOption? upgradeOption, out ImmutableList<EndpointItem> items, out ImmutableList<UpgradeOptionCache.UpgradeEntry> endpoints, out CurrentUpgradeStatusServiceViewModel viewModel)
             {
                 name = GetName();
                 nodeId = NodeID;
@@ -491,8 +494,8 @@ namespace Shell
         {
             // The shared states are static, so the first panel to load creates them and later
             // panels reuse them.
-            LazyInitializer.EnsureInitialized(ref itemsState, static () => new ReactiveValue<ImmutableList<EndpointItem>>(AppHost.Current().GetRootViewModel().GetEndpointItems(), ScopeLifetime.GetDetached()));
-            LazyInitializer.EnsureInitialized(ref endpointsState, static () => new ReactiveValue<ImmutableList<UpgradeOptionCache.UpgradeEntry>>(AppHost.Current().GetRootViewModel().GetUpgradeEntries(), ScopeLifetime.GetDetached()));
+            LazyInitializer.EnsureInitialized(ref itemsState, static () => new ReactiveValue<ImmutableList<EndpointItem>>(App.Current().GetRootViewModel().GetEndpointItems(), Lifetime.AppLifetime));
+            LazyInitializer.EnsureInitialized(ref endpointsState, static () => new ReactiveValue<ImmutableList<UpgradeOptionCache.UpgradeEntry>>(App.Current().GetRootViewModel().GetUpgradeEntries(), Lifetime.AppLifetime));
             EnsureSharedStateInitialized();
             // The border, and with it the action button, is enabled only while the started flag is
             // true.

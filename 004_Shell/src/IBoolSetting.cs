@@ -1,7 +1,0 @@
-/// <summary>
-/// A setting holding a bool.
-/// </summary>
-public interface IBoolSetting
-{
-    ObservableValue<bool> Value { get; }
-}
