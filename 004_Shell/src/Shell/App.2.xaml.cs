@@ -27,7 +27,7 @@ namespace Shell
 
         internal sealed class CleanupScheduler
         {
-            private readonly DirectoryPath paths;
+            private readonly FolderPath paths;
             private readonly Dictionary<string, LogFolderCleaner> cleaners = new Dictionary<string, LogFolderCleaner>();
             private readonly object syncRoot = new object();
 
@@ -71,13 +71,13 @@ namespace Shell
             {
                 private static readonly Regex archiveNamePattern = new Regex(StringTable.Lookup(-274371681), RegexOptions.IgnoreCase);
 
-                private readonly DirectoryPath paths;
+                private readonly FolderPath paths;
                 private readonly string namePrefix;
                 private int zipAfterDays = 4;
                 private int deleteAfterDays = 10;
                 private DateTime lastRun = DateTime.MinValue;
 
-                public LogFolderCleaner(DirectoryPath paths, string namePrefix)
+                public LogFolderCleaner(FolderPath paths, string namePrefix)
                 {
                     this.paths = paths;
                     this.namePrefix = namePrefix;
@@ -99,8 +99,8 @@ namespace Shell
                     var toZip = new List<string>();
                     foreach (string entry in entries)
                     {
-                        var file = new DirectoryFile(entry);
-                        string name = file.GetName();
+                        var file = new AppConfig(paths, Path.GetFileName(entry));
+                        string name = file.GetFileName();
                         bool isLog = name.EndsWith(StringTable.Lookup(-274371752), StringComparison.OrdinalIgnoreCase);
                         bool isArchive = name.EndsWith(StringTable.Lookup(-274371725), StringComparison.OrdinalIgnoreCase);
                         if (!(isLog || isArchive))

@@ -28,7 +28,7 @@ namespace Shell
         {
             private readonly string tag;
             private (StreamWriter dest, DateTime date)? writer;
-            private readonly DirectoryPath directory;
+            private readonly FolderPath directory;
             private readonly Action<string> write;
             private readonly object lock_ = new object();
             private static readonly Action<string> NothingToDo = _ => { };
@@ -90,7 +90,7 @@ namespace Shell
                 var sl = this.directory.GetFile(name);
                 // Append keeps the earlier lines when the same day's file is reopened. Read and
                 // Delete sharing let other processes read the log, or delete it, while it is open.
-                var stream = new FileStream(sl.GetFilePath(), FileMode.Append, FileAccess.Write, FileShare.Read | FileShare.Delete);
+                var stream = new FileStream(sl.GetFullPath(), FileMode.Append, FileAccess.Write, FileShare.Read | FileShare.Delete);
                 var encoding = Encodings.GetUtf8NoBom();
                 return new StreamWriter(stream, encoding);
             }

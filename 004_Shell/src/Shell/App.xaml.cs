@@ -512,7 +512,7 @@ namespace Shell
             return ((App)System.Windows.Application.Current).appPaths;
         }
 
-        internal DirectoryPath GetPathResolver()
+        internal FolderPath GetPathResolver()
         {
             return GetServiceHost().GetCacheFolder();
         }

@@ -11,7 +11,7 @@ namespace Shell
     /// </summary>
     public sealed partial class UpdateWindow : Window
     {
-        private DirectoryFile? availableUpdate;
+        private AppConfig? availableUpdate;
 
         public UpdateWindow()
         {
@@ -65,7 +65,7 @@ namespace Shell
             {
                 // On .NET 6 UseShellExecute defaults to false, so it must be true to open the file
                 // through its associated program.
-                Process.Start(new ProcessStartInfo(update.GetFilePath())
+                Process.Start(new ProcessStartInfo(update.GetFullPath())
                 {
                     UseShellExecute = true,
                 });
