@@ -32,10 +32,10 @@ namespace Shell
                 // one-way to this chrome, so it follows later changes by itself.
                 var template = new DataTemplate();
                 var root = new FrameworkElementFactory(typeof(Grid));
-                var telephone = new FrameworkElementFactory(typeof(HelpIconButton));
+                var telephone = new FrameworkElementFactory(typeof(HelpButton));
 
-                telephone.SetValue(HelpIconButton.IsWindowWideHelpButtonProperty, true);
-                telephone.SetBinding(HelpIconButton.HelpTopicIDProperty, new System.Windows.Data.Binding(nameof(this.HelpButtonTopic)) { Source = this, Mode = System.Windows.Data.BindingMode.OneWay });
+                telephone.SetValue(HelpButton.IsWindowWideHelpButtonProperty, true);
+                telephone.SetBinding(HelpButton.HelpTopicIDProperty, new System.Windows.Data.Binding(nameof(this.HelpButtonTopic)) { Source = this, Mode = System.Windows.Data.BindingMode.OneWay });
                 root.AppendChild(telephone);
                 template.VisualTree = root;
                 this.TitleBarRightContentTemplate = template;
