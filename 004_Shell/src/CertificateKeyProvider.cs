@@ -5,12 +5,13 @@ using System.Linq;
 using System.Runtime.CompilerServices;
 using System.Security.Cryptography;
 using System.Security.Cryptography.X509Certificates;
+using Obvilin.Backend.Client;
 
 /// <summary>
 /// Resolves keys from a certificate chain, where index 0 is taken as the leaf; an empty chain makes
 /// the leaf lookups throw.
 /// </summary>
-internal sealed class CertificateKeyProvider : amc
+internal sealed class CertificateKeyProvider : INodeIdentityCertificates
 {
     private Guid? cachedGuid;
     private readonly X509Certificate2 certificate;
@@ -133,4 +134,10 @@ internal sealed class CertificateKeyProvider : amc
         }
         return null;
     }
+
+    X509Certificate2 INodeIdentityCertificates.Certificate => this.GetCertificate();
+
+    IReadOnlyList<X509Certificate2> INodeIdentityCertificates.CertificateChainCerts => this.GetCertificateChain();
+
+    (byte[], RSA)? INodeIdentityCertificates.GetPublicKeyOfIntermediateCertificate() => this.GetFirstKeyPair();
 }

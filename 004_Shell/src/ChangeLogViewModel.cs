@@ -5,7 +5,7 @@ using Obvilin.Service.Shared;
 public interface IBlipCollectionLoader
 {
     ICurrentValue<T> Load<T>(string key);
-    Obvilin.Service.Shared.BlipData.BlipClientKeyedCollection<TShape, TKey> LoadKeyed<TShape, TKey>(string key) where TShape : IKeyedShape<TShape, TKey>;
+    Obvilin.Service.Shared.BlipData.BlipClientKeyedCollection<TShape, TKey> LoadKeyed<TShape, TKey>(string key) where TShape : IBlipDataKeyShape<TShape, TKey>;
 }
 
 /// <summary>

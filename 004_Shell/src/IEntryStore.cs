@@ -1,11 +1,12 @@
 using System;
 using Obvilin.Service.Shared;
+using Obvilin.Console.Windows;
 
 /// <summary>
 /// Looks up and removes entries keyed by a Guid.
 /// </summary>
 internal interface IEntryStore
 {
-    ICurrentValue<(bpp, AuthChallenge)?> FindEntryAsync(Guid id);
+    ICurrentValue<(SessionContext, AuthChallenge)?> FindEntryAsync(Guid id);
     void RemoveEntry(Guid id);
 }

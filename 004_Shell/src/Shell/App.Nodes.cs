@@ -5,6 +5,7 @@ using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Threading;
 using Obvilin.Service.Shared;
+using Obvilin.Console.Windows;
 
 namespace Shell {
 
@@ -367,16 +368,16 @@ namespace Shell {
         sealed
         class LoginCoordinator {
             azv context;
-            bpp account;
-            TaskCompletionSource<bpp?> resultSource;
+            SessionContext account;
+            TaskCompletionSource<SessionContext?> resultSource;
 
-            public LoginCoordinator(azv context, bpp account)
+            public LoginCoordinator(azv context, SessionContext account)
             {
                 this.context = context;
                 this.account = account;
                 // Continuations run asynchronously so TrySetResult in Complete does not run
                 // awaiting code inline on the caller's thread.
-                resultSource = new TaskCompletionSource<bpp?>(TaskCreationOptions.RunContinuationsAsynchronously);
+                resultSource = new TaskCompletionSource<SessionContext?>(TaskCreationOptions.RunContinuationsAsynchronously);
             }
 
             public
@@ -407,7 +408,7 @@ namespace Shell {
             /// is recorded only for a non-null result.
             /// </summary>
             public
-            void Complete(bpp? result)
+            void Complete(SessionContext? result)
             {
                 if (result != null)
                 {
@@ -423,10 +424,10 @@ namespace Shell {
             /// context.
             /// </summary>
             public
-            Task<bpp?> ResolveAsync() => Task.Run<bpp?>(ResolveAsyncCore);
+            Task<SessionContext?> ResolveAsync() => Task.Run<SessionContext?>(ResolveAsyncCore);
 
             async
-            Task<bpp?> ResolveAsyncCore() => await resultSource.Task;
+            Task<SessionContext?> ResolveAsyncCore() => await resultSource.Task;
         }
     }
 }

@@ -30,6 +30,7 @@ using Obvilin.Service.Shared.BlipData;
 using Obvilin.Service.Shared;
 using Obvilin.Known;
 using Obvilin.RelayCommunicationCommon;
+using Obvilin.Console.Windows;
 
 namespace Shell
 {
@@ -378,7 +379,7 @@ namespace Shell
         /// <param name="connectInfo">The connection info.</param>
         /// <param name="register">The session owner.</param>
         /// <param name="configIfAny">The queue to bind the session to, if any.</param>
-        internal LoginCoordinator GetSession(SessionKey connectInfo, SessionOwner register, TaskQueue? configIfAny)
+        internal LoginCoordinator GetSession(SessionKey connectInfo, SessionContext register, TaskQueue? configIfAny)
         {
             var binder = new ContextBinder();
             binder.Queue = configIfAny;
@@ -400,7 +401,7 @@ namespace Shell
         /// </summary>
         /// <param name="clientId">The caller ID.</param>
         /// <param name="register">The owner the caller originated from.</param>
-        internal void ReleaseSession(long clientId, SessionOwner? register)
+        internal void ReleaseSession(long clientId, SessionContext? register)
         {
             lock (sessionCache)
             {
