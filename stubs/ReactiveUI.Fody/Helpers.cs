@@ -1,6 +1,7 @@
 // Stand-in for ReactiveUI.Fody (not served on NuGet). The real package weaves notifying setters into properties
 // marked [Reactive]; this stand-in has no weaver, so the attribute only marks them. ToPropertyEx does its work
-// at run time: each value of the observable is stored in the get-only property's backing field and announced.
+// at run time: each value of the observable is stored in the get-only property's backing field and announced
+// (at once: a deferred subscription would need the woven getter).
 // Written from the project's callers.
 using System;
 using System.Linq.Expressions;
@@ -21,7 +22,7 @@ namespace ReactiveUI.Fody.Helpers
 
     public static class ObservableAsPropertyExtensions
     {
-        public static IDisposable ToPropertyEx<TObj, TRet>(this IObservable<TRet> item, TObj source, Expression<Func<TObj, TRet>> property, TRet initialValue = default)
+        public static IDisposable ToPropertyEx<TObj, TRet>(this IObservable<TRet> item, TObj source, Expression<Func<TObj, TRet>> property, TRet initialValue = default, bool deferSubscription = false)
             where TObj : ReactiveObject
         {
             var name = ((MemberExpression)property.Body).Member.Name;
