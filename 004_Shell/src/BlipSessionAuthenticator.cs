@@ -4,6 +4,7 @@ using System.Threading;
 using System.Threading.Tasks;
 using Obvilin.Service.Shared;
 using Obvilin.RelayCommunicationCommon;
+using Obvilin.Console.Common;
 
 /// <summary>
 /// Routes authentication messages from the service to the latest attempt, and passes all other
@@ -27,10 +28,10 @@ internal sealed class BlipSessionAuthenticator :
     > fallbackHandler;
     private readonly IMessageSubject<
         AuthChallenge?
-    > challenges = new ObservableValue3<AuthChallenge?>(null, null);
-    private readonly ValueSubject<
+    > challenges = new MutableCurrentValue<AuthChallenge?>(null, null);
+    private readonly SerialCurrentValue<
         AuthenticationTicketUserPermission?
-    > accessLevel = new(default, default(ScopeLifetime));
+    > accessLevel = new(default, default(Lifetime));
     private readonly CompositeDisposable subscriptions = new();
     /// <summary>
     /// Until Authenticate runs, every message goes straight to the given handler.
@@ -58,7 +59,7 @@ internal sealed class BlipSessionAuthenticator :
     }
 
     public
-    ObservableValue<
+    ICurrentValue<
         AuthenticationTicketUserPermission?
     > GetPendingAsync() => accessLevel;
 
@@ -201,7 +202,7 @@ internal sealed class BlipSessionAuthenticator :
     private sealed class MessageGate<T>
     {
         private readonly Action<T> deliver;
-        private readonly GateLock gateLock;
+        private readonly SingleUseFlag gateLock;
         private readonly object gateSync = new();
 
         public
@@ -210,21 +211,21 @@ internal sealed class BlipSessionAuthenticator :
         )
         {
             this.deliver = deliver;
-            gateLock = new GateLock(gateSync);
+            gateLock = new SingleUseFlag(gateSync);
         }
 
         public
-        void Hold() => gateLock.llk();
+        void Hold() => gateLock.Set();
 
         public
-        void Release() => gateLock.lll();
+        void Release() => gateLock.Get();
 
         public
         bool TryDeliver(
             T message
         )
         {
-            if (gateLock.lll())
+            if (gateLock.Get())
             {
                 deliver(message);
                 return true;

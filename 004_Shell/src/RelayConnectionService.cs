@@ -2,27 +2,28 @@ using System.Collections.Immutable;
 using System.Reactive.Disposables;
 using Obvilin.BlipData.Common;
 using Obvilin.Service.Shared;
+using Obvilin.Console.Common.Connections;
 
 /// <summary>
 /// Exposes one relay connection's state and commands by forwarding to RelayService.
 /// </summary>
 internal sealed class RelayConnectionService : ServiceEndpoint
 {
-    private readonly ObservableValue<ConnectionEvent> connectionEvents;
+    private readonly ICurrentValue<ConnectionEvent> connectionEvents;
     private readonly RelayService relayService;
     private readonly CompositeDisposable disposables;
-    private readonly ObservableValue<RelayConnectedServer?> connectedServers;
-    private readonly ObservableValue<IPeer2> localNodes;
+    private readonly ICurrentValue<RelayConnectedServer?> connectedServers;
+    private readonly ICurrentValue<IPeer2> localNodes;
     private readonly IObservable<(IReadOnlyList<BlipMetric>, DateTime)?> metrics;
-    private readonly IObservable<LampStatus> readableConnectionStatus;
+    private readonly IObservable<ILampStatus> readableConnectionStatus;
     private readonly IObservable<ImmutableList<string>> tags;
 
-    public ObservableValue<ConnectionEvent> GetConnectionEvents()
+    public ICurrentValue<ConnectionEvent> GetConnectionEvents()
     {
         return connectionEvents;
     }
 
-    public ObservableValue<RelayConnectedServer?> ConnectedServers => connectedServers;
+    public ICurrentValue<RelayConnectedServer?> ConnectedServers => connectedServers;
 
     /// <summary>
     /// Built from relayService on every read rather than cached.
@@ -30,7 +31,7 @@ internal sealed class RelayConnectionService : ServiceEndpoint
     public string DisplayName =>
         relayService.ene() + StringTable.Lookup(-274345712) + relayService.end().ConnectionType;
 
-    public ObservableValue<IPeer2> LocalNodes => localNodes;
+    public ICurrentValue<IPeer2> LocalNodes => localNodes;
 
     public ServiceConnectionModel GetConnectionInfo()
     {
@@ -81,7 +82,7 @@ internal sealed class RelayConnectionService : ServiceEndpoint
         state.readableStatus.tak(relayService.ReadableConnectionStatus);
     }
 
-    public IObservable<LampStatus> ReadableConnectionStatus => readableConnectionStatus;
+    public IObservable<ILampStatus> ReadableConnectionStatus => readableConnectionStatus;
 
     public IObservable<ImmutableList<string>> Tags => tags;
 
@@ -122,7 +123,7 @@ internal sealed class RelayConnectionService : ServiceEndpoint
     /// The static lambdas in BindState pick a stream from relayService, and this pushes it into the
     /// target subject.
     /// </summary>
-    private void Bind<T>(Func<RelayService, IObservable<T>> selector, ValueSubject<T> target)
+    private void Bind<T>(Func<RelayService, IObservable<T>> selector, SerialCurrentValue<T> target)
     {
         target.tak(selector(relayService));
     }

@@ -10,6 +10,7 @@ using System.Threading;
 using System.Threading.Tasks;
 using MessagePack;
 using Obvilin.Service.Shared;
+using Obvilin.Console.Common;
 
 #nullable enable
 
@@ -17,9 +18,9 @@ internal sealed class BlipConnector
 {
 	private readonly BlipClient client;
 
-	private readonly ObservableValue<X509Certificate2?> certificate;
+	private readonly ICurrentValue<X509Certificate2?> certificate;
 
-	public BlipConnector(BlipClient client, ObservableValue<X509Certificate2?> certificate)
+	public BlipConnector(BlipClient client, ICurrentValue<X509Certificate2?> certificate)
 	{
 		this.client = client;
 		this.certificate = certificate;
@@ -30,7 +31,7 @@ internal sealed class BlipConnector
 		return this.client;
 	}
 
-	public ObservableValue<X509Certificate2?> CertificateStore
+	public ICurrentValue<X509Certificate2?> CertificateStore
 	{
 		get
 		{
@@ -51,9 +52,9 @@ internal sealed class BlipConnector
 		return 8777;
 	}
 
-	public static (BlipConnector, BlipChannelAdapter, IHandlerRegistry) CreateConnector(HostIdentity host, ushort? listenPort, StringPair2 identity, SessionPolicy? policy, Action<string>? logger, ThumbprintNotifier? notifier)
+	public static (BlipConnector, BlipMessageHandlerBlipClientTransport, IBlipClientSerialAuthenticationHandler) CreateConnector(HostIdentity host, ushort? listenPort, StringPair2 identity, BlipMessageHandler? policy, Action<string>? logger, ThumbprintNotifier? notifier)
 	{
-		var certificateHolder = new ObservableValue3<X509Certificate2?>(null, null);
+		var certificateHolder = new MutableCurrentValue<X509Certificate2?>(null, null);
 		var nodesByThumbprint = new ConcurrentDictionary<string, NodeInfo2>();
 		ushort port = BlipConnector.ClampPort(listenPort);
 		string endpoint = StringTable.Lookup(-274360533) + host.GetDisplayName() + StringTable.Lookup(-274360490) + port.ToString(CultureInfo.InvariantCulture) + StringTable.Lookup(-274360482);
@@ -105,9 +106,9 @@ internal sealed class BlipConnector
 				return flag;
 			};
 		}, logger ?? (_ => { }));
-		BlipChannelAdapter channel = new BlipChannelAdapter(client);
-		IHandlerRegistry item2 = SubscriptionBridge.CreateBridge(policy, channel);
-		return (new BlipConnector(client, certificateHolder.AsObservable()), channel, item2);
+		BlipMessageHandlerBlipClientTransport channel = new BlipMessageHandlerBlipClientTransport(client);
+		IBlipClientSerialAuthenticationHandler item2 = BlipMessageHandling.HandleMessages(policy, channel);
+		return (new BlipConnector(client, certificateHolder.CurrentValue), channel, item2);
 	}
 }
 

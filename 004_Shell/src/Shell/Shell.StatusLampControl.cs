@@ -5,6 +5,9 @@ using System.Reactive.Linq;
 using System.Windows;
 using System.Windows.Controls;
 using ReactiveUI;
+using Obvilin.Service.Shared;
+using Obvilin.Console.Common.Connections;
+using Obvilin.Known;
 
 namespace Shell;
 
@@ -16,7 +19,7 @@ public sealed partial class StatusLampControl : UserControl, IActivatableView
     /// </summary>
     private readonly string instanceId = Guid.NewGuid().ToString().Split('-')[0];
 
-    private static Log logger = LoggerFactory.Create(StringTable.Lookup(-274425448));
+    private static InAppLogger logger = InAppLog.MakeLogger(StringTable.Lookup(-274425448));
 
     #region OnlyLamp
 
@@ -29,7 +32,7 @@ public sealed partial class StatusLampControl : UserControl, IActivatableView
     #region LampStatusSource
 
     public static readonly DependencyProperty LampStatusSourceProperty =
-        DependencyProperty.Register(nameof(LampStatusSource), typeof(IObservable<LampStatus>), typeof(StatusLampControl),
+        DependencyProperty.Register(nameof(LampStatusSource), typeof(IObservable<ILampStatus>), typeof(StatusLampControl),
             new UIPropertyMetadata(OnLampStatusSourceChanged));
 
     private void SubscribeToSource()
@@ -67,13 +70,13 @@ public sealed partial class StatusLampControl : UserControl, IActivatableView
 
     #region LampStatusProperty
 
-    public IObservable<LampStatus>? LampStatusSource
+    public IObservable<ILampStatus>? LampStatusSource
     {
-        get { return (IObservable<LampStatus>?)GetValue(LampStatusSourceProperty); }
+        get { return (IObservable<ILampStatus>?)GetValue(LampStatusSourceProperty); }
         set { SetValue(LampStatusSourceProperty, value); }
     }
 
-    public LampStatus? CurrentStatus
+    public ILampStatus? CurrentStatus
     {
         get { return null; }
         set
@@ -88,10 +91,10 @@ public sealed partial class StatusLampControl : UserControl, IActivatableView
 
     #region Color
 
-    private void SetLamp(LampState state, string text)
+    private void SetLamp(StatusColor state, string text)
     {
         // The last state and text are kept so a theme change can redraw without a new status.
-        currentLamp = new ValueTuple<LampState, string>(state, text);
+        currentLamp = new ValueTuple<StatusColor, string>(state, text);
 
         UpdateLamp();
     }
@@ -115,7 +118,7 @@ public sealed partial class StatusLampControl : UserControl, IActivatableView
     {
         string? valueStyle;
         string? text;
-        LampState state;
+        StatusColor state;
         if (currentLamp is {} lamp)
         {
             state = lamp.Item1;
@@ -128,30 +131,30 @@ public sealed partial class StatusLampControl : UserControl, IActivatableView
         
             switch (state)
             {
-                case LampState.Off:
+                case StatusColor.Dim:
                     valueStyle = "mby-status-lamp-value-off";
                     labelStyle = "mby-status-lamp-label-off";
                     break;
-                case LampState.Ok:
+                case StatusColor.Green:
                     valueStyle = "mby-status-lamp-value-ok";
                     labelStyle = "mby-status-lamp-label-off";
                     lampLine.Visibility = Visibility.Visible;
                     break;
-                case LampState.Warn:
+                case StatusColor.Yellow:
                     valueStyle = "mby-status-lamp-value-warn";
                     labelStyle = "mby-status-lamp-label-warn";
                     break;
-                case LampState.Bad:
+                case StatusColor.Red:
                     valueStyle = "mby-status-lamp-value-bad";
                     labelStyle = "mby-status-lamp-label-bad";
                     break;
-                case LampState.Ignore:
+                case StatusColor.Missing:
                     valueStyle = "mby-status-lamp-value-ignore";
                     labelStyle = "mby-status-lamp-label-ignore";
 
                     break;
                 default:
-                    // An undefined LampState value fails loudly rather than drawing a default
+                    // An undefined StatusColor value fails loudly rather than drawing a default
                     // colour.
                     throw new ArgumentOutOfRangeException();
             }
@@ -217,17 +220,17 @@ public sealed partial class StatusLampControl : UserControl, IActivatableView
     }
     #endregion
 
-    private readonly ValueSubject<LampStatus?> statusSubject;
+    private readonly SerialCurrentValue<ILampStatus?> statusSubject;
     private DateTime? disposedAt;
     private bool isDisposed;
-    private (LampState, string)? currentLamp;
+    private (StatusColor, string)? currentLamp;
 
     public StatusLampControl()
     {
         logger.Seal();
         logger.Report($"{instanceId}: Created");
 
-        statusSubject = new ValueSubject<LampStatus?>(null, (ScopeLifetime?)null);
+        statusSubject = new SerialCurrentValue<ILampStatus?>(null, (Lifetime?)null);
         InitializeComponent();
         
         this.WhenActivated(OnActivated);
@@ -237,7 +240,7 @@ public sealed partial class StatusLampControl : UserControl, IActivatableView
     {
         // Reactivation resets the flag that OnDeactivated sets.
         isDisposed = false;
-        var themeMonitor = ThemeMonitor.Current();
+        var themeMonitor = App.Current();
 
 
         if (themeMonitor != null)
@@ -262,7 +265,7 @@ public sealed partial class StatusLampControl : UserControl, IActivatableView
         {
             // A status cached in the subject before activation is drawn at once, so the lamp does
             // not stay blank until the next push.
-            var (state, text) = status!.Status();
+            var (state, text) = status!.GetLampStatus();
             SetLamp(state,text);
         }
         else
@@ -280,7 +283,7 @@ public sealed partial class StatusLampControl : UserControl, IActivatableView
         UpdateLamp();
     }
 
-    private void OnStatus(LampStatus? status)
+    private void OnStatus(ILampStatus? status)
     {
         logger.Report($"{instanceId}: {statusText} -- MbyLampControl APP STARTED {DebugFormatter.Format(status)} {DebugFormatter.Format(statusSubject)}");
 
@@ -293,7 +296,7 @@ public sealed partial class StatusLampControl : UserControl, IActivatableView
         // queued onto the UI dispatcher.
         Dispatcher.BeginInvoke(() =>
         {
-            var (state, text) = status!.Status();
+            var (state, text) = status!.GetLampStatus();
             SetLamp(state,text);
         });
     }
@@ -302,7 +305,7 @@ public sealed partial class StatusLampControl : UserControl, IActivatableView
     {
         // Clearing the subject on deactivation stops a later activation from redrawing a stale
         // status. OnStatus ignores this null, so the current drawing is left as it is.
-        statusSubject.Push((LampStatus?)null);
+        statusSubject.Push((ILampStatus?)null);
         disposedAt = DateTime.UtcNow;
         isDisposed = true;
 

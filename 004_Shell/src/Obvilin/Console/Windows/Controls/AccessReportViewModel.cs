@@ -18,6 +18,8 @@ using System.Reactive.Subjects;
 using System.Runtime.InteropServices;
 using System.Text;
 using System.Threading.Tasks;
+using Obvilin.Console.Common.Connections;
+using Obvilin.Known;
 
 namespace Obvilin.Console.Windows.Controls
 {
@@ -31,7 +33,7 @@ namespace Obvilin.Console.Windows.Controls
         /// Null means no detector summary is currently available. It starts out null and goes back
         /// to null at deactivation.
         /// </summary>
-        private readonly ObservableValue3<(ImmutableList<ConditionContext>, ImmutableList<NamedValueGroups>)?> _detectorInfo = new ObservableValue3<(ImmutableList<ConditionContext>, ImmutableList<NamedValueGroups>)?>(default, null);
+        private readonly MutableCurrentValue<(ImmutableList<ConditionContext>, ImmutableList<NamedValueGroups>)?> _detectorInfo = new MutableCurrentValue<(ImmutableList<ConditionContext>, ImmutableList<NamedValueGroups>)?>(default, null);
         private DetectorNameResolver _translationUtilities;
         private readonly Subject<IReadOnlyList<ObservationViewModel>> _observationViewModels = new();
         /// <summary>
@@ -41,8 +43,8 @@ namespace Obvilin.Console.Windows.Controls
         private ImmutableHashSet<Guid> _posedQueries = ImmutableHashSet<Guid>.Empty;
         private Subject<BlipAccessReportResponseMessageFromService> _madeUpObservationsSubject = new();
         private const string _emptyUsername = "";
-        private readonly ObservableValue3<SettingSelection?> _currentSettingSelections = new ObservableValue3<SettingSelection?>(default, null);
-        private readonly ObservableValue3<DateScope?> _currentScope = new ObservableValue3<DateScope?>(default, null);
+        private readonly MutableCurrentValue<SettingSelection?> _currentSettingSelections = new MutableCurrentValue<SettingSelection?>(default, null);
+        private readonly MutableCurrentValue<DateScope?> _currentScope = new MutableCurrentValue<DateScope?>(default, null);
         private bool settingGroupSubnet;
         private bool settingUsernameCaseInsensitive;
         private ViewMode settingView;
@@ -63,11 +65,11 @@ namespace Obvilin.Console.Windows.Controls
         private DiscriminatorKind? _activeDiscriminator;
         private DateScope? previouslyQueriedDateScope;
 
-        public AccessReportViewModel(ObservableValue<DependencyHub> rootAndHelpers,
-            ObservableValue<IObservable<BlipAccessReportResponseMessageFromService>> observationsObservableValue,
-            ObservableValue<AccessRule> timeZoneAndOffset,
-            ObservableValue<ServiceEndpoint> endpoint,
-            ScopeLifetime lifetime)
+        public AccessReportViewModel(ICurrentValue<DependencyHub> rootAndHelpers,
+            ICurrentValue<IObservable<BlipAccessReportResponseMessageFromService>> observationsObservableValue,
+            ICurrentValue<ParsedTZInfo> timeZoneAndOffset,
+            ICurrentValue<IServiceConfigurationConnection> endpoint,
+            Lifetime lifetime)
         {
             Endpoint = endpoint;
             #region basics
@@ -233,7 +235,7 @@ namespace Obvilin.Console.Windows.Controls
                                 .ToDictionary(x => x.Identifier, x => BuildDetectorModel(x));
                         }
 
-                        void ApplyTimeZone(AccessRule timeZone)
+                        void ApplyTimeZone(ParsedTZInfo timeZone)
                         {
                             // If the rule matches no time zone, the id becomes the empty string
                             // instead of null.
@@ -422,10 +424,10 @@ namespace Obvilin.Console.Windows.Controls
             [ViewMode.AccountIP] = (DetailSortKind.IPLogCount, DetailSortOptions_AccountIP),
         };
 
-        private static ReportSink _logger = LoggerFactory.GetLogger(StringTable.Lookup(-274368405));
+        private static InAppLogger _logger = InAppLog.MakeLogger(StringTable.Lookup(-274368405));
         private static readonly IPAddress _fallbackAddress = IPAddressParser.Parse(StringTable.Lookup(-274334693));
         #region properties and events with dependent behavior
-        public ObservableValue<ServiceEndpoint> Endpoint { get; }
+        public ICurrentValue<IServiceConfigurationConnection> Endpoint { get; }
         #region activation
         public ViewModelActivator Activator { get; }
         #endregion activation
@@ -601,7 +603,7 @@ namespace Obvilin.Console.Windows.Controls
         {
             get => _translationUtilities;
         }
-        public ObservableValue<(ImmutableList<ConditionContext>, ImmutableList<NamedValueGroups>)?> CurrentDetectorInfo => _detectorInfo.AsObservable();
+        public ICurrentValue<(ImmutableList<ConditionContext>, ImmutableList<NamedValueGroups>)?> CurrentDetectorInfo => _detectorInfo.AsObservable();
         public IObservable<IReadOnlyList<ObservationViewModel>> Observations => _observationViewModels.AsObservable();
         [Reactive]
         public IReadOnlyDictionary<string, DetectorTypeModel> AllDetectorTypeModels
