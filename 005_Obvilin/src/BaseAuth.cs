@@ -3,18 +3,6 @@ using System.Collections.Immutable;
 using System.Threading.Tasks;
 using OtpNet;
 
-[MessagePack.Union(0, typeof(FlagMessage))]
-[MessagePack.Union(1, typeof(CaseOneType))]
-[MessagePack.Union(2, typeof(CaseTwoType))]
-[MessagePack.Union(3, typeof(IdMessage))]
-[MessagePack.Union(4, typeof(CaseFourType))]
-[MessagePack.Union(5, typeof(CaseFiveType))]
-[MessagePack.MessagePackObject]
-public abstract class UnionBase2
-{
-	protected UnionBase2() { }
-}
-
 internal sealed class TotpVerifier : AuthenticatorBase
 {
 	public TotpVerifier(

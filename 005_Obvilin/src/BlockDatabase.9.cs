@@ -1,3 +1,4 @@
+using Obvilin.Service.Shared;
 using System;
 using System.Collections.Generic;
 using System.Collections.Immutable;
@@ -641,7 +642,7 @@ internal sealed partial class BlockDatabase : global::Obvilin.Core.Common.LocalD
 				// The condition is deserialized only for rows with a valid Guid. Malformed
 				// condition bytes throw out of MapRule instead of producing null.
 				var condition = Rule.FromNode(
-					MessagePackSerializer.Deserialize<UnionBase>(rule.condition),
+					MessagePackSerializer.Deserialize<ConditionComponentMsgPack>(rule.condition),
 					conditionConverter
 				);
 				// The rule's group id must exist in groupGuids, or the indexer throws

@@ -5,7 +5,7 @@ using System;
 /// </summary>
 public abstract class CallerContext
 {
-    public abstract MessageUnion2 ToNode();
+    public abstract MessageBase ToNode();
 }
 
 /// <summary>
@@ -28,5 +28,5 @@ public sealed class ContextTag : CallerContext
         return TimeZoneInfo.TryFindSystemTimeZoneById(tag, out var zone) ? zone : TimeZoneInfo.Utc;
     }
 
-    public override MessageUnion2 ToNode() => new MessageCase(tag);
+    public override MessageBase ToNode() => new TextSetting2(tag);
 }

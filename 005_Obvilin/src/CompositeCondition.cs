@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
+using Obvilin.Service.Shared;
 
 /// <summary>
 /// Combines child rules with and, or or not; the children are enumerated again on every call, so a
@@ -66,8 +67,8 @@ public sealed class CompositeCondition : Rule
 			return false;
 	}
 
-	public override UnionBase ToNode()
+	public override ConditionComponentMsgPack ToNode()
 	{
-		return new ListNode(this.Mode(), this.Children().Select(x => x.ToNode()).ToArray());
+		return new ProofChain((CombineKind)this.Mode(), this.Children().Select(x => x.ToNode()).ToArray());
 	}
 }

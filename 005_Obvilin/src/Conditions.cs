@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Immutable;
 using System.Net;
+using Obvilin.Service.Shared;
 
 /// <summary>
 /// The kind of value an observation field holds.
@@ -297,25 +298,25 @@ public sealed class EvaluationRequest : Rule
         return RuleEvaluator.tfn(daemon.ResolveValue(source), comparison, target, source, flags, caller);
     }
 
-    public override UnionBase ToNode()
+    public override ConditionComponentMsgPack ToNode()
     {
-        UnionBase2 value;
+        UnionBase value;
         if (target.GetLongSet() != null)
-            value = new CaseFiveType(target.GetLongSet().GetValues().ToImmutableArray());
+            value = new LongListPayload(target.GetLongSet().GetValues().ToImmutableArray());
         else if (target.GetStringSet() != null)
-            value = new CaseFourType(target.GetStringSet().GetValues().ToImmutableArray());
+            value = new CountryCodeList(target.GetStringSet().GetValues().ToImmutableArray());
         else if (target.GetKind() == ValueKind.Boolean)
-            value = new FlagMessage(target.GetBool() ?? false);
+            value = new BoolLiteral(target.GetBool() ?? false);
         else if (target.GetKind() == ValueKind.Long)
-            value = new IdMessage(target.GetLong() ?? 0L);
+            value = new LongValue(target.GetLong() ?? 0L);
         else if (target.GetKind() == ValueKind.TimestampUTC)
-            value = new CaseTwoType(target.GetTime() ?? default);
+            value = new TimestampMessage(target.GetTime() ?? default);
         else
-            value = new CaseOneType(target.GetString());
+            value = new RuleValue(target.GetString());
         // Built-in fields are named by their kind alone; detector fields by their path.
         return source is DefaultCalendar
-            ? new AcceptedResult(source.GetName(), null, comparison, value, flags, caller?.ToNode())
-            : new AcceptedResult((source as CursorBase)?.GetValueKind().ToString(), source.GetName(), comparison, value, flags, caller?.ToNode());
+            ? new ServiceConfigRecord(source.GetName(), null, (CombineMode)comparison, value, (ConditionComponentFieldOperatorFlags)flags, caller?.ToNode())
+            : new ServiceConfigRecord((source as CursorBase)?.GetValueKind().ToString(), source.GetName(), (CombineMode)comparison, value, (ConditionComponentFieldOperatorFlags)flags, caller?.ToNode());
     }
 
     public override string ToString() => source.GetName() + " " + comparison + " " + target;

@@ -4,30 +4,31 @@ using System;
 using System.Collections.Generic;
 using System.Collections.Immutable;
 using System.Linq;
+using Obvilin.Service.Shared;
 
 public abstract class Rule
 {
     public abstract bool Matches(IObservationView daemon);
 
-    public abstract UnionBase ToNode();
+    public abstract ConditionComponentMsgPack ToNode();
 
     /// <summary>
     /// Rebuilds a rule tree from its stored node form; list nodes recurse so nesting depth follows
     /// the stored tree.
     /// </summary>
-    internal static Rule FromNode(UnionBase config, ConditionConverter selfContext)
+    internal static Rule FromNode(ConditionComponentMsgPack config, ConditionConverter selfContext)
     {
         switch (config)
         {
-            case ListNode aggregateFilterConfig:
+            case ProofChain aggregateFilterConfig:
                 return new CompositeCondition(
-                    aggregateFilterConfig.Mode,
-                    aggregateFilterConfig.Children.Select(f => FromNode(f, selfContext)).ToArray());
+                    (FilterMode)aggregateFilterConfig.Header,
+                    aggregateFilterConfig.Items.Select(f => FromNode(f, selfContext)).ToArray());
 
-            case AcceptedResult filterConfig:
+            case ServiceConfigRecord filterConfig:
                 IFilterSource source;
-                var kind = filterConfig.Kind;
-                var path = filterConfig.Path;
+                var kind = filterConfig.DisplayName;
+                var path = filterConfig.ServiceUrl;
                 // Without a path, the kind must name one of the built-in sources; with a path,
                 // resolution goes through selfContext.
                 if (path is null)
@@ -53,48 +54,48 @@ public abstract class Rule
                 // building a rule with no source.
                 if (source is null)
                 {
-                    throw new ArgumentException($"'{kind}' cannot be interpreted as a filter source. Argument: {nameof(filterConfig.Path)} = {path}");
+                    throw new ArgumentException($"'{kind}' cannot be interpreted as a filter source. Argument: {nameof(filterConfig.ServiceUrl)} = {path}");
                 }
                 // Each value type maps to its own EvaluationRequest overload; an unknown value
                 // type throws ArgumentOutOfRangeException.
-                switch (filterConfig.Value)
+                switch (filterConfig.Schedule)
                 {
-                    case CaseTwoType timeConfig:
-                        return new EvaluationRequest(source, filterConfig.Operator, timeConfig.Timestamp, filterConfig.Flags,
-                            filterConfig.Case is MessageCase timeCase ? new ContextTag(timeCase.Tag) : null);
-                    case CaseFiveType longConfig:
+                    case TimestampMessage timeConfig:
+                        return new EvaluationRequest(source, (ComparisonOperator)filterConfig.Settings, timeConfig.Value, (FilterFlags)filterConfig.Policy,
+                            filterConfig.Metadata is TextSetting2 timeCase ? new ContextTag(timeCase.Text) : null);
+                    case LongListPayload longConfig:
                         return new EvaluationRequest(
                             source,
                             new AccountItem(new ValueSet(longConfig.Values.ToImmutableHashSet())),
-                            filterConfig.Operator,
-                            filterConfig.Flags,
-                            (CallerContext)(filterConfig.Case is MessageCase longCase ? new ContextTag(longCase.Tag) : null));
-                    case FlagMessage flagConfig:
-                        return new EvaluationRequest(source, filterConfig.Operator, flagConfig.Flag, filterConfig.Flags);
-                    case IdMessage idConfig:
-                        return new EvaluationRequest(source, filterConfig.Operator, idConfig.Key, filterConfig.Flags);
-                    case CaseFourType stringConfig:
+                            (ComparisonOperator)filterConfig.Settings,
+                            (FilterFlags)filterConfig.Policy,
+                            (CallerContext)(filterConfig.Metadata is TextSetting2 longCase ? new ContextTag(longCase.Text) : null));
+                    case BoolLiteral flagConfig:
+                        return new EvaluationRequest(source, (ComparisonOperator)filterConfig.Settings, flagConfig.Value, (FilterFlags)filterConfig.Policy);
+                    case LongValue idConfig:
+                        return new EvaluationRequest(source, (ComparisonOperator)filterConfig.Settings, idConfig.Value, (FilterFlags)filterConfig.Policy);
+                    case CountryCodeList stringConfig:
                         // TypeSpecific1 switches string matching to ignore case; this also decides
                         // which duplicates the set merges, e.g. "Admin" and "admin" become one
                         // entry.
                         var comparer = StringComparer.InvariantCulture;
-                        if (filterConfig.Flags.HasFlag(FilterFlags.TypeSpecific1))
+                        if (((FilterFlags)filterConfig.Policy).HasFlag(FilterFlags.TypeSpecific1))
                         {
                             comparer = StringComparer.InvariantCultureIgnoreCase;
                         }
                         return new EvaluationRequest(
                             source,
-                            new AccountItem(new StringValueSet(stringConfig.Values.ToImmutableHashSet(comparer))),
-                            filterConfig.Operator,
-                            filterConfig.Flags);
-                    case CaseOneType contentConfig:
-                        return new EvaluationRequest(source, filterConfig.Operator, contentConfig.Content, filterConfig.Flags);
+                            new AccountItem(new StringValueSet(stringConfig.Value.ToImmutableHashSet(comparer))),
+                            (ComparisonOperator)filterConfig.Settings,
+                            (FilterFlags)filterConfig.Policy);
+                    case RuleValue contentConfig:
+                        return new EvaluationRequest(source, (ComparisonOperator)filterConfig.Settings, contentConfig.Value, (FilterFlags)filterConfig.Policy);
                     default:
                         throw new ArgumentOutOfRangeException();
                 }
 
-            case TokenHolder daemonFilterConfig:
-                return new StringMatchFilter(daemonFilterConfig.Value);
+            case EmptyCondition daemonFilterConfig:
+                return new StringMatchFilter(daemonFilterConfig.Name);
 
             default: throw new ArgumentOutOfRangeException(nameof(config));
         }
@@ -135,5 +136,5 @@ public abstract class Rule
 
     public static Rule FromText(string sessionUuid) => new StringMatchFilter(sessionUuid);
 
-    public UnionBase ToUnion() => ToNode();
+    public ConditionComponentMsgPack ToUnion() => ToNode();
 }

@@ -3,6 +3,7 @@ using Microsoft.Extensions.Logging;
 using Microsoft.Extensions.Logging.Abstractions;
 using Obvilin.BlipData.Common;
 using Obvilin.BlipData.ObvilinService.Hoster;
+using Obvilin.Service.Shared;
 using System;
 using System.Collections.Generic;
 using System.Collections.Immutable;
@@ -59,16 +60,16 @@ internal sealed partial class RuleSyncManager
         }
 
         Rule rule = Rule.FromNode(
-            new ListNode(
-                FilterMode.All,
-                new UnionBase[]
+            new ProofChain(
+                (CombineKind)FilterMode.All,
+                new ConditionComponentMsgPack[]
                 {
-                    new AcceptedResult(StringTable.GetPropertyName(-1584621546), StringTable.GetPropertyName(-1584620196), ComparisonOperator.Equals, new CaseOneType(StringTable.GetPropertyName(-1584620251)), FilterFlags.Invert, null),
-                    new AcceptedResult(StringTable.GetPropertyName(-1584621546), StringTable.GetPropertyName(-1584620196), ComparisonOperator.StringIPAddressContainedRange, new CaseOneType(StringTable.GetPropertyName(-1584620225)), FilterFlags.Invert, null),
-                    new AcceptedResult(StringTable.GetPropertyName(-1584621546), StringTable.GetPropertyName(-1584620196), ComparisonOperator.StringEndsWith, new CaseOneType(StringTable.GetPropertyName(-1584620275)), FilterFlags.Invert, null),
-                    new AcceptedResult(StringTable.GetPropertyName(-1584621546), StringTable.GetPropertyName(-1584620196), ComparisonOperator.StringStartsWith, new CaseOneType(StringTable.GetPropertyName(-1584620286)), FilterFlags.Invert, null),
-                    new AcceptedResult(StringTable.GetPropertyName(-1584621546), StringTable.GetPropertyName(-1584620196), ComparisonOperator.StringContains, new CaseOneType(StringTable.GetPropertyName(-1584620251)), FilterFlags.Invert | FilterFlags.TypeSpecific2, null),
-                    new AcceptedResult(null, DefaultCalendar.GetDefault().GetName(), ComparisonOperator.StringContains, new CaseOneType(StringTable.GetPropertyName(-1584620307)), FilterFlags.TypeSpecific2, null),
+                    new ServiceConfigRecord(StringTable.GetPropertyName(-1584621546), StringTable.GetPropertyName(-1584620196), (CombineMode)ComparisonOperator.Equals, new RuleValue(StringTable.GetPropertyName(-1584620251)), (ConditionComponentFieldOperatorFlags)(FilterFlags.Invert), null),
+                    new ServiceConfigRecord(StringTable.GetPropertyName(-1584621546), StringTable.GetPropertyName(-1584620196), (CombineMode)ComparisonOperator.StringIPAddressContainedRange, new RuleValue(StringTable.GetPropertyName(-1584620225)), (ConditionComponentFieldOperatorFlags)(FilterFlags.Invert), null),
+                    new ServiceConfigRecord(StringTable.GetPropertyName(-1584621546), StringTable.GetPropertyName(-1584620196), (CombineMode)ComparisonOperator.StringEndsWith, new RuleValue(StringTable.GetPropertyName(-1584620275)), (ConditionComponentFieldOperatorFlags)(FilterFlags.Invert), null),
+                    new ServiceConfigRecord(StringTable.GetPropertyName(-1584621546), StringTable.GetPropertyName(-1584620196), (CombineMode)ComparisonOperator.StringStartsWith, new RuleValue(StringTable.GetPropertyName(-1584620286)), (ConditionComponentFieldOperatorFlags)(FilterFlags.Invert), null),
+                    new ServiceConfigRecord(StringTable.GetPropertyName(-1584621546), StringTable.GetPropertyName(-1584620196), (CombineMode)ComparisonOperator.StringContains, new RuleValue(StringTable.GetPropertyName(-1584620251)), (ConditionComponentFieldOperatorFlags)(FilterFlags.Invert | FilterFlags.TypeSpecific2), null),
+                    new ServiceConfigRecord(null, DefaultCalendar.GetDefault().GetName(), (CombineMode)ComparisonOperator.StringContains, new RuleValue(StringTable.GetPropertyName(-1584620307)), (ConditionComponentFieldOperatorFlags)(FilterFlags.TypeSpecific2), null),
                 }),
             this._conditionConverter);
         this._database.ApplyRule(rule, this._siteResolver, this._consistencyPolicy, -1);
@@ -93,8 +94,8 @@ internal sealed partial class RuleSyncManager
     {
         foreach (var ri in rules)
         {
-            UnionBase ruleExpressionNode = ri.Value.GetCondition().ToNode();
-            UnionBase n1 = Rule.FromNode(ruleExpressionNode, this._conditionConverter).ToNode();
+            ConditionComponentMsgPack ruleExpressionNode = ri.Value.GetCondition().ToNode();
+            ConditionComponentMsgPack n1 = Rule.FromNode(ruleExpressionNode, this._conditionConverter).ToNode();
             string ruleExpressionJson = MessagePackSerializer.SerializeToJson(ruleExpressionNode);
             string normRuleExpressionJson = MessagePackSerializer.SerializeToJson(n1);
             if (ruleExpressionJson != normRuleExpressionJson)
@@ -515,7 +516,7 @@ internal sealed partial class RuleSyncManager
             (int)rule.GetEventWindow().TotalMinutes,
             (int)rule.GetBlockDuration().TotalMinutes,
             rule.GetEventCount(),
-            MessagePackSerializer.Serialize<UnionBase>(rule.GetCondition().ToNode()),
+            MessagePackSerializer.Serialize<ConditionComponentMsgPack>(rule.GetCondition().ToNode()),
             (byte)rule.GetKind(),
             rule.GetRuleGroupGuid(),
             rule.GetRuleGroupId(),

@@ -4,6 +4,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Reactive.Linq;
 using System.Threading;
+using Obvilin.Service.Shared;
 
 public static class EnumerableExtensions {
     /// <summary>
@@ -338,8 +339,8 @@ public sealed class StringMatchFilter : Rule {
         }
         return view.GetName().Equals(GetText(), StringComparison.InvariantCultureIgnoreCase);
     }
-    public override UnionBase ToNode() {
-        return new TokenHolder(GetText());
+    public override ConditionComponentMsgPack ToNode() {
+        return new EmptyCondition(GetText());
     }
 }
 public sealed class BlipMetricCollection {
