@@ -286,7 +286,7 @@ internal sealed partial class BlipRuleManager
         var ruleInRepo = _repository.GetRecordPairs(GetDetectorRegistry()).FirstOrDefault(r => r.Item1.GetRuleId() == ruleID);
         if (ruleInRepo.Item1 != null)
         {
-            return ruleInRepo.Item1.GetRangeTime() + ruleInRepo.Item1.GetDurationAfter();
+            return ruleInRepo.Item1.GetEventWindow() + ruleInRepo.Item1.GetBlockDuration();
         }
         return TimeSpan.Zero;
     }
@@ -338,7 +338,7 @@ internal sealed partial class BlipRuleManager
     /// </summary>
     public void SwapRules(BlipSwapRulesMessageToService args)
     {
-        _repository.SwapRules(args.FirstRuleID, args.SecondRuleID);
+        _repository.SwapRulePriorities(args.FirstRuleID, args.SecondRuleID);
         PublishRules(false);
         _repository.RecordBlockedRange(StringTable.GetPropertyName(-1584544607), TimeSpan.Zero, StringTable.GetPropertyName(-1584651811) + args.FirstRuleID.ToString() + StringTable.GetPropertyName(-1584651857) + args.SecondRuleID.ToString() + StringTable.GetPropertyName(-1584573042) + FormatNow(), _clock);
     }
@@ -349,7 +349,7 @@ internal sealed partial class BlipRuleManager
     /// </summary>
     public void AddRuleGroup(BlipAddRuleGroupMessageToService args)
     {
-        _repository.AddRuleGroup(args.RuleGroupID, args.Name, args.Priority);
+        _repository.InsertRuleGroup(args.RuleGroupID, args.Name, args.Priority);
         PublishRules(false);
     }
 
@@ -422,7 +422,7 @@ internal sealed partial class BlipRuleManager
 
     public void DeleteRuleGroup(BlipDeleteRuleGroupMessageToService args)
     {
-        _repository.DeleteRuleGroup(args.RuleGroupID);
+        _repository.DeleteEmptyRuleGroup(args.RuleGroupID);
         PublishRules(false);
     }
 

@@ -58,6 +58,32 @@ internal sealed partial class BlockDatabase : LocalDatabase
     }
 
     /// <summary>
+    /// Records each detector as an observation type, with the identifiers of its fields; types and
+    /// fields already stored stay as they are.
+    /// </summary>
+    public void RegisterDetectorFields(ImmutableList<(NamePair, IReadOnlyList<string>)> detectors)
+    {
+        using (var scope = OpenScope(nameof(RegisterDetectorFields), false, false))
+        lock (syncLock)
+        {
+            scope.Checkpoint();
+            foreach (var (names, fields) in detectors)
+            {
+                long typeId = FindObservationTypeId(names) ?? AddObservationType(names);
+                var known = LoadObservationFields(typeId).Select(field => field.identifier).ToHashSet();
+                using (var inserter = BlockTableOperations.CreateInserter(_sqliteConnection))
+                {
+                    foreach (string field in fields.Where(field => !known.Contains(field)))
+                    {
+                        inserter.Set(BlockTableOperations.GetNameColumn().Value(field), BlockTableOperations.GetCountColumn().Value(typeId));
+                        inserter.Insert(null, true, false);
+                    }
+                }
+            }
+        }
+    }
+
+    /// <summary>
     /// Observation rows name their type by id; GetCachedEntry turns the id back into the type.
     /// </summary>
     private void CacheObservationType(long id, NamePair type)

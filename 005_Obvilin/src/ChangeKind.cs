@@ -5,5 +5,5 @@ public enum ChangeKind
 {
     Add,
     Remove,
-    Set
+    Set = Add
 }

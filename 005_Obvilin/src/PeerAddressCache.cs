@@ -143,7 +143,7 @@ internal sealed partial class PeerAddressCache : ClientRule
                 if (details.GetExpiresAt() <= dateTime)
                 {
                     string id = StringTable.GetPropertyName(-1584653614) + key;
-                    list.Add(PendingChange.CreateRemove(details.GetId(), details.GetRevision(), StringTable.GetPropertyName(-1584591383), id));
+                    list.Add(PendingChange.ForRemoval(details.GetId(), details.GetRevision(), StringTable.GetPropertyName(-1584591383), id));
                     expiredAddresses = expiredAddresses.Add(address);
                     stringBuilder.AppendLine(string.Format(StringTable.GetPropertyName(-1584653659), key, address, details));
                     expiredCount++;
@@ -248,7 +248,7 @@ internal sealed partial class PeerAddressCache : ClientRule
                 foreach (KeyValuePair<IPAddress, ChangeDetails> item in value)
                 {
                     item.Deconstruct(out var _, out var details);
-                    list.Add(PendingChange.CreateRemove(details.GetId(), details.GetRevision(), StringTable.GetPropertyName(-1584591383), text));
+                    list.Add(PendingChange.ForRemoval(details.GetId(), details.GetRevision(), StringTable.GetPropertyName(-1584591383), text));
                 }
                 entries.Remove(rawAccessPointId);
             }
@@ -321,7 +321,7 @@ internal sealed partial class PeerAddressCache : ClientRule
                     {
                         ChangeDetails details = CreateDetails(IPAddressExtensions.ToIPRange(probe.GetAddress()), id, probe, ref marker, ref entry);
                         bucket[address] = details;
-                        list.Add(PendingChange.CreateAdd(details));
+                        list.Add(PendingChange.ForUpsert(details));
                     }
                 }
                 continue;
@@ -334,14 +334,14 @@ internal sealed partial class PeerAddressCache : ClientRule
                 {
                     ChangeDetails details2 = CreateDetails(IPAddressExtensions.ToIPRange(probe2.GetAddress()), id2, probe2, ref marker, ref entry);
                     bucket[address] = details2;
-                    list.Add(PendingChange.CreateAdd(details2));
+                    list.Add(PendingChange.ForUpsert(details2));
                     continue;
                 }
                 // For a known access point, an address listed without a probe means it is
                 // withdrawn.
                 if (bucket.TryGetValue(address, out var existing))
                 {
-                    list.Add(PendingChange.CreateRemove(existing.GetId(), existing.GetRevision(), StringTable.GetPropertyName(-1584591383), entry.Key));
+                    list.Add(PendingChange.ForRemoval(existing.GetId(), existing.GetRevision(), StringTable.GetPropertyName(-1584591383), entry.Key));
                     bucket.Remove(address);
                 }
             }

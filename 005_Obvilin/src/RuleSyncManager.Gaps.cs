@@ -39,4 +39,29 @@ internal sealed partial class RuleSyncManager
             this._transmitPotentialFlooderDetectionSystemTime?.Invoke(processor.nextExpiry.Value);
         }
     }
+
+    /// <summary>
+    /// Takes the stored rules: new ones get a slot, missing ones are marked deleted, the others are
+    /// staged or committed by revision; then the staged changes are applied and the rules published to
+    /// the hosted settings. On the pass made when the configuration is received, rules are only saved
+    /// and blocks evaluated once.
+    /// </summary>
+    internal void ApplyRules(ImmutableDictionary<long, BlockRule> rules, bool calledWhenConfigurationReceived)
+    {
+        lock (this._syncObj)
+        {
+            RuleStateStore store = new RuleStateStore();
+            store.RuleStates = this._ruleApplicatorByRuleIdMap;
+            store.RuleDefinitions = rules;
+            long[] added = rules.Keys.Where(id => !store.RuleStates.ContainsKey(id)).ToArray();
+            long[] kept = rules.Keys.Where(id => store.RuleStates.ContainsKey(id)).ToArray();
+            long[] deleted = store.RuleStates.Keys.Where(id => !rules.ContainsKey(id)).ToArray();
+            store.MarkRulesDeleted(deleted);
+            store.PromoteRules(kept);
+            store.AddRules(added);
+            this._ruleApplicatorByRuleIdMap = store.RuleStates;
+            this.RuleApplicatorLoopCore(calledWhenConfigurationReceived);
+            this._settingsConfigurationRoot.Rules.ReplaceEntireContents(this.SnapshotRules().ToDictionary(entry => entry.Value.GetGuid(), ToRuleInfo));
+        }
+    }
 }
