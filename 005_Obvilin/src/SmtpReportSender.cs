@@ -322,7 +322,7 @@ internal sealed class SmtpReportSender
         {
             // Only the lookup is done under the lock. Building and queueing the message happen
             // outside it.
-            recipientsForEvents.TryGetValue(mail.GetEventType(), out recipients);
+            recipientsForEvents.TryGetValue(mail.GetAccount(), out recipients);
         }
 
         if (recipients != null)
@@ -333,7 +333,7 @@ internal sealed class SmtpReportSender
         {
             // With no recipients the message owner is released at once, because nothing will be
             // queued to release it later.
-            mail.RxDone();
+            mail.Complete();
         }
     }
 
@@ -351,10 +351,10 @@ internal sealed class SmtpReportSender
 
     void SendTo(NotificationMessage mail, InternetAddressList recipients, SmtpConfig? settings, MailboxAddress sender, Action<SendOutcome>? dispatchWhenDone)
     {
-        var message = mail.CreateMailToRecipients(recipients, sender);
+        var message = mail.BuildMessage(recipients, sender);
         // The queue holds at most 128 reports. When it is full, TryWrite returns false and this
         // report is not queued. The RxDone callback runs only once the send loop takes the report.
-        emailCriticalQueue.Writer.TryWrite(new QueuedReport(message, mail.GetEventType(), settings, dispatchWhenDone, () => mail.RxDone()));
+        emailCriticalQueue.Writer.TryWrite(new QueuedReport(message, mail.GetAccount(), settings, dispatchWhenDone, () => mail.Complete()));
     }
 
     /// <summary>
@@ -365,7 +365,7 @@ internal sealed class SmtpReportSender
     public void QueueToAddresses(NotificationMessage mail, string uriList)
     {
         // If the address text does not parse, nothing is queued.
-        if (WeeklyReportScheduler.TryParse(uriList, out var recipients))
+        if (WeeklyReportScheduler.TryParseAddressList(uriList, out var recipients))
         {
             SendCriticalTo(mail, recipients);
         }
@@ -378,7 +378,7 @@ internal sealed class SmtpReportSender
     /// </summary>
     public void QueueToAddresses(NotificationMessage mail, string uriList, SmtpConfig settings, MailboxAddress sender, Action<SendOutcome> dispatchWhenDone)
     {
-        if (WeeklyReportScheduler.TryParse(uriList, out var recipients))
+        if (WeeklyReportScheduler.TryParseAddressList(uriList, out var recipients))
         {
             SendTo(mail, recipients, settings, sender, dispatchWhenDone);
         }
@@ -399,7 +399,7 @@ internal sealed class SmtpReportSender
             NullIfBlank(settings.GetTextSetting35()) is string username &&
             settings.GetBlobSetting36() is byte[] passwordBlob &&
             settings.GetBlobSetting37() is byte[] keyBlob &&
-            SecretCodec.Decode(passwordBlob, keyBlob) is string password &&
+            Obvilin.Service.Shared.SMTPSettingsPasswordEncryption.TryDecryptPassword(passwordBlob, keyBlob) is string password &&
             MailboxAddress.TryParse(settings.GetTextSetting38() ?? string.Empty, out var senderAddressObject))
         {
             // The decoded password is used only for the live config.
@@ -447,7 +447,7 @@ internal sealed class SmtpReportSender
     /// </summary>
     internal static string? TryParseAddresses(string? value, out InternetAddressList? internetAddressList)
     {
-        if (WeeklyReportScheduler.TryParse(value ?? string.Empty, out var ial))
+        if (WeeklyReportScheduler.TryParseAddressList(value ?? string.Empty, out var ial))
         {
             internetAddressList = ial;
             return value;

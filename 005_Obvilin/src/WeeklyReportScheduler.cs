@@ -89,13 +89,13 @@ internal sealed partial class WeeklyReportScheduler
                     this.logger.LogInformation(
                         "Found {nr} new weekly report item{p}.",
                         fromWeeklyItem == null,
-                        fromWeeklyItem == null ? "no" : fromWeeklyItem.GetMessage() == null ? "one" : fromWeeklyItem.GetMessage().qam());
+                        fromWeeklyItem == null ? "no" : fromWeeklyItem.GetMessage() == null ? "one" : fromWeeklyItem.GetMessage().GetSubject());
 
                     ReportMessage? filingIndexItem = this.BuildWeeklyReport(null, null);
                     this.logger.LogInformation(
                         "Found {nr} new filing index item{p}.",
                         filingIndexItem == null,
-                        filingIndexItem == null ? "no" : filingIndexItem.GetMessage() == null ? "one" : filingIndexItem.GetMessage().qam());
+                        filingIndexItem == null ? "no" : filingIndexItem.GetMessage() == null ? "one" : filingIndexItem.GetMessage().GetSubject());
 
                     if (fromWeeklyItem == null && filingIndexItem == null)
                     {
@@ -595,7 +595,7 @@ internal sealed partial class WeeklyReportScheduler
         StringBuilder bodySb = new();
 
         // Fetch all of the events.
-        IReadOnlyList<BlockDatabase.ArchivedSession> filingsOnDay = this.blockDatabase.umt(tempStart, tempEnd);
+        IReadOnlyList<BlockDatabase.ArchivedSession> filingsOnDay = this.blockDatabase.GetContinuousBlocksInPeriod(tempStart, tempEnd);
         // An empty range still yields a short section, so the daily and weekly bodies keep their
         // layout.
         if (!filingsOnDay.Any())
