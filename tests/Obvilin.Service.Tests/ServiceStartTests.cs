@@ -11,6 +11,7 @@ namespace Obvilin.Service.Tests
     /// <summary>
     /// The service as its start sets it up: options read, Kestrel listening on the elected port.
     /// </summary>
+    [Collection("Service start")]
     public class ServiceStartTests
     {
         static int FreePort()

@@ -16,6 +16,7 @@ using Xunit;
 
 namespace Obvilin.Service.Tests
 {
+    [Collection("Service start")]
     public class UdpAnnouncementTests
     {
         class NoLicenseGroups : IUdpAnnouncementReceiverLicenseGroupDelegate
