@@ -73,6 +73,8 @@ internal sealed class SessionHolder
     {
         this.session = session;
     }
+
+    public INameResolver GetSession() => session;
 }
 
 /// <summary>

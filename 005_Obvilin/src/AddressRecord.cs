@@ -32,6 +32,15 @@ internal sealed class AddressRecord
         return String.Format("[{0}{1} {2}{3}]", "SessionId", GetCreatedTicks(), "Client", GetAddress());
     }
 
+    /// <summary>
+    /// The address with the last digits of its creation ticks, for short lists in the log.
+    /// </summary>
+    public string ToAbbreviatedString(int digits)
+    {
+        long modulus = (long)Math.Pow(10, digits);
+        return GetAddress() + "#" + (GetCreatedTicks() % modulus).ToString("D" + digits);
+    }
+
     public long GetCreatedTicks()
     {
         return _createdTicks;

@@ -15,7 +15,7 @@ internal sealed class AppContext
 
     public FolderPath GetLogFolder() => root.Child("logs");
 
-    public FolderPath __n8a0f2fb75fb0478014d11af1() => root.Child("data");
+    public FolderPath GetDataFolder() => root.Child("data");
 
     public FolderPath GetProgramDirectory() => new FolderPath(System.AppContext.BaseDirectory);
 }

@@ -8,6 +8,7 @@ using System.Threading.Tasks;
 using Microsoft.Extensions.Logging;
 using Obvilin.BlipData.Common;
 using Obvilin.Service.Shared;
+using Obvilin.UpdateCommon;
 
 internal sealed partial class BlipHostController :
 	ConfiguredService
@@ -195,7 +196,7 @@ internal sealed partial class BlipHostController :
 		{
 			AccountOperationsHelper helper = new AccountOperationsHelper();
 			helper.Parent = this;
-			helper.Context = owner.ruleEngine.ClientState.GetCurrent();
+			helper.Context = owner.ruleEngine.CurrentDatabase.GetCurrent();
 			// activeInstallId is set before the check runs, so it stays set even when a failure is
 			// returned.
 			owner.activeInstallId = licenseId;
@@ -205,7 +206,7 @@ internal sealed partial class BlipHostController :
 				// On failure, the session's upgrade state is reapplied to the operations before
 				// the failure is sent to the caller.
 				owner.ParseAndApplyUpgrade(helper.Context.GetSession(), owner.hoster.Basic.Operations);
-				onMessage(new BlipUpgradeFailureResponseMessageFromService(failure.GetMessage(), failure.GetReason().ToString(), failure.GetTargetId()));
+				onMessage(new BlipUpgradeFailureResponseMessageFromService(failure.Message, failure.Reason.ToString(), failure.TargetId));
 			}
 		}
 	}
@@ -227,13 +228,13 @@ internal sealed partial class BlipHostController :
 			previousListener.Cancel();
 			activeListener = null;
 		}
-		AppConfig failureFile = settingsStore.GetConfiguration().GetSection(StringTable.GetPropertyName(-1584450953));
+		AppConfig failureFile = settingsStore.GetConfigDirectory().GetFile(StringTable.GetPropertyName(-1584450953));
 		// A failure file whose text parses as a FailureCode is reported and ends the request.
 		// Missing, unreadable or unparseable content falls through to the normal checks.
 		if (failureFile.Exists())
 		{
 			string? failureText = FileReader.ReadText(failureFile);
-			if (failureText != null && Enum.TryParse(failureText, out UpgradeOperations.FailureCode failureCode))
+			if (failureText != null && Enum.TryParse(failureText, out UpdateSharedConstants.FailureCode failureCode))
 			{
 				hoster.Basic.Operations.AttemptedUpgradeOptionFailure.Update(new AttemptedUpgradeOptionFailure(context.optionName, context.licenseId, failureCode.ToString()));
 				return;
@@ -244,7 +245,7 @@ internal sealed partial class BlipHostController :
 		// NotLicensed.
 		if (license.GetState() != LicenseState.Trial && license.GetState() != LicenseState.ValidLicenseToken)
 		{
-			hoster.Basic.Operations.AttemptedUpgradeOptionFailure.Update(new AttemptedUpgradeOptionFailure(context.optionName, context.licenseId, UpgradeOperations.FailureCode.NotLicensed.ToString()));
+			hoster.Basic.Operations.AttemptedUpgradeOptionFailure.Update(new AttemptedUpgradeOptionFailure(context.optionName, context.licenseId, UpdateSharedConstants.FailureCode.NotLicensed.ToString()));
 			return;
 		}
 		// A null reason clears any earlier failure for this option before the remaining checks
@@ -259,13 +260,13 @@ internal sealed partial class BlipHostController :
 		}
 		DownloadProgressPump pump = new DownloadProgressPump();
 		pump.upgradeContext = context;
-		DirectoryInfo dataDirectory = new DirectoryInfo(settingsStore.GetConfiguration().GetDataDirectory());
+		DirectoryInfo dataDirectory = new DirectoryInfo(settingsStore.GetDataFolder().GetFullPath());
 		DriveInfo drive = new DriveInfo(dataDirectory.Root.FullName);
 		// 498073600 bytes is 475 MiB (475 × 1048576), measured on the root drive of the data
 		// directory.
 		if (drive.AvailableFreeSpace < 498073600L)
 		{
-			hoster.Basic.Operations.AttemptedUpgradeOptionFailure.Update(new AttemptedUpgradeOptionFailure(pump.upgradeContext.optionName, pump.upgradeContext.licenseId, UpgradeOperations.FailureCode.InsufficientDiskSpace.ToString()));
+			hoster.Basic.Operations.AttemptedUpgradeOptionFailure.Update(new AttemptedUpgradeOptionFailure(pump.upgradeContext.optionName, pump.upgradeContext.licenseId, UpdateSharedConstants.FailureCode.InsufficientDiskSpace.ToString()));
 			return;
 		}
 		pump.upgradeHandler = new UpgradeOptionDispatcher(pump.upgradeContext.Deliver);
@@ -276,7 +277,7 @@ internal sealed partial class BlipHostController :
 		pump.stopped = false;
 		pump.stopRequested = false;
 		Task.Run(() => pump.RunAsync());
-		Task<UpgradeOperations.FailureCode> upgradeTask;
+		Task<UpdateSharedConstants.FailureCode> upgradeTask;
 		try
 		{
 			upgradeTask = ApplyUpgradeAsync(option, pump.SetSettings, pump.RequestStop, pump.upgradeContext.logger);
@@ -288,7 +289,7 @@ internal sealed partial class BlipHostController :
 			pump.stopped = true;
 			throw;
 		}
-		await UpgradeWorkflow.ApplyUpgradeAsync(option, pump.upgradeContext.licenseId, ruleEngine.ClientState.GetCurrent().GetSession(), settingsStore, licenseService, hoster.Basic.Operations, loggerFactory, httpClientFactory, pump.HandleUpgradeId);
+		await UpgradeWorkflow.ApplyUpgradeAsync(option, pump.upgradeContext.licenseId, ruleEngine.CurrentDatabase.GetCurrent().GetSession(), settingsStore, licenseService, hoster.Basic.Operations, loggerFactory, httpClientFactory, pump.HandleUpgradeId);
 		// The continuation is not awaited, so this method can return before the upgrade task has
 		// finished.
 		upgradeTask.ContinueWith(task => pump.OnUpgradeCompleted(task));

@@ -200,9 +200,9 @@ internal sealed partial class BlipHostController : ConfiguredService
                 if (response != null)
                 {
                     var discovery = host.GetPeerDiscovery();
-                    Console.WriteLine(StringTable.GetPropertyName(-1584448207) + discovery.GetHost());
-                    Console.WriteLine(StringTable.GetPropertyName(-1584448229) + discovery.GetPort());
-                    Console.WriteLine(StringTable.GetPropertyName(-1584448269) + discovery.GetIdentity());
+                    Console.WriteLine(StringTable.GetPropertyName(-1584448207) + discovery.GetFriendlyName());
+                    Console.WriteLine(StringTable.GetPropertyName(-1584448229) + discovery.GetDescription());
+                    Console.WriteLine(StringTable.GetPropertyName(-1584448269) + discovery.GetCategory());
                     Console.WriteLine(string.Format(StringTable.GetPropertyName(-1584448352), response.GetAddresses().Count));
                     foreach (var address in response.GetAddresses())
                     {
@@ -235,7 +235,7 @@ internal sealed partial class BlipHostController : ConfiguredService
 
         internal async Task SendAsync()
         {
-            await this.Owner.HandleMessageAsync(this.Target, this.RequestId, this.Handler);
+            await this.Owner.HandleUpgradeOptionAsync(this.Target, this.RequestId, this.Handler);
         }
     }
 
@@ -285,7 +285,7 @@ internal sealed partial class BlipHostController : ConfiguredService
         private bool isActive;
         private BlockingSettingsService? session;
         private Timer ZoneRefreshTimer;
-        private readonly ObservableList<IReadOnlyList<DetectorInfo>?> detectorList = null!;
+        private readonly ObservableList<IReadOnlyList<DetectorInfo>?> detectorList = new ObservableList<IReadOnlyList<DetectorInfo>?>();
         private readonly IObservable<IReadOnlyList<BlipObservationRecord>> observationStream;
         private readonly Subject<IObservable<IReadOnlyList<BlipObservationRecord>>> pendingObservations;
 

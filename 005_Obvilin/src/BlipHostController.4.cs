@@ -25,7 +25,7 @@ internal sealed partial class BlipHostController : ConfiguredService
         /// </summary>
         protected override void OnStart(in CancellationToken cancellationToken)
         {
-            SmtpReportSender sender = notifierSource.Value;
+            SmtpReportSender sender = notifierSource.Value();
             if (sender != null)
             {
                 // The license gate gets the mail sender even when no start/stop recipients are
@@ -48,13 +48,13 @@ internal sealed partial class BlipHostController : ConfiguredService
             // The refresh timer fires every 45 seconds while the service is active.
             refreshTimer.Change(TimeSpan.FromSeconds(45), TimeSpan.FromSeconds(45));
             logger.LogInformation(StringTable.GetPropertyName(-1584452955));
-            logger.LogInformation(StringTable.GetPropertyName(-1584453000), snapshotSource.Value?.GetSessionId());
-            logger.LogInformation(StringTable.GetPropertyName(-1584453026), reportSource.Value?.GetDescription());
-            logger.LogInformation(StringTable.GetPropertyName(-1584453112), versionSource.Value?.GetSource().GetDescription());
+            logger.LogInformation(StringTable.GetPropertyName(-1584453000), snapshotSource.Value()?.GetSessionId());
+            logger.LogInformation(StringTable.GetPropertyName(-1584453026), reportSource.Value()?.GetDescription());
+            logger.LogInformation(StringTable.GetPropertyName(-1584453112), versionSource.Value()?.GetSource().GetDescription());
             // Deactivate runs when the start token is cancelled. If the token is already
             // cancelled, Register runs it at once, before the session is created.
             cancellationToken.Register(Deactivate);
-            session = new BlockingSettingsService(cancellationToken, workQueue, hoster, shutdownGuard, changeTracker, reporter, storeOptions, nodeSource.AsObservable(), messageBus, reportSender, ipResolver, keyStore, loggerFactory.CreateLogger<BlockingSettingsService>(), notifierSource.Value, licenseGate, timerPolicy, sessionFactory, clock, detectorSubject, observationSubject, loggerFactory, diagnostics);
+            session = new BlockingSettingsService(cancellationToken, workQueue, hoster, shutdownGuard, changeTracker, reporter, storeOptions, nodeSource.AsObservable(), messageBus, reportSender, ipResolver, keyStore, loggerFactory.CreateLogger<BlockingSettingsService>(), notifierSource.Value(), licenseGate, timerPolicy, sessionFactory, clock, detectorSubject, observationSubject, loggerFactory, diagnostics);
             detectorList.SetSource(session.DetectorList);
             // Only the current session's observations are pushed. A restart pushes a new sequence
             // into the same subject.
@@ -88,10 +88,10 @@ internal sealed partial class BlipHostController : ConfiguredService
             // The guard is closed first, so no new work is accepted while the stop notice is sent.
             shutdownGuard.Close();
             logger.LogInformation(StringTable.GetPropertyName(-1584452107));
-            logger.LogInformation(StringTable.GetPropertyName(-1584453000), snapshotSource.Value?.GetSessionId());
-            logger.LogInformation(StringTable.GetPropertyName(-1584453026), reportSource.Value?.GetDescription());
-            logger.LogInformation(StringTable.GetPropertyName(-1584453112), versionSource.Value?.GetSource().GetDescription());
-            SmtpReportSender sender = notifierSource.Value;
+            logger.LogInformation(StringTable.GetPropertyName(-1584453000), snapshotSource.Value()?.GetSessionId());
+            logger.LogInformation(StringTable.GetPropertyName(-1584453026), reportSource.Value()?.GetDescription());
+            logger.LogInformation(StringTable.GetPropertyName(-1584453112), versionSource.Value()?.GetSource().GetDescription());
+            SmtpReportSender sender = notifierSource.Value();
             if (sender != null && sender.HasRecipients(ReportKind.StartStop))
             {
                 string subject = StringTable.GetPropertyName(-1584452837) + Environment.UserDomainName + StringTable.GetPropertyName(-1584576249) + Environment.MachineName + StringTable.GetPropertyName(-1584452218);
@@ -99,7 +99,7 @@ internal sealed partial class BlipHostController : ConfiguredService
                 var message = new NotificationMessage(ReportKind.StartStop, subject, body, null);
                 // The stop notice gets a 5-second timeout so a slow mail server can't hold up
                 // shutdown.
-                message.SetTimeout(TimeSpan.FromSeconds(5));
+                message.StartTimeout(TimeSpan.FromSeconds(5));
                 sender.QueueReport(message);
                 EventLogWriter.WriteEventLog(subject + Environment.NewLine + body, EventLogEntryType.Information, EventCodes.ServiceStopped);
             }
@@ -127,7 +127,7 @@ internal sealed partial class BlipHostController : ConfiguredService
             logger.LogInformation(StringTable.GetPropertyName(-1584452237));
         }
 
-        internal sealed class ObservationCollector
+        internal sealed partial class ObservationCollector
         {
             public BlipHostedKeyedCollection<LatestIPObservation, string> Observations;
             public DetectorHost Owner;
@@ -227,11 +227,11 @@ internal sealed partial class BlipHostController : ConfiguredService
             var cancellation = new CancellationTokenSource();
             var root = new Obvilin.BlipData.ObvilinService.Hoster.Root();
             root.Configuration.Settings.BlockingProvider.Update(Config.GetSession().GetBlockingProvider());
-            var hoster = new HosterSession(root, Config, new ReportWriterFactory(root.Text), Host.LoggerFactory.CreateLogger<HosterSession>(), Host.LoggerFactory, Host.HosterOptions, Host.HosterSettings, cancellation.Token);
+            var hoster = new HosterSession(root, Config, new ReportWriterFactory(root.Text), Host.loggerFactory.CreateLogger<HosterSession>(), Host.loggerFactory, Host.settingsStore, Host.cacheProvider, cancellation.Token);
             // RunContinuationsAsynchronously keeps the code that sets the result from running this
             // method's continuation inline.
             pending.completion = new TaskCompletionSource<PeerListMessage>(TaskCreationOptions.RunContinuationsAsynchronously);
-            await hoster.SubscribeAsync(pending.SetResponse, cancellation.Token);
+            await hoster.ConnectAsync(pending.SetResponse, cancellation.Token);
             // Waits at most 10 seconds for the first peer-list response. The process exits with 0
             // on a reply, including a null one, and with -1 on timeout.
             if (await Task.WhenAny(pending.completion.Task, Task.Delay(TimeSpan.FromSeconds(10))) == pending.completion.Task)
@@ -240,9 +240,9 @@ internal sealed partial class BlipHostController : ConfiguredService
                 if (response != null)
                 {
                     var discovery = hoster.GetPeerDiscovery();
-                    Console.WriteLine(StringTable.GetPropertyName(-1584448207) + discovery.GetNodeName());
-                    Console.WriteLine(StringTable.GetPropertyName(-1584448229) + discovery.GetNodeAddress());
-                    Console.WriteLine(StringTable.GetPropertyName(-1584448269) + discovery.GetNodeVersion());
+                    Console.WriteLine(StringTable.GetPropertyName(-1584448207) + discovery.GetFriendlyName());
+                    Console.WriteLine(StringTable.GetPropertyName(-1584448229) + discovery.GetDescription());
+                    Console.WriteLine(StringTable.GetPropertyName(-1584448269) + discovery.GetCategory());
                     Console.WriteLine(string.Format("Upgraded test files ({0}):", response.GetAddresses().Count));
                     foreach (var record in response.GetAddresses())
                     {
@@ -344,7 +344,7 @@ internal sealed partial class BlipHostController : ConfiguredService
             // Non-Exception objects thrown across the runtime boundary are not logged.
             if (e.ExceptionObject is Exception exception)
             {
-                LogException(exception, StringTable.GetPropertyName(-1584451360), false, Logger);
+                LogExceptionTree(exception, StringTable.GetPropertyName(-1584451360), false, Logger);
             }
         }
 
@@ -352,7 +352,7 @@ internal sealed partial class BlipHostController : ConfiguredService
         {
             // This handler fires for every thrown exception, including ones that are caught later,
             // so it can log heavily.
-            LogException(e.Exception, StringTable.GetPropertyName(-1584451382), true, Logger);
+            LogExceptionTree(e.Exception, StringTable.GetPropertyName(-1584451382), true, Logger);
         }
     }
 
@@ -379,8 +379,8 @@ internal sealed partial class BlipHostController : ConfiguredService
         var interval = TimeSpan.FromHours(12);
         while (!cancellation.IsCancellationRequested)
         {
-            var state = config.GetSession().GetUpgradeState();
-            var startedUtc = config.GetSession().GetUpgradeStartedUtc();
+            var state = config.GetSession().GetTextSetting45();
+            var startedUtc = config.GetSession().GetDateSetting46();
             // The loop only waits while the stored upgrade state equals this exact string. Any
             // other state ends monitoring at once.
             if (state == "1.0.0.0")
@@ -396,16 +396,16 @@ internal sealed partial class BlipHostController : ConfiguredService
                         // The start time and state are overwritten before PreviousUpgradeResult is
                         // built. The result therefore carries the new timestamp and the new state
                         // text, not the values from the start.
-                        config.GetSession().SetUpgradeStartedUtc(DateTime.UtcNow);
-                        config.GetSession().SetUpgradeState("Included previous upgrade result in updated run file.");
+                        config.GetSession().SetDateSetting46(DateTime.UtcNow);
+                        config.GetSession().SetTextSetting45("Included previous upgrade result in updated run file.");
                         // A stored id that fails to parse becomes null rather than throwing.
-                        Guid? upgradeId = Guid.TryParse(config.GetSession().GetUpgradeId(), out var parsedId) ? parsedId : (Guid?)null;
-                        operations.PreviousUpgradeResult.Update(new PreviousUpgradeResult(config.GetSession().GetUpgradeStatus(), upgradeId, config.GetSession().GetUpgradeStartedUtc(), config.GetSession().GetUpgradeState()));
-                        config.GetSession().SetUpgradeId(null);
-                        config.GetSession().SetUpgradeStatus(null);
-                        config.GetSession().SetUpgradeChannel(null);
-                        config.GetSession().SetUpgradeDownloadKey(null);
-                        config.GetSession().SetUpgradeTarget(null);
+                        Guid? upgradeId = Guid.TryParse(config.GetSession().GetTextSetting41(), out var parsedId) ? parsedId : (Guid?)null;
+                        operations.PreviousUpgradeResult.Update(new PreviousUpgradeResult(config.GetSession().GetTextSetting40(), upgradeId, config.GetSession().GetDateSetting46(), config.GetSession().GetTextSetting45()));
+                        config.GetSession().SetTextSetting41(null);
+                        config.GetSession().SetTextSetting40(null);
+                        config.GetSession().SetTextSetting42(null);
+                        config.GetSession().SetTextSetting43(null);
+                        config.GetSession().SetTextSetting44(null);
                         return;
                     }
                 }
@@ -427,7 +427,7 @@ internal sealed partial class BlipHostController : ConfiguredService
 
         internal async Task RunCheckAsync()
         {
-            await Host.NodeCertificates.ConfirmNodeAsync(Request);
+            await Host.hostContext.ConfirmNodeAsync(Request);
         }
     }
 
@@ -519,10 +519,10 @@ internal sealed partial class BlipHostController : ConfiguredService
 
         internal async Task UpgradeAsync()
         {
-            PrepareOutcome outcome = await Client.service.PrepareSpecificVersionAsync(Request.Version, Request.Channel, Request.DownloadKey);
+            PrepareOutcome outcome = await Client.service.ResolveUpgradeAsync(Request.Version, Request.Channel, Request.DownloadKey);
             // Success is reported only for PrepareOutcome.Ready. Every other outcome replies
             // false.
-            Reply(new BlipUpgradePrepareSpecificVersionResponseMessageFromService(Request.Version, outcome == PrepareOutcome.Ready));
+            Reply(new BlipUpgradePrepareSpecificVersionResponseMessageFromService(Request.Version, outcome == PrepareOutcome.Prepared));
         }
     }
 

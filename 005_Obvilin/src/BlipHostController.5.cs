@@ -23,6 +23,7 @@ using System.IO.MemoryMappedFiles;
 using System.Linq.Expressions;
 using System.Reactive.Disposables;
 using System.Threading.Channels;
+using Obvilin.UpdateCommon;
 
 
 internal sealed partial class BlipHostController : ConfiguredService
@@ -32,11 +33,11 @@ internal sealed partial class BlipHostController : ConfiguredService
 		protected override void RunStartup(in CancellationToken a)
 		{
 			CancellationToken cancellation = a;
-			this.ihb.LogInformation("Mail sender background service started.");
-			SmtpReportSender b = new SmtpReportSender(this.ihg, this.ihd, this.ihe);
-			this.ihf.Update(b);
+			this.logger.LogInformation("Mail sender background service started.");
+			SmtpReportSender b = new SmtpReportSender(this.notifierLogger, this.smtpSettings, this.recipients);
+			this.mailReporter.Update(b);
 			b.StartSendLoop(a);
-			((IObservable<ClientStateDatabase>)this.ihc).AsObservable().FirstOrDefaultAsync(
+			((IObservable<ClientStateDatabase>)this.configSource).AsObservable().FirstOrDefaultAsync(
 				(database) => database != null).Subscribe(delegate (ClientStateDatabase database)
 				{
 					if (cancellation.IsCancellationRequested)
@@ -47,7 +48,7 @@ internal sealed partial class BlipHostController : ConfiguredService
 				});
 			a.Register(delegate
 			{
-				this.ihf.Update(null);
+				this.mailReporter.Update(null);
 			});
 		}
 				
@@ -55,18 +56,18 @@ internal sealed partial class BlipHostController : ConfiguredService
 		{
 			get
 			{
-				return this.ihf.AsObservable();
+				return this.mailReporter.AsObservable();
 			}
 		}
 		
 		protected override void LogStartup()
 		{
-			this.ihb.LogInformation("Mail sender background service ended.");
+			this.logger.LogInformation("Mail sender background service ended.");
 		}
 		
 		protected override void LogMessage(string a)
 		{
-			this.ihb.LogInformation("Mail sender background service ending by \"{Reason}\"...", a);
+			this.logger.LogInformation("Mail sender background service ending by \"{Reason}\"...", a);
 		}
 	}
 
@@ -98,16 +99,16 @@ internal sealed partial class BlipHostController : ConfiguredService
 		
 		internal void RecordPreviousUpgrade(bool a)
 		{
-			ClientStateDatabase b = this.service.hrh.achi.Value();
+			ClientStateDatabase b = this.service.ruleEngine.CurrentDatabase.Value();
 			if (b != null)
 			{
-				this.service.hsm.Basic.Operations.StartedUpgradeOption.Update(Obvilin.BlipData.Common.StartedUpgradeOption.CreateBlankSlate());
-				b.GetSession().doh(a ? "{\"UpgradeResult\":\"failure\"}" : "{\"UpgradeResult\":\"success\"}");
-				b.GetSession().dok(new DateTime?(DateTime.UtcNow));
+				this.service.hoster.Basic.Operations.StartedUpgradeOption.Update(Obvilin.BlipData.Common.StartedUpgradeOption.CreateBlankSlate());
+				b.GetSession().SetTextSetting45(a ? "{\"UpgradeResult\":\"failure\"}" : "{\"UpgradeResult\":\"success\"}");
+				b.GetSession().SetDateSetting46(new DateTime?(DateTime.UtcNow));
 				Guid? c;
 				Guid d;
 				Guid? k;
-				if (!Guid.TryParse(b.GetSession().dnu(), out d))
+				if (!Guid.TryParse(b.GetSession().GetTextSetting41(), out d))
 				{
 					Guid? e;
 					e = null;
@@ -118,7 +119,7 @@ internal sealed partial class BlipHostController : ConfiguredService
 					k = new Guid?(d);
 				}
 				c = k;
-				this.service.hsm.Basic.Operations.PreviousUpgradeResult.Update(new PreviousUpgradeResult(b.GetSession().dnr(), c, b.GetSession().doj(), b.GetSession().dog()));
+				this.service.hoster.Basic.Operations.PreviousUpgradeResult.Update(new PreviousUpgradeResult(b.GetSession().GetTextSetting40(), c, b.GetSession().GetDateSetting46(), b.GetSession().GetTextSetting45()));
 			}
 		}
 		
@@ -126,7 +127,7 @@ internal sealed partial class BlipHostController : ConfiguredService
 		{
 			if (a.IsEnabled())
 			{
-				this.service.htl();
+				this.service.RestartService();
 				return true;
 			}
 			return false;
@@ -136,13 +137,13 @@ internal sealed partial class BlipHostController : ConfiguredService
 		{
 			if (b.IsSecure())
 			{
-				IpListManager? c = this.service.hsf.Session?.ees();
+				IpListManager? c = this.service.detectorHost.Session?.GetIpLists();
 				if (c != null)
 				{
 					IPRange? e = IPRange.ParseOrNull(a.IP);
 					if (e != null)
 					{
-						c.jom(a.ListID, a.EntryID, e, a.Description, a.CountryCode);
+						c.AddEntry(a.ListID, a.EntryID, e, a.Description, a.CountryCode);
 					}
 				}
 			}
@@ -167,7 +168,7 @@ internal sealed partial class BlipHostController : ConfiguredService
 		{
 			if (b.IsEnabled())
 			{
-				this.service.hts(a.ReleaseID, a.UpgradeID, c);
+				this.service.StartUpgradePreflight(a.ReleaseID, a.UpgradeID, c);
 			}
 		}
 		
@@ -175,7 +176,7 @@ internal sealed partial class BlipHostController : ConfiguredService
 		{
 			if (b.IsEnabled())
 			{
-				this.service.htr(a.ReleaseID, a.SyncToken);
+				this.service.FinishUpgradePreflight(a.ReleaseID, a.SyncToken);
 			}
 		}
 		
@@ -183,7 +184,7 @@ internal sealed partial class BlipHostController : ConfiguredService
 		{
 			if (b.IsEnabled())
 			{
-				this.service.hst.ubu();
+				this.service.healthCheck.Poke();
 			}
 		}
 		
@@ -191,7 +192,7 @@ internal sealed partial class BlipHostController : ConfiguredService
 		{
 			if (b.IsEnabled())
 			{
-				this.service.hrs.oee();
+				this.service.updateCheckTrigger.Signal();
 			}
 		}
 		
@@ -199,10 +200,10 @@ internal sealed partial class BlipHostController : ConfiguredService
 		{
 			if (b.IsSecure())
 			{
-				BlockingSettingsService? c = this.service.hsf.Session;
-				if (c != null && FeatureFlags.tam)
+				BlockingSettingsService? c = this.service.detectorHost.Session;
+				if (c != null && FeatureFlags.DistributedBlocks)
 				{
-					c.ege(a);
+					c.UpdateDistributedBlockSettings(a);
 				}
 			}
 		}
@@ -211,10 +212,10 @@ internal sealed partial class BlipHostController : ConfiguredService
 		{
 			if (b.IsSecure())
 			{
-				BlockingSettingsService? c = this.service.hsf.Session;
-				if (c != null && FeatureFlags.tan)
+				BlockingSettingsService? c = this.service.detectorHost.Session;
+				if (c != null && FeatureFlags.SharedBlocks)
 				{
-					c.egf(a);
+					c.UpdateSharedBlockSettings(a);
 				}
 			}
 		}
@@ -223,10 +224,10 @@ internal sealed partial class BlipHostController : ConfiguredService
 		{
 			if (b.IsSecure())
 			{
-				BlockingSettingsService? c = this.service.hsf.Session;
-				if (c != null && FeatureFlags.tan)
+				BlockingSettingsService? c = this.service.detectorHost.Session;
+				if (c != null && FeatureFlags.SharedBlocks)
 				{
-					c.efs(a);
+					c.ForgiveSharedBlockGlobally(a);
 				}
 			}
 		}
@@ -235,10 +236,10 @@ internal sealed partial class BlipHostController : ConfiguredService
 		{
 			if (b.IsSecure())
 			{
-				BlockingSettingsService? c = this.service.hsf.Session;
-				if (c != null && FeatureFlags.tan)
+				BlockingSettingsService? c = this.service.detectorHost.Session;
+				if (c != null && FeatureFlags.SharedBlocks)
 				{
-					c.eft(a);
+					c.ForgiveSharedBlockLocallyOnly(a);
 				}
 			}
 		}
@@ -247,10 +248,10 @@ internal sealed partial class BlipHostController : ConfiguredService
 		{
 			if (b.IsSecure())
 			{
-				BlockingSettingsService? c = this.service.hsf.Session;
+				BlockingSettingsService? c = this.service.detectorHost.Session;
 				if (c != null)
 				{
-					c.egg(a);
+					c.UpdateNodeIdentityExtraInfo(a);
 				}
 			}
 		}
@@ -259,10 +260,10 @@ internal sealed partial class BlipHostController : ConfiguredService
 		{
 			if (b.IsSecure())
 			{
-				BlockingSettingsService? c = this.service.hsf.Session;
+				BlockingSettingsService? c = this.service.detectorHost.Session;
 				if (c != null)
 				{
-					c.egh(a);
+					c.UpdateAccountIpListOptions(a);
 				}
 			}
 		}
@@ -271,10 +272,10 @@ internal sealed partial class BlipHostController : ConfiguredService
 		{
 			if (b.IsSecure())
 			{
-				IpListManager? c = this.service.hsf.Session?.ees();
+				IpListManager? c = this.service.detectorHost.Session?.GetIpLists();
 				if (c != null)
 				{
-					c.jop(a.ListID, a.EntryIDs);
+					c.RemoveEntries(a.ListID, a.EntryIDs);
 				}
 			}
 		}
@@ -283,10 +284,10 @@ internal sealed partial class BlipHostController : ConfiguredService
 		{
 			if (b.IsSecure())
 			{
-				IpListManager? c = this.service.hsf.Session?.ees();
+				IpListManager? c = this.service.detectorHost.Session?.GetIpLists();
 				if (c != null)
 				{
-					c.jot(a.ListID, a.EntryIDs, a.NewDescription);
+					c.ClearEntries(a.ListID, a.EntryIDs, a.NewDescription);
 				}
 			}
 		}
@@ -315,11 +316,11 @@ internal sealed partial class BlipHostController : ConfiguredService
 				}
 				
 				GeoIPMode? e = c;
-				IpListManager? f = this.service.hsf.Session?.ees();
+				IpListManager? f = this.service.detectorHost.Session?.GetIpLists();
 				if (f != null && e != null && (!a.ListName.StartsWith("__PACKED_")))
 				{
 					GeoIPMode g = e.GetValueOrDefault();
-					f.jol(a.ListID, g, a.ListName);
+					f.AddList(a.ListID, g, a.ListName);
 				}
 			}
 		}
@@ -328,10 +329,10 @@ internal sealed partial class BlipHostController : ConfiguredService
 		{
 			if (b.IsSecure())
 			{
-				IpListManager? c = this.service.hsf.Session?.ees();
+				IpListManager? c = this.service.detectorHost.Session?.GetIpLists();
 				if (c != null && !a.NewName.StartsWith("__PACKED_"))
 				{
-					c.jor(a.ListID, a.NewName, false);
+					c.RenameList(a.ListID, a.NewName, false);
 				}
 			}
 		}
@@ -340,10 +341,10 @@ internal sealed partial class BlipHostController : ConfiguredService
 		{
 			if (b.IsSecure())
 			{
-				IpListManager? c = this.service.hsf.Session?.ees();
+				IpListManager? c = this.service.detectorHost.Session?.GetIpLists();
 				if (c != null)
 				{
-					c.jos(a.ListID);
+					c.DeleteList(a.ListID);
 				}
 			}
 		}
@@ -352,11 +353,11 @@ internal sealed partial class BlipHostController : ConfiguredService
 		{
 			if (b.IsSecure())
 			{
-				ClientStateDatabase? c = this.service.hrh.achi.Value();
+				ClientStateDatabase? c = this.service.ruleEngine.CurrentDatabase.Value();
 				if (c != null)
 				{
-					c.GetSession().dlh(a.AccountID);
-					c.GetSession().dlk(a.LicenseKey);
+					c.GetSession().SetMaxMindAccountId(a.AccountID);
+					c.GetSession().SetMaxMindLicenseKey(a.LicenseKey);
 				}
 			}
 		}
@@ -365,10 +366,10 @@ internal sealed partial class BlipHostController : ConfiguredService
 		{
 			if (b.IsSecure())
 			{
-				BlockingSettingsService? c = this.service.hsf.Session;
+				BlockingSettingsService? c = this.service.detectorHost.Session;
 				if (c != null)
 				{
-					c.efn(a);
+					c.ChangeBlockingProviderSettings(a);
 				}
 			}
 		}
@@ -377,10 +378,10 @@ internal sealed partial class BlipHostController : ConfiguredService
 		{
 			if (b.IsSecure())
 			{
-				BlockingSettingsService? c = this.service.hsf.Session;
+				BlockingSettingsService? c = this.service.detectorHost.Session;
 				if (c != null)
 				{
-					c.efe(a);
+					c.SetRule(a);
 				}
 			}
 		}
@@ -389,10 +390,10 @@ internal sealed partial class BlipHostController : ConfiguredService
 		{
 			if (b.IsSecure())
 			{
-				BlockingSettingsService? c = this.service.hsf.Session;
+				BlockingSettingsService? c = this.service.detectorHost.Session;
 				if (c != null)
 				{
-					c.eff(a);
+					c.DeleteRule(a);
 				}
 			}
 		}
@@ -401,10 +402,10 @@ internal sealed partial class BlipHostController : ConfiguredService
 		{
 			if (b.IsSecure())
 			{
-				BlockingSettingsService? c = this.service.hsf.Session;
+				BlockingSettingsService? c = this.service.detectorHost.Session;
 				if (c != null)
 				{
-					c.efg(a);
+					c.SwapRules(a);
 				}
 			}
 		}
@@ -413,10 +414,10 @@ internal sealed partial class BlipHostController : ConfiguredService
 		{
 			if (b.IsSecure())
 			{
-				BlockingSettingsService? c = this.service.hsf.Session;
+				BlockingSettingsService? c = this.service.detectorHost.Session;
 				if (c != null)
 				{
-					c.efh(a);
+					c.AddRuleGroup(a);
 				}
 			}
 		}
@@ -425,10 +426,10 @@ internal sealed partial class BlipHostController : ConfiguredService
 		{
 			if (b.IsSecure())
 			{
-				BlockingSettingsService? c = this.service.hsf.Session;
+				BlockingSettingsService? c = this.service.detectorHost.Session;
 				if (c != null)
 				{
-					c.efi(a);
+					c.SwapRuleGroups(a);
 				}
 			}
 		}
@@ -437,10 +438,10 @@ internal sealed partial class BlipHostController : ConfiguredService
 		{
 			if (b.IsSecure())
 			{
-				BlockingSettingsService? c = this.service.hsf.Session;
+				BlockingSettingsService? c = this.service.detectorHost.Session;
 				if (c != null)
 				{
-					c.efj(a);
+					c.RenameRuleGroup(a);
 				}
 			}
 		}
@@ -449,10 +450,10 @@ internal sealed partial class BlipHostController : ConfiguredService
 		{
 			if (b.IsSecure())
 			{
-				BlockingSettingsService? c = this.service.hsf.Session;
+				BlockingSettingsService? c = this.service.detectorHost.Session;
 				if (c != null)
 				{
-					c.efk(a);
+					c.MoveRule(a);
 				}
 			}
 		}
@@ -461,10 +462,10 @@ internal sealed partial class BlipHostController : ConfiguredService
 		{
 			if (b.IsSecure())
 			{
-				BlockingSettingsService? c = this.service.hsf.Session;
+				BlockingSettingsService? c = this.service.detectorHost.Session;
 				if (c != null)
 				{
-					c.efl(a);
+					c.MoveRuleGroup(a);
 				}
 			}
 		}
@@ -473,17 +474,17 @@ internal sealed partial class BlipHostController : ConfiguredService
 		{
 			if (b.IsSecure())
 			{
-				BlockingSettingsService? c = this.service.hsf.Session;
+				BlockingSettingsService? c = this.service.detectorHost.Session;
 				if (c != null)
 				{
-					c.efm(a);
+					c.DeleteRuleGroup(a);
 				}
 			}
 		}
 		
 		internal void MeasureRelayRtt(BlipMeasureRelayRTTMessageToService a, EndpointDescriptor b)
 		{
-			RefreshCoordinator<ClientSession, CertificateKeyProvider>? c = this.service.hse.Links;
+			RefreshCoordinator<ClientSession, CertificateKeyProvider>? c = this.service.relayLinkHandler.Links;
 			if (c != null)
 			{
 				c.Reset();
@@ -494,10 +495,10 @@ internal sealed partial class BlipHostController : ConfiguredService
 		{
 			if (b.IsEnabled())
 			{
-				BlockingSettingsService? c = this.service.hsf.Session;
+				BlockingSettingsService? c = this.service.detectorHost.Session;
 				if (c != null)
 				{
-					c.efo(a.AllowLoopbackWhenAccountAssociated);
+					c.ChangeAllowLoopback(a.AllowLoopbackWhenAccountAssociated);
 				}
 			}
 		}
@@ -506,13 +507,13 @@ internal sealed partial class BlipHostController : ConfiguredService
 		{
 			if (b.IsSecure())
 			{
-				BlockingSettingsService? c = this.service.hsf.Session;
+				BlockingSettingsService? c = this.service.detectorHost.Session;
 				if (c != null)
 				{
 					IPAddress? e = IpAddressConverter2.ParseAddress(a.IPAddress);
 					if (e != null)
 					{
-						c.efp(e, a.Description);
+						c.PardonIpAddress(e, a.Description);
 					}
 				}
 			}
@@ -522,10 +523,10 @@ internal sealed partial class BlipHostController : ConfiguredService
 		{
 			if (b.IsSecure())
 			{
-				BlockingSettingsService? c = this.service.hsf.Session;
+				BlockingSettingsService? c = this.service.detectorHost.Session;
 				if (c != null)
 				{
-					c.efu(a);
+					c.ChangeGlobalBlockListSettings(a);
 				}
 			}
 		}
@@ -534,17 +535,17 @@ internal sealed partial class BlipHostController : ConfiguredService
 		{
 			if (b.IsCached())
 			{
-				BlockingSettingsService? e = this.service.hsf.Session;
+				BlockingSettingsService? e = this.service.detectorHost.Session;
 				if (e != null)
 				{
-					ImmutableList<ValueTuple<long, BlipObservationRecord>>? f = e.efv(a);
+					ImmutableList<ValueTuple<long, BlipObservationRecord>>? f = e.QueryObservations(a);
 					if (f == null)
 					{
 						c.Invoke(new BlipQueriedObservationListFromService(Array.Empty<BlipObservation>(), a.QueryID));
 					}
 					else
 					{
-						c.Invoke(new BlipQueriedObservationListFromService(f.Select((observation) => DetectorMappings.ObservationProjector.iqo(observation)).ToArray(), a.QueryID));
+						c.Invoke(new BlipQueriedObservationListFromService(f.Select((observation) => DetectorMappings.ObservationProjector.ToBlipObservation(observation)).ToArray(), a.QueryID));
 					}
 				}
 			}
@@ -554,7 +555,7 @@ internal sealed partial class BlipHostController : ConfiguredService
 		{
 			if (b.IsCached())
 			{
-				this.service.htg();
+				this.service.runtimeHost.ResetLicenseState();
 			}
 		}
 		
@@ -562,10 +563,10 @@ internal sealed partial class BlipHostController : ConfiguredService
 		{
 			if (b.IsSecure())
 			{
-				BlockingSettingsService? e = this.service.hsf.Session;
+				BlockingSettingsService? e = this.service.detectorHost.Session;
 				if (e != null)
 				{
-					e.efy(a);
+					e.SetRdpDetectorSettings(a);
 				}
 			}
 		}
@@ -574,10 +575,10 @@ internal sealed partial class BlipHostController : ConfiguredService
 		{
 			if (b.IsSecure())
 			{
-				BlockingSettingsService? f = this.service.hsf.Session;
+				BlockingSettingsService? f = this.service.detectorHost.Session;
 				if (f != null)
 				{
-					f.efz(a);
+					f.SetSmtpSettings(a);
 				}
 			}
 		}
@@ -588,11 +589,11 @@ internal sealed partial class BlipHostController : ConfiguredService
 			f.Callback = c;
 			if (b.IsSecure())
 			{
-				BlockingSettingsService? g = this.service.hsf.Session;
+				BlockingSettingsService? g = this.service.detectorHost.Session;
 				if (g != null)
 				{
 					f.Responded = false;
-					g.ega(a, f.OnVerifyResponse);
+					g.VerifySmtpSettings(a, f.OnVerifyResponse);
 				}
 			}
 		}
@@ -601,10 +602,10 @@ internal sealed partial class BlipHostController : ConfiguredService
 		{
 			if (b.IsSecure())
 			{
-				BlockingSettingsService? f = this.service.hsf.Session;
+				BlockingSettingsService? f = this.service.detectorHost.Session;
 				if (f != null)
 				{
-					f.egb(a.EmailAddress, a.Which);
+					f.SendTestMail(a.EmailAddress, a.Which);
 				}
 			}
 		}
@@ -613,10 +614,10 @@ internal sealed partial class BlipHostController : ConfiguredService
 		{
 			if (b.IsSecure())
 			{
-				BlockingSettingsService? f = this.service.hsf.Session;
+				BlockingSettingsService? f = this.service.detectorHost.Session;
 				if (f != null)
 				{
-					f.egc(a);
+					f.SetReportRecipients(a);
 				}
 			}
 		}
@@ -627,11 +628,11 @@ internal sealed partial class BlipHostController : ConfiguredService
 			f.Handler = c;
 			if (b.IsSecure())
 			{
-				BlockingSettingsService? g = this.service.hsf.Session;
+				BlockingSettingsService? g = this.service.detectorHost.Session;
 				if (g != null)
 				{
 					f.Forwarded = false;
-					g.egd(a, f.Forward);
+					g.SendReportNow(a, f.Forward);
 				}
 			}
 		}
@@ -641,11 +642,11 @@ internal sealed partial class BlipHostController : ConfiguredService
 			SingleResponseForwarder f = new SingleResponseForwarder();
 			f.reply = c;
 			{
-				BlockingSettingsService? g = this.service.hsf.Session;
+				BlockingSettingsService? g = this.service.detectorHost.Session;
 				if (g != null)
 				{
 					f.replied = false;
-					g.efw(a, f.OnResponse);
+					g.LookupIpActivityInfo(a, f.OnResponse);
 				}
 			}
 		}
@@ -653,13 +654,13 @@ internal sealed partial class BlipHostController : ConfiguredService
 		internal void AccessReportQuery(BlipAccessReportQueryMessageToService a, EndpointDescriptor b, Action<BlipMessageFromService> c, MessageContext e)
 		{
 			AccessReportResponder f = new AccessReportResponder();
-			f.ird = c;
+			f.Reply = c;
 			{
-				BlockingSettingsService? g = this.service.hsf.Session;
+				BlockingSettingsService? g = this.service.detectorHost.Session;
 				if (g != null)
 				{
-					f.ire = false;
-					g.efx(a, f.irf);
+					f.Replied = false;
+					g.AccessReportQuery(a, f.OnResponse);
 				}
 			}
 		}
@@ -670,7 +671,7 @@ internal sealed partial class BlipHostController : ConfiguredService
 	{
 		public int state;
 		
-		public System.Runtime.CompilerServices.AsyncTaskMethodBuilder<UpgradeOperations.FailureCode> builder;
+		public System.Runtime.CompilerServices.AsyncTaskMethodBuilder<UpdateSharedConstants.FailureCode> builder;
 		
 		public BlipHostController service;
 		
@@ -759,12 +760,12 @@ internal sealed partial class BlipHostController : ConfiguredService
 		
 		internal bool IsSameAccount(AccountEntry a)
 		{
-			return a.adgg == this.accountName;
+			return a.Name == this.accountName;
 		}
 		
 		internal bool IsSameAccountName(AccountEntry a)
 		{
-			return a.adgg == this.accountName;
+			return a.Name == this.accountName;
 		}
 	}
 
@@ -839,9 +840,9 @@ internal sealed partial class BlipHostController : ConfiguredService
 					}
 					else
 					{
-						this.logger = b.hqp.CreateLogger("Obvilin.Service.JailPrison.HostProgram");
-						AlertEvent c = b.hqs.soe().__n5922e35488000088d98fd51d().Value();
-						Guid? f = b.hsm.Basic.Operations.StartedUpgradeOption.Value?.UpgradeID;
+						this.logger = b.loggerFactory.CreateLogger("Obvilin.Service.JailPrison.HostProgram");
+						AlertEvent c = b.licenseService.GetAlertLog().GetSnapshot().Value();
+						Guid? f = b.hoster.Basic.Operations.StartedUpgradeOption.Value?.UpgradeID;
 						if (f != null)
 						{
 							Guid d = f.GetValueOrDefault();
@@ -852,7 +853,7 @@ internal sealed partial class BlipHostController : ConfiguredService
 						else
 						{
 							this.logger.LogInformation("Not started for server-demanded upgrade option.");
-							g = b.hqw.__ndf0e6302dcd517c74e658bd1(
+							g = b.clock.FindAsync(
 								"Jail prison service maintenance interval update check requested",
 								"Jail prison service maintenance interval check",
 								c.ToString()).GetAwaiter();
@@ -869,9 +870,9 @@ internal sealed partial class BlipHostController : ConfiguredService
 					{
 						AccountOverview j = g.GetResult();
 						this.logger.LogInformation("Scheduling both integrity check-and-repair and potential upgrade checks.");
-						b.hqs.sns().__n5922e35488000088d98fd51d().Value();
-						b.hqs.snw().__n5922e35488000088d98fd51d().Value();
-						TaskAwaiter<bool> k = b.htm(this.logger, j, null).GetAwaiter();
+						b.licenseService.GetEventLog().GetSnapshot().Value();
+						b.licenseService.GetTimeoutPolicy().GetSnapshot().Value();
+						TaskAwaiter<bool> k = b.CheckLicenseAsync(j, null).GetAwaiter();
 						if (!k.IsCompleted)
 						{
 							this.state = 1;
@@ -955,30 +956,30 @@ internal sealed partial class BlipHostController : ConfiguredService
 		
 		internal void HandleUpgradeId(Guid a)
 		{
-			this.upgradeContext.iau.LogInformation("Version upgrade reports completed, ready to execute upgrade of installed release {ReleaseID}.", a);
-			this.upgradeHandler.hyu(a);
+			this.upgradeContext.logger.LogInformation("Version upgrade reports completed, ready to execute upgrade of installed release {ReleaseID}.", a);
+			this.upgradeHandler.SetToken(a);
 		}
 		
-		internal void OnUpgradeCompleted(Task<UpgradeOperations.FailureCode> a)
+		internal void OnUpgradeCompleted(Task<UpdateSharedConstants.FailureCode> a)
 		{
 			if (a.IsCompletedSuccessfully)
 			{
-				UpgradeOperations.FailureCode b = a.Result;
-				if (b == default(UpgradeOperations.FailureCode))
+				UpdateSharedConstants.FailureCode b = a.Result;
+				if (b == default(UpdateSharedConstants.FailureCode))
 				{
-					this.upgradeContext.iar.hsm.Basic.Operations.AttemptedUpgradeOptionFailure.Update(new AttemptedUpgradeOptionFailure(this.upgradeContext.iaq, new Guid?(this.upgradeContext.ias), null));
-					this.upgradeContext.iau.LogInformation("Potential specific version upgrade succeeded.");
-					this.upgradeHandler.hyw();
+					this.upgradeContext.owner.hoster.Basic.Operations.AttemptedUpgradeOptionFailure.Update(new AttemptedUpgradeOptionFailure(this.upgradeContext.optionName, new Guid?(this.upgradeContext.licenseId), null));
+					this.upgradeContext.logger.LogInformation("Potential specific version upgrade succeeded.");
+					this.upgradeHandler.MarkSourceReady();
 				}
 				else
 				{
-					this.upgradeContext.iar.hsm.Basic.Operations.AttemptedUpgradeOptionFailure.Update(new AttemptedUpgradeOptionFailure(this.upgradeContext.iaq, new Guid?(this.upgradeContext.ias), b.ToString()));
-					this.upgradeContext.iau.LogInformation("Did not start specific version upgrade: {Reason}", b);
+					this.upgradeContext.owner.hoster.Basic.Operations.AttemptedUpgradeOptionFailure.Update(new AttemptedUpgradeOptionFailure(this.upgradeContext.optionName, new Guid?(this.upgradeContext.licenseId), b.ToString()));
+					this.upgradeContext.logger.LogInformation("Did not start specific version upgrade: {Reason}", b);
 				}
 			}
 			else if (a.IsFaulted)
 			{
-				this.upgradeContext.iar.hsm.Basic.Operations.AttemptedUpgradeOptionFailure.Update(new AttemptedUpgradeOptionFailure(this.upgradeContext.iaq, new Guid?(this.upgradeContext.ias), "Exception: " + a.Exception.InnerExceptions.First().ToString()));
+				this.upgradeContext.owner.hoster.Basic.Operations.AttemptedUpgradeOptionFailure.Update(new AttemptedUpgradeOptionFailure(this.upgradeContext.optionName, new Guid?(this.upgradeContext.licenseId), "Exception: " + a.Exception.InnerExceptions.First().ToString()));
 			}
 		}
 	}

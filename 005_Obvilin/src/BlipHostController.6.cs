@@ -16,7 +16,7 @@ internal sealed partial class BlipHostController : ConfiguredService
 {
 	private sealed partial class DownloadProgressPump
 	{
-		private async Task RunAsync()
+		internal async Task RunAsync()
 		{
 			while (!stopped)
 			{
@@ -24,7 +24,7 @@ internal sealed partial class BlipHostController : ConfiguredService
 				DownloadProgressSnapshot pending = Volatile.Read(ref pendingSettings);
 				if (current != null && current != pending)
 				{
-					upgradeContext.Reply(new BlipUpgradeDownloadProgressResponseMessageFromService(upgradeContext.RequestId, current.GetBytesReceived(), current.GetTotalBytes(), current.GetState()));
+					upgradeContext.onMessage(new BlipUpgradeDownloadProgressResponseMessageFromService(upgradeContext.optionName, current.GetBytesReceived(), current.GetTotalBytes(), current.GetState()));
 					pendingSettings = current;
 				}
 				await Task.Delay(TimeSpan.FromSeconds(2));
@@ -35,7 +35,7 @@ internal sealed partial class BlipHostController : ConfiguredService
 				DownloadProgressSnapshot pending = Volatile.Read(ref pendingSettings);
 				if (current != null && current != pending)
 				{
-					upgradeContext.Reply(new BlipUpgradeDownloadProgressResponseMessageFromService(upgradeContext.RequestId, current.GetBytesReceived(), current.GetTotalBytes(), current.GetState()));
+					upgradeContext.onMessage(new BlipUpgradeDownloadProgressResponseMessageFromService(upgradeContext.optionName, current.GetBytesReceived(), current.GetTotalBytes(), current.GetState()));
 					pendingSettings = current;
 				}
 			}
@@ -58,19 +58,19 @@ internal sealed partial class BlipHostController : ConfiguredService
 			if (bytes != null)
 			{
 				Logger.LogInformation(StringTable.GetPropertyName(-1584447703), bytes.Length, BitConverter.ToString(bytes));
-				ParsedCertificateBundle bundle = CertificateParser.Parse(bytes);
+				AssociationFileHandler.DataFromFile bundle = AssociationFileHandler.TryParseFile(bytes);
 				if (bundle != null)
 				{
-					ParsedCertificateInfo info = bundle.GetPrimary();
+					AssociationFileHandler.Data info = bundle.Data;
 					Logger.LogInformation(StringTable.GetPropertyName(-1584447743), info);
-					ServiceScope.service.ApplyLicenseKey(info.GetKey(), info.IsForced());
+					ServiceScope.service.ApplyLicenseKey(info.AssociationKey, info.Remember);
 				}
 			}
 		}
 
 		internal async Task RunSettingsAsync()
 		{
-			await ServiceScope.service.ApplySettingsAsync(Session, ServiceScope.cancellation, OperationsRoot);
+			await MonitorUpgradeResultAsync(Session, OperationsRoot, ServiceScope.cancellation);
 		}
 
 		internal bool TryAcceptNodeAssignment((EndpointDescriptor, string, Action<BlipMessageFromService>) request)
@@ -116,7 +116,7 @@ internal sealed partial class BlipHostController : ConfiguredService
 		internal bool TryResetDetector(EndpointDescriptor endpoint)
 		{
 			ActionLogger.LogInformation(StringTable.GetPropertyName(-1584447884));
-			ServiceScope.service.detector.Reset();
+			ServiceScope.service.runtimeHost.ScheduleCheck();
 			ActionLogger.LogInformation(StringTable.GetPropertyName(-1584447920));
 			return true;
 		}
@@ -124,7 +124,7 @@ internal sealed partial class BlipHostController : ConfiguredService
 		internal void ResetDetector()
 		{
 			ActionLogger.LogInformation(StringTable.GetPropertyName(-1584447884));
-			ServiceScope.service.detector.Reset();
+			ServiceScope.service.runtimeHost.ScheduleCheck();
 			ActionLogger.LogInformation(StringTable.GetPropertyName(-1584447920));
 		}
 
@@ -133,7 +133,7 @@ internal sealed partial class BlipHostController : ConfiguredService
 			if (endpoint.IsSecure())
 			{
 				ActionLogger.LogInformation(StringTable.GetPropertyName(-1584447987));
-				ServiceScope.service.renewalTrigger.Set();
+				ServiceScope.service.renewalTrigger.Signal();
 				ActionLogger.LogInformation(StringTable.GetPropertyName(-1584451123));
 			}
 		}
@@ -162,11 +162,11 @@ internal sealed partial class BlipHostController : ConfiguredService
 
 		internal void ApplyMatchedOperation()
 		{
-			Guid? assignedAccountId = Parent.Controller.assignedAccountId;
-			Guid accountId = Parent.AccountId;
+			Guid? assignedAccountId = Parent.owner.activeInstallId;
+			Guid accountId = Parent.licenseId;
 			if (assignedAccountId == accountId)
 			{
-				Parent.Controller.ApplyAccountOperations(Context.GetSession(), Parent.Controller.hostRoot.Basic.Operations, Parent.AccountId);
+				Parent.owner.ApplyUpgradeState(Context.GetSession(), Parent.owner.hoster.Basic.Operations, Parent.licenseId);
 			}
 		}
 	}
@@ -221,8 +221,8 @@ internal sealed partial class BlipHostController : ConfiguredService
 
 		internal async Task LoadConfigurationAsync()
 		{
-			await Host.configurationLoader.LoadAsync(Host.configurationOptions);
-			Host.ApplyLoadedState(Host.stateStore.GetState());
+			await Host.geoIpDatabase.LoadAsync(Host.settingsStore);
+			Host.ApplyLoadedState(Host.geoIpDatabase.GetState());
 		}
 
 		internal void LogMessage(string message)
@@ -293,7 +293,7 @@ internal sealed partial class BlipHostController : ConfiguredService
 
 		internal void LogEngineStarted(int value)
 		{
-			bool? engineStarted = Host.hostRoot.Basic.Operations.EngineStarted.Value;
+			bool? engineStarted = Host.hoster.Basic.Operations.EngineStarted.Value;
 			HostLogger.LogInformation(StringTable.GetPropertyName(-1584448060), engineStarted);
 		}
 
@@ -322,10 +322,10 @@ internal sealed partial class BlipHostController : ConfiguredService
 		{
 			if (detectorInfos == null)
 			{
-				Host.hostRoot.Configuration.Settings.DetectorInfos.Clear();
+				Host.hoster.Configuration.Settings.DetectorInfos.Clear();
 				return;
 			}
-			Host.hostRoot.Configuration.Settings.DetectorInfos.ReplaceEntireContents(detectorInfos.ToDictionary(DetectorMappings.ObservationProjector.GetDetectorKey));
+			Host.hoster.Configuration.Settings.DetectorInfos.ReplaceEntireContents(detectorInfos.ToDictionary(DetectorMappings.ObservationProjector.GetDetectorKey));
 		}
 
 		internal void ApplyNodeIdentity(ClientSession session)
@@ -343,8 +343,8 @@ internal sealed partial class BlipHostController : ConfiguredService
 				EnvironmentRoot.ConnectedTags.Clear();
 				return;
 			}
-			NodeIdentityRoot.NodeID.Update(session.GetNodeId());
-			Host.statusProperties.GetNodeId().SetValue(session.GetNodeId().ToString());
+			NodeIdentityRoot.NodeID.Update(session.GetId());
+			Host.statusProperties.GetNodeId().SetValue(session.GetId().ToString());
 			X509Certificate2 certificate = session.GetCurrentState()?.GetCertificate();
 			if (certificate == null)
 			{
@@ -353,15 +353,15 @@ internal sealed partial class BlipHostController : ConfiguredService
 			}
 			else
 			{
-				if (session.GetCurrentState()?.GetChain() != null)
+				if (session.GetCurrentState()?.GetCertificateChain() != null)
 				{
-					X509Certificate2 environmentCertificate = session.GetCurrentState().GetChain()[0];
-					X509Certificate2 rootCertificate = session.GetCurrentState().GetChain()[1];
+					X509Certificate2 environmentCertificate = session.GetCurrentState().GetCertificateChain()[0];
+					X509Certificate2 rootCertificate = session.GetCurrentState().GetCertificateChain()[1];
 					NodeIdentityRoot.IdentityCertificates.Update(new IdentityCertificates(
 						new CertificateInfo(certificate.GetPublicKey(), certificate.Thumbprint),
 						new CertificateInfo(environmentCertificate.GetPublicKey(), environmentCertificate.Thumbprint),
 						new CertificateInfo(rootCertificate.GetPublicKey(), rootCertificate.Thumbprint)));
-					NodeIdentityRoot.EnvironmentID.Update(session.GetCurrentState().GetEnvironmentId());
+					NodeIdentityRoot.EnvironmentID.Update(session.GetCurrentState().GetKeyId());
 				}
 				Host.statusProperties.GetCertificate().SetValue(string.Concat(certificate.GetPublicKeyString(), StringTable.GetPropertyName(-1584448130), certificate.Thumbprint, StringTable.GetPropertyName(-1584575277)));
 			}

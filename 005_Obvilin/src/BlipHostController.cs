@@ -168,7 +168,7 @@ internal sealed partial class BlipHostController : ConfiguredService {
 
         // matcher.Matches is handed over as the predicate, so Channel and Version must be set
         // before this call.
-        var licensed = await CheckLicenseAsync(logger, overview, matcher.Matches);
+        var licensed = await CheckLicenseAsync(overview, matcher.Matches);
         return licensed ? PrepareOutcome.Prepared : PrepareOutcome.NotPrepared;
     }
 

@@ -11,6 +11,14 @@ using Obvilin.Core.Common.LocalDatabase;
 internal sealed partial class BlockDatabase
 {
     /// <summary>
+    /// Publishes the rule groups the database holds to the hosted settings.
+    /// </summary>
+    public void ApplyTo(ConfigurationProvider provider)
+    {
+        provider.PublishRuleGroups(GetSummaries(null));
+    }
+
+    /// <summary>
     /// The type that marks the rules as changed has no reader yet; the flag is set after each write
     /// to the rule tables.
     /// </summary>

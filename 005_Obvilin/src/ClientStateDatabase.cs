@@ -14,7 +14,7 @@ using System.Threading.Tasks;
 /// Almacén local del cliente: identidad de nodo, pareado de cuentas, licencia, configuración y listas IP.
 /// </summary>
 [DatabaseAccessorsMustUseLock(nameof(_lock))]
-sealed class ClientStateDatabase:LocalDatabase
+sealed partial class ClientStateDatabase:LocalDatabase
 {
 	public ClientStateDatabase(FolderPath sqliteArchivo, string strCadenaConexión, ILogger logger):
 		base(sqliteArchivo, strCadenaConexión, logger) {}

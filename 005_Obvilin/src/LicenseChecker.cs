@@ -1,4 +1,6 @@
 using MessagePack;
+using Obvilin.Backend.Client;
+using Obvilin.RelayCommunicationCommon;
 using Microsoft.Extensions.Logging;
 using System;
 using System.IO;
@@ -254,11 +256,11 @@ internal sealed partial class LicenseChecker {
         // path.
         if (!forced) {
             byte[] licenseCheck = database.LoadLicenseCheck();
-            Guid? deviceId = database.LoadNodeIdentity()?.GetDeviceId();
-            (AccountSummary, LicenseCertificate)? parsed = ParseLicense(licenseCheck, deviceId);
+            Guid? deviceId = database.LoadNodeIdentity()?.GetNodeId();
+            (DirectoryCheckNodeLicenseReplyModel, DirectoryCheckNodeLicenseSignedDataReplyModel)? parsed = ParseLicense(licenseCheck, deviceId);
             if (parsed.HasValue) {
-                AccountSummary summary = parsed.Value.Item1;
-                LicenseCertificate certificate = parsed.Value.Item2;
+                DirectoryCheckNodeLicenseReplyModel summary = parsed.Value.Item1;
+                DirectoryCheckNodeLicenseSignedDataReplyModel certificate = parsed.Value.Item2;
                 var evaluated = EvaluateLicense(summary, session, certificate);
                 ReportSnapshot snapshot = evaluated.Item1;
                 ScheduleState schedule = evaluated.Item2;
@@ -268,14 +270,14 @@ internal sealed partial class LicenseChecker {
                     licenseState.Update(snapshot);
                     bool upToDate = true;
                     DateTime now = DateTime.UtcNow;
-                    if (snapshot.GetKind() == LicenseKind.Trial) {
+                    if (snapshot.GetState() == LicenseState.Trial) {
                         TimeSpan maxAge = TimeSpan.FromHours(12);
                         // A trial is refreshed on the first check in this process, or when its
                         // schedule time is more than 12 hours old.
                         if (checkCount == 0 || schedule.GetScheduledAt() < now - maxAge) {
                             upToDate = false;
                         }
-                    } else if (snapshot.GetKind() == LicenseKind.ValidLicenseToken) {
+                    } else if (snapshot.GetState() == LicenseState.ValidLicenseToken) {
                         DateTime? expiry = snapshot.GetExpiry();
                         if (expiry.HasValue) {
                             // A token licence is refreshed within 1.8 hours (1h48m) of expiry, or
@@ -302,32 +304,31 @@ internal sealed partial class LicenseChecker {
         await HandleResponseAsync(session, database);
     }
 
-    private (ReportSnapshot, ScheduleState, (byte[], Guid)?) EvaluateLicense(AccountSummary summary, SessionHandle session, LicenseCertificate certificate) {
+    private (ReportSnapshot, ScheduleState, (byte[], Guid)?) EvaluateLicense(DirectoryCheckNodeLicenseReplyModel summary, SessionHandle session, DirectoryCheckNodeLicenseSignedDataReplyModel certificate) {
         // A missing summary or an account mismatch gives Unknown and no activation data. This is
         // the only case where the third item is null.
-        if (summary == null || session.GetSession().GetAccountId() != certificate.AccountId) {
-            return (ReportSnapshot.Unknown(), new ScheduleState(false, false, certificate.IssuedAt, null), null);
+        if (summary == null || session.GetSession().GetId() != certificate.NodeID) {
+            return (ReportSnapshot.Unknown(), new ScheduleState(false, false, certificate.CheckedTimestamp, null), null);
         }
-        switch (certificate.Status) {
-        // Licensed counts only with an end date. A Licensed certificate without ValidUntil falls
-        // to the default branch and is reported as Unlicensed.
-        case LicenseStatus.Licensed when certificate.ValidUntil.HasValue:
+        switch (certificate.Kind) {
+        // A valid licence runs until the next check the server asks for.
+        case DirectoryCheckNodeLicenseKind.LicenseValid:
             return (
-                ReportSnapshot.Licensed(certificate.ValidUntil.Value),
-                new ScheduleState(true, false, certificate.IssuedAt, certificate.ValidUntil),
-                (certificate.ActivationToken, certificate.ActivationId)
+                ReportSnapshot.Licensed(certificate.NextCheckByTimestamp),
+                new ScheduleState(true, false, certificate.CheckedTimestamp, certificate.NextCheckByTimestamp),
+                (certificate.ActivityToken, certificate.ReplyID)
             );
-        case LicenseStatus.Trial:
+        case DirectoryCheckNodeLicenseKind.CurrentTrial:
             return (
-                ReportSnapshot.Trial(certificate.TrialEnds),
-                new ScheduleState(false, true, certificate.IssuedAt, null),
-                (certificate.ActivationToken, certificate.ActivationId)
+                ReportSnapshot.Trial(certificate.TrialExpiry),
+                new ScheduleState(false, true, certificate.CheckedTimestamp, null),
+                (certificate.ActivityToken, certificate.ReplyID)
             );
         default:
             return (
                 ReportSnapshot.Unlicensed(),
-                new ScheduleState(false, false, certificate.IssuedAt, null),
-                (certificate.ActivationToken, certificate.ActivationId)
+                new ScheduleState(false, false, certificate.CheckedTimestamp, null),
+                (certificate.ActivityToken, certificate.ReplyID)
             );
         }
     }
@@ -347,7 +348,7 @@ internal sealed partial class LicenseChecker {
     }
 
     private void OnDatabaseAvailable(ClientStateDatabase database) {
-        UpdateForwarding.Forward(database.GetSession().TrialFlag, trialState, null);
+        UpdateForwarding.Bind(database.GetSession().TrialFlag, trialState, null);
     }
 
     private void OnNodeChanged(Unit unit) {
@@ -372,7 +373,7 @@ internal sealed partial class LicenseChecker {
             }
             return;
         }
-        Guid? userId = value.Item1.GetSession().GetUser()?.UserId;
+        Guid? userId = value.Item1.GetSession().GetPairedId();
         if (userId.HasValue) {
             ActivationKey key = new ActivationKey(value.Item1.GetSessionId(), userId.Value);
             // ActivationKey is a record, so this compares its two Guids by value, not by
@@ -398,7 +399,7 @@ internal sealed partial class LicenseChecker {
     /// <summary>
     /// Meaning of the tuple: not licensed, no summary, no disconnect, use the cached licence.
     /// </summary>
-    internal static async Task<(bool, AccountSummary, bool, bool)?> GetDefaultProbeAsync() {
+    internal static async Task<(bool, DirectoryCheckNodeLicenseReplyModel, bool, bool)?> GetDefaultProbeAsync() {
         return (false, null, false, true);
     }
 
@@ -443,7 +444,7 @@ internal sealed partial class LicenseChecker {
                 Response.GetSession().SetActivitySecret(null);
                 Response.GetSession().SetPendingLicense(null);
                 Response.GetSession().SetPendingTokenId(null);
-                if (Session.GetSession().GetActivationNonce() != null) {
+                if (Session.GetSession().GetSessionKey() != null) {
                     ChangeStep(LicenseStep.ShouldGenerateAndReportActivityTokenNonce);
                 }
                 return;
@@ -483,7 +484,7 @@ internal sealed partial class LicenseChecker {
                     return;
                 }
 
-                (bool, AccountSummary, bool, bool)? result = await (Owner.offlineFlag.Exists()
+                (bool, DirectoryCheckNodeLicenseReplyModel, bool, bool)? result = await (Owner.offlineFlag.Exists()
                     ? GetDefaultProbeAsync()
                     : Owner.enrollmentClient.RequestLicenseAsync(Session.GetSession(), secret, nonce, Verifier));
                 // A null result leaves the step unchanged, so the next run retries it.
@@ -491,7 +492,7 @@ internal sealed partial class LicenseChecker {
                     return;
                 }
                 bool licensed = result.Value.Item1;
-                AccountSummary summary = result.Value.Item2;
+                DirectoryCheckNodeLicenseReplyModel summary = result.Value.Item2;
                 bool disconnect = result.Value.Item3;
                 if (result.Value.Item4) {
                     ApplyLicense();
@@ -517,17 +518,17 @@ internal sealed partial class LicenseChecker {
                     // The summary is serialized and parsed like a stored copy, so it passes the
                     // same checks as a licence loaded from the database.
                     byte[] licenseCheck = MessagePackSerializer.Serialize(summary);
-                    Guid? deviceId = Response.LoadNodeIdentity()?.GetDeviceId();
-                    (AccountSummary, LicenseCertificate)? parsed = Owner.ParseLicense(licenseCheck, deviceId);
+                    Guid? deviceId = Response.LoadNodeIdentity()?.GetNodeId();
+                    (DirectoryCheckNodeLicenseReplyModel, DirectoryCheckNodeLicenseSignedDataReplyModel)? parsed = Owner.ParseLicense(licenseCheck, deviceId);
                     if (parsed.HasValue) {
-                        LicenseCertificate certificate = parsed.Value.Item2;
+                        DirectoryCheckNodeLicenseSignedDataReplyModel certificate = parsed.Value.Item2;
                         (byte[], Guid)? activation = Owner.EvaluateLicense(summary, Session, certificate).Item3;
                         if (activation.HasValue) {
                             // The licence is only kept as pending here. It becomes the saved
                             // licence check only after confirmation.
                             Response.GetSession().SetPendingLicense(licenseCheck);
                             Response.GetSession().SetPendingTokenId(activation.Value.Item2.ToString());
-                            Session.GetSession().SetActivationToken(activation.Value.Item1);
+                            Session.GetSession().SetSessionKey(activation.Value.Item1);
                             Owner.nodeCertificates.RefreshNodeState();
                             ChangeStep(LicenseStep.ShouldConfirmLicenseCheck);
                         }
@@ -568,18 +569,18 @@ internal sealed partial class LicenseChecker {
                 // A confirmed reply without an accept value resets schedule and licence state to
                 // Unknown.
                 if (accepted.HasValue) {
-                    AccountSummary summary = MessagePackSerializer.Deserialize<AccountSummary>(pendingLicense);
+                    DirectoryCheckNodeLicenseReplyModel summary = MessagePackSerializer.Deserialize<DirectoryCheckNodeLicenseReplyModel>(pendingLicense);
                     // Saved before parsing, so the confirmed licence is stored even if parsing
                     // below fails.
                     Response.SaveLicenseCheck(pendingLicense);
                     Response.GetSession().SetTrialFlag(false);
                     Owner.trialState.Update(false);
-                    Guid? deviceId = Response.LoadNodeIdentity()?.GetDeviceId();
-                    (AccountSummary, LicenseCertificate)? parsed = Owner.ParseLicense(pendingLicense, deviceId);
+                    Guid? deviceId = Response.LoadNodeIdentity()?.GetNodeId();
+                    (DirectoryCheckNodeLicenseReplyModel, DirectoryCheckNodeLicenseSignedDataReplyModel)? parsed = Owner.ParseLicense(pendingLicense, deviceId);
                     if (!parsed.HasValue) {
                         return;
                     }
-                    LicenseCertificate certificate = parsed.Value.Item2;
+                    DirectoryCheckNodeLicenseSignedDataReplyModel certificate = parsed.Value.Item2;
                     var evaluated = Owner.EvaluateLicense(summary, Session, certificate);
                     ReportSnapshot snapshot = evaluated.Item1;
                     ScheduleState schedule = evaluated.Item2;
@@ -587,7 +588,7 @@ internal sealed partial class LicenseChecker {
                     if (activation.HasValue) {
                         Response.GetSession().SetPendingLicense(pendingLicense);
                         Response.GetSession().SetPendingTokenId(activation.Value.Item2.ToString());
-                        Session.GetSession().SetActivationToken(activation.Value.Item1);
+                        Session.GetSession().SetSessionKey(activation.Value.Item1);
                         Owner.nodeCertificates.RefreshNodeState();
                     }
                     Owner.scheduleState.Update(schedule);
@@ -613,16 +614,16 @@ internal sealed partial class LicenseChecker {
             byte[] licenseCheck = Response.LoadLicenseCheck();
             bool trial = Response.GetSession().GetTrialFlag();
             if (licenseCheck != null) {
-                Guid? deviceId = Response.LoadNodeIdentity()?.GetDeviceId();
-                (AccountSummary, LicenseCertificate)? parsed = Owner.ParseLicense(licenseCheck, deviceId);
-                LicenseCertificate certificate = parsed.HasValue ? parsed.Value.Item2 : null;
+                Guid? deviceId = Response.LoadNodeIdentity()?.GetNodeId();
+                (DirectoryCheckNodeLicenseReplyModel, DirectoryCheckNodeLicenseSignedDataReplyModel)? parsed = Owner.ParseLicense(licenseCheck, deviceId);
+                DirectoryCheckNodeLicenseSignedDataReplyModel certificate = parsed.HasValue ? parsed.Value.Item2 : null;
                 if (certificate != null) {
                     if (!trial) {
                         Response.GetSession().SetTrialFlag(true);
                         Owner.trialState.Update(true);
-                        Owner.licenseState.Update(ReportSnapshot.Cached(certificate.CachedState));
+                        Owner.licenseState.Update(ReportSnapshot.Cached(certificate.AllowOfflineUntilTimestamp));
                     }
-                    Owner.licenseState.Update(ReportSnapshot.Cached(certificate.CachedState));
+                    Owner.licenseState.Update(ReportSnapshot.Cached(certificate.AllowOfflineUntilTimestamp));
                     return;
                 }
                 Owner.licenseState.Update(ReportSnapshot.Unknown());

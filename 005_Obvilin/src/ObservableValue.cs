@@ -4,12 +4,13 @@ using System.Reactive.Linq;
 using System.Reactive.Subjects;
 using System.Text;
 using System.Threading;
+using Obvilin.Service.Shared;
 
 /// <summary>
 /// This holds the latest value with its UTC timestamp, and it pushes each update to subscribers
 /// through a BehaviorSubject.
 /// </summary>
-public sealed class ObservableValue<T> : ObservableBase<T>, StateObservable<T>, IObservable<T>, IAsyncEnumerable<T>, IHostedValue<T>, IContextDumpable
+public sealed class ObservableValue<T> : ObservableBase<T>, StateObservable<T>, IObservable<T>, IAsyncEnumerable<T>, IPopulatableValue<T>, IContextDumpable
 {
 	private readonly BehaviorSubject<ValueSample<T>> subject;
 	private IObservable<T> values;

@@ -6,6 +6,5 @@ public enum PrepareOutcome
     Prepared,
     NotPrepared,
     NotFound,
-    Unsupported,
-    Ready
+    Unsupported
 }

@@ -14,7 +14,7 @@ public static partial class RuleTestHarness {
         // The folder is named by the UTC date, so runs on the same UTC day share one folder and
         // one log file.
         string folderName = string.Format("SpeandProcess3\\{0:yyyy-MM-dd}", DateTime.UtcNow);
-        FolderPath folder = input.__n8a0f2fb75fb0478014d11af1().Child(folderName);
+        FolderPath folder = input.GetDataFolder().Child(folderName);
         folder.EnsureDirectory();
         // Only this context is registered, so every step runs against the database-backed context.
         suite.contexts.Add(new RuleTestContext(databaseFactory, folder, new FileLoggerFactory(folder.GetFile("TestLogs"))));

@@ -6,7 +6,7 @@ using System.Globalization;
 /// <summary>
 /// Persisted settings, each exposed as an observable value.
 /// </summary>
-internal sealed class SettingsStore
+internal sealed partial class SettingsStore
 {
     #region data
 

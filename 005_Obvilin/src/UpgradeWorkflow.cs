@@ -7,7 +7,7 @@ using Obvilin.BlipData.Common;
 using Obvilin.BlipData.ObvilinService.Hoster;
 using Obvilin.UpdateCommon;
 
-internal sealed class UpgradeWorkflow
+internal sealed partial class UpgradeWorkflow
 {
     private static PendingUpgrade? pendingUpgrade;
 
@@ -69,18 +69,18 @@ internal sealed class UpgradeWorkflow
        IHttpClientFactory httpClientFactory,
        Action<Guid> onCompleted)
     {
-        var installer = new InstallerClient(httpClientFactory);
-        installer.SetEndpoint(new ServiceEndpoint(StringTable.GetPropertyName(-1584540331)));
+        var installer = new StatusUpdater(httpClientFactory);
+        installer.SetParameters(new StatusUpdaterParameters(StringTable.GetPropertyName(-1584540331)));
 
-        var registration = await installer.RegisterAsync(false);
-        var version = registration.Version;
-        var token = registration.Token;
+        var registration = await installer.ClaimBucket(false);
+        var version = registration.ID;
+        var token = registration.WriteKey;
         var upgradeId = Guid.NewGuid();
 
         // The two-byte prefix tags the payload kind; the rollback report uses a different second
         // byte.
         var payload = ByteArrayExtensions.Concat(new byte[] { 192, 192 }, TextEncodings.Utf8().GetBytes(upgradeId.ToString()));
-        await installer.ReportAsync(version, token, payload);
+        await installer.Report(version, token, payload);
 
         // Settings are written only after the report succeeds, so a failed registration or report
         // leaves no recorded pending upgrade.
@@ -132,7 +132,7 @@ internal sealed class UpgradeWorkflow
                         {
                             var phase = UpdatePhase.BailedUnableToUninstallCurrentVersion.ToString();
                             var payload = ByteArrayExtensions.Concat(new byte[] { 192, 193 }, TextEncodings.Utf8().GetBytes(phase));
-                            await pending.Installer.ReportAsync(ExpectedVersion, TargetVersion, payload);
+                            await pending.Installer.Report(ExpectedVersion, TargetVersion, payload);
                         });
                     }
                 }
@@ -140,7 +140,7 @@ internal sealed class UpgradeWorkflow
         }
     }
 
-    private record struct PendingUpgrade(string Version, InstallerClient Installer);
+    private record struct PendingUpgrade(string Version, StatusUpdater Installer);
 
     /// <summary>
     /// The numeric values are set explicitly, so reordering members does not change what gets
