@@ -104,6 +104,13 @@ internal sealed partial class BlipHostController : ConfiguredService
     /// </summary>
     public IObservable<BlipDataIncrementalUpdates> GetIncrementalUpdates() => incrementalUpdates;
 
+    /// <summary>
+    /// The node's identity, as LAN discovery announces it.
+    /// </summary>
+    public NodeCertificateService GetNodeCertificates() => hostContext;
+
+    public UptimeService GetUptime() => licenseService;
+
     public override void StartCore() {
         var stopping = cancellation.Token;
         var logger = GetLogger();
@@ -130,7 +137,6 @@ internal sealed partial class BlipHostController : ConfiguredService
         // The state tree is published as a snapshot now and after every (throttled) change.
         dataHost = new BlipDataHost(hoster, VocabularyCalculator.CalculateVocabulary(hoster));
         sync.DataHost = dataHost;
-        sync.PublishSnapshots(Unit.Default);
         dataHost.ValueChangedObservable.Subscribe(sync.PublishSnapshots);
 
         ruleEngine.CurrentDatabase.Subscribe(sync.BindHostedValues);
@@ -181,6 +187,8 @@ internal sealed partial class BlipHostController : ConfiguredService
 
         hoster.Basic.Operations.EngineStarted.Update(true);
         sync.LogEngineStarted(0);
+        // The first snapshot holds what the start set; later ones follow each (throttled) change.
+        sync.PublishSnapshots(Unit.Default);
         Task.Run(sync.RunPeriodicChecksAsync);
         Task.Run(() => RunUpdateChecksAsync(stopping));
         metricsTimer = new Timer(OnTimerTick, null, TimeSpan.FromMinutes(1), TimeSpan.FromMinutes(10));

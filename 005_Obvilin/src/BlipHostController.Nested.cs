@@ -154,11 +154,7 @@ internal sealed partial class BlipHostController
 
             internal static bool IsNotPrepared(KeyValuePair<string, AvailableUpgradeOption> option) => option.Value.SpecificallyPrepared != true;
 
-            internal static BlipObservation ToBlipObservation((long, BlipObservationRecord) observation)
-            {
-                (long id, BlipObservationRecord record) = observation;
-                return new BlipObservation(record.GetOwner().GetFirst(), record.IsActive(), record.Label, IpAddressConverter2.FormatAddress(record.GetAddress()), record.GetObservedAtUtc(), Array.Empty<BlipExtraFieldValue>(), null, id);
-            }
+            internal static BlipObservation ToBlipObservation((long, BlipObservationRecord) observation) => observation.Item2.ToObservation();
 
             internal static string GetDetectorKey(DetectorInfo detector) => detector.Identifier;
 

@@ -1,3 +1,4 @@
+using System.Net.Http;
 using Microsoft.AspNetCore.Builder;
 using Microsoft.AspNetCore.Hosting;
 using Microsoft.Extensions.Configuration;
@@ -7,7 +8,8 @@ using Microsoft.Extensions.Logging;
 /// <summary>
 /// The service's start: takes the options it was started with (command line, environment,
 /// appsettings: RootFolder, ListenPort, BlockingSpecialMode), then serves HTTP and WebSocket on the
-/// port ListenPortResolver elects (8776 unless ListenPort says otherwise) and, once started, runs LAN
+/// port ListenPortResolver elects (8776 unless ListenPort says otherwise) and on the next one (the
+/// consoles' port, where local administrators log in), starts the engine and, once started, runs LAN
 /// discovery on UDP 8778/8779.
 /// </summary>
 internal static class Program
@@ -24,12 +26,24 @@ internal static class Program
         GitContext.SetCurrent(new GitContext(configuration.GetValue<int?>("ListenPort"), configuration.GetValue("BlockingSpecialMode", BlockingSpecialMode.NoSpecialMode)));
         var appContext = new AppContext(new FolderPath(configuration.GetValue("RootFolder", builder.Environment.ContentRootPath)));
         builder.Services.AddSingleton(appContext);
-        builder.WebHost.ConfigureKestrel(options => options.ListenAnyIP(ListenPortResolver.GetListenPort(), listen => { }));
+        builder.Services.AddHttpClient();
+        builder.WebHost.ConfigureKestrel(options =>
+        {
+            options.ListenAnyIP(ListenPortResolver.GetListenPort(), listen => { });
+            options.ListenAnyIP(ListenPortResolver.GetNextPort(), listen => { });
+        });
 
         var app = builder.Build();
+        var controller = new BlipHostController(app.Configuration, app.Services.GetRequiredService<ILoggerFactory>(), appContext, new ServiceHostState(true), null, app.Services.GetRequiredService<IHttpClientFactory>());
         app.UseWebSockets();
         app.MapGet("/", GreetingEndpoints.WriteGreetingAsync);
-        app.Lifetime.ApplicationStarted.Register(() => StartDiscovery(app));
+        app.Map(BlipHostController.ConnectPath, controller.AcceptConnectionAsync);
+        app.Lifetime.ApplicationStarted.Register(() =>
+        {
+            controller.StartCore();
+            StartDiscovery(app, controller);
+        });
+        app.Lifetime.ApplicationStopping.Register(controller.StopCore);
         return app;
     }
 
@@ -37,12 +51,12 @@ internal static class Program
     /// LAN discovery on UDP 8778/8779 answers probes and announces the node's identity and the port
     /// the service listens on.
     /// </summary>
-    private static void StartDiscovery(WebApplication app)
+    private static void StartDiscovery(WebApplication app, BlipHostController controller)
     {
         var loggerFactory = app.Services.GetRequiredService<ILoggerFactory>();
-        var certificates = new NodeCertificateService();
+        var certificates = controller.GetNodeCertificates();
         var discovery = new LanDiscoveryService();
-        discovery.Attach(new TokenIssuer(certificates.CurrentSession, () => (ushort)ListenPortResolver.GetListenPort()), certificates.CurrentSession, new UptimeService(certificates), loggerFactory.CreateLogger<LanDiscoveryService>());
+        discovery.Attach(new TokenIssuer(certificates.CurrentSession, () => (ushort)ListenPortResolver.GetListenPort()), certificates.CurrentSession, controller.GetUptime(), loggerFactory.CreateLogger<LanDiscoveryService>());
         app.Lifetime.ApplicationStopping.Register(discovery.Stop);
     }
 }
