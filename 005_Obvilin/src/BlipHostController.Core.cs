@@ -191,7 +191,8 @@ internal sealed partial class BlipHostController : ConfiguredService
         sync.PublishSnapshots(Unit.Default);
         Task.Run(sync.RunPeriodicChecksAsync);
         Task.Run(() => RunUpdateChecksAsync(stopping));
-        metricsTimer = new Timer(OnTimerTick, null, TimeSpan.FromMinutes(1), TimeSpan.FromMinutes(10));
+        RefreshSnapshot();
+        metricsTimer = new Timer(OnTimerTick, null, TimeSpan.FromMinutes(10), TimeSpan.FromMinutes(10));
         stopping.Register(() => metricsTimer.Dispose());
     }
 
