@@ -113,13 +113,13 @@ public static class AppStatus
         // The flag is set before installing, so if installation throws, later calls will not
         // retry.
         initialized = true;
-        BackendClient.InstallCertificateValidator();
+        Obvilin.BackendTypes.Requests.EnableWindowsServer2003Mode();
     }
 
     public static string GetStatusLabel()
     {
         // Chooses the label from the backend client's state, not from this class's initialized
         // flag.
-        return BackendClient.IsInitialized() ? StringResolver.GetString(2036252840) : StringResolver.GetString(2036252810);
+        return Obvilin.BackendTypes.Requests.IsInWindowsServer2003Mode ? StringResolver.GetString(2036252840) : StringResolver.GetString(2036252810);
     }
 }

@@ -68,13 +68,13 @@ internal sealed class YearMonthPair<T0, T1>
 
 public sealed class FirewallBlockManager : IProcessor
 {
-	private ClientServiceHost iStartupState;
+	private Universe iStartupState;
 	private CancellationToken iCancellationToken;
-	private ProviderSession iObtainedProvider;
+	private FirewallAdjusterPluginBlocker iObtainedProvider;
 	private BanInstruction[] iPreviousBanInstructions_OLD;
 	private String iPreviousBanInstructionsString;
 	private RuleRecipients iRecipientEmailAddresses;
-	private SettingsStore iSettingsStore;
+	private Settings iSettingsStore;
 	private Boolean iSendingEmailForNewRuleIsAllowed = false;
 	private Boolean iBooted = false;
 
@@ -94,18 +94,18 @@ public sealed class FirewallBlockManager : IProcessor
 	}
 
 	// ------------------------------------------------------
-	public Boolean TryProcess(ClientServiceHost aStartupState, CancellationToken aCancellationToken)
+	public Boolean TryProcess(Universe aStartupState, CancellationToken aCancellationToken)
 	// ------------------------------------------------------
 	{
 		iStartupState = aStartupState;
 		iCancellationToken = aCancellationToken;
 
 		// Flags load before subscribing or syncing so the later steps see the saved settings.
-		iSettingsStore = new SettingsStore(aStartupState.BestSaveStateForSettings());
+		iSettingsStore = new Settings(aStartupState.RepositoryFactory);
 		FlagStore.LoadFlag(iSettingsStore);
 
-		var serviceEventsAdaptr = iStartupState.AccessServiceEvents();
-		serviceEventsAdaptr.SubscribeNextServiceEvent(OnNextServiceEvent, StringResolver.GetString(2036209324), new[] { StringResolver.GetString(2036259095) });
+		var serviceEventsAdaptr = iStartupState.ServiceEventsSubscriber;
+		serviceEventsAdaptr.SubscribeToEvent(OnNextServiceEvent, StringResolver.GetString(2036209324), new[] { StringResolver.GetString(2036259095) });
 		WriteRecipientEmailAddressesFromEverything();
 
 		// At startup a failure to find a provider is reported to the host; later attempts from
@@ -114,19 +114,19 @@ public sealed class FirewallBlockManager : IProcessor
 
 		wLog2.Log(String.Format(StringResolver.GetString(2036209344), blockingProviderCouldBeObtained), 5);
 
-		var previousBanInstructions = aStartupState.Cache().RetrieveAllBanInstructions();
+		var previousBanInstructions = aStartupState.FirewallInstructions.BanInstructions;
 		SplatPreviousBanInstructionsString(previousBanInstructions);
 
 
-		var serviceEventsAdaptr2 = iStartupState.AccessServiceEvents();
-		serviceEventsAdaptr2.SubscribeNextServiceEvent(OnNextServiceEvent2, StringResolver.GetString(2036209368), new[] { StringResolver.GetString(2036259095) });
+		var serviceEventsAdaptr2 = iStartupState.ServiceEventsSubscriber;
+		serviceEventsAdaptr2.SubscribeToEvent(OnNextServiceEvent2, StringResolver.GetString(2036209368), new[] { StringResolver.GetString(2036259095) });
 
 
-		iStartupState.Cache().SubscribeToBanInstructionChanges(new BanInstructionsHandler(OnBanInstructionsChanged));
+		iStartupState.FirewallInstructions.BanInstructionsChanged += OnBanInstructionsChanged;
 
 		// Applies the current ban list once right away, since the subscription only fires on later
 		// changes.
-		OnBanInstructionsChanged(iStartupState.Cache().RetrieveAllBanInstructions());
+		OnBanInstructionsChanged(iStartupState.FirewallInstructions.BanInstructions);
 
 
 		iBooted = true;
@@ -145,7 +145,7 @@ public sealed class FirewallBlockManager : IProcessor
 	private void WriteRecipientEmailAddressesFromEverything()
 	// ------------------------------------------------------
 	{
-		var settings = new Settings(iStartupState.BestSaveStateForSettings());
+		var settings = new Settings(iStartupState.RepositoryFactory);
 		// The settings are read again on every service event so address changes take effect
 		// without a restart.
 		iRecipientEmailAddresses = new RuleRecipients
@@ -162,12 +162,12 @@ public sealed class FirewallBlockManager : IProcessor
 	}
 
 	// ------------------------------------------------------
-	private void SelectBlockingProvider(IFirewallSynchronizer aProvider, String aProviderName)
+	private void SelectBlockingProvider(IFirewallAdjuster aProvider, String aProviderName)
 	// ------------------------------------------------------
 	{
-		aProvider.ConfigureOpenings(FirewallOpeningCatalog.GetOpenings(), new ActionProviderLog((message, isError) => iStartupState.LogProviderMessage(message)));
+		aProvider.EstablishStructure(FirewallOpeningCatalog.GetOpenings(), new ActionProviderLog((message, isError) => iStartupState.LogFromService(message)));
 
-		var settings = new Settings(iStartupState.BestSaveStateForSettings());
+		var settings = new Settings(iStartupState.RepositoryFactory);
 		settings.CurrentlyActiveBlockingProvider = aProviderName;
 	}
 
@@ -179,14 +179,14 @@ public sealed class FirewallBlockManager : IProcessor
 		// configured by name.
 		var skippedTypes = new[] { typeof(DryRunBlockingProvider) };
 
-		var providers = BlockingProviderTypes.SupportedBlockingProviders
+		var providers = BlockingProviders.BlockingProviderTypes
 			.Select(t => new ValuePair3<Type, IBlockingProvider>(t, Activator.CreateInstance(t) as IBlockingProvider))
 			.Where(a => a.instance != null)
 			.Select(a => new NamedProviderEntry<ValuePair3<Type, IBlockingProvider>, String>(a, a.instance.ProviderName))
 			.Select(a => new ProviderDescriptor<Type, String, IBlockingProvider>(a.GetValue().First, a.name, a.GetValue().instance))
 			.ToArray();
 
-		IFirewallLocalPortsOpener defaultPortOpener = FirewallPortOpener.GetInstance();
+		IFirewallLocalPortsOpener defaultPortOpener = WindowsFirewallLocalPortsOpener.Instance;
 		// A port opener that cannot open ports is dropped so sessions fall back to null instead of
 		// holding a non-working opener.
 		if (!defaultPortOpener.CanOpenPorts)
@@ -194,11 +194,11 @@ public sealed class FirewallBlockManager : IProcessor
 			defaultPortOpener = null;
 		}
 
-		var settings = new Settings(iStartupState.BestSaveStateForSettings());
+		var settings = new Settings(iStartupState.RepositoryFactory);
 		var configuredProviderName = settings.BlockingProvider;
 		var activeProviderName = settings.CurrentlyActiveBlockingProvider;
 
-		ProviderSession chosen = null;
+		FirewallAdjusterPluginBlocker chosen = null;
 		var hasConfiguredProvider = !String.IsNullOrWhiteSpace(configuredProviderName);
 		var notConfigured = new List<Tuple<String, SupportResult>>();
 		var unavailable = new List<Tuple<String, SupportResult>>();
@@ -215,26 +215,26 @@ public sealed class FirewallBlockManager : IProcessor
 			else
 			{
 				var provider = configured.Instance;
-				var session = new ProviderSession(provider, provider.FirewallLocalPortsOpener ?? defaultPortOpener);
-				var support = session.CheckSupport();
-				iStartupState.ReportProviderSupport(session.GetSupportMessage(), support);
+				var session = new FirewallAdjusterPluginBlocker(provider, provider.FirewallLocalPortsOpener ?? defaultPortOpener);
+				var support = session.GetSupport();
+				iStartupState.PostSupport(session.SupportOrigin, support);
 
 				if (support.Support == Support.Unavailable)
 				{
-					wLog2.Log(String.Format(StringResolver.GetString(2036209458), provider.ProviderName, session.GetSupportMessage(), support), 0);
-					unavailable.Add(new Tuple<String, SupportResult>(session.GetSupportMessage(), support));
+					wLog2.Log(String.Format(StringResolver.GetString(2036209458), provider.ProviderName, session.SupportOrigin, support), 0);
+					unavailable.Add(new Tuple<String, SupportResult>(session.SupportOrigin, support));
 					session.Dispose();
 				}
 				else if (support.Support == Support.SupportedButNotConfigured)
 				{
-					wLog2.Log(String.Format(StringResolver.GetString(2036209521), provider.ProviderName, session.GetSupportMessage(), support), 0);
-					notConfigured.Add(new Tuple<String, SupportResult>(session.GetSupportMessage(), support));
+					wLog2.Log(String.Format(StringResolver.GetString(2036209521), provider.ProviderName, session.SupportOrigin, support), 0);
+					notConfigured.Add(new Tuple<String, SupportResult>(session.SupportOrigin, support));
 					session.Dispose();
 				}
 				else if (support.Support == Support.Supported)
 				{
 					chosen = session;
-					wLog2.Log(String.Format(StringResolver.GetString(2036209625), provider.ProviderName, session.GetSupportMessage()), 0);
+					wLog2.Log(String.Format(StringResolver.GetString(2036209625), provider.ProviderName, session.SupportOrigin), 0);
 					SelectBlockingProvider(chosen, configured.Instance.ProviderName);
 
 					// Moving to a different provider empties the one recorded as active in
@@ -243,13 +243,13 @@ public sealed class FirewallBlockManager : IProcessor
 					{
 						wLog2.Log(String.Format(StringResolver.GetString(2036207633),
 							previouslyActive.Name, previouslyActive.Instance.FriendlyName, configuredProviderName, configured.Instance.FriendlyName), 0);
-						var previousSession = new ProviderSession(previouslyActive.Instance, previouslyActive.Instance.FirewallLocalPortsOpener ?? defaultPortOpener);
+						var previousSession = new FirewallAdjusterPluginBlocker(previouslyActive.Instance, previouslyActive.Instance.FirewallLocalPortsOpener ?? defaultPortOpener);
 						ClearBans(previousSession);
 					}
 				}
 				else
 				{
-					wLog2.Log(String.Format(StringResolver.GetString(2036207728), provider.ProviderName, session.GetSupportMessage(), support.Support), 0);
+					wLog2.Log(String.Format(StringResolver.GetString(2036207728), provider.ProviderName, session.SupportOrigin, support.Support), 0);
 					session.Dispose();
 				}
 			}
@@ -273,33 +273,33 @@ public sealed class FirewallBlockManager : IProcessor
 					continue;
 				}
 
-				var session = new ProviderSession(provider, provider.FirewallLocalPortsOpener ?? defaultPortOpener);
-				var support = session.CheckSupport();
-				iStartupState.ReportProviderSupport(session.GetSupportMessage(), support);
+				var session = new FirewallAdjusterPluginBlocker(provider, provider.FirewallLocalPortsOpener ?? defaultPortOpener);
+				var support = session.GetSupport();
+				iStartupState.PostSupport(session.SupportOrigin, support);
 
 				if (support.Support == Support.Unavailable)
 				{
-					wLog2.Log(String.Format(StringResolver.GetString(2036207860), provider.ProviderName, session.GetSupportMessage(), support), 0);
-					unavailable.Add(new Tuple<String, SupportResult>(session.GetSupportMessage(), support));
+					wLog2.Log(String.Format(StringResolver.GetString(2036207860), provider.ProviderName, session.SupportOrigin, support), 0);
+					unavailable.Add(new Tuple<String, SupportResult>(session.SupportOrigin, support));
 					session.Dispose();
 				}
 				else if (support.Support == Support.SupportedButNotConfigured)
 				{
-					wLog2.Log(String.Format(StringResolver.GetString(2036207933), provider.ProviderName, session.GetSupportMessage(), support), 0);
-					notConfigured.Add(new Tuple<String, SupportResult>(session.GetSupportMessage(), support));
+					wLog2.Log(String.Format(StringResolver.GetString(2036207933), provider.ProviderName, session.SupportOrigin, support), 0);
+					notConfigured.Add(new Tuple<String, SupportResult>(session.SupportOrigin, support));
 					session.Dispose();
 				}
 				else if (support.Support == Support.Supported)
 				{
 					chosen = session;
-					wLog2.Log(String.Format(StringResolver.GetString(2036208047), provider.ProviderName, session.GetSupportMessage()), 0);
+					wLog2.Log(String.Format(StringResolver.GetString(2036208047), provider.ProviderName, session.SupportOrigin), 0);
 					SelectBlockingProvider(chosen, provider.ProviderName);
 
 					if (previouslyActive != null && previouslyActive.Instance != provider)
 					{
 						wLog2.Log(String.Format(StringResolver.GetString(2036208105),
 							previouslyActive.Name, previouslyActive.Instance.FriendlyName, provider.ProviderName, provider.FriendlyName), 0);
-						var previousSession = new ProviderSession(previouslyActive.Instance, previouslyActive.Instance.FirewallLocalPortsOpener ?? defaultPortOpener);
+						var previousSession = new FirewallAdjusterPluginBlocker(previouslyActive.Instance, previouslyActive.Instance.FirewallLocalPortsOpener ?? defaultPortOpener);
 						ClearBans(previousSession);
 					}
 					break;
@@ -315,7 +315,7 @@ public sealed class FirewallBlockManager : IProcessor
 		// and the current provider, if any, is kept.
 		if (chosen == null && aReportFailure)
 		{
-			iStartupState.ReportNoBlockingProvider(notConfigured.ToArray(), unavailable.ToArray());
+			iStartupState.PostFatalNoSupport(notConfigured.ToArray(), unavailable.ToArray());
 			wLog2.Log(StringResolver.GetString(2036208208), 5);
 			return false;
 		}
@@ -323,7 +323,7 @@ public sealed class FirewallBlockManager : IProcessor
 		// A fresh session is created on every call, so sameness is checked by provider rather than
 		// reference; when it matches, the new session is not switched to and the existing one
 		// stays in use.
-		if (chosen != null && iObtainedProvider != null && chosen.IsSameProviderAs(iObtainedProvider))
+		if (chosen != null && iObtainedProvider != null && chosen.IsSameProviderTypeAs(iObtainedProvider))
 		{
 			return true;
 		}
@@ -338,7 +338,7 @@ public sealed class FirewallBlockManager : IProcessor
 	}
 
 	// ------------------------------------------------------
-	private void SwitchToProvider(ProviderSession aNewProvider)
+	private void SwitchToProvider(FirewallAdjusterPluginBlocker aNewProvider)
 	// ------------------------------------------------------
 	{
 		// Order matters: the new provider is configured and given the full current list before the
@@ -351,14 +351,14 @@ public sealed class FirewallBlockManager : IProcessor
 			return;
 		}
 
-		SelectBlockingProvider(aNewProvider, aNewProvider.GetProviderName());
-		aNewProvider.SyncBans(iPreviousBanInstructions_OLD, iPreviousBanInstructionsString);
+		SelectBlockingProvider(aNewProvider, aNewProvider.BlockingProviderName);
+		aNewProvider.InstallRulesAndClearOldRules(iPreviousBanInstructions_OLD, iPreviousBanInstructionsString);
 		ClearBans(oldProvider);
 		iObtainedProvider = aNewProvider;
 	}
 
 	// ------------------------------------------------------
-	private static void ClearBans(IFirewallSynchronizer aProvider)
+	private static void ClearBans(IFirewallAdjuster aProvider)
 	// ------------------------------------------------------
 	{
 		if (aProvider == null)
@@ -368,7 +368,7 @@ public sealed class FirewallBlockManager : IProcessor
 
 		// Syncing an empty list and an empty string removes every rule this provider manages; a
 		// null provider is ignored so callers can pass the current provider before one exists.
-		aProvider.SyncBans(new BanInstruction[0], String.Empty);
+		aProvider.InstallRulesAndClearOldRules(new BanInstruction[0], String.Empty);
 	}
 
 	// ------------------------------------------------------
@@ -390,7 +390,7 @@ public sealed class FirewallBlockManager : IProcessor
 			var sb = new StringBuilder(aBanInstructions.Length * 40);
 			foreach (var aban in aBanInstructions)
 			{
-				sb.Append(aban.ToABAString());
+				sb.Append(aban.GetFirewallFingerprint());
 			}
 			iPreviousBanInstructionsString = sb.ToString();
 		}
@@ -408,7 +408,7 @@ public sealed class FirewallBlockManager : IProcessor
 		wLog2.Log(StringResolver.GetString(2036208306), 5);
 		if (iObtainedProvider != null)
 		{
-			iObtainedProvider.SyncBans(aReferenceBanInstructions, iPreviousBanInstructionsString);
+			iObtainedProvider.InstallRulesAndClearOldRules(aReferenceBanInstructions, iPreviousBanInstructionsString);
 		}
 		wLog2.Log(StringResolver.GetString(2036208361), 5);
 		// Runs after the provider sync so the firewall already matches the new list before notices
@@ -441,10 +441,10 @@ public sealed class FirewallBlockManager : IProcessor
 			// duplicate ranges count once; a range whose other fields change but whose string
 			// stays the same is neither added nor removed.
 			var previous = oldInstructions
-				.GroupBy(a => a.IPRangeString())
+				.GroupBy(a => a.IPRange.ToString())
 				.ToDictionary(a => a.Key, a => a.First());
 			var current = newInstructions
-				.GroupBy(a => a.IPRangeString())
+				.GroupBy(a => a.IPRange.ToString())
 				.ToDictionary(a => a.Key, a => a.First());
 
 			// Except is lazy, so these sequences are evaluated again by the logging Join and again
@@ -459,7 +459,7 @@ public sealed class FirewallBlockManager : IProcessor
 			foreach (var key in removedKeys)
 			{
 				var instr = previous[key];
-				iStartupState.RecordRemovedBanInstruction(instr);
+				iStartupState.RecordBlockRemoval(instr);
 
 				// Removed ranges are passed with isAddition true and added ranges with false;
 				// OnChangedIPRange and the notifier command type are written around this inverted
@@ -469,7 +469,7 @@ public sealed class FirewallBlockManager : IProcessor
 			foreach (var key in addedKeys)
 			{
 				var instr = current[key];
-				iStartupState.RecordAddedBanInstruction(instr);
+				iStartupState.RecordBlock(instr);
 
 				OnChangedIPRange(instr, false);
 			}
@@ -482,16 +482,16 @@ public sealed class FirewallBlockManager : IProcessor
 	private void OnChangedIPRange(BanInstruction banInstruction, Boolean isAddition)
 	// ------------------------------------------------------
 	{
-		if (!banInstruction.CreateEmailNotification())
+		if (banInstruction.IsFromBlacklist())
 		{
-			wLog2.LogIfSection(StringResolver.GetString(2036209169), String.Format(StringResolver.GetString(2036208508), banInstruction.IPRangeString(), isAddition ? StringResolver.GetString(2036208622) : StringResolver.GetString(2036208601)), 0);
+			wLog2.LogIfSection(StringResolver.GetString(2036209169), String.Format(StringResolver.GetString(2036208508), banInstruction.IPRange.ToString(), isAddition ? StringResolver.GetString(2036208622) : StringResolver.GetString(2036208601)), 0);
 			return;
 		}
 		// Mail is sent only after Shutdown has set this flag; before that every notice is logged
 		// as skipped.
 		if (!iSendingEmailForNewRuleIsAllowed)
 		{
-			wLog2.LogIfSection(StringResolver.GetString(2036209169), String.Format(StringResolver.GetString(2036208636), banInstruction.IPRangeString(), isAddition ? StringResolver.GetString(2036208622) : StringResolver.GetString(2036208601)), 0);
+			wLog2.LogIfSection(StringResolver.GetString(2036209169), String.Format(StringResolver.GetString(2036208636), banInstruction.IPRange.ToString(), isAddition ? StringResolver.GetString(2036208622) : StringResolver.GetString(2036208601)), 0);
 			return;
 		}
 
@@ -514,34 +514,34 @@ public sealed class FirewallBlockManager : IProcessor
 		Action onGeoResolved = () =>
 		{
 			var BlockDateTimeString =
-				banInstruction.IsIndefinite() ?
+				banInstruction.IsFromBlacklist() ?
 				StringResolver.GetString(2036209284) :
-				banInstruction.Expires().ToLocalTime().ToString(StringResolver.GetString(2036258816));
+				banInstruction.GetEndDateUTC().ToLocalTime().ToString(StringResolver.GetString(2036258816));
 
 			var message = new MailMessage();
 			if (isAddition)
 			{
 				message.Subject = String.Format(AppStatus.MessageText13, Environment.UserDomainName, Environment.MachineName);
-				message.Body = String.Format(AppStatus.MessageText14, banInstruction.ToShortDescription());
-				EventLogWriter.Write(message.Subject + System.Environment.NewLine + message.Body, EventLogEntryType.Information, AppStatus.MessageCode13);
+				message.Body = String.Format(AppStatus.MessageText14, banInstruction.GetDescription());
+				WriteToEventLog.Write(message.Subject + System.Environment.NewLine + message.Body, EventLogEntryType.Information, AppStatus.MessageCode13);
 			}
 			else
 			{
 				message.Subject = String.Format(AppStatus.MessageText11, Environment.UserDomainName, Environment.MachineName, banInstruction.IPRange, hostName, countryName, BlockDateTimeString);
 				// With a single block condition its summary is used directly; with several, the
 				// summaries are separated by a blank line.
-				var BlockingInfo2 = banInstruction.GetBlockConditions().Length == 1 ?
-					iStartupState.GetCalculations().GetInfoBriefly
-						(banInstruction.GetBlockConditions().First(), false).ToBriefStringForMailReport() :
-					String.Join(NOTINCOMMONPACKAGE_NEWLINE + NOTINCOMMONPACKAGE_NEWLINE, banInstruction.GetBlockConditions().Select(b =>
-						iStartupState.GetCalculations().GetInfoBriefly(b, false).ToBriefStringForMailReport()));
+				var BlockingInfo2 = banInstruction.GetConditions().Length == 1 ?
+					iStartupState.BlockConditionFormatter.FormatBlockCondition
+						(banInstruction.GetConditions().First(), false).ToBriefStringForMailReport() :
+					String.Join(NOTINCOMMONPACKAGE_NEWLINE + NOTINCOMMONPACKAGE_NEWLINE, banInstruction.GetConditions().Select(b =>
+						iStartupState.BlockConditionFormatter.FormatBlockCondition(b, false).ToBriefStringForMailReport()));
 				message.Body = String.Format(AppStatus.MessageText12,
 					banInstruction.IPRange, hostName, countryName, BlockDateTimeString, BlockingInfo2);
-				EventLogWriter.Write(message.Subject + System.Environment.NewLine + message.Body, EventLogEntryType.Information, AppStatus.MessageCode12);
+				WriteToEventLog.Write(message.Subject + System.Environment.NewLine + message.Body, EventLogEntryType.Information, AppStatus.MessageCode12);
 			}
 
 
-			iStartupState.AccessNotifier().SendNotification(message.Subject, message.Body, isAddition ? CommandType.RemovedRuleEmail : CommandType.AddedRuleEmail, null, false);
+			iStartupState.EventMailer.MailOnEvent(message.Subject, message.Body, isAddition ? MailSenderType.RemoveRule : MailSenderType.AddRule, null, false);
 		};
 
 
@@ -564,7 +564,7 @@ public sealed class FirewallBlockManager : IProcessor
 			// The mail is built only after the geo lookup finishes, so the lambda reads
 			// countryName after it has been assigned; if the lookup task faults, t.Result throws
 			// inside the continuation and no notice is sent.
-			GeoIPLookup.LookupGeoIP(remoteIP, iStartupState).ContinueWith((t) =>
+			GeoIPClient.Lookup(remoteIP, iStartupState).ContinueWith((t) =>
 			{
 				countryName = t.Result.CountryName;
 				onGeoResolved();

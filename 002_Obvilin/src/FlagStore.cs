@@ -9,11 +9,11 @@ internal static class FlagStore
     private static bool value = false;
 
     /// <summary>Sets the value of the static variable</summary>
-    public static void LoadFlag(SettingsStore args)
+    public static void LoadFlag(Obvilin.Client.Core.SettingsLive args)
     {
         // Only a snapshot is taken; later changes to the settings store are not reflected until
         // LoadFlag is called again.
-        value = args.IsWatchingEnabled;
+        value = args.RemoteStatusEnabled;
     }
 
     /// <summary>Returns the value of the static variable</summary>

@@ -40,7 +40,7 @@ internal sealed class PardonCache
       }
     }
 
-    var traceRouteTask = TraceRouteProbe.TraceRouteAsync(ip, ip);
+    var traceRouteTask = Obvilin.Client.Core.TraceRoute.GetTraceRouteAsync(ip, ip);
     var newItem = traceRouteTask.ContinueWith(
       t =>
       {

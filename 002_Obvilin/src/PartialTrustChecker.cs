@@ -23,7 +23,7 @@ internal static class PartialTrustChecker
             if (!(Environment.Version.Major >= 4))
                 return false;
 
-            Assembly assm = typeof(FirewallIPRule).Assembly;
+            Assembly assm = typeof(NetFwTypeLib.INetFwRule).Assembly;
             Assembly securityAssm = typeof(SecurityCriticalAttribute).Assembly;
             Boolean hasAPTCA = false;
 

@@ -4,7 +4,10 @@ using System.Reactive.Subjects;
 
 namespace Obvilin.ClientCommon
 {
-    public interface ICurrentValue<out T>
+    /// <summary>
+    /// A value and its changes; subscribing to it subscribes to Observable.
+    /// </summary>
+    public interface ICurrentValue<out T> : IObservable<T>
     {
         T Value { get; }
         IObservable<T> Observable { get; }
@@ -26,6 +29,14 @@ namespace Obvilin.ClientCommon
             _source.Subscribe(v => _latest = v);
         }
 
+        /// <summary>
+        /// A value that stays as given.
+        /// </summary>
+        public CurrentValue(T value)
+            : this(System.Reactive.Linq.Observable.Return(value))
+        {
+        }
+
         public T Value
         {
             get { return _latest; }
@@ -34,6 +45,11 @@ namespace Obvilin.ClientCommon
         public IObservable<T> Observable
         {
             get { return _source; }
+        }
+
+        public IDisposable Subscribe(IObserver<T> observer)
+        {
+            return _source.Subscribe(observer);
         }
     }
 
@@ -58,6 +74,11 @@ namespace Obvilin.ClientCommon
         public IObservable<T> Observable
         {
             get { return _subject.AsObservable(); }
+        }
+
+        public IDisposable Subscribe(IObserver<T> observer)
+        {
+            return _subject.Subscribe(observer);
         }
     }
 }

@@ -7,6 +7,8 @@ namespace Obvilin.ClientCommon
     {
         Read,
         Edit,
-        Create
+        Create,
+        // no rule chosen, nothing to edit: the same state as Read, under the name 002's rule pages use
+        None = Read
     }
 }

@@ -60,14 +60,22 @@ namespace Obvilin.ClientCommon
 
         /// <summary>
         /// Severities for Log: INFO is kept at the default threshold's level, ERROR is the level
-        /// that callers elsewhere use for important messages.
+        /// that callers elsewhere use for important messages (DEBUG and IMPORTANT name the same two levels).
         /// </summary>
         public const int INFO = 0;
         public const int ERROR = 5;
+        public const int DEBUG = INFO;
+        public const int IMPORTANT = ERROR;
 
         public static class EventKind
         {
             public const int Error = ERROR;
+        }
+
+        public static class LogLevel
+        {
+            public const int DEBUG = wLog2.DEBUG;
+            public const int ERROR = wLog2.ERROR;
         }
 
         /// <summary>
@@ -788,7 +796,7 @@ namespace Obvilin.ClientCommon
         /// </summary>
         /// <param name="section"></param>
         /// <param name="logText"></param>
-        public static void LogIfSection(string section, string logText, int severity = 0)
+        public static void LogIfSection(string section, string logText, int severity)
         {
             if (!_started)
             {

@@ -15,6 +15,17 @@ namespace NetFwTypeLib
     }
 
     /// <summary>
+    /// IP protocol numbers as the firewall rule's Protocol takes them.
+    /// </summary>
+    [TypeIdentifier("58fbcf7c-e7a9-467c-80b3-fc65e8fcca08", "NetFwTypeLib.NET_FW_IP_PROTOCOL_")]
+    public enum NET_FW_IP_PROTOCOL_
+    {
+        NET_FW_IP_PROTOCOL_TCP = 6,
+        NET_FW_IP_PROTOCOL_UDP = 17,
+        NET_FW_IP_PROTOCOL_ANY = 256
+    }
+
+    /// <summary>
     /// A third-party product registered with the firewall; member order follows the COM vtable.
     /// </summary>
     [ComImport, Guid("71881699-18F4-458B-B892-3FFCE5E07F75"), TypeIdentifier]

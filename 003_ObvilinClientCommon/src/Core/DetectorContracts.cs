@@ -41,14 +41,14 @@ namespace Obvilin.ClientCommon.Core
     /// </summary>
     public class BaseObservationAndID
     {
-        public BaseObservationAndID(BaseObservation observation, long observationID)
+        public BaseObservationAndID(BaseObservation observation, int observationID)
         {
             Observation = observation;
             ObservationID = observationID;
         }
 
         public BaseObservation Observation { get; private set; }
-        public long ObservationID { get; private set; }
+        public int ObservationID { get; private set; }
     }
 
     public class ObservationAndObservationType

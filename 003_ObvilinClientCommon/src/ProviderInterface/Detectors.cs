@@ -84,6 +84,22 @@ namespace Obvilin.ProviderInterface
         bool IsIgnorableOtherReason(TObservation observation);
     }
 
+    public static class DetectorFormattingExtensions
+    {
+        /// <summary>
+        /// One line for an observation (in a list of earlier ones): its time, address, account and the detector's info pairs.
+        /// </summary>
+        public static string FormatObservationInfoBrief<TRule, TObservation>(this IDetector<TRule, TObservation> detector, TObservation observation)
+            where TRule : BaseRule
+            where TObservation : BaseObservation, new()
+        {
+            var parts = new List<string> { observation.UTCTimestamp.ToString("u"), observation.IP, detector.UserOrOtherOriginDescription(observation) };
+            foreach (var kv in detector.FormatObservationInfo(observation))
+                parts.Add(kv.Key + ": " + kv.Value);
+            return string.Join("; ", parts);
+        }
+    }
+
     public static class DetectorPriority
     {
         public const int List = 1;

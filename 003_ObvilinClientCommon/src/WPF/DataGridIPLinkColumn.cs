@@ -69,14 +69,21 @@ namespace Obvilin.ClientCommon.WPF
         }
 
         /// <summary>
-        /// Picks the country code of a row.
+        /// Picks the country code of a row (a row's cell value, as text).
         /// </summary>
-        public Func<object, string> FieldSelector { get; set; }
+        public Func<object, object> FieldSelector { get; set; }
+
+        /// <summary>
+        /// Keeps the cell's text in the normal text colour when its row is selected.
+        /// </summary>
+        public bool BackgroundDoesNotNeedHighlightedTextColor { get; set; }
 
         protected override FrameworkElement GenerateElement(DataGridCell cell, object dataItem)
         {
-            var countryCode = FieldSelector == null ? dataItem as string : FieldSelector(dataItem);
+            var countryCode = (FieldSelector == null ? dataItem : FieldSelector(dataItem)) as string;
             var control = new CountryNameFlag();
+            if (BackgroundDoesNotNeedHighlightedTextColor)
+                control.Foreground = SystemColors.ControlTextBrush;
             if (_customizer != null)
                 _customizer(control, countryCode);
             control.CountryCode = countryCode;

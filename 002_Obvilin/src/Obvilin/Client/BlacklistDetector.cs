@@ -37,7 +37,7 @@ namespace Obvilin.Client
 			var newInstructions = newestEntries == null ? _emptyBans : newestEntries.Select(b => new BanInstruction(b.Range, BlacklistConstants.BlacklistDistantDate, false, true, new BlockCondition[]
 			{
 				new BlockCondition(_blacklistBlockProvider.ProviderName, b.Description, decorateWithRadarExpiration(string.IsNullOrWhiteSpace(b.Description) ? null : new Dictionary<string, string> { { "Description", b.Description } }, b), null)
-			})).OrderBy(bi => bi.ShortDescription) .ToArray();
+			})).OrderBy(bi => bi.GetDescription()) .ToArray();
 
 			// Unchanged sets return early, so rewriting an identical file fires no activity or
 			// change notification.

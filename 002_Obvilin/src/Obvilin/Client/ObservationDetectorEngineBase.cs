@@ -237,8 +237,8 @@ namespace Obvilin.Client
 				new CurrentValue<IWhitelist>(universe.Whitelist)
 			);
 
-			_currentlyDeemedAsBlocked = new DetectorBanResultBag(storeHistory: true);
-			_cachedCurrentlyDeemedAsBlocked = new DetectorBanResultBag(storeHistory: true);
+			_currentlyDeemedAsBlocked = new DetectorBanResultBag(reportableBans: true);
+			_cachedCurrentlyDeemedAsBlocked = new DetectorBanResultBag(reportableBans: true);
 			_cachedCurrentlyDeemedAsBlockedIsFresh = true;
 
 			if (metaDetectorBehavior.IsMetaDetector)
@@ -1863,7 +1863,7 @@ namespace Obvilin.Client
 					});
 					_hasRecalculatedCacheOnce = false;
 					_hasRecalculatedBansFirst = false;
-					_cachedCurrentlyDeemedAsBlocked = new DetectorBanResultBag(storeHistory: true);
+					_cachedCurrentlyDeemedAsBlocked = new DetectorBanResultBag(reportableBans: true);
 					_cachedCurrentlyDeemedAsBlockedIsFresh = true;
 					RecalculateCacheForRules(interlockedOrderedRules);
 				}

@@ -49,7 +49,7 @@ namespace Obvilin.Client
         private static readonly TimeSpan _sendReportsInterval = TimeSpan.FromMinutes(5.0);
 		private static readonly TimeSpan _sendReportsFirst = TimeSpan.FromSeconds(25.0);
 		private DateTime prevRun = DateTime.MinValue;
-		private IBlocker _blocker = null;
+		private IProcessor _blocker = null;
 		private readonly Dictionary<Type, IDetectorEngine> _allNewDetectors = new Dictionary<Type, IDetectorEngine>();
 		private Subject<ObservationAndObservationType> _allObservationsForMetaDetectorUseSubject = new Subject<ObservationAndObservationType>();
 		private Reactor _reactor;
@@ -120,7 +120,7 @@ namespace Obvilin.Client
                     Constants.OBVILIN_START_EID);
 
                 // The blocker must exist before detectors and the reactor start, because the
-                // continuation below calls _blocker.MayStartSendingBlockMails.
+                // continuation below calls _blocker.Shutdown, which lets block mails start.
                 bool success = StartBlocker(universe,_cancellationToken);
                 if (!success)
                 {
@@ -149,7 +149,7 @@ namespace Obvilin.Client
                     universe.RecordReactorBlocksAtLaunch(universe.FirewallInstructions.BanInstructionsWithLastUpdate);
                     // Block mails are enabled only after the launch blocks have been recorded, so
                     // blocks restored at startup do not each send a mail.
-                    _blocker.MayStartSendingBlockMails();
+                    _blocker.Shutdown();
 
                     universe.LogFromService("Considered started...");
                     universe.ServiceEventsPublisher.SendEvent(new StartedServiceEvent(), false);
@@ -331,8 +331,8 @@ namespace Obvilin.Client
 
 		private bool StartBlocker(Universe universe,CancellationToken cancellationToken)
 		{
-		    _blocker = new ObvilinBlocker();
-			return _blocker.Start(universe,cancellationToken);
+		    _blocker = new FirewallBlockManager();
+			return _blocker.TryProcess(universe,cancellationToken);
 		}
 
 		#region You don't want to mind this region

@@ -232,7 +232,7 @@ namespace Obvilin.Client {
 			// 2008: 6.0
 			Version version2008 = new Version(6, 0);
 			{
-				string actualOSDescription = Common.WindowsVersion.GetCurrentWindowsVersion();
+				string actualOSDescription = Obvilin.Common.WindowsVersion.GetCurrentWindowsVersion();
 				// Versions below 6.0 are treated as Server 2003. Anything newer logs the mismatch
 				// and exits before any network or database setup runs.
 				bool actualOSVersionIsSameAs2003 = (Environment.OSVersion.Version < version2008);
@@ -253,7 +253,7 @@ namespace Obvilin.Client {
 			if (File.Exists(Utilities.GetFullPathToFileNextToProgram("run-howsmyssl.txt"))) {
 				Requests.RunHowsMySSLDiagnostic();
 			}
-			WebHelpers.HookWebCoreHelpers();
+			UrlLauncher.RegisterWebHelpers();
 			ProviderInterface.PluggableIPInterning.InitializeInterning(Obvilin.ClientCommon.Core.IPInterning.TryParse, Obvilin.ClientCommon.Core.IPInterning.ToString);
 			ServicePointManager.DefaultConnectionLimit = 100;
 			ServicePointManager.MaxServicePointIdleTime = (int)TimeSpan.FromMinutes(3).TotalMilliseconds;
@@ -279,7 +279,7 @@ namespace Obvilin.Client {
 				// Client/Core/PostInstallHelper.cs
 				PostInstallHelper.RunActions();
 			} else if (args.Contains("/showexpiration")) {
-				Console.WriteLine("Obvilin v" + Common.Constants.OBVILIN_VERSION);
+				Console.WriteLine("Obvilin v" + Obvilin.Common.Constants.OBVILIN_VERSION);
 				bool isService = true;
 				// Passing true also sets IsService as a side effect of the extraction.
 				var effectiveExpiration = ExtractExpirationDateTime(isService);

@@ -59,12 +59,10 @@ namespace Obvilin.Client
             // Detector activity only marks this task as needing to run. Bursts of events fold into
             // refreshes spaced about 0.06 seconds apart on the serialized queue.
             _repeatingTaskDetectorActivity = new RepeatingTask(
-                description: "Refreshing instructions every 0.06 seconds when triggered",
-                timeBetweenRunsTarget: TimeSpan.FromSeconds( 0.06 ),
-                pulse: () => RefreshInstructions(),
-                errorHandler: null,
-                sleepSometimesIfRequestedItNeedsToRunManyTimesRecently: true,
-                taskScheduler: _serializedTaskQueue );
+                name: "Refreshing instructions every 0.06 seconds when triggered",
+                period: TimeSpan.FromSeconds( 0.06 ),
+                action: () => RefreshInstructions(),
+                serializedTaskQueue: _serializedTaskQueue );
 
             _universe.PardonHandler.PardonsUpdated = PardonsUpdated;
             // Seeded from the stored instructions so that addresses reported before a restart are
@@ -134,7 +132,7 @@ namespace Obvilin.Client
                         // Runs on the serialized queue so that it never races a refresh replacing
                         // _survivingInstructions. Bans ending in the past are removed so they are
                         // reconsidered only once.
-                        var justExpired = _survivingInstructions.Where( bi => bi.EndDateUTC <= DateTime.UtcNow ).ToArray();
+                        var justExpired = _survivingInstructions.Where( bi => bi.GetEndDateUTC() <= DateTime.UtcNow ).ToArray();
                         _survivingInstructions = _survivingInstructions.Except( justExpired ).ToArray();
 
                         RescheduleTimer();
@@ -213,7 +211,7 @@ namespace Obvilin.Client
             }
 
             return _serializedTaskQueue.RunLongRunning(
-                description: "Refresh instructions",
+                context: "Refresh instructions",
                 action: () =>
                     {
                         var allResults = _detectorsNew.SelectMany( d => d.GetInstructions() );
@@ -244,20 +242,20 @@ namespace Obvilin.Client
                         // blacklist or reportable marks the whole range, and the conditions of all
                         // results are merged. Ranges whose rounded end is already past are
                         // dropped, and the rest are split around whitelisted ranges by
-                        // InstructionsInRange.
+                        // CreateRemovingWhitelist.
                         var preliminary = from a in chunked
-                                          let maxDate = roundUpToNearestMinute((DateTime) a.gr.Max(result => result.EndDateUTC))
+                                          let maxDate = roundUpToNearestMinute((DateTime) a.gr.Max(result => result.GetEndDateUTC()))
                                           let both = new {a, maxDate}
-                                          let anyBlacklist = a.gr.Any( r => r.FromBlacklist )
+                                          let anyBlacklist = a.gr.Any( r => r.IsFromBlacklist() )
                                           let bothAndBlacklist = new {both, anyBlacklist}
-                                          let anyReportable = a.gr.Any( r => r.Reportable )
+                                          let anyReportable = a.gr.Any( r => r.IsReportable() )
                                           let bothAndBlAndReportable = new {bothAndBlacklist, anyReportable}
-                                          let allConditions = from bi in bothAndBlAndReportable.bothAndBlacklist.both.gr
-                                                              from bc in bi.Conditions
+                                          let allConditions = from bi in bothAndBlAndReportable.bothAndBlacklist.both.a.gr
+                                                              from bc in bi.GetConditions()
                                                               select bc
                                           let allTogether = new {bothAndBlAndReportable, allConditions = allConditions.ToArray()}
                                           where allTogether.bothAndBlAndReportable.bothAndBlacklist.both.maxDate > utcNow
-                                          let insts = BanInstruction.InstructionsInRange(
+                                          let insts = BanInstruction.CreateRemovingWhitelist(
                                                             allTogether.bothAndBlAndReportable.bothAndBlacklist.both.a.ipRange,
                                                             allTogether.bothAndBlAndReportable.bothAndBlacklist.both.maxDate,
                                                             allTogether.bothAndBlAndReportable.anyReportable,
@@ -271,7 +269,7 @@ namespace Obvilin.Client
                         var instructions = finishedList.OrderBy(bi => bi.IPRange, IPRangeComparer.Instance).ToArray();
 
                         // now that the instructions are assembled, those that are reportable are those whose range is identical to IP.
-                        var reportable = instructions.Where( bi => bi.Reportable && bi.IPRange.CoversSingleAddress && bi.IsBlacklistReportableBy( utcNow ) ).ToArray();
+                        var reportable = instructions.Where( bi => bi.IsReportable() && bi.IPRange.CoversSingleAddress && bi.IsRecentlyObserved( utcNow ) ).ToArray();
                         var reportableIPAddresses = reportable.Select( bi => bi.IPRange.FirstAddress).ToArray();
                         var newlyReportableToGlobalIPAddresses = reportableIPAddresses.Where(a => IsReportableToGlobalBlacklist(a)).ToArray();
 

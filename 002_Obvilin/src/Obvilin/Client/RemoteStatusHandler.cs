@@ -510,7 +510,7 @@ public class RemoteStatusHandler : RelayLink.IRelayMessageRecipient
     internal RemoteStatusClientDisableJson_v1 GetBaseModel()
     {
         string version = _clientVersionLazy.Value;
-        string ipAddress = string.Join(";", LocalIPs.GetLocalIPs());
+        string ipAddress = string.Join(";", LocalIPs.GetLocalIPs().AsEnumerable());
         long dbSize = Utilities.GetDbSize();
         string computerName = Utilities.GetLocalhostFQDN();
         Version windowsVersion = Environment.OSVersion.Version;

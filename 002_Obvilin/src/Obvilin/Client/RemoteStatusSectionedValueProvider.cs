@@ -338,8 +338,8 @@ namespace Obvilin.Client
         }
         private RemoteStatusRelayBanInstruction MakeBanInstruction(BanInstruction ins, ProviderLookupBuilder providerLookupBuilder)
         {
-            var conditions = ins.Conditions
-                .Select(c => new { c.ProviderName, c.RuleName, c })
+            var conditions = ins.GetConditions()
+                .Select(c => new { c.ProviderName, RuleName = c.GetRuleName(), c })
                 .Select(n => new RemoteStatusRelayBanInstructionProviderCondition
                 {
                     Provider = providerLookupBuilder.GetProviderIndex(n.ProviderName),
@@ -350,12 +350,12 @@ namespace Obvilin.Client
             // Forgiving is offered only for a ban covering exactly one address that did not come
             // from the blacklist.
             bool supportsForgivingBlock =
-                ins.Range.CoversSingleAddress && !ins.FromBlacklist;
+                ins.Range.CoversSingleAddress && !ins.IsFromBlacklist();
             return new RemoteStatusRelayBanInstruction
             {
-                Reportable = ins.Reportable,
-                FromBlacklist = ins.FromBlacklist,
-                EndDateUTC = ins.EndDateUTC,
+                Reportable = ins.IsReportable(),
+                FromBlacklist = ins.IsFromBlacklist(),
+                EndDateUTC = ins.GetEndDateUTC(),
                 FilteredIPRange = MakeIPRange(ins.IPRange),
                 ProviderConditions = conditions,
                 SupportsForgivingBlock = supportsForgivingBlock
@@ -370,7 +370,7 @@ namespace Obvilin.Client
             if (cond != null)
             {
                 // most recent to least recent
-                var enumerated = cond.Observations.OrderByDescending(ro => ro.UTCTimestamp);
+                var enumerated = cond.GetObservations().OrderByDescending(ro => ro.UTCTimestamp);
                 var metaObs = enumerated.FirstOrDefault(o => o.ObservationType == DetectorObservationConstants.CountryMetaObservationType);
                 if (metaObs != null)
                 {

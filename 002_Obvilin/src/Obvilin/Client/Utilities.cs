@@ -5,7 +5,7 @@ using System.Net;
 using System.Net.NetworkInformation;
 using System.Reflection;
 
-namespace Obvilin.Client
+namespace Obvilin.Client.Core
 {
     internal static class Utilities
     {

@@ -332,7 +332,7 @@ namespace Obvilin.Service
             string shutdownmsg = "Obvilin on " + Environment.UserDomainName + "\\" + Environment.MachineName + " stopped" + byinterface;
             string shutdownmailmsg = shutdownmsg + Environment.NewLine + "Obvilin Version: " + Assembly.GetExecutingAssembly().GetName().Version;
             WriteToEventLog.Write(shutdownmsg + Environment.NewLine + shutdownmailmsg, EventLogEntryType.Warning, Constants.OBVILIN_STOP_EID);
-            var mailTask = this._universe.EventMailer.MailOnEvent(shutdownmsg, shutdownmailmsg, MailSenderType.StartStop, includingLogFile:true); //must happen outside of a provider call to avoid a lock situation with the shutdown wait below!
+            var mailTask = this._universe.EventMailer.MailOnEvent(shutdownmsg, shutdownmailmsg, MailSenderType.StartStop, wait:true); //must happen outside of a provider call to avoid a lock situation with the shutdown wait below!
             if (mailTask != null)
             {
                 var maxWaitInSecs = TimeSpan.FromSeconds(45);

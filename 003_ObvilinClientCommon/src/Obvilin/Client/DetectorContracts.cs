@@ -11,7 +11,12 @@ namespace Obvilin.Client
         Integer,
         DateTimeUTC,
         MultipleString,
-        MultipleInteger
+        MultipleInteger,
+        Double,
+        // the names 002's matching store uses for the same types
+        Int32 = Integer,
+        MultiString = MultipleString,
+        MultiInt = MultipleInteger
     }
 
     /// <summary>

@@ -19,7 +19,7 @@ namespace Obvilin.Client.Core
             }
             if (!anyChanged) return;
 
-            this.publisher.Publish(
+            this.publisher.SendEvent(
                 new LargeKeyValueStoragePartitionInvalidateServiceEvent(this.providerPartition, null),
                 false);
         }

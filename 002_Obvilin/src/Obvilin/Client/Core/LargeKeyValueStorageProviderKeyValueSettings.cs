@@ -16,11 +16,11 @@ namespace Obvilin.Client.Core
     {
         private readonly Repository.RepositoryFactory repositoryFactory;
         private readonly string providerPartition;
-        private readonly IEventPublisher publisher;
+        private readonly IServiceEventsPublisher publisher;
         private ImmutableDictionary<string, string> allKeysAndValues = ImmutableDictionary<string, string>.Empty;
         private readonly object allKeysAndValuesLock = new object();
 
-        public LargeKeyValueStorageProviderKeyValueSettings(Repository.RepositoryFactory repositoryFactory, string providerPartition, IEventPublisher publisher, IServiceEventSubscriber subscriber)
+        public LargeKeyValueStorageProviderKeyValueSettings(Repository.RepositoryFactory repositoryFactory, string providerPartition, IServiceEventsPublisher publisher, IServiceEventsSubscriber subscriber)
         {
             this.repositoryFactory = repositoryFactory;
             this.providerPartition = providerPartition;
@@ -28,7 +28,7 @@ namespace Obvilin.Client.Core
             // Only the first partition-invalidate event in each batch is handled, and events for
             // other partitions are ignored. A null key clears the cache without reloading it. Any
             // other key reloads just that entry from the database.
-            subscriber.Subscribe(new Action<ServiceEvent[]>(a =>
+            subscriber.SubscribeToEvent(new Action<ServiceEvent[]>(a =>
                 {
                     var ev = a.OfType<LargeKeyValueStoragePartitionInvalidateServiceEvent>().FirstOrDefault();
                     if (ev == null) return;
@@ -95,7 +95,7 @@ namespace Obvilin.Client.Core
             // and announced.
             if (SetValueCached(key, value)) return;
 
-            this.publisher.Publish(
+            this.publisher.SendEvent(
                 new LargeKeyValueStoragePartitionInvalidateServiceEvent(this.providerPartition, key),
                 false);
         }
@@ -150,7 +150,7 @@ namespace Obvilin.Client.Core
                     context.LargeKeyValueStorages.Remove(oldItem);
                 context.SaveChanges();
             }
-            this.publisher.Publish(
+            this.publisher.SendEvent(
                 new LargeKeyValueStoragePartitionInvalidateServiceEvent(this.providerPartition, key),
                 false);
         }
@@ -173,7 +173,7 @@ namespace Obvilin.Client.Core
                 context.SaveChanges();
             }
             // A null key tells subscribers to clear their whole cache for this partition.
-            this.publisher.Publish(
+            this.publisher.SendEvent(
                 new LargeKeyValueStoragePartitionInvalidateServiceEvent(this.providerPartition, null),
                 false);
         }

@@ -68,7 +68,7 @@ namespace Obvilin.Client.Core
                 {
                     foreach (var attachment in mailMessage.GetAttachments())
                     {
-                        var eaAttachment = eaMailMessage.AddAttachment(attachment.Filename, attachment.Contents);
+                        var eaAttachment = eaMailMessage.AddAttachment(attachment.GetFilename(), attachment.GetContents());
                     }
                 }
 

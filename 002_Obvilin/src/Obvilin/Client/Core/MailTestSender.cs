@@ -59,7 +59,7 @@ namespace Obvilin.Client.Core
         oMail.TextBody = testMail.GetBody();
 
         if (testMail.GetAttachment() != null)
-          oMail.AddAttachment(testMail.GetAttachment().Filename, testMail.GetAttachment().Contents);
+          oMail.AddAttachment(testMail.GetAttachment().GetFilename(), testMail.GetAttachment().GetContents());
 
         smtpClient.SendMail(smtpServer, oMail);
 

@@ -466,7 +466,7 @@ namespace Obvilin.Client.Core
                 LogEntireLicenseObject(license);
 
                 var clientVersion = Assembly.GetExecutingAssembly().GetName().Version.ToString();
-                var lips = string.Join(";", LocalIPs.GetLocalIPs()); 
+                var lips = string.Join(";", LocalIPs.GetLocalIPs().AsEnumerable()); 
                 long dbSize = Utilities.GetDbSize();
                 string fqn = Utilities.GetLocalhostFQDN();
                 Version osVersion = Environment.OSVersion.Version;

@@ -275,7 +275,7 @@ namespace Obvilin.Client.Core
       // The context from the factory is not disposed here.
       var licStatus = license.CheckLocalLicense(_universe.RepositoryFactory.Invoke());
 
-      return licStatus.Item1 == LocalLicenseStatus.LicenseFoundAndOK && licStatus.Item2.LastStatus != Common.BackendTypes.LicenseStatus_v1.NoValidLicense.ToString();
+      return licStatus.Item1 == LocalLicenseStatus.LicenseFoundAndOK && licStatus.Item2.LastStatus != Obvilin.Common.BackendTypes.LicenseStatus_v1.NoValidLicense.ToString();
     }
 
     #endregion

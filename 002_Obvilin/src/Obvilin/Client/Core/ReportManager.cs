@@ -115,7 +115,7 @@ namespace Obvilin.Client.Core
 
             var recordedBlocksService = new RecordedBlocksService(universe.RepositoryFactory);
 
-            var cbs = recordedBlocksService.GetContinuousBlocks(dtFrom, dtTo, preferHumanReadable: true);
+            var cbs = recordedBlocksService.GetContinuousBlocks(dtFrom, dtTo, onlyReportableSingleIPs: true);
 
             if (!cbs.Any())
             {

@@ -19,7 +19,7 @@ namespace Obvilin.Client.Repository
     /// <summary>
     /// ArchiveData repository
     /// </summary>
-    internal class ArchiveDataRepository : IArchiveStore
+    internal class ArchiveDataRepository : IArchiveStore, IDetectorArchiver
     {
         #region Private Fields
 

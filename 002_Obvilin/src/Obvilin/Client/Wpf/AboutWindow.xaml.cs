@@ -5,6 +5,7 @@ using System.Text;
 using System.Windows;
 using System.Windows.Controls;
 
+using Obvilin.Shared;
 using Obvilin.Shared.Wpf;
 using Obvilin.ClientCommon.WPF;
 

@@ -33,7 +33,7 @@ namespace Obvilin.Client.Wpf
 
 			// Reloads the token whenever the service reports changed "Settings" database items,
 			// which also runs after this panel's own save.
-			_universe.ServiceEventsSubscriber.SubscribeToEvent(this.HandleServiceEventReportingToken, KnownServiceEvents.DatabaseItemsChanged, "Settings");
+			_universe.ServiceEventsSubscriber.SubscribeToEvent(this.HandleServiceEventReportingToken, ServiceEventTypes.DatabaseChangeDetectorReportingToken, "Settings");
 
 			LoadReportingToken();
 		}
@@ -196,7 +196,7 @@ namespace Obvilin.Client.Wpf
 			settings.DetectorReportingToken = editedToken;
 
 			// Notify service of change
-			var e2 = new DatabaseChangeServiceEvent(KnownServiceEvents.DatabaseItemsChanged);
+			var e2 = new DatabaseChangeServiceEvent(ServiceEventTypes.DatabaseChangeDetectorReportingToken);
 			// The change is published to the service and also broadcast locally, so other open
 			// panels can refresh too.
 			_universe.ServiceEventsPublisher.SendEvent(e2, false);

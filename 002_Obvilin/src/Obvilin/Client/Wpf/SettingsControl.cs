@@ -3,7 +3,6 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media;
 using Obvilin.ClientCommon;
-using Obvilin.ClientCommon.Settings2;
 using Obvilin.ProviderInterface;
 using Obvilin.ProviderInterface.Annotations;
 using Obvilin.Shared.Wpf;

@@ -14,6 +14,7 @@ using System.Windows.Input;
 using Obvilin.Client.Core;
 using Obvilin.Client.LocalDatabase;
 using Obvilin.Common.BackendTypes;
+using Obvilin.BackendTypes;
 using Obvilin.Shared.Wpf;
 
 namespace Obvilin.Client.Wpf
@@ -99,13 +100,13 @@ namespace Obvilin.Client.Wpf
 
 		private bool LocalLicenseFoundAndIsOK()
 		{
-			var regClient = new IpFilter(_universe);
+			var regClient = new ObvilinLicense(_universe);
 			//Get or create the local license
-			Tuple<LicenseState, License> result = regClient.GetOrCreateLocalLicense(_universe.RepositoryFactory.Invoke());
+			Tuple<LocalLicenseStatus, License> result = regClient.CheckLocalLicense(_universe.RepositoryFactory.Invoke());
 
 			// Counts as found only if the state is Ok and the last stored status is not
 			// NoValidLicense.
-			if ((result.Item1 == LicenseState.Ok) && (result.Item2.LastStatus
+			if ((result.Item1 == LocalLicenseStatus.LicenseFoundAndOK) && (result.Item2.LastStatus
 				!= LicenseStatus_v1.NoValidLicense.ToString()))
 			{
 				return true;
@@ -166,8 +167,8 @@ namespace Obvilin.Client.Wpf
 					//This is closed after task so the main window app thread may utilize the database.
 					using (ObvilinLocalDBContext dbContext = _universe.RepositoryFactory.Invoke())
 					{
-						var regClient = new IpFilter(_universe);
-						return regClient.ActivateLicense(dbContext, licenseKey);
+						var regClient = new ObvilinLicense(_universe);
+						return regClient.ValidateAccountLicenseKeyAndEstablishNewLicense(dbContext, licenseKey);
 					}
 				});
 
@@ -183,7 +184,7 @@ namespace Obvilin.Client.Wpf
 						{
 							switch (status)
 							{
-								case LicenseStatus.ValidLicense:
+								case ServerLicenseStatus.ValidLicense:
 									// Set before Close so Window_Closing does not raise OnAbort
 									// for a successful activation.
 									_okToStart = true;
@@ -191,17 +192,17 @@ namespace Obvilin.Client.Wpf
 									Close();
 									break;
 
-								case LicenseStatus.NoContactWithServer:
+								case ServerLicenseStatus.NoContactWithServer:
 									ActivatingChanged(ongoing: false);
 									MessageBox.Show(StringResolver.GetString(2036251223));
 									break;
 
-								case LicenseStatus.InvalidLicense:
+								case ServerLicenseStatus.InvalidLicense:
 									ActivatingChanged(ongoing: false);
 									MessageBox.Show(StringResolver.GetString(2036251276));
 									break;
 
-								case LicenseStatus.LicenseExpired:
+								case ServerLicenseStatus.LicenseExpired:
 									ActivatingChanged(ongoing: false);
 									MessageBox.Show(StringResolver.GetString(2036251387));
 									break;
@@ -309,7 +310,7 @@ namespace Obvilin.Client.Wpf
 			email.Email = checkForFailureEmailAddress;
 
 			Task<CheckForEmailDeliveryProblemsResult_v1> checkForProblemsTask =
-				BackendClient.AccountApi.CheckForEmailDeliveryProblems(_universe.GetInstanceSettings().GetInstanceId(), email);
+				Requests.Account.CheckForEmailDeliveryProblems_v1(_universe.ServerCommunication.ServerEndpoint, email);
 
 			// Runs only on success, so t.Result here never rethrows a backend error.
 			checkForProblemsTask.ContinueWith(t =>

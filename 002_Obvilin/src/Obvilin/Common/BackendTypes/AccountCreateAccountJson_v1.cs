@@ -2,8 +2,9 @@ namespace Obvilin.Common.BackendTypes {
     using System;
 
     /// <summary>
-    /// Body of the version 1 account-creation request; no caller sets a field of it.
+    /// Body of the version 1 account-creation request: the address the account (and its licence key) goes to.
     /// </summary>
     public class AccountCreateAccountJson_v1 {
+        public string Email { get; set; }
     }
 }

@@ -8,6 +8,11 @@ namespace Obvilin.Client.Wpf
 {
     static class WpfHelpers
     {
+        /// <summary>
+        /// The text of a "no choice" entry in a list of choices.
+        /// </summary>
+        public const string NoneLabel = "None";
+
         static UIStringsHelper _generalUIStrings = new UIStringsHelper(bs.ow(-1381084008), System.Reflection.Assembly.GetExecutingAssembly());
 
         /// <summary>

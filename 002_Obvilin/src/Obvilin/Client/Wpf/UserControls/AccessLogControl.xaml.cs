@@ -93,9 +93,9 @@ namespace Obvilin.Client.Wpf.UserControls
             {
                 get
                 {
-                    // Each read builds a new IPLinkManager for the same universe, and nothing is
+                    // Each read builds a new UniverseIPLinkHandler for the same universe, and nothing is
                     // cached between calls.
-                    return new IPLinkManager(_universe);
+                    return new Core.UniverseIPLinkHandler(_universe);
                 }
             }
         }

@@ -18,7 +18,10 @@ namespace Obvilin.Client.Wpf.UserControls
 			UsedLicenses = license.UsedLicenses;
 			AvailableLicenses = license.AllowedLicenses;
 			DataIsMasked = license.DataIsMasked;
+			OriginalLicense = license;
 		}
+
+		public License OriginalLicense { get; private set; }
 
 		public Guid? LicenseNumber { get; private set; }
 		public string LicensedTo { get; private set; }
@@ -28,6 +31,17 @@ namespace Obvilin.Client.Wpf.UserControls
 		public int UsedLicenses { get; private set; }
 		public int AvailableLicenses { get; private set; }
 		public bool DataIsMasked { get; private set; }
+	}
+
+	/// <summary>
+	/// The licence statuses a host's registration record holds (the backend's LicenseStatus_v1 names), by the
+	/// colour the licence page shows them in.
+	/// </summary>
+	public static class HostRegistrationRecord
+	{
+		public const string STATUS_GREEN = nameof(Obvilin.Common.BackendTypes.LicenseStatus_v1.LicenseIsOK);
+		public const string STATUS_YELLOW = nameof(Obvilin.Common.BackendTypes.LicenseStatus_v1.LicenseGracePeriod);
+		public const string STATUS_RED = nameof(Obvilin.Common.BackendTypes.LicenseStatus_v1.NoValidLicense);
 	}
 
 	/// <summary>

@@ -42,21 +42,19 @@ namespace Obvilin.Client.Wpf.UserControls
 		{
 			_universe = universe;
 			_compositeDisposable.Add(
-				_universe.ServiceEventBroker.Subscribe(
+				_universe.ServiceEventsSubscriber.SubscribeToEvent(
 					this.HandleRemoteStatusActive,
-					"core",
-					new string[0]));
+					null));
 			_compositeDisposable.Add(
-				_universe.ServiceEventBroker.Subscribe(
+				_universe.ServiceEventsSubscriber.SubscribeToEvent(
 					this.HandleRemoteStatusRTTResult,
-					"core",
-					new string[0]));
+					null));
 			// Shows the placeholder text before any result arrives, since _knownRTT is still null
 			// here.
 			UpdateRTT();
 			// Asks the service to report the active relay; the reply arrives through
 			// HandleRemoteStatusActive, which is why both subscriptions are added first.
-			_universe.CoreServices.FireServiceEvent(new RemoteStatusCheckRelayActiveServiceEvent(), false);
+			_universe.ServiceEventsPublisher.SendEvent(new RemoteStatusCheckRelayActiveServiceEvent(), false);
 			FireOffRTT();
 		}
 
@@ -89,7 +87,7 @@ namespace Obvilin.Client.Wpf.UserControls
 			}
 			// The completion time is formatted with a fixed pattern, e.g. "42 ms @ 2000-01-01
 			// 12:00:00".
-			this.labelRTT.Content = _knownRTT.RoundTripTimeDuration.TotalMilliseconds + " ms @ " + _knownRTT.CompletedTimestamp.ToString("yyyy-MM-dd HH:mm:ss");
+			this.labelRTT.Content = _knownRTT.RoundTripTimeDuration().TotalMilliseconds + " ms @ " + _knownRTT.CompletedTimestamp().ToString("yyyy-MM-dd HH:mm:ss");
 			this._isCheckingRTT = false;
 			this.buttonMeasure.IsEnabled = true;
 		}
@@ -100,7 +98,7 @@ namespace Obvilin.Client.Wpf.UserControls
 			if (evt == null) return;
 			Dispatcher.BeginInvoke((Action) delegate
 				{
-					var states = evt.ServerInfo;
+					var states = evt.ServerInfo();
 					// With no server info, both certificate buttons are disabled so the view
 					// handlers are not reached with a null certificate.
 					if (states == null)
@@ -114,13 +112,13 @@ namespace Obvilin.Client.Wpf.UserControls
 						this.buttonViewServerCertificate.IsEnabled = false;
 						return;
 					}
-					this.labelRelaySelector.Content = states.RelaySelectorServerEndpoint;
-					_selectorCertificate = states.SelectorCertificate;
+					this.labelRelaySelector.Content = states.RelaySelectorServerEndpoint();
+					_selectorCertificate = states.SelectorCertificate();
 					this.buttonViewSelectorCertificate.IsEnabled = _selectorCertificate != null;
 					// A missing relay server endpoint falls back to the unknown-alias label; the
 					// selector endpoint has no fallback.
-					this.labelRelayServer.Content = (object)states.RelayServerEndpoint ?? "Label.UnknownServerAlias";
-					_serverCertificate = states.RelayServerCertificate;
+					this.labelRelayServer.Content = (object)states.RelayServerEndpoint() ?? "Label.UnknownServerAlias";
+					_serverCertificate = states.RelayServerCertificate();
 					this.buttonViewServerCertificate.IsEnabled = _serverCertificate != null;
 				});
 		}
@@ -132,7 +130,7 @@ namespace Obvilin.Client.Wpf.UserControls
 		{
 			this._isCheckingRTT = true;
 			this.buttonMeasure.IsEnabled = false;
-			_universe.CoreServices.FireServiceEvent(new RemoteStatusTriggerRTTServiceEvent(), false);
+			_universe.ServiceEventsPublisher.SendEvent(new RemoteStatusTriggerRTTServiceEvent(), false);
 		}
 
 		private void ButtonMeasure_OnClick(object sender, RoutedEventArgs e)

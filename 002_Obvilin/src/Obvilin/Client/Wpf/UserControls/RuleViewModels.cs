@@ -8,7 +8,7 @@ namespace Obvilin.Client.Wpf.UserControls
 	/// One SQL Server logon rule as the rules page lists and edits it; durations as time spans
 	/// (stored as whole minutes).
 	/// </summary>
-	public class SQLLoginRuleViewModel
+	public class SQLLoginRuleViewModel : SQLLoginFailRow
 	{
 		public Guid ID { get; set; }
 		public string Name { get; set; }
@@ -26,9 +26,22 @@ namespace Obvilin.Client.Wpf.UserControls
 	}
 
 	/// <summary>
+	/// The "new rule" entry at the end of the SQL Server logon rule list; one shared instance.
+	/// </summary>
+	public class SQLNewEntryRow : SQLLoginFailRow
+	{
+		private static readonly SQLNewEntryRow _instance = new SQLNewEntryRow();
+
+		public static SQLNewEntryRow Instance
+		{
+			get { return _instance; }
+		}
+	}
+
+	/// <summary>
 	/// One Exchange SMTP rule as the rules page lists and edits it, with the connectors it watches.
 	/// </summary>
-	public class SMTPRuleViewModel
+	public class SMTPRuleViewModel : SMTPFailRow
 	{
 		public SMTPRuleViewModel()
 		{

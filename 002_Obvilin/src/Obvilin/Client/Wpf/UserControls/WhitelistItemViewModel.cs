@@ -1,7 +1,6 @@
 using Obvilin.Client.LocalDatabase;
+using Obvilin.ProviderInterface;
 using System;
-using Obvilin.Client.Framework;
-using Obvilin.Client.BackendTypes;
 
 namespace Obvilin.Client.Wpf.UserControls
 {
@@ -11,7 +10,7 @@ namespace Obvilin.Client.Wpf.UserControls
     public class WhitelistItemViewModel
     {
         private readonly Guid _id;
-        private readonly IPAddressRange _range;
+        private readonly IPRange _range;
         private readonly DBType _dbType;
         private readonly string _description;
 
@@ -21,7 +20,7 @@ namespace Obvilin.Client.Wpf.UserControls
             Range
         }
 
-        public WhitelistItemViewModel(Guid id, IPAddressRange range, DBType dbType, string description)
+        public WhitelistItemViewModel(Guid id, IPRange range, DBType dbType, string description)
         {
             // A non-null range ensures IP never dereferences null.
             if (range == null)
@@ -37,7 +36,7 @@ namespace Obvilin.Client.Wpf.UserControls
         public DBType Type { get { return _dbType; } }
 
         public Guid ID { get { return _id; } }
-        public IPAddressRange Range { get { return _range; } }
+        public IPRange Range { get { return _range; } }
         public string IP { get { return _range.ToString(); } }
 
         /// <summary>
@@ -54,15 +53,15 @@ namespace Obvilin.Client.Wpf.UserControls
         /// <returns></returns>
         public static WhitelistItemViewModel TryParse(Guid id, string ip, string description)
         {
-            IPAddressRangeParseResult parsed;
-            IPAddressRange ipa;
-            // Any result other than InvalidFail is accepted. SingleAddress maps to Single, and
+            IPRangeParseAttempt parsed;
+            IPRange ipa;
+            // Any result other than Failed is accepted. IPAddress maps to Single, and
             // every other successful result maps to Range.
-            parsed = IPAddressRange.TryParse(ip, out ipa);
+            parsed = IPRange.TryParse(ip, out ipa);
 
-            if (parsed != IPAddressRangeParseResult.InvalidFail)
+            if (parsed != IPRangeParseAttempt.Failed)
             {
-                var newItem = new WhitelistItemViewModel(id, ipa, parsed == IPAddressRangeParseResult.SingleAddress ? WhitelistItemViewModel.DBType.Single : WhitelistItemViewModel.DBType.Range, description);
+                var newItem = new WhitelistItemViewModel(id, ipa, parsed == IPRangeParseAttempt.IPAddress ? WhitelistItemViewModel.DBType.Single : WhitelistItemViewModel.DBType.Range, description);
                 return newItem;
             }
             else

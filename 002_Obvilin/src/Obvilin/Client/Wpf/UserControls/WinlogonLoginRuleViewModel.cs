@@ -1,4 +1,5 @@
 using System;
+using Obvilin.ClientCommon.WPF;
 
 namespace Obvilin.Client.Wpf.UserControls
 {

@@ -4,12 +4,11 @@ using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
 using Obvilin.Client.LocalDatabase;
-using Obvilin.Client.Wpf.Windows;
 using Obvilin.Client.Repository;
+using Obvilin.ProviderInterface;
 using System.Threading.Tasks;
 using System.Net;
 using System.Data;
-using Obvilin.Client.Wpf.Entities;
 using System.DirectoryServices.AccountManagement;
 using System.Windows.Input;
 
@@ -176,12 +175,12 @@ namespace Obvilin.Client.Wpf.UserControls
                 ComboBoxItem item = (ComboBoxItem)ComboMasterCount.SelectedItem;
                 if (item.Content.ToString() == "Most Activity")
                 {
-                    orderByPrimaryFilter = rootDictionary.OrderByDescending(p => p.Value.Sum(p1 => p1.Value)).ThenBy(p => p.Key, new IPAddressComparer());
+                    orderByPrimaryFilter = rootDictionary.OrderByDescending(p => p.Value.Sum(p1 => p1.Value)).ThenBy(p => p.Key, IPAddressComparer.Instance);
                     inverseSortOrder = false;
                 }
                 else  // Most Accounts
                 { 
-                    orderByPrimaryFilter = rootDictionary.OrderByDescending(p => p.Value.Count()).ThenBy(p => p.Key, new IPAddressComparer());
+                    orderByPrimaryFilter = rootDictionary.OrderByDescending(p => p.Value.Count()).ThenBy(p => p.Key, IPAddressComparer.Instance);
                     inverseSortOrder = true;
                 }
 
@@ -189,7 +188,7 @@ namespace Obvilin.Client.Wpf.UserControls
                 // Sorting by address replaces the count ordering entirely instead of refining it.
                 if (item.Content.ToString() == "IP Address")
                 {
-                    orderByPrimaryFilter = rootDictionary.OrderBy(p => p.Key, new IPAddressComparer());
+                    orderByPrimaryFilter = rootDictionary.OrderBy(p => p.Key, IPAddressComparer.Instance);
                 }
 
 
@@ -332,11 +331,11 @@ namespace Obvilin.Client.Wpf.UserControls
                     IOrderedEnumerable<KeyValuePair<IPAddress, int>> orderBySecondaryFilter;
                     if (customDetailSort)
                     {
-                        orderBySecondaryFilter = entry.Value.OrderByDescending(p => p.Value).ThenBy(p => p.Key, new IPAddressComparer());
+                        orderBySecondaryFilter = entry.Value.OrderByDescending(p => p.Value).ThenBy(p => p.Key, IPAddressComparer.Instance);
                     }
                     else
                     {
-                        orderBySecondaryFilter = entry.Value.OrderBy(p => p.Key, new IPAddressComparer()).ThenByDescending(p => p.Value);
+                        orderBySecondaryFilter = entry.Value.OrderBy(p => p.Key, IPAddressComparer.Instance).ThenByDescending(p => p.Value);
                     }
 
                     foreach (KeyValuePair<IPAddress, int> detail in orderBySecondaryFilter)

@@ -65,7 +65,7 @@ namespace Obvilin.Client.Wpf.UserControls
         internal override void SetUniverse(Universe universe)
         {
             _universe = universe;
-            IPAddresses.IPLinkHandler = new IPLinkManager(_universe);
+            IPAddresses.IPLinkHandler = new UniverseIPLinkHandler(_universe);
         }
 
         IPAddress _fallbackAddress = IPInterning.TryParse("0.0.0.0");
@@ -674,7 +674,7 @@ namespace Obvilin.Client.Wpf.UserControls
             using (var fw = new StreamWriter(folder))
             {
                 var dt = UserDtDevices;
-                var conf = new CsvConfiguration();
+                var conf = new Configuration();
                 // Fields are separated by semicolons instead of commas.
                 conf.Delimiter = ";";
                 using (var cv = new CsvHelper.CsvWriter(fw, conf))

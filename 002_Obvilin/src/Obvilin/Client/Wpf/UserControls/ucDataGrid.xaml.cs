@@ -8,7 +8,6 @@ using System.Windows.Media;
 using System.Windows.Media.Animation;
 using System.Windows.Controls.Primitives;
 using System.Collections;
-using Obvilin.Client.Tools;
 using System.Collections.Generic;
 using Obvilin.ClientCommon.WPF;
 

@@ -3,12 +3,11 @@ namespace Obvilin.Client.Wpf.UserControls
     using System;
     using System.Windows;
     using System.Windows.Controls;
-    using Obvilin.ClientCommon.Core.AllKnownDetectors;
+    using static Obvilin.ClientCommon.Core.AllKnownDetectors;
     using Obvilin.ClientCommon.WPF;
     using System.Windows.Media;
     using System.Windows.Media.Imaging;
     using Obvilin.ClientCommon.Core;
-    using Obvilin.ClientCommon.DependencyInjection;
     using System.Reactive.Subjects;
     using System.Reactive.Linq;
 

@@ -43,14 +43,14 @@ namespace Obvilin.Client.Wpf.UserControls
             private readonly Universe _universe;
             private readonly SettingsControlWithUniverse _settingsControl;
             private ILiveRulesEditorPanelModel _dataModel;
-            private IPLinkManager _ipLinkHandler;
+            private Core.UniverseIPLinkHandler _ipLinkHandler;
 
             public Contract(Universe universe, SettingsControlWithUniverse settingsControl)
             {
                 _universe = universe;
                 _settingsControl = settingsControl;
                 _dataModel = new SettingsModel(_universe, settingsControl);
-                _ipLinkHandler = new IPLinkManager(_universe);
+                _ipLinkHandler = new Core.UniverseIPLinkHandler(_universe);
             }
 
             public ILiveRulesEditorPanelModel EditorPanelModel { get { return _dataModel; } }
@@ -129,8 +129,8 @@ namespace Obvilin.Client.Wpf.UserControls
                 public void AddToWhitelist(RBanInstruction banInstruction, string description)
                 {
                     var whitelistRepository = new WhitelistRepository(_universe.RepositoryFactory);
-                    whitelistRepository.AddIPRange(banInstruction.FilteredIPRange, StringResolver.GetString2(2036243650) + DateTime.Now.ToString(StringResolver.GetString2(2036258816)));
-                    var evt = new DatabaseChangeServiceEvent(StringResolver.GetString2(2036244123));
+                    whitelistRepository.AddIPRange(banInstruction.FilteredIPRange, StringResolver.GetString(2036243650) + DateTime.Now.ToString(StringResolver.GetString(2036258816)));
+                    var evt = new DatabaseChangeServiceEvent(StringResolver.GetString(2036244123));
                     // The same event goes to the background service and then to this settings
                     // control, so both see the allow-list change.
                     _universe.ServiceEventsPublisher.SendEvent(evt, false);

@@ -5,7 +5,6 @@ using System.Reactive.Linq;
 using System.Windows;
 using System.Windows.Controls;
 using Obvilin.Client.Repository;
-using Obvilin.Client.Wpf.SubViews;
 using Obvilin.ClientCommon;
 using Obvilin.ClientCommon.Core;
 using Obvilin.ClientCommon.WPF;
@@ -52,7 +51,7 @@ namespace Obvilin.Client.Wpf.UserControls
 				_universe = universe;
 			    _settingsControl = settingsControl;
                 _dataModel = new SettingsModel(_universe, settingsControl);
-                _ipLinkHandler = new IPLinkManager(_universe);
+                _ipLinkHandler = new Core.UniverseIPLinkHandler(_universe);
 			}
             
             public ILocalBlacklistEditorPanelModel EditorPanelModel
@@ -82,7 +81,7 @@ namespace Obvilin.Client.Wpf.UserControls
 	        {
 	            _universe = universe;
 	            _settingsControl = settingsControl;
-	            _repository = new LocalBlacklistRepository(_universe.DbContext);
+	            _repository = new LocalBlacklistRepository(_universe.RepositoryFactory);
 	            _dataModel = new DataModelImpl(_universe, this);
 	        }
 
@@ -113,13 +112,13 @@ namespace Obvilin.Client.Wpf.UserControls
 	                _settingsModel = settingsModel;
 	                // The repository must be assigned before GetInitialEntryModels runs, as that
 	                // reads it.
-	                _repository = new LocalBlacklistRepository(universe.DbContext);
+	                _repository = new LocalBlacklistRepository(universe.RepositoryFactory);
 	                _entryModels = GetInitialEntryModels();
 
                     UILocalServiceEventCenter.AddLocalServiceEventListener(this);
 	                // The handler gets events of this type and of the second type resolved here,
 	                // and does its own provider filtering.
-	                _universe.EventsSubsystem.LocalEventClient.AddLocalEventListener(ServiceEventHandler, BlacklistRecommendationsChangedServiceEvent.ServiceEventType, new[] { StringResolver.GetString(2036259095) });
+	                _universe.ServiceEventsSubscriber.SubscribeToEvent(ServiceEventHandler, BlacklistRecommendationsChangedServiceEvent.TYPE, new[] { StringResolver.GetString(2036259095) });
 	            }
                 
                 private RBlacklistEntryModel[] GetInitialEntryModels()
@@ -216,7 +215,7 @@ namespace Obvilin.Client.Wpf.UserControls
                     // The event carries the provider name so receivers can apply the provider
                     // check. It goes to the service first, then to panels in this process.
                     BlacklistRecommendationsChangedServiceEvent evt = new BlacklistRecommendationsChangedServiceEvent(App.BlacklistProviderName);
-                    _universe.EventsSubsystem.SendAndDispose(evt);
+                    _universe.ServiceEventsPublisher.SendEvent(evt);
                     _settingsModel.AnnounceChangeLocally(evt);
                 }
 

@@ -10,9 +10,7 @@ using System.Reactive.Threading.Tasks;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Documents;
-using Obvilin.Client.Providers;
 using Obvilin.Client.Repository;
-using Obvilin.Client.Wpf.SubViews;
 using Obvilin.ClientCommon;
 using Obvilin.ClientCommon.Core;
 using Obvilin.ClientCommon.WPF;
@@ -57,7 +55,7 @@ namespace Obvilin.Client.Wpf.UserControls
 	            _universe = universe;
 	            _settingsControl = settingsControl;
 	            _dataModel = new SettingsModel(_universe, settingsControl);
-	            _ipLinkHandler = new IPLinkManager(_universe);
+	            _ipLinkHandler = new Core.UniverseIPLinkHandler(_universe);
 	        }
             
             public ILocalWhitelistEditorPanelModel EditorPanelModel
@@ -87,7 +85,7 @@ namespace Obvilin.Client.Wpf.UserControls
 	        {
 	            _universe = universe;
 	            _settingsControl = settingsControl;
-	            _repository = new WhitelistRepository(_universe.DbContext);
+	            _repository = new WhitelistRepository(_universe.RepositoryFactory);
 	            _dataModel = new DataModelImpl(_universe, this);
 	        }
 
@@ -125,11 +123,11 @@ namespace Obvilin.Client.Wpf.UserControls
 	                var initialSysNetIfaces = GetInitialSystemNetworkInterfaces();
                     _networkInterfaceModels = initialSysNetIfaces;
                     
-	                _repository = new WhitelistRepository(universe.DbContext);
+	                _repository = new WhitelistRepository(universe.RepositoryFactory);
 	                _entryModels = GetInitialEntryModels();
 
                     UILocalServiceEventCenter.AddLocalServiceEventListener(this);
-                    _universe.EventsSubsystem.LocalEventClient.AddLocalEventListener(ServiceEventHandler, DatabaseChangeServiceEvent.EventType, new[] { StringResolver.GetString(2036259095) });
+                    _universe.ServiceEventsSubscriber.SubscribeToEvent(ServiceEventHandler, ServiceEventTypes.DatabaseChangeWhitelist, new[] { StringResolver.GetString(2036259095) });
                     
                     // NetworkAddressChanged is a static event raised on a thread other than the UI
                     // thread, so ChangesObservable can fire off the UI thread. The static event
@@ -187,7 +185,7 @@ namespace Obvilin.Client.Wpf.UserControls
                 {
                     // These are the same two types the service listener registers for, so local
                     // and service events cause the same reload.
-                    return serviceEvent.ServiceEventType == DatabaseChangeServiceEvent.EventType ||
+                    return serviceEvent.ServiceEventType == ServiceEventTypes.DatabaseChangeWhitelist ||
                         serviceEvent.ServiceEventType == StringResolver.GetString(2036259095);
                 }
 
@@ -253,8 +251,8 @@ namespace Obvilin.Client.Wpf.UserControls
 	            {
 	                // Whitelist panels receiving this event reload without reading its contents,
 	                // so sending it is enough to refresh them.
-	                DatabaseChangeServiceEvent evt = new DatabaseChangeServiceEvent(DatabaseChangeServiceEvent.EventType);
-	                _universe.EventsSubsystem.SendAndDispose(evt);
+	                DatabaseChangeServiceEvent evt = new DatabaseChangeServiceEvent(ServiceEventTypes.DatabaseChangeWhitelist);
+	                _universe.ServiceEventsPublisher.SendEvent(evt);
                     _settingsModel.AnnounceChangeLocally(evt);
 	            }
                 

@@ -1,17 +1,14 @@
 using Microsoft.Win32;
-using Obvilin.ActivityWatch;
 using Obvilin.Client.LocalDatabase;
 using Obvilin.Client.Repository;
-using Obvilin.Client.Wpf.DatabaseEvents;
+using Obvilin.ClientCommon.WPF;
 using System;
 using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
-using Obvilin.Client.BackendTypes;
 using System.Collections.Generic;
 using System.Windows.Media;
 using System.Collections.ObjectModel;
-using Obvilin.Client.Framework;
 using System.Diagnostics;
 using System.ServiceProcess;
 
@@ -70,7 +67,7 @@ namespace Obvilin.Client.Wpf.UserControls
 
         private void OnChange()
         {
-            _universe.OnDatabaseChangeServiceEvent(new DatabaseChangeServiceEvent(DatabaseChangeEventSource.LocalMonitoringDatabaseForClient));
+            _universe.ServiceEventsPublisher.SendEvent(new DatabaseChangeServiceEvent(ServiceEventTypes.DatabaseChangeTotal));
         }
 
         public override void ProvideStatus()
@@ -137,7 +134,7 @@ namespace Obvilin.Client.Wpf.UserControls
                 LoginRules.Clear();
             }
 
-            var rRepo = new WinlogonRuleRepository(_universe.ReadOnlyMonitoringDatabaseContext);
+            var rRepo = new WinlogonRuleRepository(_universe.RepositoryFactory);
             // Durations are stored as whole minutes, e.g. 300 becomes a TimeSpan of 5 hours.
             var allRules = rRepo.GetAllRules().OrderBy(r => r.Priority).Select(wlr => new WinlogonLoginRuleViewModel
             {
@@ -301,7 +298,7 @@ namespace Obvilin.Client.Wpf.UserControls
             // Go
             if (currentRule != null && targetRule != null)
             {
-                var ruleRepo = new WinlogonRuleRepository(_universe.ReadOnlyMonitoringDatabaseContext);
+                var ruleRepo = new WinlogonRuleRepository(_universe.RepositoryFactory);
                 ruleRepo.OrderingSwapPlaces(currentRule.ID, targetRule.ID);
             }
             OnChange();
@@ -328,7 +325,7 @@ namespace Obvilin.Client.Wpf.UserControls
             // Go
             if (currentRule != null && targetRule != null)
             {
-                var ruleRepo = new WinlogonRuleRepository(_universe.ReadOnlyMonitoringDatabaseContext);
+                var ruleRepo = new WinlogonRuleRepository(_universe.RepositoryFactory);
                 ruleRepo.OrderingSwapPlaces(currentRule.ID, targetRule.ID);
             }
             OnChange();
@@ -338,7 +335,7 @@ namespace Obvilin.Client.Wpf.UserControls
         private void btnDeleteRule_Click(object sender, RoutedEventArgs e)
         {
             var currentRule = lbRules.SelectedItem as WinlogonLoginRuleViewModel;
-            var ruleRepo = new WinlogonRuleRepository(_universe.ReadOnlyMonitoringDatabaseContext);
+            var ruleRepo = new WinlogonRuleRepository(_universe.RepositoryFactory);
             ruleRepo.RemoveRule(currentRule.ID);
             OnChange();
             // Reloads with nothing selected.
@@ -460,7 +457,7 @@ namespace Obvilin.Client.Wpf.UserControls
                 // Name uniqueness is checked only when creating.
                 if (InputMode == ControlInputMode.CreatingNew)
                 {
-                    var rRepo = new WinlogonRuleRepository(_universe.ReadOnlyMonitoringDatabaseContext);
+                    var rRepo = new WinlogonRuleRepository(_universe.RepositoryFactory);
 
                     if (rRepo.HasRuleWithName(proposedRuleName))
                     {
@@ -566,7 +563,7 @@ namespace Obvilin.Client.Wpf.UserControls
             var logonTypeViewModels = lbLogonTypes.Items.OfType<LogonTypeViewModel>().ToArray();
             var logonTypesString = LogonTypeViewModel.GetDataStringFromTypes(logonTypeViewModels);
 
-            var ruleRepo = new WinlogonRuleRepository(_universe.ReadOnlyMonitoringDatabaseContext);
+            var ruleRepo = new WinlogonRuleRepository(_universe.RepositoryFactory);
 
             // The same mapping is used for both create and edit; TotalMinutes is truncated to
             // whole minutes.

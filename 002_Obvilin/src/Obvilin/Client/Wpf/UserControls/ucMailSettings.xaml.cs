@@ -203,7 +203,7 @@ namespace Obvilin.Client.Wpf.UserControls
                 new TestMail(txtBoxTestMail.Text.Trim(), "Test message from Obvilin Client on '" + Environment.UserDomainName + "\\" + Environment.MachineName, "Test message from Obvilin Client", null));
 
             // 3. Send mail
-            TestMailSender.SendTestMailAsync(inputPair.Item1, inputPair.Item2, this.Dispatcher, exception =>
+            MailTestSender.Send(inputPair.Item1, inputPair.Item2, this.Dispatcher, exception =>
             {
                 if (exception != null)
                 {

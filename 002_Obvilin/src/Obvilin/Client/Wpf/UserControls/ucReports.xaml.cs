@@ -190,7 +190,7 @@ namespace Obvilin.Client.Wpf.UserControls
 			settings.SendLicenseInfoTo = mailLic;
 
 			// Other parts of the service are told that settings changed so they can reread them.
-			_universe.EventListener().BroadcastServiceEventBestEfforts(new DatabaseChangeServiceEvent(DatabaseChangeServiceEvent.ChangeScopeConstant.Settings));
+			_universe.ServiceEventsPublisher.SendEvent(new DatabaseChangeServiceEvent("Settings"));
 			WpfHelpers.ShowSavedMsgBox();
 
 			// The view model is rebuilt from the stored settings so a later Cancel restores what
@@ -334,7 +334,7 @@ namespace Obvilin.Client.Wpf.UserControls
 			var mail = new TestMail(toAddress, subject, body);
 
 			// The callback receives null on success. SendingAllowed is restored in both outcomes.
-			TestMailSender.SendTestMailAsync(smtp, mail, this.Dispatcher, exception =>
+			MailTestSender.Send(smtp, mail, this.Dispatcher, exception =>
 			{
 				if (exception == null)
 				{
@@ -370,7 +370,7 @@ namespace Obvilin.Client.Wpf.UserControls
 			// A report without an attachment is sent as plain mail.
 			var mail = new TestMail(toAddress, subject, body, attachment == null ? null : new RemotableMailAttachment(attachment));
 
-			TestMailSender.SendTestMailAsync(smtp, mail, this.Dispatcher, exception =>
+			MailTestSender.Send(smtp, mail, this.Dispatcher, exception =>
 			{
 				if (exception == null)
 				{

@@ -1,7 +1,5 @@
 using Obvilin.Client.LocalDatabase;
 using Obvilin.Client.Repository;
-using Obvilin.Client.Service;
-using Obvilin.Client.Theming;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
@@ -56,7 +54,7 @@ namespace Obvilin.Client.Wpf.UserControls
         /// </summary>
         private void OnChange()
         {
-            _universe.ObvilinEventBus.Fire(new DetectorRulesChangedServiceEvent(StringResolver.GetString(2036229910)), false);
+            _universe.ServiceEventsPublisher.SendEvent(new DetectorRulesChangedServiceEvent(StringResolver.GetString(2036229910)), false);
         }
 
         #endregion

@@ -12,13 +12,10 @@ using System.Threading;
 using System.Reactive.Linq;
 using Obvilin.Client.Core;
 using Obvilin.Client.LocalDatabase;
-using Obvilin.Client.LocalHelpers;
-using Obvilin.Client.Wpf.Model;
 using Obvilin.ProviderInterface;
+using Obvilin.ClientCommon.WPF;
 using IO = System.IO;
-using Obvilin.Client.Wpf.UserControls.Connectors;
 using System.ComponentModel;
-using Obvilin.Client.Wpf.ModelView;
 
 namespace Obvilin.Client.Wpf.UserControls
 {
@@ -105,17 +102,17 @@ namespace Obvilin.Client.Wpf.UserControls
             _settingsModel = new SystemSettingsViewModel(settings);
             _initialSettingsModel = new SystemSettingsViewModel(settings);
 
-            IpFilter dbUtil = new IpFilter(_universe);
+            ObvilinLicense dbUtil = new ObvilinLicense(_universe);
             // The latest version comes from a license lookup on every load, including after Save
             // and Cancel.
-            Tuple<LicenseState, License> versionResult = dbUtil.GetNewVersion(_universe.RepositoryFactory());
+            Tuple<LocalLicenseStatus, LocalDatabase.License> versionResult = dbUtil.CheckLocalLicense(_universe.RepositoryFactory());
             // If parsing fails, _latestVersion becomes null and the latest-version label is shown
             // empty.
             Version.TryParse(versionResult.Item2.CurrentVersion, out _latestVersion);
 
             // Blocking Provider:
             LazyInitializer.EnsureInitialized(ref _allProviders, () =>
-                BlockingProviderTypes.SupportedBlockingProviders.Select(t => Activator.CreateInstance(t) as IBlockingProvider).ToArray());
+                BlockingProviders.BlockingProviderTypes.Select(t => Activator.CreateInstance(t) as IBlockingProvider).ToArray());
 
             List<BlockingProviderViewModel> vms = new List<BlockingProviderViewModel>();
 
