@@ -13,13 +13,13 @@ public sealed partial class ServiceSettingsSection : IPanelDescriptor
 
     private readonly IReadOnlyList<(string, long)>? m_optionalCapabilities;
 
-    private readonly ObservableValue<string> m_names;
+    private readonly ICurrentValue<string> m_names;
 
     private readonly IReadOnlyList<ServiceConfigurationPhase>? m_children;
 
     public string Label => StringTable.Lookup(-274342717);
 
-    public ObservableValue<string> GetNames()
+    public ICurrentValue<string> GetNames()
     {
         return m_names;
     }
@@ -47,7 +47,7 @@ public sealed partial class ServiceSettingsSection : IPanelDescriptor
 
     public Control CreateControl(ClientServices services, BadgeElement? element)
     {
-        ServiceEndpoint endpoint = services.GetMessages().Value;
+        IServiceConfigurationConnection endpoint = services.GetMessages().Value;
         // The endpoint was read once above and captured, so this view model keeps sending through
         // it even if the value changes later.
         ServiceSettingsViewModel viewModel = new ServiceSettingsViewModel(services.GetSelection(), settings =>

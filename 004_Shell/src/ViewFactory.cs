@@ -2,13 +2,15 @@ using System;
 using System.Collections.Generic;
 using System.Reactive.Subjects;
 using System.Windows.Controls;
+using Obvilin.Service.Shared;
+using Obvilin.Console.Common.Connections;
 
 public sealed class ViewFactory : IPanelDescriptor {
 	private readonly IReadOnlyList<(string s, long l)>? counters;
 
 	private readonly IReadOnlyList<(string s, long l)>? gauges;
 
-	private readonly ObservableValue<string> names;
+	private readonly ICurrentValue<string> names;
 
 	/// <summary>
 	/// The label and description come from the string table by numeric id.
@@ -18,7 +20,7 @@ public sealed class ViewFactory : IPanelDescriptor {
 		get { return StringTable.Lookup(-274347037); }
 	}
 
-	public ObservableValue<string> GetNames()
+	public ICurrentValue<string> GetNames()
 	{
 		return names;
 	}
@@ -73,7 +75,7 @@ public sealed class ViewFactory : IPanelDescriptor {
 		/// <summary>
 		/// Each service message replaces the view's current endpoint.
 		/// </summary>
-		internal void OnUpdate(ServiceEndpoint endpoint)
+		internal void OnUpdate(IServiceConfigurationConnection endpoint)
 		{
 			view.Endpoint = endpoint;
 		}

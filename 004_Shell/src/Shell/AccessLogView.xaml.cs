@@ -23,12 +23,14 @@ using Microsoft.Win32;
 using ReactiveUI;
 using Obvilin.Console.Windows.Controls;
 using Obvilin.Service.Shared;
+using Obvilin.Console.Common.Connections;
+using Obvilin.Known;
 
 namespace Shell
 {
     public sealed partial class AccessLogView : AccessLogViewBase, ICriteriaView
     {
-        private static Log Logger = LoggerFactory.GetLogger(StringTable.Lookup(-274366803));
+        private static InAppLogger Logger = InAppLog.MakeLogger(StringTable.Lookup(-274366803));
 
         public static readonly DependencyProperty IPInfoContextProperty = DependencyProperty.Register(nameof(IPInfoContext), typeof(PeerFilterManager), typeof(AccessLogView), new PropertyMetadata(null));
         public PeerFilterManager? IPInfoContext
@@ -37,21 +39,21 @@ namespace Shell
             set => SetValue(IPInfoContextProperty, value);
         }
 
-        public ObservableValue<AccessRule?> AccessRules { get; internal set; } = null!;
-        private ValueSubject<IReadOnlyList<ObservationViewModel>> observations;
+        public ICurrentValue<ParsedTZInfo?> AccessRules { get; internal set; } = null!;
+        private SerialCurrentValue<IReadOnlyList<ObservationViewModel>> observations;
         private Brush headerBorderBrush;
-        private readonly ValueSubject<bool> queryEnabled;
+        private readonly SerialCurrentValue<bool> queryEnabled;
         private ColumnManager columnManager;
         private bool criteriaInitialized = false;
         public TrackingNode? ActiveTrackingNode { get; private set; }
-        private string columnLayoutKey = string.Empty; private Action arrangeHeaderLabels = () => { }; private ScrollViewer? listScrollViewer; private ScopeLifetime? scope; private readonly CompositeDisposable cleanup = new();
+        private string columnLayoutKey = string.Empty; private Action arrangeHeaderLabels = () => { }; private ScrollViewer? listScrollViewer; private Lifetime? scope; private readonly CompositeDisposable cleanup = new();
 
         public AccessLogView()
         {
             // The subject starts with an empty list, so column visibility and export work before
             // any query has returned.
-            observations = new ValueSubject<IReadOnlyList<ObservationViewModel>>(Array.Empty<ObservationViewModel>(), null);
-            queryEnabled = new ValueSubject<bool>(false, null);
+            observations = new SerialCurrentValue<IReadOnlyList<ObservationViewModel>>(Array.Empty<ObservationViewModel>(), null);
+            queryEnabled = new SerialCurrentValue<bool>(false, null);
 
             InitializeComponent();
 
@@ -134,7 +136,7 @@ namespace Shell
                     this.observations.SetSource(viewModel.Observations);
                 }).DisposeWith(disposables);
 
-                SettingsProvider.Current().GetSimpleSettings().TemporaryTestAccessLogSaveValues.ObserveOnDispatcher().Subscribe(value =>
+                App.Current().GetSimpleSettings().TemporaryTestAccessLogSaveValues.ObserveOnDispatcher().Subscribe(value =>
                 {
                     this.TestSaveButton.IsEnabled = value != null;
                 }).DisposeWith(disposables);
@@ -150,7 +152,7 @@ namespace Shell
                 // created.
                 if (criteria == null)
                     return;
-                ServiceEndpoint? endpoint = this.ViewModel!.Endpoint.Value;
+                IServiceConfigurationConnection? endpoint = this.ViewModel!.Endpoint.Value;
                 if (endpoint == null)
                     return;
                 activeQuery = this.TrackingView.TrackItem("ExamineBlips", TrackingKind.Default, null);
@@ -190,12 +192,12 @@ namespace Shell
             }
         }
 
-        public ScopeLifetime? GetScope()
+        public Lifetime? GetScope()
         {
             return scope;
         }
 
-        public void SetScope(ScopeLifetime? scope)
+        public void SetScope(Lifetime? scope)
         {
             this.scope = scope;
             // Each scope change replaces the root item, and the new holder is tied to that scope.

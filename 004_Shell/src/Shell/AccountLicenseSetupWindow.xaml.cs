@@ -14,6 +14,8 @@ using ActiproSoftware.Windows.Controls.Wizard;
 using Microsoft.Win32;
 using ReactiveUI;
 using Obvilin.RelayCommunicationCommon;
+using Obvilin.Service.Shared;
+using Obvilin.Console.Common.Connections;
 
 namespace Shell;
 
@@ -28,7 +30,7 @@ public sealed partial class AccountLicenseSetupWindow : Window
 
     private SetupMode mode;
 
-    public ObservableValue<ImmutableList<NodeViewModel>> AccountGroupsSource { get; internal set; }
+    public ICurrentValue<ImmutableList<NodeViewModel>> AccountGroupsSource { get; internal set; }
 
     private NodeViewModel? selectedAccountNode;
 
@@ -68,7 +70,7 @@ public sealed partial class AccountLicenseSetupWindow : Window
 
     private void OnAccountPageSelecting(object? a, WizardSelectedPageChangeEventArgs b)
     {
-        loadingIndicator.Initialize(AppHost.Current().GetAppLogger());
+        loadingIndicator.Initialize(App.Current().GetAppLogger());
 
         loadingIndicator.Completed = () =>
         {
@@ -142,13 +144,13 @@ public sealed partial class AccountLicenseSetupWindow : Window
     /// or the wizard is cancelled. Work tied to it stops at that point without any explicit
     /// cleanup.
     /// </summary>
-    private ScopeLifetime CreatePageScope(WizardPage a)
+    private Lifetime CreatePageScope(WizardPage a)
     {
         var subscription = new PageChangeHandler
         {
             page = a,
             owner = this,
-            subscription = ScopeLifetime.GetGlobal().CreateChild(),
+            subscription = Lifetime.Forever.SubLifetime(),
         };
 
         setUpWizard.SelectedPageChanged += subscription.OnSelectedPageChanged;
@@ -266,7 +268,7 @@ public sealed partial class AccountLicenseSetupWindow : Window
 
     private void OnWizardHelp(object a, RoutedEventArgs b)
     {
-        var pipeline = AppHost.Current().GetPipeline();
+        var pipeline = App.Current().GetPipeline();
 
         var v = mode == SetupMode.Login ? StringTable.Lookup(-274443508) : StringTable.Lookup(-274443473);
 
@@ -307,25 +309,25 @@ public sealed partial class AccountLicenseSetupWindow : Window
 
         public AccountLicenseSetupWindow owner = null!;
 
-        public ObservableValue3<ServiceEndpoint?> updateSubject = null!;
+        public MutableCurrentValue<IServiceConfigurationConnection?> updateSubject = null!;
 
-        public ScopeLifetime licenseSubscription = null!;
+        public Lifetime licenseSubscription = null!;
 
         public Guid nodeId;
 
-        public ScopeLifetime accountSubscription = null!;
+        public Lifetime accountSubscription = null!;
 
-        public Action<ServiceEndpoint>? onUpdate;
+        public Action<IServiceConfigurationConnection>? onUpdate;
 
         public Func<NodeViewModel, bool>? nodeMatcher;
 
-        internal void OnUpdate(ServiceEndpoint? a)
+        internal void OnUpdate(IServiceConfigurationConnection? a)
         {
             if (a is not null)
                 updateSubject.Update(a);
         }
 
-        internal void OnLicenseCompleted(ServiceEndpoint a)
+        internal void OnLicenseCompleted(IServiceConfigurationConnection a)
         {
             // The license subscription is disposed before the license is applied, so a second
             // endpoint update cannot apply it twice.
@@ -387,7 +389,7 @@ public sealed partial class AccountLicenseSetupWindow : Window
 
         public static Func<ImmutableList<NodeViewModel>, IReadOnlyList<NodeViewModel>>? nodeListProjector;
 
-        public static Func<ServiceEndpoint?, bool>? notNullFilter;
+        public static Func<IServiceConfigurationConnection?, bool>? notNullFilter;
 
         public static Func<AccountSummary, string>? accountNameSelector;
 
@@ -405,7 +407,7 @@ public sealed partial class AccountLicenseSetupWindow : Window
 
         internal bool MatchesLicenseGroupId(NodeViewModel a) => a.LicenseGroupIDGroupKey == LicenseGroupKey.None();
 
-        internal bool IsNotNull(ServiceEndpoint? a) => a is not null;
+        internal bool IsNotNull(IServiceConfigurationConnection? a) => a is not null;
 
         internal string GetAccountName(AccountSummary a) => a.GetName();
 
@@ -463,9 +465,9 @@ public sealed partial class AccountLicenseSetupWindow : Window
         internal async Task LoadAccountsAsync()
         {
             var context = new AccountLoadContext { loader = this };
-            var tracker = AppHost.Current().GetActivityTracker();
+            var tracker = App.Current().GetActivityTracker();
             var editedAccounts = EditedAccount.CreateAll(tracker.GetStore().GetSnapshot().Value.GetAccounts(tracker),
-                tracker.GetOptions(), tracker, AppHost.Current().ActiveTarget);
+                tracker.GetOptions(), tracker, App.Current().ActiveTarget);
 
             context.accounts      = new List<AccountSummary>();
             context.licenseGroups = new List<LicenseGroupSummary>();
@@ -474,7 +476,7 @@ public sealed partial class AccountLicenseSetupWindow : Window
             {
                 // Accounts are loaded one after another. An exception here faults the detached
                 // task, and the loaded result is never shown.
-                await editedAccount.LoadAsync(AppHost.Current().GetAppLogger(), null);
+                await editedAccount.LoadAsync(App.Current().GetAppLogger(), null);
 
                 context.accounts.Add(new AccountSummary(editedAccount.GetName(), editedAccount.GetLabel(), editedAccount.GetId()));
 
@@ -500,7 +502,7 @@ public sealed partial class AccountLicenseSetupWindow : Window
 
         public AccountLicenseSetupWindow owner = null!;
 
-        public ScopeLifetime subscription = null!;
+        public Lifetime subscription = null!;
 
         /// <summary>
         /// This scope belongs to a single page. It ends the first time the wizard shows any other

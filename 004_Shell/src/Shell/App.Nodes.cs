@@ -4,6 +4,8 @@ using System.Threading;
 using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Threading;
+using Obvilin.Service.Shared;
+using Obvilin.Console.Windows;
 
 namespace Shell {
 
@@ -192,11 +194,11 @@ namespace Shell {
             {
                 readonly Guid nodeId;
                 DispatcherContext? registry;
-                ObservableValue3<string?> nickname = new ObservableValue3<string?>(null, ScopeLifetime.GetDetached());
+                MutableCurrentValue<string?> nickname = new MutableCurrentValue<string?>(null, Lifetime.AppLifetime);
 
                 public NicknameTracker(Guid nodeId) => this.nodeId = nodeId;
 
-                public ObservableValue<string?> Nickname => nickname.AsObservable();
+                public ICurrentValue<string?> Nickname => nickname.AsObservable();
 
                 /// <summary>
                 /// Refresh runs right after subscribing so the tracker shows a value without
@@ -366,16 +368,16 @@ namespace Shell {
         sealed
         class LoginCoordinator {
             azv context;
-            bpp account;
-            TaskCompletionSource<bpp?> resultSource;
+            SessionContext account;
+            TaskCompletionSource<SessionContext?> resultSource;
 
-            public LoginCoordinator(azv context, bpp account)
+            public LoginCoordinator(azv context, SessionContext account)
             {
                 this.context = context;
                 this.account = account;
                 // Continuations run asynchronously so TrySetResult in Complete does not run
                 // awaiting code inline on the caller's thread.
-                resultSource = new TaskCompletionSource<bpp?>(TaskCreationOptions.RunContinuationsAsynchronously);
+                resultSource = new TaskCompletionSource<SessionContext?>(TaskCreationOptions.RunContinuationsAsynchronously);
             }
 
             public
@@ -406,7 +408,7 @@ namespace Shell {
             /// is recorded only for a non-null result.
             /// </summary>
             public
-            void Complete(bpp? result)
+            void Complete(SessionContext? result)
             {
                 if (result != null)
                 {
@@ -422,10 +424,10 @@ namespace Shell {
             /// context.
             /// </summary>
             public
-            Task<bpp?> ResolveAsync() => Task.Run<bpp?>(ResolveAsyncCore);
+            Task<SessionContext?> ResolveAsync() => Task.Run<SessionContext?>(ResolveAsyncCore);
 
             async
-            Task<bpp?> ResolveAsyncCore() => await resultSource.Task;
+            Task<SessionContext?> ResolveAsyncCore() => await resultSource.Task;
         }
     }
 }

@@ -1,3 +1,5 @@
+using Obvilin.Service.Shared;
+using Obvilin.Known;
 namespace Shell
 {
     using System;
@@ -23,7 +25,7 @@ namespace Shell
         public static readonly DependencyProperty OverrideTimeZoneToShowProperty = DependencyProperty.Register(
             StringTable.Lookup(-274405120), typeof(TimeReference?), typeof(TimeDisplayView), new PropertyMetadata(null));
 
-        private static readonly ReportSink Log = LoggerFactory.qlp(StringTable.Lookup(-274405085));
+        private static readonly InAppLogger Log = InAppLog.MakeLogger(StringTable.Lookup(-274405085));
 
         private readonly Grid layoutRoot;
         private readonly TextBlock timeTextBlock;
@@ -33,7 +35,7 @@ namespace Shell
         private Run zoneRun;
         private Run timeRun;
         private Guid instanceId = Guid.NewGuid();
-        private ObservableValue3<string> statusMessage = new ObservableValue3<string>(null, null);
+        private MutableCurrentValue<string> statusMessage = new MutableCurrentValue<string>(null, null);
 
         public TimeDisplayView()
         {
@@ -111,7 +113,7 @@ namespace Shell
             set => SetValue(OverrideTimeZoneToShowProperty, value);
         }
 
-        public ObservableValue<string> StatusMessage => statusMessage.AsObservable();
+        public ICurrentValue<string> StatusMessage => statusMessage.AsObservable();
 
         private void ToggleTimeZone()
         {
