@@ -11,7 +11,7 @@ using System.IO;
 
 namespace Obvilin.Client
 {
-    public class FirewallAdjuster2003 : FirewallAdjuster
+    internal class FirewallAdjuster2003 : FirewallAdjusterBase
     {
         public FirewallAdjuster2003()
         {
@@ -46,46 +46,46 @@ namespace Obvilin.Client
         /// returned flag decides whether the initial configuration is installed, and any returned
         /// names are removed afterwards.
         /// </summary>
-        public override void EstablishStructure()
+        public override void EstablishStructure(IEnumerable<Obvilin.ProviderInterface.FirewallOpening> localMachineFirewallOpenings)
         {
-            FirewallLocallyDeterminedRuleDaemon daemon = new FirewallLocallyDeterminedRuleDaemon(null);
+            IPSecConfigurator daemon = new IPSecConfigurator(null);
 
             string tempFile = System.IO.Path.GetTempFileName() + ".log";
-            daemon.CreateMeticulousLoggingConfigurationFile(tempFile);
-            Tuple<bool, string[]> oldPairOfRulesNames = FirewallInspector.GetFirewallAssociatedRuleNames(tempFile);
+            daemon.DumpConfigurationToPath(tempFile);
+            Tuple<bool, string[]> oldPairOfRulesNames = ObvilinSysInfoController.AnalyzeExportedPolicy(tempFile);
             bool change = oldPairOfRulesNames.Item1;
             // Initial installation runs only when the inspector reports false.
             if (!change)
             {
-                daemon.InitialConfigurationInstallation();
+                daemon.SetupBasicRules();
             }
 
             string[] rulesNames = oldPairOfRulesNames.Item2;
             // A null name list means there are no old rules to remove.
             if (rulesNames != null)
             {
-                daemon.RemoveThisNamesRule(rulesNames);
+                daemon.RemoveFilterlists(rulesNames);
             }
         }
 
         protected override void CoreInstallRulesAndClearOldRules(BanInstruction[] banInstructions,
             System.Threading.CancellationToken cancellationToken,
-            Action<string> verboseLog)
+            Obvilin.ProviderInterface.IProviderLog verboseLog)
         {
             // Each ban instruction becomes one position, kept in the same order.
-            NetworkPositionnotReady[] positions = banInstructions.Select(
-                (bi) => bi.ToNetworkPositionnotReady()
+            Obvilin.ProviderInterface.IPRange[] positions = banInstructions.Select(
+                (bi) => bi.IPRange
                 ).ToArray();
 
             // A new daemon is created for each call, so verboseLog applies only to this
             // installation.
-            FirewallLocallyDeterminedRuleDaemon daemon = new FirewallLocallyDeterminedRuleDaemon(verboseLog);
-            daemon.InitialConfigurationInstallation(positions, cancellationToken);
+            IPSecConfigurator daemon = new IPSecConfigurator(verboseLog);
+            daemon.SetupFilterlistAndRuleForIPRangesAndSwitchOver(positions, cancellationToken);
         }
 
         public override void Dispose()
         {
-            DisposeBans();
+            DisposeInner();
         }
 
         public override SupportResult GetSupport()
@@ -100,8 +100,8 @@ namespace Obvilin.Client
                 return new SupportResult(Support.Unavailable, warnings);
             }
 
-            FirewallLocallyDeterminedRuleDaemon daemon = new FirewallLocallyDeterminedRuleDaemon(null);
-            bool synergyStatus = daemon.GetCongregationStatus();
+            IPSecConfigurator daemon = new IPSecConfigurator(null);
+            bool synergyStatus = daemon.CheckIPSecSupportAvailable();
             if (!synergyStatus)
             {
                 warnings.Add(new Obvilin.ProviderInterface.DiagnosticMessage("The \"Windows Firewall: Allow Local Port Exceptions\" policy has been abolished.",
@@ -111,18 +111,18 @@ namespace Obvilin.Client
             {
                 // The firewall status is inspected only when the exceptions policy is allowed, so
                 // at most one of these two kinds of warning appears.
-                FirewallInspector.FirewallStatus firewallStatus = FirewallInspector.GetFirewallStatus();
+                ObvilinSysInfoController.FirewallInfo firewallStatus = ObvilinSysInfoController.GetFirewallInfo();
                 switch (firewallStatus)
                 {
-                    case FirewallInspector.FirewallStatus.RulesAreGood:
+                    case ObvilinSysInfoController.FirewallInfo.HasFirewall:
                         break;
 
-                    case FirewallInspector.FirewallStatus.TurnedOff:
+                    case ObvilinSysInfoController.FirewallInfo.NoFirewall:
                         warnings.Add(new Obvilin.ProviderInterface.DiagnosticMessage("Firewall is turned off.",
                             "This can be fixed via firewall configurations."));
                         break;
 
-                    case FirewallInspector.FirewallStatus.ReadyButExceptionsNotNotified:
+                    case ObvilinSysInfoController.FirewallInfo.OnlyWindowsFirewall:
                         warnings.Add(new Obvilin.ProviderInterface.DiagnosticMessage("Firewall is turned on, but is not allowed to apply itself on PC's internet / local connection.",
                             "This can be fixed within Firewall Settings: \"File and Printer Sharing\" needs to be enabled on \"Work networks\". " +
                                     "(If you set your network location to HOME in Vista+, you can open the firewall settings with command wf.msc in control panel.)"));
@@ -133,8 +133,8 @@ namespace Obvilin.Client
                         break;
                 }
             }
-            // Any warning gives Available, and no warnings at all gives HundredProcentIgnorable.
-            return new SupportResult(warnings.Any() ? Support.Available : Support.HundredProcentIgnorable, warnings);
+            // Any warning gives SupportedButNotConfigured, and no warnings at all gives Supported.
+            return new SupportResult(warnings.Any() ? Support.SupportedButNotConfigured : Support.Supported, warnings);
         }
 
         public override string SupportOrigin
