@@ -2,7 +2,7 @@ using System;
 
 /// <summary>
 /// Refers to one element of an array by a full index vector, so multi-dimensional arrays are
-/// supported. Type code 17 is the one CopyFrom accepts.
+/// supported. Type code 17 is the one CombineWith accepts.
 /// </summary>
 sealed class ArrayElementRef : TypedValueBase
 {
@@ -47,7 +47,7 @@ sealed class ArrayElementRef : TypedValueBase
         GetArray().SetValue(a, GetIndices());
     }
 
-    public override WrapperBase Clone()
+    public override WrapperBase CreateCopy()
     {
         // The copy shares the same array and the same indices array instance. Writes through
         // either object reach the same element.
@@ -59,7 +59,7 @@ sealed class ArrayElementRef : TypedValueBase
         return copy;
     }
 
-    public override WrapperBase CopyFrom(WrapperBase other)
+    public override WrapperBase CombineWith(WrapperBase other)
     {
         // The value type is taken before the type code is checked, so it is already changed when
         // an unknown code throws.
@@ -85,7 +85,7 @@ sealed class ArrayElementRef : TypedValueBase
         return this;
     }
 
-    public override bool IsSameElement(TypedValueBase value)
+    public override bool IsSameAs(TypedValueBase value)
     {
         // Throws InvalidCastException when value is not an ArrayElementRef.
         ArrayElementRef other = (ArrayElementRef)value;

@@ -15,6 +15,7 @@ using System.Threading.Tasks.Dataflow;
 using MsgPack.Serialization;
 using Obvilin.Client.Core;
 using Obvilin.ClientCommon;
+using Obvilin.RemoteStatus.Common.Communication;
 
 public sealed class MailDispatcher
 {
@@ -47,7 +48,7 @@ public sealed class MailDispatcher
         try
         {
             var mailMessage = job.GetMessage();
-            Settings settings = new(job.GetContext().GetConfiguration());
+            Settings settings = new(job.GetContext().RepositoryFactory);
             subject = mailMessage.Subject;
             MailSettings mailSettings = CreateMailSettings(settings);
             if (mailSettings == null)
@@ -97,7 +98,7 @@ public sealed class MailDispatcher
                 mailMessage.To.Add(address);
             }
 
-            MailTransport.Send(mailSettings, new RemotableMailMessage(mailMessage), job.TracksCompletion());
+            MailSenderCrossAppDomain.Send(mailSettings, new RemotableMailMessage(mailMessage), job.TracksCompletion());
         }
         catch (Exception ex)
         {
@@ -528,7 +529,7 @@ internal abstract class WrapperBase
                 obj = new IntPtrCell();
                 break;
             case 11:
-                obj = new UIntPtrCell();
+                obj = new UIntPtrValue();
                 break;
             case 14:
                 obj = new StringCell();
@@ -595,7 +596,7 @@ internal abstract class ByteTagBase
     public abstract byte GetTag();
 }
 
-public sealed class NodeTallyReport : ReportBase
+public sealed class NodeTallyReport : RelayedOrFlowMessageData
 {
     private Guid[] nodeIds;
 

@@ -57,16 +57,16 @@ internal sealed class DoubleValue : WrapperBase
                 SetValue(((DoubleValue)other).GetValue5());
                 break;
             case 26:
-                SetValue(((SingleCell)other).GetSingleValue());
+                SetValue(((SingleCell)other).GetSingle());
                 break;
             case 10:
-                SetValue(((Int16Holder)other).GetInt16Value());
+                SetValue(((Int16Holder)other).GetByte());
                 break;
             case 20:
                 SetValue(((ShortValue)other).GetShortValue());
                 break;
             case 21:
-                SetValue(((LongCell)other).GetLongValue());
+                SetValue(((LongCell)other).GetValue7());
                 break;
             case 7:
                 SetValue(((LongValue)other).GetValue2());
@@ -75,18 +75,18 @@ internal sealed class DoubleValue : WrapperBase
                 SetValue(((SByteValue)other).GetSByteValue());
                 break;
             case 0:
-                SetValue(((UInt16Cell)other).GetUInt16Value());
+                SetValue(((UInt16Cell)other).GetUInt16());
                 break;
             case 19:
-                SetValue(((Int32Cell)other).GetInt32Value());
+                SetValue(((Int32Cell)other).GetInt32());
                 break;
             case 16:
-                SetValue(((UInt32Cell)other).GetUInt32Value());
+                SetValue(((UInt32Cell)other).GetUInt32());
                 break;
             case 14:
                 // The string's numeric value is cast explicitly, because it is not converted
                 // implicitly like the other cases.
-                SetValue((double)((StringCell)other).GetNumericValue());
+                SetValue((double)((StringCell)other).GetText());
                 break;
             default:
                 throw new ArgumentOutOfRangeException();

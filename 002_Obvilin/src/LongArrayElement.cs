@@ -48,7 +48,7 @@ sealed class LongArrayElement : TypedValueBase
         GetArray().SetValue(a, GetIndex());
     }
 
-    public override WrapperBase CopyFrom(WrapperBase other)
+    public override WrapperBase CombineWith(WrapperBase other)
     {
         // The value type is set before the type code is checked, so it is already changed when an
         // unknown code throws.
@@ -74,7 +74,7 @@ sealed class LongArrayElement : TypedValueBase
         return this;
     }
 
-    public override WrapperBase Clone()
+    public override WrapperBase CreateCopy()
     {
         LongArrayElement copy = new LongArrayElement();
         // The copy shares the same array instance, so writes through either object reach the same
@@ -86,7 +86,7 @@ sealed class LongArrayElement : TypedValueBase
         return copy;
     }
 
-    public override bool IsSameElement(TypedValueBase value)
+    public override bool IsSameAs(TypedValueBase value)
     {
         // Throws InvalidCastException when value is not a LongArrayElement.
         LongArrayElement other = (LongArrayElement)value;

@@ -49,7 +49,7 @@ internal sealed class StringValue : WrapperBase
 				SetValue(((StringValue)a).GetValue4());
 				break;
 			case 14:
-				SetValue((string)((StringCell)a).GetCellValue());
+				SetValue((string)((StringCell)a).GetText());
 				break;
 			default:
 				throw new ArgumentOutOfRangeException();
@@ -77,7 +77,7 @@ public sealed class SignedEnvelope
 	/// earlier.
 	/// </summary>
 	[MessagePackMember(0)]
-	public EnvelopeHeader Header { get; set; }
+	public RelayedMessageWrapperHeader Header { get; set; }
 
 	[MessagePackMember(1)]
 	public byte[] EncryptedData { get; set; }

@@ -101,9 +101,8 @@ internal sealed class SByteValue : WrapperBase
         switch (other.GetTypeCode())
         {
             case 5:
-                // Convert.ToSByte throws OverflowException for bytes above 127 instead of
-                // wrapping.
-                this.value = Convert.ToSByte(((ByteHolder)other).GetByteValue());
+                // Convert.ToSByte gives 1 for true and 0 for false.
+                this.value = Convert.ToSByte(((ByteHolder)other).GetBool());
                 break;
 
             case 1:
@@ -111,11 +110,11 @@ internal sealed class SByteValue : WrapperBase
                 break;
 
             case 23:
-                this.value = Convert.ToSByte((Object)((ObjectCell)other).GetObjectValue());
+                this.value = Convert.ToSByte((Object)((ObjectCell)other).GetObject());
                 break;
 
             case 10:
-                this.value = (sbyte)((Int16Holder)other).GetInt16Value();
+                this.value = (sbyte)((Int16Holder)other).GetByte();
                 break;
 
             case 20:
@@ -123,15 +122,15 @@ internal sealed class SByteValue : WrapperBase
                 break;
 
             case 21:
-                this.value = (sbyte)((LongCell)other).GetLongValue();
+                this.value = (sbyte)((LongCell)other).GetValue7();
                 break;
 
             case 0:
-                this.value = (sbyte)((UInt16Cell)other).GetUInt16Value();
+                this.value = (sbyte)((UInt16Cell)other).GetUInt16();
                 break;
 
             case 19:
-                this.value = (sbyte)((Int32Cell)other).GetInt32Value();
+                this.value = (sbyte)((Int32Cell)other).GetInt32();
                 break;
 
             case 7:
@@ -139,21 +138,21 @@ internal sealed class SByteValue : WrapperBase
                 break;
 
             case 16:
-                this.value = (sbyte)((UInt32Cell)other).GetUInt32Value();
+                this.value = (sbyte)((UInt32Cell)other).GetUInt32();
                 break;
 
             case 14:
                 // Parses the string, throwing FormatException or OverflowException on bad or
                 // out-of-range text.
-                this.value = Convert.ToSByte(((StringCell)other).GetStringValue());
+                this.value = Convert.ToSByte(((StringCell)other).GetText());
                 break;
 
             case 12:
-                this.value = (sbyte)(int)((IntPtrCell)other).GetIntPtrValue();
+                this.value = (sbyte)(int)((IntPtrCell)other).GetIntPtr();
                 break;
 
             case 26:
-                this.value = (sbyte)((SingleCell)other).GetSingleValue();
+                this.value = (sbyte)((SingleCell)other).GetSingle();
                 break;
 
             case 18:
