@@ -6,6 +6,7 @@ using System.Runtime.CompilerServices;
 using System.Security.Cryptography;
 using System.Security.Cryptography.X509Certificates;
 using Obvilin.Backend.Client;
+using Obvilin.RelayCommunicationCommon;
 
 /// <summary>
 /// Resolves keys from a certificate chain, where index 0 is taken as the leaf; an empty chain makes
@@ -32,9 +33,9 @@ internal sealed class CertificateKeyProvider : INodeIdentityCertificates
         byte[] ownKeyInfo = this.GetCertificateChain()[0].GetRSAPublicKey().ExportSubjectPublicKeyInfo();
 
         // A null argument means that any key is accepted, and the leaf's own key is returned.
-        if (publicKeyInfo == null || CollectionHelper.gea(ownKeyInfo, publicKeyInfo))
+        if (publicKeyInfo == null || CollectionHelper.SequenceEquals(ownKeyInfo, publicKeyInfo))
         {
-            return mh.gdr(ownKeyInfo);
+            return EncryptionUtilities.CreateRsaProviderFromPublicKey(ownKeyInfo);
         }
 
         return null;
@@ -65,7 +66,7 @@ internal sealed class CertificateKeyProvider : INodeIdentityCertificates
 
             // The leaf's extension is looked up by a key from the string table, and its text must
             // parse as a Guid.
-            if (Guid.TryParse(JsonHelper.jso(leafCertificate.Extensions[extensionKey]), out Guid parsed))
+            if (Guid.TryParse(JsonHelper.Utf8ValueString(leafCertificate.Extensions[extensionKey]), out Guid parsed))
             {
                 this.cachedGuid = parsed;
                 return parsed;
@@ -121,7 +122,7 @@ internal sealed class CertificateKeyProvider : INodeIdentityCertificates
 
             if (signingKey != null)
             {
-                return (RsaSigning.Sign(signingKey), signingKey);
+                return (signingKey.CryptoHooksGetPublicKey(), signingKey);
             }
         }
 
@@ -130,7 +131,7 @@ internal sealed class CertificateKeyProvider : INodeIdentityCertificates
         if (firstCertificate != null)
         {
             RSA publicKey = firstCertificate.GetRSAPublicKey();
-            return (RsaSigning.Sign(publicKey), publicKey);
+            return (publicKey.CryptoHooksGetPublicKey(), publicKey);
         }
         return null;
     }

@@ -6,10 +6,11 @@ using System.Linq;
 using System.Security.Cryptography;
 using System.Text;
 using Obvilin.Service.Shared;
+using Obvilin.RelayCommunicationCommon;
 
 sealed class KeyRegistry
 {
-    public static SigningKeySet? Build(bkx package, DateTime referenceTime, Guid expectedId)
+    public static SigningKeySet? Build(DirectoryCACertificatesInfoModel package, DateTime referenceTime, Guid expectedId)
     {
         string prefix;
         Dictionary<string, KeyLink> rootKeys;
@@ -18,31 +19,31 @@ sealed class KeyRegistry
         string signedText;
         byte[] payload;
 
-        if (expectedId != package.aiyw)
+        if (expectedId != package.DirectoryEnvironmentID)
             return null;
 
-        prefix = package.aiyy;
+        prefix = package.ProofNonce;
 
         rootKeys = new();
         links = new();
-        foreach (var key in package.aiyv.OrderBy(k => k.aiam is not null ? StringTable.Lookup(-274389611) : StringTable.Lookup(-274366546)).ThenBy(k => k.aiaq))
+        foreach (var key in package.CurrentAndPreviousCertificates.OrderBy(k => k.RootThumbprint is not null ? StringTable.Lookup(-274389611) : StringTable.Lookup(-274366546)).ThenBy(k => k.NotAfter))
         {
-            var rsa = mh.gdr(key.aiao);
+            var rsa = EncryptionUtilities.CreateRsaProviderFromPublicKey(key.PublicKey);
 
-            signedText = prefix + key.aian;
+            signedText = prefix + key.OwnThumbprint;
 
             var data = Encoding.UTF8.GetBytes(signedText);
 
-            if (rsa.VerifyData(data, key.aias, HashAlgorithmName.SHA384, RSASignaturePadding.Pss) == false)
+            if (rsa.VerifyData(data, key.Signature, HashAlgorithmName.SHA384, RSASignaturePadding.Pss) == false)
                 continue;
 
-            if (key.aiam is null)
+            if (key.RootThumbprint is null)
             {
-                rootKeys[key.aian] = new(key, null);
+                rootKeys[key.OwnThumbprint] = new(key, null);
                 continue;
             }
 
-            if (rootKeys.TryGetValue(key.aiam, out var rootLink) == false)
+            if (rootKeys.TryGetValue(key.RootThumbprint, out var rootLink) == false)
                 continue;
 
             links.Add(rootLink with { NextKey = key });
@@ -54,7 +55,7 @@ sealed class KeyRegistry
             var currentValid = IsValid(link.CurrentKey);
             var nextValid = IsValid(link.NextKey!);
 
-            var expiry = link.CurrentKey.aiaq < link.NextKey!.aiaq ? link.CurrentKey.aiaq : link.NextKey.aiaq;
+            var expiry = link.CurrentKey.NotAfter < link.NextKey!.NotAfter ? link.CurrentKey.NotAfter : link.NextKey.NotAfter;
 
             var window = new KeyWindow(link.CurrentKey, link.NextKey, currentValid & nextValid, expiry);
             windows.Add(window);
@@ -70,10 +71,10 @@ sealed class KeyRegistry
             payload: payload
         );
 
-        bool IsValid(mp entry)
+        bool IsValid(DirectoryCACertificateInfoModel entry)
         {
-            if (entry.aiap < referenceTime && referenceTime < entry.aiaq)
-                return !entry.aiar.HasValue;
+            if (entry.NotBefore < referenceTime && referenceTime < entry.NotAfter)
+                return !entry.InvalidatedTimestamp.HasValue;
 
             return false;
         }
@@ -83,7 +84,7 @@ sealed class KeyRegistry
     {
         try
         {
-            return Build(MessagePackSerializer.Deserialize<bkx>(data), referenceTime, expectedId);
+            return Build(MessagePackSerializer.Deserialize<DirectoryCACertificatesInfoModel>(data), referenceTime, expectedId);
         }
         catch
         {
@@ -91,9 +92,9 @@ sealed class KeyRegistry
         return null;
     }
 
-    internal sealed record KeyLink(mp CurrentKey, mp? NextKey);
+    internal sealed record KeyLink(DirectoryCACertificateInfoModel CurrentKey, DirectoryCACertificateInfoModel? NextKey);
 
-    public sealed class StaticRsaKeySource : bky
+    public sealed class StaticRsaKeySource : IRSAAlternatives
     {
         private readonly IReadOnlyList<RSA> keys;
 
@@ -105,9 +106,11 @@ sealed class KeyRegistry
         public StaticRsaKeySource(RSA key) : this(new RSA[1] { key }) { }
 
         public IReadOnlyList<RSA> GetKeys() => keys;
+
+        IReadOnlyList<RSA> IRSAAlternatives.Alternatives => GetKeys();
     }
 
-    public sealed class SigningKeySet : bky
+    public sealed class SigningKeySet : IRSAAlternatives
     {
         private readonly byte[] payload;
         private readonly IReadOnlyDictionary<byte[], RSA> keysByPublicKey;
@@ -128,9 +131,9 @@ sealed class KeyRegistry
                 if (stringBuilder.Length > 1)
                     stringBuilder.Append(',');
 
-                var publicKey = window.NextKey.aiao;
+                var publicKey = window.NextKey.PublicKey;
 
-                var rsa = mh.gdr(publicKey);
+                var rsa = EncryptionUtilities.CreateRsaProviderFromPublicKey(publicKey);
                 rsas.Add(rsa);
                 rsaByPublicKey[publicKey] = rsa;
 
@@ -152,14 +155,16 @@ sealed class KeyRegistry
         public override string ToString() => GetSummary();
         public RSA? FindKey(byte[] publicKey) => keysByPublicKey.TryGetValue(publicKey, out var rsa) ? rsa : null;
         public IReadOnlyList<RSA> GetKeys() => keys;
+
+        IReadOnlyList<RSA> IRSAAlternatives.Alternatives => GetKeys();
     }
 
-    internal sealed record KeyWindow(mp Key, mp NextKey, bool Current, DateTime Expiry);
+    internal sealed record KeyWindow(DirectoryCACertificateInfoModel Key, DirectoryCACertificateInfoModel NextKey, bool Current, DateTime Expiry);
 }
 
 public static class ClockFonts
 {
-    private static readonly ClockStateHolder clockState = new(new TimeSettings(Dark: false, TimeReference.Origin));
+    private static readonly ClockStateHolder clockState = new(new TimeSettings(UseSystemFormat: false, TimeReference.Origin));
 
     private static readonly (string, System.Windows.Media.FontFamily) utcFont = ("HCI9S13D2JQMKETN1F7M8OHKRKQ", FontFamilies.SecondaryFont().Value);
 
@@ -195,7 +200,7 @@ public static class ClockFonts
         public ClockStateHolder(TimeSettings initial)
         {
             settings = new(initial, Lifetime.AppLifetime);
-            timeService = new(settings.AsObservable(), onTimeChanged => { Microsoft.Win32.SystemEvents.TimeChanged += (_, _) => onTimeChanged(); });
+            timeService = new(settings.CurrentValue, onTimeChanged => { Microsoft.Win32.SystemEvents.TimeChanged += (_, _) => onTimeChanged(); });
         }
 
         public TimeService GetObservable() => timeService;

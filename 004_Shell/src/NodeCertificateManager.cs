@@ -7,15 +7,16 @@ using System.Security.Cryptography;
 using System.Security.Cryptography.X509Certificates;
 using System.Threading.Tasks;
 using Obvilin.Service.Shared;
+using Obvilin.Backend.Client;
 
 internal sealed partial class NodeCertificateManager : IRunnable
 {
     private readonly ILogger logger;
-    private readonly CertificateAuthority<NodeIdentity, CertificateKeyProvider> authority;
+    private readonly IObvilinDirectoryService<NodeIdentity, CertificateKeyProvider> authority;
     private readonly AppDataStore appData;
     private bool renewalLoopStarted;
 
-    public NodeCertificateManager(ILogger logger, CertificateAuthority<NodeIdentity, CertificateKeyProvider> authority, AppDataStore appData)
+    public NodeCertificateManager(ILogger logger, IObvilinDirectoryService<NodeIdentity, CertificateKeyProvider> authority, AppDataStore appData)
     {
         this.logger = logger;
         this.authority = authority;
@@ -31,7 +32,7 @@ internal sealed partial class NodeCertificateManager : IRunnable
 
     private readonly object renewalLoopLock = new();
 
-    public ICurrentValue<NodeIdentity?> Identities => identity.AsObservable();
+    public ICurrentValue<NodeIdentity?> Identities => identity.CurrentValue;
 
     private async Task InitializeInBackground()
     {
@@ -78,21 +79,21 @@ internal sealed partial class NodeCertificateManager : IRunnable
     {
         var nodeID = nodeIdentityValues.NodeID;
 
-        var keyBundle = MessagePackSerializer.Deserialize<KeyBundle2>(nodeIdentityValues.PrivateKey);
+        var keyBundle = MessagePackSerializer.Deserialize<RSAParametersPack>(nodeIdentityValues.PrivateKey);
         // The 2048 size is replaced by whatever the imported key bundle holds.
         var rsa = RSA.Create(2048);
-        RsaKeyCodec.ImportKey(rsa, keyBundle);
+        rsa.FromPack(keyBundle);
 
         var nodeCert = new X509Certificate2(nodeIdentityValues.NodeCertificate,
                                                (string?)null,
                                                X509KeyStorageFlags.Exportable);
-        CertificateLogger.Log(nodeCert);
+        CertificateTracker.Track(nodeCert);
 
         var intermediateCert = new X509Certificate2(nodeIdentityValues.IntermediateCertificate);
-        CertificateLogger.Log(intermediateCert);
+        CertificateTracker.Track(intermediateCert);
 
         var rootCert = new X509Certificate2(nodeIdentityValues.RootCertificate);
-        CertificateLogger.Log(rootCert);
+        CertificateTracker.Track(rootCert);
 
         var certificateChain = new List<X509Certificate2>() { intermediateCert, rootCert };
 
@@ -149,7 +150,7 @@ internal sealed partial class NodeCertificateManager : IRunnable
 
         logger.LogInformation(StringTable.Lookup(-274352634));
 
-        var enrollmentResult = await authority.EnrollAsync(newIdentity);
+        var enrollmentResult = await authority.RegisterNodeIDAsync(newIdentity);
         if (enrollmentResult is not null)
         {
             logger.LogInformation("Enrollment result received. Gateway certificate's SHA-1 fingerprint is {Fingerprint}.",
@@ -214,10 +215,10 @@ internal sealed partial class NodeCertificateManager : IRunnable
 
         // On a failed or empty fetch the stored cache and timestamp stay untouched and no keys are
         // set on the provider.
-        var payload = (await authority.FetchKnownCaCertificatesAsync()).GetValueOrDefault();
+        var payload = (await authority.GetCACertificatesAsync()).HandleNonNull(x => x, () => null, () => null);
         if (payload is not null)
         {
-            logger.LogInformation(StringTable.Lookup(-274352351), payload.Version);
+            logger.LogInformation(StringTable.Lookup(-274352351), payload.DirectoryEnvironmentVariant);
 
             var keys = KeyRegistry.Build(payload, now, certificateGuid.Value);
             if (keys is not null)
@@ -237,7 +238,7 @@ internal sealed partial class NodeCertificateManager : IRunnable
         if (newIdentity.GetState() is not null)
         {
             var nodeID = newIdentity.NodeID;
-            var identityPrivate = MessagePackSerializer.Serialize(RsaKeyCodec.ExportKey(newIdentity.Key, true));
+            var identityPrivate = MessagePackSerializer.Serialize(newIdentity.Key.ToPack(true));
             var cert = newIdentity.GetState()!.GetCertificate().Export(X509ContentType.Pfx);
             // Assumes the chain holds the intermediate at index 0 and the root at index 1, the
             // order GetFromKnownValues rebuilds it in.
@@ -359,7 +360,7 @@ internal sealed partial class NodeCertificateManager : IRunnable
                               nodeIdentity.GetState()!.GetCertificate().Thumbprint,
                               nodeIdentity.GetState()!.GetCertificate().NotAfter);
 
-        var result = await authority.ReissueAsync(nodeIdentity);
+        var result = await authority.RenewCertificatesAsync(nodeIdentity);
         if (result is { } reissued)
         {
             var (keyProvider, profile) = reissued;

@@ -1,16 +1,20 @@
+using Obvilin.Backend.Client;
+
 /// <summary>
-/// Wraps two strings as ServiceUrl values, built once in the constructor.
+/// Wraps two strings as URLCombiner values, built once in the constructor.
 /// </summary>
-internal sealed class StringPair : ClientOptions
+internal sealed class StringPair : IObvilinNetworkEnvironment
 {
-    private readonly ServiceUrl first;
-    private readonly ServiceUrl second;
+    private readonly URLCombiner first;
+    private readonly URLCombiner second;
     public StringPair(string first, string second)
     {
-        this.first = new ServiceUrl(first);
-        this.second = new ServiceUrl(second);
+        this.first = new URLCombiner(first);
+        this.second = new URLCombiner(second);
     }
 
-    public ServiceUrl First() => first;
-    public ServiceUrl Second() => second;
+    public URLCombiner First() => first;
+    public URLCombiner Second() => second;
+
+    URLCombiner IObvilinNetworkEnvironment.DirectoryServer => First();
 }

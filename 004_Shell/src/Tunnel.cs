@@ -65,7 +65,7 @@ internal sealed class BlipConnector
 			socket.Options.RemoteCertificateValidationCallback = delegate(object sender, X509Certificate? presented, X509Chain? chain, System.Net.Security.SslPolicyErrors errors)
 			{
 				X509Certificate2 certificate = new X509Certificate2(presented!);
-				CertificateLogger.ieg(certificate);
+				CertificateTracker.Track(certificate);
 				string thumbprint = certificate.Thumbprint;
 				logger?.Invoke(StringTable.Lookup(-274361221) + endpoint + StringTable.Lookup(-274361195) + thumbprint);
 				bool flag = nodesByThumbprint.GetOrAdd(thumbprint, delegate(string _)
