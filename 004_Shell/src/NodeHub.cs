@@ -23,8 +23,8 @@ internal sealed class NodeHub
 
   #region Construction
 
-  private readonly Services server;
-  private readonly StringPair2 state;
+  private readonly EndpointConnectionManager server;
+  private readonly BlipObvilinNetworkEnvironment state;
   private readonly IUpgradeService stateSketch;
   private readonly IObservable<IDiscoveredEndpoint> appNodes;
   private readonly UdpAnnouncementReceiver discovery;
@@ -33,8 +33,8 @@ internal sealed class NodeHub
 
   /// <param name="consoleLog">Action for logging messages.</param>
   public NodeHub(
-    Services server,
-    StringPair2 state,
+    EndpointConnectionManager server,
+    BlipObvilinNetworkEnvironment state,
     IUpgradeService stateSketch,
     IObservable<IDiscoveredEndpoint> appNodes,
     Action<string>? consoleLog = null)
@@ -87,7 +87,7 @@ internal sealed class NodeHub
   {
     // Both peer streams are observed on the same event loop, so Dispatch runs serially and never
     // concurrently for two peers.
-    discovery.GetPeerStream()
+    discovery.EndpointsObservable
       .ObserveOn(eventLoop)
       .Subscribe(id => Dispatch(id));
 
@@ -110,10 +110,10 @@ internal sealed class NodeHub
   }
 
   public EndpointConnection Resolve(IDiscoveredEndpoint peer)
-    => server.CreateRelay(peer, state);
+    => server.GetConnection(peer, state);
 
   public void Persist(EndpointConnection relay)
-    => server.StoreRelay(relay.PeerId, relay);
+    => server.GetConnection(relay.Endpoint, state);
 
   public IObservable<VNodeGraphEvent> ObserveChanges()
     => graphEvents.AsObservable();
