@@ -17,7 +17,7 @@ public interface Endpoint : INotifyPropertyChanged
     ICurrentValue<ILampStatus> LampStatus { get; }
     ICurrentValue<ILampStatus> EngineStartedLampStatus { get; }
     ICurrentValue<BadgeCollection> EngineStartedBadgeModels { get; }
-    ICurrentValue<LicenseDisplay> LicenseStatusData { get; }
+    ICurrentValue<LicenseStatus> LicenseStatusData { get; }
     string OSDetail { get; }
     string VersionDetail { get; }
     string? IPv4Address { get; }
@@ -33,8 +33,3 @@ public interface Endpoint : INotifyPropertyChanged
     string DebugIdentity { get; }
 }
 
-/// <summary>
-/// What the licence column shows: a lamp, or for a trial the label, the share of the trial left
-/// and whether it ran out.
-/// </summary>
-public sealed record LicenseDisplay(ILampStatus? Lamp, (string Label, double Fraction, bool Expired)? Trial, string? Detail);

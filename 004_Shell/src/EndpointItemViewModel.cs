@@ -15,7 +15,7 @@ using Obvilin.Service.Shared;
 using Obvilin.Console.Common.Connections;
 using Obvilin.Known;
 
-public sealed class EndpointItemViewModel : Endpoint, INotifyPropertyChanged
+public sealed partial class EndpointItemViewModel : Endpoint, INotifyPropertyChanged
 {
 	private Endpoint internalForNextRelease;
 	private MutableCurrentValue<AvailableObvilinService>? servicesOverTimeNotNull_;
@@ -26,14 +26,14 @@ public sealed class EndpointItemViewModel : Endpoint, INotifyPropertyChanged
 	private readonly MutableCurrentValue<NodeConnectionViewModel?> discoveredEndpointViewModelsOverTime_;
 	private readonly Guid activeNodeID_;
 
-	public ICurrentValue<AvailableObvilinService?> AvailableObvilinServicesOverTime => this.availableServicesSubject_.AsObservable();
-	public ICurrentValue<AvailableObvilinService>? AvailableObvilinServicesOverTimeNotNull => this.servicesOverTimeNotNull_?.AsObservable();
-	public AvailableObvilinService? AvailableObvilinServiceOverTimeForBinding => this.servicesOverTimeNotNull_?.AsObservable().Value;
+	public ICurrentValue<AvailableObvilinService?> AvailableObvilinServicesOverTime => this.availableServicesSubject_.CurrentValue;
+	public ICurrentValue<AvailableObvilinService>? AvailableObvilinServicesOverTimeNotNull => this.servicesOverTimeNotNull_?.CurrentValue;
+	public AvailableObvilinService? AvailableObvilinServiceOverTimeForBinding => this.servicesOverTimeNotNull_?.Value;
 	public ICurrentValue<bool> SupportsUpgrading { get; }
 
 	public ReactiveValue<Obvilin.BlipData.Common.StartedUpgradeOption> StartedUpgradeOptionMirror => this.startedUpgradeOptionMirror_;
 
-	public ICurrentValue<NodeConnectionViewModel?> DiscoveredEndpointViewModelsOverTime => this.discoveredEndpointViewModelsOverTime_.AsObservable();
+	public ICurrentValue<NodeConnectionViewModel?> DiscoveredEndpointViewModelsOverTime => this.discoveredEndpointViewModelsOverTime_.CurrentValue;
 	/// <summary>
 	/// Each of these is null unless the wrapped endpoint has that runtime type.
 	/// </summary>
@@ -61,22 +61,22 @@ public sealed class EndpointItemViewModel : Endpoint, INotifyPropertyChanged
 		var o = this.internalForNextRelease;
 		if(o != a)
 		{
-			Logger_.Report("AgentID " + this.NodeID + ": Endpoint change: " + o + " => " + a);
+			Logger_.Log("AgentID " + this.NodeID + ": Endpoint change: " + o + " => " + a);
 			// Drops the old endpoint's property-change subscription right away, before the new
 			// values are pushed, so a late event from the outgoing endpoint is not handled.
 			this.serialDisposable_.Disposable = null;
 		}
 		else if(isLoggingEnabled_)
 		{
-			Logger_.Report("AgentID " + this.NodeID + ": Endpoint is identical: " + o + " = " + a);
+			Logger_.Log("AgentID " + this.NodeID + ": Endpoint is identical: " + o + " = " + a);
 		}
 
 		// Pushed even when the endpoint is identical, so re-sending the same instance still
 		// refreshes these streams.
-		this.LampStatusSubject_.OnNext(a.LampStatus);
-		this.EngineStartedLampStatusSubject_.OnNext(a.EngineStartedLampStatus);
-		this.LicenseStatusDataSubject_.OnNext(a.LicenseStatusData);
-		this.EngineStartedBadgeModelInfosSubject_.OnNext(a.EngineStartedBadgeModels);
+		this.LampStatusSubject_.Succeed(a.LampStatus);
+		this.EngineStartedLampStatusSubject_.Succeed(a.EngineStartedLampStatus);
+		this.LicenseStatusDataSubject_.Succeed(a.LicenseStatusData);
+		this.EngineStartedBadgeModelInfosSubject_.Succeed(a.EngineStartedBadgeModels);
 
 		// The log lines above read NodeID through the old endpoint; from here on every forwarded
 		// getter reads the new one.
@@ -87,7 +87,7 @@ public sealed class EndpointItemViewModel : Endpoint, INotifyPropertyChanged
 		if(a is NodeConnectionViewModel m)
 		{
 			this.discoveredEndpointViewModelsOverTime_.Update(m);
-			this.availableServicesSubject_.OnNext(m.ConnectionSource);
+			this.availableServicesSubject_.Succeed(m.ConnectionSource);
 		}
 
 		// Throttle collapses a burst of property changes into one call after 0.12 s (120 ms) with
@@ -103,13 +103,13 @@ public sealed class EndpointItemViewModel : Endpoint, INotifyPropertyChanged
 	public string MajorDetail => this.internalForNextRelease.MajorDetail;
 	public LabeledValue<int> BlockDetail => this.internalForNextRelease.BlockDetail;
 
-	public ICurrentValue<ILampStatus> LampStatus => this.LampStatusSubject_.AsObservable();
+	public ICurrentValue<ILampStatus> LampStatus => this.LampStatusSubject_.CurrentValue;
 	public IObservable<ILampStatus> LampStatusObservable { get; }
-	public ICurrentValue<ILampStatus> EngineStartedLampStatus => this.EngineStartedLampStatusSubject_.AsObservable();
+	public ICurrentValue<ILampStatus> EngineStartedLampStatus => this.EngineStartedLampStatusSubject_.CurrentValue;
 	public IObservable<ILampStatus> EngineStartedLampStatusObservable { get; }
-	public ICurrentValue<BadgeCollection> EngineStartedBadgeModels => this.EngineStartedBadgeModelInfosSubject_.AsObservable();
+	public ICurrentValue<BadgeCollection> EngineStartedBadgeModels => this.EngineStartedBadgeModelInfosSubject_.CurrentValue;
 	public IObservable<BadgeCollection> EngineStartedBadgeModelsObservable { get; }
-	public ICurrentValue<LicenseStatus> LicenseStatusData => this.LicenseStatusDataSubject_.AsObservable();
+	public ICurrentValue<LicenseStatus> LicenseStatusData => this.LicenseStatusDataSubject_.CurrentValue;
 	public IObservable<LicenseStatus> LicenseStatusDataObservable { get; }
 
 	public string OSDetail => this.internalForNextRelease.OSDetail;
@@ -120,10 +120,10 @@ public sealed class EndpointItemViewModel : Endpoint, INotifyPropertyChanged
 	public Visibility IsUdpVisibility => this.internalForNextRelease.IsUdpVisibility;
 	public string ConnInfo => this.internalForNextRelease.ConnInfo;
 	public LicenseInfo? CurrentAccountAndLicenseGroup => this.internalForNextRelease.CurrentAccountAndLicenseGroup;
-	public LicenseGroupKey2 LicenseGroupIDGroupKey => this.internalForNextRelease.LicenseGroupIDGroupKey;
+	public NullableLicenseGroupID LicenseGroupIDGroupKey => this.internalForNextRelease.LicenseGroupIDGroupKey;
 	public string EndpointTypeForSort => this.internalForNextRelease.EndpointTypeForSort;
 	public string MachineName => this.internalForNextRelease.MachineName;
-	public ConnectionEvent CurrentEndpointAccountGroup => this.internalForNextRelease.CurrentEndpointAccountGroup;
+	public EndpointAccountGroup CurrentEndpointAccountGroup => this.internalForNextRelease.CurrentEndpointAccountGroup;
 	public string DebugIdentity =>
 		"AgentID " + this.activeNodeID_ + " Internal: " + this.internalForNextRelease.DebugIdentity + "; Window ConnInfo: ";
 
@@ -148,11 +148,11 @@ public sealed class EndpointItemViewModel : Endpoint, INotifyPropertyChanged
 		Endpoint ep2 = this.internalForNextRelease;
 		if(ep2 == ep1)
 		{
-			Logger_.Report("AgentID " + this.NodeID + ": Endpoint PropertyChanged for same instance: " + ep2 + " Service ConnInfo: " + ep2.DebugIdentity + " Endpoint ConnInfo: " + ep2.ConnInfo + " New endpoint: " + this.ConnInfo);
+			Logger_.Log("AgentID " + this.NodeID + ": Endpoint PropertyChanged for same instance: " + ep2 + " Service ConnInfo: " + ep2.DebugIdentity + " Endpoint ConnInfo: " + ep2.ConnInfo + " New endpoint: " + this.ConnInfo);
 		}
 		else
 		{
-			Logger_.Report("AgentID " + this.NodeID + ": Endpoint PropertyChanged for different instance: PreviousValue: " + ep1 + " Service ConnInfo: " + ep1?.DebugIdentity + ", " + ep2.ConnInfo + "; NewValue: " + ep2 + " Service ConnInfo: " + ep2.DebugIdentity + " Endpoint ConnInfo: " + ep2.ConnInfo + " New endpoint: " + this.ConnInfo);
+			Logger_.Log("AgentID " + this.NodeID + ": Endpoint PropertyChanged for different instance: PreviousValue: " + ep1 + " Service ConnInfo: " + ep1?.DebugIdentity + ", " + ep2.ConnInfo + "; NewValue: " + ep2 + " Service ConnInfo: " + ep2.DebugIdentity + " Endpoint ConnInfo: " + ep2.ConnInfo + " New endpoint: " + this.ConnInfo);
 		}
 
 		this.RaisePropertyChanged(nameof(this.PropertyChanged));

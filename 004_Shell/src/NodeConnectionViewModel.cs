@@ -18,8 +18,11 @@ using Obvilin.BlipData.ObvilinService.Client;
 using Obvilin.Service.Shared;
 using Obvilin.Console.Common.Connections;
 using Obvilin.Known;
+using Obvilin.Backend.Client;
+using Obvilin.Console.Common;
+using Obvilin.Core.Common;
 
-public sealed class NodeConnectionViewModel : EndpointViewBase, INotifyPropertyChanged
+public sealed class NodeConnectionViewModel : Endpoint, INotifyPropertyChanged
 {
     private static long UniqueCounter = 1000;
     private static InAppLogger Log = InAppLog.MakeLogger(StringTable.Lookup(-274417088));
@@ -36,7 +39,7 @@ public sealed class NodeConnectionViewModel : EndpointViewBase, INotifyPropertyC
     private static readonly WrappedLampStatus UnrenderedLicenseDetail = new(StatusColor.Dim, StringTable.Lookup(-274417012));
     private static readonly WrappedLampStatus EnterpriseDetail = new(StatusColor.Green, StringTable.Lookup(-274416985));
     private static readonly WrappedLampStatus TrialExpiredDetail = new(StatusColor.Red, StringTable.Lookup(-274416944));
-    private static LicenseStatus BlankLicenseStatus = LicenseStatus.CreateBlankSlate();
+    private static Obvilin.BlipData.Common.LicenseStatus BlankLicenseStatus = Obvilin.BlipData.Common.LicenseStatus.CreateBlankSlate();
     private static readonly BadgeCollection ProviderBadges = new BadgeCollection(new[]
     {
         new Badge(BadgeStyle.RedVibrant, StringTable.Lookup(-274424556), StringTable.Lookup(-274424570), null, null, BadgeStyle2.Badge)
@@ -48,25 +51,25 @@ public sealed class NodeConnectionViewModel : EndpointViewBase, INotifyPropertyC
     private static readonly LabeledValue<int> ZeroBlockDetail = new LabeledValue<int>(StringTable.Lookup(-274387617), 0);
     private static readonly LabeledValue<int> SingleBlockDetail = new LabeledValue<int>(StringTable.Lookup(-274387665), 1);
 
-    private readonly EndpointView EndpointView;
+    private readonly VNodeTrack EndpointView;
     private Guid nodeId;
     private readonly long hashCodeForDebug;
     private readonly ICurrentValue<IServiceConfigurationConnection?> knownConnection;
     private readonly ICurrentValue<AvailableObvilinService?> connectionSource;
     private readonly SerialCurrentValue<ILampStatus> engineStartedLampStatus;
     private readonly IObservable<ILampStatus> engineStartedLampStatusObservable;
-    private readonly SerialCurrentValue<LicenseDisplay> licenseStatusData;
-    private readonly IObservable<LicenseDisplay> licenseStatusDataObservable;
+    private readonly SerialCurrentValue<LicenseStatus> licenseStatusData;
+    private readonly IObservable<LicenseStatus> licenseStatusDataObservable;
     private readonly SerialCurrentValue<BadgeCollection> engineStartedBadges;
     private readonly IObservable<BadgeCollection> engineStartedBadgesObservable;
     private readonly SerialCurrentValue<ILampStatus> lampStatus;
     private readonly IObservable<ILampStatus> lampStatusObservable;
-    private EndpointView.ConnectionReport? currentReport;
+    private VNodeTrack.ConnectionReport? currentReport;
     private LicenseInfo? currentLicense;
     private LicenseInfo? previousLicense;
-    private EndpointView.AddressSet addresses;
+    private VNodeTrack.AddressSet addresses;
 
-    internal NodeConnectionViewModel(EndpointView endpointView, IUpgradeService upgradeService)
+    internal NodeConnectionViewModel(VNodeTrack endpointView, IUpgradeService upgradeService)
     {
         EndpointView = endpointView;
         // A per-instance number used only to tell view models apart in the log. The static counter
@@ -75,78 +78,78 @@ public sealed class NodeConnectionViewModel : EndpointViewBase, INotifyPropertyC
         nodeId = endpointView.NodeID;
 
         knownConnection = endpointView.GetConnectionReport()
-            .Transpose(x => x?.GetKnownConnection(), null);
+            .ToCurrentValue(x => x?.GetKnownConnection(), null);
         connectionSource = endpointView.GetConnectionReport()
-            .Transpose(x => x?.GetConnectionModel(), null);
+            .ToCurrentValue(x => x?.GetConnectionModel(), null);
 
         // Each lamp starts with a neutral or offline value, so bindings have something to show
         // before any connection arrives.
         engineStartedLampStatus = new SerialCurrentValue<ILampStatus>((ILampStatus)UnknownDetail, (Lifetime?)null);
-        engineStartedLampStatusObservable = engineStartedLampStatus.AsObservable();
+        engineStartedLampStatusObservable = engineStartedLampStatus.CurrentValue;
 
         // The license display starts as community until a connection supplies a status.
-        licenseStatusData = new SerialCurrentValue<LicenseDisplay>(new LicenseDisplay((ILampStatus)CommunityDetail, null, null), (Lifetime?)null);
-        licenseStatusData.Tracing
-            .OnValueChanged(x => Log.Report($"{StringTable.Lookup(-274362206)}{hashCodeForDebug}{StringTable.Lookup(-274345712)}{nodeId}{StringTable.Lookup(-274417523)}{DebugFormatter.Format(x.Item1)}{StringTable.Lookup(-274417452)}{x.Item2}"))
-            .OnSourceAssigned(x => Log.Report($"{StringTable.Lookup(-274362206)}{hashCodeForDebug}{StringTable.Lookup(-274345712)}{nodeId}{StringTable.Lookup(-274417470)}{x.Item1}{StringTable.Lookup(-274417452)}{x.Item2}"))
-            .OnSourceSubscribed(x => Log.Report($"{StringTable.Lookup(-274362206)}{hashCodeForDebug}{StringTable.Lookup(-274345712)}{nodeId}{StringTable.Lookup(-274416875)}{x.Item1}{StringTable.Lookup(-274417452)}{x.Item2}{StringTable.Lookup(-274416812)}{x.Item3}"))
-            .OnSourceCompleted(x => Log.Report($"{StringTable.Lookup(-274362206)}{hashCodeForDebug}{StringTable.Lookup(-274345712)}{nodeId}{StringTable.Lookup(-274416827)}{x.Item1}{StringTable.Lookup(-274417452)}{x.Item2}{StringTable.Lookup(-274416812)}{x.Item3}"));
-        licenseStatusDataObservable = licenseStatusData.AsObservable();
+        licenseStatusData = new SerialCurrentValue<LicenseStatus>(new LicenseStatus((ILampStatus)CommunityDetail, null, null), (Lifetime?)null);
+        licenseStatusData.Probe
+            .OnItem(x => Log.Log($"{StringTable.Lookup(-274362206)}{hashCodeForDebug}{StringTable.Lookup(-274345712)}{nodeId}{StringTable.Lookup(-274417523)}{x.Item1.DumpObjectToString()}{StringTable.Lookup(-274417452)}{x.Item2}"))
+            .OnBeforeSucceed(x => Log.Log($"{StringTable.Lookup(-274362206)}{hashCodeForDebug}{StringTable.Lookup(-274345712)}{nodeId}{StringTable.Lookup(-274417470)}{x.Item1}{StringTable.Lookup(-274417452)}{x.Item2}"))
+            .OnSucceedSubscription(x => Log.Log($"{StringTable.Lookup(-274362206)}{hashCodeForDebug}{StringTable.Lookup(-274345712)}{nodeId}{StringTable.Lookup(-274416875)}{x.Item1}{StringTable.Lookup(-274417452)}{x.Item2}{StringTable.Lookup(-274416812)}{x.Item3}"))
+            .OnSucceedDispose(x => Log.Log($"{StringTable.Lookup(-274362206)}{hashCodeForDebug}{StringTable.Lookup(-274345712)}{nodeId}{StringTable.Lookup(-274416827)}{x.Item1}{StringTable.Lookup(-274417452)}{x.Item2}{StringTable.Lookup(-274416812)}{x.Item3}"));
+        licenseStatusDataObservable = licenseStatusData.CurrentValue;
 
         var offlineLamp = LampStatusConstruction.Status(StatusColor.Dim, StringTable.Lookup(-274356385));
         lampStatus = new SerialCurrentValue<ILampStatus>(offlineLamp, (Lifetime?)null);
-        lampStatusObservable = lampStatus.AsObservable();
+        lampStatusObservable = lampStatus.CurrentValue;
 
         // Placeholder text that is replaced on the first refresh.
         ConnInfo = StringTable.Lookup(-274358661);
 
-        engineStartedBadges = new SerialCurrentValue<BadgeCollection>(BadgeCollection.CreateEmpty(), (Lifetime?)null);
-        engineStartedBadgesObservable = engineStartedBadges.AsObservable();
+        engineStartedBadges = new SerialCurrentValue<BadgeCollection>(BadgeCollection.Empty(), (Lifetime?)null);
+        engineStartedBadgesObservable = engineStartedBadges.CurrentValue;
 
-        ConnectionSource.AsObservable()
+        ConnectionSource
             .Subscribe(connection =>
             {
                 // A null connection means disconnected. Both lamps are reset. The license display
                 // keeps its last assigned source.
                 if (connection != null)
                 {
-                    lampStatus.Assign(connection.ReadableConnectionStatus);
-                    Log.Report($"{StringTable.Lookup(-274362206)}{hashCodeForDebug}{StringTable.Lookup(-274385254)}{nodeId}{StringTable.Lookup(-274416642)}{connection.ClientRoot.GetLastUpdatedUtc()}{StringTable.Lookup(-274416663)}");
+                    lampStatus.Succeed(connection.ReadableConnectionStatus);
+                    Log.Log($"{StringTable.Lookup(-274362206)}{hashCodeForDebug}{StringTable.Lookup(-274385254)}{nodeId}{StringTable.Lookup(-274416642)}{connection.DataModel.LastChanged}{StringTable.Lookup(-274416663)}");
 
                     // Assigning a new source on each connection change swaps out the previous
                     // connection's stream, so only the current connection drives the lamp.
-                    engineStartedLampStatus.Assign(connection.GetAutoStartFlag().AsObservable()
-                        .CombineLatest<bool?, bool>(connection.IsActivated)
+                    engineStartedLampStatus.Succeed(connection.EngineStarted
+                        .CombineLatest<bool?, bool>(connection.IsConfigured)
                         .Select(x => GetLampState(x.Item1, x.Item2, nodeId, hashCodeForDebug))
                         .DistinctUntilChanged());
 
                     // The refresh stream is combined in only so a hub refresh re-evaluates the
                     // detail, which matters because the trial countdown depends on the current
                     // time. Its value is ignored.
-                    licenseStatusData.Assign(connection.GetLicenseStatus().AsObservable()
-                        .CombineLatest<LicenseStatus, Unit, bool>(Shell.App.Current().GetRefreshStream(), connection.IsActivated)
+                    licenseStatusData.Succeed(connection.LicenseStatus
+                        .CombineLatest<Obvilin.BlipData.Common.LicenseStatus?, Unit, bool>(Shell.App.Current().GetRefreshStream(), connection.IsConfigured)
                         .Select(x => GetLicenseDetail(x.Item1, x.Item3))
                         .DistinctUntilChanged()
-                        .Do(result => Log.Report($"{StringTable.Lookup(-274362206)}{hashCodeForDebug}{StringTable.Lookup(-274345712)}{nodeId}{StringTable.Lookup(-274416764)}{DebugFormatter.Format(result)}")));
+                        .Do(result => Log.Log($"{StringTable.Lookup(-274362206)}{hashCodeForDebug}{StringTable.Lookup(-274345712)}{nodeId}{StringTable.Lookup(-274416764)}{result.DumpObjectToString()}")));
                     return;
                 }
 
-                Log.Report($"{StringTable.Lookup(-274362206)}{hashCodeForDebug}{StringTable.Lookup(-274417103)}");
-                lampStatus.Assign(offlineLamp);
-                engineStartedLampStatus.Assign((ILampStatus)UnknownDetail);
+                Log.Log($"{StringTable.Lookup(-274362206)}{hashCodeForDebug}{StringTable.Lookup(-274417103)}");
+                lampStatus.Succeed(offlineLamp);
+                engineStartedLampStatus.Succeed((ILampStatus)UnknownDetail);
             });
 
         // Each Switch drops the previous connection's root and cache, so counts from an old
         // connection cannot leak in after a reconnect.
         ConnectionSource.AsObservable()
             .Where(connection => connection != null)
-            .Select(connection => (IObservable<Root>)connection!.ClientRoot)
+            .Select(connection => (IObservable<Root?>)connection!.DataModel)
             .Switch()
             .Select(root => ((IConnectableCache<ContinuousBlockInfo, string>)root.Status.ContinuousBlocks.ContinuousBlocks.ObservableCache).CountChanged)
             .Switch()
             .CombineLatest<int, bool>(ConnectionSource.AsObservable()
                 .Where(connection => connection != null)
-                .Select(connection => (IObservable<bool>)connection!.IsActivated)
+                .Select(connection => (IObservable<bool>)connection!.IsConfigured)
                 .Switch())
             .ObserveOn(RxApp.MainThreadScheduler)
             .Subscribe(x =>
@@ -170,24 +173,24 @@ public sealed class NodeConnectionViewModel : EndpointViewBase, INotifyPropertyC
         // and reports the specific provider name.
         ConnectionSource.AsObservable()
             .Where(connection => connection != null)
-            .Select(connection => (IObservable<Root>)connection!.ClientRoot)
+            .Select(connection => (IObservable<Root?>)connection!.DataModel)
             .Switch()
             .Select(root => (IObservable<string>)root.Basic.Operations.ActiveBlockingProvider)
             .Switch()
             .CombineLatest<string, bool>(ConnectionSource.AsObservable()
                 .Where(connection => connection != null)
-                .Select(connection => (IObservable<bool>)connection!.IsActivated)
+                .Select(connection => (IObservable<bool>)connection!.IsConfigured)
                 .Switch())
             .ObserveOn(RxApp.MainThreadScheduler)
             .Subscribe(x =>
             {
                 var provider = x.Item1;
                 if (!x.Item2)
-                    engineStartedBadges.Assign(BadgeCollection.CreateEmpty());
+                    engineStartedBadges.Succeed(BadgeCollection.Empty());
                 else if (provider == StringTable.Lookup(-274431234))
-                    engineStartedBadges.Assign(ProviderBadges);
+                    engineStartedBadges.Succeed(ProviderBadges);
                 else
-                    engineStartedBadges.Assign(BadgeCollection.CreateEmpty());
+                    engineStartedBadges.Succeed(BadgeCollection.Empty());
 
                 RaisePropertyChanged(StringTable.Lookup(-274416675));
             });
@@ -227,7 +230,7 @@ public sealed class NodeConnectionViewModel : EndpointViewBase, INotifyPropertyC
                 false => AutoStartOffDetail
             };
 
-        Log.Report($"{StringTable.Lookup(-274416955)}{endpointRef}{StringTable.Lookup(-274416923)}{autoStart}{StringTable.Lookup(-274418413)}{viewRef}{StringTable.Lookup(-274418402)}{activated}{StringTable.Lookup(-274418383)}{result.GetDetails()}");
+        Log.Log($"{StringTable.Lookup(-274416955)}{endpointRef}{StringTable.Lookup(-274416923)}{autoStart}{StringTable.Lookup(-274418413)}{viewRef}{StringTable.Lookup(-274418402)}{activated}{StringTable.Lookup(-274418383)}{result.GetLampStatus()}");
         return (ILampStatus)result;
     }
 
@@ -235,7 +238,7 @@ public sealed class NodeConnectionViewModel : EndpointViewBase, INotifyPropertyC
     /// Order matters: a null or blank status is treated as community before activation is checked,
     /// so an unactivated node with no license data still reads as community.
     /// </summary>
-    private static LicenseDisplay GetLicenseDetail(LicenseStatus? status, bool fractioned)
+    private static LicenseStatus GetLicenseDetail(Obvilin.BlipData.Common.LicenseStatus? status, bool fractioned)
     {
         if (status == null)
             return new((ILampStatus)CommunityDetail, null, null);
@@ -276,7 +279,7 @@ public sealed class NodeConnectionViewModel : EndpointViewBase, INotifyPropertyC
                     var remaining = total - past;
                     // Days are rounded, not truncated, so 0.6 days left shows as 1 day and 0.4
                     // days shows as 0.
-                    var days = (int)remaining.TotalDays.Round();
+                    var days = (int)Math.Round(remaining.TotalDays);
                     var dayLandmark = days switch
                     {
                         1 => StringTable.Lookup(-274418371),
@@ -303,33 +306,33 @@ public sealed class NodeConnectionViewModel : EndpointViewBase, INotifyPropertyC
     /// </summary>
     public LabeledValue<int> BlockDetail { get; private set; }
 
-    public ICurrentValue<BadgeCollection> EngineStartedBadgeModels => engineStartedBadges.AsObservable();
+    public ICurrentValue<BadgeCollection> EngineStartedBadgeModels => engineStartedBadges.CurrentValue;
     public IObservable<BadgeCollection> EngineStartedBadgeModelsObservable => engineStartedBadgesObservable;
 
-    public ICurrentValue<LicenseDisplay> LicenseStatusData => licenseStatusData.AsObservable();
-    public IObservable<LicenseDisplay> LicenseStatusDataObservable => licenseStatusDataObservable;
+    public ICurrentValue<LicenseStatus> LicenseStatusData => licenseStatusData.CurrentValue;
+    public IObservable<LicenseStatus> LicenseStatusDataObservable => licenseStatusDataObservable;
 
-    public string? EndpointTypeForSort => currentReport?.GetPeer().GetTransportKind().ToString();
-    public Visibility IsRelayVisibility => currentReport?.GetPeer().GetTransportKind() == TransportKind.RelayTunnel ? Visibility.Visible : Visibility.Collapsed;
-    public Visibility IsUdpVisibility => currentReport?.GetPeer().GetTransportKind() == TransportKind.Udp ? Visibility.Visible : Visibility.Collapsed;
+    public string? EndpointTypeForSort => currentReport?.GetPeer().EndpointType.ToString();
+    public Visibility IsRelayVisibility => currentReport?.GetPeer().EndpointType == DiscoveredEndpointType.RelayTunnel ? Visibility.Visible : Visibility.Collapsed;
+    public Visibility IsUdpVisibility => currentReport?.GetPeer().EndpointType == DiscoveredEndpointType.Udp ? Visibility.Visible : Visibility.Collapsed;
 
     public IObservable<ILampStatus> LampStatusObservable => lampStatusObservable;
-    public ICurrentValue<ILampStatus> LampStatus => lampStatus.AsObservable();
+    public ICurrentValue<ILampStatus> LampStatus => lampStatus.CurrentValue;
 
     public IObservable<ILampStatus> EngineStartedLampStatusObservable => engineStartedLampStatusObservable;
-    public ICurrentValue<ILampStatus> EngineStartedLampStatus => engineStartedLampStatus.AsObservable();
+    public ICurrentValue<ILampStatus> EngineStartedLampStatus => engineStartedLampStatus.CurrentValue;
 
     public LicenseInfo? CurrentAccountAndLicenseGroup => currentLicense;
 
     public string ConnInfo { get; private set; }
 
-    internal ConnectionEvent GetEndpointAccountGroup() => GetEndpointAccountGroupSource().Value;
+    internal EndpointAccountGroup GetEndpointAccountGroup() => GetEndpointAccountGroupSource().Value;
 
-    internal ICurrentValue<ConnectionEvent> GetEndpointAccountGroupSource() => EndpointView.CurrentEndpointAccountGroup();
+    internal ICurrentValue<EndpointAccountGroup> GetEndpointAccountGroupSource() => EndpointView.CurrentEndpointAccountGroup();
 
-    public LicenseGroupID LicenseGroupIDGroupKey => EndpointView.LicenseGroupIDGroupKey();
+    public NullableLicenseGroupID LicenseGroupIDGroupKey => EndpointView.LicenseGroupIDGroupKey();
 
-    ConnectionEvent EndpointViewBase.CurrentEndpointAccountGroup => GetEndpointAccountGroup();
+    EndpointAccountGroup Endpoint.CurrentEndpointAccountGroup => GetEndpointAccountGroup();
 
     public string DebugIdentity => $"{StringTable.Lookup(-274418314)}{hashCodeForDebug}{StringTable.Lookup(-274418335)}{NodeID}{StringTable.Lookup(-274345712)}{ToString()}{StringTable.Lookup(-274370737)}";
 
@@ -347,9 +350,9 @@ public sealed class NodeConnectionViewModel : EndpointViewBase, INotifyPropertyC
             previousLicense = currentLicense;
             var relayLabel = StringTable.Lookup(-274418288);
             // A peer with a UUID is shown as relayed, ahead of the local check.
-            ConnInfo = report.GetPeer().GetUuid().HasValue
+            ConnInfo = report.GetPeer().TunnelID.HasValue
                 ? relayLabel
-                : report.GetPeer().IsLocal()
+                : report.GetPeer().LooksLikeLoopback
                     ? StringTable.Lookup(-274418299)
                     : StringTable.Lookup(-274360341);
         }
@@ -375,7 +378,7 @@ public sealed class NodeConnectionViewModel : EndpointViewBase, INotifyPropertyC
     public string GetOperatingSystemName()
     {
         var osType = EndpointView.GetOSType();
-        if (osType == OSType.Windows)
+        if (osType == ObvilinPlatformType.Windows)
         {
             var isWindows11 = EndpointView.GetOSShortName() == StringTable.Lookup(-274367080);
             return WindowsVersionDetector.ResolveReleaseName(EndpointView.GetOSDescription(), isWindows11);
@@ -388,10 +391,10 @@ public sealed class NodeConnectionViewModel : EndpointViewBase, INotifyPropertyC
         var architecture = EndpointView.GetArchitecture();
         return architecture switch
         {
-            EndpointArchitecture.X64 => StringTable.Lookup(-274418250),
-            EndpointArchitecture.X86 => StringTable.Lookup(-274418268),
-            EndpointArchitecture.Arm => StringTable.Lookup(-274418214),
-            EndpointArchitecture.Arm64 => StringTable.Lookup(-274418232),
+            ObvilinPlatformArchitecture.X64 => StringTable.Lookup(-274418250),
+            ObvilinPlatformArchitecture.X86 => StringTable.Lookup(-274418268),
+            ObvilinPlatformArchitecture.Arm => StringTable.Lookup(-274418214),
+            ObvilinPlatformArchitecture.Arm64 => StringTable.Lookup(-274418232),
             _ => architecture.ToString()
         };
     }
@@ -408,13 +411,13 @@ public sealed class NodeConnectionViewModel : EndpointViewBase, INotifyPropertyC
     /// Relayed peers show the relay label instead of an address. Without a report, the stored
     /// addresses are used.
     /// </summary>
-    public string? IPv4Address => currentReport?.GetPeer().GetTransportKind() == TransportKind.RelayTunnel
+    public string? IPv4Address => currentReport?.GetPeer().EndpointType == DiscoveredEndpointType.RelayTunnel
         ? StringTable.Lookup(-274418288)
-        : addresses.GetIPv4()?.GetEndPoint().Address.ToString();
+        : addresses.IPv4?.Address.ToString();
 
-    public string? IPv6Address => currentReport?.GetPeer().GetTransportKind() == TransportKind.RelayTunnel
+    public string? IPv6Address => currentReport?.GetPeer().EndpointType == DiscoveredEndpointType.RelayTunnel
         ? StringTable.Lookup(-274418288)
-        : addresses.GetIPv6()?.GetEndPoint().Address.ToString();
+        : addresses.IPv6?.Address.ToString();
 
     #endregion
 
@@ -430,7 +433,7 @@ public sealed class NodeConnectionViewModel : EndpointViewBase, INotifyPropertyC
             if (endPoint != null)
                 return $"{endPoint.Address}{StringTable.Lookup(-274345712)}{nodeId}";
 
-            if (peer.GetUuid() is { } uuid)
+            if (peer.TunnelID is { } uuid)
                 return $"{StringTable.Lookup(-274418178)}{uuid.ToString().Split('-')[0]}{StringTable.Lookup(-274418200)}{nodeId}";
         }
         return StringTable.Lookup(-274386029);

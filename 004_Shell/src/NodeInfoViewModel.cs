@@ -16,7 +16,7 @@ using Obvilin.Console.Common.Connections;
 /// Read-only details for one node. Every field is readonly and nothing shown assigns them, so
 /// PropertyChanged is only raised through RaisePropertyChanged.
 /// </summary>
-public sealed class NodeInfoViewModel : global::NodeItemBase, global::System.ComponentModel.INotifyPropertyChanged
+public sealed partial class NodeInfoViewModel : global::Endpoint, global::System.ComponentModel.INotifyPropertyChanged
 {
     /// <summary>
     /// Shared fallback block detail whose value -1 sits outside any real count.
@@ -57,9 +57,9 @@ public sealed class NodeInfoViewModel : global::NodeItemBase, global::System.Com
     private readonly global::System.Windows.Visibility isUdpVisibility;
     private readonly string connInfo;
     private readonly global::LicenseInfo? currentAccountAndLicenseGroup;
-    private readonly global::LicenseGroupKey licenseGroupIdGroupKey;
+    private readonly global::Obvilin.Console.Common.Connections.NullableLicenseGroupID licenseGroupIdGroupKey;
     private readonly string machineName;
-    private readonly global::ConnectionEvent currentEndpointAccountGroup;
+    private readonly global::Obvilin.Console.Common.Connections.EndpointAccountGroup currentEndpointAccountGroup;
     private readonly global::System.Guid instanceId;
 
     public event global::System.ComponentModel.PropertyChangedEventHandler? PropertyChanged;
@@ -227,7 +227,7 @@ public sealed class NodeInfoViewModel : global::NodeItemBase, global::System.Com
         }
     }
 
-    public global::LicenseGroupKey LicenseGroupIDGroupKey
+    public global::Obvilin.Console.Common.Connections.NullableLicenseGroupID LicenseGroupIDGroupKey
     {
         get
         {
@@ -254,7 +254,7 @@ public sealed class NodeInfoViewModel : global::NodeItemBase, global::System.Com
         }
     }
 
-    public global::ConnectionEvent CurrentEndpointAccountGroup
+    public global::Obvilin.Console.Common.Connections.EndpointAccountGroup CurrentEndpointAccountGroup
     {
         get
         {
@@ -270,7 +270,7 @@ public sealed class NodeInfoViewModel : global::NodeItemBase, global::System.Com
     {
         get
         {
-            return $"{global::StringTable.Lookup(-274418536)}{this.instanceId}{global::StringTable.Lookup(-274418335)}{this.NodeID}{global::StringTable.Lookup(-274370737)}";
+            return $"{(global::StringTable.Lookup(-274418536))}{this.instanceId}{(global::StringTable.Lookup(-274418335))}{this.NodeID}{(global::StringTable.Lookup(-274370737))}";
         }
     }
 
