@@ -100,8 +100,6 @@ internal sealed class HealthCheckHandle
     private int pokes;
 
     public void Poke() => Interlocked.Increment(ref pokes);
-
-    public int GetPokes() => pokes;
 }
 
 /// <summary>
@@ -110,8 +108,6 @@ internal sealed class HealthCheckHandle
 internal sealed class DetectorEngine
 {
     private readonly CancellationTokenSource running = new CancellationTokenSource();
-
-    public CancellationToken GetToken() => running.Token;
 
     public void Stop() => running.Cancel();
 }
