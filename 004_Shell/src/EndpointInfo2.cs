@@ -8,10 +8,10 @@ using MessagePack;
 /// data.
 /// </summary>
 [MessagePackObject(keyAsPropertyName: false)]
-public sealed record EndpointInfo2([property: Key(key: 0)] AccountStatusModel Record,
-                                   [property: Key(key: 1)] UserInfo? Alias,
-                                   [property: Key(key: 2)] bool IsActive,
-                                   [property: Key(key: 3)] byte[] Payload)
+public sealed record EndpointInfo2([property: Key(0)] AccountStatusModel Record,
+                                   [property: Key(1)] UserInfo? Alias,
+                                   [property: Key(2)] bool IsActive,
+                                   [property: Key(3)] byte[] Payload)
 {
     /// <summary>
     /// Item1 is true only without an alias; then the account's name and id fill both pairs.

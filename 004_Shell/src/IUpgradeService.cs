@@ -4,7 +4,9 @@ using System.Linq;
 using System.Reactive;
 using System.Reactive.Linq;
 using System.Threading.Tasks;
+using MessagePack;
 using Obvilin.Backend.Client;
+using Obvilin.Console.Common;
 using Obvilin.Console.Common;
 using Obvilin.Known;
 using Obvilin.RelayCommunicationCommon;
@@ -30,6 +32,30 @@ internal interface IUpgradeService : IUdpAnnouncementReceiverLicenseGroupDelegat
     /// the tickets it was asked with, to the callback; no reply, no call.
     /// </summary>
     void ExecuteWhenDatabaseGathersInfo(Action<DirectoryCollectedConsoleInfoResponseModel, IReadOnlyList<AuthenticationTicket>> whenGathered);
+
+    /// <summary>
+    /// The accounts signed in to, by account ID.
+    /// </summary>
+    ICurrentValue<IReadOnlyDictionary<Guid, Session>> GetSessions();
+
+    /// <summary>
+    /// Keeps a sign-in made in the login window, with the account's discriminant.
+    /// </summary>
+    void AddSession(EndpointInfo2 endpoint, string discriminant);
+
+    /// <summary>
+    /// Keeps the sign-in that answered a request for a session.
+    /// </summary>
+    void CompleteLogin(long queryId, SessionKey key, AuthenticationTicketInformation session);
+
+    /// <summary>
+    /// A signed-in account: what the login window shows of it, and its discriminant.
+    /// </summary>
+    [MessagePackObject(keyAsPropertyName: false)]
+    internal sealed record Session([property: Key(0)] EndpointInfo2 Endpoint, [property: Key(1)] string Discriminant)
+    {
+        public EndpointInfo2 GetEndpoint() => Endpoint;
+    }
 
     /// <summary>
     /// The licence groups known from the accounts.
@@ -76,16 +102,58 @@ internal sealed class UpgradeService : IUpgradeService
     private readonly RemoteApiClient directory;
     private readonly AppDataStore store;
     private readonly ICurrentValue<NodeIdentity?> identity;
-    private readonly ICurrentValue<IReadOnlyList<AuthenticationTicket>> tickets;
+    private readonly MutableCurrentValue<IReadOnlyList<AuthenticationTicket>> tickets;
+    private readonly MutableCurrentValue<IReadOnlyDictionary<Guid, IUpgradeService.Session>> sessions;
     private readonly IUpgradeService.LicenseGroupResolver resolver;
 
-    public UpgradeService(RemoteApiClient directory, AppDataStore store, ICurrentValue<NodeIdentity?> identity, ICurrentValue<IReadOnlyList<AuthenticationTicket>> tickets)
+    public UpgradeService(RemoteApiClient directory, AppDataStore store, ICurrentValue<NodeIdentity?> identity, MutableCurrentValue<IReadOnlyList<AuthenticationTicket>> tickets)
     {
         this.directory = directory;
         this.store = store;
         this.identity = identity;
         this.tickets = tickets;
         resolver = new IUpgradeService.LicenseGroupResolver(store.LoadKnownLicenseGroups());
+        var stored = store.LoadAccounts()
+            .Select(row => MessagePackSerializer.Deserialize<IUpgradeService.Session>(row.data))
+            .ToDictionary(session => session.Endpoint.GetPrimaryId());
+        sessions = new MutableCurrentValue<IReadOnlyDictionary<Guid, IUpgradeService.Session>>(stored, Lifetime.AppLifetime);
+        UpdateTickets();
+    }
+
+    public ICurrentValue<IReadOnlyDictionary<Guid, IUpgradeService.Session>> GetSessions() => sessions.CurrentValue;
+
+    /// <summary>
+    /// The sign-in is kept in the store's account rows, so it lasts between runs.
+    /// </summary>
+    public void AddSession(EndpointInfo2 endpoint, string discriminant)
+    {
+        var session = new IUpgradeService.Session(endpoint, discriminant);
+        store.InsertAccountData(MessagePackSerializer.Serialize(session));
+        sessions.Update(new Dictionary<Guid, IUpgradeService.Session>(sessions.Value) { [endpoint.GetPrimaryId()] = session });
+        UpdateTickets();
+    }
+
+    public void CompleteLogin(long queryId, SessionKey key, AuthenticationTicketInformation session)
+    {
+        var data = session.Data;
+        var account = key.GetAccount();
+        AddSession(new EndpointInfo2(
+                new AccountStatusModel(data.Account.Email, data.Account.ID, account.Account.Name),
+                data.AccountUser == null ? null : new UserInfo(data.AccountUser.Email, data.AccountUser.ID),
+                false,
+                session.BytesRepresentation),
+            account.User?.Discriminant ?? account.Account.Discriminant);
+    }
+
+    /// <summary>
+    /// The directory and the node connections are asked with the tickets of the signed-in
+    /// accounts.
+    /// </summary>
+    private void UpdateTickets()
+    {
+        tickets.Update(sessions.Value.Values
+            .Select(session => MessagePackSerializer.Deserialize<AuthenticationTicket>(session.Endpoint.Payload))
+            .ToList());
     }
 
     public IUpgradeService.MessageQueue OfflineMessageQueue { get; } = new();

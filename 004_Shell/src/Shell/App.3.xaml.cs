@@ -12,6 +12,8 @@ using ReactiveUI;
 using Obvilin.Service.Shared;
 using Obvilin.Known;
 using Obvilin.RelayCommunicationCommon;
+using Obvilin.Backend.Client;
+using Obvilin.Core.Common;
 
 namespace Shell
 {
@@ -91,7 +93,7 @@ namespace Shell
                 // Append keeps the earlier lines when the same day's file is reopened. Read and
                 // Delete sharing let other processes read the log, or delete it, while it is open.
                 var stream = new FileStream(sl.GetFullPath(), FileMode.Append, FileAccess.Write, FileShare.Read | FileShare.Delete);
-                var encoding = Encodings.GetUtf8NoBom();
+                var encoding = Encodings.UTF8WithoutBOM;
                 return new StreamWriter(stream, encoding);
             }
 
@@ -134,10 +136,10 @@ namespace Shell
                 switch (settingsSource.GetSettings().UITheme)
                 {
                     case "Dark":
-                        owner.ApplyThemeMode(ThemeMode.Dark);
+                        owner.ApplyThemeMode(global::ThemeMode.Dark);
                         break;
                     case "Bright":
-                        owner.ApplyThemeMode(ThemeMode.Bright);
+                        owner.ApplyThemeMode(global::ThemeMode.Bright);
                         break;
                     default:
                         owner.ApplyThemeMode(null);
@@ -185,7 +187,7 @@ namespace Shell
                 this.AllEndpointsMediator = new(ImmutableList<EndpointItemViewModel>.Empty, Lifetime.AppLifetime);
             }
 
-            private void DatabaseDiscoveredEndpointsUpdated(DiscoverySnapshot resultGotFromDatabase)
+            private void DatabaseDiscoveredEndpointsUpdated(DirectoryCollectedConsoleInfoResponseModel resultGotFromDatabase)
             {
                 var existingEndpoints = AllEndpoints;
 
@@ -197,14 +199,14 @@ namespace Shell
                     tuple => tuple.i);
 
                 var newDiscoveredEndpointsBuilder = existingEndpoints.ToBuilder();
-                var members = resultGotFromDatabase.ServiceGroups
-                    .SelectMany(x => x.Assignments)
+                var members = resultGotFromDatabase.CollectedConsoleInfo
+                    .SelectMany(x => x.NodeInfos)
                     .Select(x => x.NodeID)
                     .ToHashSet();
 
-                endpointLogger.Report("Database services: " + DebugFormatter.Format(resultGotFromDatabase.ServiceGroups));
-                endpointLogger.Report("Database says these are members: " + string.Join(", ", members));
-                endpointLogger.Report("We found these existing endpoints: " + string.Join(", ", existingEndpoints.Select(x => x.NodeID.ToString())));
+                endpointLogger.Log("Database services: " + resultGotFromDatabase.CollectedConsoleInfo.DumpObjectToString());
+                endpointLogger.Log("Database says these are members: " + string.Join(", ", members));
+                endpointLogger.Log("We found these existing endpoints: " + string.Join(", ", existingEndpoints.Select(x => x.NodeID.ToString())));
                 // Drops entries that no service group assigns any more, unless they are flagged as
                 // loopback or in setup. Flagged entries survive even when the database does not
                 // list them.
@@ -212,22 +214,22 @@ namespace Shell
                     x => x.KnownToBeLoopbackOrInSetupPhase == false
                         && members.Contains(x.NodeID) == false);
 
-                foreach (var service in resultGotFromDatabase.ServiceGroups)
+                foreach (var service in resultGotFromDatabase.CollectedConsoleInfo)
                 {
                     // A service listing the same license group ID twice makes ToDictionary throw.
-                    var licenseGroups = service.LicenseGroups.ToDictionary(x => x.ID);
-                    foreach (var i in service.Assignments)
+                    var licenseGroups = service.LicenseGroupInfos.ToDictionary(x => x.LicenseGroupID);
+                    foreach (var i in service.NodeInfos)
                     {
-                        endpointLogger.Report($"Database lists {i.NodeID}.");
+                        endpointLogger.Log($"Database lists {i.NodeID}.");
                         if (existingModelsLookup.ContainsKey(i.NodeID))
                         {
-                            endpointLogger.Report($"We found {i.NodeID} being discovered already.");
+                            endpointLogger.Log($"We found {i.NodeID} being discovered already.");
                         }
                         else if (licenseGroups.TryGetValue(i.LicenseGroupID, out var groupViewModel))
                         {
-                            endpointLogger.Report($"Database says it is in {i.LicenseGroupID}, which is {groupViewModel.Name}.");
+                            endpointLogger.Log($"Database says it is in {i.LicenseGroupID}, which is {groupViewModel.Name}.");
 
-                            var newWindowViewModel = new NodeInfoViewModel(service.Service, i, groupViewModel, localNode);
+                            var newWindowViewModel = new NodeInfoViewModel(service, i, groupViewModel, localNode);
                             var x = new EndpointItemViewModel(newWindowViewModel);
 
                             // One connection view model is cached per node, so a node that is
@@ -261,7 +263,7 @@ namespace Shell
                 // are missing from it.
                 LoopbackOrSetupEndpointIDs = newDiscoveredEndpointsBuilder.Select(x => x.NodeID).ToImmutableHashSet();
 
-                endpointLogger.Report("We think these should be displayed: " + string.Join(", ", LoopbackOrSetupEndpointIDs));
+                endpointLogger.Log("We think these should be displayed: " + string.Join(", ", LoopbackOrSetupEndpointIDs));
                 nodeHub.SetActiveIds(LoopbackOrSetupEndpointIDs);
 
                 AllEndpoints = newDiscoveredEndpointsBuilder.ToImmutable();
@@ -293,7 +295,7 @@ namespace Shell
                 var newDiscoveredEndpointsBuilder = AllEndpoints.ToBuilder();
                 foreach (var item in clientConnections)
                 {
-                    var clientWindow = newDiscoveredEndpointsBuilder.FirstOrDefault(x => x.NodeID == item.EndpointID);
+                    var clientWindow = newDiscoveredEndpointsBuilder.FirstOrDefault(x => x.NodeID == item.NodeID);
                     if (clientWindow != null)
                     {
                         ServiceUpgradeAvailability.Get(clientWindow.NodeID, clientWindow);
@@ -340,36 +342,36 @@ namespace Shell
 
             private void UpdateEndpointEntries()
             {
-                endpointLogger.Report("There're these in AllEndpoints: " + string.Join(", ", AllEndpoints.Select(x => x.NodeID.ToString())));
-                endpointLogger.Report("We have: " + string.Join(", ", LoopbackOrSetupEndpointIDs));
+                endpointLogger.Log("There're these in AllEndpoints: " + string.Join(", ", AllEndpoints.Select(x => x.NodeID.ToString())));
+                endpointLogger.Log("We have: " + string.Join(", ", LoopbackOrSetupEndpointIDs));
 
                 var visibleWindows = RemoveObsolete(AllEndpoints, out var obsolescenceEndpoints);
                 // The hub is told about the hidden IDs before the visible list is published.
                 nodeHub.RefreshNodes(obsolescenceEndpoints);
 
-                endpointLogger.Report("Visible endpoints: " + string.Join(", ", visibleWindows.Select(x => x.NodeID.ToString())));
+                endpointLogger.Log("Visible endpoints: " + string.Join(", ", visibleWindows.Select(x => x.NodeID.ToString())));
 
                 AllEndpointsMediator.Update(visibleWindows);
             }
 
             public ICurrentValue<ImmutableList<EndpointItemViewModel>> GetNodesStream()
             {
-                return AllEndpointsMediator.AsObservable();
+                return AllEndpointsMediator.CurrentValue;
             }
 
             private void LogServicesUpdated(ResolvedServices services)
             {
-                localNode.OfflineMessageQueue.Add("Database services updated: " + DebugFormatter.Format(services));
+                localNode.OfflineMessageQueue.Add("Database services updated: " + services.DumpObjectToString());
             }
 
             private void LicenseDatabaseUpdated(Unit _)
             {
-                endpointLogger.Report("LicenseDatabaseUpdated");
+                endpointLogger.Log("LicenseDatabaseUpdated");
                 localNode.OfflineMessageQueue.Add("LicenseDatabaseUpdated");
                 localNode.ExecuteWhenDatabaseGathersInfo(DatabaseGathersInfo);
             }
 
-            private void DatabaseGathersInfo(DiscoverySnapshot snapshot, IReadOnlyList<AuthenticationTicket> endpoints)
+            private void DatabaseGathersInfo(DirectoryCollectedConsoleInfoResponseModel snapshot, IReadOnlyList<AuthenticationTicket> endpoints)
             {
                 var context = new DispatchContext();
                 context.owner = this;
@@ -384,7 +386,7 @@ namespace Shell
             internal sealed partial class DispatchContext
             {
                 public IReadOnlyList<AuthenticationTicket> endpoints;
-                public DiscoverySnapshot snapshot;
+                public DirectoryCollectedConsoleInfoResponseModel snapshot;
                 public DiscoveredNodesTracker owner;
             }
         }

@@ -6,6 +6,7 @@ using System.Windows;
 using System.Windows.Threading;
 using Obvilin.Service.Shared;
 using Obvilin.Console.Windows;
+using Obvilin.Console.Common;
 
 namespace Shell {
 
@@ -198,7 +199,7 @@ namespace Shell {
 
                 public NicknameTracker(Guid nodeId) => this.nodeId = nodeId;
 
-                public ICurrentValue<string?> Nickname => nickname.AsObservable();
+                public ICurrentValue<string?> Nickname => nickname.CurrentValue;
 
                 /// <summary>
                 /// Refresh runs right after subscribing so the tracker shows a value without
@@ -221,9 +222,9 @@ namespace Shell {
                 public static
                 string? ComputeNickname(DemoProfile node, DisplayMode mode, Guid nodeId)
                 {
-                    var nick = NullIfBlank(node.vcw());
-                    var label = NullIfBlank(node.vcu());
-                    var name = NullIfBlank(node.ajgy);
+                    var nick = NullIfBlank(node.GetNickname());
+                    var label = NullIfBlank(node.GetLabel());
+                    var name = NullIfBlank(node.Name);
 
                     var baseLabel = label ?? name ?? $"{StringTable.Lookup(-274379132)}{nodeId}";
 
@@ -251,7 +252,7 @@ namespace Shell {
                     var entity = registry!.FindNode(nodeId);
                     if (entity != null)
                     {
-                        var mode = registry.utv().Value;
+                        var mode = registry.GetDisplayMode().Value;
                         var newValue = ComputeNickname(entity, mode, nodeId);
                         if (newValue != nickname.Value)
                             nickname.Update(newValue);
@@ -274,7 +275,7 @@ namespace Shell {
                 /// is never mutated in place; an unknown ID creates a new node with defaults for
                 /// the other fields.
                 /// </summary>
-                internal void Handle(EventPublisher.bjw updateEvent)
+                internal void Handle(NodeProfileUpdate updateEvent)
                 {
                     Guid id = updateEvent.NodeID;
                     var registry = owner.owner;
@@ -283,11 +284,11 @@ namespace Shell {
                     {
                         switch (updateEvent)
                         {
-                            case EventPublisher.bjx colorUpdate:
+                            case NodeColorUpdate colorUpdate:
                             {
                                 var node = existing.Clone();
-                                var color = colorUpdate.pzp();
-                                node.vcz(color == null ? default(HexColor?) : new HexColor(color));
+                                var color = colorUpdate.GetColor();
+                                node.SetColor(color == null ? default(HexColor?) : new HexColor(color));
                                 registry.SetNode(node);
                                 return;
                             }
@@ -295,32 +296,32 @@ namespace Shell {
                             {
                                 // When the update's flag is set it applies only if the node has no
                                 // name yet, so it cannot overwrite an existing name.
-                                if (nameUpdate.pzw() && existing.ajgy != null)
+                                if (nameUpdate.OnlyIfUnnamed() && existing.Name != null)
                                     return;
-                                var name = nameUpdate.pzu();
+                                var name = nameUpdate.GetName();
                                 // A missing name is ignored rather than clearing the current one.
                                 if (name == null)
                                     return;
                                 var node = existing.Clone();
-                                node.ajgy = name;
+                                node.Name = name;
                                 registry.SetNode(node);
                                 return;
                             }
-                            case EventPublisher.bjz dataUpdate:
+                            case NodeNicknameUpdate dataUpdate:
                             {
                                 var node = existing.Clone();
-                                node.vcx(dataUpdate.qaa());
+                                node.SetNickname(dataUpdate.GetNickname());
                                 registry.SetNode(node);
                                 return;
                             }
-                            case EventPublisher.bjv symbolUpdate:
+                            case NodeLabelUpdate symbolUpdate:
                             {
                                 // With the flag set, the update is skipped when the node already
                                 // has a label.
-                                if (symbolUpdate.pzj() && existing.vcu() != null)
+                                if (symbolUpdate.OnlyIfUnlabeled() && existing.GetLabel() != null)
                                     return;
                                 var node = existing.Clone();
-                                node.vcv(symbolUpdate.pzh());
+                                node.SetLabel(symbolUpdate.GetLabel());
                                 registry.SetNode(node);
                                 return;
                             }
@@ -334,27 +335,27 @@ namespace Shell {
                     {
                         switch (updateEvent)
                         {
-                            case EventPublisher.bjx colorUpdate:
+                            case NodeColorUpdate colorUpdate:
                             {
                                 var defaultName = StringTable.Lookup(-274358661);
-                                var color = colorUpdate.pzp();
+                                var color = colorUpdate.GetColor();
                                 registry.SetNode(new DemoProfile(id, defaultName, null, null, color == null ? default(HexColor?) : new HexColor(color)));
                                 return;
                             }
                             case NodeEvent nameUpdate:
                             {
-                                var name = nameUpdate.pzu();
+                                var name = nameUpdate.GetName();
                                 // No node is created from a name update that carries no name.
                                 if (name == null)
                                     return;
                                 registry.SetNode(new DemoProfile(id, name, null, null, null));
                                 return;
                             }
-                            case EventPublisher.bjz dataUpdate:
-                                registry.SetNode(new DemoProfile(id, StringTable.Lookup(-274358661), null, dataUpdate.qaa(), null));
+                            case NodeNicknameUpdate dataUpdate:
+                                registry.SetNode(new DemoProfile(id, StringTable.Lookup(-274358661), null, dataUpdate.GetNickname(), null));
                                 return;
-                            case EventPublisher.bjv symbolUpdate:
-                                registry.SetNode(new DemoProfile(id, StringTable.Lookup(-274358661), symbolUpdate.pzh(), null, null));
+                            case NodeLabelUpdate symbolUpdate:
+                                registry.SetNode(new DemoProfile(id, StringTable.Lookup(-274358661), symbolUpdate.GetLabel(), null, null));
                                 return;
                             default:
                                 throw new ArgumentOutOfRangeException(StringTable.Lookup(-274371992));
@@ -367,17 +368,17 @@ namespace Shell {
         internal
         sealed
         class LoginCoordinator {
-            azv context;
-            SessionContext account;
-            TaskCompletionSource<SessionContext?> resultSource;
+            SessionKey context;
+            AuthenticationTicketInformation account;
+            TaskCompletionSource<AuthenticationTicketInformation?> resultSource;
 
-            public LoginCoordinator(azv context, SessionContext account)
+            public LoginCoordinator(SessionKey context, AuthenticationTicketInformation account)
             {
                 this.context = context;
                 this.account = account;
                 // Continuations run asynchronously so TrySetResult in Complete does not run
                 // awaiting code inline on the caller's thread.
-                resultSource = new TaskCompletionSource<SessionContext?>(TaskCreationOptions.RunContinuationsAsynchronously);
+                resultSource = new TaskCompletionSource<AuthenticationTicketInformation?>(TaskCreationOptions.RunContinuationsAsynchronously);
             }
 
             public
@@ -388,11 +389,11 @@ namespace Shell {
                 // happens.
                 dispatcher.BeginInvoke(new Action(() =>
                 {
-                    bjq info = context.nxd();
-                    string label = info.aixs == null ? StringTable.Lookup(-274371118) : info.aixr.aimv;
+                    SessionKey.LoginAccount info = context.GetAccount();
+                    string label = info.User == null ? StringTable.Lookup(-274371118) : info.Account.Name;
                     var viewModel = new LoginAccountViewModel
                     {
-                        LoginVerification = new LoginVerificationInfo(info.pyo(), info.aixs?.ajcu ?? info.aixr.aimt, label, context.nxc())
+                        LoginVerification = new LoginVerificationInfo(info.LoginEmail, info.User?.Discriminant ?? info.Account.Discriminant, label, context.GetId())
                     };
                     var window = new LoginAccountView { ViewModel = viewModel };
                     window.SetCommandMap(App.Current().GetAppLogger());
@@ -408,11 +409,11 @@ namespace Shell {
             /// is recorded only for a non-null result.
             /// </summary>
             public
-            void Complete(SessionContext? result)
+            void Complete(AuthenticationTicketInformation? result)
             {
                 if (result != null)
                 {
-                    App.Current().GetActivityTracker().omd(context.nxc(), context, result);
+                    App.Current().GetActivityTracker().CompleteLogin(context.GetId(), context, result);
                     resultSource.TrySetResult(result);
                     return;
                 }
@@ -424,10 +425,10 @@ namespace Shell {
             /// context.
             /// </summary>
             public
-            Task<SessionContext?> ResolveAsync() => Task.Run<SessionContext?>(ResolveAsyncCore);
+            Task<AuthenticationTicketInformation?> ResolveAsync() => Task.Run<AuthenticationTicketInformation?>(ResolveAsyncCore);
 
             async
-            Task<SessionContext?> ResolveAsyncCore() => await resultSource.Task;
+            Task<AuthenticationTicketInformation?> ResolveAsyncCore() => await resultSource.Task;
         }
     }
 }

@@ -31,6 +31,8 @@ using Obvilin.Service.Shared;
 using Obvilin.Known;
 using Obvilin.RelayCommunicationCommon;
 using Obvilin.Console.Windows;
+using Obvilin.Console.Common.Connections;
+using Obvilin.RelayNode.NodeClientCommon;
 
 namespace Shell
 {
@@ -48,11 +50,11 @@ namespace Shell
         public IObservable<Unit> refreshStream;
         private static AppPaths serviceHost;
         private static CleanupScheduler serviceState;
-        private ThemeMode? systemThemeMode;
-        private ThemeMode? userThemeMode;
+        private global::ThemeMode? systemThemeMode;
+        private global::ThemeMode? userThemeMode;
         private BrushProvider shellCoordinator;
         private bool isNonProduction;
-        private StringPair2 platformInfo;
+        private BlipObvilinNetworkEnvironment platformInfo;
         private ActionHolder? clientInfo;
         private ServiceInfo serviceInfo;
         private bool startupScheduled;
@@ -60,12 +62,12 @@ namespace Shell
         private RemoteApiClient sessionRouter;
         private IUpgradeService? activityTracker;
         private NodeHub? networkState;
-        private ServiceBundle? storageBundle;
+        private StorageBundle? storageBundle;
         private NodeIdentity? activeTarget;
         private MainWindow2? dataStore;
         private AppPaths2 appPaths;
         private LoggerProvider loggerProvider;
-        private NodeBinding<NodeIdentity, CertificateKeyProvider> DeviceRegistry;
+        private NodeKeyContext<NodeIdentity, CertificateKeyProvider> DeviceRegistry;
         private AppPaths2 logger;
         private System.Threading.Timer refreshTimer;
         private DiscoveredNodesTracker? notifyHub;
@@ -73,7 +75,7 @@ namespace Shell
         private readonly NodeNameCache settingsStore = new NodeNameCache();
         private readonly Pipeline pipeline = new Pipeline();
         private Subject<Unit> themeChangedSubject = new Subject<Unit>();
-        private MutableCurrentValue<ThemeMode> themeModeState = new MutableCurrentValue<ThemeMode>(ThemeMode.Light, Lifetime.AppLifetime);
+        private MutableCurrentValue<global::ThemeMode> themeModeState = new MutableCurrentValue<global::ThemeMode>(global::ThemeMode.Light, Lifetime.AppLifetime);
         private readonly MutableCurrentValue<DisplayMode> displayModeState = new MutableCurrentValue<DisplayMode>(DisplayMode.NicknameInsteadOf, null);
         private TaskCompletionSource<bool> readySignal = new TaskCompletionSource<bool>(TaskCreationOptions.RunContinuationsAsynchronously);
         private readonly TrackingSetting mainScheduler = SchedulerHubFactory.Create();
@@ -84,7 +86,7 @@ namespace Shell
         private Action<ImmutableHashSet<string>> loggingFlagsSink = DelegateCache.Instance.DefaultLoggingFlagsHandler;
         private readonly MutableCurrentValue<IReadOnlyList<AuthenticationTicket>> availableItems = new MutableCurrentValue<IReadOnlyList<AuthenticationTicket>>(Array.Empty<AuthenticationTicket>(), Lifetime.AppLifetime);
         private readonly CompositeDisposable disposables = new CompositeDisposable();
-        private readonly MutableCurrentValue<NodeBinding<NodeIdentity, CertificateKeyProvider>?> pendingTargets = new MutableCurrentValue<NodeBinding<NodeIdentity, CertificateKeyProvider>?>(null, Lifetime.AppLifetime);
+        private readonly MutableCurrentValue<NodeKeyContext<NodeIdentity, CertificateKeyProvider>?> pendingTargets = new MutableCurrentValue<NodeKeyContext<NodeIdentity, CertificateKeyProvider>?>(null, Lifetime.AppLifetime);
         private readonly MutableCurrentValue<AppDataStore?> settingsHolder = new MutableCurrentValue<AppDataStore?>(null, Lifetime.AppLifetime);
 
         /// <summary>
@@ -109,9 +111,9 @@ namespace Shell
             ChangeStream<NodeConnectionViewModel>.Initialize();
             rootViewModel = new RootViewModel();
             RefreshSignal = new MutableCurrentValue<Unit>(Unit.Default, Lifetime.AppLifetime);
-            refreshStream = RefreshSignal.AsObservable();
+            refreshStream = RefreshSignal.CurrentValue;
             timeChangedSubject = new MutableCurrentValue<Unit>(Unit.Default, Lifetime.AppLifetime);
-            timeChanged = timeChangedSubject.AsObservable();
+            timeChanged = timeChangedSubject.CurrentValue;
             SystemEvents.TimeChanged += OnSystemTimeChanged;
         }
 
@@ -193,11 +195,11 @@ namespace Shell
             return pipeline;
         }
 
-        internal ThemeMode GetThemeMode()
+        internal global::ThemeMode GetThemeMode()
         {
             if (userThemeMode is null)
             {
-                return systemThemeMode ?? ThemeMode.Light;
+                return systemThemeMode ?? global::ThemeMode.Light;
             }
 
             return userThemeMode.Value;
@@ -205,20 +207,20 @@ namespace Shell
 
         internal void ToggleThemeMode()
         {
-            if (GetThemeMode() == ThemeMode.Light)
+            if (GetThemeMode() == global::ThemeMode.Light)
             {
-                ApplyThemeMode(ThemeMode.Dark);
+                ApplyThemeMode(global::ThemeMode.Dark);
                 return;
             }
 
-            ApplyThemeMode(ThemeMode.Light);
+            ApplyThemeMode(global::ThemeMode.Light);
         }
 
         internal bool? IsDarkTheme()
         {
             if (userThemeMode.HasValue)
             {
-                return userThemeMode.Value == ThemeMode.Dark;
+                return userThemeMode.Value == global::ThemeMode.Dark;
             }
 
             return null;
@@ -228,13 +230,13 @@ namespace Shell
         /// Updates the color mode based on the given value.
         /// </summary>
         /// <param name="colorMode">The color mode.</param>
-        internal void ApplyThemeMode(ThemeMode? colorMode)
+        internal void ApplyThemeMode(global::ThemeMode? colorMode)
         {
             userThemeMode = colorMode;
             if (colorMode is not null)
             {
                 ThemeManager.RegisterAutomaticThemes(null, null, null);
-                ThemeManager.CurrentTheme = colorMode.Value == ThemeMode.Dark ? darkThemeName : lightThemeName;
+                ThemeManager.CurrentTheme = colorMode.Value == global::ThemeMode.Dark ? darkThemeName : lightThemeName;
             }
             else
             {
@@ -260,9 +262,9 @@ namespace Shell
         /// Gets an observable of the color mode setting.
         /// </summary>
         /// <returns></returns>
-        internal ICurrentValue<ThemeMode> GetThemeState()
+        internal ICurrentValue<global::ThemeMode> GetThemeState()
         {
-            return themeModeState.AsObservable();
+            return themeModeState.CurrentValue;
         }
 
         /// <summary>
@@ -270,7 +272,7 @@ namespace Shell
         /// </summary>
         private void RefreshTheme()
         {
-            var isDarkMode = GetThemeMode() == ThemeMode.Dark;
+            var isDarkMode = GetThemeMode() == global::ThemeMode.Dark;
 
             base.Resources.MergedDictionaries.Last().MergedDictionaries[0].Source = isDarkMode
                 ? new Uri(StringTable.Lookup(-274374120), UriKind.RelativeOrAbsolute)
@@ -285,7 +287,7 @@ namespace Shell
 
         internal ICurrentValue<DisplayMode> GetDisplayModeState()
         {
-            return displayModeState.AsObservable();
+            return displayModeState.CurrentValue;
         }
 
         internal ActionHolder? ClientInfo
@@ -303,14 +305,14 @@ namespace Shell
         {
             appPaths = new AppPaths2(StringTable.Lookup(-274367182));
             isNonProduction = GetServiceHost().Options?.GetIsSecure() ?? false;
-            platformInfo = isNonProduction ? StringPair2.GetFallback() : StringPair2.GetPrimary();
+            platformInfo = isNonProduction ? BlipObvilinNetworkEnvironment.Debug : BlipObvilinNetworkEnvironment.Production;
             dataStore = new MainWindow2();
-            ExternalLauncher.SetErrorHandler(ShowErrorMessage);
+            ExternalLauncher.SetFallbackHandler(ShowErrorMessage);
             logger = new AppPaths2(null);
             InAppLog.SetInAppLogger(LogPair);
             AppDomain.CurrentDomain.FirstChanceException += OnFirstChanceException;
             AppDomain.CurrentDomain.UnhandledException += OnUnhandledException;
-            Services.GetCurrent().SetMessageHandler(LogIfMatch);
+            EndpointConnectionManager.Shared.SetLogger(LogIfMatch);
             Task.Run(LoadFirstNodeAsync);
             loggerProvider = new LoggerProvider(logger);
             Task.Run(StartupAsync);
@@ -379,7 +381,7 @@ namespace Shell
         /// <param name="connectInfo">The connection info.</param>
         /// <param name="register">The session owner.</param>
         /// <param name="configIfAny">The queue to bind the session to, if any.</param>
-        internal LoginCoordinator GetSession(SessionKey connectInfo, SessionContext register, TaskQueue? configIfAny)
+        internal LoginCoordinator GetSession(SessionKey connectInfo, AuthenticationTicketInformation register, TaskQueue? configIfAny)
         {
             var binder = new ContextBinder();
             binder.Queue = configIfAny;
@@ -401,7 +403,7 @@ namespace Shell
         /// </summary>
         /// <param name="clientId">The caller ID.</param>
         /// <param name="register">The owner the caller originated from.</param>
-        internal void ReleaseSession(long clientId, SessionContext? register)
+        internal void ReleaseSession(long clientId, AuthenticationTicketInformation? register)
         {
             lock (sessionCache)
             {
@@ -415,7 +417,7 @@ namespace Shell
 
         public ImmutableHashSet<string> GetLoggingFlags()
         {
-            return loggingFlags.Latest().Value;
+            return loggingFlags.Value;
         }
 
         internal void SetLoggingFlags(ImmutableHashSet<string> flags)
@@ -428,18 +430,18 @@ namespace Shell
             var bridge = new SettingsBridge();
             bridge.settingsSource = store;
             bridge.owner = this;
-            ObservableBindings.BindTo<DisplayMode, MutableCurrentValue<DisplayMode>>(
+            MutableCurrentValueExtensions.Populate<DisplayMode, MutableCurrentValue<DisplayMode>>(
                 bridge.settingsSource.GetSettings().NodeNameDisplayModeValues
-                    .MapTo<DisplayMode>(DelegateCache.Instance.ParseDisplayMode, null)
+                    .ToCurrentValue<DisplayMode>(DelegateCache.Instance.ParseDisplayMode, null)
                     .ObserveOn(RxApp.MainThreadScheduler),
                 displayModeState,
                 null);
             bridge.settingsSource.GetSettings().UseProductionEnvironment = !isNonProduction;
-            loggingFlags.Follow(bridge.settingsSource.GetSettings().LoggingFlagsValues);
+            loggingFlags.Succeed(bridge.settingsSource.GetSettings().LoggingFlagsValues);
             loggingFlagsSink = bridge.ApplyLoggingFlags;
             base.Dispatcher.BeginInvoke(new Action(bridge.ApplyTheme));
             ClockFonts.Subscribe(bridge.ApplyTimeSettings, bridge.LoadTimeSettings);
-            sessionRouter = new RemoteApiClient(new JsonHttpTransport(), new StringPair(platformInfo.GetKey(), platformInfo.GetValue()), loggerProvider.CreateLogger<RemoteApiClient>());
+            sessionRouter = new RemoteApiClient(new JsonHttpTransport(), new StringPair(platformInfo.DirectoryServer, platformInfo.DirectoryServer), loggerProvider.CreateLogger<RemoteApiClient>());
             var manager = new NodeCertificateManager(loggerProvider.CreateLogger<NodeCertificateManager>(), sessionRouter, bridge.settingsSource);
             notificationManager = manager;
             manager.Start();
@@ -455,7 +457,7 @@ namespace Shell
             return loggerProvider.CreateLogger<T>();
         }
 
-        internal StringPair2 GetPlatform()
+        internal BlipObvilinNetworkEnvironment GetPlatform()
         {
             return platformInfo;
         }
@@ -499,7 +501,7 @@ namespace Shell
             }
         }
 
-        internal ICurrentValue<NodeBinding<NodeIdentity, CertificateKeyProvider>?> PendingTargets => pendingTargets.AsObservable();
+        internal ICurrentValue<NodeKeyContext<NodeIdentity, CertificateKeyProvider>?> PendingTargets => pendingTargets.CurrentValue;
 
         /// <summary>
         /// Gets the simple settings.
@@ -528,14 +530,14 @@ namespace Shell
         /// </summary>
         private void UpdateSystemThemeMode()
         {
-            ThemeMode resolvedMode;
+            global::ThemeMode resolvedMode;
             if (ThemeManager.SystemApplicationMode == SystemApplicationMode.Light)
             {
-                resolvedMode = ThemeMode.Light;
+                resolvedMode = global::ThemeMode.Light;
             }
             else
             {
-                resolvedMode = ThemeMode.Dark;
+                resolvedMode = global::ThemeMode.Dark;
             }
             systemThemeMode = resolvedMode;
             RefreshTheme();
@@ -573,7 +575,7 @@ namespace Shell
             isShellCreated = true;
             base.Startup += (object sender, StartupEventArgs args) =>
             {
-                SetDispatcherContext(new DispatcherContext(base.Dispatcher, displayModeState.AsObservable()));
+                SetDispatcherContext(new DispatcherContext(base.Dispatcher, displayModeState.CurrentValue));
                 AppContext.SetSwitch(StringTable.Lookup(-274374092), false);
                 ActiproLicenseManager.RegisterLicense(StringTable.Lookup(-274374072), StringTable.Lookup(-274374041));
                 ThemeManager.BeginUpdate();

@@ -14,7 +14,7 @@ namespace Shell
 			this.InitializeComponent();
 			base.ViewModel = this.accountPanel.ViewModel;
 			// The panel closes its host window through this callback.
-			this.accountPanel.RequestClose = new Action(this.CloseWindow);
+			this.accountPanel.SignInFinished = new Action(this.CloseWindow);
 		}
 
 		/// <summary>
@@ -36,22 +36,22 @@ namespace Shell
 		/// </summary>
 		public Action GetCloseAction()
 		{
-			return this.accountPanel.CloseAction;
+			return this.accountPanel.SignInSucceeded;
 		}
 
 		internal void SetCloseAction(Action action)
 		{
-			this.accountPanel.CloseAction = action;
+			this.accountPanel.SignInSucceeded = action;
 		}
 
-		internal void SetCommandMap(CertificateAuthority<NodeIdentity, CertificateKeyProvider> commandMap)
+		internal void SetCommandMap(Obvilin.Backend.Client.IObvilinDirectoryService<NodeIdentity, CertificateKeyProvider> commandMap)
 		{
-			this.accountPanel.SetCommandMap(commandMap);
+			this.accountPanel.SetLoginService(commandMap);
 		}
 
-		public void SetResultHandler(Action<LoginResult?> handler)
+		public void SetResultHandler(Action<Obvilin.Backend.Client.DirectoryAccountLoginOutcome?> handler)
 		{
-			this.accountPanel.SetResultHandler(handler);
+			this.accountPanel.SetResultCallback(handler);
 		}
 
 		public void ResetForm()

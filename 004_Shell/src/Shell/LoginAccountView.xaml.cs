@@ -12,6 +12,9 @@ using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Controls;
 using Obvilin.RelayCommunicationCommon;
+using Obvilin.Backend.Client;
+using Obvilin.Console.Common;
+using MessagePack;
 
 namespace Shell
 {
@@ -35,13 +38,13 @@ namespace Shell
             this.WhenActivated(setup);
         }
 
-        private Action<LoginResult?>? postAction;
+        private Action<DirectoryAccountLoginOutcome?>? postAction;
 
-        private CertificateAuthority<NodeIdentity, CertificateKeyProvider> loginService;
+        private IObvilinDirectoryService<NodeIdentity, CertificateKeyProvider> loginService;
 
         private bool IsViewModelDirty;
 
-        public void SetResultCallback(Action<LoginResult?> a)
+        public void SetResultCallback(Action<DirectoryAccountLoginOutcome?> a)
         {
             postAction = a;
             this.FocusSignInButton();
@@ -84,22 +87,21 @@ namespace Shell
                 // Message boxes are shown only when no result callback is set; a caller that sets
                 // one gets the outcome instead.
                 bool showMessages = this.postAction == null;
-                LoginResult? outcome = null;
+                DirectoryAccountLoginOutcome? outcome = null;
                 IReadOnlyList<string>? alternatives = null;
 
                 try
                 {
-                    var result = await this.loginService.Login(target, email, alt, password, totp);
+                    var result = await this.loginService.AccountLoginConsole(target, email, alt, password, totp);
 
-                    if (result.Outcome == LoginResult.Success)
+                    if (result.Outcome == DirectoryAccountLoginOutcome.Success)
                     {
-                        var verification = result.Verification;
+                        var verification = result.SuccessfulModel;
                         if (verification != null)
                         {
-                            SessionContext? session = SessionContext.Derive(
-                                verification.Profile,
-                                App.Current().ActiveTarget.GetState().Keys,
-                                null
+                            AuthenticationTicketInformation? session = AuthenticationTicketInformation.TryCreate(
+                                MessagePackSerializer.Serialize(verification.AuthenticationTicket),
+                                App.Current().ActiveTarget.GetState().Keys
                                 );
                             // Derive may return null. Then success stays false and the outcome
                             // switch below finds no case for Success, so no message is shown.
@@ -114,11 +116,11 @@ namespace Shell
                                 }
                                 else
                                 {
-                                    AuthenticationTicketData acct = session.GetTransport();
+                                    AuthenticationTicketData acct = session.Data;
                                     App.Current().GetActivityTracker().AddSession(
-                                        new EndpointInfo2(new AccountStatusModel(acct.Account.FullEmailAddress, acct.Account.Discriminator, verification.Label),
-                                            acct.SecondaryAccount == null ? null : new UserInfo(acct.SecondaryAccount.FullEmailAddress, acct.SecondaryAccount.Discriminator), requiresTotp, session.GetPayload()),
-                                        verification.Token
+                                        new EndpointInfo2(new AccountStatusModel(acct.Account.Email, acct.Account.ID, verification.AccountName),
+                                            acct.AccountUser == null ? null : new UserInfo(acct.AccountUser.Email, acct.AccountUser.ID), requiresTotp, session.BytesRepresentation),
+                                        verification.AccountNeutralIdentifier
                                         );
                                 }
                                 success = true;
@@ -134,28 +136,28 @@ namespace Shell
                     {
                         switch (result.Outcome)
                         {
-                            case LoginResult.AmbiguousDiscriminator:
+                            case DirectoryAccountLoginOutcome.ErrorNeedsAccountDiscriminant:
                                 if (showMessages)
                                 {
                                     MessageBoxHelper.Show(window, "Email ambiguous. Please select your discriminator.", "Error", MessageBoxButton.OK, MessageBoxImage.Information);
                                 }
-                                alternatives = result.Details.Alternatives;
+                                alternatives = result.OutcomeExtraModel.AccountNeutralIdentifiers;
                                 hasAlternatives = true;
                                 break;
-                            case LoginResult.NeedsTotpToken:
+                            case DirectoryAccountLoginOutcome.ErrorTwoFactorAuthRequired:
                                 hasTotp = true;
                                 if (showMessages)
                                 {
                                     MessageBoxHelper.Show(window, "Login requires two factor authentication, but login code is not available.", "Error", MessageBoxButton.OK, MessageBoxImage.Information);
                                 }
                                 break;
-                            case LoginResult.PasswordKeyFailure:
+                            case DirectoryAccountLoginOutcome.ErrorAuthFailure:
                                 if (showMessages)
                                 {
                                     MessageBoxHelper.Show(window, "Login failure.", "Error", MessageBoxButton.OK, MessageBoxImage.Error);
                                 }
                                 break;
-                            case LoginResult.UnmetConditionsOrWeakPassword:
+                            case DirectoryAccountLoginOutcome.ErrorAccountNotActivated:
                                 if (showMessages)
                                 {
                                     var wpw = new ResetPasswordRequestView();
@@ -218,7 +220,7 @@ namespace Shell
             }
         }
 
-        internal void SetLoginService(CertificateAuthority<NodeIdentity, CertificateKeyProvider> a)
+        internal void SetLoginService(IObvilinDirectoryService<NodeIdentity, CertificateKeyProvider> a)
         {
             loginService = a;
         }
@@ -281,7 +283,7 @@ namespace Shell
         internal static string? FindAccountDisplayName(string alternative)
         {
             return App.Current().GetActivityTracker().GetSessions().Value.Values
-                .FirstOrDefault(s => s.GetEndpoint().Record.Discriminator == alternative)?.GetEndpoint().Record.Label;
+                .FirstOrDefault(s => s.GetEndpoint().Record.Id.ToString() == alternative)?.GetEndpoint().Record.Status;
         }
 
         private static Visibility ToTwoFactorVisibility(bool visible)

@@ -253,7 +253,7 @@ namespace Shell
 				text = instanceId;
 			}
 			string prefix = text;
-			log.Debug(StringTable.Lookup(-274362206) + prefix + StringTable.Lookup(-274385254) + message);
+			log.Log(StringTable.Lookup(-274362206) + prefix + StringTable.Lookup(-274385254) + message);
 		}
 
 		/// <summary>

@@ -130,7 +130,7 @@ namespace Obvilin.Console.Windows.Controls
                 .ToPropertyEx(this, x => x.LoginAlternativeIsVisible);
                 // The e-mail field is hidden while a verification is pending, because it is not
                 // required then.
-                this.WhenAnyValue(
+                this.WhenAnyValue<LoginAccountViewModel, bool, LoginVerificationInfo?>(
                     x => x.LoginVerification,
                     static loginVerification => loginVerification is null)
                 .ToPropertyEx(this, x => x.EmailAddressIsVisible);
