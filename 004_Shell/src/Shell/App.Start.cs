@@ -43,14 +43,20 @@ namespace Shell
         {
             await InitializeAsync();
             InitializeShell(settingsHolder.Value!);
+            shellReady.TrySetResult(true);
         }
 
         /// <summary>
-        /// Once the store is open, starts the licence database, the node hub and the endpoint list.
+        /// Set once the directory client and the node certificates run.
+        /// </summary>
+        private readonly TaskCompletionSource<bool> shellReady = new TaskCompletionSource<bool>(TaskCreationOptions.RunContinuationsAsynchronously);
+
+        /// <summary>
+        /// Once the directory client runs, starts the licence database, the node hub and the endpoint list.
         /// </summary>
         private async Task StartupAsync()
         {
-            await readySignal.Task;
+            await shellReady.Task;
             var store = settingsHolder.Value!;
             var tracker = new UpgradeService(sessionRouter, store, notificationManager.Identities, availableItems);
             var hub = new NodeHub(EndpointConnectionManager.Shared, platformInfo, tracker, loggingSubject.GetMerged(), LogIfMatch);
