@@ -18,7 +18,7 @@ internal sealed class CertificateKeyProvider : INodeIdentityCertificates
     private readonly X509Certificate2 certificate;
     private readonly IReadOnlyList<X509Certificate2> certificateChain;
 
-    private KeyRegistry.SigningKeySet keys;
+    private CACertificateSieve.CurrentCACertificatesRSAAlternatives keys;
 
     public CertificateKeyProvider(X509Certificate2 certificate, IReadOnlyList<X509Certificate2> certificateChain)
     {
@@ -88,12 +88,12 @@ internal sealed class CertificateKeyProvider : INodeIdentityCertificates
         return this.certificateChain;
     }
 
-    public void SetKeys(KeyRegistry.SigningKeySet keySet)
+    public void SetKeys(CACertificateSieve.CurrentCACertificatesRSAAlternatives keySet)
     {
         this.Keys = keySet;
     }
 
-    public KeyRegistry.SigningKeySet Keys
+    public CACertificateSieve.CurrentCACertificatesRSAAlternatives Keys
     {
         get
         {
@@ -112,13 +112,13 @@ internal sealed class CertificateKeyProvider : INodeIdentityCertificates
     /// </summary>
     public (byte[] PublicKeyInfo, RSA PublicKey)? GetFirstKeyPair()
     {
-        KeyRegistry.SigningKeySet keySet = this.Keys;
+        CACertificateSieve.CurrentCACertificatesRSAAlternatives keySet = this.Keys;
 
         if (keySet != null)
         {
             // A key set that holds no keys falls through to the certificate instead of returning
             // null.
-            RSA signingKey = keySet.GetKeys().FirstOrDefault();
+            RSA signingKey = keySet.Alternatives.FirstOrDefault();
 
             if (signingKey != null)
             {

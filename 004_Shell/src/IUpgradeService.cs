@@ -113,7 +113,9 @@ internal sealed class UpgradeService : IUpgradeService
         this.identity = identity;
         this.tickets = tickets;
         resolver = new IUpgradeService.LicenseGroupResolver(store.LoadKnownLicenseGroups());
+        // A row whose data did not read back is skipped.
         var stored = store.LoadAccounts()
+            .Where(row => row.data != null)
             .Select(row => MessagePackSerializer.Deserialize<IUpgradeService.Session>(row.data))
             .ToDictionary(session => session.Endpoint.GetPrimaryId());
         sessions = new MutableCurrentValue<IReadOnlyDictionary<Guid, IUpgradeService.Session>>(stored, Lifetime.AppLifetime);

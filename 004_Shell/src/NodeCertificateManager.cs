@@ -8,6 +8,7 @@ using System.Security.Cryptography.X509Certificates;
 using System.Threading.Tasks;
 using Obvilin.Service.Shared;
 using Obvilin.Backend.Client;
+using Obvilin.RelayCommunicationCommon;
 
 internal sealed partial class NodeCertificateManager : IRunnable
 {
@@ -201,9 +202,9 @@ internal sealed partial class NodeCertificateManager : IRunnable
             if (store.GetSettings().KnownCACertificatesDataFetched is { } fetched
                 && fetched > fetchedAfter
                 && store.GetSettings().KnownCACertificatesData is { } cachedData
-                && KeyRegistry.BuildFromBytes(cachedData, now, certificateGuid.Value) is { } cachedKeys)
+                && CACertificateSieve.GetRSAAlternatives(cachedData, now, certificateGuid.Value) is { } cachedKeys)
             {
-                logger.LogInformation(StringTable.Lookup(-274352932), cachedKeys.GetSummary());
+                logger.LogInformation(StringTable.Lookup(-274352932), cachedKeys.Summary);
                 keyProvider.SetKeys(cachedKeys);
                 return;
             }
@@ -220,14 +221,14 @@ internal sealed partial class NodeCertificateManager : IRunnable
         {
             logger.LogInformation(StringTable.Lookup(-274352351), payload.DirectoryEnvironmentVariant);
 
-            var keys = KeyRegistry.Build(payload, now, certificateGuid.Value);
+            var keys = CACertificateSieve.GetRSAAlternatives(payload, now, certificateGuid.Value);
             if (keys is not null)
             {
-                logger.LogInformation(StringTable.Lookup(-274352310), keys.GetSummary());
+                logger.LogInformation(StringTable.Lookup(-274352310), keys.Summary);
                 // Timestamp and data are written together so the age check above always refers to
                 // this payload.
                 store.GetSettings().KnownCACertificatesDataFetched = now;
-                store.GetSettings().KnownCACertificatesData = keys.GetPayload();
+                store.GetSettings().KnownCACertificatesData = keys.SerializedRecreation;
                 keyProvider.SetKeys(keys);
             }
         }
