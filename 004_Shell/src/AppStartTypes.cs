@@ -94,13 +94,6 @@ internal sealed class NodeNameCache
 }
 
 /// <summary>
-/// The console's own release and updates.
-/// </summary>
-public sealed class ServiceInfo
-{
-}
-
-/// <summary>
 /// The stores a running console keeps.
 /// </summary>
 internal sealed class StorageBundle

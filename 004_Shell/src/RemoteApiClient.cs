@@ -301,6 +301,14 @@ internal sealed class RemoteApiClient : IObvilinDirectoryService<NodeIdentity, C
     public Task<AuthenticatedResult<bool?>> AccountInvalidatePairingKeys(AuthenticationTicket authenticationTicket, Guid accountID, Guid? licenseGroupID)
         => PostAuthenticatedAsync<DirectoryAccountInvalidatePairingKeysResponseModel, bool?>("/directory/account/invalidate-pairing-keys", new DirectoryAccountInvalidatePairingKeysRequestModel(authenticationTicket, accountID, licenseGroupID), r => r.Success);
 
+    /// <summary>
+    /// A release package's bytes by its ID, or null when none came.
+    /// </summary>
+    public Task<byte[]?> DownloadReleaseIDAsync(string id)
+        => transport.CreateClient(string.Empty).Reliable(logger).TrySendWithRetries<byte[]?>(
+            () => new HttpRequestMessage(HttpMethod.Get, environment.DirectoryServer.PathToEndpoint("/releases/download/" + Uri.EscapeDataString(id))),
+            async response => response.StatusCode == HttpStatusCode.OK ? await response.Content.ReadAsByteArrayAsync() : null);
+
     public Task<ReleasesInfoResponseModel> GetReleasesAsync(NodeIdentity nodeIdentity, DirectoryNodeVersionReportInfo nodeVersionReportInfo)
     {
         var request = Sign<ReleasesReleaseCheckVersionReportSignedDataRequestModel, ReleasesReleaseCheckVersionReportRequestModel>(

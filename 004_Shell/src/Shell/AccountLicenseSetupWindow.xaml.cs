@@ -30,11 +30,11 @@ public sealed partial class AccountLicenseSetupWindow : Window
 
     private SetupMode mode;
 
-    public ICurrentValue<ImmutableList<NodeViewModel>> AccountGroupsSource { get; internal set; }
+    public ICurrentValue<ImmutableList<EndpointItemViewModel>> AccountGroupsSource { get; internal set; }
 
-    private NodeViewModel? selectedAccountNode;
+    private EndpointItemViewModel? selectedAccountNode;
 
-    private NodeViewModel? selectedTargetNode;
+    private EndpointItemViewModel? selectedTargetNode;
 
     private AccountLicenseGroupToSetUpWith? selectedAccountLicenseGroup;
 
@@ -127,7 +127,7 @@ public sealed partial class AccountLicenseSetupWindow : Window
 
     private void OnAccountListSelectionChanged(object a, SelectionChangedEventArgs b)
     {
-        if (accountList.SelectedItem is NodeViewModel selectedItem)
+        if (accountList.SelectedItem is EndpointItemViewModel selectedItem)
         {
             selectedAccountNode = selectedItem;
             accountSelectPage.NextButtonEnabled = true;
@@ -246,7 +246,7 @@ public sealed partial class AccountLicenseSetupWindow : Window
 
     private void OnGroupListSelectionChanged(object a, SelectionChangedEventArgs b)
     {
-        if (groupList.SelectedItem is NodeViewModel selectedItem)
+        if (groupList.SelectedItem is EndpointItemViewModel selectedItem)
         {
             selectedTargetNode = selectedItem;
             targetPage.NextButtonEnabled = true;
@@ -281,7 +281,7 @@ public sealed partial class AccountLicenseSetupWindow : Window
         // empty space or a scrollbar has no container and is ignored.
         if (ItemsControl.ContainerFromElement(a as ListBox, b.OriginalSource as DependencyObject) is ListBoxItem
             {
-                Content: NodeViewModel, IsSelected: true
+                Content: EndpointItemViewModel, IsSelected: true
             })
             setUpWizard.GoToNextPage();
     }
@@ -290,7 +290,7 @@ public sealed partial class AccountLicenseSetupWindow : Window
     {
         if (ItemsControl.ContainerFromElement(a as ListBox, b.OriginalSource as DependencyObject) is ListBoxItem
             {
-                Content: NodeViewModel, IsSelected: true
+                Content: EndpointItemViewModel, IsSelected: true
             })
             setUpWizard.GoToNextPage();
     }
@@ -319,7 +319,7 @@ public sealed partial class AccountLicenseSetupWindow : Window
 
         public Action<IServiceConfigurationConnection>? onUpdate;
 
-        public Func<NodeViewModel, bool>? nodeMatcher;
+        public Func<EndpointItemViewModel, bool>? nodeMatcher;
 
         internal void OnUpdate(IServiceConfigurationConnection? a)
         {
@@ -335,7 +335,7 @@ public sealed partial class AccountLicenseSetupWindow : Window
             a.ApplyLicense(setUpTarget.LicenseGroup.GetKey(), true);
         }
 
-        internal void OnAccountsLoaded(ImmutableList<NodeViewModel> a)
+        internal void OnAccountsLoaded(ImmutableList<EndpointItemViewModel> a)
         {
             var action = new NodeSelectionAction { context = this };
 
@@ -358,7 +358,7 @@ public sealed partial class AccountLicenseSetupWindow : Window
         /// chosen group. A node with the right ID that is still in another group keeps the wait
         /// going.
         /// </summary>
-        internal bool MatchesNodeGroup(NodeViewModel a) =>
+        internal bool MatchesNodeGroup(EndpointItemViewModel a) =>
             a.NodeID == nodeId && a.LicenseGroupIDGroupKey.LicenseGroupID == setUpTarget.LicenseGroup.LicenseGroupID;
     }
 
@@ -385,9 +385,9 @@ public sealed partial class AccountLicenseSetupWindow : Window
 
         public static Func<long?, bool>? hasValueFilter;
 
-        public static Func<NodeViewModel, bool>? nodeFilter;
+        public static Func<EndpointItemViewModel, bool>? nodeFilter;
 
-        public static Func<ImmutableList<NodeViewModel>, IReadOnlyList<NodeViewModel>>? nodeListProjector;
+        public static Func<ImmutableList<EndpointItemViewModel>, IReadOnlyList<EndpointItemViewModel>>? nodeListProjector;
 
         public static Func<IServiceConfigurationConnection?, bool>? notNullFilter;
 
@@ -397,15 +397,15 @@ public sealed partial class AccountLicenseSetupWindow : Window
 
         public static Func<LicenseGroupSummary, string>? groupNameSelector;
 
-        public static Func<NodeViewModel, Guid>? nodeIdSelector;
+        public static Func<EndpointItemViewModel, Guid>? nodeIdSelector;
 
-        public static Func<NodeViewModel, string>? majorDetailSelector;
+        public static Func<EndpointItemViewModel, string>? majorDetailSelector;
 
         internal void DoNothing() { }
 
         internal bool HasLongValue(long? a) => a.HasValue;
 
-        internal bool MatchesLicenseGroupId(NodeViewModel a) => a.LicenseGroupIDGroupKey == LicenseGroupKey.None();
+        internal bool MatchesLicenseGroupId(EndpointItemViewModel a) => a.LicenseGroupIDGroupKey == LicenseGroupKey.None();
 
         internal bool IsNotNull(IServiceConfigurationConnection? a) => a is not null;
 
@@ -415,9 +415,9 @@ public sealed partial class AccountLicenseSetupWindow : Window
 
         internal string GetGroupName(LicenseGroupSummary a) => a.GetName();
 
-        internal Guid GetNodeId(NodeViewModel a) => a.NodeID;
+        internal Guid GetNodeId(EndpointItemViewModel a) => a.NodeID;
 
-        internal string GetMajorDetail(NodeViewModel a) => a.MajorDetail;
+        internal string GetMajorDetail(EndpointItemViewModel a) => a.MajorDetail;
     }
 
     private sealed class LicenseGroupFilter
@@ -428,12 +428,12 @@ public sealed partial class AccountLicenseSetupWindow : Window
 
         public HashSet<Guid> excludedNodeIds = null!;
 
-        public Func<NodeViewModel, bool>? groupMatcher;
+        public Func<EndpointItemViewModel, bool>? groupMatcher;
 
-        internal bool MatchesGroupId(NodeViewModel a) =>
+        internal bool MatchesGroupId(EndpointItemViewModel a) =>
             a.LicenseGroupIDGroupKey.LicenseGroupID == licenseGroupId;
 
-        internal bool MatchesGroupIdExcludingNodes(NodeViewModel a) =>
+        internal bool MatchesGroupIdExcludingNodes(EndpointItemViewModel a) =>
             !excludedNodeIds.Contains(a.NodeID) && a.LicenseGroupIDGroupKey.LicenseGroupID == licenseGroupId;
     }
 
@@ -532,7 +532,7 @@ public sealed partial class AccountLicenseSetupWindow : Window
 
     private sealed class NodeSelectionAction
     {
-        public NodeViewModel? matchedNode;
+        public EndpointItemViewModel? matchedNode;
 
         public LicenseSetUpClosure context = null!;
 

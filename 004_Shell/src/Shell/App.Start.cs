@@ -57,6 +57,7 @@ namespace Shell
         private async Task StartupAsync()
         {
             await shellReady.Task;
+            serviceInfo = new ServiceInfo(sessionRouter, () => ActiveTarget, GetPathResolver());
             var store = settingsHolder.Value!;
             var tracker = new UpgradeService(sessionRouter, store, notificationManager.Identities, availableItems);
             var hub = new NodeHub(EndpointConnectionManager.Shared, platformInfo, tracker, loggingSubject.GetMerged(), LogIfMatch);

@@ -71,7 +71,7 @@ namespace Shell
 
             // The resolver is called on every change of CombinedInfo or of the resolver itself.
             // The returned element is owned by this grid until the next refresh.
-            UIElement? headerContent = TabHeaderResolver.Resolve(CombinedInfo);
+            UIElement? headerContent = TabHeaderResolver.CreateView(CombinedInfo);
             if (headerContent is not null)
             {
                 HeaderTextBlock.Visibility = Visibility.Collapsed;

@@ -51,7 +51,7 @@ public sealed partial class MainWindow : Window, ITabHeaderResolver
     /// Per-node endpoint documents keyed "Node:{NodeID}"; CreateView looks tabs up here by the same
     /// key.
     /// </summary>
-    private DocumentRegistry<EndpointHostView> _endpointDocuments;
+    private DockWindowManager<EndpointHostView> _endpointDocuments;
 
     private TimeZoneWindow? _timeZoneWindow;
 
@@ -104,7 +104,7 @@ public sealed partial class MainWindow : Window, ITabHeaderResolver
     /// menu and returns early with the flag false; every other node gets an optional remove item
     /// plus upgrade items and the flag true.
     /// </summary>
-    private NodeListView.NodeMenu BuildNodeMenu(NodeViewModel node)
+    private NodeListView.NodeMenu BuildNodeMenu(EndpointItemViewModel node)
     {
         var items = new List<NodeListView.NodeMenuItem>();
         // True while the last added item is a separator; blocks doubled separators.
@@ -280,7 +280,7 @@ public sealed partial class MainWindow : Window, ITabHeaderResolver
     /// Opens or focuses one endpoint document per node. endpointId is not used here. Nodes without
     /// a discovered endpoint are ignored.
     /// </summary>
-    private void OpenEndpointDocument(NodeViewModel node, Guid? endpointId, ILabeledItem? context)
+    private void OpenEndpointDocument(EndpointItemViewModel node, Guid? endpointId, ILabeledItem? context)
     {
         var documentKey = $"Node:{node.NodeID}";
         if (node.DiscoveredEndpointViewModel != null)
@@ -288,7 +288,7 @@ public sealed partial class MainWindow : Window, ITabHeaderResolver
             // Set by the factory, so it tells apart a freshly created document from one that was
             // only activated.
             var created = false;
-            this._endpointDocuments.OpenOrActivate(
+            this._endpointDocuments.OpenWindow(
                 documentKey,
                 site =>
                 {
@@ -303,14 +303,14 @@ public sealed partial class MainWindow : Window, ITabHeaderResolver
                         view.SetPendingContext(context);
                     }
 
-                    return new DocumentEntry<EndpointHostView>(document, view);
+                    return new DocumentPair<EndpointHostView>(document, view);
                 });
             if (!created && context != null)
             {
-                var existing = this._endpointDocuments.Find(documentKey);
+                var existing = this._endpointDocuments.GetDockingWindowComponent(documentKey);
                 if (existing != null)
                 {
-                    existing.GetView().ApplyContext(context);
+                    existing.GetElement().ApplyContext(context);
                 }
             }
         }
@@ -348,31 +348,31 @@ public sealed partial class MainWindow : Window, ITabHeaderResolver
     /// Resolves the body shown for a tab key: the fixed nodes key, then endpoint, upgrade and
     /// account registries in that order; unknown keys give null.
     /// </summary>
-    public UIElement? CreateView(TabHeaderControl.CombinedTabInfo info)
+    public UIElement? CreateView(DocumentTabHeaderView.CombinedTabInfo info)
     {
         if (info.GetResourceKey() == "TRAHISON817_PRESENTATION")
         {
             return new MessageView();
         }
 
-        var endpointDocument = this._endpointDocuments.Find(info.GetResourceKey());
+        var endpointDocument = this._endpointDocuments.GetDockingWindowComponent(info.GetResourceKey());
         if (endpointDocument != null)
         {
-            return endpointDocument.GetView().DataModel;
+            return endpointDocument.GetElement().DataModel;
         }
 
-        var upgradeDocument = this._coordinator.GetUpgradeDocuments().Find(info.GetResourceKey());
+        var upgradeDocument = this._coordinator.GetUpgradeDocuments().GetDockingWindowComponent(info.GetResourceKey());
         if (upgradeDocument != null)
         {
-            return upgradeDocument.GetView().SummaryPanel;
+            return upgradeDocument.GetElement().SummaryPanel;
         }
 
-        var accountDocument = this._coordinator.GetEndpointDocuments().Find(info.GetResourceKey());
+        var accountDocument = this._coordinator.GetEndpointDocuments().GetDockingWindowComponent(info.GetResourceKey());
         if (accountDocument != null)
         {
             return new CombinedDataView
             {
-                CombinedDataModel = new CombinedDataView.ModelWrapper(accountDocument.GetView().AccountStatus),
+                CombinedDataModel = new CombinedDataView.ModelWrapper(accountDocument.GetElement().AccountStatus),
             };
         }
 
@@ -403,12 +403,12 @@ public sealed partial class MainWindow : Window, ITabHeaderResolver
         this._nodeListView = new NodeListView();
         this._nodeListView.Attach(this._coordinator);
         var headerConverter = new HeaderConverter();
-        var headerFactory = new FrameworkElementFactory(typeof(TabHeaderControl));
+        var headerFactory = new FrameworkElementFactory(typeof(DocumentTabHeaderView));
         // Goes through the proxy so that headers resolve their views via this window's CreateView.
-        headerFactory.SetValue(TabHeaderControl.TabHeaderResolverProperty, this._viewProvider);
+        headerFactory.SetValue(DocumentTabHeaderView.TabHeaderResolverProperty, this._viewProvider);
         // The empty binding passes each tab's DataContext, the CombinedTabInfo made by
         // HeaderConverter, to the header control.
-        headerFactory.SetBinding(TabHeaderControl.CombinedInfoProperty, new Binding());
+        headerFactory.SetBinding(DocumentTabHeaderView.CombinedInfoProperty, new Binding());
         var tabStyle = new Style(typeof(AdvancedTabItem));
         tabStyle.Setters.Add(
             new Setter(
@@ -579,7 +579,7 @@ public sealed partial class MainWindow : Window, ITabHeaderResolver
                 Margin = new Thickness(20, 32, 20, 0),
             };
             diagnosticsButton.Click += (_, _) =>
-                new DiagnosticsWindow { WindowStartupLocation = WindowStartupLocation.CenterScreen }.Show();
+                new LogViewerWindow { WindowStartupLocation = WindowStartupLocation.CenterScreen }.Show();
             this.actionPanel.Children.Add(diagnosticsButton);
 
             void Connect(string nodeName, bool isPrimary)
@@ -822,7 +822,7 @@ public sealed partial class MainWindow : Window, ITabHeaderResolver
 
     private void OnDiagnosticsClick(object sender, RoutedEventArgs e)
     {
-        new DiagnosticsWindow { WindowStartupLocation = WindowStartupLocation.CenterScreen }.Show();
+        new LogViewerWindow { WindowStartupLocation = WindowStartupLocation.CenterScreen }.Show();
     }
 
     /// <summary>
@@ -866,7 +866,7 @@ public sealed partial class MainWindow : Window, ITabHeaderResolver
             this._inner = inner;
         }
 
-        public UIElement? CreateView(TabHeaderControl.CombinedTabInfo info)
+        public UIElement? CreateView(DocumentTabHeaderView.CombinedTabInfo info)
         {
             return this._inner.CreateView(info);
         }
@@ -883,7 +883,7 @@ public sealed partial class MainWindow : Window, ITabHeaderResolver
             // Produces header info only when both bindings give strings, key first and then title;
             // otherwise null.
             return values is [string key, string title]
-                       ? new TabHeaderControl.CombinedTabInfo(key, title)
+                       ? new DocumentTabHeaderView.CombinedTabInfo(title, key)
                        : null;
         }
 
@@ -899,63 +899,63 @@ public sealed partial class MainWindow : Window, ITabHeaderResolver
     /// </summary>
     private sealed class DockSiteCoordinator : NodeListView.INodeMenuSource
     {
-        private readonly Action<NodeViewModel, Guid?, ILabeledItem?> _openNode;
+        private readonly Action<EndpointItemViewModel, Guid?, ILabeledItem?> _openNode;
         private readonly DockSite _dockSite;
-        private readonly Func<NodeViewModel, NodeListView.NodeMenu> _buildNodeMenu;
-        private readonly IDocumentRegistry<AccountAdminView> _endpointDocuments;
-        private readonly IDocumentRegistry<UpgradeDocumentView> _upgradeDocuments;
-        private readonly IDocumentRegistry<Control> _controls;
+        private readonly Func<EndpointItemViewModel, NodeListView.NodeMenu> _buildNodeMenu;
+        private readonly WindowManagerBase<AccountAdminView> _endpointDocuments;
+        private readonly WindowManagerBase<ActiveUpgradeDetailInformationWindow> _upgradeDocuments;
+        private readonly WindowManagerBase<Control> _controls;
         /// <summary>
         /// Starts with an empty list, so subscribers see a value before the first node update.
         /// </summary>
-        private readonly MutableCurrentValue<ImmutableList<NodeViewModel>> _nodes =
-            new MutableCurrentValue<ImmutableList<NodeViewModel>>(
-                ImmutableList<NodeViewModel>.Empty, Lifetime.AppLifetime);
+        private readonly MutableCurrentValue<ImmutableList<EndpointItemViewModel>> _nodes =
+            new MutableCurrentValue<ImmutableList<EndpointItemViewModel>>(
+                ImmutableList<EndpointItemViewModel>.Empty, Lifetime.AppLifetime);
 
         public DockSiteCoordinator(
-            Action<NodeViewModel, Guid?, ILabeledItem?> openNode,
+            Action<EndpointItemViewModel, Guid?, ILabeledItem?> openNode,
             DockSite dockSite,
-            Func<NodeViewModel, NodeListView.NodeMenu> buildNodeMenu)
+            Func<EndpointItemViewModel, NodeListView.NodeMenu> buildNodeMenu)
         {
             this._openNode = openNode;
             this._dockSite = dockSite;
             this._buildNodeMenu = buildNodeMenu;
-            this._endpointDocuments = new DocumentRegistry<AccountAdminView>(dockSite);
-            this._upgradeDocuments = new DocumentRegistry<UpgradeDocumentView>(dockSite);
-            this._controls = new DocumentRegistry<Control>(dockSite);
+            this._endpointDocuments = new DockWindowManager<AccountAdminView>(dockSite);
+            this._upgradeDocuments = new DockWindowManager<ActiveUpgradeDetailInformationWindow>(dockSite);
+            this._controls = new DockWindowManager<Control>(dockSite);
         }
 
-        public NodeListView.NodeMenu BuildNodeMenu(NodeViewModel node)
+        public NodeListView.NodeMenu BuildNodeMenu(EndpointItemViewModel node)
         {
             return this._buildNodeMenu.Invoke(node);
         }
 
-        public void OpenNode(NodeViewModel node, Guid? endpointId = default, ILabeledItem? context = null)
+        public void OpenNode(EndpointItemViewModel node, Guid? endpointId = default, ILabeledItem? context = null)
         {
             this._openNode.Invoke(node, endpointId, context);
         }
 
-        public ICurrentValue<ImmutableList<NodeViewModel>> GetNodes()
+        public ICurrentValue<ImmutableList<EndpointItemViewModel>> GetNodes()
         {
             return this._nodes.AsObservable();
         }
 
-        public IDocumentRegistry<AccountAdminView> GetEndpointDocuments()
+        public WindowManagerBase<AccountAdminView> GetEndpointDocuments()
         {
             return this._endpointDocuments;
         }
 
-        public IDocumentRegistry<UpgradeDocumentView> GetUpgradeDocuments()
+        public WindowManagerBase<ActiveUpgradeDetailInformationWindow> GetUpgradeDocuments()
         {
             return this._upgradeDocuments;
         }
 
-        public IDocumentRegistry<Control> GetControls()
+        public WindowManagerBase<Control> GetControls()
         {
             return this._controls;
         }
 
-        public void UpdateNodes(ImmutableList<NodeViewModel> nodes)
+        public void UpdateNodes(ImmutableList<EndpointItemViewModel> nodes)
         {
             this._nodes.Update(nodes);
         }

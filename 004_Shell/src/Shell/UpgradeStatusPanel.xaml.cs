@@ -27,7 +27,7 @@ namespace Shell
         private readonly ReactiveValue<bool> isStartedValue;
         private Guid? nodeId;
 
-        public static readonly DependencyProperty PotentialEndpointViewModelProperty = DependencyProperty.Register(StringTable.Lookup(-274416420), type: typeof(NodeViewModel), ownerType: typeof(UpgradeStatusPanel), typeMetadata: new PropertyMetadata(propertyChangedCallback: OnPotentialEndpointViewModelChanged));
+        public static readonly DependencyProperty PotentialEndpointViewModelProperty = DependencyProperty.Register(StringTable.Lookup(-274416420), type: typeof(EndpointItemViewModel), ownerType: typeof(UpgradeStatusPanel), typeMetadata: new PropertyMetadata(propertyChangedCallback: OnPotentialEndpointViewModelChanged));
 
         private static void OnPotentialEndpointViewModelChanged(DependencyObject sender, DependencyPropertyChangedEventArgs args)
         {
@@ -75,11 +75,11 @@ namespace Shell
 
         private static readonly InAppLogger log = InAppLog.MakeLogger(StringTable.Lookup(-274416413));
 
-        public NodeViewModel? PotentialEndpointViewModel
+        public EndpointItemViewModel? PotentialEndpointViewModel
         {
             get
             {
-                return (NodeViewModel?)GetValue(PotentialEndpointViewModelProperty);
+                return (EndpointItemViewModel?)GetValue(PotentialEndpointViewModelProperty);
             }
             set
             {
@@ -242,7 +242,7 @@ namespace Shell
         public static readonly DependencyProperty CombinedInfoValueProperty = DependencyProperty.Register(StringTable.Lookup(-274415848), type: typeof(CombinedUpgradeInfo), ownerType: typeof(UpgradeStatusPanel), typeMetadata: new UIPropertyMetadata(propertyChangedCallback: OnCombinedInfoValueChanged));
 
         /// <summary>
-        /// Expects exactly one value, a NodeViewModel; any other count or type yields null, which
+        /// Expects exactly one value, a EndpointItemViewModel; any other count or type yields null, which
         /// ApplyStatus treats as no status.
         /// </summary>
         private sealed class StatusInfoConverter : IMultiValueConverter
@@ -251,7 +251,7 @@ namespace Shell
             {
                 if (values.Length == 1)
                 {
-                    if (values[0] is NodeViewModel viewModel)
+                    if (values[0] is EndpointItemViewModel viewModel)
                     {
                         return AppHost.ServiceUpgradeAvailability.Get(viewModel.NodeID, viewModel).CurrentAvailableOrCurrentUpgradeStatusInfo;
                     }
