@@ -20,6 +20,8 @@ internal sealed class AppPaths
     private readonly FolderPath baseFolder;
     private readonly FolderPath cacheFolder;
 
+    public ResourceProvider GetResourceProvider() => new ResourceProvider();
+
     public AppPaths(AppOptions? options)
     {
         Options = options;

@@ -76,7 +76,7 @@ namespace Shell
 				// only outside the window.
 				e.Cancel = true;
 
-				ExternalLauncher.joq(e.Uri.ToString(), false);
+				ExternalLauncher.TryOpenUrl(e.Uri.ToString(), false);
 			}
 		}
 		#endregion

@@ -28,7 +28,7 @@ namespace Shell
     public sealed partial class LogViewerWindow : global::System.Windows.Window
     {
         private bool _hasDroppedEntries;
-        private Channel<LogRecord> _entryChannel;
+        private Channel<InAppLogMessage> _entryChannel;
         private ScrollViewerHandle? _scrollViewerHandle;
         private readonly LogEntryStore _entryStore;
         private CancellationTokenSource _cancellation = new CancellationTokenSource ();
@@ -52,7 +52,7 @@ namespace Shell
             // Bounded so a burst of log records cannot grow memory without limit. With DropWrite,
             // once 85 records are waiting, each new write is discarded and OnEntryDropped is
             // called, so the logger never blocks.
-            _entryChannel = global::System.Threading.Channels.Channel.CreateBounded<LogRecord> (new global::System.Threading.Channels.BoundedChannelOptions (85) { FullMode = global::System.Threading.Channels.BoundedChannelFullMode.DropWrite }, OnEntryDropped);
+            _entryChannel = global::System.Threading.Channels.Channel.CreateBounded<InAppLogMessage> (new global::System.Threading.Channels.BoundedChannelOptions (85) { FullMode = global::System.Threading.Channels.BoundedChannelFullMode.DropWrite }, OnEntryDropped);
 
             // Pump the incoming log entries into the window.
             _ = global::System.Threading.Tasks.Task.Run (PumpEntriesAsync);
@@ -81,14 +81,14 @@ namespace Shell
         private
         void
         AddEntries (
-            LogRecord[] items
+            InAppLogMessage[] items
         )
         {
             // Runs on the UI thread through the dispatcher, because the collection is bound to the
             // tree view.
             var source = _entryStore.GetEntries ();
 
-            source.AddRange (items.Select (entry => new LogEntry (timestamp: entry.jxc (), source: entry.Source, message: entry.Message)));
+            source.AddRange (items.Select (entry => new LogEntry (timestamp: entry.When, source: entry.Source, message: entry.Message)));
 
             // Keeps only the newest 100 by removing from the front. For example, 130 entries lose
             // the first 30.
@@ -157,14 +157,14 @@ namespace Shell
         /// <summary>
         /// Called on the thread that tried to write.
         /// </summary>
-        private void OnEntryDropped (LogRecord entry)
+        private void OnEntryDropped (InAppLogMessage entry)
         {
             _hasDroppedEntries = true;
         }
 
         private async Task PumpEntriesAsync ()
         {
-            var pool = ArrayPool<LogRecord>.Create ();
+            var pool = ArrayPool<InAppLogMessage>.Create ();
             var reader = _entryChannel.Reader;
 
             while (!_cancellation.IsCancellationRequested)
@@ -176,7 +176,7 @@ namespace Shell
                     continue;
                 }
 
-                LogRecord[]? entries = null;
+                InAppLogMessage[]? entries = null;
                 try
                 {
                     entries = pool.Rent (20);
@@ -221,7 +221,7 @@ namespace Shell
         private
         void
         OnLogRecord (
-            LogRecord entry
+            InAppLogMessage entry
         )
         {
             // It either writes it, or not.

@@ -203,7 +203,7 @@ namespace Shell {
 
         private void OnLoginHyperlinkClick(object sender, RoutedEventArgs e) {
             {
-                ExternalLauncher.joq($"{StringTable.Lookup(-274428897)}", false);
+                ExternalLauncher.TryOpenUrl($"{StringTable.Lookup(-274428897)}", false);
             }
         }
 
