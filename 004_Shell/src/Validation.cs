@@ -45,15 +45,38 @@ public abstract class ViewBase4 : ReactiveUserControl<LoginAccountViewModel>
 {
 }
 
-/// <summary>
-/// The validation template's parts: the note beside the field and the text below it.
-/// </summary>
-public sealed class ValidationNoteView : Control
+namespace Shell
 {
-}
+    /// <summary>
+    /// The validation template's parts: the note beside the field and the text below it. Each shows
+    /// its status's text and hides while there is none.
+    /// </summary>
+    public abstract class ValidationNoteBase : ContentControl
+    {
+        public static readonly System.Windows.DependencyProperty ValidationNoteInfoProperty = System.Windows.DependencyProperty.Register(
+            nameof(ValidationNoteInfo), typeof(ValidationStatus), typeof(ValidationNoteBase), new System.Windows.PropertyMetadata(null, (d, _) => ((ValidationNoteBase)d).Refresh()));
 
-public sealed class ValidationNoteControl : Control
-{
+        public ValidationStatus? ValidationNoteInfo
+        {
+            get => (ValidationStatus?)GetValue(ValidationNoteInfoProperty);
+            set => SetValue(ValidationNoteInfoProperty, value);
+        }
+
+        public void Refresh()
+        {
+            Content = ValidationNoteInfo?.Text;
+            Opacity = ValidationNoteInfo?.IsMild == true ? 0.7 : 1;
+            Visibility = ValidationNoteInfo is null ? System.Windows.Visibility.Collapsed : System.Windows.Visibility.Visible;
+        }
+    }
+
+    public sealed class ValidationNoteView : ValidationNoteBase
+    {
+    }
+
+    public sealed class ValidationNoteControl : ValidationNoteBase
+    {
+    }
 }
 
 internal static class EmailValidator
