@@ -127,7 +127,7 @@ internal sealed class BlipDetailView : UserControl, IActivatableView {
                     AddTextRow("", note, ref state);
             }
         }
-        AddTextRow(StringTable.Lookup(-274400552), detectorType.GetFriendlyName(), ref state);
+        AddTextRow(StringTable.Lookup(-274400552), detectorType.GetDisplayName(), ref state);
         // Fields are grouped by IsPrimary using two looked-up strings, whose string order sets the
         // group order. Fields within a group are sorted by name.
         var fields = detectorType.GetFields().OrderBy(field => field.IsPrimary() ? StringTable.Lookup(-274366546) : StringTable.Lookup(-274389611)).ThenBy(field => field.GetName());

@@ -4,6 +4,7 @@ using System.Collections.Generic;
 using System.Runtime.CompilerServices;
 using System.Text;
 using Obvilin.BlipData.Common;
+using Obvilin.Service.Shared;
 
 /// <summary>
 /// Describes one extra field. The name, value kind, range and enabled flag can change after

@@ -6,7 +6,12 @@ using System;
 public interface IObservationService
 {
     void Subscribe(Action callback);
-    bzn? GetList(Guid id, Obvilin.BlipData.Common.IPListType listType);
+    IPListUI? FindIPList(Guid id, Obvilin.BlipData.Common.IPListType listType);
     DetectorTypeModel? FindItem(string name);
-    Obvilin.BlipData.Common.ContextObservationInfo? GetObservationInfo(long id);
+    Obvilin.BlipData.Common.ContextObservationInfo? FindContextObservation(long id);
+
+    /// <summary>
+    /// The language the detectors' names are looked up in.
+    /// </summary>
+    static readonly string DetectorNamesDictionaryName = StringTable.Lookup(-274380560);
 }

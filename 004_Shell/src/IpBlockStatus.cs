@@ -200,7 +200,7 @@ public sealed partial class IpBlockStatus : INotifyPropertyChanged
                         foreach (long observationId in condition.Offsets)
                         {
                             if (FindContextObservation(observationId) is null
-                                && profileVisitor.QueryContextObservationByIdentifier(observationId) is null)
+                                && profileVisitor.FindContextObservation(observationId) is null)
                             {
                                 hadMissingInfo = true;
                             }
@@ -222,7 +222,7 @@ public sealed partial class IpBlockStatus : INotifyPropertyChanged
                         // list wins. It is used only when no block-level or mirrored country code
                         // exists.
                         listCountryCode = subject;
-                        var blockListName = profileVisitor.QueryIPListByGuid(listID.Value, IPListType.Blocklist)?.Name;
+                        var blockListName = profileVisitor.FindIPList(listID.Value, IPListType.Blocklist)?.Name;
                         var entryType = DictionaryValueExtensions.GetString(condition, StringTable.Lookup(-274347933));
                         // An entry type equal to the looked-up value marks a shared list and null
                         // marks a local list. Any other value sets neither flag.
@@ -449,7 +449,7 @@ public sealed partial class IpBlockStatus : INotifyPropertyChanged
                 foreach (long observationId in condition.Offsets)
                 {
                     var observation = FindContextObservation(observationId)
-                        ?? profileVisitor.QueryContextObservationByIdentifier(observationId);
+                        ?? profileVisitor.FindContextObservation(observationId);
                     // Observations without a UTC timestamp are ignored for both country and time.
                     if (observation is null || !observation.UTCTimestamp.HasValue) continue;
 

@@ -39,7 +39,7 @@ public sealed class IpListView
 		if (ipList.Managed is true)
 		{
 			// When no localized text is found, the raw name below is returned.
-			if (spanLocalization.TryGet(StringTable.Lookup(-274380560), ipList.Name) is { } localized)
+			if (spanLocalization.GetValue(StringTable.Lookup(-274380560), ipList.Name) is { } localized)
 			{
 				return localized;
 			}

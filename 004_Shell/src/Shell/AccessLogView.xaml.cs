@@ -573,7 +573,7 @@ namespace Shell
             // therefore stay adjacent, which the header grouping and menu headings depend on.
             foreach (DetectorTypeModel typeModel in detectors.Values.OrderBy(static _ => _.GetDisplayName()))
             {
-                foreach (ExtraFieldModel attribute in typeModel.GetExtraFields().OrderBy(static _ => _.GetName()))
+                foreach (ExtraFieldModel attribute in typeModel.GetFields().OrderBy(static _ => _.GetName()))
                 {
                     DataTemplate cellTemplate = new(typeof(ObservationViewModel));
                     FrameworkElementFactory factory = new(typeof(DetectorFieldView));

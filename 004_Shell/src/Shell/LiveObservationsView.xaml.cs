@@ -71,7 +71,7 @@ namespace Shell
                         foreach (var detector in i.Values.OrderBy(a => a.Name))
                         {
                             
-                            foreach (var observationType in detector.ObservationTypes.OrderBy(n => n.Name))
+                            foreach (var observationType in detector.GetFields().OrderBy(n => n.GetName()))
                             {
                                 var dt = new DataTemplate(typeof(ObservationViewModel));
                                 var fac = new FrameworkElementFactory(typeof(DetectorFieldView));
@@ -206,7 +206,7 @@ namespace Shell
                     if (column is TaggedTreeColumn<ColumnKey> valueColumn)
                     {
                         hasValueColumn = true;
-                        var valueColumnDetectorName = valueColumn.Tag.Detector.Name;
+                        var valueColumnDetectorName = valueColumn.Tag.Detector.GetDisplayName();
 
                         // Only adjacent columns of the same detector share a section. If a
                         // detector's columns are split by a reorder, that detector gets two
@@ -399,7 +399,7 @@ namespace Shell
                         // entries.
                         if (sobserv.Tag.Detector != currentDetectorId)
                         {
-                            var devheading = new MenuItem { Style = headingStyle, Header = sobserv.Tag.Detector.Name };
+                            var devheading = new MenuItem { Style = headingStyle, Header = sobserv.Tag.Detector.GetDisplayName() };
                             menu.Items.Add(devheading);
                         }
 

@@ -154,7 +154,7 @@ namespace Obvilin.Console.Windows.Controls
             foreach ((DetectorExtraFieldInfo extraFieldInfo, string label) in
                 value.ExtraFields
                 .Values
-                .Select(e => (extraFieldInfo: e, label: resolver.Dictionary_get(IObservationService.DetectorNamesDictionaryName, value.Identifier, e.Identifier) ?? e.Identifier))
+                .Select(e => (extraFieldInfo: e, label: resolver.ResolveExtraFieldName(IObservationService.DetectorNamesDictionaryName, value.Identifier, e.Identifier) ?? e.Identifier))
                 .OrderBy(a => a.label))
             {
                 // Fields whose type is not a known ExtraFieldKind are left out without notice.
@@ -173,7 +173,7 @@ namespace Obvilin.Console.Windows.Controls
                         extraFieldInfo.EnumeratedValueGroupIdentifier != null &&
                         value.EnumeratedValueGroups.TryGetValue(extraFieldInfo.EnumeratedValueGroupIdentifier, out EnumeratedValueGroup valueGroup))
                     {
-                        EnumeratedValueGroupModel dictionary = resolver.Dictionary_add(
+                        EnumeratedValueGroupModel dictionary = resolver.ResolveEnumeratedValueGroup(
                             IObservationService.DetectorNamesDictionaryName, value.Identifier, valueGroup.Identifier);
                         extraModels.Add(new ExtraFieldModel(
                             label,
@@ -199,7 +199,7 @@ namespace Obvilin.Console.Windows.Controls
             }
 
             return new DetectorTypeModel(
-                resolver.Dictionary_get(IObservationService.DetectorNamesDictionaryName, value.Identifier) ?? $"Detector {value.Identifier}",
+                resolver.ResolveDetectorName(IObservationService.DetectorNamesDictionaryName, value.Identifier) ?? $"Detector {value.Identifier}",
                 value.Identifier,
                 extraModels);
         }

@@ -84,7 +84,7 @@ public class LiveObservationsViewModel : ReactiveObject, IActivatableViewModel
             // fields are listed in label order.
             var labelledExtraFields = detector.ExtraFields.Values
                 .Select(extraField => (extraField,
-                    label: NameResolver.qaz(StringTable.Lookup(-274380560), detector.Identifier, extraField.Identifier) ?? extraField.Identifier))
+                    label: NameResolver.ResolveExtraFieldName(StringTable.Lookup(-274380560), detector.Identifier, extraField.Identifier) ?? extraField.Identifier))
                 .OrderBy(pair => pair.label);
 
             foreach (var (extraField, label) in labelledExtraFields)
@@ -105,7 +105,7 @@ public class LiveObservationsViewModel : ReactiveObject, IActivatableViewModel
                 if (extraField.EnumeratedValueGroupIdentifier != null &&
                     detector.EnumeratedValueGroups.TryGetValue(extraField.EnumeratedValueGroupIdentifier, out var valueGroup))
                 {
-                    var valueGroupModel = NameResolver.qbc(StringTable.Lookup(-274380560), detector.Identifier, valueGroup.Identifier);
+                    var valueGroupModel = NameResolver.ResolveEnumeratedValueGroup(StringTable.Lookup(-274380560), detector.Identifier, valueGroup.Identifier);
                     extraFields.Add(new ExtraFieldModel(label, extraField.Identifier, kind, characteristic,
                         extraField.SuitableForObservationList.GetValueOrDefault(), valueGroup, valueGroupModel));
                 }
@@ -117,7 +117,7 @@ public class LiveObservationsViewModel : ReactiveObject, IActivatableViewModel
             }
 
             return new DetectorTypeModel(
-                NameResolver.qay(StringTable.Lookup(-274380560), detector.Identifier) ?? StringTable.Lookup(-274379132) + detector.Identifier,
+                NameResolver.ResolveDetectorName(StringTable.Lookup(-274380560), detector.Identifier) ?? StringTable.Lookup(-274379132) + detector.Identifier,
                 detector.Identifier,
                 extraFields);
         }
