@@ -61,10 +61,36 @@ internal sealed class AppOptions
 }
 
 /// <summary>
-/// The main window's model.
+/// The main window's model: the endpoint rows once the node list runs, and the preview versions
+/// prepared from preview files (each file: version, channel and download key, one a line), which
+/// every connected service is asked to prepare.
 /// </summary>
 internal sealed class RootViewModel
 {
+    private readonly SerialCurrentValue<System.Collections.Immutable.ImmutableList<EndpointItemViewModel>> endpointItems = new(System.Collections.Immutable.ImmutableList<EndpointItemViewModel>.Empty);
+    private readonly MutableCurrentValue<System.Collections.Immutable.ImmutableList<UpgradeOptionCache.UpgradeEntry>> upgradeEntries = new(System.Collections.Immutable.ImmutableList<UpgradeOptionCache.UpgradeEntry>.Empty);
+
+    public ICurrentValue<System.Collections.Immutable.ImmutableList<EndpointItemViewModel>> GetEndpointItems() => endpointItems.CurrentValue;
+
+    public ICurrentValue<System.Collections.Immutable.ImmutableList<UpgradeOptionCache.UpgradeEntry>> GetUpgradeEntries() => upgradeEntries.CurrentValue;
+
+    internal void SetEndpointItems(ICurrentValue<System.Collections.Immutable.ImmutableList<EndpointItemViewModel>> items) => endpointItems.Succeed(items);
+
+    public void ApplyPreparePreview(string content)
+    {
+        var lines = content.Split('\n', StringSplitOptions.TrimEntries | StringSplitOptions.RemoveEmptyEntries);
+        if (lines.Length < 3)
+        {
+            return;
+        }
+
+        var (version, channel, downloadKey) = (lines[0], lines[1], lines[2]);
+        upgradeEntries.Update(upgradeEntries.Value.Add(new UpgradeOptionCache.UpgradeEntry(downloadKey, version, channel)));
+        foreach (var item in endpointItems.Value)
+        {
+            item.AvailableObvilinServiceOverTimeForBinding?.CurrentServiceConfigurationEndpoint.Value?.SendMessage(new BlipPrepareSpecificVersionUpgradeMessageToService(version, channel, downloadKey));
+        }
+    }
 }
 
 /// <summary>

@@ -6,7 +6,7 @@ using System.Globalization;
 public sealed class ConnectionConfig {
     private readonly string name;
     private readonly string description;
-    private readonly List<ConnectionItem> items;
+    private readonly List<PerCommandUpdateStep> items;
     private readonly string endpoint;
     private readonly string region;
     private readonly BlipMetricBatch? primaryKey;
@@ -16,7 +16,7 @@ public sealed class ConnectionConfig {
     private readonly DateTime timestamp;
     private readonly string version;
 
-    public ConnectionConfig(string name, string description, List<ConnectionItem> items, string endpoint, string region, BlipMetricBatch? primaryKey, BlipMetricBatch? secondaryKey, BlipMetricBatch? tertiaryKey, Dictionary<string, string> settings) {
+    public ConnectionConfig(string name, string description, List<PerCommandUpdateStep> items, string endpoint, string region, BlipMetricBatch? primaryKey, BlipMetricBatch? secondaryKey, BlipMetricBatch? tertiaryKey, Dictionary<string, string> settings) {
         this.name = name;
         this.description = description;
         this.items = items;
@@ -46,7 +46,7 @@ public sealed class ConnectionConfig {
         return description;
     }
 
-    public List<ConnectionItem> GetItems() {
+    public List<PerCommandUpdateStep> GetItems() {
         return items;
     }
 

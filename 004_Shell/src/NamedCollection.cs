@@ -9,9 +9,9 @@ using MessagePack;
 public sealed class NamedCollection : MessageBase2
 {
     private readonly string name;
-    private readonly IReadOnlyList<EndpointItem> members;
+    private readonly IReadOnlyList<EndpointItemViewModel> members;
 
-    public NamedCollection(string name, IReadOnlyList<EndpointItem> members)
+    public NamedCollection(string name, IReadOnlyList<EndpointItemViewModel> members)
     {
         this.name = name;
         this.members = members;
@@ -27,7 +27,7 @@ public sealed class NamedCollection : MessageBase2
     }
 
     [MessagePack.Key((byte)1)]
-    public IReadOnlyList<EndpointItem> Members
+    public IReadOnlyList<EndpointItemViewModel> Members
     {
         get
         {

@@ -172,13 +172,13 @@ public sealed class UpgradeOptionCache
 
     /// <summary>Get an observable value for this datastore's <see cref="UpgradeEntry"/> collection.</summary>
     public ICurrentValue<ImmutableList<UpgradeEntry>> ObserveEntries()
-        => _releasesBacking.AsObservable();
+        => _releasesBacking.CurrentValue;
 
     /// <summary>Follow the available upgrade options of the connected service and add them to the data store.</summary>
     public void Connect2(AvailableObvilinService connection)
     {
         // convert the incoming collection of the latest root to a datastore-ready list
-        connection.ClientRoot.AsObservable()
+        connection.DataModel.AsObservable()
                .Select(root => root.Basic.Operations.AvailableUpgradeOptions.ObservableCache.Connect(availReleaseOption => availReleaseOption.SpecificallyPrepared == false
                                 && availReleaseOption.Variant is not null
                                 && availReleaseOption.Version is not null)

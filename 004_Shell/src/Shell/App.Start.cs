@@ -16,6 +16,7 @@ using Obvilin.Backend.Client;
 using Obvilin.Console.Common;
 using Obvilin.Console.Common.Connections;
 using Obvilin.Known;
+using Obvilin.Console.Windows.Controls;
 using Obvilin.RelayCommunicationCommon;
 using Obvilin.RelayNode.NodeClientCommon;
 using Obvilin.Service.Shared;
@@ -64,6 +65,7 @@ namespace Shell
             var nodes = new DiscoveredNodesTracker(tracker, hub, base.Dispatcher);
             networkState = hub;
             notifyHub = nodes;
+            rootViewModel.SetEndpointItems(nodes.GetNodeStream());
             activityTracker = tracker;
             nodes.Start();
             hub.Start();
@@ -236,19 +238,88 @@ namespace Shell
         }
 
         /// <summary>
-        /// The upgrade state of each node's row, one per node.
+        /// The upgrade state of each node's row, one per node: what the node's service offers
+        /// (its newest available upgrade option) or, once one is started, how that upgrade goes.
         /// </summary>
         internal sealed class ServiceUpgradeAvailability
         {
             private static readonly ConcurrentDictionary<Guid, ServiceUpgradeAvailability> byNode = new();
 
             private EndpointItemViewModel endpoint = null!;
+            private readonly CurrentUpgradeStatusServiceViewModel status = new CurrentUpgradeStatusServiceViewModel(() => { });
+            private readonly MutableCurrentValue<AvailableOrCurrentUpgradeStatusInfo?> info = new MutableCurrentValue<AvailableOrCurrentUpgradeStatusInfo?>(null);
 
             public static ServiceUpgradeAvailability Get(Guid nodeID, EndpointItemViewModel endpoint)
             {
                 var availability = byNode.GetOrAdd(nodeID, _ => new ServiceUpgradeAvailability());
                 availability.endpoint = endpoint;
+                availability.Refresh();
                 return availability;
+            }
+
+            public ICurrentValue<AvailableOrCurrentUpgradeStatusInfo?> CurrentAvailableOrCurrentUpgradeStatusInfo => info.CurrentValue;
+
+            private void Refresh()
+            {
+                var service = endpoint.AvailableObvilinServiceOverTimeForBinding;
+                var operations = service?.DataModel.Value?.Basic.Operations;
+                if (service is null || operations is null)
+                {
+                    info.Update(null);
+                    return;
+                }
+
+                var supported = operations.SupportsUpgrading.Value == true;
+                var started = operations.StartedUpgradeOption.Value;
+                var option = operations.AvailableUpgradeOptions.ObservableCache.Items
+                    .OrderByDescending(o => Version.TryParse(o.Version, out var v) ? v : new Version(0, 0))
+                    .FirstOrDefault();
+                var isUpgrading = started is not null;
+                info.Update(new AvailableOrCurrentUpgradeStatusInfo(
+                    status,
+                    endpoint.VersionDetail,
+                    supported && option is null && !isUpgrading,
+                    isUpgrading,
+                    supported && option is not null && !isUpgrading,
+                    option?.Version,
+                    option?.ReleaseID,
+                    option?.Variant,
+                    endpoint.NodeID,
+                    new ServiceState(service.EngineStarted.Value == true, service)));
+            }
+
+            /// <summary>
+            /// The node's service, and whether its engine runs.
+            /// </summary>
+            internal sealed record ServiceState(bool IsStarted, AvailableObvilinService Service);
+
+            /// <summary>
+            /// One node's upgrade state: its version text, what to show (up to date, upgrading,
+            /// an upgrade to offer) and the offered release. StartUpdate asks the node's service to upgrade to the
+            /// offered release, and the status view model follows that upgrade.
+            /// </summary>
+            internal sealed record AvailableOrCurrentUpgradeStatusInfo(
+                CurrentUpgradeStatusServiceViewModel CurrentUpgradeStatusServiceViewModel,
+                string VersionText,
+                bool IsUpToDate,
+                bool IsUpgrading,
+                bool CanUpgrade,
+                string? AvailableVersion,
+                string? ReleaseID,
+                string? Variant,
+                Guid NodeID,
+                ServiceState AvailableObvilinService)
+            {
+                public void StartUpdate()
+                {
+                    if (ReleaseID is null || AvailableObvilinService.Service.CurrentServiceConfigurationEndpoint.Value is not { } connection)
+                    {
+                        return;
+                    }
+
+                    CurrentUpgradeStatusServiceViewModel.BaseStatus = new UpgradeBaseStatus(VersionText, NodeID, Guid.NewGuid(), ReleaseID, AvailableVersion ?? string.Empty, DateTime.UtcNow, string.Empty);
+                    connection.StartUpgrade(ReleaseID);
+                }
             }
         }
 
@@ -298,6 +369,11 @@ namespace Shell
 
         internal sealed partial class DiscoveredNodesTracker
         {
+            /// <summary>
+            /// The endpoint rows, as the list of visible nodes changes.
+            /// </summary>
+            public ICurrentValue<ImmutableList<EndpointItemViewModel>> GetNodeStream() => AllEndpointsMediator.CurrentValue;
+
             /// <summary>
             /// The licence groups the database knows, compared by content.
             /// </summary>

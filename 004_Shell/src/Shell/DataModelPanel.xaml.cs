@@ -67,7 +67,7 @@ public sealed partial class DataModelPanel : UserControl
     /// Instances are compared by value, so setting an equal pair does not raise the change
     /// callback.
     /// </summary>
-    public sealed record ModelPair(EndpointViewModel StaticModel, Lifetime CombinedModel);
+    public sealed record ModelPair(NodeConnectionViewModel StaticModel, Lifetime CombinedModel);
 
     public sealed record StaticModelKey(string Key);
 

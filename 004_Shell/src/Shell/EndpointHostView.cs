@@ -20,7 +20,7 @@ namespace Shell
 
         private IDisposable selectedEndpointSubscription;
 
-        private EndpointViewModel selectedEndpoint;
+        private NodeConnectionViewModel selectedEndpoint;
 
         private ILabeledItem authorizationContext;
 
@@ -55,7 +55,7 @@ namespace Shell
         /// Returns the current endpoint.
         /// </summary>
         /// <returns></returns>
-        public EndpointViewModel GetCurrentEndpoint()
+        public NodeConnectionViewModel GetCurrentEndpoint()
         {
             return this.selectedEndpoint;
         }
@@ -64,7 +64,7 @@ namespace Shell
         /// Sets the selected endpoint.
         /// </summary>
         /// <param name="selectedEndpoint"></param>
-        private void SetEndpoint(EndpointViewModel selectedEndpoint)
+        private void SetEndpoint(NodeConnectionViewModel selectedEndpoint)
         {
             this.selectedEndpoint = selectedEndpoint;
         }
@@ -73,11 +73,11 @@ namespace Shell
         /// Binds the view to the stream of selected endpoints.
         /// </summary>
         /// <param name="endpoints"></param>
-        public void BindEndpointStream(ICurrentValue<EndpointViewModel> endpoints)
+        public void BindEndpointStream(ICurrentValue<NodeConnectionViewModel> endpoints)
         {
             // A null current value is skipped so that selectedEndpoint keeps whatever it held
             // before binding.
-            EndpointViewModel selectedEndpoint = endpoints.Value;
+            NodeConnectionViewModel selectedEndpoint = endpoints.Value;
             if (selectedEndpoint != null)
             {
                 this.SetEndpoint(selectedEndpoint);
@@ -86,7 +86,7 @@ namespace Shell
             // Updates are marshalled to the dispatcher because the handler touches RootGrid and
             // PlaceholderLabel. The handler decides from the pushed value alone, so the earlier
             // SetEndpoint only covers GetCurrentEndpoint until the first push arrives.
-            this.selectedEndpointSubscription = ((IObservable<EndpointViewModel>)endpoints)
+            this.selectedEndpointSubscription = ((IObservable<NodeConnectionViewModel>)endpoints)
                                                 .ObserveOnDispatcher()
                                                 .Subscribe(this.OnSelectedEndpointChanged);
         }
@@ -149,12 +149,12 @@ namespace Shell
         /// Called when the selected endpoint has changed.
         /// </summary>
         /// <param name="selectedEndpoint"></param>
-        private void OnSelectedEndpointChanged(EndpointViewModel selectedEndpoint)
+        private void OnSelectedEndpointChanged(NodeConnectionViewModel selectedEndpoint)
         {
             if (selectedEndpoint is not null)
             {
                 // Update the data model.
-                if (selectedEndpoint.AccountOrOrganization.Value is not null)
+                if (selectedEndpoint.CurrentAccountAndLicenseGroup is not null)
                 {
                     // Dispose the current data model scope.
                     this.dataModelScope?.Dispose();
@@ -162,7 +162,7 @@ namespace Shell
                     // Create a new data model scope.
                     Lifetime scope = Lifetime.Forever.SubLifetime();
                     this.dataModelScope = scope;
-                    // Only an endpoint whose AccountOrOrganization has a value gets a fresh scope
+                    // Only an endpoint whose CurrentAccountAndLicenseGroup is set gets a fresh scope
                     // and model pair; otherwise the previous scope and CombinedDataModel stay in
                     // place while the view switches endpoint.
                     this.DataModel.CombinedDataModel = new DataModelPanel.ModelPair(selectedEndpoint, scope);

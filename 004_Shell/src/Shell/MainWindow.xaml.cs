@@ -205,7 +205,7 @@ public sealed partial class MainWindow : Window, ITabHeaderResolver
             if (upgradeInfo != null)
             {
                 var (upgradeStatus, serviceName, isUpToDate, isUpgrading, canUpgrade, availableVersion, _, _, _, _) = upgradeInfo;
-                this._log.Report(
+                this._log.Log(
                     $"{StringTable.Lookup(-274419153)}{serviceName}{StringTable.Lookup(-274419083)}{isUpToDate}{StringTable.Lookup(-274419090)}{isUpgrading}{StringTable.Lookup(-274419067)}{canUpgrade}{StringTable.Lookup(-274419014)}{availableVersion}");
                 // An upgrade is offered only when allowed and a non-blank version is known; the
                 // version text goes into the caption.
@@ -230,7 +230,7 @@ public sealed partial class MainWindow : Window, ITabHeaderResolver
                         AddCommand(
                             ReactiveCommand.Create(SendUpgradeMessage),
                             StringTable.Lookup(-274418986)
-                            + (upgradeStatus.BaseStatus?.GetDisplayText() ?? StringTable.Lookup(-274418960))
+                            + (upgradeStatus.BaseStatus?.GetTitle() ?? StringTable.Lookup(-274418960))
                             + StringTable.Lookup(-274378624),
                             false);
                         return;
@@ -245,7 +245,7 @@ public sealed partial class MainWindow : Window, ITabHeaderResolver
             }
             else
             {
-                this._log.Report(StringTable.Lookup(-274445051));
+                this._log.Log(StringTable.Lookup(-274445051));
             }
 
             // Reads the availability again at click time, so a menu built earlier acts on the

@@ -14,7 +14,7 @@ namespace Shell {
             MainTree.RootItem = store;
             // Changes are marshalled to the dispatcher before the handler runs, because the store
             // is bound as the tree's root and must only change on the UI thread.
-            ChangeStream<EndpointViewModel>.Get().Changes
+            ChangeStream<NodeConnectionViewModel>.Get().Changes
                 .ObserveOnDispatcher()
                 .Subscribe(x => {
                     var connection = new ConnectionViewModel(x.GetItem());

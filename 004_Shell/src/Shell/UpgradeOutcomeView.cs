@@ -41,7 +41,7 @@ namespace Shell
             OutcomeIconBlock.SetResourceReference(StyleProperty, resourceKeyPrefix);
 
             OutcomeTextBlock.Visibility = viewModel.OutcomeVisibility;
-            OutcomeTextBlock.Text = viewModel.Outcome;
+            OutcomeTextBlock.Text = viewModel.OutcomeText;
             OutcomeTextBlock.SetResourceReference(StyleProperty, resourceKeyPrefix);
         }
 

@@ -27,7 +27,7 @@ namespace Shell
         private readonly ReactiveValue<bool> isStartedValue;
         private Guid? nodeId;
 
-        public static readonly DependencyProperty PotentialEndpointViewModelProperty = DependencyProperty.Register(StringTable.Lookup(-274416420), type: typeof(EndpointItemViewModel), ownerType: typeof(UpgradeStatusPanel), typeMetadata: new PropertyMetadata(propertyChangedCallback: OnPotentialEndpointViewModelChanged));
+        public static readonly DependencyProperty PotentialEndpointViewModelProperty = DependencyProperty.Register(StringTable.Lookup(-274416420), propertyType: typeof(EndpointItemViewModel), ownerType: typeof(UpgradeStatusPanel), typeMetadata: new PropertyMetadata(propertyChangedCallback: OnPotentialEndpointViewModelChanged));
 
         private static void OnPotentialEndpointViewModelChanged(DependencyObject sender, DependencyPropertyChangedEventArgs args)
         {
@@ -48,7 +48,7 @@ namespace Shell
             {
                 nodeId = newNodeId;
 
-                log.Report(StringTable.Lookup(-274415824) + newNodeId + StringTable.Lookup(-274415803) + (viewModel == null ? StringTable.Lookup(-274374186) : StringTable.Lookup(-274415759)));
+                log.Log(StringTable.Lookup(-274415824) + newNodeId + StringTable.Lookup(-274415803) + (viewModel == null ? StringTable.Lookup(-274374186) : StringTable.Lookup(-274415759)));
 
                 // A null view model gives a null id, which clears the binding; the property then
                 // falls back to its null default and the panel is reset by ApplyStatus.
@@ -58,7 +58,7 @@ namespace Shell
                     // The availability object for the node is the binding source, so its status
                     // property drives AvailableOrCurrentUpgradeStatusInfo and, through the change
                     // callback, ApplyStatus.
-                    var availability = AppHost.ServiceUpgradeAvailability.Get(id, viewModel);
+                    var availability = App.ServiceUpgradeAvailability.Get(id, viewModel);
                     var binding = new Binding()
                     {
                         Source = availability,
@@ -96,9 +96,9 @@ namespace Shell
             ApplyStatus(AvailableOrCurrentUpgradeStatusInfo);
         }
 
-        private void ApplyStatus(AppHost.ServiceUpgradeAvailability.AvailableOrCurrentUpgradeStatusInfo? info)
+        private void ApplyStatus(App.ServiceUpgradeAvailability.AvailableOrCurrentUpgradeStatusInfo? info)
         {
-            log.Report(StringTable.Lookup(-274415685) + info?.VersionText);
+            log.Log(StringTable.Lookup(-274415685) + info?.VersionText);
 
             if (info != null)
             {
@@ -117,7 +117,7 @@ namespace Shell
                 // keeps its last value.
                 if (info.AvailableObvilinService is { IsStarted: var started })
                 {
-                    isStarted.Set(started);
+                    isStarted.Succeed(started);
                 }
 
                 availableText.Visibility = showInfo ? Visibility.Visible : Visibility.Collapsed;
@@ -162,7 +162,7 @@ namespace Shell
 
             // A null status resets everything, including the started flag, so the action border is
             // disabled until a status with a started service arrives again.
-            isStarted.Set(false);
+            isStarted.Succeed(false);
 
             statusText.Text = string.Empty;
             availableText.Visibility = Visibility.Collapsed;
@@ -176,7 +176,7 @@ namespace Shell
         }
 
         private WeakReference<CurrentUpgradeStatusServiceViewModel>? boundViewModel;
-        private static ReactiveValue<ImmutableList<EndpointItem>>? itemsState;
+        private static ReactiveValue<ImmutableList<EndpointItemViewModel>>? itemsState;
         private static ReactiveValue<ImmutableList<UpgradeOptionCache.UpgradeEntry>>? endpointsState;
         private static ReactiveValue<Unit>? unitState;
         private static readonly StatusInfoConverter statusInfoConverter = new StatusInfoConverter();
@@ -200,11 +200,11 @@ namespace Shell
             }
         }
 
-        internal AppHost.ServiceUpgradeAvailability.AvailableOrCurrentUpgradeStatusInfo? AvailableOrCurrentUpgradeStatusInfo
+        internal App.ServiceUpgradeAvailability.AvailableOrCurrentUpgradeStatusInfo? AvailableOrCurrentUpgradeStatusInfo
         {
             get
             {
-                return (AppHost.ServiceUpgradeAvailability.AvailableOrCurrentUpgradeStatusInfo?)GetValue(AvailableOrCurrentUpgradeStatusInfoProperty);
+                return (App.ServiceUpgradeAvailability.AvailableOrCurrentUpgradeStatusInfo?)GetValue(AvailableOrCurrentUpgradeStatusInfoProperty);
             }
             set
             {
@@ -212,7 +212,7 @@ namespace Shell
             }
         }
 
-        public static readonly DependencyProperty AvailableOrCurrentUpgradeStatusInfoProperty = DependencyProperty.Register(StringTable.Lookup(-274373243), typeof(AppHost.ServiceUpgradeAvailability.AvailableOrCurrentUpgradeStatusInfo), typeof(UpgradeStatusPanel),
+        public static readonly DependencyProperty AvailableOrCurrentUpgradeStatusInfoProperty = DependencyProperty.Register(StringTable.Lookup(-274373243), typeof(App.ServiceUpgradeAvailability.AvailableOrCurrentUpgradeStatusInfo), typeof(UpgradeStatusPanel),
                 new UIPropertyMetadata(null, OnAvailableOrCurrentUpgradeStatusInfoChanged));
 
         /// <summary>
@@ -239,7 +239,7 @@ namespace Shell
             }
         }
 
-        public static readonly DependencyProperty CombinedInfoValueProperty = DependencyProperty.Register(StringTable.Lookup(-274415848), type: typeof(CombinedUpgradeInfo), ownerType: typeof(UpgradeStatusPanel), typeMetadata: new UIPropertyMetadata(propertyChangedCallback: OnCombinedInfoValueChanged));
+        public static readonly DependencyProperty CombinedInfoValueProperty = DependencyProperty.Register(StringTable.Lookup(-274415848), propertyType: typeof(CombinedUpgradeInfo), ownerType: typeof(UpgradeStatusPanel), typeMetadata: new UIPropertyMetadata(propertyChangedCallback: OnCombinedInfoValueChanged));
 
         /// <summary>
         /// Expects exactly one value, a EndpointItemViewModel; any other count or type yields null, which
@@ -253,7 +253,7 @@ namespace Shell
                 {
                     if (values[0] is EndpointItemViewModel viewModel)
                     {
-                        return AppHost.ServiceUpgradeAvailability.Get(viewModel.NodeID, viewModel).CurrentAvailableOrCurrentUpgradeStatusInfo;
+                        return App.ServiceUpgradeAvailability.Get(viewModel.NodeID, viewModel).CurrentAvailableOrCurrentUpgradeStatusInfo;
                     }
                 }
 
@@ -280,11 +280,11 @@ namespace Shell
             private Guid nodeId;
             private AvailableObvilinService? status;
             private StartedUpgradeOption? upgradeOption;
-            private ImmutableList<EndpointItem> items;
+            private ImmutableList<EndpointItemViewModel> items;
             private ImmutableList<UpgradeOptionCache.UpgradeEntry> endpoints;
             private CurrentUpgradeStatusServiceViewModel viewModel;
 
-            public CombinedUpgradeInfo(string name, Guid nodeId, AvailableObvilinService? status, StartedUpgradeOption? upgradeOption, ImmutableList<EndpointItem> items, ImmutableList<UpgradeOptionCache.UpgradeEntry> endpoints, CurrentUpgradeStatusServiceViewModel viewModel)
+            public CombinedUpgradeInfo(string name, Guid nodeId, AvailableObvilinService? status, StartedUpgradeOption? upgradeOption, ImmutableList<EndpointItemViewModel> items, ImmutableList<UpgradeOptionCache.UpgradeEntry> endpoints, CurrentUpgradeStatusServiceViewModel viewModel)
             {
                 this.name = name;
                 this.nodeId = nodeId;
@@ -365,12 +365,12 @@ namespace Shell
                 }
             }
 
-            public ImmutableList<EndpointItem> GetItemList()
+            public ImmutableList<EndpointItemViewModel> GetItemList()
             {
                 return items;
             }
 
-            public void SetItemList(ImmutableList<EndpointItem> value)
+            public void SetItemList(ImmutableList<EndpointItemViewModel> value)
             {
                 items = value;
             }
@@ -448,7 +448,7 @@ namespace Shell
             {
                 // Combines field hashes in declaration order with a fixed multiplier; the product
                 // may overflow and wrap, which is harmless in an unchecked context.
-                return ((((((EqualityComparer<Type>.Default.GetHashCode(GetRuntimeType()) * -1521134295 + EqualityComparer<string>.Default.GetHashCode(name)) * -1521134295 + EqualityComparer<Guid>.Default.GetHashCode(nodeId)) * -1521134295 + EqualityComparer<AvailableObvilinService?>.Default.GetHashCode(status)) * -1521134295 + EqualityComparer<StartedUpgradeOption?>.Default.GetHashCode(upgradeOption)) * -1521134295 + EqualityComparer<ImmutableList<EndpointItem>>.Default.GetHashCode(items)) * -1521134295 + EqualityComparer<ImmutableList<UpgradeOptionCache.UpgradeEntry>>.Default.GetHashCode(endpoints)) * -1521134295 + EqualityComparer<CurrentUpgradeStatusServiceViewModel>.Default.GetHashCode(viewModel);
+                return ((((((EqualityComparer<Type>.Default.GetHashCode(GetRuntimeType()) * -1521134295 + EqualityComparer<string>.Default.GetHashCode(name)) * -1521134295 + EqualityComparer<Guid>.Default.GetHashCode(nodeId)) * -1521134295 + EqualityComparer<AvailableObvilinService?>.Default.GetHashCode(status)) * -1521134295 + EqualityComparer<StartedUpgradeOption?>.Default.GetHashCode(upgradeOption)) * -1521134295 + EqualityComparer<ImmutableList<EndpointItemViewModel>>.Default.GetHashCode(items)) * -1521134295 + EqualityComparer<ImmutableList<UpgradeOptionCache.UpgradeEntry>>.Default.GetHashCode(endpoints)) * -1521134295 + EqualityComparer<CurrentUpgradeStatusServiceViewModel>.Default.GetHashCode(viewModel);
             }
 
             public override bool Equals(object? obj)
@@ -458,7 +458,7 @@ namespace Shell
 
             public bool Equals(CombinedUpgradeInfo? other)
             {
-                return (object?)this == other || ((object?)other != null && GetRuntimeType() == other.GetRuntimeType() && EqualityComparer<string>.Default.Equals(name, other.name) && EqualityComparer<Guid>.Default.Equals(nodeId, other.nodeId) && EqualityComparer<AvailableObvilinService?>.Default.Equals(status, other.status) && EqualityComparer<StartedUpgradeOption?>.Default.Equals(upgradeOption, other.upgradeOption) && EqualityComparer<ImmutableList<EndpointItem>>.Default.Equals(items, other.items) && EqualityComparer<ImmutableList<UpgradeOptionCache.UpgradeEntry>>.Default.Equals(endpoints, other.endpoints) && EqualityComparer<CurrentUpgradeStatusServiceViewModel>.Default.Equals(viewModel, other.viewModel));
+                return (object?)this == other || ((object?)other != null && GetRuntimeType() == other.GetRuntimeType() && EqualityComparer<string>.Default.Equals(name, other.name) && EqualityComparer<Guid>.Default.Equals(nodeId, other.nodeId) && EqualityComparer<AvailableObvilinService?>.Default.Equals(status, other.status) && EqualityComparer<StartedUpgradeOption?>.Default.Equals(upgradeOption, other.upgradeOption) && EqualityComparer<ImmutableList<EndpointItemViewModel>>.Default.Equals(items, other.items) && EqualityComparer<ImmutableList<UpgradeOptionCache.UpgradeEntry>>.Default.Equals(endpoints, other.endpoints) && EqualityComparer<CurrentUpgradeStatusServiceViewModel>.Default.Equals(viewModel, other.viewModel));
             }
 
             public CombinedUpgradeInfo Clone()
@@ -469,7 +469,7 @@ namespace Shell
             /// <summary>
             /// Yields the fields in constructor order, for positional deconstruction.
             /// </summary>
-            public void Deconstruct(out string name, out Guid nodeId, out AvailableObvilinService? status, out StartedUpgradeOption? upgradeOption, out ImmutableList<EndpointItem> items, out ImmutableList<UpgradeOptionCache.UpgradeEntry> endpoints, out CurrentUpgradeStatusServiceViewModel viewModel)
+            public void Deconstruct(out string name, out Guid nodeId, out AvailableObvilinService? status, out StartedUpgradeOption? upgradeOption, out ImmutableList<EndpointItemViewModel> items, out ImmutableList<UpgradeOptionCache.UpgradeEntry> endpoints, out CurrentUpgradeStatusServiceViewModel viewModel)
             {
                 name = GetName();
                 nodeId = NodeID;
@@ -494,7 +494,7 @@ namespace Shell
         {
             // The shared states are static, so the first panel to load creates them and later
             // panels reuse them.
-            LazyInitializer.EnsureInitialized(ref itemsState, static () => new ReactiveValue<ImmutableList<EndpointItem>>(App.Current().GetRootViewModel().GetEndpointItems(), Lifetime.AppLifetime));
+            LazyInitializer.EnsureInitialized(ref itemsState, static () => new ReactiveValue<ImmutableList<EndpointItemViewModel>>(App.Current().GetRootViewModel().GetEndpointItems(), Lifetime.AppLifetime));
             LazyInitializer.EnsureInitialized(ref endpointsState, static () => new ReactiveValue<ImmutableList<UpgradeOptionCache.UpgradeEntry>>(App.Current().GetRootViewModel().GetUpgradeEntries(), Lifetime.AppLifetime));
             EnsureSharedStateInitialized();
             // The border, and with it the action button, is enabled only while the started flag is
@@ -519,6 +519,19 @@ namespace Shell
         {
             viewModelsByNode[update.NodeID] = update.GetViewModel();
             nodeChanged.OnNext(Unit.Default);
+        }
+
+        /// <summary>
+        /// Ticks once for every stored node update.
+        /// </summary>
+        private static ReactiveValue<Unit> CreateUnitState() => new ReactiveValue<Unit>(nodeChanged.ToCurrentValue(Unit.Default), Lifetime.AppLifetime);
+
+        /// <summary>
+        /// A node's upgrade view model, replacing the one stored for that node.
+        /// </summary>
+        private sealed record NodeUpdate(Guid NodeID, CurrentUpgradeStatusServiceViewModel ViewModel)
+        {
+            public CurrentUpgradeStatusServiceViewModel GetViewModel() => ViewModel;
         }
 
         /// <summary>

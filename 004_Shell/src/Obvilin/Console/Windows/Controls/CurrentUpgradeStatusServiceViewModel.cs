@@ -8,6 +8,7 @@ using System.Reactive.Linq;
 using System.Threading;
 using System.Threading.Tasks;
 using Obvilin.UpdateCommon;
+using static Obvilin.UpdateCommon.UpdateSharedConstants;
 using ReactiveUI;
 
 namespace Obvilin.Console.Windows.Controls
@@ -120,7 +121,7 @@ namespace Obvilin.Console.Windows.Controls
         /// <summary>
         /// Throws if read before BaseStatus is set.
         /// </summary>
-        public Guid UpgradeID => BaseStatus!.GetID();
+        public Guid UpgradeID => BaseStatus!.GetParentId();
 
         /// <summary>
         /// Ties the given disposable's lifetime to this view model so TearDown disposes it too.
