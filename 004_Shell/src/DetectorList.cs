@@ -3,7 +3,7 @@ using System.Collections.Generic;
 /// <summary>
 /// Keeps the given list by reference, and Items returns it as is.
 /// </summary>
-public sealed class DetectorList {
+internal sealed class DetectorList {
     private IReadOnlyList<TimeZoneItem> items;
     public DetectorList(IReadOnlyList<TimeZoneItem> items) {
         this.items = items;

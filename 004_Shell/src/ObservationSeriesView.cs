@@ -27,7 +27,7 @@ public sealed class ObservationSeriesView : IPanelDescriptor
     {
         return this.names;
     }
-    public string? Caption
+    public string? Group
     {
         get => StringTable.Lookup(-274368477);
     }
@@ -35,7 +35,7 @@ public sealed class ObservationSeriesView : IPanelDescriptor
     {
         return StringTable.Lookup(-274366803);
     }
-    public IReadOnlyList<ServiceConfigurationPhase>? Observations
+    public IReadOnlyList<ServiceConfigurationPhase>? Children
     {
         get => this.observations;
     }

@@ -4,7 +4,7 @@ using System.Reactive.Linq;
 using Obvilin.Service.Shared;
 
 internal sealed class TimestampRow
-    : ItemBase
+    : LeafTreeItem
     , INotifyPropertyChanged
 {
     /// <summary>

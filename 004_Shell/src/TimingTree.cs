@@ -101,7 +101,7 @@ public sealed class TimingTree
         private readonly short parentIndex;
         private readonly short index;
         private readonly TimingTree tree;
-        private readonly Clock clock;
+        private readonly ElapsedTimer clock;
         private TimeSpan? frozenElapsed;
 
         public TimingScope(short parentIndex, short index, TimingTree tree)
@@ -110,7 +110,7 @@ public sealed class TimingTree
             this.parentIndex = parentIndex;
             this.index = index;
             this.tree = tree;
-            clock = Clock.oyf();
+            clock = ElapsedTimer.StartNew();
         }
 
         public void Dispose()
@@ -126,7 +126,7 @@ public sealed class TimingTree
         public TimeSpan GetElapsed()
         {
             // Until frozen, the elapsed time keeps growing on each call.
-            return frozenElapsed ?? clock.oyg();
+            return frozenElapsed ?? clock.Elapsed();
         }
 
         public TimingScope AddChild(string name)
@@ -136,7 +136,7 @@ public sealed class TimingTree
 
         public void Freeze()
         {
-            frozenElapsed = clock.oyg();
+            frozenElapsed = clock.Elapsed();
         }
     }
 

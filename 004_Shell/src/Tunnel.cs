@@ -1,4 +1,5 @@
 using System;
+using Obvilin.Backend.Client;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Globalization;
@@ -52,10 +53,10 @@ internal sealed class BlipConnector
 		return 8777;
 	}
 
-	public static (BlipConnector, BlipMessageHandlerBlipClientTransport, IBlipClientSerialAuthenticationHandler) CreateConnector(HostIdentity host, ushort? listenPort, StringPair2 identity, BlipMessageHandler? policy, Action<string>? logger, ThumbprintNotifier? notifier)
+	public static (BlipConnector, BlipMessageHandlerBlipClientTransport, IBlipClientSerialAuthenticationHandler) CreateConnector(HostIdentity host, ushort? listenPort, BlipObvilinNetworkEnvironment identity, BlipMessageHandler? policy, Action<string>? logger, ThumbprintNotifier? notifier)
 	{
 		var certificateHolder = new MutableCurrentValue<X509Certificate2?>(null, null);
-		var nodesByThumbprint = new ConcurrentDictionary<string, NodeInfo2>();
+		var nodesByThumbprint = new ConcurrentDictionary<string, DirectoryVerifyCertificateResponseModel>();
 		ushort port = BlipConnector.ClampPort(listenPort);
 		string endpoint = StringTable.Lookup(-274360533) + host.GetDisplayName() + StringTable.Lookup(-274360490) + port.ToString(CultureInfo.InvariantCulture) + StringTable.Lookup(-274360482);
 		logger?.Invoke($"{StringTable.Lookup(-274360497)}{endpoint}{StringTable.Lookup(-274360477)}{listenPort}{StringTable.Lookup(-274360423)}{port}");
@@ -71,15 +72,15 @@ internal sealed class BlipConnector
 				bool flag = nodesByThumbprint.GetOrAdd(thumbprint, delegate(string _)
 				{
 					HttpClient httpClient = new HttpClient();
-					(TimeSpan delay, int attempt)[] delays = BackoffSchedules.GetModerateDelays().__n04bdf71d10add70c5c70050c().Select((delay, attempt) => (delay, attempt)).ToArray();
+					(TimeSpan delay, int attempt)[] delays = BackoffSchedules.GetModerateDelays().GetDelays().Select((delay, attempt) => (delay, attempt)).ToArray();
 					int lastAttempt = delays.Last().attempt;
 					foreach (var (delay, attempt) in delays)
 					{
 						bool isLast = attempt == lastAttempt;
 						try
 						{
-							byte[] results = httpClient.GetAsync(identity.GetKey() + StringTable.Lookup(-274361174) + certificate.Thumbprint).Result.Content.ReadAsByteArrayAsync().Result;
-							return MessagePackSerializer.Deserialize<NodeInfo2>(results, null, default(CancellationToken));
+							byte[] results = httpClient.GetAsync(identity.DirectoryServer + StringTable.Lookup(-274361174) + certificate.Thumbprint).Result.Content.ReadAsByteArrayAsync().Result;
+							return MessagePackSerializer.Deserialize<DirectoryVerifyCertificateResponseModel>(results, null, default(CancellationToken));
 						}
 						catch (Exception) when (!isLast)
 						{
@@ -96,7 +97,7 @@ internal sealed class BlipConnector
 				}
 				else if (notifier != null)
 				{
-					notifier.spk(thumbprint);
+					notifier.Add(thumbprint);
 					Task.Run(async delegate()
 					{
 						await Task.Delay(TimeSpan.FromSeconds(0.4));

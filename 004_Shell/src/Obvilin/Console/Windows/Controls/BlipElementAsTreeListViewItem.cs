@@ -19,5 +19,10 @@ namespace Obvilin.Console.Windows.Controls
         /// The text copied for this row; the value text unless a row gives a fuller one.
         /// </summary>
         public virtual string? DetailedValueForCopy => Value;
+
+        /// <summary>
+        /// The data group a row stands for; rows that are not groups have none.
+        /// </summary>
+        internal virtual Obvilin.Service.Shared.IHasGroupPath? TryGetGroup() => null;
     }
 }
