@@ -6,7 +6,7 @@ using System;
 public interface IObservationService
 {
     void Subscribe(Action callback);
-    IPListUI? FindIPList(Guid id, Obvilin.BlipData.Common.IPListType listType);
+    IpListView? FindIPList(Guid id, Obvilin.BlipData.Common.IPListType listType);
     DetectorTypeModel? FindItem(string name);
     Obvilin.BlipData.Common.ContextObservationInfo? FindContextObservation(long id);
 

@@ -222,7 +222,7 @@ public sealed partial class IpBlockStatus : INotifyPropertyChanged
                         // list wins. It is used only when no block-level or mirrored country code
                         // exists.
                         listCountryCode = subject;
-                        var blockListName = profileVisitor.FindIPList(listID.Value, IPListType.Blocklist)?.Name;
+                        var blockListName = profileVisitor.FindIPList(listID.Value, IPListType.Blocklist)?.GetDisplayName();
                         var entryType = DictionaryValueExtensions.GetString(condition, StringTable.Lookup(-274347933));
                         // An entry type equal to the looked-up value marks a shared list and null
                         // marks a local list. Any other value sets neither flag.

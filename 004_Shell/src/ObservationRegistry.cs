@@ -20,8 +20,8 @@ public sealed class ObservationRegistry : IObservationService
   private StatusRoot status;
   private readonly ConnectionHub connectionHub;
   private readonly MutableCurrentValue<IReadOnlyDictionary<string, DetectorTypeModel>> observationLists;
-  private readonly MutableCurrentValue<ImmutableDictionary<Guid, IPListUI>> ipLists;
-  private readonly SourceCache<IPListUI, Guid> iplistSourceCache;
+  private readonly MutableCurrentValue<ImmutableDictionary<Guid, IpListView>> ipLists;
+  private readonly SourceCache<IpListView, Guid> iplistSourceCache;
 
   public ContextObservationInfo? FindContextObservation (long id) =>
     status.ContinuousBlocks.ContextObservationInfo.ObservableCache.Lookup (id).ValueOrDefault();
@@ -32,7 +32,7 @@ public sealed class ObservationRegistry : IObservationService
   /// Returns the list only when its type matches; an ID of the wrong type yields null rather than
   /// the other list.
   /// </summary>
-  public IPListUI? FindIPList (Guid id, IPListType type)
+  public IpListView? FindIPList (Guid id, IPListType type)
   {
     var iplist = iplistSourceCache.Lookup (id).ValueOrDefault();
 
