@@ -105,7 +105,7 @@ public sealed class ClientServices
         {
             // Throws if the endpoint value is null when a message is sent; delivery is left to the
             // endpoint.
-            this.endpoint.Value.Send<TMessage>(a);
+            this.endpoint.Value.SendMessage<TMessage>(a);
         }
     }
 }

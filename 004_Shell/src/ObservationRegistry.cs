@@ -51,7 +51,7 @@ public sealed class ObservationRegistry : IObservationService
     connectionHub.AddListener (refreshAction);
   }
 
-  public ICurrentValue<IReadOnlyDictionary<string, DetectorTypeModel>> ObserveObservationLists() => observationLists.AsObservable();
+  public ICurrentValue<IReadOnlyDictionary<string, DetectorTypeModel>> ObserveObservationLists() => observationLists.CurrentValue;
 
   private void UpdateObservationLists (IReadOnlyCollection<DetectorInfo> detectors, DetectorNameResolver resolver)
   {

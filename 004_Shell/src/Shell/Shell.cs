@@ -142,7 +142,7 @@ namespace Shell
         {
             // Same precedence as rendering: the fallback's time wins over DisplayedTime, and with
             // neither there is nothing to show, so no popup opens.
-            ZonedTimestamp timestamp = DisplayedTimeOrFallback?.klj() ?? DisplayedTime;
+            ZonedTimestamp timestamp = DisplayedTimeOrFallback?.GetZonedTimestamp() ?? DisplayedTime;
             if (timestamp == null)
             {
                 return;
@@ -209,13 +209,13 @@ namespace Shell
 
             internal void Render(ZonedTimestamp timestamp, TimeSettings settings, TimeReference? overrideZone, OptionalTime fallback)
             {
-                Log.Report($"{StringTable.Lookup(-274403808)}{owner.instanceId}{StringTable.Lookup(-274403750)}{timestamp?.GetTimestamp()}{StringTable.Lookup(-274403776)}{fallback?.aill}");
+                Log.Report($"{StringTable.Lookup(-274403808)}{owner.instanceId}{StringTable.Lookup(-274403750)}{timestamp?.GetTimestamp()}{StringTable.Lookup(-274403776)}{fallback?.Text}");
 
                 if (fallback != null)
                 {
                     // A time carried by the fallback takes precedence over DisplayedTime; the
                     // fallback text is used only when neither yields a timestamp.
-                    ZonedTimestamp fromFallback = fallback.klj();
+                    ZonedTimestamp fromFallback = fallback.GetZonedTimestamp();
                     if (fromFallback != null)
                     {
                         timestamp = fromFallback;
