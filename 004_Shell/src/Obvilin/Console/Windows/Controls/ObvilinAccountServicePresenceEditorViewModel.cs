@@ -1,0 +1,40 @@
+using System;
+using System.Reactive;
+using Obvilin.RelayCommunicationCommon;
+using ReactiveUI;
+
+namespace Obvilin.Console.Windows.Controls;
+
+/// <summary>
+/// One service a user is given on its own: the node, the user's permission on it, and its
+/// removal from the user's list (the command gets the node's ID).
+/// </summary>
+public sealed class ObvilinAccountServicePresenceEditorViewModel : ReactiveObject, IActivatableViewModel, IPresenceEditorViewModel
+{
+    private AuthenticationTicketUserPermission permission;
+
+    internal ObvilinAccountServicePresenceEditorViewModel(Guid serviceNodeID, AuthenticationTicketUserPermission permission, Action<Guid> remove)
+    {
+        ServiceNodeID = serviceNodeID;
+        this.permission = permission;
+        RemoveCommand = ReactiveCommand.Create(remove);
+    }
+
+    public ViewModelActivator Activator { get; } = new();
+
+    public Guid ServiceNodeID { get; }
+
+    public AuthenticationTicketUserPermission Permission
+    {
+        get => permission;
+        set
+        {
+            this.RaiseAndSetIfChanged(ref permission, value);
+            this.RaisePropertyChanged(nameof(CurrentEqualityToken));
+        }
+    }
+
+    public ReactiveCommand<Guid, Unit> RemoveCommand { get; }
+
+    public EqualityToken CurrentEqualityToken => EqualityToken.Of(ServiceNodeID, Permission);
+}
