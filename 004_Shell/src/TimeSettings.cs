@@ -22,4 +22,36 @@ public sealed class TimeService
     }
 
     public TimeSettings CurrentTimeSettings => settings.Value;
+
+    /// <summary>
+    /// A time as the views show it in the given zone (Origin: the zone the time was taken in,
+    /// UTC, or this machine's): the time text, and the zone's offset. The system format is the
+    /// culture's; otherwise the console's sortable one, with seconds in the long form.
+    /// </summary>
+    internal (string, string) kft(ZonedTimestamp timestamp, TimeReference zone, bool longForm)
+    {
+        var utc = DateTime.SpecifyKind(timestamp.GetTimestamp(), DateTimeKind.Utc);
+        DateTime shown;
+        TimeSpan offset;
+        switch (zone)
+        {
+            case TimeReference.Origin:
+                offset = timestamp.GetTimeZone().GetUtcOffset(NodaTime.Instant.FromDateTimeUtc(utc)).ToTimeSpan();
+                shown = utc + offset;
+                break;
+            case TimeReference.UTC:
+                offset = TimeSpan.Zero;
+                shown = utc;
+                break;
+            default:
+                shown = utc.ToLocalTime();
+                offset = TimeZoneInfo.Local.GetUtcOffset(utc);
+                break;
+        }
+
+        var text = CurrentTimeSettings.UseSystemFormat
+            ? shown.ToString(longForm ? "G" : "g", System.Globalization.CultureInfo.CurrentCulture)
+            : shown.ToString(longForm ? "yyyy-MM-dd HH:mm:ss" : "yyyy-MM-dd HH:mm", System.Globalization.CultureInfo.InvariantCulture);
+        return (text, (offset < TimeSpan.Zero ? "-" : "+") + offset.ToString(@"hh\:mm"));
+    }
 }

@@ -39,8 +39,8 @@ namespace Shell
 
         public TimeDisplayView()
         {
-            Log.Seal();
-            Log.Report($"{StringTable.Lookup(-274403705)}{instanceId}");
+            Log.Hush();
+            Log.Log($"{StringTable.Lookup(-274403705)}{instanceId}");
 
             layoutRoot = new Grid();
             // Fixed 12-unit column for the zone marker; the time text fills the remaining width.
@@ -113,13 +113,13 @@ namespace Shell
             set => SetValue(OverrideTimeZoneToShowProperty, value);
         }
 
-        public ICurrentValue<string> StatusMessage => statusMessage.AsObservable();
+        public ICurrentValue<string> StatusMessage => statusMessage.CurrentValue;
 
         private void ToggleTimeZone()
         {
             // With no override yet, the cycle starts from the zone in the current settings, so the
             // first click always moves one step from what is on screen.
-            TimeReference current = OverrideTimeZoneToShow ?? TimeContext.CurrentTimeSettings.qan();
+            TimeReference current = OverrideTimeZoneToShow ?? TimeContext.CurrentTimeSettings.TimeZoneToShow;
             TimeReference next;
             // Cycle order is Local -> UTC -> Origin -> Local; UTC and any other value go to
             // Origin.
@@ -194,12 +194,12 @@ namespace Shell
 
         private void LogActivation()
         {
-            Log.Report($"{StringTable.Lookup(-274405049)}{instanceId}");
+            Log.Log($"{StringTable.Lookup(-274405049)}{instanceId}");
         }
 
         private void LogDeactivation()
         {
-            Log.Report($"{StringTable.Lookup(-274404995)}{instanceId}");
+            Log.Log($"{StringTable.Lookup(-274404995)}{instanceId}");
         }
 
         private sealed class DisplayUpdater
@@ -209,7 +209,7 @@ namespace Shell
 
             internal void Render(ZonedTimestamp timestamp, TimeSettings settings, TimeReference? overrideZone, OptionalTime fallback)
             {
-                Log.Report($"{StringTable.Lookup(-274403808)}{owner.instanceId}{StringTable.Lookup(-274403750)}{timestamp?.GetTimestamp()}{StringTable.Lookup(-274403776)}{fallback?.Text}");
+                Log.Log($"{StringTable.Lookup(-274403808)}{owner.instanceId}{StringTable.Lookup(-274403750)}{timestamp?.GetTimestamp()}{StringTable.Lookup(-274403776)}{fallback?.Text}");
 
                 if (fallback != null)
                 {
@@ -224,7 +224,7 @@ namespace Shell
 
                 if (timestamp != null)
                 {
-                    TimeReference zone = overrideZone ?? settings.qan();
+                    TimeReference zone = overrideZone ?? settings.TimeZoneToShow;
                     (string, string) formatted = owner.TimeContext.kft(timestamp, zone, false);
 
                     // Skip redrawing when the zone and formatted text match the last render, so
@@ -285,7 +285,7 @@ namespace Shell
                     // Clear the cache so that when a timestamp comes back it is always redrawn,
                     // even if it matches what was shown before.
                     lastRendered = null;
-                    string fallbackText = fallback?.klk() ?? string.Empty;
+                    string fallbackText = fallback?.Text ?? string.Empty;
                     // Same text as already shown: only make it visible again, without republishing
                     // the status message.
                     if (owner.fallbackTextBlock.Text == fallbackText)
