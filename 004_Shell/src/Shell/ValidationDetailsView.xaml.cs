@@ -34,8 +34,8 @@ namespace Shell {
 		private sealed class DetailsBinder {
 			public ClientServices Context;
 			public ValidationDetailsView View;
-			public ICurrentValue<RelayConnectionService> ServerObservable;
-			public Action<ConnectionEvent> StatusHandler;
+			public ICurrentValue<StartedConnection> ServerObservable;
+			public Action<EndpointAccountGroup> StatusHandler;
 			public Action<int> HelpHandler;
 			public Action<(DateTime?, string)> TimestampHandler;
 
@@ -43,7 +43,7 @@ namespace Shell {
 			/// With no license, only Connect is offered and the message is "-". With a license,
 			/// Connect is hidden and Disconnect and Refresh are shown.
 			/// </summary>
-			internal void UpdateLicenseStatus(ConnectionEvent connection) {
+			internal void UpdateLicenseStatus(EndpointAccountGroup connection) {
 				if (connection.GetLicense() == null) {
 					View.MessageLabel.Content = "-";
 					View.ConnectButton.Visibility = System.Windows.Visibility.Visible;
@@ -163,11 +163,11 @@ namespace Shell {
 		}
 
 		private static class ObservableSelectors {
-			internal static ICurrentValue<RelayConnectedServer> SelectRelayServers(RelayConnectionService service) => service.ConnectedServers;
+			internal static ICurrentValue<RelayConnectedServer> SelectRelayServers(StartedConnection service) => service.ConnectedServers;
 
 			internal static ICurrentValue<Root> SelectClientRoot(AvailableObvilinService model) => model.ClientRoot;
 
-			internal static ICurrentValue<ConnectionEvent> SelectClients(AvailableObvilinService model) => model.GetSession();
+			internal static ICurrentValue<EndpointAccountGroup> SelectClients(AvailableObvilinService model) => model.GetSession();
 
 			/// <summary>
 			/// Every server change collapses to Unit, so subscribers only learn that something
