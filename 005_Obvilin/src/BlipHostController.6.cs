@@ -361,7 +361,7 @@ internal sealed partial class BlipHostController : ConfiguredService
 						new CertificateInfo(certificate.GetPublicKey(), certificate.Thumbprint),
 						new CertificateInfo(environmentCertificate.GetPublicKey(), environmentCertificate.Thumbprint),
 						new CertificateInfo(rootCertificate.GetPublicKey(), rootCertificate.Thumbprint)));
-					NodeIdentityRoot.EnvironmentID.Update(session.GetCurrentState().GetKeyId());
+					NodeIdentityRoot.EnvironmentID.Update(session.GetCurrentState().GetCertificateGuid());
 				}
 				Host.statusProperties.GetCertificate().SetValue(string.Concat(certificate.GetPublicKeyString(), StringTable.GetPropertyName(-1584448130), certificate.Thumbprint, StringTable.GetPropertyName(-1584575277)));
 			}

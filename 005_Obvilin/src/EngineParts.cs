@@ -23,22 +23,6 @@ internal sealed class ReportSender
 }
 
 /// <summary>
-/// The node the engine runs for: its id and the name it goes by.
-/// </summary>
-internal sealed class NodeInfo
-{
-    public NodeInfo(Guid nodeID, string label)
-    {
-        NodeID = nodeID;
-        Label = label;
-    }
-
-    public Guid NodeID { get; }
-
-    public string Label { get; }
-}
-
-/// <summary>
 /// A detector notice passed between the relay link and the engine.
 /// </summary>
 [MessagePackObject]
@@ -149,20 +133,6 @@ internal static class ExceptionFilter
     /// Cancellations are expected when the service or a connection stops.
     /// </summary>
     public static bool IsIgnorable(Exception ex) => ex is OperationCanceledException;
-}
-
-/// <summary>
-/// Switches for features that are rolled out in steps.
-/// </summary>
-internal static class FeatureFlags
-{
-    public static readonly bool DistributedBlocks = true;
-
-    public static readonly bool SharedBlocks = true;
-
-    public static readonly bool IsReadOnly = false;
-
-    public static readonly bool SignalOnNewBlocks = true;
 }
 
 /// <summary>

@@ -17,18 +17,6 @@ public sealed class EnabledFlag : MessageBase2
 }
 
 [MessagePackObject]
-public sealed class ActiveFlag : MessageBase2
-{
-	[Key(0)]
-	public bool Active { get; }
-
-	public ActiveFlag(bool active)
-	{
-		Active = active;
-	}
-}
-
-[MessagePackObject]
 public sealed class VisibleFlag : MessageBase2
 {
 	[Key(0)]

@@ -962,8 +962,8 @@ internal sealed partial class WeeklyReportScheduler
                 servicePath,
                 path =>
                 {
-                    CatalogRegistry.LookupResult lookup = CatalogRegistry.Resolve(path);
-                    if (lookup.IsPlaceholder() || lookup.IsFallback())
+                    CountryLookup.LookupResult lookup = CountryLookup.FindCountry(path);
+                    if (lookup.IsPlaceholder() || lookup.IsUnknown())
                     {
                         if (path == "127.0.0.1")
                         {
@@ -983,7 +983,7 @@ internal sealed partial class WeeklyReportScheduler
 
                     return new WeeklyReportScheduler.NetworkOwner(
                         path,
-                        lookup.GetText());
+                        lookup.GetName());
                 });
         }
 

@@ -6,75 +6,6 @@ using System.Reactive.Linq;
 using System.Threading;
 using Obvilin.Service.Shared;
 
-public static class EnumerableExtensions {
-    /// <summary>
-    /// Splits source into lists of at most chunkSize items; only the last list can be shorter, and
-    /// an empty source yields nothing. Example: 7 items with chunkSize 3 give lists of 3, 3 and 1.
-    /// </summary>
-    public static IEnumerable<IReadOnlyList<T>> Chunk<T>(this IEnumerable<T> source, int chunkSize, bool reuseBuffer) {
-        // Zero or negative sizes are rejected before enumeration starts, because an iterator
-        // method runs no code until the first MoveNext.
-        if (chunkSize <= 0) {
-            throw new ArgumentOutOfRangeException(StringTable.GetPropertyName(-1584656819));
-        }
-        var buffer = new List<T>(chunkSize);
-        foreach (var item in source) {
-            buffer.Add(item);
-            if (buffer.Count == chunkSize) {
-                // The caller gets the live buffer itself, not a copy.
-                yield return buffer;
-                // With reuseBuffer set, the list just yielded is cleared and refilled, so a caller
-                // holding a chunk past the next MoveNext sees its contents change. Only the
-                // non-reuse path gives each chunk its own list.
-                if (reuseBuffer) {
-                    buffer.Clear();
-                } else {
-                    buffer = new List<T>(chunkSize);
-                }
-            }
-        }
-        // Flushes the trailing partial chunk; when the count divides evenly the buffer is empty
-        // here and nothing more is yielded.
-        if (buffer.Count > 0) {
-            yield return buffer;
-        }
-    }
-    /// <summary>
-    /// Projects each item and drops null results, for selectors whose result type is a reference
-    /// type.
-    /// </summary>
-    public static IEnumerable<TResult> SelectNotNull<TOrigin, TResult>(this IEnumerable<TOrigin> source, Func<TOrigin, TResult> selector) where TResult : class {
-        foreach (var item in source) {
-            var result = selector(item);
-            if (result != null) {
-                yield return result;
-            }
-        }
-    }
-    /// <summary>
-    /// Same filtering as SelectNotNull, but the selector is declared as returning a nullable
-    /// reference, so the output sequence is typed as non-null.
-    /// </summary>
-    public static IEnumerable<TResult> SelectNotNullChecked<TOrigin, TResult>(this IEnumerable<TOrigin> source, Func<TOrigin, TResult?> selector) where TResult : class {
-        foreach (var item in source) {
-            var result = selector(item);
-            if (result != null) {
-                yield return result;
-            }
-        }
-    }
-    /// <summary>
-    /// Value-type variant: unwraps each Nullable result and skips those without a value.
-    /// </summary>
-    public static IEnumerable<TResult> SelectNullableValue<TOrigin, TResult>(this IEnumerable<TOrigin> source, Func<TOrigin, TResult?> selector) where TResult : struct {
-        foreach (var item in source) {
-            var result = selector(item);
-            if (result != null) {
-                yield return result.Value;
-            }
-        }
-    }
-}
 [AttributeUsage(AttributeTargets.Class, Inherited = false, AllowMultiple = false)]
 internal sealed class ClassOnlyAttribute : Attribute {
     public ClassOnlyAttribute() {
@@ -151,40 +82,6 @@ public sealed class NameSegments {
     }
     public string GetJoinedName() {
         return _joinedName;
-    }
-}
-/// <summary>
-/// Emits values from whichever source was pushed most recently; Switch unsubscribes from the
-/// previous source whenever a new one arrives.
-/// </summary>
-internal sealed class SwitchingObservable<T> {
-    private readonly System.Reactive.Subjects.Subject<IObservable<T>> _sources;
-    private readonly IObservable<T> _published;
-    private IDisposable _connection;
-    private IDisposable _subscription;
-    public SwitchingObservable(System.IObservable<T> source) {
-        _sources = new System.Reactive.Subjects.Subject<IObservable<T>>();
-        var published = System.Reactive.Linq.Observable.Publish<T>(System.Reactive.Linq.Observable.Switch<T>(System.Reactive.Linq.Observable.AsObservable<IObservable<T>>(_sources)));
-        _published = published;
-        // Connecting immediately, and keeping a permanent subscriber, keeps the Switch pipeline
-        // running even while no outside observer is attached. Values emitted while nobody else is
-        // subscribed are therefore lost, not replayed.
-        _connection = published.Connect();
-        _subscription = System.ObservableExtensions.Subscribe<T>(_published);
-        // The initial source is pushed only after connecting, so Switch is already listening when
-        // it arrives.
-        _sources.OnNext(source);
-    }
-    /// <summary>
-    /// Starts with a source that never emits, so nothing flows until Push supplies a real source.
-    /// </summary>
-    public SwitchingObservable() : this(System.Reactive.Linq.Observable.Never<T>()) {
-    }
-    public void Push(System.IObservable<T> source) {
-        _sources.OnNext(source);
-    }
-    public IObservable<T> GetObservable() {
-        return _published;
     }
 }
 /// <summary>
