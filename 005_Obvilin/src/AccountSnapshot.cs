@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using MessagePack;
+using AccessLevel = Obvilin.RelayCommunicationCommon.AuthenticationTicketUserPermission;
 
 /// <summary>
 /// Keys 0 to 6 define the serialized layout, including the nested session token list; keep the

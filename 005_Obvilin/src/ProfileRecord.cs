@@ -1,5 +1,6 @@
 using System;
 using MessagePack;
+using AccessLevel = Obvilin.RelayCommunicationCommon.AuthenticationTicketUserPermission;
 
 /// <summary>
 /// Keys 0 to 4 define the serialized layout; add new fields with new keys only, so older data still
