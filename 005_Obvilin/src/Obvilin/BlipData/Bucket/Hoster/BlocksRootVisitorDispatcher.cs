@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using Obvilin.BlipData.Common;
 using Obvilin.Service.Shared.BlipData;
+using IBlipDataGroup = Obvilin.Service.Shared.IHasGroupPath;
 
 namespace Obvilin.BlipData.Bucket.Hoster
 {

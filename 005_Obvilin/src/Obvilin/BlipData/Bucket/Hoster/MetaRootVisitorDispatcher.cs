@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using Obvilin.Service.Shared.BlipData;
+using IBlipDataGroup = Obvilin.Service.Shared.IHasGroupPath;
 
 namespace Obvilin.BlipData.Bucket.Hoster
 {

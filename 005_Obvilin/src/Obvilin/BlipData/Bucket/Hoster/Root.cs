@@ -1,11 +1,14 @@
 using System;
 using System.Collections.Generic;
+using Obvilin.Service.Shared;
 using Obvilin.Service.Shared.BlipData;
+using IBlipDataGroup = Obvilin.Service.Shared.IHasGroupPath;
 
 namespace Obvilin.BlipData.Bucket.Hoster
 {
     public class Root : IBlipDataGroup
     {
+        GroupPath IBlipDataGroup.GroupPath { get; }
         public MetaRoot Meta { get; }
 
         public BlocksRoot Blocks { get; }
@@ -14,13 +17,13 @@ namespace Obvilin.BlipData.Bucket.Hoster
         /// Names are yielded in declaration order, Meta before Blocks, matching the order the
         /// dispatcher enumerates subgroups.
         /// </summary>
-        IEnumerable<string> IBlipDataGroup.PropertyNameEnumerator()
+        IEnumerable<string> IBlipDataGroup.EnumerateSubItems()
         {
             { yield return @"Meta"; }
             { yield return @"Blocks"; }
         }
 
-        IEnumerable<string> IBlipDataGroup.DistributedPropertyNameEnumerator()
+        IEnumerable<string> IBlipDataGroup.EnumerateProperties()
         {
             return Array.Empty<string>();
         }
@@ -29,7 +32,7 @@ namespace Obvilin.BlipData.Bucket.Hoster
         /// Null subgroups are skipped here, unlike the dispatcher's EnumerateSubGroups, which
         /// yields them even when null.
         /// </summary>
-        IEnumerable<IBlipDataGroup> IBlipDataGroup.SubGroupsEnumerator()
+        IEnumerable<IBlipDataGroup> IBlipDataGroup.EnumerateSubGroups()
         {
             {
                 var value = this.Meta;
@@ -43,7 +46,7 @@ namespace Obvilin.BlipData.Bucket.Hoster
             }
         }
 
-        IEnumerable<Type> IBlipDataGroup.ShapeTypes()
+        IEnumerable<Type> IBlipDataGroup.EnumerateRelatedShapes()
         {
             return Array.Empty<Type>();
         }
@@ -52,7 +55,7 @@ namespace Obvilin.BlipData.Bucket.Hoster
         /// Returns a fresh Root; Meta and Blocks have no setter here, so they stay null on the new
         /// instance.
         /// </summary>
-        IBlipDataGroup IBlipDataGroup.CreateBlankSlate()
+        IBlipDataGroup IBlipDataGroup.CreateClean()
         {
             return new Root();
         }
@@ -60,7 +63,7 @@ namespace Obvilin.BlipData.Bucket.Hoster
         /// <summary>
         /// Root holds only subgroups, so it has no model values of its own.
         /// </summary>
-        bool IBlipDataGroup.HasModelValues
+        bool IBlipDataGroup.AllowedDuringSetup
         {
             get
             {

@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using Obvilin.Service.Shared.BlipData;
+using IBlipDataGroup = Obvilin.Service.Shared.IHasGroupPath;
 
 namespace Obvilin.BlipData.Bucket.Hoster
 {
@@ -18,7 +19,7 @@ namespace Obvilin.BlipData.Bucket.Hoster
 		/// Returns null when the group is not a Root or the name matches neither subgroup; names
 		/// compare by exact, case-sensitive string match.
 		/// </summary>
-		public (IBlipDataGroup childGroup, IBlipDataGroupVisitorDispatcher childDispatcher)? FindSubGroup(IBlipDataGroup currentGroup, string group)
+		public (IBlipDataGroup group, IBlipDataGroupVisitorDispatcher dispatcher)? FindSubGroup(IBlipDataGroup currentGroup, string group)
         {
 			if(currentGroup is Root groupRoot)
 			{
@@ -28,10 +29,10 @@ namespace Obvilin.BlipData.Bucket.Hoster
 			return null;
         }
 
-        public IEnumerable<(IBlipDataGroup childGroup, IBlipDataGroupVisitorDispatcher childDispatcher)>
+        public IEnumerable<(IBlipDataGroup group, IBlipDataGroupVisitorDispatcher dispatcher)>
             EnumerateSubGroups(IBlipDataGroup currentGroup)
         {
-            // Yields the pair even when the child group is null, so callers must check childGroup
+            // Yields the pair even when the child group is null, so callers must check group
             // themselves.
             if(currentGroup is Root currentGroupTyped)
             {

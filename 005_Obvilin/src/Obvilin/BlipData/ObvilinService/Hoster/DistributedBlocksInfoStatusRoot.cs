@@ -1,7 +1,9 @@
 using System;
 using System.Collections.Generic;
+using Obvilin.Service.Shared;
 using Obvilin.BlipData.Common;
 using Obvilin.Service.Shared.BlipData;
+using IBlipDataGroup = Obvilin.Service.Shared.IHasGroupPath;
 
 namespace Obvilin.BlipData.ObvilinService.Hoster
 {
@@ -11,6 +13,7 @@ namespace Obvilin.BlipData.ObvilinService.Hoster
     /// </summary>
     public class DistributedBlocksInfoStatusRoot : IBlipDataGroup
     {
+        GroupPath IBlipDataGroup.GroupPath { get; }
         public IBlipDataGroupVisitorDispatcher VisitorDispatcher
         {
             get { return DistributedBlocksInfoStatusRootVisitorDispatcher.VisitorDispatcher; }
@@ -21,29 +24,23 @@ namespace Obvilin.BlipData.ObvilinService.Hoster
         /// The two ids must stay paired with the same properties the dispatcher uses for BucketID
         /// and LicenseGroupIDScope.
         /// </summary>
-        IEnumerable<string> IBlipDataGroup.BindingNames
+        IEnumerable<string> IBlipDataGroup.EnumerateSubItems()
         {
-            get
-            {
-                yield return StringTable.GetPropertyName(-1584583482);
-                yield return StringTable.GetPropertyName(-1584586244);
-            }
+            yield return StringTable.GetPropertyName(-1584583482);
+            yield return StringTable.GetPropertyName(-1584586244);
         }
-        IEnumerable<string> IBlipDataGroup.ModelBindingNames
+        IEnumerable<string> IBlipDataGroup.EnumerateProperties()
         {
-            get
-            {
-                yield return StringTable.GetPropertyName(-1584583482);
-                yield return StringTable.GetPropertyName(-1584586244);
-            }
+            yield return StringTable.GetPropertyName(-1584583482);
+            yield return StringTable.GetPropertyName(-1584586244);
         }
-        IEnumerable<IBlipDataGroup> IBlipDataGroup.SubGroups => Array.Empty<IBlipDataGroup>();
+        IEnumerable<IBlipDataGroup> IBlipDataGroup.EnumerateSubGroups() => Array.Empty<IBlipDataGroup>();
         /// <summary>
         /// Empty, unlike the block group, since both properties are plain values and not
         /// collections of items.
         /// </summary>
-        IEnumerable<Type> IBlipDataGroup.EnumerateSupportedPropertyTypes() => Array.Empty<Type>();
-        IBlipDataGroup IBlipDataGroup.CreateInstanceOf() => new DistributedBlocksInfoStatusRoot();
-        bool IBlipDataGroup.SupportsSingleInstance => false;
+        IEnumerable<Type> IBlipDataGroup.EnumerateRelatedShapes() => Array.Empty<Type>();
+        IBlipDataGroup IBlipDataGroup.CreateClean() => new DistributedBlocksInfoStatusRoot();
+        bool IBlipDataGroup.AllowedDuringSetup => false;
     }
 }

@@ -1,4 +1,5 @@
 #pragma warning disable CS1591
+using IBlipDataGroup = Obvilin.Service.Shared.IHasGroupPath;
 namespace Obvilin.BlipData.ObvilinService.Hoster
 {
     /// <inheritdoc />
