@@ -1,5 +1,6 @@
 // Stand-in for Infralution.Localization.Wpf (not served on NuGet): the {resx Key=...} markup extension, mapped into
-// the WPF presentation namespace. With no .resx named, it yields the key itself. Written from the project's XAML.
+// the WPF presentation namespace under the name the XAML uses ({resx ...} finds resxExtension). With no .resx
+// named, it yields the key itself. Written from the project's XAML.
 using System;
 using System.Windows.Markup;
 
@@ -8,13 +9,13 @@ using System.Windows.Markup;
 namespace Infralution.Localization.Wpf
 {
     [MarkupExtensionReturnType(typeof(object))]
-    public class ResxExtension : MarkupExtension
+    public class resxExtension : MarkupExtension
     {
-        public ResxExtension()
+        public resxExtension()
         {
         }
 
-        public ResxExtension(string key)
+        public resxExtension(string key)
         {
             Key = key;
         }
