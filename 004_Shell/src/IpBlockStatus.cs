@@ -105,7 +105,7 @@ public sealed partial class IpBlockStatus : INotifyPropertyChanged
         this.profileVisitor = profileVisitor;
         this.baseTZID = baseTZID;
 
-        this.IPRange = IPRange.GetFromIPOrIPRangeOrBoth(blockInfo.QueriedIP);
+        this.IPRange = IPRange.ParseOrNull(blockInfo.QueriedIP);
 
         this.continuousID = blockInfo.GetContinuousId();
         DateTime? endedTimestamp = blockInfo.GetEnded();
@@ -115,7 +115,7 @@ public sealed partial class IpBlockStatus : INotifyPropertyChanged
         // The comparison is inclusive: an expiry exactly at the threshold counts as reaching it.
         // This only matters when the block has no global or local blocklist condition (see the
         // Expires selection below).
-        bool expiresAtThreshold = expiresTimestamp >= ThresholdClock.GetThreshold();
+        bool expiresAtThreshold = expiresTimestamp >= FarFuture.GetFarFutureDate();
 
         byte[]? blockConditionData = blockInfo.GetBlockConditionData();
         this.blockConditionInfo = blockConditionData is null
@@ -191,7 +191,7 @@ public sealed partial class IpBlockStatus : INotifyPropertyChanged
                         conditionEntries.Add(new BlocklistCondition(
                             condition,
                             blocklistName,
-                            DateParser.Parse(timestampText),
+                            DateTimeHelpers.ParseUtc(timestampText),
                             expansionKVPKey));
                         hasRuleConditions = true;
 
@@ -217,7 +217,7 @@ public sealed partial class IpBlockStatus : INotifyPropertyChanged
                     if (entryID.HasValue)
                     {
                         var actionStr = DictionaryValueExtensions.GetString(condition, StringTable.Lookup(-274379263));
-                        string subject = CountryCodeNormalizer.Normalize(DictionaryValueExtensions.GetString(condition, StringTable.Lookup(-274347172)));
+                        string subject = IpOverrideFormatter.Normalize(DictionaryValueExtensions.GetString(condition, StringTable.Lookup(-274347172)));
                         // Several list conditions overwrite this value, so the last one in the
                         // list wins. It is used only when no block-level or mirrored country code
                         // exists.
@@ -257,7 +257,7 @@ public sealed partial class IpBlockStatus : INotifyPropertyChanged
                     var numberOfServers = DictionaryValueExtensions.GetInt(condition, StringTable.Lookup(-274379170));
                     var numberOfBlocks = DictionaryValueExtensions.GetInt(condition, StringTable.Lookup(-274379187));
                     var hostname = DictionaryValueExtensions.GetString(condition, StringTable.Lookup(-274348853));
-                    string hostCountryCode = CountryCodeNormalizer.Normalize(DictionaryValueExtensions.GetString(condition, StringTable.Lookup(-274347172)));
+                    string hostCountryCode = IpOverrideFormatter.Normalize(DictionaryValueExtensions.GetString(condition, StringTable.Lookup(-274347172)));
                     listCountryCode = hostCountryCode;
                     conditionEntries.Add(new DnsHostCondition(
                         condition,
@@ -267,7 +267,7 @@ public sealed partial class IpBlockStatus : INotifyPropertyChanged
                         numberOfServers,
                         numberOfBlocks,
                         hostCountryCode,
-                        DateParser.Parse(timestampText)));
+                        DateTimeHelpers.ParseUtc(timestampText)));
                 }
             }
             else if (condition.Source == StringTable.Lookup(-274353204))
@@ -278,7 +278,7 @@ public sealed partial class IpBlockStatus : INotifyPropertyChanged
                     var submissionTime = DictionaryValueExtensions.GetString(condition, StringTable.Lookup(-274379154));
                     if (submissionTime is not null)
                     {
-                        var submissionTimeParsed = DateParser.Parse(submissionTime);
+                        var submissionTimeParsed = DateTimeHelpers.ParseUtc(submissionTime);
                         // The set is sorted, so the earliest submission time is at index 0 when
                         // the start time is later picked from it.
                         timestampsFound = timestampsFound.Add(submissionTimeParsed);
@@ -304,7 +304,7 @@ public sealed partial class IpBlockStatus : INotifyPropertyChanged
                 // This runs even when the source ID or submission time is missing. It replaces the
                 // block's own country code, so the last mirrored condition decides CountryCode
                 // unless normalization yields null.
-                cc = CountryCodeNormalizer.Normalize(DictionaryValueExtensions.GetString(condition, StringTable.Lookup(-274347172)));
+                cc = IpOverrideFormatter.Normalize(DictionaryValueExtensions.GetString(condition, StringTable.Lookup(-274347172)));
             }
             else
             {
@@ -316,7 +316,7 @@ public sealed partial class IpBlockStatus : INotifyPropertyChanged
         // then a fixed fallback text.
         if (cc is not null)
         {
-            CountryCode = CountryCodeNormalizer.Normalize(cc);
+            CountryCode = IpOverrideFormatter.Normalize(cc);
         }
         else if (listCountryCode is not null)
         {
@@ -454,7 +454,7 @@ public sealed partial class IpBlockStatus : INotifyPropertyChanged
                     if (observation is null || !observation.UTCTimestamp.HasValue) continue;
 
                     DateTime timestamp = observation.UTCTimestamp.Value;
-                    string observationCountryCode = CountryCodeNormalizer.Normalize(observation.CountryCode);
+                    string observationCountryCode = IpOverrideFormatter.Normalize(observation.CountryCode);
                     // A strict comparison, so with equal timestamps the first observation seen
                     // keeps its country code.
                     if (!latestCountryCode.HasValue || latestCountryCode.Value.Timestamp < timestamp)

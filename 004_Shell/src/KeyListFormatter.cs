@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using Obvilin.Core.Common;
 
 internal static class KeyListFormatter
 {
@@ -9,12 +10,12 @@ internal static class KeyListFormatter
     {
         if (name == StringTable.Lookup(-274347025) && data != null)
         {
-            IReadOnlyList<SourceInfo> sources = ConditionFactory.ParseSourceInfos(data);
+            IReadOnlyList<SourceInfo> sources = ConditionFactory.CreateConditions(data);
 
             if (sources != null && sources.Count > 0)
             {
                 // The closing bracket pairs with the opening text taken from the table.
-                return StringTable.Lookup(-274402332) + DebugFormatter.FormatSources(sources) + "]";
+                return StringTable.Lookup(-274402332) + sources.DumpObjectToString() + "]";
             }
         }
 

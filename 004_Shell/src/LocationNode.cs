@@ -7,12 +7,12 @@ using System.Windows.Media;
 
 /// <summary>
 /// Tree node for a country grouping; its checked state and counts are derived from every
-/// CountryItem leaf beneath it, at any depth.
+/// LeafItem leaf beneath it, at any depth.
 /// </summary>
-public sealed class LocationNode : NodeBase
+public sealed class LocationNode : TreeItemBase
 {
     private string categoryName;
-    private NodeBase[] children;
+    private TreeItemBase[] children;
     private int CheckedDescendantCount;
     private int DescendantCount;
     private bool? isChecked;
@@ -21,7 +21,7 @@ public sealed class LocationNode : NodeBase
     private string _FailedLogins;
     public static readonly ImageSource PlaceholderFlag = new DrawingImage();
 
-    public LocationNode(string CategoryName, CountryGrouping anyOfOrAllOfNested, NodeBase[] Children)
+    public LocationNode(string CategoryName, CountryGrouping anyOfOrAllOfNested, TreeItemBase[] Children)
     {
         this.categoryName = CategoryName;
         this.children = Children;
@@ -43,7 +43,7 @@ public sealed class LocationNode : NodeBase
 
     public ImageSource Flag => PlaceholderFlag;
 
-    public NodeBase[] Children => children;
+    public TreeItemBase[] Children => children;
 
     /// <summary>
     /// Setting true or false pushes the value to every leaf; null leaves the leaves unchanged.
@@ -72,9 +72,9 @@ public sealed class LocationNode : NodeBase
 
     private void SetAllChildrenChecked(bool value)
     {
-        List<CountryItem> descendants = new List<CountryItem>();
+        List<LeafItem> descendants = new List<LeafItem>();
         AddDescendants(children, descendants);
-        foreach (CountryItem item in descendants)
+        foreach (LeafItem item in descendants)
         {
             item.IsChecked = value;
         }
@@ -83,11 +83,11 @@ public sealed class LocationNode : NodeBase
     /// <summary>
     /// Collects only leaves; nested LocationNode objects are walked but never added.
     /// </summary>
-    private void AddDescendants(NodeBase[] children, List<CountryItem> descendants)
+    private void AddDescendants(TreeItemBase[] children, List<LeafItem> descendants)
     {
-        foreach (NodeBase checklistItem in children)
+        foreach (TreeItemBase checklistItem in children)
         {
-            if (checklistItem is CountryItem item)
+            if (checklistItem is LeafItem item)
             {
                 descendants.Add(item);
             }
@@ -121,15 +121,15 @@ public sealed class LocationNode : NodeBase
     /// A group holds either countries or subgroups; countries win when it has both, and having
     /// neither throws.
     /// </summary>
-    private static NodeBase[] ConvertToChecklistItemCollectionViewModel(ContinentInfo country)
+    private static TreeItemBase[] ConvertToChecklistItemCollectionViewModel(ContinentInfo country)
     {
         if (country.HasCountries())
         {
-            return country.Countries.Select(countryInfo => (NodeBase)new CountryItem(countryInfo)).ToArray();
+            return country.Countries.Select(countryInfo => (TreeItemBase)new LeafItem(countryInfo)).ToArray();
         }
         else if (country.HasSubGroups())
         {
-            return country.GetSubGroups().Select(subGroup => (NodeBase)new LocationNode(subGroup)).ToArray();
+            return country.GetSubGroups().Select(subGroup => (TreeItemBase)new LocationNode(subGroup)).ToArray();
         }
         else
         {
@@ -154,11 +154,11 @@ public sealed class LocationNode : NodeBase
     /// <summary>
     /// Dispatches one level only; recursion happens inside childCollectionAction.
     /// </summary>
-    private void ForEachChildOrDescendantRecursionStarter(IEnumerable<NodeBase> children, Action<CountryItem> childAction, Action<LocationNode> childCollectionAction)
+    private void ForEachChildOrDescendantRecursionStarter(IEnumerable<TreeItemBase> children, Action<LeafItem> childAction, Action<LocationNode> childCollectionAction)
     {
-        foreach (NodeBase checklistItem in children)
+        foreach (TreeItemBase checklistItem in children)
         {
-            if (checklistItem is CountryItem item)
+            if (checklistItem is LeafItem item)
             {
                 childAction(item);
             }
@@ -169,13 +169,19 @@ public sealed class LocationNode : NodeBase
         }
     }
 
-    public void ForEachLeaf(Action<CountryItem> childAction)
+    public override string DepthID => anyOfOrAllOfNested.ToString();
+
+    public override bool IsSelfOrAnyChildrenSelected => CheckedDescendantCount > 0;
+
+    internal override void VisitChildren(Action<LeafItem> a) => ForEachLeaf(a);
+
+    public void ForEachLeaf(Action<LeafItem> childAction)
     {
-        Action<CountryItem> childActionInner = childAction;
+        Action<LeafItem> childActionInner = childAction;
         ForEachChildOrDescendantRecursionStarter(children, childAction, categoryItem => categoryItem.ForEachLeaf(childActionInner));
     }
 
-    private void RegisterAllNotifyPropertyChangedOfChildren(IEnumerable<NodeBase> children)
+    private void RegisterAllNotifyPropertyChangedOfChildren(IEnumerable<TreeItemBase> children)
     {
         ForEachChildOrDescendantRecursionStarter(children, childItem => childItem.PropertyChanged += ChildItem_PropertyChanged, categoryItem => RegisterAllNotifyPropertyChangedOfChildren(categoryItem.Children));
     }
@@ -213,7 +219,7 @@ public sealed class LocationNode : NodeBase
         OnPropertyChanged(StringTable.Lookup(-274388528));
     }
 
-    private int CountCheckedDescendantsOrChildren(IEnumerable<NodeBase> children, Predicate<CountryItem> predicate)
+    private int CountCheckedDescendantsOrChildren(IEnumerable<TreeItemBase> children, Predicate<LeafItem> predicate)
     {
         int count = 0;
         // Each leaf is tested once; nested counts are added on top.

@@ -149,7 +149,7 @@ public sealed partial class PeerFilterManager
     /// </summary>
     public string? GetGlobalBlockCountryCode( IPRange Range )
     {
-        if ( Range.IsHostAddress() == true )
+        if ( Range.IsSingle() == true )
         {
             // Candidates are compared by string, so the range text must match the stored address
             // format exactly.
@@ -203,18 +203,18 @@ public sealed partial class PeerFilterManager
             var BlocklistEntry = Change.Current;
             if ( BlocklistEntry != null )
             {
-                var IP = IPRange.TryCreateFromString( BlocklistEntry.IP );
+                var IP = IPRange.ParseOrNull( BlocklistEntry.IP );
                 if ( IP != null )
                 {
                     // Only host addresses are tracked; ranges wider than one address are ignored.
-                    if ( IP.IsHostAddress() == true )
+                    if ( IP.IsSingle() == true )
                     {
                         // IpEntry is mutable, so adding a flag here also changes the entry held by
                         // the previous snapshot.
-                        if ( NewIPStatus.TryGetValue( IP.GetBaseAddress(), out var StatusForIP ) == true )
+                        if ( NewIPStatus.TryGetValue( IP.StartAddress(), out var StatusForIP ) == true )
                             StatusForIP.AddFlag( PeerFilterManager.AppliedForm.Blocklist );
                         else
-                            NewIPStatus.Add( IP.GetBaseAddress(), new PeerFilterManager.IpEntry( IP.GetBaseAddress(), PeerFilterManager.AppliedForm.Blocklist ) );
+                            NewIPStatus.Add( IP.StartAddress(), new PeerFilterManager.IpEntry( IP.StartAddress(), PeerFilterManager.AppliedForm.Blocklist ) );
                     }
                 }
             }
@@ -231,15 +231,15 @@ public sealed partial class PeerFilterManager
             var SafelistEntry = Change.Current;
             if ( SafelistEntry != null )
             {
-                var IP = IPRange.TryCreateFromString( SafelistEntry.IP );
+                var IP = IPRange.ParseOrNull( SafelistEntry.IP );
                 if ( IP != null )
                 {
-                    if ( IP.IsHostAddress() == true )
+                    if ( IP.IsSingle() == true )
                     {
-                        if ( NewIPStatus.TryGetValue( IP.GetBaseAddress(), out var StatusForIP ) == true )
+                        if ( NewIPStatus.TryGetValue( IP.StartAddress(), out var StatusForIP ) == true )
                             StatusForIP.AddFlag( PeerFilterManager.AppliedForm.Safelist );
                         else
-                            NewIPStatus.Add( IP.GetBaseAddress(), new PeerFilterManager.IpEntry( IP.GetBaseAddress(), PeerFilterManager.AppliedForm.Safelist ) );
+                            NewIPStatus.Add( IP.StartAddress(), new PeerFilterManager.IpEntry( IP.StartAddress(), PeerFilterManager.AppliedForm.Safelist ) );
                     }
                 }
             }
@@ -259,15 +259,15 @@ public sealed partial class PeerFilterManager
             var ContinuousBlockInfo = Change.Current;
             if ( ContinuousBlockInfo != null )
             {
-                var IP = IPRange.TryCreateFromString( ContinuousBlockInfo.Range );
+                var IP = IPRange.ParseOrNull( ContinuousBlockInfo.Range );
                 if ( IP != null )
                 {
-                    if ( IP.IsHostAddress() == true )
+                    if ( IP.IsSingle() == true )
                     {
-                        if ( NewIPStatus.TryGetValue( IP.GetBaseAddress(), out var StatusForIP ) == true )
+                        if ( NewIPStatus.TryGetValue( IP.StartAddress(), out var StatusForIP ) == true )
                             StatusForIP.AddFlag( PeerFilterManager.AppliedForm.CBL );
                         else
-                            NewIPStatus.Add( IP.GetBaseAddress(), new PeerFilterManager.IpEntry( IP.GetBaseAddress(), PeerFilterManager.AppliedForm.CBL ) );
+                            NewIPStatus.Add( IP.StartAddress(), new PeerFilterManager.IpEntry( IP.StartAddress(), PeerFilterManager.AppliedForm.CBL ) );
                     }
                 }
             }
@@ -287,7 +287,7 @@ public sealed partial class PeerFilterManager
             var GlobalBlockListCandidate = Change.Current;
             if ( GlobalBlockListCandidate != null )
             {
-                var IP = IPAddressParser.TryParse( GlobalBlockListCandidate.IPAddress );
+                var IP = IpAddressConverter.ParseAddress( GlobalBlockListCandidate.IPAddress );
                 if ( IP != null )
                 {
                     if ( NewIPStatus.TryGetValue( IP, out var StatusForIP ) == true )

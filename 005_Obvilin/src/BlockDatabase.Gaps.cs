@@ -285,18 +285,6 @@ internal static class Constants
     public const string NoData = "null";
 }
 
-internal static class IpOverrideFormatter
-{
-    /// <summary>
-    /// Country codes compare in upper case without surrounding blanks; a missing or blank code
-    /// gives null.
-    /// </summary>
-    public static string Normalize(string countryCode)
-    {
-        return string.IsNullOrWhiteSpace(countryCode) ? null : countryCode.Trim().ToUpperInvariant();
-    }
-}
-
 /// <summary>
 /// Participation of an account IP list: whether the account must take part in it or may opt in or
 /// out.

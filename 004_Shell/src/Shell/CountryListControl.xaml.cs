@@ -38,7 +38,7 @@ namespace Shell
         private CountryGrouping grouping;
         private bool filterByExpanded;
         private readonly MutableCurrentValue<ISet<string>> selectedCountryCodes = new MutableCurrentValue<ISet<string>>(new HashSet<string>(), null);
-        private CountryNameFilter filter;
+        private SearchTextFilter filter;
         private bool suppressSelectionChangedInOperation;
 
         private CountryGrouping? currentViewAs;
@@ -92,7 +92,7 @@ namespace Shell
         /// <summary>
         /// 選択中の国コード一覧の現在値を取得します。
         /// </summary>
-        public ICurrentValue<ISet<string>> SelectedCountryCodesCurrentValue => this.selectedCountryCodes.AsObservable();
+        public ICurrentValue<ISet<string>> SelectedCountryCodesCurrentValue => this.selectedCountryCodes.CurrentValue;
 
         /// <summary>
         /// 選択中の国コード一覧を示す ISet を取得または設定します。
@@ -210,9 +210,9 @@ namespace Shell
 
         /// <summary>
         /// Depth-first walk: categoryAction runs on a category before its children, and action runs
-        /// on every CountryItem at any depth.
+        /// on every LeafItem at any depth.
         /// </summary>
-        private void IterateCategoryCheckBox(LocationNode category, Action<CountryItem> action, Action<LocationNode> categoryAction)
+        private void IterateCategoryCheckBox(LocationNode category, Action<LeafItem> action, Action<LocationNode> categoryAction)
         {
             categoryAction?.Invoke(category);
             foreach (var child in category.Children)
@@ -222,7 +222,7 @@ namespace Shell
                     this.IterateCategoryCheckBox(childCategory, action, categoryAction);
                 }
 
-                if (child is CountryItem checkBox)
+                if (child is LeafItem checkBox)
                 {
                     action(checkBox);
                 }
@@ -243,7 +243,7 @@ namespace Shell
                     this.IterateLeaveNodeCategoryCheckBox(childCategory);
                 }
 
-                if (child is CountryItem checkBox)
+                if (child is LeafItem checkBox)
                 {
                     checkBox.PropertyChanged += this.CountryListControl_PropertyChanged;
                 }
@@ -260,18 +260,18 @@ namespace Shell
             return new LocationNode(category.CategoryName, category.KeepWhenDepth, children);
         }
 
-        private NodeBase[] MakeViewfulCategoryChildren(LocationNode category, CountryGrouping viewAs)
+        private TreeItemBase[] MakeViewfulCategoryChildren(LocationNode category, CountryGrouping viewAs)
         {
             // Children are sorted by FullName after flattening, so with no grouping countries from
             // every region form one sorted list.
             return category.Children.SelectMany(x => this.ArrangeChild(x, viewAs)).OrderBy(x => x.FullName).ToArray();
         }
 
-        private NodeBase[] ArrangeChild(NodeBase item, CountryGrouping viewAs)
+        private TreeItemBase[] ArrangeChild(TreeItemBase item, CountryGrouping viewAs)
         {
-            if (item is CountryItem checkBox)
+            if (item is LeafItem checkBox)
             {
-                return new NodeBase[] { new CountryItem(checkBox) };
+                return new TreeItemBase[] { new LeafItem(checkBox) };
             }
             if (item is LocationNode category)
             {
@@ -284,10 +284,10 @@ namespace Shell
                 }
                 else
                 {
-                    return new NodeBase[] { new LocationNode(category.CategoryName, category.KeepWhenDepth, this.MakeViewfulCategoryChildren(category, viewAs).ToArray()) };
+                    return new TreeItemBase[] { new LocationNode(category.CategoryName, category.KeepWhenDepth, this.MakeViewfulCategoryChildren(category, viewAs).ToArray()) };
                 }
             }
-            return Array.Empty<NodeBase>();
+            return Array.Empty<TreeItemBase>();
         }
 
         private void FilterTextBox_TextChanged(object sender, TextChangedEventArgs e)
@@ -297,7 +297,7 @@ namespace Shell
             {
                 // The filter object is created once and reused; matching is a case-sensitive
                 // substring test on the trimmed text.
-                this.filter ??= new CountryNameFilter { Operation = StringFilterOperation.Contains, IsCaseSensitive = true };
+                this.filter ??= new SearchTextFilter { Operation = StringFilterOperation.Contains, IsCaseSensitive = true };
                 this.filter.Value = text;
                 this.treeList.DataFilter = this.filter;
                 this.treeList.IsFilterActive = true;
@@ -317,7 +317,7 @@ namespace Shell
             // space behaviour never runs.
             if (e.Key == Key.Space && !this.singleSelectMode)
             {
-                var selectedCountries = this.treeList.SelectedItems.OfType<CountryItem>().ToArray();
+                var selectedCountries = this.treeList.SelectedItems.OfType<LeafItem>().ToArray();
                 e.Handled = true;
 
                 if (!selectedCountries.Any())
@@ -358,7 +358,7 @@ namespace Shell
                 return;
             }
 
-            if (this.treeList.SelectedItem is CountryItem)
+            if (this.treeList.SelectedItem is LeafItem)
             {
                 this.ItemActivated?.Invoke();
             }
@@ -468,7 +468,7 @@ namespace Shell
                 return;
             }
 
-            CountryItem found = null;
+            LeafItem found = null;
             // Searches the whole tree; if codes repeat, the last match wins. If nothing matches,
             // the selection is set to null.
             this.IterateCategoryCheckBox(this.rootItem, checkBox =>
@@ -521,7 +521,7 @@ namespace Shell
 
             public override string GetSearchText(TreeListBox ownerControl, object item)
             {
-                if (item is CountryItem country)
+                if (item is LeafItem country)
                 {
                     return country.FullName;
                 }

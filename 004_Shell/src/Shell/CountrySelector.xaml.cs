@@ -99,7 +99,7 @@ namespace Shell
 
 		public bool IsReadOnly { get; set; }
 
-		public ICurrentValue<ISet<string>> SelectedCountryCodesCurrentValue => _selectedCountryCodes.AsObservable();
+		public ICurrentValue<ISet<string>> SelectedCountryCodesCurrentValue => _selectedCountryCodes.CurrentValue;
 		public ISet<string> SelectedCountryCodes
 		{
 			// Returns a copy so callers cannot change the internal set.
