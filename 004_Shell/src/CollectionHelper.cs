@@ -1,4 +1,6 @@
 using System;
+using System.Collections.Generic;
+using System.Linq;
 
 /// <summary>
 /// Comparisons on arrays the views and key lookups share.
@@ -13,5 +15,13 @@ internal static class CollectionHelper
         if (first is null || second is null)
             return first is null && second is null;
         return first.AsSpan().SequenceEqual(second);
+    }
+
+    /// <summary>
+    /// True when the sequence holds at least one item.
+    /// </summary>
+    internal static bool HasItems<T>(this IEnumerable<T> items)
+    {
+        return items.Any();
     }
 }

@@ -298,6 +298,13 @@ internal sealed class RemoteApiClient : IObvilinDirectoryService<NodeIdentity, C
     public Task<AuthenticatedResult<bool?>> AccountForceUnpairNode(AuthenticationTicket authenticationTicket, Guid accountID, Guid nodeID)
         => PostAuthenticatedAsync<DirectoryAccountForceUnpairNodeResponseModel, bool?>("/directory/account/force-unpair-node", new DirectoryAccountForceUnpairNodeRequestModel(authenticationTicket, accountID, nodeID), r => r.Success);
 
+    /// <summary>
+    /// How an account's services pool their distributed (or, with distributed false, shared)
+    /// blocks: per account, per licence group or not at all.
+    /// </summary>
+    public Task<AuthenticatedResult<bool?>> AccountSetBlockScope(AuthenticationTicket authenticationTicket, Guid accountID, bool distributed, BucketScope scope)
+        => PostAuthenticatedAsync<DirectoryAccountSetBlockScopeResponseModel, bool?>(distributed ? "/directory/account/distributed-blocks" : "/directory/account/shared-blocks", new DirectoryAccountSetBlockScopeRequestModel(authenticationTicket, accountID, scope), r => r.Success);
+
     public Task<AuthenticatedResult<bool?>> AccountInvalidatePairingKeys(AuthenticationTicket authenticationTicket, Guid accountID, Guid? licenseGroupID)
         => PostAuthenticatedAsync<DirectoryAccountInvalidatePairingKeysResponseModel, bool?>("/directory/account/invalidate-pairing-keys", new DirectoryAccountInvalidatePairingKeysRequestModel(authenticationTicket, accountID, licenseGroupID), r => r.Success);
 

@@ -372,3 +372,35 @@ public sealed class DirectoryAccountInvalidatePairingKeysResponseModel : IMessag
     [Key(0)]
     public bool Success { get; }
 }
+
+[MessagePackObject(keyAsPropertyName: false)]
+public sealed class DirectoryAccountSetBlockScopeRequestModel : IMessagePackModelObject
+{
+    public DirectoryAccountSetBlockScopeRequestModel(AuthenticationTicket authenticationTicket, Guid accountID, BucketScope scope)
+    {
+        AuthenticationTicket = authenticationTicket;
+        AccountID = accountID;
+        Scope = scope;
+    }
+
+    [Key(0)]
+    public AuthenticationTicket AuthenticationTicket { get; }
+
+    [Key(1)]
+    public Guid AccountID { get; }
+
+    [Key(2)]
+    public BucketScope Scope { get; }
+}
+
+[MessagePackObject(keyAsPropertyName: false)]
+public sealed class DirectoryAccountSetBlockScopeResponseModel : IMessagePackModelObject
+{
+    public DirectoryAccountSetBlockScopeResponseModel(bool success)
+    {
+        Success = success;
+    }
+
+    [Key(0)]
+    public bool Success { get; }
+}

@@ -92,6 +92,8 @@ public sealed class TrackingHandle : IDisposable
     /// </summary>
     public TrackingSetting GetTracker() => node.GetTracker();
 
+    public TrackingNode GetNode() => node;
+
     public void Dispose()
     {
         end?.Invoke();

@@ -35,7 +35,7 @@ namespace Shell
         public AccountDistributedBlockView()
         {
             this.InitializeComponent();
-            Theme.abbq(RootGrid, null, false);
+            Theme.Attach(RootGrid, null, false);
             this.WhenActivated(d =>
             {
                 var applyCommand = ReactiveCommand.CreateFromTask(async () =>
@@ -55,15 +55,15 @@ namespace Shell
                     this.WhenAnyValue(x => x.ViewModel.DistributedBlocksBucketScope).Subscribe(scope =>
                     {
                         isUpdating = true;
-                        if (scope is ObvilinDistributedBlockBucketScope.PerLicenseGroup)
+                        if (scope is BucketScope.PerLicenseGroup)
                         {
                             this.PerLicenseGroupRadio.IsChecked = true;
                         }
-                        else if (scope is ObvilinDistributedBlockBucketScope.PerAccount)
+                        else if (scope is BucketScope.PerAccount)
                         {
                             this.PerAccountRadio.IsChecked = true;
                         }
-                        else if (scope is ObvilinDistributedBlockBucketScope.Disabled)
+                        else if (scope is BucketScope.Disabled)
                         {
                             this.DisabledRadio.IsChecked = true;
                         }
@@ -77,15 +77,15 @@ namespace Shell
                         }
                         if (checks.Item1 is true)
                         {
-                            this.ViewModel.DistributedBlocksBucketScope = ObvilinDistributedBlockBucketScope.PerLicenseGroup;
+                            this.ViewModel.DistributedBlocksBucketScope = BucketScope.PerLicenseGroup;
                         }
                         else if (checks.Item2 is true)
                         {
-                            this.ViewModel.DistributedBlocksBucketScope = ObvilinDistributedBlockBucketScope.PerAccount;
+                            this.ViewModel.DistributedBlocksBucketScope = BucketScope.PerAccount;
                         }
                         else if (checks.Item3 is true)
                         {
-                            this.ViewModel.DistributedBlocksBucketScope = ObvilinDistributedBlockBucketScope.Disabled;
+                            this.ViewModel.DistributedBlocksBucketScope = BucketScope.Disabled;
                         }
                     }).DisposeWith(d);
                     this.OneWayBind(this.ViewModel, x => x.HasUnsavedChangesFromInitialState, x => x.SaveButton.IsEnabled);

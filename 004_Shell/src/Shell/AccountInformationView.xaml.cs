@@ -4,7 +4,6 @@ using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Controls;
 
-using Obvilin.Console.Shared.Onprem;
 using Obvilin.Console.Windows.Controls;
 using static Obvilin.Console.Windows.Controls.ObvilinAccountAccountInformationViewModel;
 using System.Linq.Expressions;

@@ -21,15 +21,15 @@ public sealed partial class AccountLicenseGroupEditView : ViewBase2, IValidating
 
         // The combo box selects by apcj and shows authd, so SelectedValue holds the apcj of the
         // chosen item.
-        SourceComboBox.SelectedValuePath = nameof(dne.apcj);
-        SourceComboBox.DisplayMemberPath = nameof(dle.authd);
+        SourceComboBox.SelectedValuePath = nameof(LicenseSourceItem.LicenseGroupID);
+        SourceComboBox.DisplayMemberPath = nameof(LicenseSourceItem.Name);
 
-        ContainerComboBox.DisplayMemberPath = nameof(dle.authd);
+        ContainerComboBox.DisplayMemberPath = nameof(LicenseSourceItem.Name);
 
         this.WhenActivated(OnActivated);
     }
 
-    private void UpdateContainerRows(LicenseGroupModel? group)
+    private void UpdateContainerRows(LicenseGroupViewModel? group)
     {
         // A null group takes the collapsed branch, so the container rows show only for a group
         // whose status is Container.
@@ -81,7 +81,7 @@ public sealed partial class AccountLicenseGroupEditView : ViewBase2, IValidating
         ViewModel.MarkAsInitialState();
     }
 
-    private static string GetStatusText(LicenseGroupModel? group) =>
+    private static string GetStatusText(LicenseGroupViewModel? group) =>
         group?.GetStatus() switch
         {
             LicenseGroupStatus.None => StringTable.Lookup(-274427703),

@@ -11,7 +11,7 @@ public sealed partial class AccountSharedBlockView : ReactiveViewBase
   public AccountSharedBlockView()
   {
     InitializeComponent();
-    BlockHost.AttachContent(ContentGrid, null, false);
+    BlockHost.Attach(ContentGrid, null, false);
     this.WhenActivated((Action<CompositeDisposable>) OnActivated);
   }
 

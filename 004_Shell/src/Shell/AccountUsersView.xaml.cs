@@ -13,12 +13,14 @@ namespace Shell {
     using DynamicData.Binding;
     using ReactiveUI;
     using Obvilin.Console.Windows.Controls;
+    using Obvilin.Backend.Client;
+    using Obvilin.RelayCommunicationCommon;
 
     public sealed partial class AccountUsersView : AccountUsersViewBase {
 
         public AccountUsersView() {
             this.InitializeComponent();
-            this.TrackingPanel.abbq(this.RootGrid, null, false);
+            this.TrackingPanel.Attach(this.RootGrid, null, false);
             this.AddUserButton.CommandParameter = false;
             this.AddUserButton.Command = new ActiproSoftware.Windows.Input.DelegateCommand<bool>(this.AddUser);
             this.WhenActivated(this.BindView);
@@ -55,21 +57,21 @@ namespace Shell {
                 var addTracking = this.TrackingPanel.TrackItem(StringTable.Lookup(-274423357), default(TrackingKind), null);
                 // Groups and tags are sent only when Included, but every service entry is sent
                 // regardless of inclusion.
-                var newDefinition = new ProjectDefinition(
+                var newDefinition = new DirectoryAccountUserEditModel(
                     user.Name,
                     user.Email,
                     user.InitialPassword,
-                    (ProjectOptions)(user.IsSuperadmin ? 1 : 0),
+                    (AccountInfoAccountUserPermission)(user.IsSuperadmin ? 1 : 0),
                     user.LicenseGroupPresenceEditorViewModels
                         .Where(g => g.Included)
-                        .Select(g => new LicenseGroupRecord2(g.LicenseGroupID, g.Permission))
+                        .Select(g => new DirectoryAccountUserLicenseGroupPresence(g.LicenseGroupID, (AccountInfoServiceUserPermission)g.Permission))
                         .ToArray(),
                     user.TagPresenceEditorViewModels
                         .Where(t => t.Included)
-                        .Select(t => new ChildItem(t.TagID, t.Permission))
+                        .Select(t => new DirectoryAccountUserTagPresence(t.TagID, (AccountInfoServiceUserPermission)t.Permission))
                         .ToArray(),
                     user.ServicePresenceEditorViewModels
-                        .Select(s => new NodeRecord2(s.ServiceNodeID, s.Permission))
+                        .Select(s => new DirectoryAccountUserNodePresence(s.ServiceNodeID, (AccountInfoServiceUserPermission)s.Permission))
                         .ToArray());
                 Guid? newUserId = await this.ViewModel.CurrentEditedObvilinAccount.rex(newDefinition);
                 addTracking.Dispose();
@@ -86,21 +88,21 @@ namespace Shell {
             }
             Guid userId = existingUserId.GetValueOrDefault();
             var saveTracking = this.TrackingPanel.TrackItem(StringTable.Lookup(-274423308), default(TrackingKind), null);
-            var definition = new ProjectDefinition(
+            var definition = new DirectoryAccountUserEditModel(
                 user.Name,
                 user.Email,
                 user.DoChangePassword ? user.ChangePassword : null,
-                (ProjectOptions)(user.IsSuperadmin ? 1 : 0),
+                (AccountInfoAccountUserPermission)(user.IsSuperadmin ? 1 : 0),
                 user.LicenseGroupPresenceEditorViewModels
                     .Where(g => g.Included)
-                    .Select(g => new LicenseGroupRecord2(g.LicenseGroupID, g.Permission))
+                    .Select(g => new DirectoryAccountUserLicenseGroupPresence(g.LicenseGroupID, (AccountInfoServiceUserPermission)g.Permission))
                     .ToArray(),
                 user.TagPresenceEditorViewModels
                     .Where(t => t.Included)
-                    .Select(t => new ChildItem(t.TagID, t.Permission))
+                    .Select(t => new DirectoryAccountUserTagPresence(t.TagID, (AccountInfoServiceUserPermission)t.Permission))
                     .ToArray(),
                 user.ServicePresenceEditorViewModels
-                    .Select(s => new NodeRecord2(s.ServiceNodeID, s.Permission))
+                    .Select(s => new DirectoryAccountUserNodePresence(s.ServiceNodeID, (AccountInfoServiceUserPermission)s.Permission))
                     .ToArray());
             bool? saved = await this.ViewModel.CurrentEditedObvilinAccount.rez(userId, definition, user.DisableTwoFactorAuth);
             saveTracking.Dispose();
@@ -128,9 +130,9 @@ namespace Shell {
             // and save wired to this view.
             base.ViewModel.AddingUserViewModel = new ObvilinAccountUserEditViewModel(
                 null,
-                new Dictionary<Guid, GroupPresence>(),
                 new Dictionary<Guid, AuthTicket>(),
-                new Dictionary<Guid, ServicePresence>(),
+                new Dictionary<Guid, AuthTicket>(),
+                new Dictionary<Guid, AuthTicket>(),
                 ViewModel.CurrentEditedObvilinAccount,
                 this.DiscardNewUser,
                 () => {},

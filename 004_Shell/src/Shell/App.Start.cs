@@ -361,6 +361,21 @@ namespace Shell
 
             public ICurrentValue<DisplayMode> GetDisplayMode() => displayMode;
 
+            /// <summary>
+            /// A tracker of the node's shown name; a node not yet known is registered under the
+            /// given name first.
+            /// </summary>
+            public NicknameTracker GetNodeEntry(Guid nodeId, string name)
+            {
+                if (FindNode(nodeId) == null)
+                {
+                    SetNode(new DemoProfile(nodeId, name, null, null, null));
+                }
+                var tracker = new NicknameTracker(nodeId);
+                tracker.Attach(this);
+                return tracker;
+            }
+
             public void Apply(NodeProfileUpdate update)
             {
                 new NodeChangeHandler { nodeId = update.NodeID, owner = flusher }.Handle(update);

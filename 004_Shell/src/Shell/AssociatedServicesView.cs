@@ -5,7 +5,7 @@ using System.Reactive.Disposables;
 using System.Reactive.Linq;
 namespace Shell
 {
-	public sealed partial class AssociatedServicesView : zm
+	public sealed partial class AssociatedServicesView : AssociatedServicesViewBase
 	{
 		public AssociatedServicesView()
 		{
@@ -20,7 +20,7 @@ namespace Shell
 					EntryList rootItem = new EntryList(assoServiceInfos);
 					// The adapter, root and filter are reassigned together whenever the service
 					// list changes.
-					this.ServiceTreeList.ItemAdapter = new la();
+					this.ServiceTreeList.ItemAdapter = new EntryListAdapter();
 					this.ServiceTreeList.RootItem = rootItem;
 					this.ServiceTreeList.DataFilter = filter;
 					this.CountLabel.Content = assoServiceInfos.Count;

@@ -29,7 +29,7 @@ namespace Shell
         public ObvilinAccountTagNodesDialog()
         {
             InitializeComponent();
-            this.Host.RegisterTopControl(this.LayoutPanel, null, false);
+            this.Host.Attach(this.LayoutPanel, null, false);
             // Subscriptions made here are tied to activation so they end when the view
             // deactivates.
             this.WhenActivated((CompositeDisposable disposables) =>

@@ -19,7 +19,7 @@ namespace Shell
 	public AccountTagsView()
 	{
 		InitializeComponent();
-		NetworkTracking.abbq(RootGrid, null, false);
+		NetworkTracking.Attach(RootGrid, null, false);
 		AddButton.CommandParameter = false;
 		AddButton.Command = new DelegateCommand<bool>(AddTag);
 		this.WhenActivated(OnActivated);
@@ -39,12 +39,12 @@ namespace Shell
 	{
 		if (ViewModel is { } viewModel)
 		{
-			InputPrompt.ShowPrompt<string>(new ProcessedRequest(StringTable.Lookup(-274421608), StringTable.Lookup(-274421622), string.Empty, null, (text, validation) =>
+			PromptWindow.ShowPrompt<string>(new ProcessedRequest(StringTable.Lookup(-274421608), StringTable.Lookup(-274421622), string.Empty, null, (text, validation) =>
 			{
 				var normalizedTag = NormalizeTagName(text);
 				if (string.IsNullOrWhiteSpace(normalizedTag))
 				{
-					validation.loe(StringTable.Lookup(-274421312));
+					validation.AddError(StringTable.Lookup(-274421312));
 					return;
 				}
 				if (viewModel.TagViewModels is { } tags)
@@ -53,7 +53,7 @@ namespace Shell
 					// existing "web".
 					if (tags.Items.FirstOrDefault(tag => NormalizeTagName(tag.TagName) == normalizedTag) is { } existingTag)
 					{
-						validation.lof(StringTable.Lookup(-274421253) + existingTag.TagName + StringTable.Lookup(-274421269));
+						validation.AddWarning(StringTable.Lookup(-274421253) + existingTag.TagName + StringTable.Lookup(-274421269));
 					}
 				}
 			}, null), result =>
@@ -123,26 +123,26 @@ namespace Shell
 		// The tag is captured when the prompt opens, so validation and the rename apply to it even
 		// if the selection changes later.
 		var renamingTag = ViewModel.SelectedTagViewModel;
-		InputPrompt.ShowPrompt<string>(new ProcessedRequest(StringTable.Lookup(-274421570), StringTable.Lookup(-274421622), string.Empty, renamingTag.TagName, (text, validation) =>
+		PromptWindow.ShowPrompt<string>(new ProcessedRequest(StringTable.Lookup(-274421570), StringTable.Lookup(-274421622), string.Empty, renamingTag.TagName, (text, validation) =>
 		{
 			// Only an exact match is rejected. A change of case or spacing passes, because the
 			// duplicate check below skips this tag.
 			if (text == renamingTag.TagName)
 			{
-				validation.loe(StringTable.Lookup(-274421757));
+				validation.AddError(StringTable.Lookup(-274421757));
 				return;
 			}
 			var normalizedName = NormalizeRenameInput(text);
 			if (string.IsNullOrWhiteSpace(normalizedName))
 			{
-				validation.loe(StringTable.Lookup(-274421312));
+				validation.AddError(StringTable.Lookup(-274421312));
 				return;
 			}
 			if (ViewModel.TagViewModels is { } tags)
 			{
 				if (tags.Items.Where(tag => tag.TagID != renamingTag.TagID).FirstOrDefault(tag => NormalizeRenameInput(tag.TagName) == normalizedName) is { } existingTag)
 				{
-					validation.lof(string.Concat(StringTable.Lookup(-274421253), existingTag.TagName, StringTable.Lookup(-274421269)));
+					validation.AddWarning(string.Concat(StringTable.Lookup(-274421253), existingTag.TagName, StringTable.Lookup(-274421269)));
 				}
 			}
 		}, null), result =>

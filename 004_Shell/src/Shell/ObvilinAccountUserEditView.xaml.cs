@@ -299,7 +299,7 @@ public sealed partial class ObvilinAccountUserEditView : AccountUserEditViewBase
 		var sortedServiceNodes = viewModel.CurrentEditedObvilinAccount.GetAccessibleServiceNodes().Items.Where(_ => _.GetNodeType() == HostKind.Service).OrderBy(_ => _.Name);
 		foreach (var serviceNode in sortedServiceNodes)
 		{
-			ServicePresence? servicePresence = viewModel.ServicePresences.GetValueOrDefault(serviceNode.ServiceNodeID);
+			AuthTicket? servicePresence = viewModel.ServicePresences.GetValueOrDefault(serviceNode.ServiceNodeID);
 			if (servicePresence is not null)
 			{
 				var servicePresenceEditorViewModel = new ObvilinAccountServicePresenceEditorViewModel(
@@ -364,10 +364,10 @@ public sealed partial class ObvilinAccountUserEditView : AccountUserEditViewBase
 
 		LicenseGroupPanel.Children.Clear();
 		var licenseGroupPresenceEditorViewModels = new List<ObvilinAccountLicenseGroupPresenceEditorViewModel>();
-		// Only license groups scoped to Users or to UsersAndServices can be assigned to a user
-		// account.
+		// Only full license groups and groups of users and services can be assigned to a user
+		// account; a license container cannot.
 		var sortedLicenseGroups = viewModel.CurrentEditedObvilinAccount.GetLicenseGroups().Items
-			.Where(_ => _.GetScope() == LicenseScope.Users || _.GetScope() == LicenseScope.UsersAndServices)
+			.Where(_ => _.LicenseGroupMode == LicenseGroupStatus.Full || _.LicenseGroupMode == LicenseGroupStatus.UsersAndServices)
 			.OrderBy(_ => _.Name);
 		foreach (var licenseGroup in sortedLicenseGroups)
 		{
@@ -398,7 +398,7 @@ public sealed partial class ObvilinAccountUserEditView : AccountUserEditViewBase
 		var sortedServiceNodes = viewModel.CurrentEditedObvilinAccount.GetAccessibleServiceNodes().Items.Where(_ => _.GetNodeType() == HostKind.Service).OrderBy(_ => _.Name);
 		foreach (var serviceNode in sortedServiceNodes)
 		{
-			ServicePresence? servicePresence = viewModel.ServicePresences.GetValueOrDefault(serviceNode.ServiceNodeID);
+			AuthTicket? servicePresence = viewModel.ServicePresences.GetValueOrDefault(serviceNode.ServiceNodeID);
 			if (servicePresence is not null)
 			{
 				var servicePresenceEditorViewModel = new ObvilinAccountServicePresenceEditorViewModel(
@@ -452,14 +452,14 @@ public sealed partial class ObvilinAccountUserEditView : AccountUserEditViewBase
 		{
 			// New presences start at ReadOnly. An ID that is already present would be reset to
 			// ReadOnly, but the popup offers only services with no presence.
-			servicePresenceLookup[serviceNodeGuid] = new ServicePresence(serviceNodeGuid, AuthenticationTicketUserPermission.ReadOnly);
+			servicePresenceLookup[serviceNodeGuid] = new AuthTicket(serviceNodeGuid, AuthenticationTicketUserPermission.ReadOnly);
 		}
 
 		viewModel.ServicePresences = servicePresenceLookup;
 		var sortedServiceNodes = viewModel.CurrentEditedObvilinAccount.GetAccessibleServiceNodes().Items.Where(_ => _.GetNodeType() == HostKind.Service).OrderBy(_ => _.Name);
 		foreach (var serviceNode in sortedServiceNodes)
 		{
-			ServicePresence? servicePresence = viewModel.ServicePresences.GetValueOrDefault(serviceNode.ServiceNodeID);
+			AuthTicket? servicePresence = viewModel.ServicePresences.GetValueOrDefault(serviceNode.ServiceNodeID);
 			if (servicePresence is not null)
 			{
 				var servicePresenceEditorViewModel = new ObvilinAccountServicePresenceEditorViewModel(

@@ -38,7 +38,7 @@ namespace Shell {
 
                 if (DesignerProperties.GetIsInDesignMode(this)) return;
 
-                this.viewBinder.abbq(this.rootGrid, null, false);
+                this.viewBinder.Attach(this.rootGrid, null, false);
 
                 var lst = (new Control[] { emailTextBox, nameTextBox, confirmEmailTextBox, passwordBox, confirmPasswordBox });
 

@@ -49,7 +49,7 @@ namespace Shell
 
         internal void LoadServiceNodes(IEnumerable<ServiceNodeInfo> a, Action<ImmutableHashSet<Guid>> b, Action c)
         {
-            items = new ObservableItems(a.Select(n => new Item(n.ServiceNodeID, n.Name)).OrderBy(e => App.Current().GetDispatcherContext().GetNodeEntry(e.ServiceNodeID, e.Name).Alias.Value ?? e.Name));
+            items = new ObservableItems(a.Select(n => new Item(n.ServiceNodeID, n.Name)).OrderBy(e => App.Current().GetDispatcherContext().GetNodeEntry(e.ServiceNodeID, e.Name).Nickname.Value ?? e.Name));
             serviceTreeView.RootItem = items;
             confirmCallback = b;
             cancelCallback = c;

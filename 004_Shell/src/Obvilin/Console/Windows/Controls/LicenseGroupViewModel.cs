@@ -64,5 +64,16 @@ namespace Obvilin.Console.Windows.Controls
 
         [Reactive]
         public bool Deactivated { get; set; }
+
+        /// <summary>
+        /// Where the group's licences come from: a full group has its own, a group of users and
+        /// services takes them from a container, a container is no group to edit.
+        /// </summary>
+        public LicenseGroupStatus GetStatus() => LicenseGroupMode switch
+        {
+            LicenseGroupStatus.Full => LicenseGroupStatus.ThisItself,
+            LicenseGroupStatus.UsersAndServices => LicenseGroupStatus.Container,
+            _ => LicenseGroupStatus.None,
+        };
     }
 }

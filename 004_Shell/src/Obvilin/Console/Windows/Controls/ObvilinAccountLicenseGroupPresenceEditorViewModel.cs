@@ -30,7 +30,7 @@ namespace Obvilin.Console.Windows.Controls
         #region Presence
 
         [ObservableAsProperty]
-        public GroupPresence? Presence { get; }
+        public AuthTicket? Presence { get; }
 
         #endregion
 
@@ -45,8 +45,8 @@ namespace Obvilin.Console.Windows.Controls
         /// </summary>
         private EqualityToken MakeCurrentEqualityToken()
         {
-            return EqualityToken.Create2(
-                this.LicenseGroupID, this.Presence == null, this.Presence?.Permission);
+            return EqualityToken.Of(
+                this.LicenseGroupID, this.Presence == null, this.Presence?.GetCredential());
         }
 
         #endregion
@@ -54,7 +54,7 @@ namespace Obvilin.Console.Windows.Controls
         #region Construction
 
         internal ObvilinAccountLicenseGroupPresenceEditorViewModel(
-            Guid licenseGroupID, String licenseGroupName, GroupPresence? presence,
+            Guid licenseGroupID, String licenseGroupName, AuthTicket? presence,
             IReadOnlyList<NodeItems> associatedServices)
         {
             this.Activator = new ViewModelActivator();
@@ -69,7 +69,7 @@ namespace Obvilin.Console.Windows.Controls
             // With no presence the level starts at None.
             this.Permission = (presence == null)
                 ? AuthenticationTicketUserPermission.None
-                : presence.Permission;
+                : presence.GetCredential();
 
             #region Presence
 
@@ -96,10 +96,10 @@ namespace Obvilin.Console.Windows.Controls
 
         #region Implementation
 
-        private GroupPresence? MakePresenceFor(Boolean included, AuthenticationTicketUserPermission permission)
+        private AuthTicket? MakePresenceFor(Boolean included, AuthenticationTicketUserPermission permission)
         {
             if (included)
-                return new GroupPresence(this.LicenseGroupID, permission);
+                return new AuthTicket(this.LicenseGroupID, permission);
             else
                 return null;
         }

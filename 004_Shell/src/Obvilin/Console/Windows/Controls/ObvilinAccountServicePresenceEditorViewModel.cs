@@ -6,23 +6,26 @@ using ReactiveUI;
 namespace Obvilin.Console.Windows.Controls;
 
 /// <summary>
-/// One service a user is given on its own: the node, the user's permission on it, and its
-/// removal from the user's list (the command gets the node's ID).
+/// One service a user is given on its own: the node, its name, the user's permission on it, and
+/// its removal from the user's list (the command gets the node's ID).
 /// </summary>
 public sealed class ObvilinAccountServicePresenceEditorViewModel : ReactiveObject, IActivatableViewModel, IPresenceEditorViewModel
 {
     private AuthenticationTicketUserPermission permission;
 
-    internal ObvilinAccountServicePresenceEditorViewModel(Guid serviceNodeID, AuthenticationTicketUserPermission permission, Action<Guid> remove)
+    internal ObvilinAccountServicePresenceEditorViewModel(Guid serviceNodeID, string serviceNodeName, AuthTicket presence, Action<Guid> remove)
     {
         ServiceNodeID = serviceNodeID;
-        this.permission = permission;
+        ServiceNodeName = serviceNodeName;
+        this.permission = presence.GetCredential();
         RemoveCommand = ReactiveCommand.Create(remove);
     }
 
     public ViewModelActivator Activator { get; } = new();
 
     public Guid ServiceNodeID { get; }
+
+    public string ServiceNodeName { get; }
 
     public AuthenticationTicketUserPermission Permission
     {

@@ -71,7 +71,7 @@ public class ObvilinAccountTagPresenceEditorViewModel : ReactiveObject, IActivat
 
     EqualityToken GetNewEqualityToken()
     {
-        return EqualityToken.Create2(TagID, Presence == null, Presence?.GetCredential());
+        return EqualityToken.Of(TagID, Presence == null, Presence?.GetCredential());
     }
 
     AuthTicket? GetPresence(bool included, AuthenticationTicketUserPermission permission)

@@ -28,7 +28,7 @@ public class ObvilinAccountTagsViewModel : ReactiveObject, IActivatableViewModel
     /// This must be assigned before any command executes, because each command body dereferences
     /// it.
     /// </summary>
-    public NetworkTracker NetworkTracking { get; set; }
+    public Shell.NetworkTrackingView NetworkTracking { get; set; }
 
     readonly Func<string, Task<Guid?>> _tagAdder;
     readonly Func<Guid, string, Task<bool?>> _tagRenamer;
@@ -59,7 +59,7 @@ public class ObvilinAccountTagsViewModel : ReactiveObject, IActivatableViewModel
         // that bound WPF views update on the UI thread.
         TagViewModels = tagViewModels
             .Connect()
-            .Transform(t => new TagViewModel(t.GetKey(), t.TagName, t.GetServiceConnection()))
+            .Transform(t => new TagViewModel(t.GetKey(), t.TagName, t.GetRelatedKeys()))
             .ObserveOnDispatcher()
             .AsObservableCache();
         
@@ -69,7 +69,7 @@ public class ObvilinAccountTagsViewModel : ReactiveObject, IActivatableViewModel
                 // The using declaration ends the progress action when the lambda exits. Results
                 // from the delegate are discarded, so a null or false outcome is not reported
                 // here.
-                using var _ = NetworkTracking.StartNetworkAction("Creating tag...");
+                using var _ = NetworkTracking.TrackItem("Creating tag...");
                 await _tagAdder(name);
             });
 
@@ -78,13 +78,13 @@ public class ObvilinAccountTagsViewModel : ReactiveObject, IActivatableViewModel
         RenameTagCommand = ReactiveCommand.CreateFromTask<(string newName, Guid id)>(async p =>
         {
             (string newName, Guid id) = p;
-            using var _ = NetworkTracking.StartNetworkAction("Renaming tag...");
+            using var _ = NetworkTracking.TrackItem("Renaming tag...");
             await _tagRenamer(id, newName);
         });
 
         RemoveTagCommand = ReactiveCommand.CreateFromTask<Guid>(async id =>
         {
-            using var _ = NetworkTracking.StartNetworkAction("Deleting tag...");
+            using var _ = NetworkTracking.TrackItem("Deleting tag...");
             await _tagRemover(id);
         });
     }

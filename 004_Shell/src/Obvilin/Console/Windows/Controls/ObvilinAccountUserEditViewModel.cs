@@ -38,9 +38,9 @@ namespace Obvilin.Console.Windows.Controls
 
         private bool disableTwoFactorAuth;
 
-        private IReadOnlyDictionary<Guid, ServicePresence> servicePresences;
+        private IReadOnlyDictionary<Guid, AuthTicket> servicePresences;
 
-        private IReadOnlyDictionary<Guid, GroupPresence> licenseGroupPresences;
+        private IReadOnlyDictionary<Guid, AuthTicket> licenseGroupPresences;
 
         private IReadOnlyDictionary<Guid, AuthTicket> tagPresences;
 
@@ -72,7 +72,7 @@ namespace Obvilin.Console.Windows.Controls
 
         private ObservableAsPropertyHelper<EqualityToken?>? servicePresenceEditorViewModelsEqualityToken;
 
-        internal ObvilinAccountUserEditViewModel(UserViewModel? userViewModel, IReadOnlyDictionary<Guid, GroupPresence> licenseGroupPresences, IReadOnlyDictionary<Guid, AuthTicket> tagPresences, IReadOnlyDictionary<Guid, ServicePresence> servicePresences, EditedAccount currentEditedObvilinAccount, Action discarder, Action reverter, Func<Task<Guid?>> saver)
+        internal ObvilinAccountUserEditViewModel(UserViewModel? userViewModel, IReadOnlyDictionary<Guid, AuthTicket> licenseGroupPresences, IReadOnlyDictionary<Guid, AuthTicket> tagPresences, IReadOnlyDictionary<Guid, AuthTicket> servicePresences, EditedAccount currentEditedObvilinAccount, Action discarder, Action reverter, Func<Task<Guid?>> saver)
         {
             // The context carries the caller's callbacks. Its back reference lets validation read
             // the account's email and users.
@@ -103,7 +103,7 @@ namespace Obvilin.Console.Windows.Controls
                 ModeIsAdd = false;
                 // Superadmin is set only when the permission equals RACCESS_GRANTED exactly. Any
                 // other value leaves it false.
-                IsSuperadmin = userViewModelNonNull.AccountUserPermission == ProjectOptions.RACCESS_GRANTED;
+                IsSuperadmin = userViewModelNonNull.AccountUserPermission == AccountInfoAccountUserPermission.Superuser;
                 // Add mode never sets this, so a new user always starts as not enrolled.
                 IsEnrolledInTwoFactor = userViewModelNonNull.TwoFactorAuthEnabled;
             }
@@ -231,7 +231,7 @@ namespace Obvilin.Console.Windows.Controls
         }
 
         [Reactive]
-        public IReadOnlyDictionary<Guid, ServicePresence> ServicePresences
+        public IReadOnlyDictionary<Guid, AuthTicket> ServicePresences
         {
             get => servicePresences;
             set
@@ -241,7 +241,7 @@ namespace Obvilin.Console.Windows.Controls
         }
 
         [Reactive]
-        public IReadOnlyDictionary<Guid, GroupPresence> LicenseGroupPresences
+        public IReadOnlyDictionary<Guid, AuthTicket> LicenseGroupPresences
         {
             get => licenseGroupPresences;
             set
@@ -410,7 +410,7 @@ namespace Obvilin.Console.Windows.Controls
             /// </summary>
             internal static EqualityToken CombineTokens((EqualityToken, EqualityToken, EqualityToken, EqualityToken) tokens)
             {
-                return EqualityToken.Create2(tokens.Item1, tokens.Item2, tokens.Item3, tokens.Item4);
+                return EqualityToken.Of(tokens.Item1, tokens.Item2, tokens.Item3, tokens.Item4);
             }
 
             internal static bool AreTokensDifferent(EqualityToken? first, EqualityToken? second)
@@ -418,9 +418,9 @@ namespace Obvilin.Console.Windows.Controls
                 // A missing token on either side is replaced by the same default. Two nulls
                 // compare equal, and a null is compared as if it were that default rather than
                 // always counting as different.
-                EqualityToken left = first ?? EqualityToken.Create2(0);
-                EqualityToken right = second ?? EqualityToken.Create2(0);
-                return !(left.GetValue() == right.GetValue());
+                EqualityToken left = first ?? EqualityToken.Of(0);
+                EqualityToken right = second ?? EqualityToken.Of(0);
+                return !(left.GetHashValue() == right.GetHashValue());
             }
 
             internal static bool Negate(bool value)
@@ -455,11 +455,11 @@ namespace Obvilin.Console.Windows.Controls
 
                 // The token is built from the inputs, so two reports built from the same inputs
                 // carry the same token.
-                EqualityToken.Builder tokenBuilder = EqualityToken.CreateBuilder();
-                tokenBuilder.Add(modeIsAdd, name, email);
-                tokenBuilder.Add(initialPassword, initialPasswordConfirm, doChangePassword, changePassword);
-                tokenBuilder.Add(isSuperadmin);
-                tokenBuilder.Add(disableTwoFactorAuth);
+                EqualityToken.IHashBuilder tokenBuilder = EqualityToken.CreateBuilder();
+                tokenBuilder.Combine(modeIsAdd, name, email);
+                tokenBuilder.Combine(initialPassword, initialPasswordConfirm, doChangePassword, changePassword);
+                tokenBuilder.Combine(isSuperadmin);
+                tokenBuilder.Combine(disableTwoFactorAuth);
 
                 (string? Value, ValidationField Field, bool IsRequired)[] requiredChecks =
                 {
@@ -550,7 +550,7 @@ namespace Obvilin.Console.Windows.Controls
                 // compared for conflicts.
                 if (email is not null)
                 {
-                    if (!EmailValidator.IsValid(email))
+                    if (!EmailValidator.EmailAddressLooksActual(email))
                     {
                         errors[ValidationField.Email] = ValidationError2.Invalid;
                     }
@@ -592,13 +592,13 @@ namespace Obvilin.Console.Windows.Controls
                 }
 
                 // The filled set is frozen so the report cannot change after it is handed out.
-                return new ValidationReport<ValidationField, ValidationError2>(errors, filledFields.ToImmutableHashSet(), tokenBuilder.Build());
+                return new ValidationReport<ValidationField, ValidationError2>(errors, filledFields.ToImmutableHashSet(), tokenBuilder.Finish());
             }
 
             /// <summary>
             /// The result is true for every user in add mode and for all other users in edit mode.
             /// </summary>
-            internal bool IsNotExistingUser(AccountUserItem user)
+            internal bool IsNotExistingUser(UserViewModel user)
             {
                 Guid? existingUserId = viewModel.ExistingUserID;
                 // In add mode there is no existing id, so every user of the account is compared.
