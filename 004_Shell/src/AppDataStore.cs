@@ -1022,6 +1022,12 @@ sealed class AppDataStore: LocalDatabase
 		public void SetNeutralIdentifier(string neutralIdentifier) =>
 			_neutralIdentifier = neutralIdentifier;
 
+		/// <summary>
+		/// The account as the console shows it: its name and address.
+		/// </summary>
+		public string ToDisplayText() =>
+			Name + " (" + _email + ")";
+
 		public void Deconstruct(out Guid accountId, out string name, out string email, out string neutralIdentifier)
 		{
 			accountId = GetAccountId();

@@ -9,6 +9,7 @@ using MessagePack.Formatters;
 using Microsoft.Extensions.Logging;
 using Obvilin.RelayCommunicationCommon;
 using Obvilin.Service.Shared;
+using Obvilin.Console.Common;
 using Shell;
 
 /// <summary>
@@ -58,6 +59,16 @@ internal sealed class AppOptions
     /// True: the debug directory environment is used.
     /// </summary>
     public bool GetIsSecure() => isSecure;
+
+    /// <summary>
+    /// True for the production directory, the primary environment.
+    /// </summary>
+    public bool GetIsPrimary() => !isSecure;
+
+    /// <summary>
+    /// The directory address of the environment.
+    /// </summary>
+    public string GetAddress() => (isSecure ? BlipObvilinNetworkEnvironment.Debug : BlipObvilinNetworkEnvironment.Production).DirectoryServer;
 }
 
 /// <summary>
@@ -112,6 +123,14 @@ internal sealed class Pipeline
     {
         ExternalLauncher.TryOpenUrl(HelpAddress + Uri.EscapeDataString(topicID), false);
     }
+
+    /// <summary>
+    /// Closing the console: the main window is closed, which shuts the app down.
+    /// </summary>
+    public void RequestClose()
+    {
+        Application.Current.MainWindow?.Close();
+    }
 }
 
 /// <summary>
@@ -140,6 +159,18 @@ internal sealed class MainWindow2
 /// </summary>
 internal sealed class ActionArgs
 {
+    public ActionArgs(string nodeName, bool isPrimary)
+    {
+        NodeName = nodeName;
+        IsPrimary = isPrimary;
+    }
+
+    /// <summary>
+    /// The node (data folder) to connect to.
+    /// </summary>
+    public string NodeName { get; }
+
+    public bool IsPrimary { get; }
 }
 
 /// <summary>
@@ -312,4 +343,11 @@ internal static class MessageBoxHelper
 
     public static MessageBoxResult Show(Window? owner, string text)
         => owner is null ? MessageBox.Show(text) : MessageBox.Show(owner, text);
+
+    /// <summary>
+    /// Asks with OK and Cancel; the system box's own buttons stand for the confirming and the
+    /// cancelling caption. Closing the box cancels.
+    /// </summary>
+    public static MessageBoxResult Confirm(string text, string caption, string confirmCaption, string cancelCaption)
+        => MessageBox.Show(text, caption, MessageBoxButton.OKCancel, MessageBoxImage.Question);
 }

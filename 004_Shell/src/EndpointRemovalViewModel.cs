@@ -5,6 +5,7 @@ using ReactiveUI;
 using Shell;
 using Obvilin.RelayCommunicationCommon;
 using Obvilin.Service.Shared;
+using Obvilin.Console.Windows.Controls;
 
 internal sealed class EndpointRemovalViewModel
 {
@@ -21,24 +22,24 @@ internal sealed class EndpointRemovalViewModel
 				var upgradeService=Shell.App.Current().GetActivityTracker();
 				// Picks the first edited account whose group matches the endpoint's current
 				// license group; when group is null the comparison is against null.
-				EditedAccount? membership=EditedAccount.rdw(upgradeService.oln().igo().Value.iii(upgradeService),upgradeService.ols(),upgradeService,Shell.App.Current().ActiveTarget).FirstOrDefault(a=>a.rdm()==group?.qop()&&a.rfe());
+				EditedAccount? membership=EditedAccount.FromSessions(upgradeService).FirstOrDefault(a=>a.GetAccountId()==group?.GetProductId()&&a.IsSuperuser());
 				if(membership is not null)
 				{
-					membership.reg(Shell.App.Current().GetAppLogger());
+					membership.SetDirectory(Shell.App.Current().GetAppLogger());
 					// The endpoint is removed only when the user confirms with OK; any other
 					// dialog result leaves the membership untouched.
-					if(DialogHelper.gee(StringTable.Lookup(-274403283)+knownEndpointViewModel.MajorDetail+StringTable.Lookup(-274403228),StringTable.Lookup(-274402441), StringTable.Lookup(-274402408), StringTable.Lookup(-274413991))==System.Windows.MessageBoxResult.OK)
+					if(MessageBoxHelper.Confirm(StringTable.Lookup(-274403283)+knownEndpointViewModel.MajorDetail+StringTable.Lookup(-274403228),StringTable.Lookup(-274402441), StringTable.Lookup(-274402408), StringTable.Lookup(-274413991))==System.Windows.MessageBoxResult.OK)
 					{
 						// Removal runs before the second membership call, so that call sees the
 						// endpoint already gone.
-						await membership.rff(knownEndpointViewModel.NodeID);
-						await membership.reh(Shell.App.Current().GetAppLogger(), null);
+						await membership.ForceUnpairNodeAsync(knownEndpointViewModel.NodeID);
+						await membership.LoadAsync(Shell.App.Current().GetAppLogger(), null);
 					}
 				}
 			});
 		}
 	}
-	public ICurrentValue<LicenseState> GetStates()=>states.AsObservable();
+	public ICurrentValue<LicenseState> GetStates()=>states.CurrentValue;
 	private readonly MutableCurrentValue<LicenseState> states;
 	public ReactiveCommand<Unit, Unit>? RemoveCommand
 {

@@ -49,6 +49,53 @@ internal interface IUpgradeService : IUdpAnnouncementReceiverLicenseGroupDelegat
     void CompleteLogin(long queryId, SessionKey key, AuthenticationTicketInformation session);
 
     /// <summary>
+    /// What the directory last told of an account, and each later change.
+    /// </summary>
+    InfoSource<AppDataStore.AccountInfo> ForAccount(Guid accountID);
+
+    /// <summary>
+    /// An item the directory tells of, by ID: pending until the directory has answered since the
+    /// start (unless the store knew it), unavailable while it is not known.
+    /// </summary>
+    internal sealed class InfoValue<T> where T : class
+    {
+        private readonly Guid id;
+        private readonly bool pending;
+
+        public InfoValue(Guid id, T? value, bool pending)
+        {
+            this.id = id;
+            Value = value;
+            this.pending = pending;
+        }
+
+        public T? Value { get; }
+
+        public Guid GetId() => id;
+
+        public bool IsPending() => pending && Value is null;
+
+        public bool IsUnavailable() => Value is null;
+    }
+
+    /// <summary>
+    /// One item's info now (Info) and as it changes (Infos).
+    /// </summary>
+    internal sealed class InfoSource<T> where T : class
+    {
+        private readonly ICurrentValue<InfoValue<T>> info;
+
+        public InfoSource(ICurrentValue<InfoValue<T>> info)
+        {
+            this.info = info;
+        }
+
+        public InfoValue<T> Info => info.Value;
+
+        public IObservable<InfoValue<T>> Infos => info;
+    }
+
+    /// <summary>
     /// A signed-in account: what the login window shows of it, and its discriminant.
     /// </summary>
     [MessagePackObject(keyAsPropertyName: false)]
@@ -105,6 +152,7 @@ internal sealed class UpgradeService : IUpgradeService
     private readonly MutableCurrentValue<IReadOnlyList<AuthenticationTicket>> tickets;
     private readonly MutableCurrentValue<IReadOnlyDictionary<Guid, IUpgradeService.Session>> sessions;
     private readonly IUpgradeService.LicenseGroupResolver resolver;
+    private readonly MutableCurrentValue<(IReadOnlyList<AppDataStore.AccountInfo> Accounts, bool Answered)> knownAccounts;
 
     public UpgradeService(RemoteApiClient directory, AppDataStore store, ICurrentValue<NodeIdentity?> identity, MutableCurrentValue<IReadOnlyList<AuthenticationTicket>> tickets)
     {
@@ -113,6 +161,7 @@ internal sealed class UpgradeService : IUpgradeService
         this.identity = identity;
         this.tickets = tickets;
         resolver = new IUpgradeService.LicenseGroupResolver(store.LoadKnownLicenseGroups());
+        knownAccounts = new MutableCurrentValue<(IReadOnlyList<AppDataStore.AccountInfo>, bool)>((store.LoadKnownAccounts(), false), Lifetime.AppLifetime);
         // A row whose data did not read back is skipped.
         var stored = store.LoadAccounts()
             .Where(row => row.data != null)
@@ -160,6 +209,13 @@ internal sealed class UpgradeService : IUpgradeService
 
     public IUpgradeService.MessageQueue OfflineMessageQueue { get; } = new();
 
+    public IUpgradeService.InfoSource<AppDataStore.AccountInfo> ForAccount(Guid accountID)
+    {
+        IUpgradeService.InfoValue<AppDataStore.AccountInfo> Find((IReadOnlyList<AppDataStore.AccountInfo> Accounts, bool Answered) known)
+            => new(accountID, known.Accounts.FirstOrDefault(a => a.GetAccountId() == accountID), !known.Answered);
+        return new IUpgradeService.InfoSource<AppDataStore.AccountInfo>(Observable.Select(knownAccounts.CurrentValue, Find).ToCurrentValue(Find(knownAccounts.Value)));
+    }
+
     public IUpgradeService.LicenseGroupResolver GetResolver() => resolver;
 
     public IObservable<Unit> ObserveLicenseDatabaseUpdated() => Observable.Skip<IReadOnlyList<AuthenticationTicket>>(tickets, 1).Select(_ => Unit.Default);
@@ -205,5 +261,6 @@ internal sealed class UpgradeService : IUpgradeService
             .SelectMany(a => a.LicenseGroupInfos.Select(g => new AppDataStore.LicenseGroupInfo(g.LicenseGroupID, a.AccountID, g.Name)))
             .ToList());
         resolver.Update(store.LoadKnownLicenseGroups());
+        knownAccounts.Update((store.LoadKnownAccounts(), true));
     }
 }

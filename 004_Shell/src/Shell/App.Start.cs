@@ -324,6 +324,21 @@ namespace Shell
         }
 
         /// <summary>
+        /// A request, sent on the message bus, to open a node's document.
+        /// </summary>
+        internal sealed class ValueRecord
+        {
+            private readonly EndpointItemViewModel value;
+
+            public ValueRecord(EndpointItemViewModel value)
+            {
+                this.value = value;
+            }
+
+            public EndpointItemViewModel GetValue() => value;
+        }
+
+        /// <summary>
         /// Opens the console's app data store.
         /// </summary>
         internal sealed class ArchiveOpener

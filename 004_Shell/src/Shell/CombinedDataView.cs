@@ -39,12 +39,12 @@ namespace Shell
                 // Account info may arrive off the UI thread, so it is marshalled to the dispatcher
                 // before touching the text block.
                 DispatcherObservable
-                    .ObserveOnDispatcher(ServiceHub
+                    .ObserveOnDispatcher(App
                         .Current()
                         .GetActivityTracker()
                         .ForAccount(dataModel
                             .GetModel()
-                            .AccountId)
+                            .Id)
                         .Infos)
                     .Subscribe(ShowInfo);
             }
@@ -162,7 +162,7 @@ namespace Shell
         /// <summary>
         /// Runs on the dispatcher thread because of ObserveOnDispatcher in the subscription.
         /// </summary>
-        private void ShowInfo(IUpgradeService.InfoValue<IUpgradeService.AccountInfo> info)
+        private void ShowInfo(IUpgradeService.InfoValue<AppDataStore.AccountInfo> info)
         {
             ValueText.Text = info.Value.ToDisplayText();
         }

@@ -78,7 +78,7 @@ public sealed partial class MainWindow : Window, ITabHeaderResolver
         this.dockSite.CanDocumentWindowsFloat = true;
         // Any ValueRecord on the message bus opens or activates that node's endpoint document,
         // with no endpoint id and no context.
-        MessageBus.Current.Listen<ClientCore.ValueRecord>()
+        MessageBus.Current.Listen<App.ValueRecord>()
                   .Subscribe(record => this.OpenEndpointDocument(record.GetValue(), default, null));
         this._coordinator = new(this.OpenEndpointDocument, this.dockSite, this.BuildNodeMenu);
         this._endpointDocuments = new(this.dockSite);
@@ -200,7 +200,7 @@ public sealed partial class MainWindow : Window, ITabHeaderResolver
         // logged first.
         void AddUpgradeItems()
         {
-            var availability = ClientCore.ServiceUpgradeAvailability.Get(node.NodeID, node);
+            var availability = App.ServiceUpgradeAvailability.Get(node.NodeID, node);
             var upgradeInfo = availability.CurrentAvailableOrCurrentUpgradeStatusInfo.Value;
             if (upgradeInfo != null)
             {
@@ -487,8 +487,8 @@ public sealed partial class MainWindow : Window, ITabHeaderResolver
             this.dockPanel.Visibility = Visibility.Hidden;
             var folders = Directory
                           .EnumerateDirectories(App.GetServiceHost().GetBaseFolder().GetFullPath(), StringTable.Lookup(-274419363))
-                          .Select(path => new PathResolver(path))
-                          .OrderBy(folder => folder.GetName())
+                          .Select(path => new FolderPath(path))
+                          .OrderBy(folder => folder.GetFileName())
                           .ToArray();
             var knownNames = new HashSet<string>(StringComparer.InvariantCultureIgnoreCase);
             var hiddenCount = 0;
@@ -498,7 +498,7 @@ public sealed partial class MainWindow : Window, ITabHeaderResolver
             {
                 // Drops an 8-character folder-name prefix; this throws for names shorter than 8,
                 // and names of exactly 8 give an empty node name, which is skipped.
-                var folderNodeName = folder.GetName().Substring(8);
+                var folderNodeName = folder.GetFileName().Substring(8);
                 if (folderNodeName == string.Empty)
                 {
                     continue;
@@ -589,7 +589,7 @@ public sealed partial class MainWindow : Window, ITabHeaderResolver
                 this.progressGrid.Visibility = Visibility.Hidden;
                 this.contentGrid.Visibility = Visibility.Visible;
                 this.hintLabel.Visibility = isPrimary ? Visibility.Visible : Visibility.Collapsed;
-                clientInfo.GetHandler().Invoke(new ClientCore.ConnectRequest(nodeName, isPrimary));
+                clientInfo.Handler.Invoke(new ActionArgs(nodeName, isPrimary));
             }
 
             // A duplicate name only warns, case-insensitively after trimming; an empty or blank
@@ -937,7 +937,7 @@ public sealed partial class MainWindow : Window, ITabHeaderResolver
 
         public ICurrentValue<ImmutableList<EndpointItemViewModel>> GetNodes()
         {
-            return this._nodes.AsObservable();
+            return this._nodes.CurrentValue;
         }
 
         public WindowManagerBase<AccountAdminView> GetEndpointDocuments()

@@ -8,6 +8,7 @@ using DynamicData;
 using MessagePack;
 using Obvilin.Backend.Client;
 using Obvilin.RelayCommunicationCommon;
+using Obvilin.Known;
 
 namespace Obvilin.Console.Windows.Controls;
 
@@ -18,7 +19,7 @@ namespace Obvilin.Console.Windows.Controls;
 /// </summary>
 internal sealed class EditedAccount
 {
-    private readonly RemoteApiClient directory;
+    private RemoteApiClient? directory;
     private readonly AuthenticationTicket ticket;
     private readonly Guid accountID;
     private readonly SourceCache<UserViewModel, Guid> users = new(u => u.UserID);
@@ -27,21 +28,56 @@ internal sealed class EditedAccount
     private readonly SourceCache<LicenseGroupViewModel, Guid> licenseGroups = new(g => g.LicenseGroupID);
     private DirectoryAccountInfoModel? info;
 
-    public EditedAccount(RemoteApiClient directory, AuthenticationTicket ticket, Guid accountID)
+    public EditedAccount(AuthenticationTicket ticket, Guid accountID)
     {
-        this.directory = directory;
         this.ticket = ticket;
         this.accountID = accountID;
     }
 
-    public DirectoryAccountInfoModel? GetInfo() => info;
+    /// <summary>
+    /// One edited account per account the console is signed in to, with the sign-in's ticket.
+    /// </summary>
+    public static IReadOnlyList<EditedAccount> FromSessions(IUpgradeService upgradeService)
+        => upgradeService.GetSessions().Value
+            .Select(session => new EditedAccount(MessagePackSerializer.Deserialize<AuthenticationTicket>(session.Value.Endpoint.Payload), session.Key))
+            .ToList();
+
+    /// <summary>
+    /// The directory client later changes go through.
+    /// </summary>
+    public void SetDirectory(RemoteApiClient directory)
+    {
+        this.directory = directory;
+    }
 
     /// <summary>
     /// Reads the account from the directory; false when it gave none (the lists stay as they were).
     /// </summary>
-    public async Task<bool> LoadAsync()
+    public async Task<bool> LoadAsync(RemoteApiClient directory, InAppLogger? log)
     {
-        if (ValueOf(await directory.AccountInfo(ticket, accountID)) is not { } loaded)
+        this.directory = directory;
+        if (!await LoadAsync())
+        {
+            log?.Log("account " + accountID + " not read");
+            return false;
+        }
+        return true;
+    }
+
+    /// <summary>
+    /// True when the signed-in user is a superuser of the account.
+    /// </summary>
+    public bool IsSuperuser() => TicketData().AccountLevelPermission == AuthenticationTicketUserPermission.Superuser;
+
+    /// <summary>
+    /// Removes a node from the account without the node's part.
+    /// </summary>
+    public Task<bool?> ForceUnpairNodeAsync(Guid nodeID)
+        => ChangeAsync(directory!.AccountForceUnpairNode(ticket, accountID, nodeID), r => r == true);
+
+    private async Task<bool> LoadAsync()
+    {
+        if (ValueOf(await directory!.AccountInfo(ticket, accountID)) is not { } loaded)
         {
             return false;
         }
@@ -80,7 +116,9 @@ internal sealed class EditedAccount
     /// <summary>
     /// The signed-in user, who may not delete or demote themselves.
     /// </summary>
-    public Guid? GetProtectedUserId() => MessagePackSerializer.Deserialize<AuthenticationTicketData>(ticket.SignedData).AccountUser?.ID;
+    public Guid? GetProtectedUserId() => TicketData().AccountUser?.ID;
+
+    private AuthenticationTicketData TicketData() => MessagePackSerializer.Deserialize<AuthenticationTicketData>(ticket.SignedData);
 
     public IObservableCache<UserViewModel, Guid> GetUsers() => users.AsObservableCache();
 
@@ -133,43 +171,43 @@ internal sealed class EditedAccount
     /// Creates a user; the new user's ID, or null when the directory refused.
     /// </summary>
     public Task<Guid?> rex(DirectoryAccountUserEditModel user)
-        => ChangeAsync(directory.AccountUserCreate(ticket, accountID, user), id => id.HasValue);
+        => ChangeAsync(directory!.AccountUserCreate(ticket, accountID, user), id => id.HasValue);
 
     /// <summary>
     /// Deletes a user.
     /// </summary>
     public Task<bool?> rey(Guid userID)
-        => ChangeAsync(directory.AccountUserDelete(ticket, userID), r => r == true);
+        => ChangeAsync(directory!.AccountUserDelete(ticket, userID), r => r == true);
 
     /// <summary>
     /// Updates a user; a null password keeps the user's password.
     /// </summary>
     public Task<bool?> rez(Guid userID, DirectoryAccountUserEditModel user, bool disableTwoFactorAuth)
-        => ChangeAsync(directory.AccountUserUpdate(ticket, userID, user, disableTwoFactorAuth), r => r == true);
+        => ChangeAsync(directory!.AccountUserUpdate(ticket, userID, user, disableTwoFactorAuth), r => r == true);
 
     public Task<bool?> RemoteUpdateAsync(string accountName, AuthenticationTicketPermissionTieBreakerMode tieBreakerMode)
-        => ChangeAsync(directory.AccountSetSettings(ticket, accountID, tieBreakerMode, accountName), r => r == true);
+        => ChangeAsync(directory!.AccountSetSettings(ticket, accountID, tieBreakerMode, accountName), r => r == true);
 
     public Task<Guid?> AddTagAsync(string tagName)
-        => ChangeAsync(directory.TagCreate(ticket, accountID, tagName), id => id.HasValue);
+        => ChangeAsync(directory!.TagCreate(ticket, accountID, tagName), id => id.HasValue);
 
     public Task<bool?> RenameTagAsync(Guid tagID, string tagName)
-        => ChangeAsync(directory.TagRename(ticket, tagID, tagName), r => r == true);
+        => ChangeAsync(directory!.TagRename(ticket, tagID, tagName), r => r == true);
 
     public Task<bool?> RemoveTagAsync(Guid tagID)
-        => ChangeAsync(directory.TagDelete(ticket, tagID), r => r == true);
+        => ChangeAsync(directory!.TagDelete(ticket, tagID), r => r == true);
 
     public Task<bool?> ConnectSelectedNodeIDs(Guid tagID, ImmutableHashSet<Guid> nodeIDs)
-        => ChangeAsync(directory.TagMembershipChange(ticket, true, tagID, nodeIDs.ToList()), r => r == true);
+        => ChangeAsync(directory!.TagMembershipChange(ticket, true, tagID, nodeIDs.ToList()), r => r == true);
 
     public Task<bool?> DisconnectSelectedNodeIDs(Guid tagID, ImmutableHashSet<Guid> nodeIDs)
-        => ChangeAsync(directory.TagMembershipChange(ticket, false, tagID, nodeIDs.ToList()), r => r == true);
+        => ChangeAsync(directory!.TagMembershipChange(ticket, false, tagID, nodeIDs.ToList()), r => r == true);
 
     public Task<bool?> ApplyDistributedBlocksSettingsAsync(BucketScope scope)
-        => ChangeAsync(directory.AccountSetBlockScope(ticket, accountID, true, scope), r => r == true);
+        => ChangeAsync(directory!.AccountSetBlockScope(ticket, accountID, true, scope), r => r == true);
 
     public Task<bool?> UpdateSharedBlocksBucketScopeAsync(BucketScope scope)
-        => ChangeAsync(directory.AccountSetBlockScope(ticket, accountID, false, scope), r => r == true);
+        => ChangeAsync(directory!.AccountSetBlockScope(ticket, accountID, false, scope), r => r == true);
 
     private async Task<T?> ChangeAsync<T>(Task<AuthenticatedResult<T?>> call, Func<T?, bool> accepted)
     {
