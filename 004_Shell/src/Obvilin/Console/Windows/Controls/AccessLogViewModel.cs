@@ -35,9 +35,9 @@ namespace Obvilin.Console.Windows.Controls
       Endpoint = endpoint;
       Activator = new ViewModelActivator();
       IPInfoContext = rootAndHelpers.Value.IPInfoContext;
-      _translationUtilities = rootAndHelpers.Value.TranslationUtilities;
+      _translationUtilities = rootAndHelpers.Value.GetLog();
 
-      _logger.Seal();
+      _logger.Hush();
 
       // Looked up on every observation, so a type that is not yet in the configuration still gets
       // a placeholder model built from its raw identifier instead of failing.
@@ -59,7 +59,7 @@ namespace Obvilin.Console.Windows.Controls
         var observations = observationsObservableValue
           .Switch();
 
-        endpoint.Subscribe(x => _logger.Report($"available IP {x?.Ip}"))
+        endpoint.Subscribe(x => _logger.Log($"available IP {x?.DebugConnectionIdentity}"))
           .DisposeWith(disposables);
 
         // Runs again each time the hub value changes; translation utilities and IP context are
@@ -80,7 +80,7 @@ namespace Obvilin.Console.Windows.Controls
             // Fields are sorted by translated name, falling back to the raw identifier when no
             // translation exists.
             var orderedExtraFields = detectorInfo.ExtraFields.Values
-              .Select(extra => (extra, translationUtilities.TranslateExtraFieldName(
+              .Select(extra => (extra, translationUtilities.ResolveExtraFieldName(
                 StringTable.Lookup(-274380560), detectorInfo.Identifier, extra.Identifier) ?? extra.Identifier))
               .OrderBy(x => x.Item2);
             foreach (var (extra, translatedName) in orderedExtraFields)
@@ -103,7 +103,7 @@ namespace Obvilin.Console.Windows.Controls
               if (extra.EnumeratedValueGroupIdentifier != null &&
                   detectorInfo.EnumeratedValueGroups.TryGetValue(extra.EnumeratedValueGroupIdentifier, out var group))
               {
-                var groupModel = translationUtilities.GetEnumeratedValueGroupModel(
+                var groupModel = translationUtilities.ResolveEnumeratedValueGroup(
                   StringTable.Lookup(-274380560), detectorInfo.Identifier, group.Identifier);
                 extraFields.Add(new ExtraFieldModel(
                   translatedName,
@@ -128,7 +128,7 @@ namespace Obvilin.Console.Windows.Controls
             }
 
             return new DetectorTypeModel(
-              translationUtilities.TranslateDetectorName(StringTable.Lookup(-274380560), detectorInfo.Identifier)
+              translationUtilities.ResolveDetectorName(StringTable.Lookup(-274380560), detectorInfo.Identifier)
                 ?? StringTable.Lookup(-274379132) + detectorInfo.Identifier,
               detectorInfo.Identifier,
               extraFields);
@@ -156,12 +156,12 @@ namespace Obvilin.Console.Windows.Controls
           // disposed.
           timeZoneAndOffset.AsObservable().Where(x => x is not null).ObserveOn(RxApp.MainThreadScheduler).Subscribe(accessRule => {
             // A rule without a primary zone yields an empty time zone id rather than null.
-            var timeZoneId = accessRule?.PrimaryZone?.Id ?? string.Empty;
+            var timeZoneId = accessRule?.Zone?.Id ?? string.Empty;
             // Only results whose query id this view posed reach the list; results for queries
             // posed elsewhere are filtered out, and each posed id admits only its first result.
             serialDisposable.Disposable = observations
               .Where(x => QueryIsPosed(x.QueryID))
-              .Select(x => x.Result
+              .Select(x => x.Observations
                 .Select(x => new ObservationViewModel(
                   GetDetectorTypeModel(x.ObservationTypeIdentifier), x,
                   timeZoneId))
@@ -247,7 +247,7 @@ namespace Obvilin.Console.Windows.Controls
     /// Emits the current value first, then every later update, including null on deactivation.
     /// </summary>
     public ICurrentValue<(ImmutableList<ConditionContext>, ImmutableList<NamedValueGroups>)?
-      > CurrentDetectorInfo => _detectorInfo.ReactOnceAndSubsequentValues();
+      > CurrentDetectorInfo => _detectorInfo.CurrentValue;
 
     /// <summary>
     /// Subject fed by the current observation pipeline; consumers that subscribe late do not

@@ -1,7 +1,6 @@
 using ReactiveUI;
 using ReactiveUI.Fody.Helpers;
 using Obvilin.BlipData.Common;
-using Obvilin.BlipData.Common.Extensions;
 using Obvilin.BlipData.ObvilinService.Client;
 using Obvilin.Service.Shared;
 using System;
@@ -39,8 +38,8 @@ public class LiveObservationsViewModel : ReactiveObject, IActivatableViewModel
                 .ObserveOn(RxApp.MainThreadScheduler)
                 .Subscribe(dependenciesRootAndHelpersSnapshot =>
                 {
-                    var root = dependenciesRootAndHelpersSnapshot.ObvilinService.Root;
-                    var languageService = dependenciesRootAndHelpersSnapshot.LanguageService;
+                    var root = dependenciesRootAndHelpersSnapshot.GetRoot();
+                    var languageService = dependenciesRootAndHelpersSnapshot.GetLog();
                 })
                 .DisposeWith(disposables);
 
@@ -147,7 +146,7 @@ public class LiveObservationsViewModel : ReactiveObject, IActivatableViewModel
 
         public void SubscribeObservations(ParsedTZInfo? accessRule)
         {
-            var selectedId = accessRule?.nzv()?.Id ?? string.Empty;
+            var selectedId = accessRule?.Zone?.Id ?? string.Empty;
 
             // Assigning to the SerialDisposable disposes the previous observation subscription
             // first, so only one stream feeds the subject at a time.

@@ -1,0 +1,20 @@
+#nullable enable
+using System;
+using Obvilin.Service.Shared;
+
+/// <summary>
+/// One observation (a logon attempt a detector saw) as the observation lists show it.
+/// </summary>
+public sealed class ObservationViewModel
+{
+    private readonly DetectorTypeModel model;
+    private readonly BlipObservation observation;
+    private readonly string timeZoneId;
+
+    public ObservationViewModel(DetectorTypeModel model, BlipObservation observation, string timeZoneId)
+    {
+        this.model = model;
+        this.observation = observation;
+        this.timeZoneId = timeZoneId;
+    }
+}
