@@ -14,7 +14,7 @@ namespace Shell
 		private bool typeSpecific2Enabled;
 		private bool typeSpecific1Enabled;
 
-		private IAttributeValue attribute;
+		private ConditionContext attribute;
 
 		private bool isReadOnly;
 		private bool isInputValid;
@@ -70,7 +70,7 @@ namespace Shell
 			}
 		};
 
-		public void LoadRule(IAttributeValue attribute, ServiceConfigRecord rule, IChangeNotifier changeNotifier, bool readOnly)
+		public void LoadRule(ConditionContext attribute, ServiceConfigRecord rule, IChangeNotifier changeNotifier, bool readOnly)
 		{
 			this.isReadOnly = readOnly;
 			this.attribute = attribute;

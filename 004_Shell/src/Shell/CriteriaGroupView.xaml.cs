@@ -76,8 +76,8 @@ public sealed partial class CriteriaGroupView : UserControl, ICriteriaView, ICri
     private CriteriaKind _kind;
     private CriteriaCollection _criteria = null!;
     private int _depth;
-    private IOptionSource _optionSource = null!;
-    private IDropPolicy _dropPolicy = null!;
+    private FilterMenuModel _optionSource = null!;
+    private DetectorNameResolver _dropPolicy = null!;
     private IChangeNotifier _changeNotifier = null!;
     private bool _isReadOnly;
     private Guid? _ownerId;
@@ -456,7 +456,7 @@ public sealed partial class CriteriaGroupView : UserControl, ICriteriaView, ICri
         this.UpdatePlaceholder();
     }
 
-    public void Setup(IOptionSource optionSource, IDropPolicy dropPolicy, IChangeNotifier changeNotifier, bool isReadOnly, Guid ownerId, bool allowDrop)
+    public void Setup(FilterMenuModel optionSource, DetectorNameResolver dropPolicy, IChangeNotifier changeNotifier, bool isReadOnly, Guid ownerId, bool allowDrop)
     {
         this._isReadOnly = isReadOnly;
         this._ownerId = ownerId;
@@ -1208,7 +1208,7 @@ public sealed partial class CriteriaGroupView : UserControl, ICriteriaView, ICri
             // Entries already present in this group are disabled. A tag with no selection stands
             // for a branch item, and one is enough to disable it. Otherwise a rule with the same
             // field and operator counts as present.
-            if (element is MenuItem { Tag: IOptionSource.RuleTag ruleTag } menuItem)
+            if (element is MenuItem { Tag: FilterMenuModel.SelectionTag ruleTag } menuItem)
             {
                 bool exists;
 

@@ -31,7 +31,7 @@ namespace Shell
         /// <summary>
         /// The attribute which this View is editing.
         /// </summary>
-        private IAttributeValue? attribute;
+        private ConditionContext? attribute;
 
         /// <summary>
         /// The current value descriptor which this View is showing.
@@ -79,8 +79,8 @@ namespace Shell
         /// <param name="notifier">Receives notice whenever the user changes the value.</param>
         /// <param name="optionSource">The source of the named value groups.</param>
         /// <param name="isReadOnly">A value indicating that the View is in read-only mode.</param>
-        public void Bind(IAttributeValue attribute, ServiceConfigRecord descriptor, OptionBinding definition,
-            IChangeNotifier notifier, IOptionSource optionSource, bool isReadOnly)
+        public void Bind(ConditionContext attribute, ServiceConfigRecord descriptor, OptionBinding definition,
+            IChangeNotifier notifier, FilterMenuModel optionSource, bool isReadOnly)
         {
             // The notifier must be assigned before SelectedItem is set below. Setting SelectedItem
             // raises SelectionChanged, and that handler calls notifier.NotifyChanged.

@@ -11,7 +11,7 @@ namespace Shell
     /// </summary>
     public sealed partial class ProfilePicker : UserControl, ICriteriaNode
     {
-        private IOptionSource? optionSource;
+        private FilterMenuModel? optionSource;
         private bool isDisabled;
         private Guid serverId;
         private IChangeNotifier changeNotifier;
@@ -23,7 +23,7 @@ namespace Shell
             InitializeComponent();
         }
 
-        public void BindCatalog(IOptionSource service, IDropPolicy styleSet, IChangeNotifier logsContentTagger, bool disabled, Guid serverId)
+        public void BindCatalog(FilterMenuModel service, DetectorNameResolver styleSet, IChangeNotifier logsContentTagger, bool disabled, Guid serverId)
         {
             this.isDisabled = disabled;
             this.optionSource = service;

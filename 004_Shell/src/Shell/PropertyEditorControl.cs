@@ -14,20 +14,20 @@ namespace Shell
 		{
 			private readonly string displayName;
 
-			private readonly IAttributeValue field;
+			private readonly ConditionContext field;
 
 			public string DisplayName => displayName;
 
 			/// <summary>
 			/// A null name gives a label built from a fixed prefix and the attribute's Name.
 			/// </summary>
-			public OptionEntry(IAttributeValue value, string name)
+			public OptionEntry(ConditionContext value, string name)
 			{
 				field = value;
 				displayName = name ?? (StringTable.Lookup(-274379132) + value.Name);
 			}
 
-			public IAttributeValue GetValue()
+			public ConditionContext GetValue()
 			{
 				return field;
 			}
@@ -44,7 +44,7 @@ namespace Shell
 
 		private ICriteriaNode contentEditor;
 
-		private IDropPolicy dropPolicy;
+		private DetectorNameResolver dropPolicy;
 
 		private IReadOnlyList<OptionEntry> entries;
 
@@ -56,7 +56,7 @@ namespace Shell
 
 		private bool? isMatched;
 
-		private IAttributeValue matchField;
+		private ConditionContext matchField;
 
 		private TextValueEditor textEditor;
 
@@ -76,7 +76,7 @@ namespace Shell
 
 		private IChangeNotifier changeNotifier;
 
-		private IOptionSource options;
+		private FilterMenuModel options;
 
 		public PropertyEditorControl()
 		{
@@ -98,7 +98,7 @@ namespace Shell
 		/// first by group and then by display name within each group. It also remembers the entry
 		/// matching RuleTreeEditor's boolean field as matchField.
 		/// </summary>
-		internal void Load(IOptionSource source, IDropPolicy resolver, IChangeNotifier notifier, bool isReadOnly, Guid scopeId)
+		internal void Load(FilterMenuModel source, DetectorNameResolver resolver, IChangeNotifier notifier, bool isReadOnly, Guid scopeId)
 		{
 			readOnly = isReadOnly;
 			options = source;
@@ -106,15 +106,15 @@ namespace Shell
 			scope = scopeId;
 			changeNotifier = notifier;
 			isLoaded = true;
-			ImmutableList<IAttributeValue> fields = source.GetItems();
+			ImmutableList<ConditionContext> fields = source.GetItems();
 			valueSelector.Visibility = Visibility.Collapsed;
 			matchPanel.Visibility = Visibility.Visible;
-			IAttributeValue current;
-			IAttributeValue booleanField = RuleTreeEditor.GetBooleanField();
+			ConditionContext current;
+			ConditionContext booleanField = RuleTreeEditor.GetBooleanField();
 			List<OptionEntry> list = new List<OptionEntry>();
 			// Groups are sorted on a prefixed key, and the null group gets a separate string, so
 			// attributes without a group still sort and are never dropped.
-			IEnumerable<IGrouping<string, IAttributeValue>> groups = Enumerable.OrderBy(fields.GroupBy((IAttributeValue value) => value.GetGroup()), delegate(IGrouping<string, IAttributeValue> grouping)
+			IEnumerable<IGrouping<string, ConditionContext>> groups = Enumerable.OrderBy(fields.GroupBy((ConditionContext value) => value.GetGroup()), delegate(IGrouping<string, ConditionContext> grouping)
 			{
 				if (grouping.Key != null)
 				{
@@ -122,9 +122,9 @@ namespace Shell
 				}
 				return StringTable.Lookup(-274366546);
 			});
-			foreach (IGrouping<string, IAttributeValue> group in groups)
+			foreach (IGrouping<string, ConditionContext> group in groups)
 			{
-				IOrderedEnumerable<(IAttributeValue Parameter, string DisplayName)> orderedEnumerable = Enumerable.OrderBy(group.Select((IAttributeValue value) => (Parameter: value, DisplayName: resolver.GetDisplayName(StringTable.Lookup(-274380560), value.GetGroup() ?? string.Empty, value.Name))), delegate((IAttributeValue Parameter, string DisplayName) candidate)
+				IOrderedEnumerable<(ConditionContext Parameter, string DisplayName)> orderedEnumerable = Enumerable.OrderBy(group.Select((ConditionContext value) => (Parameter: value, DisplayName: resolver.GetDisplayName(StringTable.Lookup(-274380560), value.GetGroup() ?? string.Empty, value.Name))), delegate((ConditionContext Parameter, string DisplayName) candidate)
 				{
 					return candidate.DisplayName;
 				});
@@ -161,7 +161,7 @@ namespace Shell
 			descriptor = value;
 			selectedEntry = Enumerable.FirstOrDefault(entries, (OptionEntry candidate) => candidate.GetValue().GetGroup() == value.DisplayName && candidate.GetValue().Name == value.ServiceUrl);
 			currentValueLabel.Content = selectedEntry?.DisplayName ?? StringTable.Lookup(-274379132);
-			IAttributeValue field = matchField;
+			ConditionContext field = matchField;
 			if (field != null)
 			{
 				// When the descriptor targets the match field, only the mismatch panel is shown
@@ -324,7 +324,7 @@ namespace Shell
 			}
 			else if (triStateSelector == null)
 			{
-				IAttributeValue field = matchField;
+				ConditionContext field = matchField;
 				if (field != null)
 				{
 					ClearEditors();

@@ -21,13 +21,13 @@ namespace Shell
 {
     public sealed partial class ScheduleEditorControl : UserControl, ICriteriaNode, EditorMetadata
     {
-        private IAttributeValue? attribute;
+        private ConditionContext? attribute;
         private bool readOnly;
         private bool weekdaysLoaded;
         private bool monthsLoaded;
         private ServiceConfigRecord? descriptor;
         private IChangeNotifier changeNotifier = null!;
-        private IOptionSource optionSource = null!;
+        private FilterMenuModel optionSource = null!;
 
         private bool contentLoaded;
         private readonly MutableCurrentValue<ImmutableList<ValidationMessage>> messages =
@@ -151,8 +151,8 @@ namespace Shell
             }
 
         public void LoadSetting(
-                        IAttributeValue attribute,
-                        IOptionSource optionSource,
+                        ConditionContext attribute,
+                        FilterMenuModel optionSource,
                         ServiceConfigRecord descriptor,
                         IChangeNotifier changeNotifier,
                         bool readOnly)

@@ -44,7 +44,7 @@ public sealed partial class FilterNodeHost :
 	/// IsReadOnly and the node id are read while building the editor, so set them before calling
 	/// this.
 	/// </summary>
-	public void AttachNode(CriteriaItem itemSet, int depth, IOptionSource dataId, IDropPolicy sourceId, IChangeNotifier sourceTypeId)
+	public void AttachNode(CriteriaItem itemSet, int depth, FilterMenuModel dataId, DetectorNameResolver sourceId, IChangeNotifier sourceTypeId)
 	{
 		this.mItemSet = itemSet;
 		this.mDepth = depth;

@@ -8,7 +8,7 @@ namespace Shell;
 
 public sealed partial class TriStateSelector : UserControl, ICriteriaNode
 {
-    private IAttributeValue? attribute = null!;
+    private ConditionContext? attribute = null!;
     private IChangeNotifier changeNotifier = null!;
 
     private bool isReadOnly = false;
@@ -99,7 +99,7 @@ public sealed partial class TriStateSelector : UserControl, ICriteriaNode
         }
     }
 
-    public void SetContext(IAttributeValue attribute, IChangeNotifier changeNotifier, bool isReadOnly)
+    public void SetContext(ConditionContext attribute, IChangeNotifier changeNotifier, bool isReadOnly)
     {
         this.attribute = attribute;
         this.changeNotifier = changeNotifier;
