@@ -73,33 +73,33 @@ internal sealed class DetectorFieldView : ContentControl, IActivatableView
             if (extraFieldMaybe is not null)
             {
                 if (extraFieldMaybe is BlipExtraFieldStringValue extraFieldStringValue &&
-                    field.GetKind() == ExtraFieldKind.String)
+                    field.GetValueType() == ExtraFieldKind.String)
                 {
                     var stringValue = extraFieldStringValue.Value;
                     
                     // A conversion group replaces a raw value with its label; an override without
                     // a label falls back to the raw value.
-                    if (field.ConversionGroupID is not null &&
-                        field.ConversionGroup is { } conversionGroup &&
-                        conversionGroup.GetValueOverrides().TryGetValue(stringValue, out var mapped))
+                    if (field.ValueGroup?.Identifier is not null &&
+                        field.Metadata is { } conversionGroup &&
+                        conversionGroup.GetOverrides().TryGetValue(stringValue, out var mapped))
                     {
-                        return mapped.Label ?? stringValue;
+                        return mapped.DisplayName ?? stringValue;
                     }
 
                     return stringValue;
                 }
                 
                 if (extraFieldMaybe is BlipExtraFieldLongValue extraFieldLongValue &&
-                      field.GetKind() == ExtraFieldKind.Long)
+                      field.GetValueType() == ExtraFieldKind.Long)
                 {
                     var longValue = extraFieldLongValue.Value;
 
-                    if (field.ConversionGroupID is not null &&
-                        field.ConversionGroup is { } conversionGroup &&
-                        conversionGroup.GetValueOverrides().TryGetValue(
+                    if (field.ValueGroup?.Identifier is not null &&
+                        field.Metadata is { } conversionGroup &&
+                        conversionGroup.GetOverrides().TryGetValue(
                             longValue.ToString(CultureInfo.InvariantCulture), out var mapped))
                     {
-                        return (mapped.Label ?? (object)longValue).ToString();
+                        return (mapped.DisplayName ?? (object)longValue).ToString();
                     }
                     
                     // Unlike the lookup key, this uses the current culture.
@@ -107,12 +107,12 @@ internal sealed class DetectorFieldView : ContentControl, IActivatableView
                 }
 
                 if (extraFieldMaybe is BlipExtraFieldBooleanValue extraFieldBooleanValue &&
-                    field.GetKind() == ExtraFieldKind.Boolean)
+                    field.GetValueType() == ExtraFieldKind.Boolean)
                 {
                     return extraFieldBooleanValue.Value.ToString();
                 }
 
-                if (extraFieldMaybe is BlipExtraFieldTimestampUTCValue extraFieldTimestampValue && field.GetKind() == ExtraFieldKind.TimestampUTC)
+                if (extraFieldMaybe is BlipExtraFieldTimestampUTCValue extraFieldTimestampValue && field.GetValueType() == ExtraFieldKind.TimestampUTC)
                 {
                     return extraFieldTimestampValue.Value.ToString("en-US");
                 }
@@ -144,16 +144,16 @@ internal sealed class DetectorFieldView : ContentControl, IActivatableView
 
             // Addresses and country codes get dedicated viewers; any other string falls through to
             // a plain label.
-            if (field.GetKind() == ExtraFieldKind.String)
+            if (field.GetValueType() == ExtraFieldKind.String)
             {
-                if (field.GetCharacteristic() is FieldCharacteristic.IPAddress)
+                if (field.GetRange() is FieldCharacteristic.IPAddress)
                 {
-                    Content = new IPAddressViewer();
-                    ((IPAddressViewer)Content).SetBinding(IPAddressViewer.IPAddressStringProperty, binding);
+                    Content = new IpAddressInfoView();
+                    ((IpAddressInfoView)Content).SetBinding(IpAddressInfoView.IPAddressStringProperty, binding);
                     return;
                 }
 
-                if (field.GetCharacteristic() is FieldCharacteristic.ISO3166_1CountryCode)
+                if (field.GetRange() is FieldCharacteristic.ISO3166_1CountryCode)
                 {
                     Content = new CountryFlagControl();
                     ((CountryFlagControl)Content).SetBinding(CountryFlagControl.CountryCodeProperty, binding);
@@ -165,19 +165,19 @@ internal sealed class DetectorFieldView : ContentControl, IActivatableView
                 stringFieldLabel.SetBinding(ContentProperty, binding);
                 Content = stringFieldLabel;
             }
-            else if (field.GetKind() == ExtraFieldKind.Boolean)
+            else if (field.GetValueType() == ExtraFieldKind.Boolean)
             {
                 var booleanField = new ContentPresenter();
                 booleanField.SetBinding(ContentProperty, binding);
                 Content = booleanField;
             }
-            else if (field.GetKind() == ExtraFieldKind.Long)
+            else if (field.GetValueType() == ExtraFieldKind.Long)
             {
                 var longField = new ContentPresenter();
                 longField.SetBinding(ContentProperty, binding);
                 Content = longField;
             }
-            else if (field.GetKind() == ExtraFieldKind.TimestampUTC)
+            else if (field.GetValueType() == ExtraFieldKind.TimestampUTC)
             {
                 var longField = new ContentPresenter();
                 longField.SetBinding(ContentProperty, binding);

@@ -17,4 +17,6 @@ public sealed class ObservationViewModel
         this.observation = observation;
         this.timeZoneId = timeZoneId;
     }
+
+    public BlipObservation GetObservation() => observation;
 }

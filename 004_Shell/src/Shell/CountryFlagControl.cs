@@ -149,11 +149,11 @@ namespace Shell
 			CountryLookup.LookupResult country = CountryLookup.FindCountry(countryCode);
 			if (country.IsUnknown())
 			{
-				CountryFlag = FlagImages.kek(StringTable.Lookup(-274417372), iconSize);
+				CountryFlag = FlagImages.GetFlag(StringTable.Lookup(-274417372), iconSize);
 			}
 			else
 			{
-				CountryFlag = FlagImages.kek(countryCode, iconSize);
+				CountryFlag = FlagImages.GetFlag(countryCode, iconSize);
 			}
 			CountryName = ((countryCode == StringTable.Lookup(-274379132)) ? StringTable.Lookup(-274356385) : country.GetName());
 			if (OnlyShowFlag)
