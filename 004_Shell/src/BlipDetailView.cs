@@ -94,7 +94,7 @@ internal sealed class BlipDetailView : UserControl, IActivatableView {
         AddTimeRow(StringTable.Lookup(-274400632), new ZonedTimestamp(observation.TimestampUTC, timeZoneId), ref state);
         AddIpAddressRow(StringTable.Lookup(-274368847), IPAddressParser.Parse(observation.IPAddress), ref state);
         if (snapshot != null) {
-            var countryCode = CountryCodeNormalizer.Normalize(snapshot.CountryCode);
+            var countryCode = IpOverrideFormatter.Normalize(snapshot.CountryCode);
             AddRow(StringTable.Lookup(-274413274), new Shell.CountryFlagControl() { CountryCode = countryCode }, ref state);
         }
         // A null username shows a fixed placeholder text instead.
@@ -106,7 +106,7 @@ internal sealed class BlipDetailView : UserControl, IActivatableView {
         AddTextRow(StringTable.Lookup(-274347161), observation.Success ? StringTable.Lookup(-274409893) : StringTable.Lookup(-274409940), ref state);
         // This flag uses the observation's own country code and is separate from the
         // snapshot-based row above.
-        AddRow(StringTable.Lookup(-274366539), new Shell.CountryFlagControl() { CountryCode = CountryCodeNormalizer.Normalize(observation.CountryCode) }, ref state);
+        AddRow(StringTable.Lookup(-274366539), new Shell.CountryFlagControl() { CountryCode = IpOverrideFormatter.Normalize(observation.CountryCode) }, ref state);
         // The expiry row appears only when block info is returned.
         if (blockStatus != null) {
             AddOptionalTimeRow(StringTable.Lookup(-274413209), blockStatus.ExpiresLongForm, ref state);

@@ -338,7 +338,7 @@ internal sealed partial class IpRangeInfoView : UserControl, IActivatableView
         IpInfoSnapshot ipInfo = pointInTime;
         if (ipInfo != null)
         {
-            var infoCountryCode = CountryCodeNormalizer.Normalize(ipInfo.CountryCode);
+            var infoCountryCode = IpOverrideFormatter.Normalize(ipInfo.CountryCode);
             AddLabelAndContentToPanel(StringTable.Lookup(-274413274), new CountryFlagControl() { CountryCode = infoCountryCode });
         }
 
@@ -420,7 +420,7 @@ internal sealed partial class IpRangeInfoView : UserControl, IActivatableView
             var globalCountryCode = filterManager.GetGlobalBlockCountryCode(range);
             // Country precedence is: block status, then the latest observation, then the global
             // block list. Null falls through to the next source.
-            var shownCountryCode = CountryCodeNormalizer.Normalize(countryCode ?? latestObservation.Item3 ?? globalCountryCode);
+            var shownCountryCode = IpOverrideFormatter.Normalize(countryCode ?? latestObservation.Item3 ?? globalCountryCode);
             AddLabelAndContentToPanel(StringTable.Lookup(-274366539), new CountryFlagControl() { CountryCode = shownCountryCode });
 
             // A missing observation time shows a fallback string instead of an empty row.
