@@ -6,7 +6,7 @@ using Windows = System.Windows.Forms;
 /// <summary>
 /// Wraps the native handle of a window so that it can be used as the owner of a dialog box.
 /// </summary>
-internal sealed class WindowOwnerHelper : Windows.IWin32Window
+internal sealed class WindowOwnerHelper : Windows::IWin32Window
 {
     private readonly nint _windowHandle;
     /// <summary>
@@ -32,7 +32,7 @@ internal sealed class WindowOwnerHelper : Windows.IWin32Window
     /// </summary>
     /// <param name="window">The window to reference.</param>
     /// <returns>An instance of <see cref="Windows.IWin32Window"/>.</returns>
-    public static Windows.IWin32Window FromWindow(Window window)
+    public static Windows::IWin32Window FromWindow(Window window)
     {
         WindowInteropHelper helper = new WindowInteropHelper(window);
         // EnsureHandle creates the native window if it has not been shown yet, so a window can own
