@@ -593,7 +593,7 @@ namespace Shell
                         treeListViewColumn.IsVisible = false;
 
                     string columnKey = typeModel.Identifier + StringTable.Lookup(-274368016) + attribute.Identifier;
-                    TextCopyable.SetTextCopyableKey(treeListViewColumn, columnKey);
+                    CopyableText.SetTextCopyableKey(treeListViewColumn, columnKey);
                     // The lambda captures this iteration's typeModel and attribute, so each
                     // registered reader formats its own field.
                     this.columnManager.RegisterReadStringFunc<ObservationViewModel>(columnKey, observation => DetectorFieldView.FormatExtraFieldValue(observation.GetObservation(), typeModel, attribute));

@@ -34,7 +34,7 @@ namespace Shell
 
         private void OnOpenExternalClick(object sender, RoutedEventArgs args)
         {
-            ExternalLauncher.Open(this.GetUrl(), false);
+            ExternalLauncher.TryOpenUrl(this.GetUrl(), false);
         }
 
         private void InitializeWebView()
@@ -70,7 +70,7 @@ namespace Shell
                     if ((e.InitializationException is UnauthorizedAccessException) == false)
                     {
                         var message = e.InitializationException.ToString();
-                        MessageBoxHelper.Show(StringTable.Lookup(-274446694) + message + StringTable.Lookup(-274446680));
+                        MessageBoxHelper.Show(null, StringTable.Lookup(-274446694) + message + StringTable.Lookup(-274446680));
                     }
                     // The failed WebView2 is taken out of the grid and cleared before the legacy
                     // browser is created. Otherwise OnClosed would dispose the WebView2 and return

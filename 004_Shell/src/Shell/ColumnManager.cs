@@ -42,7 +42,7 @@ namespace Shell
         public void FinishColumnSetup()
         {
             columns = list.Columns
-                .Select(column => (Column: column, Key: TextCopyable.GetTextCopyableKey(column) ?? column.Header as string))
+                .Select(column => (Column: column, Key: CopyableText.GetTextCopyableKey(column) ?? column.Header as string))
                 .Where(c => c.Key != null && readers.ContainsKey(c.Key))
                 .Select(c => (c.Column, readers[c.Key!]))
                 .ToList();
@@ -64,18 +64,5 @@ namespace Shell
 
             public IEnumerable<string?> ReadColumns(object row) => columns.Select(c => c.Read(row));
         }
-    }
-
-    /// <summary>
-    /// The key a column's text is copied under.
-    /// </summary>
-    internal static class TextCopyable
-    {
-        public static readonly DependencyProperty TextCopyableKeyProperty =
-            DependencyProperty.RegisterAttached("TextCopyableKey", typeof(string), typeof(TextCopyable), new PropertyMetadata(null));
-
-        public static void SetTextCopyableKey(DependencyObject element, string? value) => element.SetValue(TextCopyableKeyProperty, value);
-
-        public static string? GetTextCopyableKey(DependencyObject element) => (string?)element.GetValue(TextCopyableKeyProperty);
     }
 }

@@ -22,10 +22,10 @@ namespace Shell
             {
                 return str;
             }
-            // Values of type anv use their own text method instead of ToString.
-            if (value is anv anv)
+            // Values of type ValidationMessage use their own text method instead of ToString.
+            if (value is ValidationMessage message)
             {
-                return anv.__n9d6bdd7ef71d7f5ec6392648();
+                return message.GetText();
             }
             if (value != null)
             {

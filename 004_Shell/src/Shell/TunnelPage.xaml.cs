@@ -7,17 +7,17 @@ public sealed partial class SectionsView : UserControl
 {
     public SectionsView()
     {
-        // Must precede the StartUI calls, because the named section and grid fields stay null
+        // Must precede the Attach calls, because the named section and grid fields stay null
         // until InitializeComponent assigns them.
         this.InitializeComponent();
 
-        FirstSection.StartUI(FirstGrid, null, false);
-        SecondSection.StartUI(SecondGrid, null, false);
-        ThirdSection.StartUI(ThirdGrid, null, false);
-        FourthSection.StartUI(FourthGrid, null, false);
-        FifthSection.StartUI(FifthGrid, null, false);
-        SixthSection.StartUI(SixthGrid, null, false);
-        SeventhSection.StartUI(SeventhGrid, null, false);
+        FirstSection.Attach(FirstGrid, null, false);
+        SecondSection.Attach(SecondGrid, null, false);
+        ThirdSection.Attach(ThirdGrid, null, false);
+        FourthSection.Attach(FourthGrid, null, false);
+        FifthSection.Attach(FifthGrid, null, false);
+        SixthSection.Attach(SixthGrid, null, false);
+        SeventhSection.Attach(SeventhGrid, null, false);
     }
 
     /// <summary>
