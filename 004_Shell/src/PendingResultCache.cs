@@ -3,6 +3,7 @@ using System;
 using System.Collections.Generic;
 using System.Collections.Immutable;
 using Obvilin.Service.Shared;
+using Obvilin.Console.Windows;
 
 /// <summary>
 /// Buffers lookups and requests made before a real store is attached, then replays them on Attach.
@@ -10,7 +11,7 @@ using Obvilin.Service.Shared;
 internal sealed class PendingResultCache : IEntryStore
 {
   private IEntryStore? store;
-  private readonly Dictionary<Guid, SerialCurrentValue<(EntryData, AuthChallenge)?>> pendingResults = new();
+  private readonly Dictionary<Guid, SerialCurrentValue<(SessionContext, AuthChallenge)?>> pendingResults = new();
   private readonly object lockStore = new();
 
   private ImmutableHashSet<Guid> pendingRequests = ImmutableHashSet<Guid>.Empty;
@@ -24,14 +25,14 @@ internal sealed class PendingResultCache : IEntryStore
       // Replay runs under the lock, so no call can slip between storing the store and replaying
       // the buffer.
       foreach ((var id, var subject) in pendingResults)
-        subject.Follow (entryStore.FindEntryAsync (id));
+        subject.Succeed (entryStore.FindEntryAsync (id));
 
       foreach (var id in pendingRequests)
-        store.RequestEntry (id);
+        store.RemoveEntry (id);
     }
   }
 
-  public ICurrentValue<(EntryData, AuthChallenge)?> FindEntryAsync (Guid id)
+  public ICurrentValue<(SessionContext, AuthChallenge)?> FindEntryAsync (Guid id)
   {
     lock (lockStore)
     {
@@ -40,7 +41,7 @@ internal sealed class PendingResultCache : IEntryStore
       if (current != null)
         return current.FindEntryAsync (id);
 
-      var subject = new SerialCurrentValue<(EntryData, AuthChallenge)?> (default, (Lifetime?)null);
+      var subject = new SerialCurrentValue<(SessionContext, AuthChallenge)?> (default, (Lifetime?)null);
       // A second lookup for the same ID replaces the earlier subject, so only the latest one is
       // followed on Attach.
       pendingResults [id] = subject;
@@ -48,7 +49,7 @@ internal sealed class PendingResultCache : IEntryStore
     }
   }
 
-  public void RequestEntry (Guid id)
+  public void RemoveEntry (Guid id)
   {
     lock (lockStore)
     {
@@ -56,7 +57,7 @@ internal sealed class PendingResultCache : IEntryStore
 
       if (current != null)
       {
-        current.RequestEntry (id);
+        current.RemoveEntry (id);
         return;
       }
 
