@@ -336,7 +336,7 @@ internal static class DialogHelper
         => MessageBox.Show(text, caption, buttons, image);
 }
 
-internal static class MessageBoxHelper
+internal static partial class MessageBoxHelper
 {
     public static MessageBoxResult Show(Window? owner, string text, string caption, MessageBoxButton buttons, MessageBoxImage image)
         => owner is null ? MessageBox.Show(text, caption, buttons, image) : MessageBox.Show(owner, text, caption, buttons, image);

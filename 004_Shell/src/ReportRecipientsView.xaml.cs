@@ -57,7 +57,7 @@ public sealed partial class ReportRecipientsHost : IPanelDescriptor
 			services.GetSessions(),
 			services.GetSelection(),
 			services.GetMessages(),
-			services.GetMessages().FromEndpoint<IObservable<BlipReportSentResponseMessageFromService>>(
+			services.GetMessages().ToCurrentValue<IObservable<BlipReportSentResponseMessageFromService>>(
 				GetSentResponses,
 				services.GetContext()),
 			services.GetContext(),

@@ -32,7 +32,7 @@ namespace Shell
 
             // layoutGrid is handed to the tracking view declared before it in the same Grid.
             // TrackItem during save goes through this same instance.
-            resources.SetupContent(layoutGrid, null, false);
+            resources.Attach(layoutGrid, null, false);
 
             // The bindings are rebuilt on every activation and released through the disposables on
             // deactivation.
