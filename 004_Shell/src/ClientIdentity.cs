@@ -1,4 +1,5 @@
 using System;
+using Obvilin.Service.Shared;
 using System.Collections.Generic;
 using System.Runtime.CompilerServices;
 using System.Text;
@@ -11,7 +12,7 @@ public sealed class ClientIdentity : IEquatable<ClientIdentity>
 {
 	private string host;
 	private ushort port;
-	private PresenceState application;
+	private SMTPTLSMode application;
 	private string username;
 	private string displayName;
 	private string domain;
@@ -20,7 +21,7 @@ public sealed class ClientIdentity : IEquatable<ClientIdentity>
 	public ClientIdentity(
 		string host,
 		ushort port,
-		PresenceState application,
+		SMTPTLSMode application,
 		string username,
 		string displayName,
 		string domain,
@@ -74,12 +75,12 @@ public sealed class ClientIdentity : IEquatable<ClientIdentity>
 		port = value;
 	}
 
-	public PresenceState GetApplication()
+	public SMTPTLSMode GetApplication()
 	{
 		return application;
 	}
 
-	public void SetApplication(PresenceState value)
+	public void SetApplication(SMTPTLSMode value)
 	{
 		application = value;
 	}
@@ -172,7 +173,7 @@ public sealed class ClientIdentity : IEquatable<ClientIdentity>
 		var hash = EqualityComparer<Type>.Default.GetHashCode(GetRuntimeType());
 		hash = hash * factor + EqualityComparer<string>.Default.GetHashCode(host);
 		hash = hash * factor + EqualityComparer<ushort>.Default.GetHashCode(port);
-		hash = hash * factor + EqualityComparer<PresenceState>.Default.GetHashCode(application);
+		hash = hash * factor + EqualityComparer<SMTPTLSMode>.Default.GetHashCode(application);
 		hash = hash * factor + EqualityComparer<string>.Default.GetHashCode(username);
 		hash = hash * factor + EqualityComparer<string>.Default.GetHashCode(displayName);
 		hash = hash * factor + EqualityComparer<string>.Default.GetHashCode(domain);
@@ -199,7 +200,7 @@ public sealed class ClientIdentity : IEquatable<ClientIdentity>
 			&& GetRuntimeType() == other.GetRuntimeType()
 			&& EqualityComparer<string>.Default.Equals(host, other.host)
 			&& EqualityComparer<ushort>.Default.Equals(port, other.port)
-			&& EqualityComparer<PresenceState>.Default.Equals(application, other.application)
+			&& EqualityComparer<SMTPTLSMode>.Default.Equals(application, other.application)
 			&& EqualityComparer<string>.Default.Equals(username, other.username)
 			&& EqualityComparer<string>.Default.Equals(displayName, other.displayName)
 			&& EqualityComparer<string>.Default.Equals(domain, other.domain)
@@ -214,7 +215,7 @@ public sealed class ClientIdentity : IEquatable<ClientIdentity>
 	public void Deconstruct(
 		out string host,
 		out ushort port,
-		out PresenceState application,
+		out SMTPTLSMode application,
 		out string username,
 		out string displayName,
 		out string domain,

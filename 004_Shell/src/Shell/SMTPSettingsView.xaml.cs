@@ -36,7 +36,7 @@ namespace Shell
 
             // The grid is registered before activation, so TrackItem calls made after activation
             // have a panel to attach to.
-            VerificationPanelView.RegisterGrid(VerificationGrid, null, false);
+            VerificationPanelView.Attach(VerificationGrid, null, false);
 
             this.WhenActivated(OnActivated, null);
         }
@@ -172,7 +172,7 @@ namespace Shell
         /// Sends the settings to the service in one of two ways. With a verification address, only
         /// a verify request goes out now and the set-settings message is held in a
         /// VerificationOperation; without one, the settings are sent at once. In both paths a
-        /// missing endpoint or an encryption name that MailEncryption.Parse rejects ends the save
+        /// missing endpoint or a password that TryEncryptPassword cannot encrypt ends the save
         /// silently: nothing is sent and no SavingOperation is set.
         /// </summary>
         private async Task SaveAsync(SaveRequest request)
@@ -187,18 +187,18 @@ namespace Shell
                 }
 
                 ClientIdentity settings = request.GetSettings();
-                MailEncryption.MailEncryptionMode? encryption = MailEncryption.Parse(settings.GetDisplayName());
+                SMTPSettingsPasswordEncryption.EncryptedResults? encryption = SMTPSettingsPasswordEncryption.TryEncryptPassword(settings.GetDisplayName());
                 if (!encryption.HasValue)
                 {
                     return;
                 }
 
-                MailEncryption.MailEncryptionMode mode = encryption.Value;
+                SMTPSettingsPasswordEncryption.EncryptedResults mode = encryption.Value;
                 // A fresh token for each attempt goes with the verify request and into the
                 // operation, tying the two together.
                 Guid token = Guid.NewGuid();
                 TrackingHandle vmdriver = VerificationPanelView.TrackItem(StringTable.Lookup(-274430618), TrackingKind.Default, null);
-                BlipSetSMTPSettingsMessageToService msg = new BlipSetSMTPSettingsMessageToService(false, settings.GetHost(), settings.GetPort(), PresenceStates.FormatState(settings.GetApplication()), settings.Username, mode.UsesSsl(), mode.UsesStartTls(), settings.GetDomain());
+                BlipSetSMTPSettingsMessageToService msg = new BlipSetSMTPSettingsMessageToService(false, settings.GetHost(), settings.GetPort(), SMTPConstants.ToString(settings.GetApplication()), settings.Username, mode.PasswordSalt, mode.PasswordEncrypted, settings.GetDomain());
 
                 // The callback looks up SendServiceProperty again rather than reusing
                 // widgetactorref, so it sends to whatever endpoint is current when it runs, and it
@@ -213,12 +213,12 @@ namespace Shell
                         }
 
                         ViewModel.SavingOperation = VerificationPanelView.TrackItem(StringTable.Lookup(-274428082), TrackingKind.Default, null);
-                        endpoint.Send(blipsettings);
+                        endpoint.SendMessage(blipsettings);
                     });
                 // The operation is stored before the verify request is sent, so it is in place
                 // before any reply can arrive.
                 ViewModel.CurrentVerifyInfo = soophandler;
-                widgetactorref.Send(new BlipVerifySMTPSettingsMessageToService(settings.GetHost(), settings.GetPort(), PresenceStates.FormatState(settings.GetApplication()), settings.Username, mode.UsesSsl(), mode.UsesStartTls(), settings.GetDomain(), verificationAddress, token));
+                widgetactorref.SendMessage(new BlipVerifySMTPSettingsMessageToService(settings.GetHost(), settings.GetPort(), SMTPConstants.ToString(settings.GetApplication()), settings.Username, mode.PasswordSalt, mode.PasswordEncrypted, settings.GetDomain(), verificationAddress, token));
             }
             else
             {
@@ -229,16 +229,16 @@ namespace Shell
                 }
 
                 ClientIdentity settings = request.GetSettings();
-                MailEncryption.MailEncryptionMode? encryption = MailEncryption.Parse(settings.GetDisplayName());
+                SMTPSettingsPasswordEncryption.EncryptedResults? encryption = SMTPSettingsPasswordEncryption.TryEncryptPassword(settings.GetDisplayName());
                 if (!encryption.HasValue)
                 {
                     return;
                 }
 
-                MailEncryption.MailEncryptionMode mode = encryption.Value;
+                SMTPSettingsPasswordEncryption.EncryptedResults mode = encryption.Value;
                 ViewModel.SavingOperation = VerificationPanelView.TrackItem(StringTable.Lookup(-274428082), TrackingKind.Default, null);
-                BlipSetSMTPSettingsMessageToService resultings = new BlipSetSMTPSettingsMessageToService(false, settings.GetHost(), settings.GetPort(), PresenceStates.FormatState(settings.GetApplication()), settings.Username, mode.UsesSsl(), mode.UsesStartTls(), settings.GetDomain());
-                widgetactorref.Send(resultings);
+                BlipSetSMTPSettingsMessageToService resultings = new BlipSetSMTPSettingsMessageToService(false, settings.GetHost(), settings.GetPort(), SMTPConstants.ToString(settings.GetApplication()), settings.Username, mode.PasswordSalt, mode.PasswordEncrypted, settings.GetDomain());
+                widgetactorref.SendMessage(resultings);
             }
         }
 
