@@ -5,14 +5,14 @@ using System.Collections.ObjectModel;
 /// </summary>
 public sealed class ItemStore
 {
-	private readonly ObservableCollection<ConnectionViewModel> items = new ObservableCollection<ConnectionViewModel>();
+	private readonly ObservableCollection<EndpointItemViewModel> items = new ObservableCollection<EndpointItemViewModel>();
 
-	public void AddItem(ConnectionViewModel item)
+	public void AddItem(EndpointItemViewModel item)
 	{
 		GetItems().Add(item);
 	}
 
-	public ObservableCollection<ConnectionViewModel> GetItems()
+	public ObservableCollection<EndpointItemViewModel> GetItems()
 	{
 		return items;
 	}
