@@ -8,6 +8,7 @@ using ReactiveUI;
 using Obvilin.Service.Shared;
 using Obvilin.Console.Common.Connections;
 using Obvilin.Known;
+using Obvilin.Core.Common;
 
 namespace Shell;
 
@@ -39,14 +40,14 @@ public sealed partial class StatusLampControl : UserControl, IActivatableView
     {
         var source = LampStatusSource;
 
-        logger.Report($"{instanceId}: {statusText} -- Source:{source}");
+        logger.Log($"{instanceId}: {statusText} -- Source:{source}");
 
         if (source == null)
         {
             return;
         }
 
-        statusSubject.Push(source);
+        statusSubject.Succeed(source.ToCurrentValue<ILampStatus?>(null));
     }
 
     #endregion
@@ -109,7 +110,7 @@ public sealed partial class StatusLampControl : UserControl, IActivatableView
         set
         {
             statusText = value;
-            logger.Report($"{instanceId}: {statusText}");
+            logger.Log($"{instanceId}: {statusText}");
         }
     }
 
@@ -188,12 +189,12 @@ public sealed partial class StatusLampControl : UserControl, IActivatableView
                 statusCanvas.ToolTip = null;
             }
 
-            logger.Report($"{instanceId}: {statusText} -- Color:{state} Message:{text}");
+            logger.Log($"{instanceId}: {statusText} -- Color:{state} Message:{text}");
         }
         else
         {
             // Until a first status arrives, nothing is drawn and only the log records it.
-            logger.Report($"{instanceId}: {statusText} -- Color:NotSet");
+            logger.Log($"{instanceId}: {statusText} -- Color:NotSet");
 
         }
     }
@@ -227,8 +228,8 @@ public sealed partial class StatusLampControl : UserControl, IActivatableView
 
     public StatusLampControl()
     {
-        logger.Seal();
-        logger.Report($"{instanceId}: Created");
+        logger.Hush();
+        logger.Log($"{instanceId}: Created");
 
         statusSubject = new SerialCurrentValue<ILampStatus?>(null, (Lifetime?)null);
         InitializeComponent();
@@ -285,7 +286,7 @@ public sealed partial class StatusLampControl : UserControl, IActivatableView
 
     private void OnStatus(ILampStatus? status)
     {
-        logger.Report($"{instanceId}: {statusText} -- MbyLampControl APP STARTED {DebugFormatter.Format(status)} {DebugFormatter.Format(statusSubject)}");
+        logger.Log($"{instanceId}: {statusText} -- MbyLampControl APP STARTED {status.DumpObjectToString()} {statusSubject.DumpObjectToString()}");
 
         if (status == null)
         {
@@ -305,11 +306,11 @@ public sealed partial class StatusLampControl : UserControl, IActivatableView
     {
         // Clearing the subject on deactivation stops a later activation from redrawing a stale
         // status. OnStatus ignores this null, so the current drawing is left as it is.
-        statusSubject.Push((ILampStatus?)null);
+        statusSubject.Succeed((ILampStatus?)null);
         disposedAt = DateTime.UtcNow;
         isDisposed = true;
 
-        logger.Report($"{instanceId}: {statusText} -- Disposed");
+        logger.Log($"{instanceId}: {statusText} -- Disposed");
     }
 
 }
