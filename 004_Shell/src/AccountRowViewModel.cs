@@ -15,13 +15,13 @@ using Obvilin.BlipData.Common;
 public sealed class AccountRowViewModel : EntityBase2, INotifyPropertyChanged
 {
 	private ClientSession viewModel_;
-	private readonly IUpgradeService.InfoSource<IUpgradeService.AccountInfo> accountRelatedViewModel_;
+	private readonly IUpgradeService.InfoSource<AppDataStore.AccountInfo> accountRelatedViewModel_;
 	private readonly ContextMenuFactory accountWindowViewModel_;
 	private readonly ClientSession viewModelForAccountsContextMenu_;
 
 	internal AccountRowViewModel(
 		ClientSession viewModel,
-		IUpgradeService.InfoSource<IUpgradeService.AccountInfo> accountRelatedViewModel,
+		IUpgradeService.InfoSource<AppDataStore.AccountInfo> accountRelatedViewModel,
 		bool isActive,
 		ICommand unlockCommand,
 		ContextMenuFactory accountWindowViewModel,
@@ -119,7 +119,7 @@ public sealed class AccountRowViewModel : EntityBase2, INotifyPropertyChanged
 	/// <summary>
 	/// The payload is not used; only Account is re-read through its getter.
 	/// </summary>
-	private void HandleAccountChanged_(IUpgradeService.InfoValue<IUpgradeService.AccountInfo> info)
+	private void HandleAccountChanged_(IUpgradeService.InfoValue<AppDataStore.AccountInfo> info)
 	{
 		this.RaisePropertyChanged(nameof(this.Account));
 	}

@@ -24,9 +24,9 @@ public sealed class EntryRowViewModel : ViewModelBase, INotifyPropertyChanged
     private readonly Brush _brushMouseOver;
     private readonly Brush _brushDisabled;
     private readonly Brush _brushFocused;
-    private readonly IUpgradeService.InfoSource<IUpgradeService.AccountInfo> _accountSource;
+    private readonly IUpgradeService.InfoSource<AppDataStore.AccountInfo> _accountSource;
     private SortedCollection<EndpointItemViewModel, ColumnKey> _sortedView;
-    private readonly IUpgradeService.InfoSource<IUpgradeService.GroupInfo> _groupSource;
+    private readonly IUpgradeService.InfoSource<AppDataStore.LicenseGroupInfo> _groupSource;
     private readonly IObservableList<EndpointItemViewModel> _entries;
     private readonly ReadOnlyObservableCollection<EndpointItemViewModel> _entriesCollection;
     private string _onlyGroupName;
@@ -179,7 +179,7 @@ public sealed class EntryRowViewModel : ViewModelBase, INotifyPropertyChanged
 
     public System.Windows.Media.Brush SingleRowFocusedBrush => _brushFocused;
 
-    internal IUpgradeService.InfoSource<IUpgradeService.AccountInfo> GetAccountSource() => this._accountSource;
+    internal IUpgradeService.InfoSource<AppDataStore.AccountInfo> GetAccountSource() => this._accountSource;
 
     public SortedCollection<EndpointItemViewModel, ColumnKey> SortedView
     {
@@ -187,7 +187,7 @@ public sealed class EntryRowViewModel : ViewModelBase, INotifyPropertyChanged
         set => _sortedView = value;
     }
 
-    internal IUpgradeService.InfoSource<IUpgradeService.GroupInfo> GetGroupSource() => this._groupSource;
+    internal IUpgradeService.InfoSource<AppDataStore.LicenseGroupInfo> GetGroupSource() => this._groupSource;
 
     public IObservableList<EndpointItemViewModel> Entries => _entries;
 
@@ -267,7 +267,7 @@ public sealed class EntryRowViewModel : ViewModelBase, INotifyPropertyChanged
     /// <para>Has to be called from an ObserveOn(Executor.UIThread) context.</para>
     /// </summary>
     /// <param name="pairObs"></param>
-    private void ProcessEntryStatus((IUpgradeService.InfoValue<IUpgradeService.AccountInfo> account, IUpgradeService.InfoValue<IUpgradeService.GroupInfo> group) pairObs)
+    private void ProcessEntryStatus((IUpgradeService.InfoValue<AppDataStore.AccountInfo> account, IUpgradeService.InfoValue<AppDataStore.LicenseGroupInfo> group) pairObs)
     {
         var account = pairObs.account;
         var group = pairObs.group;

@@ -16,7 +16,7 @@ using Obvilin.Service.Shared;
 /// The console's licence database: what the directory told it about the accounts it is signed in
 /// to (their nodes and licence groups), kept in the app data store between runs.
 /// </summary>
-internal interface IUpgradeService : IUdpAnnouncementReceiverLicenseGroupDelegate
+internal partial interface IUpgradeService : IUdpAnnouncementReceiverLicenseGroupDelegate
 {
     LicenseGroupResolver GetResolver();
 

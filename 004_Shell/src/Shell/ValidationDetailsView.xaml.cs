@@ -44,7 +44,7 @@ namespace Shell {
 			/// Connect is hidden and Disconnect and Refresh are shown.
 			/// </summary>
 			internal void UpdateLicenseStatus(EndpointAccountGroup connection) {
-				if (connection.GetLicense() == null) {
+				if (connection.GroupInfo == null) {
 					View.MessageLabel.Content = "-";
 					View.ConnectButton.Visibility = System.Windows.Visibility.Visible;
 					View.DisconnectButton.Visibility = System.Windows.Visibility.Collapsed;
@@ -59,21 +59,21 @@ namespace Shell {
 				// These fallbacks use the raw license and group IDs. They are replaced below only
 				// when the connection carries resolved account or group info that is not marked
 				// missing.
-				string accountText = $"{StringTable.Lookup(-274394585)}{connection.GetLicense().GetLicenseId()}";
-				string groupText = $"{StringTable.Lookup(-274394580)}{connection.GetLicense().LicenseGroupID}";
+				string accountText = $"{StringTable.Lookup(-274394585)}{connection.GroupInfo.AccountID}";
+				string groupText = $"{StringTable.Lookup(-274394580)}{connection.GroupInfo.LicenseGroupID}";
 
 				if (connection is IUpgradeService.LicensedEntity entity) {
-					var account = entity.Account;
+					var account = entity.AccountSource;
 					if (account != null) {
 						var accountInfo = account.Info;
-						if (accountInfo != null && !accountInfo.IsMissing()) {
-							accountText = accountInfo.Value.Name + StringTable.Lookup(-274395872) + accountInfo.Value.GetDetail();
+						if (accountInfo != null && !accountInfo.IsUnavailable()) {
+							accountText = accountInfo.Value.Name + StringTable.Lookup(-274395872) + accountInfo.Value.GetEmail();
 						}
 					}
-					var group = entity.Group;
+					var group = entity.GroupSource;
 					if (group != null) {
 						var groupInfo = group.Info;
-						if (groupInfo != null && !groupInfo.IsMissing()) {
+						if (groupInfo != null && !groupInfo.IsUnavailable()) {
 							groupText = groupInfo.Value.Name;
 						}
 					}
@@ -163,11 +163,11 @@ namespace Shell {
 		}
 
 		private static class ObservableSelectors {
-			internal static ICurrentValue<RelayConnectedServer> SelectRelayServers(StartedConnection service) => service.ConnectedServers;
+			internal static ICurrentValue<RelayConnectedServer> SelectRelayServers(StartedConnection service) => service.CurrentRelayConnectedServer;
 
-			internal static ICurrentValue<Root> SelectClientRoot(AvailableObvilinService model) => model.ClientRoot;
+			internal static ICurrentValue<Root> SelectClientRoot(AvailableObvilinService model) => model.DataModel;
 
-			internal static ICurrentValue<EndpointAccountGroup> SelectClients(AvailableObvilinService model) => model.GetSession();
+			internal static ICurrentValue<EndpointAccountGroup> SelectClients(AvailableObvilinService model) => model.EndpointAccountGroups;
 
 			/// <summary>
 			/// Every server change collapses to Unit, so subscribers only learn that something
@@ -175,9 +175,9 @@ namespace Shell {
 			/// </summary>
 			internal static System.Reactive.Unit ToUnit(Change<RelayConnectedServer, Guid> change) => System.Reactive.Unit.Default;
 
-			internal static ICurrentValue<(string, bool)> SelectStatus(AvailableObvilinService model) => model.DisplayNameStatus;
+			internal static ICurrentValue<(string, bool)> SelectStatus(AvailableObvilinService model) => model.EffectiveAccountWideName;
 
-			internal static ICurrentValue<ParsedTZInfo> SelectLicense(AvailableObvilinService model) => model.Workgroup;
+			internal static ICurrentValue<ParsedTZInfo> SelectLicense(AvailableObvilinService model) => model.TimeZoneAndOffset;
 		}
 
 		private sealed class RefreshCoordinator {
@@ -198,7 +198,7 @@ namespace Shell {
 			/// </summary>
 			internal async Task RefreshAsync() {
 				RefreshingState.Update(false);
-				TimeState.Binder.Context.GetMessages().Value.MeasureRelayRtt();
+				TimeState.Binder.Context.GetMessages().Value.AskForRTT();
 			}
 		}
 
