@@ -63,8 +63,8 @@ public sealed partial class PairedInputWindow
         SecondField.Refresh();
     }
 
-    private void Help_1_OnClick(object a, RoutedEventArgs b) => ExternalLauncher.Launch(StringTable.Lookup(-274441948), false);
-    private void Help_2_OnClick(object a, RoutedEventArgs b) => ExternalLauncher.Launch(StringTable.Lookup(-274441915), false);
+    private void Help_1_OnClick(object a, RoutedEventArgs b) => ExternalLauncher.TryOpenUrl(StringTable.Lookup(-274441948), false);
+    private void Help_2_OnClick(object a, RoutedEventArgs b) => ExternalLauncher.TryOpenUrl(StringTable.Lookup(-274441915), false);
 
     private void ButtonCancelOnClick(object a, RoutedEventArgs b) => Close();
 

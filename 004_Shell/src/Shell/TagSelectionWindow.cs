@@ -14,8 +14,8 @@ public sealed partial class TagSelectionWindow : Window
   {
     HelpAwareWindowChrome.ApplyChromeToWindow(this);
     // Each box starts checked when its name is already in the stored expanded set.
-    ImmutableHashSet<string> expandedEntries = WhichSharedBlockInspectorEntriesAreExpanded.Current().GetLoggingFlags();
-    string[] entryNames = TagCatalog.AllNames;
+    ImmutableHashSet<string> expandedEntries = App.Current().GetLoggingFlags();
+    string[] entryNames = Obvilin.Known.LoggingFlags.AllFlags;
     this.EntryPanel.Children.Clear();
     foreach (string entryName in entryNames)
     {
@@ -33,13 +33,13 @@ public sealed partial class TagSelectionWindow : Window
   /// </summary>
   private void OnOkClick(object sender, RoutedEventArgs e)
   {
-    ImmutableHashSet<string> source = WhichSharedBlockInspectorEntriesAreExpanded.Current().GetLoggingFlags();
+    ImmutableHashSet<string> source = App.Current().GetLoggingFlags();
     foreach ((string entryName, CheckBox checkBox) in this.checkBoxes)
     {
       // A box left in the indeterminate state counts as unchecked and removes the name.
       source = checkBox.IsChecked.GetValueOrDefault() ? source.Add(entryName) : source.Remove(entryName);
     }
-    WhichSharedBlockInspectorEntriesAreExpanded.Current().SetLoggingFlags(source);
+    App.Current().SetLoggingFlags(source);
     this.Close();
   }
 
