@@ -10,7 +10,7 @@ using MessagePack;
 [MessagePackObject(false)]
 public sealed class LicenseGroup
 {
-  public LicenseGroup (Guid licenseGroupID, string name, IReadOnlyList<SessionRecord2> licenses, LicenseScope policy, bool isActive, Guid? parentGroupId, string? comment)
+  public LicenseGroup (Guid licenseGroupID, string name, IReadOnlyList<Obvilin.Backend.Client.DirectoryAccountUserPermissionInfoModel> licenses, LicenseScope policy, bool isActive, Guid? parentGroupId, string? comment)
   {
     LicenseGroupID = licenseGroupID;
     Name = name;
@@ -28,7 +28,7 @@ public sealed class LicenseGroup
   public string Name { get; }
 
   [Key(2)]
-  public IReadOnlyList<SessionRecord2> Licenses { get; }
+  public IReadOnlyList<Obvilin.Backend.Client.DirectoryAccountUserPermissionInfoModel> Licenses { get; }
 
   [Key(3)]
   public LicenseScope Policy { get; }
