@@ -120,7 +120,7 @@ public sealed record BlockListCandidate : IComparable<BlockListCandidate>, IComp
     /// </summary>
     public ZonedTimestamp LastUpdated => new(GetTimestamp(), string.Empty);
 
-    public string IPAddress => IPAddressParser.FormatIPAddress(GetAddressRange().IP);
+    public string IPAddress => IPAddressParser.FormatIPAddress(GetAddressRange().StartAddress());
     
     /// <summary>
     /// Accepts only null or another BlockListCandidate. Any other type throws ArgumentException.
@@ -166,7 +166,7 @@ public sealed record BlockListCandidate : IComparable<BlockListCandidate>, IComp
     /// </summary>
     public static BlockListCandidate? FromCandidate(GlobalBlockListCandidate bl)
     {
-        var ip = IPAddressParser.ParseIPAddress(bl.IPAddress);
+        var ip = IpAddressConverter.ParseAddress(bl.IPAddress);
         if (ip is not null && bl.Score is long score 
                            && bl.NumberOfCustomers is long numberOfCustomers 
                            && bl.NumberOfServers is long numberOfServers

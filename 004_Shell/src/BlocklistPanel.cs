@@ -64,7 +64,7 @@ internal sealed class BlocklistPanel
 
 		private readonly string _ipAddress;
 
-		public ICurrentValue<(IReadOnlyDictionary<Guid, ICommand> RemoveCommands, DelegateCommand<Guid>? AddCommand, IReadOnlyDictionary<Guid, string> ListNames)> State => _state.AsObservable();
+		public ICurrentValue<(IReadOnlyDictionary<Guid, ICommand> RemoveCommands, DelegateCommand<Guid>? AddCommand, IReadOnlyDictionary<Guid, string> ListNames)> State => _state.CurrentValue;
 
 		public BlocklistSubscription(IObservable<(IServiceConfigurationConnection Endpoint, bool IsReadOnly)> source, StatusRoot status, SettingsConfigurationRoot settings, IPRange ipRange, Window? owner)
 		{
@@ -147,7 +147,7 @@ internal sealed class BlocklistPanel
 		{
 			// The prefilled comment is a fixed prefix plus the current UTC time.
 			string defaultComment = StringTable.Lookup(-274397353) + DateTime.UtcNow.ToString(StringTable.Lookup(-274359075));
-			PromptDialog.ShowPrompt<string>(
+			PromptWindow.ShowPrompt<string>(
 				new IPromptSource<string>(StringTable.Lookup(-274397367) + _ipAddress + StringTable.Lookup(-274397322), StringTable.Lookup(-274397334), StringTable.Lookup(-274397301), defaultComment, (_, _) => { }, value => value, StringTable.Lookup(-274397254)),
 				result =>
 				{

@@ -17,7 +17,7 @@ public sealed class IPNetwork
     public IPNetwork(IPAddress address, byte prefixLength)
     {
         if (address == null) throw new ArgumentNullException(nameof(address));
-        ArgumentChecker.CheckAddress(address, "Invalid address endpoint.");
+        IPAddressValidation.EnsureIpv4OrIpv6(address, "Invalid address endpoint.");
         // Prefix length is a byte, so only the upper bound needs checking: 0 to 32 for IPv4, 0 to
         // 128 for IPv6.
         if (address.AddressFamily == AddressFamily.InterNetworkV6 && prefixLength > 128)
@@ -35,8 +35,8 @@ public sealed class IPNetwork
 
     public AddressFamily GetAddressFamily() => _address.AddressFamily;
 
-    public IPAddress GetStartAddress() => GetCachedRange().LowerBound;
-    public IPAddress GetEndAddress() => GetCachedRange().UpperBound;
+    public IPAddress GetStartAddress() => GetCachedRange().StartAddress();
+    public IPAddress GetEndAddress() => GetCachedRange().EndAddress();
 
     /// <summary>
     /// Retrieve the boundaries of the CIDR as IP range
@@ -50,25 +50,25 @@ public sealed class IPNetwork
     private IPRange GetCachedRange() =>
         LazyInitializer.EnsureInitialized(ref _cachedIPRange, CreateIPRange);
 
-    private IPRange CreateIPRange() => IPRange.FromAddressAndPrefixLength(_address, _prefixLength);
+    private IPRange CreateIPRange() => IPRange.FromPrefix(_address, _prefixLength);
 
     public static bool IsInRange(string cidr, IPAddress address)
     {
-        var range = IPRange.TryParse(cidr);
+        var range = IPRange.ParseOrNull(cidr);
         // The argument order here follows ArgumentException(message, paramName) reversed relative
         // to the text.
         if (range == null) throw new ArgumentException(nameof(cidr), "Invalid CIDR notation.");
-        return range.Contains(address);
+        return range.ContainsAddress(address);
     }
 
-    public override string ToString() => IPAddressParser.ToTextualString(_address) + "/" + _prefixLength;
+    public override string ToString() => IPAddressParser.FormatIPAddress(_address) + "/" + _prefixLength;
 
     public IPAddress GetAddress() => _address;
     public byte GetPrefixLength() => _prefixLength;
     /// <summary>
     /// Builds a new range on every call, unlike GetRange, which returns the cached one.
     /// </summary>
-    public IPRange ToRange() => IPRange.FromAddressAndPrefixLength(_address, _prefixLength);
+    public IPRange ToRange() => IPRange.FromPrefix(_address, _prefixLength);
 
     /// <summary>
     /// A single host becomes a /32 network for IPv4 or a /128 network for IPv6.
@@ -80,7 +80,7 @@ public sealed class IPNetwork
         else if (hostAddress.AddressFamily == AddressFamily.InterNetworkV6)
             return new IPNetwork(hostAddress, 128);
         else
-            ArgumentChecker.Fail("Invalid address endpoint.");
+            IPAddressValidation.ThrowInvalidFamily("Invalid address endpoint.");
 
         // Reached only if ArgumentChecker.Fail returns without throwing.
         throw new InvalidOperationException();

@@ -11,7 +11,7 @@ public static class IpAddressExtensions
         if ( Self == null)
             throw new ArgumentNullException(StringTable.Lookup(-274344106));
 
-        ArgumentChecker.NotNull( Self, StringTable.Lookup(-274344125) );
+        ArgumentNullException.ThrowIfNull( Self, StringTable.Lookup(-274344125) );
 
         return Self.GetAddressBytes()[0];
     }
@@ -25,6 +25,6 @@ public static class IpAddressExtensions
         if ( Self == null)
             throw new ArgumentNullException(StringTable.Lookup(-274344115));
 
-        return Self.GetBaseAddress().FirstOctet();
+        return Self.StartAddress().FirstOctet();
     }
 }
