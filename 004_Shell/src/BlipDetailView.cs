@@ -17,7 +17,7 @@ using Obvilin.Service.Shared;
 internal sealed class BlipDetailView : UserControl, IActivatableView {
     private TimeService timeService;
     private PeerFilterManager peerFilterManager;
-    private IpInfoSnapshot? ipInfoSnapshot;
+    private Obvilin.BlipData.Common.LatestIPObservation? ipInfoSnapshot;
     public BlipDetailView() {
         // Fires when either property changes. The rebuild runs on the dispatcher because it
         // creates WPF elements.
@@ -59,10 +59,10 @@ internal sealed class BlipDetailView : UserControl, IActivatableView {
         };
         var state = default(GridLayoutState);
         // The block lookup and both list lookups use a range that covers only this one address.
-        var range = IPRange.FromSingleAddress(observation.IPAddress);
+        var range = IPRange.Parse(observation.IPAddress);
         var blockStatus = peerFilterManager.GetContinuousBlockInfo(range);
-        var primaryLists = peerFilterManager.GetPrimaryListEntries(range);
-        var secondaryLists = peerFilterManager.GetSecondaryListEntries(range);
+        var primaryLists = peerFilterManager.GetBlocklistsContaining(range);
+        var secondaryLists = peerFilterManager.GetSafelistsContaining(range);
         var inner = new Border() {
             BorderThickness = new Thickness(1),
             CornerRadius = new CornerRadius(3),
@@ -130,7 +130,7 @@ internal sealed class BlipDetailView : UserControl, IActivatableView {
         AddTextRow(StringTable.Lookup(-274400552), detectorType.GetDisplayName(), ref state);
         // Fields are grouped by IsPrimary using two looked-up strings, whose string order sets the
         // group order. Fields within a group are sorted by name.
-        var fields = detectorType.GetFields().OrderBy(field => field.IsPrimary() ? StringTable.Lookup(-274366546) : StringTable.Lookup(-274389611)).ThenBy(field => field.GetName());
+        var fields = detectorType.GetFields().OrderBy(field => field.GetEnabled() ? StringTable.Lookup(-274366546) : StringTable.Lookup(-274389611)).ThenBy(field => field.GetName());
         foreach (var field in fields) {
             // Each field view reads its value from the observation through DataContext.
             var fieldView = new DetectorFieldView() {
@@ -179,7 +179,7 @@ internal sealed class BlipDetailView : UserControl, IActivatableView {
             Margin = new Thickness(5, 0, 0, 0),
             IPInfoContext = peerFilterManager,
             IPInfoPointInTime = ipInfoSnapshot,
-            IPAddressString = IPAddressParser.ToDisplayString(address)
+            IPAddressString = IPAddressParser.FormatIPAddress(address)
         };
         AddRow(label, view, ref state);
     }

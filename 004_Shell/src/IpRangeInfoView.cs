@@ -20,7 +20,7 @@ using ShadowChrome = ActiproSoftware.Windows.Controls.Primitives.ShadowChrome;
 internal sealed partial class IpRangeInfoView : UserControl, IActivatableView
 {
     private PeerFilterManager filterManager;
-    private IpInfoSnapshot pointInTime;
+    private LatestIPObservation pointInTime;
     /// <summary>
     /// The popup is held weakly so this view does not keep a closed popup alive; once it has been
     /// collected, closing it does nothing.
@@ -77,7 +77,7 @@ internal sealed partial class IpRangeInfoView : UserControl, IActivatableView
         // window's visual tree.
         var ownerWindow = Window.GetWindow(this);
         CloseParentPopup();
-        PromptDialog.ShowPrompt(
+        PromptWindow.ShowPrompt(
             new IPromptSource<string>(
                 $"Add {rangeText} to safelist",
                 StringTable.Lookup(-274411603),
@@ -111,7 +111,7 @@ internal sealed partial class IpRangeInfoView : UserControl, IActivatableView
                 var shownRange = ShownRange;
                 var rangeText = shownRange.ToString();
                 var comment = $"Added at {DateTime.UtcNow:yyyy-MM-dd HH:mm:ss} UTC";
-                PromptDialog.ShowPrompt(
+                PromptWindow.ShowPrompt(
                     new IPromptSource<string>(
                         $"Add {rangeText} to safelist",
                         StringTable.Lookup(-274411603),
@@ -153,7 +153,7 @@ internal sealed partial class IpRangeInfoView : UserControl, IActivatableView
                 var shownRange = ShownRange;
                 var rangeText = shownRange.ToString();
                 var comment = $"Added at {DateTime.UtcNow:yyyy-MM-dd HH:mm:ss} UTC";
-                PromptDialog.ShowPrompt(
+                PromptWindow.ShowPrompt(
                     new IPromptSource<string>(
                         $"Add {rangeText} to blocklist",
                         StringTable.Lookup(-274397334),
@@ -179,7 +179,7 @@ internal sealed partial class IpRangeInfoView : UserControl, IActivatableView
 
         var ownerWindow = Window.GetWindow(this);
         CloseParentPopup();
-        PromptDialog.ShowPrompt(
+        PromptWindow.ShowPrompt(
             new IPromptSource<string>(
                 $"Add {rangeText} to blocklist",
                 StringTable.Lookup(-274397334),
@@ -195,7 +195,7 @@ internal sealed partial class IpRangeInfoView : UserControl, IActivatableView
             }, ownerWindow);
     }
 
-    public void Configure(PeerFilterManager owner, IpInfoSnapshot ownerPointInTime,
+    public void Configure(PeerFilterManager owner, LatestIPObservation ownerPointInTime,
         IPRange ownerRange, WeakReference<Popup> ownerPopup, string ownerCategory)
     {
         // The order matters here: filterManager and pointInTime must be assigned before
@@ -288,13 +288,13 @@ internal sealed partial class IpRangeInfoView : UserControl, IActivatableView
 
         void AddIP(string label, IPAddress ip)
         {
-            AddLabelAndContentToPanel(label, new IPControl()
+            AddLabelAndContentToPanel(label, new IpAddressInfoView()
             {
                 VerticalAlignment = VerticalAlignment.Center,
                 Margin = new Thickness(5, 0, 0, 0),
                 IPInfoContext = filterManager,
                 IPInfoPointInTime = pointInTime,
-                IPAddressString = IPAddressParser.ToPrintableString(ip),
+                IPAddressString = IPAddressParser.FormatIPAddress(ip),
             });
         }
 
@@ -335,7 +335,7 @@ internal sealed partial class IpRangeInfoView : UserControl, IActivatableView
             actionMenu.Items.Add(item);
         }
 
-        IpInfoSnapshot ipInfo = pointInTime;
+        LatestIPObservation ipInfo = pointInTime;
         if (ipInfo != null)
         {
             var infoCountryCode = IpOverrideFormatter.Normalize(ipInfo.CountryCode);
@@ -344,7 +344,7 @@ internal sealed partial class IpRangeInfoView : UserControl, IActivatableView
 
         // "Ignore once" is offered only for a single address, and only after capabilities have
         // loaded.
-        if (range.IsSingleIp() && filterManager.IsCapabilitiesLoaded())
+        if (range.IsSingle() && filterManager.IsCapabilitiesLoaded())
         {
             Button ignoreOnceButton;
             popUpGrid.Children.Add(ignoreOnceButton = new Button()
@@ -365,7 +365,7 @@ internal sealed partial class IpRangeInfoView : UserControl, IActivatableView
             ignoreOnceButton.Click += (_, _) =>
             {
                 CloseParentPopup();
-                filterManager.Owner?.HandleMessage(new CopyIpAddressMessage(range.GetFirstAddress()));
+                filterManager.Owner?.HandleMessage(new CopyIpAddressMessage(range.StartAddress()));
             };
             // Buttons span both columns. They take the next row number and add their own
             // RowDefinition, the same way the label helpers do.
@@ -414,7 +414,7 @@ internal sealed partial class IpRangeInfoView : UserControl, IActivatableView
             }
         }
 
-        if (range.IsSingleIp())
+        if (range.IsSingle())
         {
             var latestObservation = filterManager.GetLatestObservation(range);
             var globalCountryCode = filterManager.GetGlobalBlockCountryCode(range);
@@ -446,9 +446,9 @@ internal sealed partial class IpRangeInfoView : UserControl, IActivatableView
         {
             // A range shows its first address, its last address and its address count instead of
             // observation data.
-            AddIP("ip-address", range.GetFirstAddress());
-            AddIP("safelist-details", range.GetLastAddress());
-            AddLabelStringToPanel("ip-range", $"{range.GetAddressCount().ToString(StringTable.Lookup(-274345634))} addresses");
+            AddIP("ip-address", range.StartAddress());
+            AddIP("safelist-details", range.EndAddress());
+            AddLabelStringToPanel("ip-range", $"{range.AddressCount().ToString(StringTable.Lookup(-274345634))} addresses");
         }
 
         var pardonInfo = filterManager.GetPardonInfo(range);
@@ -519,7 +519,7 @@ internal sealed partial class IpRangeInfoView : UserControl, IActivatableView
         actionMenu = new ContextMenu();
         popupButton.PopupMenu = actionMenu;
 
-        if (range.IsSingleIp())
+        if (range.IsSingle())
         {
             // For a single address, only one copy item is offered.
             AddMenuItem("value-copy-to-clipboard-ip", () => CopyToClipboard(range.ToString()));
@@ -528,9 +528,9 @@ internal sealed partial class IpRangeInfoView : UserControl, IActivatableView
         {
             AddMenuItem("value-copy-to-clipboard-address", () => CopyToClipboard(range.ToString()));
             // A range that is not one CIDR block is copied as several blocks joined with " or ".
-            AddMenuItem("value-copy-to-clipboard-networks", () => CopyToClipboard(string.Join(" or ", range.ToCIDRs())));
-            AddMenuItem("value-copy-to-clipboard-subnet-mask", () => CopyToClipboard(IPAddressParser.ToPrintableString(range.GetFirstAddress())));
-            AddMenuItem("value-copy-to-clipboard-broadcast-address", () => CopyToClipboard(IPAddressParser.ToPrintableString(range.GetLastAddress())));
+            AddMenuItem("value-copy-to-clipboard-networks", () => CopyToClipboard(string.Join(" or ", range.ToCidrBlocks())));
+            AddMenuItem("value-copy-to-clipboard-subnet-mask", () => CopyToClipboard(IPAddressParser.FormatIPAddress(range.StartAddress())));
+            AddMenuItem("value-copy-to-clipboard-broadcast-address", () => CopyToClipboard(IPAddressParser.FormatIPAddress(range.EndAddress())));
         }
 
         var (canAccessBlocklists, allBlocklists) = filterManager.GetBlocklists();

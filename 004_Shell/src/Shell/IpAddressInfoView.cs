@@ -7,7 +7,7 @@ namespace Shell
     /// <summary>
     /// An IP address as the lists and detail views show it.
     /// </summary>
-    public sealed class IpAddressInfoView : ContentControl
+    public sealed partial class IpAddressInfoView : ContentControl
     {
         public static readonly DependencyProperty IPAddressStringProperty =
             DependencyProperty.Register(nameof(IPAddressString), typeof(string), typeof(IpAddressInfoView),
