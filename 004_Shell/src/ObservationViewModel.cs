@@ -19,4 +19,9 @@ public sealed class ObservationViewModel
     }
 
     public BlipObservation GetObservation() => observation;
+
+    /// <summary>
+    /// The observation, for bindings (the observation list's cells bind to "Observation").
+    /// </summary>
+    public BlipObservation Observation => observation;
 }

@@ -68,7 +68,7 @@ namespace Shell
                     {
                         var valueColumns = new List<TreeListViewColumn>();
 
-                        foreach (var detector in i.Values.OrderBy(a => a.Name))
+                        foreach (var detector in i.Values.OrderBy(a => a.GetDisplayName()))
                         {
                             
                             foreach (var observationType in detector.GetFields().OrderBy(n => n.GetName()))
@@ -86,8 +86,8 @@ namespace Shell
                                 // same detector and field.
                                 var col = new TaggedTreeColumn<ColumnKey>(new ColumnKey(detector, observationType))
                                 {
-                                    Header = observationType.Name,
-                                    Title = observationType.Name,
+                                    Header = observationType.GetName(),
+                                    Title = observationType.GetName(),
                                     CellTemplate = dt
                                 };
 
@@ -95,7 +95,7 @@ namespace Shell
 
                                 // Columns whose field is not enabled by default are still created,
                                 // hidden, so the column menu can show them.
-                                if (!observationType.DefaultEnabled)
+                                if (!observationType.GetEnabled())
                                 {
                                     col.IsVisible = false;
                                 }
