@@ -7,7 +7,6 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Documents;
 
-using Obvilin.Console.Shared.Onprem;
 using Obvilin.Console.Windows.Controls;
 using Obvilin.Service.Shared;
 
@@ -34,11 +33,11 @@ namespace Shell
 
         private void OkButton_Click(object sender, RoutedEventArgs e)
         {
-            var days = DaysConverter.ToDays(DaysEditBox.Value);
+            var days = DaysConverter.GetDaysOrDefault(DaysEditBox.Value);
             if (days != ViewModel!.Days.Value)
             {
                 // 変更を要求する
-                ViewModel.Endpoint.Value.Send(new BlipChangeGlobalBlockListSettingsMessageToService(days));
+                ViewModel.Endpoint.Value.SendMessage(new BlipChangeGlobalBlockListSettingsMessageToService(days));
             }
         }
 

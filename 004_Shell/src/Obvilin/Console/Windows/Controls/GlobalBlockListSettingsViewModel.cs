@@ -11,7 +11,6 @@ using ReactiveUI.Fody.Helpers;
 using DynamicData;
 using Obvilin.BlipData.ObvilinService.Client;
 using Obvilin.BlipData.Common;
-using Obvilin.BlipData.Lib;
 using Obvilin.Service.Shared;
 using Obvilin.Console.Common.Connections;
 
@@ -49,16 +48,16 @@ namespace Obvilin.Console.Windows.Controls
                         // activation disposables, so earlier ones stay alive until deactivation.
                         // Null results from BlockListCandidate.Create are dropped, and DisposeMany
                         // disposes items as they leave the list.
-                        r.Status.GlobalBlockListInfo.GlobalBlockListCandidates.ObservableCache.Connect().Transform(a => BlockListCandidate.Create(a)).Filter(a => a != null).Bind(out var candidates).DisposeMany().ObserveOn(RxApp.MainThreadScheduler).Subscribe().DisposeWith(disposables);
+                        r.Status.GlobalBlockListInfo.GlobalBlockListCandidates.ObservableCache.Connect().Transform(a => BlockListCandidate.FromCandidate(a)).Filter(a => a != null).Bind(out var candidates).DisposeMany().ObserveOn(RxApp.MainThreadScheduler).Subscribe().DisposeWith(disposables);
                         // Candidates is replaced on each root change, which raises a change
                         // notification so bound views pick up the new collection.
                         Candidates = candidates;
                         // Setting is re-run for every root value, so Days follows the latest
                         // configuration; ToDays supplies the fallback when no day count is
                         // configured.
-                        _days.Set(r.Configuration.Settings.GlobalBlockListDays.Map<int>(ToDays, null));
+                        _days.Succeed(r.Configuration.Settings.GlobalBlockListDays.ToCurrentValue<int>(ToDays, null));
                     }).DisposeWith(disposables);
-                    ((IObservable<BindingSet>)helpers).AsObservable().Select(a => { a.GetHelpers(out var _, out var context); return context; }).ObserveOn(RxApp.MainThreadScheduler).ToPropertyEx(this, a => a.IPContext);
+                    ((IObservable<BindingSet>)helpers).AsObservable().Select(a => { a.Deconstruct(out var _, out var context); return context; }).ObserveOn(RxApp.MainThreadScheduler).ToPropertyEx(this, a => a.IPContext);
                 }
             );
         }
@@ -72,7 +71,7 @@ namespace Obvilin.Console.Windows.Controls
         [ObservableAsProperty]
         public PeerFilterManager? IPContext { get; }
 
-        public ICurrentValue<int> Days => _days.AsObservable();
+        public ICurrentValue<int> Days => _days.CurrentValue;
 
         public ICurrentValue<IServiceConfigurationConnection> Endpoint { get; }
 
@@ -88,7 +87,7 @@ namespace Obvilin.Console.Windows.Controls
                 // also yields seven instead of overflowing the cast.
                 if (days < int.MaxValue && days > int.MinValue)
                 {
-                    return DaysConverter.Convert((int?)(int)days);
+                    return DaysConverter.GetDaysOrDefault((int?)(int)days);
                 }
             }
             // A missing value or one outside the int range gives the default of seven days, the
