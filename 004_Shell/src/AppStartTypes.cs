@@ -107,7 +107,7 @@ internal sealed class RootViewModel
 /// <summary>
 /// The app's requests to its main window and the outside world.
 /// </summary>
-internal sealed class Pipeline
+internal sealed partial class Pipeline
 {
     /// <summary>
     /// The product site the About window also opens; help topics are pages under it.

@@ -107,7 +107,7 @@ namespace Shell
 			App.Current().GetPipeline().Open(groupName);
 		}
 
-		public ICurrentValue<System.Collections.Generic.IReadOnlyList<Badge>> Badges => badges.AsObservable();
+		public ICurrentValue<System.Collections.Generic.IReadOnlyList<Badge>> Badges => badges.CurrentValue;
 
 		public BadgeCollection CurrentBadges
 		{
