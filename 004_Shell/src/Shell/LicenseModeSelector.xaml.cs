@@ -12,7 +12,7 @@ namespace Shell
         private ConditionContext? settings;
         private bool _isExecuteComplete;
         private ServiceConfigRecord? interactionQuantum;
-        private ChangeNotifier? _notifier;
+        private IChangeNotifier? _notifier;
         /// <summary>
         /// Holds the latest validation messages; GetItemsAsync exposes them, and every GetSnapshot
         /// call replaces them.
@@ -34,7 +34,7 @@ namespace Shell
         private static readonly ModeItem FromClipboardOption = new ModeItem("");
         private static readonly ModeItem FromFileOption = new ModeItem("");
 
-        public void Load(ConditionContext settings, ServiceConfigRecord interactionQuantum, ChangeNotifier notifier, bool isExecuteComplete)
+        public void Load(ConditionContext settings, ServiceConfigRecord interactionQuantum, IChangeNotifier notifier, bool isExecuteComplete)
         {
             this.settings = settings;
             this.interactionQuantum = interactionQuantum;
@@ -61,7 +61,7 @@ namespace Shell
 
         private void Src_SelectionChanged(object sender, SelectionChangedEventArgs e)
         {
-            this._notifier!.NotifyInputChanged();
+            this._notifier!.NotifyChanged();
         }
 
         public (ConditionComponentMsgPack?, ImmutableList<ValidationMessage>) GetSnapshot()
@@ -87,8 +87,8 @@ namespace Shell
                 // Builds a new record instead of editing the one passed to Load. The condition is
                 // always true, and the last argument is always null.
                 var outputSettings = new ServiceConfigRecord(
-                    this.settings.GetOS(),
-                    this.settings.ObjectSettings,
+                    this.settings.DetectorInfoId,
+                    this.settings.Identifier,
                     CombineMode.Object,
                     new BoolLiteral(true),
                     isInvert ? ConditionComponentFieldOperatorFlags.Invert : ConditionComponentFieldOperatorFlags.None,
@@ -105,7 +105,7 @@ namespace Shell
 
         public ICurrentValue<ImmutableList<ValidationMessage>> GetItemsAsync()
         {
-            return this._selectedOption.AsObservable();
+            return this._selectedOption.CurrentValue;
         }
 
         IListProvider? ISnapshotSource.GetProvider()
