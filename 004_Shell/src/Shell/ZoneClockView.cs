@@ -111,18 +111,18 @@ namespace Shell
 
       if (timeZoneAndOffset is not null)
       {
-        if (timeZoneAndOffset?.NodaTimeZone is not null)
+        if (timeZoneAndOffset?.Zone is not null)
         {
           var now = SystemClock.Instance.GetCurrentInstant();
-          var offset = timeZoneAndOffset.NodaTimeZone.GetUtcOffset(now);
+          var offset = timeZoneAndOffset.Zone.GetUtcOffset(now);
 
           // The first offset is relative to the local system zone, read fresh on each tick, so a
           // zone change shows up at the next tick.
-          var toolTip = $"{ChangeColonToRatio($"{FormatOffset((offset - _systemTimeZone.GetUtcOffset(now)), "Only because Obvilin follows the system's time zone")}, {FormatOffset((offset), "The device should be in this time zone for an accurate time")}")}{System.Environment.NewLine}Time zone: {timeZoneAndOffset.NodaTimeZone.Id}{System.Environment.NewLine}Click to copy to clipboard";
+          var toolTip = $"{ChangeColonToRatio($"{FormatOffset((offset - _systemTimeZone.GetUtcOffset(now)), "Only because Obvilin follows the system's time zone")}, {FormatOffset((offset), "The device should be in this time zone for an accurate time")}")}{System.Environment.NewLine}Time zone: {timeZoneAndOffset.Zone.Id}{System.Environment.NewLine}Click to copy to clipboard";
 
           ZoneLabel.ToolTip = toolTip;
 
-          ZoneLabel.Content = ChangeColonToRatio(now.InZone(timeZoneAndOffset.NodaTimeZone).ToString("HH:mm:ss", CultureInfo.InvariantCulture));
+          ZoneLabel.Content = ChangeColonToRatio(now.InZone(timeZoneAndOffset.Zone).ToString("HH:mm:ss", CultureInfo.InvariantCulture));
 
         }
         else
