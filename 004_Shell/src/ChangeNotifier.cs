@@ -27,6 +27,8 @@ public sealed class ChangeNotifier : IChangeNotifier
         requestRefresh();
     }
 
+    public void NotifyLayoutChanged() => onTreeChanged();
+
     public void SetNoteTargets(ImmutableList<LicenseAssignment> targets) => assignments.OnNext(targets);
 
     public IObservable<ImmutableList<LicenseAssignment>> GetAssignments() => assignments;

@@ -1,4 +1,5 @@
 #nullable enable
+using System;
 using Obvilin.Service.Shared;
 /// <summary>
 /// A field a condition can test: its identifier, the detector and value group it comes from (none
@@ -24,4 +25,23 @@ public sealed class ConditionContext
     public ExtraFieldKind Type { get; }
 
     public FieldCharacteristic Characteristic { get; }
+
+    /// <summary>
+    /// A new condition on this field for the owner's tree, with the value the field's editor starts
+    /// from: an address an InSubnet test on empty text, a country code an In test on no country,
+    /// any other field an Equal test on true, 0, empty text or now.
+    /// </summary>
+    public IFilterNodeModel CreateNode(Guid ownerId)
+    {
+        var (mode, value) = Type switch
+        {
+            ExtraFieldKind.Boolean => (CombineMode.Equal, (UnionBase)new BoolLiteral(true)),
+            ExtraFieldKind.Long => (CombineMode.Equal, new LongValue(0L)),
+            ExtraFieldKind.TimestampUTC => (CombineMode.Equal, new TimestampMessage(DateTime.UtcNow)),
+            _ when Characteristic == FieldCharacteristic.IPAddress => (CombineMode.InSubnet, new RuleValue(string.Empty)),
+            _ when Characteristic == FieldCharacteristic.ISO3166_1CountryCode => (CombineMode.In, new CountryCodeList(Array.Empty<string>())),
+            _ => (CombineMode.Equal, new RuleValue(string.Empty)),
+        };
+        return new TypedValueEntry(new ServiceConfigRecord(DetectorInfoId, Identifier, mode, value, ConditionComponentFieldOperatorFlags.None, null), ownerId);
+    }
 }

@@ -19,7 +19,7 @@ public sealed class FilterMenuModel
         this.items = items;
         // Named groups sort ahead of the ungrouped bucket: named keys are prefixed with a null
         // character and the null key becomes "~", so it comes last.
-        groups = items.GroupBy(d => d.jtf()).OrderBy(d => d.Key is null ? "~" : "\0" + d.Key).Select(d
+        groups = items.GroupBy(d => d.DetectorInfoId).OrderBy(d => d.Key is null ? "~" : "\0" + d.Key).Select(d
             => new MenuGroup(d.Key is null ? null : extras.FirstOrDefault(e => e.GetName() == d.Key), d.ToImmutableList())).ToImmutableList();
         this.extras = extras;
         this.id = id;
@@ -98,7 +98,7 @@ public sealed class FilterMenuModel
         static NodeKind GetKind(IFilterNodeModel model) => model switch
         {
             ClearCommand => NodeKind.Clear,
-            TypedValueEntry entry when entry.Context().ServiceUrl == RuleTreeEditor.GetBooleanField().aijw && entry.Context().DisplayName == null => NodeKind.Any,
+            TypedValueEntry entry when entry.Context().ServiceUrl == RuleTreeEditor.GetBooleanField().Identifier && entry.Context().DisplayName == null => NodeKind.Any,
             _ => NodeKind.None
         };
     }
@@ -118,7 +118,7 @@ public sealed class FilterMenuModel
         {
             var isUngrouped = group.Header == null;
             // The ungrouped bucket gets no submenu; its entries go straight into the top level.
-            var groupItem = isUngrouped ? null : new MenuItem { Header = resolver.qay("-- {0}", group.Header!.GetName()) };
+            var groupItem = isUngrouped ? null : new MenuItem { Header = resolver.ResolveDetectorName("-- {0}", group.Header!.GetName()) };
             if (!isUngrouped)
             {
                 menu.Items.Add(groupItem);
@@ -130,7 +130,7 @@ public sealed class FilterMenuModel
                 // The boolean field is matched by reference and always labelled Any.
                 var header = ReferenceEquals(booleanField, entry)
                     ? "Any"
-                    : resolver.qaz("-- {0}", entry.jtf() ?? string.Empty, entry.aijw);
+                    : resolver.ResolveExtraFieldName("-- {0}", entry.DetectorInfoId ?? string.Empty, entry.Identifier);
                 MenuItem entryItem = new MenuItem { Header = header };
                 if (ReferenceEquals(entry, booleanField))
                 {
@@ -139,7 +139,7 @@ public sealed class FilterMenuModel
 
                 entryItem.Click += (sender, args) =>
                 {
-                    IFilterNodeModel model = entry.jtj(this.GetId());
+                    IFilterNodeModel model = entry.CreateNode(this.GetId());
                     callback(model);
                 };
                 entryItems.Add(entryItem);

@@ -10,6 +10,11 @@ public interface IChangeNotifier
 {
     void NotifyChanged();
 
+    /// <summary>
+    /// The rows of a group were laid out anew: the groups place their drop zones again.
+    /// </summary>
+    void NotifyLayoutChanged();
+
     IObservable<ImmutableList<LicenseAssignment>> GetAssignments();
 
     IObservable<Unit> WhenLayoutChanged();

@@ -2,20 +2,30 @@ using System;
 using Obvilin.Service.Shared;
 
 /// <summary>
-/// A node of a filter tree: a group of nodes or a single condition, with the id that places it in
-/// the tree. A node marked by Highlight is one the tree shows as needing attention.
+/// A node of a filter tree: a group of nodes or a single condition, with an id of its own that
+/// places it in the tree and the id of the editor it belongs to. A node marked by Highlight is
+/// locked: its editor shows it restricted.
 /// </summary>
 public abstract class IFilterNodeModel
 {
-    private readonly Guid id;
+    private readonly Guid id = Guid.NewGuid();
+    private readonly Guid ownerId;
     private bool isHighlighted;
 
-    protected IFilterNodeModel(Guid id)
+    protected IFilterNodeModel(Guid ownerId)
     {
-        this.id = id;
+        this.ownerId = ownerId;
     }
 
     public Guid GetId() => id;
+
+    public Guid GetOwnerId() => ownerId;
+
+    /// <summary>
+    /// The node's part of a tree's signature: its id, so the signature changes when nodes are
+    /// added, removed or replaced.
+    /// </summary>
+    public string ToKey() => id.ToString("N");
 
     /// <summary>
     /// A leaf counts as depth 1.
@@ -31,22 +41,22 @@ public abstract class IFilterNodeModel
     /// AllGroup (any other header), a condition a TypedValueEntry and an empty condition a
     /// ClearCommand. Other message types throw.
     /// </summary>
-    public static IFilterNodeModel FromMessage(ConditionComponentMsgPack message, Guid id)
+    public static IFilterNodeModel FromMessage(ConditionComponentMsgPack message, Guid ownerId)
     {
         switch (message)
         {
             case ProofChain group:
-                var children = Array.ConvertAll(group.Items.ToArray(), x => FromMessage(x, id));
+                var children = Array.ConvertAll(group.Items.ToArray(), x => FromMessage(x, ownerId));
                 return group.Header switch
                 {
-                    CombineKind.Or => new AllAndCommand(children, id),
-                    CombineKind.Any => new AnyGroup(children, id),
-                    _ => new AllGroup(children, id),
+                    CombineKind.Or => new AllAndCommand(children, ownerId),
+                    CombineKind.Any => new AnyGroup(children, ownerId),
+                    _ => new AllGroup(children, ownerId),
                 };
             case ServiceConfigRecord record:
-                return new TypedValueEntry(record, id);
+                return new TypedValueEntry(record, ownerId);
             case EmptyCondition empty:
-                return new ClearCommand(empty, id);
+                return new ClearCommand(empty, ownerId);
         }
 
         throw new ArgumentOutOfRangeException(nameof(message));

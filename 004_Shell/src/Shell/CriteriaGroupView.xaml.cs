@@ -74,7 +74,7 @@ public sealed partial class CriteriaGroupView : UserControl, ICriteriaView, ICri
     private CompositeDisposable _disposable = new();
 
     private CriteriaKind _kind;
-    private CriteriaCollection _criteria = null!;
+    private TreeNodeBase _criteria = null!;
     private int _depth;
     private FilterMenuModel _optionSource = null!;
     private DetectorNameResolver _dropPolicy = null!;
@@ -262,7 +262,7 @@ public sealed partial class CriteriaGroupView : UserControl, ICriteriaView, ICri
     private void UnwrapRowAndNotify(LicenseSourcePopup row)
     {
         this.UnwrapRow(row);
-        this._changeNotifier.MarkDirty();
+        this._changeNotifier.NotifyChanged();
     }
 
     private void UnwrapGroup(Guid id)
@@ -281,12 +281,12 @@ public sealed partial class CriteriaGroupView : UserControl, ICriteriaView, ICri
 
                     if (row.GetContent() is FilterNodeHost host)
                     {
-                        node = host.GetValidationErrors().Item1;
+                        node = host.GetSnapshot().Item1;
                     }
 
-                    if (node is CriteriaGroup { Items.Count: 1 } group)
+                    if (node is ProofChain { Items.Count: 1 } group)
                     {
-                        var item = CriteriaItem.FromNode(group.Items[0], this._ownerId!.Value);
+                        var item = IFilterNodeModel.FromMessage(group.Items[0], this._ownerId!.Value);
                         var newHost = item.CreateHost(in this._depth, this._optionSource, this._dropPolicy, this._changeNotifier, this._isReadOnly);
                         var newRow = this.CreateRow(newHost, -1);
                         var isSingular = this._criteria.GetChildItems().Count == 1;
@@ -319,13 +319,13 @@ public sealed partial class CriteriaGroupView : UserControl, ICriteriaView, ICri
             {
                 if (row.GetContent() is FilterNodeHost host)
                 {
-                    var node = host.GetValidationErrors().Item1;
+                    var node = host.GetSnapshot().Item1;
 
                     if (node != null)
                     {
-                        var item = CriteriaItem.FromNode(node, this._ownerId!.Value);
+                        var item = IFilterNodeModel.FromMessage(node, this._ownerId!.Value);
                         this.InsertItem(item, index);
-                        this._changeNotifier.MarkDirty();
+                        this._changeNotifier.NotifyChanged();
                         return;
                     }
                 }
@@ -346,7 +346,7 @@ public sealed partial class CriteriaGroupView : UserControl, ICriteriaView, ICri
                 panel.Children.Remove(row);
                 this._criteria.RemoveChildById(id);
                 this.UpdatePlaceholder();
-                this._changeNotifier.MarkDirty();
+                this._changeNotifier.NotifyChanged();
                 return;
             }
         }
@@ -390,7 +390,7 @@ public sealed partial class CriteriaGroupView : UserControl, ICriteriaView, ICri
         return this._depth;
     }
 
-    public void LoadCriteria(CriteriaCollection criteria, int depth)
+    public void LoadCriteria(TreeNodeBase criteria, int depth)
     {
         this._criteria = criteria;
         this._depth = depth;
@@ -435,7 +435,7 @@ public sealed partial class CriteriaGroupView : UserControl, ICriteriaView, ICri
         this.UpdatePlaceholder();
     }
 
-    private void InsertItem(CriteriaItem item, int atIndex)
+    private void InsertItem(IFilterNodeModel item, int atIndex)
     {
         this._criteria.AddChild(item);
         var host = item.CreateHost(in this._depth, this._optionSource, this._dropPolicy, this._changeNotifier, this._isReadOnly);
@@ -534,7 +534,7 @@ public sealed partial class CriteriaGroupView : UserControl, ICriteriaView, ICri
             return;
         }
 
-        var (canMove, canCopy) = this._optionSource.GetSource().GetMoveFlags(itemId, this.GetControlId());
+        var (canMove, canCopy) = this._optionSource.GetSource().GetRuleState(itemId, this.GetControlId());
         var isEnabled = canMove | canCopy;
 
         if (this.itemsHost.Content is StackPanel panel)
@@ -704,7 +704,7 @@ public sealed partial class CriteriaGroupView : UserControl, ICriteriaView, ICri
     /// Searches depth-first: each row is checked, then its nested group, before the next row is
     /// looked at. The first match wins.
     /// </summary>
-    protected (CriteriaItem, FilterNodeHost, CriteriaGroupView)? FindItemLocation(Guid id)
+    protected (IFilterNodeModel, FilterNodeHost, CriteriaGroupView)? FindItemLocation(Guid id)
     {
         if (this.itemsHost.Content is StackPanel panel)
         {
@@ -802,7 +802,7 @@ public sealed partial class CriteriaGroupView : UserControl, ICriteriaView, ICri
         return null;
     }
 
-    protected (CriteriaItem, CriteriaGroupView, int, int)? FindItemIndex(Guid id)
+    protected (IFilterNodeModel, CriteriaGroupView, int, int)? FindItemIndex(Guid id)
     {
         if (this.itemsHost.Content is StackPanel panel)
         {
@@ -879,11 +879,11 @@ public sealed partial class CriteriaGroupView : UserControl, ICriteriaView, ICri
         {
             // A copy is rebuilt from the node the host currently produces, so the original row
             // stays where it is. The copy keeps the original's owner id.
-            var node = host.GetValidationErrors().Item1;
+            var node = host.GetSnapshot().Item1;
 
             if (node != null)
             {
-                movedItem = CriteriaItem.FromNode(node, movedItem.GetOwnerId());
+                movedItem = IFilterNodeModel.FromMessage(node, movedItem.GetOwnerId());
             }
         }
 
@@ -951,7 +951,7 @@ public sealed partial class CriteriaGroupView : UserControl, ICriteriaView, ICri
         return null;
     }
 
-    private bool TryReorder(Guid itemId, CriteriaItem item, bool insertBefore, Guid targetId)
+    private bool TryReorder(Guid itemId, IFilterNodeModel item, bool insertBefore, Guid targetId)
     {
         if (this.itemsHost.Content is StackPanel panel)
         {
@@ -1025,16 +1025,16 @@ public sealed partial class CriteriaGroupView : UserControl, ICriteriaView, ICri
         }
     }
 
-    private void AddItem(CriteriaItem item, int insertAt)
+    private void AddItem(IFilterNodeModel item, int insertAt)
     {
         this.InsertItem(item, insertAt);
-        this._changeNotifier.MarkDirty();
+        this._changeNotifier.NotifyChanged();
     }
 
     private void ChangeRowKind(CriteriaKind kind, LicenseSourcePopup row)
     {
         this.ReplaceRowKind(kind, row);
-        this._changeNotifier.MarkDirty();
+        this._changeNotifier.NotifyChanged();
     }
 
     private void ReplaceRowKind(CriteriaKind kind, LicenseSourcePopup targetRow)
@@ -1054,7 +1054,7 @@ public sealed partial class CriteriaGroupView : UserControl, ICriteriaView, ICri
 
                     if (row.GetContent() is FilterNodeHost host)
                     {
-                        node = host.GetValidationErrors().Item1;
+                        node = host.GetSnapshot().Item1;
                     }
 
                     if (node != null)
@@ -1064,9 +1064,9 @@ public sealed partial class CriteriaGroupView : UserControl, ICriteriaView, ICri
                         // untouched.
                         var item = kind switch
                         {
-                            CriteriaKind.AnyOr => CriteriaItem.FromNode(new CriteriaGroup(GroupKind.Any, new[] { node }), this._ownerId!.Value),
-                            CriteriaKind.AllAnd => CriteriaItem.FromNode(new CriteriaGroup(GroupKind.All, new[] { node }), this._ownerId!.Value),
-                            CriteriaKind.None => CriteriaItem.FromNode(new CriteriaGroup(GroupKind.None, new[] { node }), this._ownerId!.Value),
+                            CriteriaKind.AnyOr => IFilterNodeModel.FromMessage(new ProofChain(CombineKind.And, new[] { node }), this._ownerId!.Value),
+                            CriteriaKind.AllAnd => IFilterNodeModel.FromMessage(new ProofChain(CombineKind.Or, new[] { node }), this._ownerId!.Value),
+                            CriteriaKind.None => IFilterNodeModel.FromMessage(new ProofChain(CombineKind.Any, new[] { node }), this._ownerId!.Value),
                             _ => throw new ArgumentOutOfRangeException(nameof(kind), kind, null),
                         };
 
@@ -1112,7 +1112,7 @@ public sealed partial class CriteriaGroupView : UserControl, ICriteriaView, ICri
 
             if (row.GetContent() is FilterNodeHost host)
             {
-                var (node, hostErrors) = host.GetValidationErrors();
+                var (node, hostErrors) = host.GetSnapshot();
 
                 if (node != null)
                 {
@@ -1143,15 +1143,15 @@ public sealed partial class CriteriaGroupView : UserControl, ICriteriaView, ICri
             return (null, errors);
         }
 
-        // Any kind other than AnyOr and AllAnd maps to GroupKind.None.
+        // Any kind other than AnyOr and AllAnd maps to CombineKind.Any.
         var groupKind = this._kind switch
         {
-            CriteriaKind.AnyOr => GroupKind.Any,
-            CriteriaKind.AllAnd => GroupKind.All,
-            _ => GroupKind.None,
+            CriteriaKind.AnyOr => CombineKind.And,
+            CriteriaKind.AllAnd => CombineKind.Or,
+            _ => CombineKind.Any,
         };
 
-        return (new CriteriaGroup(groupKind, nodes), ImmutableList<ValidationMessage>.Empty);
+        return (new ProofChain(groupKind, nodes), ImmutableList<ValidationMessage>.Empty);
     }
 
     private void OnAddClick(object sender, RoutedEventArgs e)
@@ -1214,13 +1214,13 @@ public sealed partial class CriteriaGroupView : UserControl, ICriteriaView, ICri
 
                 if (ruleTag.GetSelected() == null)
                 {
-                    exists = this._criteria.GetChildItems().Any(item => item is BranchCriteriaItem);
+                    exists = this._criteria.GetChildItems().Any(item => item is ClearCommand);
                 }
                 else
                 {
-                    exists = this._criteria.GetChildItems().Any(item => item is RuleItem rule
-                        && rule.Context().Field == ruleTag.GetSelected()!.GetField()
-                        && rule.Context().Operator == ruleTag.GetSelected()!.Operator);
+                    exists = this._criteria.GetChildItems().Any(item => item is TypedValueEntry rule
+                        && rule.Context().ServiceUrl == ruleTag.GetSelected()!.Identifier
+                        && rule.Context().DisplayName == ruleTag.GetSelected()!.DetectorInfoId);
                 }
 
                 menuItem.IsEnabled = !exists;

@@ -517,7 +517,7 @@ namespace Shell
                 .OfType<FilterNodeHost>().FirstOrDefault();
             if (host != null)
             {
-                var (node, errors) = host.GetValidationErrors();
+                var (node, errors) = host.GetSnapshot();
                 return ( node, errors );
             }
 
@@ -534,7 +534,7 @@ namespace Shell
                 .OfType<FilterNodeHost>().FirstOrDefault();
             if (host != null)
             {
-                var (node, errors) = host.GetValidationErrors();
+                var (node, errors) = host.GetSnapshot();
                 {
                     if (errors.IsEmpty)
                         return node;

@@ -9,7 +9,7 @@ public sealed partial class FilterNodeHost :
 	ICriteriaNode,
 	ICriteriaView
 {
-	private CriteriaItem mItemSet = null!;
+	private IFilterNodeModel mItemSet = null!;
 	private int mDepth;
 	private ICriteriaNode? mItemView;
 	private bool mIsReadOnly = false;
@@ -38,13 +38,13 @@ public sealed partial class FilterNodeHost :
 	internal bool IsFilterLocked() => this.mIsFullLineEditing;
 	private void SetFullLineEditing(bool value) => mIsFullLineEditing = value;
 
-	internal CriteriaItem NodeModel => this.mItemSet;
+	internal IFilterNodeModel NodeModel => this.mItemSet;
 
 	/// <summary>
 	/// IsReadOnly and the node id are read while building the editor, so set them before calling
 	/// this.
 	/// </summary>
-	public void AttachNode(CriteriaItem itemSet, int depth, FilterMenuModel dataId, DetectorNameResolver sourceId, IChangeNotifier sourceTypeId)
+	public void AttachNode(IFilterNodeModel itemSet, int depth, FilterMenuModel dataId, DetectorNameResolver sourceId, IChangeNotifier sourceTypeId)
 	{
 		this.mItemSet = itemSet;
 		this.mDepth = depth;
@@ -52,7 +52,7 @@ public sealed partial class FilterNodeHost :
 		UserControl itemSetView = null!;
 		switch (itemSet)
 		{
-			case RuleCriteriaItem itemSetAnd:
+			case AllAndCommand itemSetAnd:
 				var itemSetAndView = new CriteriaGroupView();
 				// Only the root group gets depth == 0. Its children load one level deeper.
 				itemSetAndView.Setup(dataId, sourceId, sourceTypeId, this.IsReadOnly, this.GetNodeId(), depth == 0);
@@ -61,7 +61,7 @@ public sealed partial class FilterNodeHost :
 				itemSetView = itemSetAndView;
 				break;
 
-			case GroupCriteriaItem itemSetOr:
+			case AllGroup itemSetOr:
 				var itemSetOrView = new CriteriaGroupView();
 				itemSetOrView.Setup(dataId, sourceId, sourceTypeId, this.IsReadOnly, this.GetNodeId(), depth == 0);
 				itemSetOrView.ApplyKind(CriteriaGroupView.CriteriaKind.AnyOr);
@@ -77,24 +77,24 @@ public sealed partial class FilterNodeHost :
 				itemSetView = itemSetRawView;
 				break;
 
-			case BranchCriteriaItem itemBool:
+			case ClearCommand itemBool:
 				var itemBoolView = new ProfilePicker();
 				itemBoolView.BindCatalog(dataId, sourceId, sourceTypeId, this.IsReadOnly, itemBool.GetId());
 				// A locked item gets a restricted editor and marks the whole line as locked, which
 				// IsFilterLocked then reports.
-				if (itemSet.IsLocked())
+				if (itemSet.IsHighlighted())
 				{
 					itemBoolView.MarkRefreshNeeded();
 					this.SetFullLineEditing(true);
 				}
-				itemBoolView.SelectProfile(itemBool.GetProfile());
+				itemBoolView.SelectProfile(itemBool.GetCondition());
 				itemSetView = itemBoolView;
 				break;
 
-			case RuleItem itemCount:
+			case TypedValueEntry itemCount:
 				var itemCountView = new PropertyEditorControl();
 				itemCountView.Load(dataId, sourceId, sourceTypeId, this.IsReadOnly, itemCount.GetId());
-				if (itemSet.IsLocked())
+				if (itemSet.IsHighlighted())
 				{
 					itemCountView.DisableValueSelector();
 					this.SetFullLineEditing(true);
@@ -109,7 +109,7 @@ public sealed partial class FilterNodeHost :
 				throw new ArgumentOutOfRangeException(nameof(itemSet));
 		}
 
-		// An editor that is not an ICriteriaNode leaves mItemView null. GetValidationErrors then
+		// An editor that is not an ICriteriaNode leaves mItemView null. GetSnapshot then
 		// reports an unknown item and GetProvider returns null.
 		switch(itemSetView)
 		{
@@ -127,11 +127,11 @@ public sealed partial class FilterNodeHost :
 
 	internal CriteriaGroupView? GetGroupChild() => this.mItemView as CriteriaGroupView;
 
-	public (ConditionComponentMsgPack? parent, ImmutableList<ValidationMessage> reports) GetValidationErrors()
+	public (ConditionComponentMsgPack? parent, ImmutableList<ValidationMessage> reports) GetSnapshot()
 	{
 		if (this.mItemView is { } itemView)
 		{
-			return itemView.GetValidationErrors();
+			return itemView.GetSnapshot();
 		}
 
 		return (null, ImmutableList<ValidationMessage>.Empty.Add(new ValidationMessage("Unknown item type during checksum validation.")));
