@@ -56,10 +56,10 @@ public sealed partial class ServiceSettingsSection : IPanelDescriptor
             // version 1 or higher. A missing Version counts as 0, so it is skipped.
             if (services.GetClientRoot().Value.Configuration.Requirements.AdditionalCapabilities.ObservableCache.Items.Any(capability => capability.Capability == StringTable.Lookup(-274344613) && capability.Version.GetValueOrDefault() >= 1L))
             {
-                endpoint.Send(new BlipUpdateSharedBlockSettingsMessageToService(settings.GetSharedBlockDuration(), settings.GetSharedBlockThreshold(), settings.GetSharedBlockScope(), settings.ShareBlocks));
+                endpoint.SendMessage(new BlipUpdateSharedBlockSettingsMessageToService(settings.GetSharedBlockDuration(), settings.GetSharedBlockThreshold(), settings.GetSharedBlockScope(), settings.ShareBlocks));
             }
             // Provider settings are always sent, and always after any shared block settings.
-            endpoint.Send(new BlipChangeSetBlockingProviderSettingsMessageToService(settings.GetProviderSettings()));
+            endpoint.SendMessage(new BlipChangeSetBlockingProviderSettingsMessageToService(settings.GetProviderSettings()));
         }, element);
         return new Shell.ServiceSettingsView { ViewModel = viewModel };
     }
@@ -77,7 +77,7 @@ public sealed partial class ServiceSettingsSection : IPanelDescriptor
                 m_request.GetPanel().SetBadges(new Badge[] { new Badge(BadgeStyle.RedVibrant, StringTable.Lookup(-274424556), StringTable.Lookup(-274424570), null, null, BadgeStyle2.Badge) });
                 return;
             }
-            m_request.GetPanel().SetBadges(BadgeCollection.GetDefault().GetBadges());
+            m_request.GetPanel().SetBadges(BadgeCollection.Empty().GetItems());
         }
 
         public override void Execute()

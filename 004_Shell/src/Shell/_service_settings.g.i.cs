@@ -1,7 +1,7 @@
 #pragma warning disable CS1591
 
 namespace Shell {
-    public sealed partial class ServiceSettingsView : yf, System.Windows.Markup.IComponentConnector {
+    public sealed partial class ServiceSettingsView : ServiceSettingsViewBase, System.Windows.Markup.IComponentConnector {
         internal System.Windows.Controls.GroupBox IntervalGroup;
         internal ValidationContainer MinimumPanel;
         internal ValidationContainer MaximumPanel;
@@ -33,7 +33,7 @@ namespace Shell {
             TimeSpanEditor.Minimum = CacheDurations.GetShortLifetime();
             TimeSpanEditor.Maximum = CacheDurations.GetLongLifetime();
             UpdateFormat(TimeSpanEditor);
-            ReactiveUI.ViewForMixins.WhenActivated(this, new System.Action<System.Reactive.Disposables.CompositeDisposable>(xpn), (ReactiveUI.IViewFor)null);
+            ReactiveUI.ViewForMixins.WhenActivated(this, new System.Action<System.Reactive.Disposables.CompositeDisposable>(OnActivated), (ReactiveUI.IViewFor)null);
         }
         
         private
@@ -231,7 +231,7 @@ namespace Shell {
             System.Func<bool, bool> NegateThird;
             public
             static
-            System.Func<Obvilin.Console.Windows.Controls.ServiceSettingsViewModel.dmt, object> ToDisplayText;
+            System.Func<Obvilin.Console.Windows.Controls.ServiceSettingsViewModel.ProviderChoice, object> ToDisplayText;
             public
             static
             System.Func<bool, System.Windows.Visibility> VisibilityFirst;
@@ -280,18 +280,18 @@ namespace Shell {
                 }
                 return false;
             }
-            internal object FormatServiceLabel(Obvilin.Console.Windows.Controls.ServiceSettingsViewModel.dmt value) {
+            internal object FormatServiceLabel(Obvilin.Console.Windows.Controls.ServiceSettingsViewModel.ProviderChoice value) {
                 if ((object)value != null) {
-                    Obvilin.Console.Windows.Controls.ServiceSettingsViewModel.dmt item = value;
-                    if (item.ajip == null) {
-                        return StringTable.Lookup(-274431376) + item.agrh();
+                    Obvilin.Console.Windows.Controls.ServiceSettingsViewModel.ProviderChoice item = value;
+                    if (item.Note == null) {
+                        return StringTable.Lookup(-274431376) + item.GetName();
                     }
                     System.Runtime.CompilerServices.DefaultInterpolatedStringHandler handler =
                         new System.Runtime.CompilerServices.DefaultInterpolatedStringHandler(21, 2);
                     handler.AppendLiteral(StringTable.Lookup(-274431376));
-                    handler.AppendFormatted(item.agrh());
+                    handler.AppendFormatted(item.GetName());
                     handler.AppendLiteral(StringTable.Lookup(-274344354));
-                    handler.AppendFormatted(item.ajip);
+                    handler.AppendFormatted(item.Note);
                     handler.AppendLiteral(StringTable.Lookup(-274344335));
                     return handler.ToStringAndClear();
                 }
