@@ -5,7 +5,7 @@ using System.Windows.Controls;
 using Obvilin.Service.Shared;
 using Obvilin.Console.Common.Connections;
 
-public sealed class ViewFactory : IPanelDescriptor {
+public sealed partial class ViewFactory : IPanelDescriptor {
 	private readonly IReadOnlyList<(string s, long l)>? counters;
 
 	private readonly IReadOnlyList<(string s, long l)>? gauges;
@@ -25,7 +25,7 @@ public sealed class ViewFactory : IPanelDescriptor {
 		return names;
 	}
 
-	public string? Name {
+	public string? Group {
 		get { return name; }
 	}
 
