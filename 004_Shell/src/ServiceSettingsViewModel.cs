@@ -96,8 +96,9 @@ namespace Obvilin.Console.Windows.Controls
             // The provider the service is set to use selects the matching choice.
             roots.Select(root => root.Configuration.Settings.BlockingProvider.AsObservable())
                 .Switch()
+                .CombineLatest(this.WhenAnyValue(x => x.Providers), (identifier, providers) => providers?.FirstOrDefault(p => p.GetName() == identifier))
                 .ObserveOn(RxApp.MainThreadScheduler)
-                .Subscribe(identifier => SelectedProvider = Providers?.FirstOrDefault(p => p.GetName() == identifier));
+                .Subscribe(provider => SelectedProvider = provider);
 
             selection.AsObservable()
                 .Select(service => service?.IsReadOnly.AsObservable() ?? Observable.Return(true))
