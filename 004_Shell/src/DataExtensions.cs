@@ -3,7 +3,7 @@ using NodaTime;
 public static class DataExtensions
 {
     /// <summary>
-    /// Each call builds a new bkd; nothing is cached.
+    /// Each call builds a new BindableList; nothing is cached.
     /// </summary>
-    public static bkd InlinedCast( this IHasChildren sapHost ) => new bkd( sapHost.__n3eafbe8a1fd1f91c0a72e9b2() );
+    public static BindableList InlinedCast( this IHasChildren sapHost ) => new BindableList( sapHost.GetChildren() );
 }

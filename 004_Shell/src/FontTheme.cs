@@ -1,5 +1,6 @@
 using System.Collections.ObjectModel;
 using System.Windows;
+using Obvilin.BlipData.Common;
 using Obvilin.Service.Shared;
 
 public sealed class FontTheme
@@ -7,7 +8,7 @@ public sealed class FontTheme
 	private readonly ICurrentValue<int> levels;
 	private readonly FontStyle fontStyle;
 	private readonly string label;
-	private readonly RuleGroupEntry owner;
+	private readonly RuleGroupInfo owner;
 	private ReadOnlyObservableCollection<BlipItemNode> entries;
 
 	public ICurrentValue<int> GetLevels()
@@ -33,7 +34,7 @@ public sealed class FontTheme
 		return GetEntries().Count == 0;
 	}
 
-	public RuleGroupEntry Owner
+	public RuleGroupInfo Owner
 	{
 		get => owner;
 	}

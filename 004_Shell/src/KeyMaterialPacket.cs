@@ -41,7 +41,7 @@ public static class IPAddressComparisonExtensions
 	{
 		return lexicographical.Compare(anotherIP, multipleIP)<=0;
 	}
-	private static readonly IPAddressComparer lexicographical=IPAddressComparer.ehf();
+	private static readonly AddressComparer lexicographical=AddressComparer.GetInstance();
 }
 [MessagePackObject(false)]
 public sealed class UserSessionInfo:MessageBase2
@@ -93,7 +93,7 @@ public sealed class ToggleInfo:ServiceMessage
 }
 public abstract class CommandHostBase:IBindable{protected CommandHostBase()
 {
-	bij.ptj(this
+	BindableTracker.Register(this
 );
 }
 
@@ -101,12 +101,12 @@ public abstract class CommandHostBase:IBindable{protected CommandHostBase()
 [MessagePackObject(false)]
 public sealed class ItemListInfo:EnvelopeBase
 {
-	public ItemListInfo(IReadOnlyList<ait> items)
+	public ItemListInfo(IReadOnlyList<ItemListEntry> items)
 	{
 		this.items=items;
 	}
-	private readonly IReadOnlyList<ait> items;
-	[MessagePack.Key(0)]public IReadOnlyList<ait> Items=>this.items;
+	private readonly IReadOnlyList<ItemListEntry> items;
+	[MessagePack.Key(0)]public IReadOnlyList<ItemListEntry> Items=>this.items;
 }
 /// <summary>
 /// Ranges are equal when their string forms are equal, so two ranges with the same text match even

@@ -1,4 +1,5 @@
 using MessagePack;
+using Obvilin.Backend.Client;
 
 /// <summary>
 /// Response message wrapping one registration outcome; the payload is serialized at key 0.
@@ -8,11 +9,11 @@ public sealed class MessageWrapper
     :
         MessageBase2
 {
-    public MessageWrapper(RegistrationOutcome payload)
+    public MessageWrapper(DirectoryAccountCreateOutcome payload)
     {
         Payload = payload;
     }
 
     [Key(0)]
-    public RegistrationOutcome Payload { get; }
+    public DirectoryAccountCreateOutcome Payload { get; }
 } // class MessageWrapper

@@ -4,13 +4,13 @@ using System.Threading.Tasks;
 /// <summary>
 /// Describes a node through its id, definition, description, context and options.
 /// </summary>
-public interface INodeDescriptor : zw
+public interface INodeDescriptor : INodeItem
 {
     Guid GetId();
-    LoadMode GetDefinition();
+    TrackingKind GetDefinition();
     string Description { get; }
-    awi? Context { get; }
-    bho GetOptions();
+    NodeContext? Context { get; }
+    NodeOptions GetOptions();
 }
 
 /// <summary>

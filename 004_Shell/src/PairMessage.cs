@@ -8,17 +8,17 @@ using Obvilin.RelayCommunicationCommon;
 [MessagePackObject(false)]
 public sealed class PairMessage : MessageBase2
 {
-    private readonly bwk first;
+    private readonly TicketOutcome first;
     private readonly AuthenticationTicket second;
 
-    public PairMessage(bwk first, AuthenticationTicket second)
+    public PairMessage(TicketOutcome first, AuthenticationTicket second)
     {
         this.first = first;
         this.second = second;
     }
 
     [MessagePack.Key((byte)0)]
-    public bwk First
+    public TicketOutcome First
     {
         get
         {

@@ -5,10 +5,10 @@ using MessagePack;
 [MessagePackObject(false)]
 public sealed class SelectionMessage : MessageBase2
 {
-	private readonly IReadOnlyList<ServiceGroup> choices;
+	private readonly IReadOnlyList<ServiceChoice> choices;
 	private readonly bool allowMultiple;
 
-	public SelectionMessage(IReadOnlyList<ServiceGroup> choices, bool allowMultiple)
+	public SelectionMessage(IReadOnlyList<ServiceChoice> choices, bool allowMultiple)
 	{
 		this.choices = choices;
 		this.allowMultiple = allowMultiple;
@@ -18,7 +18,7 @@ public sealed class SelectionMessage : MessageBase2
 	/// Keys 0 and 1 fix the wire order of Choices and AllowMultiple.
 	/// </summary>
 	[Key(0)]
-	public IReadOnlyList<ServiceGroup> Choices
+	public IReadOnlyList<ServiceChoice> Choices
 	{
 		get => choices;
 	}

@@ -9,11 +9,11 @@ using MessagePack;
 [MessagePackObject(false)]
 public sealed class SnapshotBundle : MessageBase2
 {
-    private readonly IReadOnlyList<avl> items;
-    private readonly IReadOnlyList<ajr> links;
+    private readonly IReadOnlyList<SnapshotItem> items;
+    private readonly IReadOnlyList<SnapshotLink> links;
     private readonly bool flag;
 
-    public SnapshotBundle(IReadOnlyList<avl> items, IReadOnlyList<ajr> links, bool flag)
+    public SnapshotBundle(IReadOnlyList<SnapshotItem> items, IReadOnlyList<SnapshotLink> links, bool flag)
     {
         this.items = items;
         this.links = links;
@@ -21,7 +21,7 @@ public sealed class SnapshotBundle : MessageBase2
     }
 
     [MessagePack.Key((byte)0)]
-    public IReadOnlyList<avl> Items
+    public IReadOnlyList<SnapshotItem> Items
     {
         get
         {
@@ -30,7 +30,7 @@ public sealed class SnapshotBundle : MessageBase2
     }
 
     [MessagePack.Key((byte)1)]
-    public IReadOnlyList<ajr> Links
+    public IReadOnlyList<SnapshotLink> Links
     {
         get
         {

@@ -35,7 +35,7 @@ internal sealed class ValidationBinding<TControl, TKind, TLevel>
     {
         // The lambda captures the container, so each Notify writes the note into that container's
         // property.
-        this.applyNote = note => container.ValidationNoteInfo = note;
+        this.applyNote = note => container.ValidationNoteInfo = (note.Text, note.IsVisible());
         this.noteSource = container.FindHeader();
         this.infoSource = container.FindFooter();
         this.control = control;

@@ -99,7 +99,7 @@ public static class ObservablePropertyExtensions
 		var subject = new SerialCurrentValue<TValue>(property.Compile().Invoke(model), null);
 		var values = from change in model.ObservableForProperty(property)
 					 select change.Value;
-		subject.Follow(values);
+		subject.Succeed(values);
 		return subject;
 	}
 }

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Security.Cryptography;
 using MessagePack;
+using Obvilin.Backend.Client;
 using Obvilin.RelayCommunicationCommon;
 
 /// <summary>
@@ -88,10 +89,10 @@ public sealed class ProjectDefinition : MessageBase2
 	private readonly string? note;
 	private readonly ProjectOptions options;
 	private readonly IReadOnlyList<LicenseGroupRecord2> entries;
-	private readonly IReadOnlyList<ChildItem> children;
+	private readonly IReadOnlyList<DirectoryAccountUserTagPresence> children;
 	private readonly IReadOnlyList<NodeRecord2> attachments;
 
-	public ProjectDefinition(string projectName, string projectPath, string? projectNote, ProjectOptions projectOptions, IReadOnlyList<LicenseGroupRecord2> projectEntries, IReadOnlyList<ChildItem> projectChildren, IReadOnlyList<NodeRecord2> projectAttachments)
+	public ProjectDefinition(string projectName, string projectPath, string? projectNote, ProjectOptions projectOptions, IReadOnlyList<LicenseGroupRecord2> projectEntries, IReadOnlyList<DirectoryAccountUserTagPresence> projectChildren, IReadOnlyList<NodeRecord2> projectAttachments)
 	{
 		name = projectName;
 		path = projectPath;
@@ -118,7 +119,7 @@ public sealed class ProjectDefinition : MessageBase2
 	public IReadOnlyList<LicenseGroupRecord2> Entries => entries;
 
 	[MessagePack.KeyAttribute(5)]
-	public IReadOnlyList<ChildItem> Children => children;
+	public IReadOnlyList<DirectoryAccountUserTagPresence> Children => children;
 
 	[MessagePack.KeyAttribute(6)]
 	public IReadOnlyList<NodeRecord2> Attachments => attachments;
@@ -130,9 +131,9 @@ public sealed class ProjectDefinition : MessageBase2
 internal static class RsaSigning
 {
 	private static bool initialized;
-	private static RsaProvider provider;
+	private static IRSACryptoHooks provider;
 
-	internal static void Initialize(RsaProvider rsaProvider)
+	internal static void Initialize(IRSACryptoHooks rsaProvider)
 	{
 		provider = rsaProvider;
 		initialized = true;
@@ -144,7 +145,7 @@ internal static class RsaSigning
 	internal static byte[]? Sign(this RSA rsa)
 	{
 		EnsureInitialized();
-		return provider.Encrypt(rsa);
+		return provider.GetPublicKey(rsa);
 	}
 
 	private static void EnsureInitialized()
