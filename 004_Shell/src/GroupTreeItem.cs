@@ -170,7 +170,7 @@ internal sealed class GroupTreeItem : BlipElementAsTreeListViewItem
 	/// <summary>
 	/// Sibling groups of the same shape show the same key.
 	/// </summary>
-	public override string Key => _group.GetShape().Name;
+	public override string Key => _group.GroupPath.Name;
 
 	public override string? Value
 	{

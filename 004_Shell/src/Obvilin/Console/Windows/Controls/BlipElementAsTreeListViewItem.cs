@@ -5,7 +5,7 @@ namespace Obvilin.Console.Windows.Controls
     /// <summary>
     /// A row of the data tree: a key, a value text, and the rows below it when it has any.
     /// </summary>
-    internal abstract class BlipElementAsTreeListViewItem
+    internal abstract partial class BlipElementAsTreeListViewItem
     {
         public abstract bool HasKids { get; }
 
