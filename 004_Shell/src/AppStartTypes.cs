@@ -107,7 +107,7 @@ internal sealed class RootViewModel
 /// <summary>
 /// The app's requests to its main window and the outside world.
 /// </summary>
-internal sealed class Pipeline
+internal sealed partial class Pipeline
 {
     /// <summary>
     /// The product site the About window also opens; help topics are pages under it.
@@ -336,7 +336,7 @@ internal static class DialogHelper
         => MessageBox.Show(text, caption, buttons, image);
 }
 
-internal static class MessageBoxHelper
+internal static partial class MessageBoxHelper
 {
     public static MessageBoxResult Show(Window? owner, string text, string caption, MessageBoxButton buttons, MessageBoxImage image)
         => owner is null ? MessageBox.Show(text, caption, buttons, image) : MessageBox.Show(owner, text, caption, buttons, image);
