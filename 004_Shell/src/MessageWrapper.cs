@@ -1,5 +1,4 @@
 using MessagePack;
-using Obvilin.Backend.Client;
 
 /// <summary>
 /// Response message wrapping one registration outcome; the payload is serialized at key 0.
@@ -9,11 +8,11 @@ public sealed class MessageWrapper
     :
         MessageBase2
 {
-    public MessageWrapper(DirectoryAccountCreateOutcome payload)
+    public MessageWrapper(RegistrationOutcome payload)
     {
         Payload = payload;
     }
 
     [Key(0)]
-    public DirectoryAccountCreateOutcome Payload { get; }
+    public RegistrationOutcome Payload { get; }
 } // class MessageWrapper
