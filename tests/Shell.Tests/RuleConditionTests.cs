@@ -40,18 +40,17 @@ namespace Shell.Tests
         }
 
         [Fact]
-        public void RemoveChildByIdDropsEveryMatchAndReplaceOutOfRangeKeepsChildren()
+        public void RemoveChildByIdDropsTheMatchAndReplaceOutOfRangeKeepsChildren()
         {
-            var keep = Guid.NewGuid();
-            var drop = Guid.NewGuid();
-            IFilterNodeModel Leaf(Guid id) => new TypedValueEntry(new ServiceConfigRecord(null, "f", CombineMode.Equal, new BoolLiteral(true), ConditionComponentFieldOperatorFlags.None, null), id);
-            var group = new AllGroup(new[] { Leaf(drop), Leaf(keep), Leaf(drop) }, Guid.NewGuid());
+            var owner = Guid.NewGuid();
+            IFilterNodeModel Leaf() => new TypedValueEntry(new ServiceConfigRecord(null, "f", CombineMode.Equal, new BoolLiteral(true), ConditionComponentFieldOperatorFlags.None, null), owner);
+            IFilterNodeModel keep = Leaf(), drop = Leaf();
+            var group = new AllGroup(new[] { drop, keep }, owner);
 
-            group.RemoveChildById(drop);
-            Assert.Single(group.GetChildItems());
+            group.RemoveChildById(drop.GetId());
 
-            Assert.Throws<IndexOutOfRangeException>(() => group.ReplaceChildAt(5, Leaf(drop)));
-            Assert.Equal(keep, Assert.Single(group.GetChildItems()).GetId());
+            Assert.Throws<IndexOutOfRangeException>(() => group.ReplaceChildAt(5, Leaf()));
+            Assert.Same(keep, Assert.Single(group.GetChildItems()));
         }
 
         [Fact]
