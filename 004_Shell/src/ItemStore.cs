@@ -5,14 +5,14 @@ using System.Collections.ObjectModel;
 /// </summary>
 public sealed class ItemStore
 {
-	private readonly ObservableCollection<EndpointItemViewModel> items = new ObservableCollection<EndpointItemViewModel>();
+	private readonly ObservableCollection<ConnectionViewModel> items = new ObservableCollection<ConnectionViewModel>();
 
-	public void AddItem(EndpointItemViewModel item)
+	public void AddItem(ConnectionViewModel item)
 	{
 		GetItems().Add(item);
 	}
 
-	public ObservableCollection<EndpointItemViewModel> GetItems()
+	public ObservableCollection<ConnectionViewModel> GetItems()
 	{
 		return items;
 	}
