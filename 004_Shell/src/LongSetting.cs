@@ -5,12 +5,12 @@ using Obvilin.Service.Shared;
 public sealed class LongSetting : CommandHostBase, ISettingMarker, IBindable
 {
     private readonly IMetricKey owner;
-    private readonly ObservableValue2<long> value;
+    private readonly MutableMetricValue<long> value;
 
     public LongSetting(IMetricKey owner, long value)
     {
         this.owner = owner;
-        this.value = new ObservableValue2<long>(value, null);
+        this.value = new MutableMetricValue<long>(value, null);
     }
 
     public override IMetricKey Owner => owner;
@@ -18,7 +18,7 @@ public sealed class LongSetting : CommandHostBase, ISettingMarker, IBindable
     /// <summary>
     /// Publishing goes through the observable so bound views see the change.
     /// </summary>
-    public void SetValue(long value) => this.value.Publish(value);
+    public void SetValue(long value) => this.value.Update(value);
 
     public ICurrentValue<long> Value => value;
 }

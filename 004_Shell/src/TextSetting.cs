@@ -5,19 +5,19 @@ using Obvilin.Service.Shared;
 public sealed class TextSetting : CommandHostBase, IValueSource, IBindable
 {
     private readonly IMetricKey owner;
-    private readonly ObservableValue2<string> text;
+    private readonly MutableMetricValue<string> text;
 
     public TextSetting(IMetricKey owner, string text)
     {
         this.owner = owner;
-        this.text = new ObservableValue2<string>(text, null);
+        this.text = new MutableMetricValue<string>(text, null);
     }
 
     public override IMetricKey Owner => owner;
 
     public void SetText(string newText)
     {
-        text.Publish(newText);
+        text.Update(newText);
     }
 
     public ICurrentValue<string> Value => text;
