@@ -13,12 +13,12 @@ public sealed class NodeRecord
     private readonly Guid nodeId;
     private readonly Guid groupId;
     private readonly byte[] payload;
-    private readonly bnx<ByteBlob> entries;
+    private readonly SignedPayload<ByteBlob> entries;
     private readonly Guid sessionId;
     private readonly long revision;
     private readonly string label;
 
-    public NodeRecord(Guid nodeId, Guid groupId, byte[] payload, bnx<ByteBlob> entries, Guid sessionId, long revision, string label)
+    public NodeRecord(Guid nodeId, Guid groupId, byte[] payload, SignedPayload<ByteBlob> entries, Guid sessionId, long revision, string label)
     {
         this.nodeId = nodeId;
         this.groupId = groupId;
@@ -57,7 +57,7 @@ public sealed class NodeRecord
     }
 
     [MessagePack.Key((byte)3)]
-    public bnx<ByteBlob> Entries
+    public SignedPayload<ByteBlob> Entries
     {
         get
         {
