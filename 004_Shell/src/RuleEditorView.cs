@@ -3,7 +3,7 @@ using Obvilin.Console.Windows.Controls;
 /// <summary>
 /// Non-generic subclass, so XAML can host the generic ReactiveUserControl.
 /// </summary>
-public class RuleEditorView : ReactiveUI.ReactiveUserControl<RuleEditorViewModel>
+public class RuleEditorViewBase : ReactiveUI.ReactiveUserControl<RuleEditorViewModel>
 {
-    public RuleEditorView() : base() { }
+    public RuleEditorViewBase() : base() { }
 }

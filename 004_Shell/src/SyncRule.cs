@@ -47,7 +47,7 @@ public sealed class SyncRule
         new ProofChain(CombineKind.And, new ConditionComponentMsgPack[]
         {
             new EmptyCondition(string.Empty),
-            new ServiceConfigRecord(RuleTreeEditor.GetBooleanField().GetFieldId(), RuleTreeEditor.GetBooleanField().FieldKind, CombineMode.Equal, new BoolLiteral(false), ConditionComponentFieldOperatorFlags.None, null)
+            new ServiceConfigRecord(RuleTreeEditor.GetBooleanField().DetectorInfoId, RuleTreeEditor.GetBooleanField().Identifier, CombineMode.Equal, new BoolLiteral(false), ConditionComponentFieldOperatorFlags.None, null)
         }),
         1,
         0L,

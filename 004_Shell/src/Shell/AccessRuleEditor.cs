@@ -77,7 +77,7 @@ namespace Shell
 			this.changeNotifier = changeNotifier;
 			this.rule = rule;
 			string value = null;
-			object ruleValue = rule.Value;
+			object ruleValue = rule.Schedule;
 			RuleValue literal = ruleValue as RuleValue;
 			if (literal != null)
 			{
@@ -86,8 +86,8 @@ namespace Shell
 			bool isAddress = false;
 			// Inversion travels in the Invert flag, not in the kind, so one stored kind maps to a
 			// plain or a "not" item in the combo.
-			bool inverted = (rule.Flags & ConditionComponentFieldOperatorFlags.Invert) == ConditionComponentFieldOperatorFlags.Invert;
-			switch (rule.Kind)
+			bool inverted = (rule.Policy & ConditionComponentFieldOperatorFlags.Invert) == ConditionComponentFieldOperatorFlags.Invert;
+			switch (rule.Settings)
 			{
 			case CombineMode.IpAddressOrRange:
 			{
@@ -97,8 +97,8 @@ namespace Shell
 				bool isRange = false;
 				if (value != null)
 				{
-					IPRange range = IPRange.Parse(value);
-					if (range != null && !range.IsSingleAddress())
+					IPRange range = IPRange.ParseOrNull(value);
+					if (range != null && !range.IsSingle())
 					{
 						isRange = true;
 					}
@@ -131,8 +131,8 @@ namespace Shell
 			this.ipTextBox.IsReadOnly = this.isReadOnly;
 			// The option flags are copied into fields here because BuildRule writes them back from
 			// the fields, not from the loaded rule.
-			this.typeSpecific2Enabled = ((rule.Flags & ConditionComponentFieldOperatorFlags.TypeSpecific2) == ConditionComponentFieldOperatorFlags.TypeSpecific2);
-			this.typeSpecific1Enabled = ((rule.Flags & ConditionComponentFieldOperatorFlags.TypeSpecific1) == ConditionComponentFieldOperatorFlags.TypeSpecific1);
+			this.typeSpecific2Enabled = ((rule.Policy & ConditionComponentFieldOperatorFlags.TypeSpecific2) == ConditionComponentFieldOperatorFlags.TypeSpecific2);
+			this.typeSpecific1Enabled = ((rule.Policy & ConditionComponentFieldOperatorFlags.TypeSpecific1) == ConditionComponentFieldOperatorFlags.TypeSpecific1);
 			this.BuildOptionsMenu();
 		}
 
@@ -195,7 +195,7 @@ namespace Shell
 					{
 						// Text moves into the address box only when it already parses as an
 						// address or range; otherwise the address box keeps its earlier text.
-						if (IPRange.Parse(this.valueTextBox.Text) != null)
+						if (IPRange.ParseOrNull(this.valueTextBox.Text) != null)
 						{
 							this.ipTextBox.Text = this.valueTextBox.Text;
 						}
@@ -236,9 +236,9 @@ namespace Shell
 				this.warningLabel.Visibility = Visibility.Collapsed;
 				if (AccessRuleEditor.IsSingleAddressItem(item))
 				{
-					IPRange range = IPRange.Parse(this.ipTextBox.Text);
+					IPRange range = IPRange.ParseOrNull(this.ipTextBox.Text);
 					// A range with more than one address is rejected for the single-address items.
-					if (range != null && range.IsSingleAddress())
+					if (range != null && range.IsSingle())
 					{
 						valid = true;
 					}
@@ -251,7 +251,7 @@ namespace Shell
 				{
 					// The warning is shown for range items whether or not the text parses.
 					this.warningLabel.Visibility = Visibility.Visible;
-					valid = (IPRange.Parse(this.ipTextBox.Text) != null);
+					valid = (IPRange.ParseOrNull(this.ipTextBox.Text) != null);
 				}
 				this.isInputValid = valid;
 			}
@@ -263,7 +263,7 @@ namespace Shell
 		{
 			get
 			{
-				return this.validationErrors.AsObservable();
+				return this.validationErrors.CurrentValue;
 			}
 		}
 
@@ -307,7 +307,7 @@ namespace Shell
 			this.validationErrors.Update(ImmutableList<ValidationMessage>.Empty);
 			// Flags are rebuilt from scratch, so any flag other than these three on the loaded
 			// rule is not carried over.
-			return new ValueTuple<ConditionComponentMsgPack, ImmutableList<ValidationMessage>>(new ServiceConfigRecord(this.attribute.GetId(), this.attribute.Name, kind, new RuleValue(text), (inverted ? ConditionComponentFieldOperatorFlags.Invert : ConditionComponentFieldOperatorFlags.None) | (this.typeSpecific2Enabled ? ConditionComponentFieldOperatorFlags.TypeSpecific2 : ConditionComponentFieldOperatorFlags.None) | (this.typeSpecific1Enabled ? ConditionComponentFieldOperatorFlags.TypeSpecific1 : ConditionComponentFieldOperatorFlags.None), null), ImmutableList<ValidationMessage>.Empty);
+			return new ValueTuple<ConditionComponentMsgPack, ImmutableList<ValidationMessage>>(new ServiceConfigRecord(this.attribute.DetectorInfoId, this.attribute.Identifier, kind, new RuleValue(text), (inverted ? ConditionComponentFieldOperatorFlags.Invert : ConditionComponentFieldOperatorFlags.None) | (this.typeSpecific2Enabled ? ConditionComponentFieldOperatorFlags.TypeSpecific2 : ConditionComponentFieldOperatorFlags.None) | (this.typeSpecific1Enabled ? ConditionComponentFieldOperatorFlags.TypeSpecific1 : ConditionComponentFieldOperatorFlags.None), null), ImmutableList<ValidationMessage>.Empty);
 		}
 
 		/// <summary>

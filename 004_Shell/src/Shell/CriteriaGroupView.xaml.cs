@@ -184,7 +184,7 @@ public sealed partial class CriteriaGroupView : UserControl, ICriteriaView, ICri
             contextMenu.Items.Add(new Separator());
 
             var style = Application.Current.FindResource(SharedResourceKeys.MenuHeadingStyleKey) as Style;
-            var xs = ThemeProvider.PrimaryFont().Value;
+            var xs = FontFamilies.PrimaryFont().Value;
 
             contextMenu.Items.Add(CreateMenuItemWithAltRight("⌵ A", "Add AND clause"));
             this._optionSource.BuildContextMenu(contextMenu, null, kind => this.ChangeRowKind(kind, row));
@@ -261,7 +261,7 @@ public sealed partial class CriteriaGroupView : UserControl, ICriteriaView, ICri
 
     private void UnwrapRowAndNotify(LicenseSourcePopup row)
     {
-        this.UnwrapRow(row);
+        this.UnwrapGroup(row.GetId());
         this._changeNotifier.NotifyChanged();
     }
 
@@ -578,7 +578,7 @@ public sealed partial class CriteriaGroupView : UserControl, ICriteriaView, ICri
                     {
                         // Covers the dragged row's own full height with a zone that allows neither
                         // move nor copy.
-                        collect(new DropTargetInfo(row.GetId(), DropPosition.None, false, false, rowTop, depth, left, right, height));
+                        collect(new DropTargetInfo(row.GetId(), DropPosition.IsOriginal, false, false, rowTop, depth, left, right, height));
                     }
                 }
 
@@ -1161,7 +1161,7 @@ public sealed partial class CriteriaGroupView : UserControl, ICriteriaView, ICri
 
     public ICurrentValue<ImmutableList<ValidationMessage>> GetErrors()
     {
-        return this._errorsState.AsObservable();
+        return this._errorsState.CurrentValue;
     }
 
     public int GetDepthLimit()
@@ -1228,7 +1228,7 @@ public sealed partial class CriteriaGroupView : UserControl, ICriteriaView, ICri
         }
     }
 
-    internal sealed class DragDropHandler : DropHandlerBase
+    internal sealed class DragDropHandler : IDropTarget
     {
         private readonly Action<DragDropService.DragItem> _onDrop;
         private readonly Action<DragDropEffects, DragDropService.DragItem> _onDragOver;
@@ -1245,7 +1245,7 @@ public sealed partial class CriteriaGroupView : UserControl, ICriteriaView, ICri
         /// A refused drag, or a source that is not DragItemData, returns no data, no allowed
         /// effects and Guid.Empty.
         /// </summary>
-        public (object?, DragDropEffects, Guid) StartDrag(object source)
+        public (object?, DragDropEffects, Guid) GetDragData(object source)
         {
             if (!this._canDrag())
             {
@@ -1268,9 +1268,9 @@ public sealed partial class CriteriaGroupView : UserControl, ICriteriaView, ICri
             return (null, DragDropEffects.None, Guid.Empty);
         }
 
-        public void CompleteDrop(Guid dragId)
+        public void ReleaseDrag(Guid dragId)
         {
-            // Ids the drag service no longer knows are ignored, both here and in HandleDragOver.
+            // Ids the drag service no longer knows are ignored, both here and in SetDropEffect.
             var dragItem = DragDropService.Find(dragId);
 
             if (dragItem != null)
@@ -1279,7 +1279,7 @@ public sealed partial class CriteriaGroupView : UserControl, ICriteriaView, ICri
             }
         }
 
-        public void HandleDragOver(DragDropEffects effects, Guid dragId)
+        public void SetDropEffect(DragDropEffects effects, Guid dragId)
         {
             var dragItem = DragDropService.Find(dragId);
 

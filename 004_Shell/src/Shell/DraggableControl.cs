@@ -55,11 +55,11 @@ namespace Shell
 					var allowedEffects = dragData.Item2;
 					var dragIdentifierValue = dragData.Item3;
 					// A host that returns None declines the drag; no start notice is sent, so
-					// every NotifyDragStarting is paired with one SetDropEffect.
+					// every ReleaseDrag is paired with one SetDropEffect.
 					if (allowedEffects != DragDropEffects.None)
 					{
 						// Notify parent context when starting the drag operation.
-						dropTarget.NotifyDragStarting(dragIdentifierValue);
+						dropTarget.ReleaseDrag(dragIdentifierValue);
 
 						// DragDrop.DoDragDrop blocks until the user drops or cancels, so
 						// SetDropEffect below always runs after the drag has ended and gets the

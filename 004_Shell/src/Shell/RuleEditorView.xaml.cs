@@ -16,7 +16,7 @@ using System.Windows.Controls;
 namespace Shell
 {
     // This class provides code-behind bindings for the view.
-    public sealed partial class RuleEditorView : global::RuleEditorView, ICriteriaView
+    public sealed partial class RuleEditorView : global::RuleEditorViewBase, ICriteriaView
     {
         public static readonly DependencyProperty IsSavedRuleAndHasChangesProperty = DependencyProperty.Register(
             nameof(IsSavedRuleAndHasChanges), typeof(bool), typeof(RuleEditorView), new UIPropertyMetadata(default(bool))

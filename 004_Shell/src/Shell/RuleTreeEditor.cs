@@ -175,7 +175,7 @@ namespace Shell
                     var status = message.Parts != null
                         ? new StyledText(message.Parts, message.GetText(), false)
                         : new StyledText(message.GetText(), false);
-                    this.NotesPanel.Children.Add(new ValidationNoteControl { ValidationNoteInfo = status });
+                    this.NotesPanel.Children.Add(new ValidationNoteControl { ValidationNoteInfo = new ValidationStatus(status.Text, status.IsVisible()) });
                 }
 
                 // The control counts as valid only when the host reported no errors and no
@@ -250,8 +250,8 @@ namespace Shell
         /// </summary>
         private static bool MatchesField(IFilterNodeModel node, ConditionContext field) =>
             node is TypedValueEntry entry
-            && entry.Context().DisplayName == field.GetDisplayName()
-            && entry.Context().ServiceUrl == field.ServiceUrl;
+            && entry.Context().DisplayName == field.DetectorInfoId
+            && entry.Context().ServiceUrl == field.Identifier;
 
         /// <summary>
         /// This loads a fixed sample tree, using the default menu and no highlighted paths.

@@ -127,7 +127,7 @@ public sealed partial class FilterNodeHost :
 
 	internal CriteriaGroupView? GetGroupChild() => this.mItemView as CriteriaGroupView;
 
-	public (ConditionComponentMsgPack? parent, ImmutableList<ValidationMessage> reports) GetSnapshot()
+	public (ConditionComponentMsgPack?, ImmutableList<ValidationMessage>) GetSnapshot()
 	{
 		if (this.mItemView is { } itemView)
 		{

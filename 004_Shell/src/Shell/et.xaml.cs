@@ -83,13 +83,13 @@ public sealed partial class TriStateSelector : UserControl, ICriteriaNode
             var state = this.GetSelectedState();
             if (state.HasValue)
             {
-                return (new ServiceConfigRecord(current.GetAttributeId(), current.Definition, CombineMode.Custom, new BoolLiteral(state.Value), ConditionComponentFieldOperatorFlags.None, null), ImmutableList<ValidationMessage>.Empty);
+                return (new ServiceConfigRecord(current.DetectorInfoId, current.Identifier, CombineMode.Custom, new BoolLiteral(state.Value), ConditionComponentFieldOperatorFlags.None, null), ImmutableList<ValidationMessage>.Empty);
             }
             else
             {
                 // The "either" choice is built as a NotApplicable value of true with the Invert
                 // flag, not as an absent condition.
-                return (new ServiceConfigRecord(current.GetAttributeId(), current.Definition, CombineMode.NotApplicable, new BoolLiteral(true), ConditionComponentFieldOperatorFlags.Invert, null), ImmutableList<ValidationMessage>.Empty);
+                return (new ServiceConfigRecord(current.DetectorInfoId, current.Identifier, CombineMode.NotApplicable, new BoolLiteral(true), ConditionComponentFieldOperatorFlags.Invert, null), ImmutableList<ValidationMessage>.Empty);
             }
         }
         else
