@@ -29,7 +29,7 @@ public sealed partial class CountryFilterControl : UserControl, ISnapshotSource,
 	private bool isReadOnly;
 
 	// is notified whenever the filter changes
-	private ChangeNotifier? changeNotifier;
+	private IChangeNotifier? changeNotifier;
 
 	// the applied country codes
 	private ISet<string> appliedCountryCodes = ImmutableHashSet<string>.Empty;
@@ -128,7 +128,7 @@ public sealed partial class CountryFilterControl : UserControl, ISnapshotSource,
 	/// <summary>
 	/// inject the filter parameters and show the selection
 	/// </summary>
-	public void Bind(ConditionContext context, ServiceConfigRecord record, ChangeNotifier notifier, bool readOnly)
+	public void Bind(ConditionContext context, ServiceConfigRecord record, IChangeNotifier notifier, bool readOnly)
 	{
 
 		// This must be set before the display update below, which reads it to hide the buttons and
@@ -171,7 +171,7 @@ public sealed partial class CountryFilterControl : UserControl, ISnapshotSource,
 			{
 				// get the list of country codes
 				var countryCodes
-					= list.CountryCodes;
+					= list.Value;
 
 				// create set of country codes
 				var selectedCountryCodes
@@ -471,7 +471,7 @@ public sealed partial class CountryFilterControl : UserControl, ISnapshotSource,
 			filterContext == null)
 		{
 			var incompleteEvaluation = ImmutableList<ValidationMessage>.Empty
-				.Add(item: new ValidationMessage(
+				.Add(value: new ValidationMessage(
 					StringTable.Lookup(-274391723)
 				));
 			validationErrors.Update(incompleteEvaluation);
@@ -489,7 +489,7 @@ public sealed partial class CountryFilterControl : UserControl, ISnapshotSource,
 		if (appliedCountryCodes.Count == 0)
 		{
 			var noSelection = ImmutableList<ValidationMessage>.Empty
-				.Add(item: new ValidationMessage(
+				.Add(value: new ValidationMessage(
 					StringTable.Lookup(-274391730)
 				));
 			validationErrors.Update(noSelection);
@@ -514,8 +514,8 @@ public sealed partial class CountryFilterControl : UserControl, ISnapshotSource,
 		// compose the filter update
 		return (
 			new ServiceConfigRecord(
-				filterContext.CreateId()
-			, filterContext.OwnerId
+				filterContext.DetectorInfoId
+			, filterContext.Identifier
 			, CombineMode.Country
 			, new CountryCodeList(
 					appliedCountryCodes.ToArray()
@@ -534,7 +534,7 @@ public sealed partial class CountryFilterControl : UserControl, ISnapshotSource,
 	{
 		// Subscribers get every error list that CreateFilter publishes, including the empty list
 		// after a valid composition.
-		return validationErrors.AsObservable();
+		return validationErrors.CurrentValue;
 	}
 
 	ICurrentValue<ImmutableList<ValidationMessage>> IListProvider.GetItemsAsync() => ValidationStream();
