@@ -4,7 +4,7 @@ using Obvilin.Service.Shared;
 /// <summary>
 /// Supplies the current validation messages as an observable immutable list.
 /// </summary>
-internal interface IListProvider
+public interface IListProvider
 {
     ICurrentValue<ImmutableList<ValidationMessage>> GetItemsAsync();
 }

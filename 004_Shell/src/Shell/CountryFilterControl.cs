@@ -14,7 +14,7 @@ namespace Shell;
 /// <summary>
 /// Interaction logic for CountryFilterControl.xaml
 /// </summary>
-public sealed partial class CountryFilterControl : UserControl, ISnapshotSource, IListProvider
+public sealed partial class CountryFilterControl : UserControl, ICriteriaNode, EditorMetadata
 {
 	// the subscriptions of this control
 	private CompositeDisposable subscriptions;
@@ -539,12 +539,12 @@ public sealed partial class CountryFilterControl : UserControl, ISnapshotSource,
 
 	ICurrentValue<ImmutableList<ValidationMessage>> IListProvider.GetItemsAsync() => ValidationStream();
 
-	(ConditionComponentMsgPack?, ImmutableList<ValidationMessage>) ISnapshotSource.GetSnapshot() => CreateFilter();
+	(ConditionComponentMsgPack?, ImmutableList<ValidationMessage>) ICriteriaNode.GetSnapshot() => CreateFilter();
 
 	/// <summary>
 	/// The control serves as its own list provider for its validation messages.
 	/// </summary>
-	IListProvider ISnapshotSource.GetProvider()
+	EditorMetadata ICriteriaNode.GetProvider()
 	{
 		return this;
 	}

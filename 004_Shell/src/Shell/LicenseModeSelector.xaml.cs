@@ -7,7 +7,7 @@ using Obvilin.Service.Shared;
 namespace Shell
 {
     public sealed partial class LicenseModeSelector
-        : UserControl, ISnapshotSource, IListProvider
+        : UserControl, ICriteriaNode, EditorMetadata
     {
         private ConditionContext? settings;
         private bool _isExecuteComplete;
@@ -108,7 +108,7 @@ namespace Shell
             return this._selectedOption.CurrentValue;
         }
 
-        IListProvider? ISnapshotSource.GetProvider()
+        EditorMetadata? ICriteriaNode.GetProvider()
         {
             return this;
         }
