@@ -34,7 +34,7 @@ public sealed class DetectorNameResolver
         var values = Find(language, "GroupValue", detector, group)
             .GroupBy(s => s.Key)
             .ToDictionary(g => g.Key, g => new EnumeratedValueGroupModel.ValueName(g.Key, g.First().Text));
-        return values.Count == 0 ? null : new EnumeratedValueGroupModel(values);
+        return values.Count == 0 ? null : new EnumeratedValueGroupModel(group, values);
     }
 
     /// <summary>

@@ -7,10 +7,16 @@ public sealed class EnumeratedValueGroupModel
 {
     private readonly IReadOnlyDictionary<string, ValueName> overrides;
 
-    public EnumeratedValueGroupModel(IReadOnlyDictionary<string, ValueName> overrides)
+    public EnumeratedValueGroupModel(string identifier, IReadOnlyDictionary<string, ValueName> overrides)
     {
+        Identifier = identifier;
         this.overrides = overrides;
     }
+
+    /// <summary>
+    /// The value group's identifier.
+    /// </summary>
+    public string Identifier { get; }
 
     public IReadOnlyDictionary<string, ValueName> GetOverrides() => overrides;
 

@@ -79,7 +79,7 @@ namespace Shell
         /// <param name="notifier">Receives notice whenever the user changes the value.</param>
         /// <param name="optionSource">The source of the named value groups.</param>
         /// <param name="isReadOnly">A value indicating that the View is in read-only mode.</param>
-        public void Bind(ConditionContext attribute, ServiceConfigRecord descriptor, OptionBinding definition,
+        public void Bind(ConditionContext attribute, ServiceConfigRecord descriptor, EnumeratedValueGroupModel definition,
             IChangeNotifier notifier, FilterMenuModel optionSource, bool isReadOnly)
         {
             // The notifier must be assigned before SelectedItem is set below. Setting SelectedItem
@@ -103,7 +103,7 @@ namespace Shell
 
                 if (descriptor.Schedule is CountryCodeList stringList)
                 {
-                    strings = stringList.Values;
+                    strings = stringList.Value;
                 }
                 else if (descriptor.Schedule is LongListPayload longList)
                 {
@@ -114,11 +114,11 @@ namespace Shell
             {
                 // If the attribute is neither Long nor String, both lists stay null. Nothing is
                 // loaded, and selectionKind keeps whatever value it had before.
-                if (attribute.GetValueType() == ValueType.Long)
+                if (attribute.Type == ExtraFieldKind.Long)
                 {
                     longs = Array.Empty<long>();
                 }
-                else if (attribute.GetValueType() == ValueType.String)
+                else if (attribute.Type == ExtraFieldKind.String)
                 {
                     strings = Array.Empty<string>();
                 }
@@ -131,7 +131,7 @@ namespace Shell
             // Groups are matched by attribute name. If no group has that name, namedGroups is null
             // and so is valueGroup.
             var namedGroups = optionSource.GetExtras()
-                .FirstOrDefault(group => group.GetName() == attribute.GetName());
+                .FirstOrDefault(group => group.GetName() == attribute.DetectorInfoId);
             // If no pair has the definition's key, FirstOrDefault returns a default KeyValuePair,
             // whose Value is null.
             EnumeratedValueGroup? valueGroup = namedGroups?.GetValueGroups()
@@ -195,13 +195,13 @@ namespace Shell
                 var strings = ValueSelector.GetSelectedStrings();
                 // The result is always a List descriptor, even when the bound descriptor was of
                 // another kind.
-                return (new ServiceConfigRecord(attribute.GetName(), attribute.Scope, CombineMode.List,
+                return (new ServiceConfigRecord(attribute.DetectorInfoId, attribute.Identifier, CombineMode.List,
                     new CountryCodeList(strings), flags, null), ImmutableList<ValidationMessage>.Empty);
             }
 
             // Every selectionKind other than Strings reaches this path.
             var longs = ValueSelector.GetSelectedLongs();
-            return (new ServiceConfigRecord(attribute.GetName(), attribute.Scope, CombineMode.List,
+            return (new ServiceConfigRecord(attribute.DetectorInfoId, attribute.Identifier, CombineMode.List,
                 new LongListPayload(longs), flags, null), ImmutableList<ValidationMessage>.Empty);
         }
 

@@ -253,7 +253,7 @@ namespace Shell
 							accessRuleEditor = ruleEditor;
 							editorHost.Content = ruleEditor;
 						}
-						else if (entry.GetValue().GetOptionSet() != null && dropPolicy.FindOptionBinding(StringTable.Lookup(-274380560), entry.GetValue().GetGroup() ?? string.Empty, entry.GetValue().GetOptionSet()) is OptionBinding parameterDefinition)
+						else if (entry.GetValue().GetOptionSet() != null && dropPolicy.FindEnumeratedValueGroupModel(StringTable.Lookup(-274380560), entry.GetValue().GetGroup() ?? string.Empty, entry.GetValue().GetOptionSet()) is EnumeratedValueGroupModel parameterDefinition)
 						{
 							if (optionEditor != null)
 							{
@@ -286,7 +286,7 @@ namespace Shell
 						editorHost.Content = modeSelector;
 						break;
 					case ValueType.Long:
-						if (entry.GetValue().GetOptionSet() != null && dropPolicy.FindOptionBinding(StringTable.Lookup(-274380560), entry.GetValue().GetGroup() ?? string.Empty, entry.GetValue().GetOptionSet()) is OptionBinding parameterDefinition2)
+						if (entry.GetValue().GetOptionSet() != null && dropPolicy.FindEnumeratedValueGroupModel(StringTable.Lookup(-274380560), entry.GetValue().GetGroup() ?? string.Empty, entry.GetValue().GetOptionSet()) is EnumeratedValueGroupModel parameterDefinition2)
 						{
 							if (optionEditor != null)
 							{

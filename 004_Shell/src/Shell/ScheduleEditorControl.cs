@@ -526,12 +526,17 @@ namespace Shell
 
         public ICurrentValue<ImmutableList<ValidationMessage>> GetMessages()
             {
-            return messages.AsObservable();
+            return messages.CurrentValue;
             }
 
         EditorMetadata ICriteriaNode.GetProvider()
             {
             return this;
+            }
+
+        ICurrentValue<ImmutableList<ValidationMessage>> IListProvider.GetItemsAsync()
+            {
+            return GetMessages();
             }
 
         /// <summary>
@@ -563,8 +568,8 @@ namespace Shell
                 {
                 (CombineMode comparison, bool invert) = comparisons[(ChoiceItem)weekdayCombo.SelectedItem];
 
-                return (new ServiceConfigRecord(attribute.GetKey(),
-                    attribute.Name,
+                return (new ServiceConfigRecord(attribute.DetectorInfoId,
+                    attribute.Identifier,
                     comparison,
                     new LongListPayload(daysList.GetSelectedLongs()), (invert ? ConditionComponentFieldOperatorFlags.Invert
                         : ConditionComponentFieldOperatorFlags.None) | ConditionComponentFieldOperatorFlags.TypeSpecific1,
@@ -578,8 +583,8 @@ namespace Shell
                 (CombineMode comparison,
                     bool invert) = comparisons[(ChoiceItem)monthCombo.SelectedItem];
 
-                return (new ServiceConfigRecord(attribute.GetKey(),
-                    attribute.Name,
+                return (new ServiceConfigRecord(attribute.DetectorInfoId,
+                    attribute.Identifier,
                     comparison,
                     new LongListPayload(timesList.GetSelectedLongs()), (invert ? ConditionComponentFieldOperatorFlags.Invert
                         : ConditionComponentFieldOperatorFlags.None) | ConditionComponentFieldOperatorFlags.TypeSpecific2,
@@ -604,8 +609,8 @@ namespace Shell
             // For time-only, the time of day is added to a fixed 2000-01-01 UTC base; for example,
             // 14:30 becomes 2000-01-01 14:30. Date-only adds zero to the date box value. Both box
             // values are required to be non-null here.
-            return (new ServiceConfigRecord(attribute.GetKey(),
-                attribute.Name,
+            return (new ServiceConfigRecord(attribute.DetectorInfoId,
+                attribute.Identifier,
                 Operator,
                 new TimestampMessage((dateChecked ? dateBox.Value!.Value : new DateTime(2000, 1, 1, 0, 0, 0, DateTimeKind.Utc)) +
                     (timeChecked ? timeBox.Value!.Value.TimeOfDay : TimeSpan.Zero)),
