@@ -37,7 +37,7 @@ namespace Shell
             this.profileComboBox.Items.Add(PickerItem.GetPlaceholder());
             foreach (PickerItem category in
                 from category in service.GetExtras()
-                select new PickerItem(category, styleSet.Describe(StringTable.Lookup(-274380560), category.GetName())) into cat
+                select new PickerItem(category, styleSet.ResolveDetectorName(StringTable.Lookup(-274380560), category.GetName())) into cat
                 orderby cat.DisplayName
                 select cat)
             {
@@ -53,7 +53,7 @@ namespace Shell
             // and gets none.
             if (!disabled)
             {
-                BindingHelper.Attach(this.owner, () => (this.isDisabled is false), null, this.serverId, this.optionSource);
+                BindingHelper.EnableDrag(this.owner, () => (this.isDisabled is false), null, this.serverId, this.optionSource);
             }
         }
 
@@ -85,7 +85,7 @@ namespace Shell
             return null;
         }
 
-        public (ConditionComponentMsgPack? Result, ImmutableList<ValidationMessage> ValidationErrors) GetSnapshot()
+        public (ConditionComponentMsgPack?, ImmutableList<ValidationMessage>) GetSnapshot()
         {
             // Both BindCatalog and SelectProfile must have run first; otherwise the result is only
             // a validation error.

@@ -24,7 +24,7 @@ namespace Shell
 			public OptionEntry(ConditionContext value, string name)
 			{
 				field = value;
-				displayName = name ?? (StringTable.Lookup(-274379132) + value.Name);
+				displayName = name ?? (StringTable.Lookup(-274379132) + value.Identifier);
 			}
 
 			public ConditionContext GetValue()
@@ -70,7 +70,7 @@ namespace Shell
 
 		private ConditionEditorView conditionEditor;
 
-		private OptionValueEditor optionEditor;
+		private EnumeratedValueEditorView optionEditor;
 
 		private ScheduleEditorControl scheduleEditor;
 
@@ -114,7 +114,7 @@ namespace Shell
 			List<OptionEntry> list = new List<OptionEntry>();
 			// Groups are sorted on a prefixed key, and the null group gets a separate string, so
 			// attributes without a group still sort and are never dropped.
-			IEnumerable<IGrouping<string, ConditionContext>> groups = Enumerable.OrderBy(fields.GroupBy((ConditionContext value) => value.GetGroup()), delegate(IGrouping<string, ConditionContext> grouping)
+			IEnumerable<IGrouping<string, ConditionContext>> groups = Enumerable.OrderBy(fields.GroupBy((ConditionContext value) => value.DetectorInfoId), delegate(IGrouping<string, ConditionContext> grouping)
 			{
 				if (grouping.Key != null)
 				{
@@ -124,7 +124,7 @@ namespace Shell
 			});
 			foreach (IGrouping<string, ConditionContext> group in groups)
 			{
-				IOrderedEnumerable<(ConditionContext Parameter, string DisplayName)> orderedEnumerable = Enumerable.OrderBy(group.Select((ConditionContext value) => (Parameter: value, DisplayName: resolver.GetDisplayName(StringTable.Lookup(-274380560), value.GetGroup() ?? string.Empty, value.Name))), delegate((ConditionContext Parameter, string DisplayName) candidate)
+				IOrderedEnumerable<(ConditionContext Parameter, string DisplayName)> orderedEnumerable = Enumerable.OrderBy(group.Select((ConditionContext value) => (Parameter: value, DisplayName: resolver.ResolveExtraFieldName(StringTable.Lookup(-274380560), value.DetectorInfoId ?? string.Empty, value.Identifier))), delegate((ConditionContext Parameter, string DisplayName) candidate)
 				{
 					return candidate.DisplayName;
 				});
@@ -137,7 +137,7 @@ namespace Shell
 					// Identity here is group plus name, not reference, so matchField is the entry
 					// from this source that matches the boolean field. If none matches it stays
 					// null, and the tri-state path is never used.
-					if (current.GetGroup() == booleanField.GetGroup() && current.Name == booleanField.Name)
+					if (current.DetectorInfoId == booleanField.DetectorInfoId && current.Identifier == booleanField.Identifier)
 					{
 						matchField = current;
 					}
@@ -146,8 +146,8 @@ namespace Shell
 			entries = list;
 			if (!isReadOnly)
 			{
-				BindingHelper.BindEnabled(matchPanel, () => !isReadOnly, null, scopeId, source);
-				BindingHelper.BindEnabled(mismatchPanel, () => !isReadOnly, null, scopeId, source);
+				BindingHelper.EnableDrag(matchPanel, () => !isReadOnly, null, scopeId, source);
+				BindingHelper.EnableDrag(mismatchPanel, () => !isReadOnly, null, scopeId, source);
 			}
 		}
 
@@ -159,14 +159,14 @@ namespace Shell
 		public void ApplyDescriptor(ServiceConfigRecord value)
 		{
 			descriptor = value;
-			selectedEntry = Enumerable.FirstOrDefault(entries, (OptionEntry candidate) => candidate.GetValue().GetGroup() == value.DisplayName && candidate.GetValue().Name == value.ServiceUrl);
+			selectedEntry = Enumerable.FirstOrDefault(entries, (OptionEntry candidate) => candidate.GetValue().DetectorInfoId == value.DisplayName && candidate.GetValue().Identifier == value.ServiceUrl);
 			currentValueLabel.Content = selectedEntry?.DisplayName ?? StringTable.Lookup(-274379132);
 			ConditionContext field = matchField;
 			if (field != null)
 			{
 				// When the descriptor targets the match field, only the mismatch panel is shown
 				// and the tri-state selector is used.
-				if (value.DisplayName == field.GetGroup() && value.ServiceUrl == field.Name)
+				if (value.DisplayName == field.DetectorInfoId && value.ServiceUrl == field.Identifier)
 				{
 					mismatchPanel.Visibility = Visibility.Visible;
 					valueSelector.Visibility = Visibility.Collapsed;
@@ -222,10 +222,10 @@ namespace Shell
 				OptionEntry entry = selectedEntry;
 				if (entry != null)
 				{
-					switch (entry.GetValue().GetValueType())
+					switch (entry.GetValue().Type)
 					{
-					case ValueType.String:
-						if (entry.GetValue().GetSemanticType() == SemanticType.ISO3166_1CountryCode)
+					case ExtraFieldKind.String:
+						if (entry.GetValue().Characteristic == FieldCharacteristic.ISO3166_1CountryCode)
 						{
 							if (countryFilter != null)
 							{
@@ -235,11 +235,11 @@ namespace Shell
 							CountryFilterControl countryControl = new CountryFilterControl();
 							// Without an existing descriptor the country editor starts as an In
 							// test on an empty list, so a new rule has no countries chosen.
-							countryControl.Bind(entry.GetValue(), descriptor ?? new ServiceConfigRecord(entry.GetValue().GetGroup(), entry.GetValue().Name, CombineMode.In, new CountryCodeList(Array.Empty<string>()), ConditionComponentFieldOperatorFlags.None, null), changeNotifier, readOnly);
+							countryControl.Bind(entry.GetValue(), descriptor ?? new ServiceConfigRecord(entry.GetValue().DetectorInfoId, entry.GetValue().Identifier, CombineMode.In, new CountryCodeList(Array.Empty<string>()), ConditionComponentFieldOperatorFlags.None, null), changeNotifier, readOnly);
 							countryFilter = countryControl;
 							editorHost.Content = countryControl;
 						}
-						else if (entry.GetValue().GetSemanticType() == SemanticType.IPAddress)
+						else if (entry.GetValue().Characteristic == FieldCharacteristic.IPAddress)
 						{
 							if (accessRuleEditor != null)
 							{
@@ -249,19 +249,19 @@ namespace Shell
 							AccessRuleEditor ruleEditor = new AccessRuleEditor();
 							// Addresses default to an InSubnet test with empty text instead of an
 							// equality test.
-							ruleEditor.LoadRule(entry.GetValue(), descriptor ?? new ServiceConfigRecord(entry.GetValue().GetGroup(), entry.GetValue().Name, CombineMode.InSubnet, new RuleValue(string.Empty), ConditionComponentFieldOperatorFlags.None, null), changeNotifier, readOnly);
+							ruleEditor.LoadRule(entry.GetValue(), descriptor ?? new ServiceConfigRecord(entry.GetValue().DetectorInfoId, entry.GetValue().Identifier, CombineMode.InSubnet, new RuleValue(string.Empty), ConditionComponentFieldOperatorFlags.None, null), changeNotifier, readOnly);
 							accessRuleEditor = ruleEditor;
 							editorHost.Content = ruleEditor;
 						}
-						else if (entry.GetValue().GetOptionSet() != null && dropPolicy.FindEnumeratedValueGroupModel(StringTable.Lookup(-274380560), entry.GetValue().GetGroup() ?? string.Empty, entry.GetValue().GetOptionSet()) is EnumeratedValueGroupModel parameterDefinition)
+						else if (entry.GetValue().EnumeratedValueGroupIdentifier != null && dropPolicy.ResolveEnumeratedValueGroup(StringTable.Lookup(-274380560), entry.GetValue().DetectorInfoId ?? string.Empty, entry.GetValue().EnumeratedValueGroupIdentifier) is EnumeratedValueGroupModel parameterDefinition)
 						{
 							if (optionEditor != null)
 							{
 								break;
 							}
 							ClearEditors();
-							OptionValueEditor valueEditor = new OptionValueEditor();
-							valueEditor.Bind(entry.GetValue(), descriptor ?? new ServiceConfigRecord(entry.GetValue().GetGroup(), entry.GetValue().Name, CombineMode.In, new CountryCodeList(Array.Empty<string>()), ConditionComponentFieldOperatorFlags.None, null), parameterDefinition, changeNotifier, options, readOnly);
+							EnumeratedValueEditorView valueEditor = new EnumeratedValueEditorView();
+							valueEditor.Bind(entry.GetValue(), descriptor ?? new ServiceConfigRecord(entry.GetValue().DetectorInfoId, entry.GetValue().Identifier, CombineMode.In, new CountryCodeList(Array.Empty<string>()), ConditionComponentFieldOperatorFlags.None, null), parameterDefinition, changeNotifier, options, readOnly);
 							optionEditor = valueEditor;
 							editorHost.Content = valueEditor;
 						}
@@ -269,32 +269,32 @@ namespace Shell
 						{
 							ClearEditors();
 							TextValueEditor textControl = new TextValueEditor();
-							textControl.Bind(entry.GetValue(), descriptor ?? new ServiceConfigRecord(entry.GetValue().GetGroup(), entry.GetValue().Name, CombineMode.Equal, new RuleValue(string.Empty), ConditionComponentFieldOperatorFlags.None, null), changeNotifier, readOnly);
+							textControl.Bind(entry.GetValue(), descriptor ?? new ServiceConfigRecord(entry.GetValue().DetectorInfoId, entry.GetValue().Identifier, CombineMode.Equal, new RuleValue(string.Empty), ConditionComponentFieldOperatorFlags.None, null), changeNotifier, readOnly);
 							textEditor = textControl;
 							editorHost.Content = textControl;
 						}
 						break;
-					case ValueType.Boolean:
+					case ExtraFieldKind.Boolean:
 						if (licenseModeSelector != null)
 						{
 							break;
 						}
 						ClearEditors();
 						LicenseModeSelector modeSelector = new LicenseModeSelector();
-						modeSelector.Load(entry.GetValue(), descriptor ?? new ServiceConfigRecord(entry.GetValue().GetGroup(), entry.GetValue().Name, CombineMode.Equal, new BoolLiteral(true), ConditionComponentFieldOperatorFlags.None, null), changeNotifier, readOnly);
+						modeSelector.Load(entry.GetValue(), descriptor ?? new ServiceConfigRecord(entry.GetValue().DetectorInfoId, entry.GetValue().Identifier, CombineMode.Equal, new BoolLiteral(true), ConditionComponentFieldOperatorFlags.None, null), changeNotifier, readOnly);
 						licenseModeSelector = modeSelector;
 						editorHost.Content = modeSelector;
 						break;
-					case ValueType.Long:
-						if (entry.GetValue().GetOptionSet() != null && dropPolicy.FindEnumeratedValueGroupModel(StringTable.Lookup(-274380560), entry.GetValue().GetGroup() ?? string.Empty, entry.GetValue().GetOptionSet()) is EnumeratedValueGroupModel parameterDefinition2)
+					case ExtraFieldKind.Long:
+						if (entry.GetValue().EnumeratedValueGroupIdentifier != null && dropPolicy.ResolveEnumeratedValueGroup(StringTable.Lookup(-274380560), entry.GetValue().DetectorInfoId ?? string.Empty, entry.GetValue().EnumeratedValueGroupIdentifier) is EnumeratedValueGroupModel parameterDefinition2)
 						{
 							if (optionEditor != null)
 							{
 								break;
 							}
 							ClearEditors();
-							OptionValueEditor longValueEditor = new OptionValueEditor();
-							longValueEditor.Bind(entry.GetValue(), descriptor ?? new ServiceConfigRecord(entry.GetValue().GetGroup(), entry.GetValue().Name, CombineMode.In, new LongListPayload(Array.Empty<long>()), ConditionComponentFieldOperatorFlags.None, null), parameterDefinition2, changeNotifier, options, readOnly);
+							EnumeratedValueEditorView longValueEditor = new EnumeratedValueEditorView();
+							longValueEditor.Bind(entry.GetValue(), descriptor ?? new ServiceConfigRecord(entry.GetValue().DetectorInfoId, entry.GetValue().Identifier, CombineMode.In, new LongListPayload(Array.Empty<long>()), ConditionComponentFieldOperatorFlags.None, null), parameterDefinition2, changeNotifier, options, readOnly);
 							optionEditor = longValueEditor;
 							editorHost.Content = longValueEditor;
 						}
@@ -302,19 +302,19 @@ namespace Shell
 						{
 							ClearEditors();
 							ConditionEditorView conditionView = new ConditionEditorView();
-							conditionView.Bind(entry.GetValue(), descriptor ?? new ServiceConfigRecord(entry.GetValue().GetGroup(), entry.GetValue().Name, CombineMode.Equal, new Int64Value(0L), ConditionComponentFieldOperatorFlags.None, null), changeNotifier, readOnly);
+							conditionView.Bind(entry.GetValue(), descriptor ?? new ServiceConfigRecord(entry.GetValue().DetectorInfoId, entry.GetValue().Identifier, CombineMode.Equal, new LongValue(0L), ConditionComponentFieldOperatorFlags.None, null), changeNotifier, readOnly);
 							conditionEditor = conditionView;
 							editorHost.Content = conditionView;
 						}
 						break;
-					case ValueType.TimestampUTC:
+					case ExtraFieldKind.TimestampUTC:
 						if (scheduleEditor == null)
 						{
 							ClearEditors();
 							ScheduleEditorControl scheduleControl = new ScheduleEditorControl();
 							// A new time value defaults to the current UTC instant and, unlike the
 							// other defaults, carries an empty TextSetting2 as its last argument.
-							scheduleControl.LoadSetting(entry.GetValue(), options, descriptor ?? new ServiceConfigRecord(entry.GetValue().GetGroup(), entry.GetValue().Name, CombineMode.Equal, new TimestampMessage(DateTime.UtcNow), ConditionComponentFieldOperatorFlags.None, new TextSetting2(string.Empty)), changeNotifier, readOnly);
+							scheduleControl.LoadSetting(entry.GetValue(), options, descriptor ?? new ServiceConfigRecord(entry.GetValue().DetectorInfoId, entry.GetValue().Identifier, CombineMode.Equal, new TimestampMessage(DateTime.UtcNow), ConditionComponentFieldOperatorFlags.None, new TextSetting2(string.Empty)), changeNotifier, readOnly);
 							scheduleEditor = scheduleControl;
 							editorHost.Content = scheduleControl;
 						}
