@@ -272,6 +272,8 @@ namespace Shell
 			return this;
 		}
 
+		ICurrentValue<ImmutableList<ValidationMessage>> IListProvider.GetItemsAsync() => this.PendingResultSource;
+
 		public ValueTuple<ConditionComponentMsgPack, ImmutableList<ValidationMessage>> GetSnapshot()
 		{
 			// Until LoadRule has run, there is no rule, attribute or selection to build from, so a
