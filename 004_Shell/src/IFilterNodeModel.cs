@@ -1,5 +1,6 @@
 using System;
 using Obvilin.Service.Shared;
+using Shell;
 
 /// <summary>
 /// A node of a filter tree: a group of nodes or a single condition, with an id of its own that
@@ -31,6 +32,17 @@ public abstract class IFilterNodeModel
     /// A leaf counts as depth 1.
     /// </summary>
     public virtual int GetDepth() => 1;
+
+    /// <summary>
+    /// The editor row of this node at the given depth of its group, in the owner's editor.
+    /// </summary>
+    public FilterNodeHost CreateHost(in int depth, FilterMenuModel options, DetectorNameResolver resolver, IChangeNotifier notifier, bool isReadOnly)
+    {
+        var host = new FilterNodeHost { IsReadOnly = isReadOnly };
+        host.SetNodeId(ownerId);
+        host.AttachNode(this, depth, options, resolver, notifier);
+        return host;
+    }
 
     public void Highlight() => isHighlighted = true;
 

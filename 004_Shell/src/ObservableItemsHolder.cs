@@ -4,7 +4,7 @@ using System.ComponentModel;
 using Obvilin.Service.Shared;
 
 #nullable enable
-public sealed class ObservableItemsHolder : INotifyPropertyChanged, IDisposable
+public sealed partial class ObservableItemsHolder : INotifyPropertyChanged, IDisposable
 {
     // Fields
     private ICurrentValue<IReadOnlyList<ObservationViewModel>> m_items;

@@ -5,7 +5,7 @@ using Obvilin.Service.Shared;
 /// <summary>
 /// One observation (a logon attempt a detector saw) as the observation lists show it.
 /// </summary>
-public sealed class ObservationViewModel
+public sealed partial class ObservationViewModel
 {
     private readonly DetectorTypeModel model;
     private readonly BlipObservation observation;

@@ -57,7 +57,7 @@ namespace Shell
 
             InitializeComponent();
 
-            Logger.Seal();
+            Logger.Hush();
             this.cleanup.Add(Disposable.Create(() => RuleEditor.TearDown()));
 
             this.columnManager = new ColumnManager(this.ObservationList);
@@ -70,7 +70,7 @@ namespace Shell
             this.columnManager.RegisterReadStringFunc<ObservationViewModel>("CountryCode", static observation => CountryLookup.GetCountryName(observation.CountryCode));
             this.columnManager.FinishColumnSetup();
 
-            this.TrackingView.ApplyColumnHeaderMenuStyle(this.ToolbarGrid, null, false);
+            this.TrackingView.Attach(this.ToolbarGrid, null, false);
 
             // This falls back to a gray brush when the theme resource is not found, so header
             // labels always get a border brush.
@@ -92,7 +92,7 @@ namespace Shell
                     if (info.HasValue)
                     {
                         var detectorInfo = info.Value;
-                        var defaultCriteria = new CriteriaGroup(GroupKind.All, new ConditionComponentMsgPack[]
+                        var defaultCriteria = new ProofChain(CombineKind.Or, new ConditionComponentMsgPack[]
                         {
                             new EmptyCondition(string.Empty),
                             new ServiceConfigRecord(null, RuleTreeEditor.GetBooleanField().Identifier, CombineMode.Boolean, new BoolLiteral(false), ConditionComponentFieldOperatorFlags.None, null),
@@ -103,7 +103,7 @@ namespace Shell
                         {
                             // A single non-group node is wrapped in an All group, because the
                             // editor loads only groups.
-                            CriteriaGroup group = node as CriteriaGroup ?? new CriteriaGroup(GroupKind.All, new[] { node });
+                            ProofChain group = node as ProofChain ?? new ProofChain(CombineKind.Or, new[] { node });
                             this.RuleEditor.LoadCriteria(group, detectorInfo.Item1, detectorInfo.Item2, this.ViewModel!.TranslationUtilities, this.IPInfoContext!.GetTimeZoneId());
                         };
                         // The default criteria are loaded only once. Later detector-info pushes
@@ -115,10 +115,10 @@ namespace Shell
                         }
                         // While detector info is present, the query button follows the editor's
                         // empty state. Without detector info it is forced off below.
-                        this.queryEnabled.SetSource(this.RuleEditor.EmptyStateStream());
+                        this.queryEnabled.Succeed(this.RuleEditor.EmptyStateStream());
                         return;
                     }
-                    this.queryEnabled.SetValue(false);
+                    this.queryEnabled.Succeed(false);
                 }).DisposeWith(disposables);
 
                 // The commands are typed as int, so a parameter is supplied; the handlers ignore
@@ -133,7 +133,7 @@ namespace Shell
                     // Observation updates drive the count label and column visibility. The
                     // observations subject also feeds the tree's root item.
                     viewModel!.Observations.ObserveOnDispatcher().Subscribe(OnObservationsChanged).DisposeWith(disposables);
-                    this.observations.SetSource(viewModel.Observations);
+                    this.observations.Succeed(viewModel.Observations);
                 }).DisposeWith(disposables);
 
                 App.Current().GetSimpleSettings().TemporaryTestAccessLogSaveValues.ObserveOnDispatcher().Subscribe(value =>
@@ -157,13 +157,13 @@ namespace Shell
                     return;
                 activeQuery = this.TrackingView.TrackItem("ExamineBlips", TrackingKind.Default, null);
                 this.ActiveTrackingNode = activeQuery.GetNode();
-                Logger.Report("Collecting blip data from " + endpoint.GetDisplayName());
+                Logger.Log("Collecting blip data from " + endpoint.DebugConnectionIdentity);
                 Guid requestIdentifier = Guid.NewGuid();
                 // The request id is registered with the view model before the message is sent, so
                 // a response that arrives quickly can be matched to it.
                 this.ViewModel.PoseQuery(requestIdentifier);
-                endpoint.ServerMessageSend(new BlipQueryObservationsMessageToService(criteria, requestIdentifier));
-                Logger.Report("Collected blip data from " + endpoint.GetDisplayName());
+                endpoint.SendMessage(new BlipQueryObservationsMessageToService(criteria, requestIdentifier));
+                Logger.Log("Collected blip data from " + endpoint.DebugConnectionIdentity);
             }
 
             void OnObservationsChanged(IReadOnlyList<ObservationViewModel> blips)

@@ -1098,6 +1098,8 @@ public sealed partial class CriteriaGroupView : UserControl, ICriteriaView, ICri
         return this;
     }
 
+    ICurrentValue<ImmutableList<ValidationMessage>> IListProvider.GetItemsAsync() => this.GetErrors();
+
     public (ConditionComponentMsgPack?, ImmutableList<ValidationMessage>) GetSnapshot()
     {
         // The panel order of the rows is the order of the nodes in the built group.
