@@ -13,8 +13,8 @@ using Obvilin.Service.Shared;
 public sealed class BlipCounter {
     private readonly MutableCurrentValue<int> counter;
     private readonly ICurrentValue<int> count;
-    private readonly ReadOnlyObservableCollection<BlipSummary> blips;
-    public BlipCounter(ReadOnlyObservableCollection<BlipSummary> blips, Lifetime lifetime) {
+    private readonly ReadOnlyObservableCollection<FontTheme> blips;
+    public BlipCounter(ReadOnlyObservableCollection<FontTheme> blips, Lifetime lifetime) {
         this.blips = blips;
         counter = new MutableCurrentValue<int>(0, lifetime);
         INotifyCollectionChanged source = blips;
@@ -29,13 +29,13 @@ public sealed class BlipCounter {
         }
 
         count = DynamicData.ObservableListEx.ToCollection(blips.ToObservableChangeSet()).SumOf(SelectCount);
-        ICurrentValue<int> SelectCount(BlipSummary blip) {
-            return blip.GetCount();
+        ICurrentValue<int> SelectCount(FontTheme blip) {
+            return blip.GetLevels();
         }
     }
     public ICurrentValue<int> GetCounter() {
         // Callers get a read-only view and only OnCollectionChanged updates it.
-        return counter.AsObservable();
+        return counter.CurrentValue;
     }
     private void OnCollectionChanged(object? sender, NotifyCollectionChangedEventArgs? args) {
         counter.Update(counter.Value + 1);
@@ -43,7 +43,7 @@ public sealed class BlipCounter {
     public ICurrentValue<int> GetCount() {
         return count;
     }
-    public ReadOnlyObservableCollection<BlipSummary> GetBlips() {
+    public ReadOnlyObservableCollection<FontTheme> GetBlips() {
         return blips;
     }
 }

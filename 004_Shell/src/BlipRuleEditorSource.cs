@@ -48,6 +48,10 @@ public sealed partial class BlipRuleEditorSource : IPanelDescriptor
         // endpoint changes made after creation.
         state.ruleSource = state.editor.GetMessages();
         state.host = new Shell.RuleEditorView();
+        var readOnly = new ReadOnlyEditorState { Subject = new SerialCurrentValue<bool>(false), Context = state };
+        readOnly.ViewModel = new RuleEditorViewModel(services.GetSessions(), message => state.ruleSource.Value.SendMessage(message), readOnly.Subject, services.GetContext());
+        services.GetSelection().Value.IsReadOnly.Subscribe(readOnly.ApplyReadOnly);
+        state.host.ViewModel = readOnly.ViewModel;
         state.Disposables = new CompositeDisposable();
         state.busyCallback = Callbacks.BusyChangedHandler ??= Callbacks.Instance.OnBusyChanged;
         state.busyCallback = state.ReportBusy;
@@ -111,23 +115,23 @@ public sealed partial class BlipRuleEditorSource : IPanelDescriptor
         public Action<BlipMoveRuleMessageToService>? MoveRuleHandler;
         public Action<BlipDeleteRuleGroupMessageToService>? DeleteRuleGroupHandler;
 
-        internal void SendSetRule(BlipSetRuleMessageToService message) => ruleSource.Value.Send(message);
+        internal void SendSetRule(BlipSetRuleMessageToService message) => ruleSource.Value.SendMessage(message);
 
-        internal void SendDeleteRule(BlipDeleteRuleMessageToService message) => ruleSource.Value.Send(message);
+        internal void SendDeleteRule(BlipDeleteRuleMessageToService message) => ruleSource.Value.SendMessage(message);
 
-        internal void SendSwapRules(BlipSwapRulesMessageToService message) => ruleSource.Value.Send(message);
+        internal void SendSwapRules(BlipSwapRulesMessageToService message) => ruleSource.Value.SendMessage(message);
 
-        internal void SendAddRuleGroup(BlipAddRuleGroupMessageToService message) => ruleSource.Value.Send(message);
+        internal void SendAddRuleGroup(BlipAddRuleGroupMessageToService message) => ruleSource.Value.SendMessage(message);
 
-        internal void SendSwapRuleGroups(BlipSwapRuleGroupsMessageToService message) => ruleSource.Value.Send(message);
+        internal void SendSwapRuleGroups(BlipSwapRuleGroupsMessageToService message) => ruleSource.Value.SendMessage(message);
 
-        internal void SendRenameRuleGroup(BlipRenameRuleGroupMessageToService message) => ruleSource.Value.Send(message);
+        internal void SendRenameRuleGroup(BlipRenameRuleGroupMessageToService message) => ruleSource.Value.SendMessage(message);
 
-        internal void SendMoveRuleGroup(BlipMoveRuleGroupMessageToService message) => ruleSource.Value.Send(message);
+        internal void SendMoveRuleGroup(BlipMoveRuleGroupMessageToService message) => ruleSource.Value.SendMessage(message);
 
-        internal void SendMoveRule(BlipMoveRuleMessageToService message) => ruleSource.Value.Send(message);
+        internal void SendMoveRule(BlipMoveRuleMessageToService message) => ruleSource.Value.SendMessage(message);
 
-        internal void SendDeleteRuleGroup(BlipDeleteRuleGroupMessageToService message) => ruleSource.Value.Send(message);
+        internal void SendDeleteRuleGroup(BlipDeleteRuleGroupMessageToService message) => ruleSource.Value.SendMessage(message);
 
         /// <summary>
         /// Reports busy as true; the view runs this as its teardown action.
@@ -154,7 +158,7 @@ public sealed partial class BlipRuleEditorSource : IPanelDescriptor
         {
             // True when any capability passes the versioned check; an empty collection gives
             // false.
-            Subject.SetValue(capabilities.Any(Callbacks.VersionedCapabilityFilter ??= Callbacks.Instance.IsCapabilityVersioned));
+            Subject.Succeed(capabilities.Any(Callbacks.VersionedCapabilityFilter ??= Callbacks.Instance.IsCapabilityVersioned));
         }
 
         internal void ApplyReadOnly(bool isReadOnly)
@@ -221,7 +225,7 @@ public sealed partial class BlipRuleEditorSource : IPanelDescriptor
             public static Func<IReadOnlyCollection<RuleInfo>, int>? CountEnabled;
             public static readonly Selectors Instance = new();
 
-            internal ICurrentValue<Obvilin.BlipData.ObvilinService.Client.Root> GetRoot(AvailableObvilinService model) => model.ClientRoot;
+            internal ICurrentValue<Obvilin.BlipData.ObvilinService.Client.Root> GetRoot(AvailableObvilinService model) => model.DataModel;
 
             /// <summary>
             /// Counts rules whose Enabled is true; null counts as disabled, so true, null, false

@@ -3,7 +3,7 @@ using System.Windows;
 using Obvilin.BlipData.Common;
 using Obvilin.Service.Shared;
 
-public sealed class FontTheme
+public sealed partial class FontTheme
 {
 	private readonly ICurrentValue<int> levels;
 	private readonly FontStyle fontStyle;

@@ -12,6 +12,7 @@ using System.Reactive.Linq;
 using System.Text;
 using System.Windows;
 using System.Windows.Controls;
+using Obvilin.Core.Common;
 
 namespace Shell
 {
@@ -239,9 +240,9 @@ namespace Shell
                 {
                     // DataService always receives a root group with the default header. A bare
                     // condition, or a group with a different header, is wrapped in one.
-                    CriteriaGroup? criteria = rule.GetCondition() as CriteriaGroup;
-                    if (criteria == null || criteria.Header != default(GroupKind))
-                        criteria = new CriteriaGroup(default(GroupKind), new ConditionComponentMsgPack[] { rule.GetCondition() });
+                    ProofChain? criteria = rule.GetCondition() as ProofChain;
+                    if (criteria == null || criteria.Header != default(CombineKind))
+                        criteria = new ProofChain(default(CombineKind), new ConditionComponentMsgPack[] { rule.GetCondition() });
 
                     Action loadCriteria = () => DataService.LoadCriteria(
                         criteria,
@@ -258,11 +259,11 @@ namespace Shell
 
                     // Save availability follows the criteria editor's state. Without detector
                     // info, Save stays disabled.
-                    SaveEnabled.SetSource(DataService.EmptyStateStream());
+                    SaveEnabled.Succeed(DataService.EmptyStateStream());
                 }
                 else
                 {
-                    SaveEnabled.SetValue(false);
+                    SaveEnabled.Succeed(false);
                 }
 
                 Action fillForm = () => FillForm(rule);
@@ -310,7 +311,7 @@ namespace Shell
 
             // With no rule shown there is nothing to save or revert, so Save is disabled and the
             // revert actions are dropped.
-            SaveEnabled.SetValue(false);
+            SaveEnabled.Succeed(false);
             ItemEditActions = null;
             UpdateIsSavedRuleAndHasChanges();
         }
@@ -369,7 +370,7 @@ namespace Shell
                                 (int)EndTimeEditBox.Value!.Value.TotalMinutes,
                                 condition,
                                 mode.Value,
-                                selectedGroup.Owner.GetId(),
+                                selectedGroup.Owner.RuleGroupID,
                                 currentItem.OrderInGroup,
                                 !(SharedCheckBox.IsChecked ?? true)
                             );
@@ -436,8 +437,8 @@ namespace Shell
             if (currentCondition != null)
             {
                 byte[] currentBytes = MessagePackSerializer.Serialize(currentCondition);
-                DebugFormatter.Dump(savedCondition);
-                DebugFormatter.Dump(currentCondition);
+                savedCondition.DumpObjectToString();
+                currentCondition.DumpObjectToString();
                 if (CollectionHelper.SequenceEquals(savedBytes, currentBytes))
                     return false;
             }
@@ -547,8 +548,7 @@ namespace Shell
             {
                 SyncRule rule = treeItem.Rule;
                 // Deletion proceeds only when the dialog returns OK.
-                if (MessageBoxHelper.Show(
-                        Window.GetWindow(this),
+                if (MessageBoxHelper.Confirm(
                         StringTable.Lookup(-274429076) + rule.Name + StringTable.Lookup(-274358661),
                         StringTable.Lookup(-274429051),
                         StringTable.Lookup(-274428998),
@@ -608,7 +608,7 @@ namespace Shell
                 // A swap only happens with an adjacent sibling of the same kind. At the first
                 // position nothing is sent.
                 if (navigator.GoToPreviousSibling() && navigator.CurrentItem is FontTheme previousGroup)
-                    ViewModel.SwapGroups(group.Owner.GetId(), previousGroup.Owner.GetId());
+                    ViewModel.SwapGroups(group.Owner.RuleGroupID, previousGroup.Owner.RuleGroupID);
             }
             else if (selectedItem is BlipItemNode treeItem)
             {
@@ -627,7 +627,7 @@ namespace Shell
                 // A swap only happens with an adjacent sibling of the same kind. At the last
                 // position nothing is sent.
                 if (navigator.GoToNextSibling() && navigator.CurrentItem is FontTheme nextGroup)
-                    ViewModel.SwapGroups(group.Owner.GetId(), nextGroup.Owner.GetId());
+                    ViewModel.SwapGroups(group.Owner.RuleGroupID, nextGroup.Owner.RuleGroupID);
             }
             else if (selectedItem is BlipItemNode treeItem)
             {
@@ -733,7 +733,7 @@ namespace Shell
                         if (result.HasNoValue())
                             return;
 
-                        BlipRenameRuleGroupMessageToService renameMessage = new BlipRenameRuleGroupMessageToService(group.Owner.GetId(), result.GetValue());
+                        BlipRenameRuleGroupMessageToService renameMessage = new BlipRenameRuleGroupMessageToService(group.Owner.RuleGroupID, result.GetValue());
                         // ReactiveCommand.Execute returns a cold observable, so the empty
                         // subscription is what actually runs the command.
                         ViewModel.RenameGroupCommand.Execute(renameMessage).Subscribe(_ => { });
@@ -746,7 +746,7 @@ namespace Shell
         {
             FontTheme? group = ViewModel.CreateItemGroupScope.Value;
             if (group != null)
-                ViewModel.DeleteRuleGroup(new BlipDeleteRuleGroupMessageToService(group.Owner.GetId()));
+                ViewModel.DeleteRuleGroup(new BlipDeleteRuleGroupMessageToService(group.Owner.RuleGroupID));
         }
 
         private void OnRuleTreeItemDefaultActionExecuting(object? sender, TreeListBoxItemEventArgs e)
