@@ -64,7 +64,7 @@ namespace Shell
 
             SourcePopupButton.IsEnabled = false;
             // All error messages are joined one per line into a single tooltip.
-            ToolTipLabel.ToolTip = string.Join(Environment.NewLine, invalidInput.Select(x => x.GetMessage()));
+            ToolTipLabel.ToolTip = string.Join(Environment.NewLine, invalidInput.Select(x => x.GetText()));
             ToolTipLabel.Visibility = Visibility.Visible;
         }
 
@@ -202,7 +202,7 @@ namespace Shell
 
         private bool IsAssignedHere(LicenseAssignment assignment)
         {
-            return assignment.GetSourceIds().Contains(GetId());
+            return assignment.GetNodeIds().Contains(GetId());
         }
 
         private WeakReference<CriteriaGroupView> _parent = new(null);
