@@ -2,6 +2,8 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Reactive.Linq;
+using DynamicData;
 using System.Reactive.Disposables;
 using System.Windows.Controls;
 using Obvilin.BlipData.Common;
@@ -50,7 +52,12 @@ public sealed partial class BlipRuleEditorSource : IPanelDescriptor
         state.host = new Shell.RuleEditorView();
         var readOnly = new ReadOnlyEditorState { Subject = new SerialCurrentValue<bool>(false), Context = state };
         readOnly.ViewModel = new RuleEditorViewModel(services.GetSessions(), message => state.ruleSource.Value.SendMessage(message), readOnly.Subject, services.GetContext());
-        services.GetSelection().Value.IsReadOnly.Subscribe(readOnly.ApplyReadOnly);
+        services.GetContext().DisposeAtEnd(services.GetSelection().Value.IsReadOnly.Subscribe(readOnly.ApplyReadOnly));
+        // The share box follows the service's capabilities (CapabilitiesHandler: any versioned one).
+        readOnly.CapabilitiesHandler = readOnly.OnCapabilitiesChanged;
+        services.GetContext().DisposeAtEnd(services.GetClientRoot().AsObservable().Where(root => root != null)
+            .Select(root => root.Configuration.Requirements.AdditionalCapabilities.ObservableCache.Connect().ToCollection()).Switch()
+            .Subscribe(readOnly.CapabilitiesHandler));
         state.host.ViewModel = readOnly.ViewModel;
         state.Disposables = new CompositeDisposable();
         state.busyCallback = Callbacks.BusyChangedHandler ??= Callbacks.Instance.OnBusyChanged;
