@@ -17,8 +17,6 @@ namespace Shell
     /// </summary>
     public sealed class DropIndicatorControl : UserControl
     {
-        private const double Indent = 12d;
-
         private readonly Canvas canvas = new Canvas();
         private IReadOnlyList<DropTargetInfo> targets = Array.Empty<DropTargetInfo>();
         private readonly Dictionary<DropTargetInfo, Rectangle> markers = new Dictionary<DropTargetInfo, Rectangle>();
@@ -49,7 +47,7 @@ namespace Shell
             this.markers.Clear();
             foreach (var target in this.targets)
             {
-                var x = target.GetLeft() + target.GetDepth() * Indent;
+                var x = target.GetLeft();
                 var marker = new Rectangle
                 {
                     Width = Math.Max(0d, this.ActualWidth - target.GetRight() - x),

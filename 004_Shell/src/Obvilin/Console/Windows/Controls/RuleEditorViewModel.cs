@@ -41,7 +41,7 @@ namespace Obvilin.Console.Windows.Controls
       TranslationUtilities = rootAndHelpers.Value.GetLog();
       CreateItemGroupScope = new MutableCurrentValue<FontTheme?>(null, lifetime);
 
-      var subscription = rootAndHelpers.AsObservable().Select(hub =>
+      var subscription = rootAndHelpers.AsObservable().Where(hub => hub != null).Select(hub =>
       {
         hub.Deconstruct(out var root, out _, out var ipInfoContext, out var translationUtilities);
         TranslationUtilities = translationUtilities;
