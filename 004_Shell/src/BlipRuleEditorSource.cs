@@ -2,6 +2,8 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Reactive.Linq;
+using DynamicData;
 using System.Reactive.Disposables;
 using System.Windows.Controls;
 using Obvilin.BlipData.Common;
@@ -48,6 +50,15 @@ public sealed partial class BlipRuleEditorSource : IPanelDescriptor
         // endpoint changes made after creation.
         state.ruleSource = state.editor.GetMessages();
         state.host = new Shell.RuleEditorView();
+        var readOnly = new ReadOnlyEditorState { Subject = new SerialCurrentValue<bool>(false), Context = state };
+        readOnly.ViewModel = new RuleEditorViewModel(services.GetSessions(), message => state.ruleSource.Value.SendMessage(message), readOnly.Subject, services.GetContext());
+        services.GetContext().DisposeAtEnd(services.GetSelection().Value.IsReadOnly.Subscribe(readOnly.ApplyReadOnly));
+        // The share box follows the service's capabilities (CapabilitiesHandler: any versioned one).
+        readOnly.CapabilitiesHandler = readOnly.OnCapabilitiesChanged;
+        services.GetContext().DisposeAtEnd(services.GetClientRoot().AsObservable().Where(root => root != null)
+            .Select(root => root.Configuration.Requirements.AdditionalCapabilities.ObservableCache.Connect().ToCollection()).Switch()
+            .Subscribe(readOnly.CapabilitiesHandler));
+        state.host.ViewModel = readOnly.ViewModel;
         state.Disposables = new CompositeDisposable();
         state.busyCallback = Callbacks.BusyChangedHandler ??= Callbacks.Instance.OnBusyChanged;
         state.busyCallback = state.ReportBusy;
@@ -111,23 +122,23 @@ public sealed partial class BlipRuleEditorSource : IPanelDescriptor
         public Action<BlipMoveRuleMessageToService>? MoveRuleHandler;
         public Action<BlipDeleteRuleGroupMessageToService>? DeleteRuleGroupHandler;
 
-        internal void SendSetRule(BlipSetRuleMessageToService message) => ruleSource.Value.Send(message);
+        internal void SendSetRule(BlipSetRuleMessageToService message) => ruleSource.Value.SendMessage(message);
 
-        internal void SendDeleteRule(BlipDeleteRuleMessageToService message) => ruleSource.Value.Send(message);
+        internal void SendDeleteRule(BlipDeleteRuleMessageToService message) => ruleSource.Value.SendMessage(message);
 
-        internal void SendSwapRules(BlipSwapRulesMessageToService message) => ruleSource.Value.Send(message);
+        internal void SendSwapRules(BlipSwapRulesMessageToService message) => ruleSource.Value.SendMessage(message);
 
-        internal void SendAddRuleGroup(BlipAddRuleGroupMessageToService message) => ruleSource.Value.Send(message);
+        internal void SendAddRuleGroup(BlipAddRuleGroupMessageToService message) => ruleSource.Value.SendMessage(message);
 
-        internal void SendSwapRuleGroups(BlipSwapRuleGroupsMessageToService message) => ruleSource.Value.Send(message);
+        internal void SendSwapRuleGroups(BlipSwapRuleGroupsMessageToService message) => ruleSource.Value.SendMessage(message);
 
-        internal void SendRenameRuleGroup(BlipRenameRuleGroupMessageToService message) => ruleSource.Value.Send(message);
+        internal void SendRenameRuleGroup(BlipRenameRuleGroupMessageToService message) => ruleSource.Value.SendMessage(message);
 
-        internal void SendMoveRuleGroup(BlipMoveRuleGroupMessageToService message) => ruleSource.Value.Send(message);
+        internal void SendMoveRuleGroup(BlipMoveRuleGroupMessageToService message) => ruleSource.Value.SendMessage(message);
 
-        internal void SendMoveRule(BlipMoveRuleMessageToService message) => ruleSource.Value.Send(message);
+        internal void SendMoveRule(BlipMoveRuleMessageToService message) => ruleSource.Value.SendMessage(message);
 
-        internal void SendDeleteRuleGroup(BlipDeleteRuleGroupMessageToService message) => ruleSource.Value.Send(message);
+        internal void SendDeleteRuleGroup(BlipDeleteRuleGroupMessageToService message) => ruleSource.Value.SendMessage(message);
 
         /// <summary>
         /// Reports busy as true; the view runs this as its teardown action.
@@ -154,7 +165,7 @@ public sealed partial class BlipRuleEditorSource : IPanelDescriptor
         {
             // True when any capability passes the versioned check; an empty collection gives
             // false.
-            Subject.SetValue(capabilities.Any(Callbacks.VersionedCapabilityFilter ??= Callbacks.Instance.IsCapabilityVersioned));
+            Subject.Succeed(capabilities.Any(Callbacks.VersionedCapabilityFilter ??= Callbacks.Instance.IsCapabilityVersioned));
         }
 
         internal void ApplyReadOnly(bool isReadOnly)
@@ -221,7 +232,7 @@ public sealed partial class BlipRuleEditorSource : IPanelDescriptor
             public static Func<IReadOnlyCollection<RuleInfo>, int>? CountEnabled;
             public static readonly Selectors Instance = new();
 
-            internal ICurrentValue<Obvilin.BlipData.ObvilinService.Client.Root> GetRoot(AvailableObvilinService model) => model.ClientRoot;
+            internal ICurrentValue<Obvilin.BlipData.ObvilinService.Client.Root> GetRoot(AvailableObvilinService model) => model.DataModel;
 
             /// <summary>
             /// Counts rules whose Enabled is true; null counts as disabled, so true, null, false
