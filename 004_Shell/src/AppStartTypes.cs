@@ -338,7 +338,7 @@ internal static class DialogHelper
 
 internal static class MessageBoxHelper
 {
-    public static MessageBoxResult Show(Window? owner, string text, string caption, MessageBoxButton buttons, MessageBoxImage image)
+    public static MessageBoxResult Show(Window? owner, string text, string caption, MessageBoxButton buttons, MessageBoxImage image = MessageBoxImage.None)
         => owner is null ? MessageBox.Show(text, caption, buttons, image) : MessageBox.Show(owner, text, caption, buttons, image);
 
     public static MessageBoxResult Show(Window? owner, string text)

@@ -11,6 +11,12 @@ public sealed class DetailsViewModel
 
     public void NavigateTo(string pageKey) => currentPage.Update(pageKey);
 
+    /// <summary>
+    /// A message for one of the document's panels (an address's activity, a block's details): its
+    /// label is the key of the panel that takes it, which is shown.
+    /// </summary>
+    public void HandleMessage(ILabeledItem message) => NavigateTo(message.GetLabel());
+
     public void OpenHelp(string topicID) => Shell.App.Current()!.GetPipeline().ShowHelpTopic(topicID);
 }
 

@@ -13,6 +13,7 @@ using ReactiveUI;
 using Shell;
 using Obvilin.BlipData.Common;
 using Obvilin.Common;
+using Obvilin.Console.Windows;
 using Obvilin.Service.Shared;
 using PopupButton = ActiproSoftware.Windows.Controls.PopupButton;
 using ShadowChrome = ActiproSoftware.Windows.Controls.Primitives.ShadowChrome;

@@ -43,7 +43,7 @@ public sealed partial class LiveBlocksView
 	/// Example: two blocks, one with two blocklist parts and one with a mirrored part, give
 	/// GlobalCount 1 and LocalCount 1.
 	/// </summary>
-	private BlockCounts ProcessCounters(ReadOnlyObservableCollection<BlockItemViewModel> newBlockItemViewModels)
+	private BlockCounts ProcessCounters(ReadOnlyObservableCollection<LiveBlockViewModel> newBlockItemViewModels)
 	{
 		var customCounter = new BlockCounts(0, 0, 0, 0, 0, 0);
 		foreach (var newBlockItemViewModel in newBlockItemViewModels)
@@ -61,7 +61,7 @@ public sealed partial class LiveBlocksView
 				{
 					// Shared lists are told apart by list name; only the list named "3rd Party"
 					// counts toward ShareCount, every other shared list counts as manual.
-					if (sharedIpList.GetIpListName() == "3rd Party")
+					if (sharedIpList.IpListName == "3rd Party")
 					{
 						newCustomCounter = newCustomCounter with { ShareCount = 1 };
 					}
@@ -133,7 +133,7 @@ public sealed partial class LiveBlocksView
 
 			// Sorting needs the grouping root's comparer, so taps before the tree has a grouping
 			// root do nothing.
-			TreeListSorter.SortByColumn<BlockItemViewModel, BlockSortKey>(BlockTree, column, rootItem.GetComparer());
+			TreeListSorter.Sort<LiveBlockViewModel, BlockSortKey>(BlockTree, column, rootItem.GetComparer());
 		}
 	}
 
@@ -299,8 +299,8 @@ public sealed partial class LiveBlocksView
 				return;
 			}
 
-			Context.Row.View.ViewModel.Endpoint.Value.Send(
-				new BlipPardonIPAddressMessageToService(Context.Row.Block.IPRange.GetFirstAddress().ToString(), result.GetValue()));
+			Context.Row.View.ViewModel.Endpoint.Value.SendMessage(
+				new BlipPardonIPAddressMessageToService(Context.Row.Block.IPRange.StartAddress().ToString(), result.GetValue()));
 		}
 	}
 
@@ -333,7 +333,7 @@ public sealed partial class LiveBlocksView
 				return DataFilterResult.Included;
 			}
 
-			if (item is BlockItemViewModel blockItemViewModel)
+			if (item is LiveBlockViewModel blockItemViewModel)
 			{
 				if (blockItemViewModel.Current is not null)
 				{
@@ -348,7 +348,7 @@ public sealed partial class LiveBlocksView
 						{
 							// Mirrors the "3rd Party" split in ProcessCounters, so the filter and
 							// the badge counts group shared lists the same way.
-							if (sharedIpList.GetIpListName() == "3rd Party")
+							if (sharedIpList.IpListName == "3rd Party")
 							{
 								if (result.ShowManual)
 								{
@@ -403,8 +403,8 @@ public sealed partial class LiveBlocksView
 
 	private sealed class CollectionSync
 	{
-		public ReadOnlyObservableCollection<BlockItemViewModel> blocks;
-		public BlockItemViewModel targetBlock;
+		public ReadOnlyObservableCollection<LiveBlockViewModel> blocks;
+		public LiveBlockViewModel targetBlock;
 		public BindingScope scope;
 
 		/// <summary>
@@ -417,7 +417,7 @@ public sealed partial class LiveBlocksView
 			scope.Owner.UpdateCounters(counts);
 		}
 
-		internal bool MatchesIPRange(BlockItemViewModel item)
+		internal bool MatchesIPRange(LiveBlockViewModel item)
 		{
 			return item.Current.IPRange == targetBlock.Current.IPRange;
 		}
@@ -432,13 +432,13 @@ public sealed partial class LiveBlocksView
 	private sealed class RowBuilder
 	{
 		public StackPanel ContentPanel;
-		public BlockEntry Block;
+		public LiveBlock Block;
 		public Border MenuHost;
 		public LiveBlocksView View;
 
 		internal StackPanel BuildRow(string title, string? icon)
 		{
-			var shadow = new ShadowDecorator
+			var shadow = new ActiproSoftware.Windows.Controls.Primitives.ShadowChrome
 			{
 				ShadowOpacity = 0.3,
 				Direction = 270,
@@ -468,7 +468,7 @@ public sealed partial class LiveBlocksView
 			{
 				var iconLabel = new Label
 				{
-					FontFamily = ThemeProvider.PrimaryFont().Value,
+					FontFamily = FontFamilies.PrimaryFont().Value,
 					Content = icon,
 					Padding = new Thickness(0),
 					Width = 16,
@@ -551,7 +551,7 @@ public sealed partial class LiveBlocksView
 			// Each navigation request carries a new id, so repeated clicks send distinct requests.
 			var requestId = Guid.NewGuid();
 			MessageBus.Current.SendMessage(
-				new NodeNavigation.NodeLink(ShareItem.GetSourceId(), requestId, new ShowDetailsMessage(ItemHolder.RowContext.Block.IPRange)),
+				new NodeNavigation.NodeLink(ShareItem.SourceId, requestId, new ShowDetailsMessage(ItemHolder.RowContext.Block.IPRange)),
 				null);
 		}
 	}
@@ -609,12 +609,12 @@ public sealed partial class LiveBlocksView
 			// forgive is sent. Both send every id in Context.BlockIds.
 			if (ForgiveTarget.Item2)
 			{
-				Context.Row.View.ViewModel.Endpoint.Value.Send(
+				Context.Row.View.ViewModel.Endpoint.Value.SendMessage(
 					new BlipForgiveSharedBlockGloballyMessageToService(Context.BlockIds, result.GetValue()));
 				return;
 			}
 
-			Context.Row.View.ViewModel.Endpoint.Value.Send(
+			Context.Row.View.ViewModel.Endpoint.Value.SendMessage(
 				new BlipForgiveSharedBlockLocallyOnlyMessageToService(Context.BlockIds, result.GetValue()));
 		}
 	}
@@ -634,7 +634,7 @@ public sealed partial class LiveBlocksView
 		{
 			// The button gets the command registered for this item's mirrored block id, or none if
 			// no such id is registered, so a stale command never stays attached.
-			if (commands.Item1.TryGetValue(Item.BlockItem.GetMirroredBlockId(), out var command))
+			if (commands.Item1.TryGetValue(Item.BlockItem.MirroredBlockId, out var command))
 			{
 				CommandButton.Command = command;
 				return;

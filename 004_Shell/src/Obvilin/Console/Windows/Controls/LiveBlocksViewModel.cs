@@ -42,7 +42,7 @@ namespace Obvilin.Console.Windows.Controls
         public ImmutableDictionary<Guid, string> BlockListsContents { get; set; }
 
         [Reactive]
-        internal BlocklistActionHandler BlocklistActionHandler { get; set; }
+        internal BlocklistPanel BlocklistActionHandler { get; set; }
 
         [Reactive]
         internal IObservationService DataInterpreterHelper { get; set; }
@@ -124,7 +124,7 @@ namespace Obvilin.Console.Windows.Controls
             Lifetime lifetime)
         {
             // If there is no rule or no identity, the id is an empty string.
-            string id = rule?.GetIdentity()?.Id ?? string.Empty;
+            string id = rule?.Zone?.Id ?? string.Empty;
 
             // Assigning here disposes any previous live-block subscription, so a new hub never
             // leaves two streams feeding the list.
