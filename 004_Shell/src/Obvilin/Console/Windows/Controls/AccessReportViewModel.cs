@@ -77,7 +77,7 @@ namespace Obvilin.Console.Windows.Controls
             // The helpers are read once here so the properties have values before activation.
             // Activation replaces them with each new emission.
             IPInfoContext = rootAndHelpers.Value.IPInfoContext;
-            _translationUtilities = rootAndHelpers.Value.GetTranslationUtilities();
+            _translationUtilities = rootAndHelpers.Value.GetLog();
             DateOnly today = DateOnly.FromDateTime(DateTime.Today);
             ScopeEndDate = today;
             ScopeBeginDate = today.AddDays(-7);
@@ -85,7 +85,7 @@ namespace Obvilin.Console.Windows.Controls
             ScopeSuccess = false;
             ScopeFailure = true;
             TreeNodes = [];
-            _logger.Seal();
+            _logger.Hush();
             #endregion
             // The selection is coerced once so the four setting properties start out as a valid
             // combination. Nothing is published until ReaffirmSettingSelection runs.
@@ -101,7 +101,7 @@ namespace Obvilin.Console.Windows.Controls
                 // service responses, so it takes the same posed-query filtering and mapping.
                 observationsObservable = observationsObservableValue.Switch().Merge(_madeUpObservationsSubject);
                 endpoint
-                    .Subscribe(x => _logger.Report(StringTable.Lookup(-274368430) + x?.GetDisplayName()))
+                    .Subscribe(x => _logger.Log(StringTable.Lookup(-274368430) + x?.DebugConnectionIdentity))
                     .DisposeWith(disposables);
                 SerialDisposable subscriptionSlot = new SerialDisposable();
                 subscriptionSlot.DisposeWith(disposables);
@@ -109,10 +109,10 @@ namespace Obvilin.Console.Windows.Controls
                     .ObserveOn(RxApp.MainThreadScheduler)
                     .Subscribe(rootAndHelper =>
                     {
-                        rootAndHelper.DeconstructMany(out Root root, out ObservationRegistry _, out PeerFilterManager ipInfoContext, out DetectorNameResolver translation);
+                        rootAndHelper.Deconstruct(out Root root, out ObservationRegistry _, out PeerFilterManager ipInfoContext, out DetectorNameResolver translation);
                         _translationUtilities = translation;
                         IPInfoContext = ipInfoContext;
-                        IPAddressComparer ipAddressComparer = IPAddressComparer.GetInstance();
+                        AddressComparer ipAddressComparer = AddressComparer.GetInstance();
                         #region misc
                         // The SerialDisposable disposes the previous blocklist subscription
                         // whenever a new root arrives, so at most one blocklist subscription is
@@ -191,7 +191,7 @@ namespace Obvilin.Console.Windows.Controls
                         {
                             List<ExtraFieldModel> fields = [];
                             foreach ((DetectorExtraFieldInfo f, string translated) in x.ExtraFields.Values
-                                .Select(f => (f, translation.GetFieldLabel(StringTable.Lookup(-274380560), x.Identifier, f.Identifier) ?? f.Identifier))
+                                .Select(f => (f, translation.ResolveExtraFieldName(StringTable.Lookup(-274380560), x.Identifier, f.Identifier) ?? f.Identifier))
                                 .OrderBy(x => x.Item2))
                             {
                                 // A field whose type does not parse is left out of the model. An
@@ -212,7 +212,7 @@ namespace Obvilin.Console.Windows.Controls
                                         fields.Add(new ExtraFieldModel(translated, f.Identifier, type, characteristic, f.SuitableForObservationList == true, null, null));
                                         continue;
                                     }
-                                    EnumeratedValueGroupModel translations = translation.GetTranslationStringsForGroup(StringTable.Lookup(-274380560), x.Identifier, enumeratedValuesGroup.Identifier);
+                                    EnumeratedValueGroupModel translations = translation.ResolveEnumeratedValueGroup(StringTable.Lookup(-274380560), x.Identifier, enumeratedValuesGroup.Identifier);
                                     fields.Add(new ExtraFieldModel(
                                         translated,
                                         f.Identifier,
@@ -224,7 +224,7 @@ namespace Obvilin.Console.Windows.Controls
                                 }
                             }
                             return new DetectorTypeModel(
-                                translation.GetText(StringTable.Lookup(-274380560), x.Identifier) ?? StringTable.Lookup(-274379132) + x.Identifier,
+                                translation.ResolveDetectorName(StringTable.Lookup(-274380560), x.Identifier) ?? StringTable.Lookup(-274379132) + x.Identifier,
                                 x.Identifier,
                                 fields);
                         }
@@ -239,7 +239,7 @@ namespace Obvilin.Console.Windows.Controls
                         {
                             // If the rule matches no time zone, the id becomes the empty string
                             // instead of null.
-                            string zoneId = timeZone?.MatchedToTimeZone()?.Id ?? string.Empty;
+                            string zoneId = timeZone?.Zone?.Id ?? string.Empty;
                             Tzid = zoneId;
                             // Every new time zone replaces the previous mapping subscription, so
                             // observations arriving afterwards are mapped with the new zone id.
@@ -603,7 +603,7 @@ namespace Obvilin.Console.Windows.Controls
         {
             get => _translationUtilities;
         }
-        public ICurrentValue<(ImmutableList<ConditionContext>, ImmutableList<NamedValueGroups>)?> CurrentDetectorInfo => _detectorInfo.AsObservable();
+        public ICurrentValue<(ImmutableList<ConditionContext>, ImmutableList<NamedValueGroups>)?> CurrentDetectorInfo => _detectorInfo.CurrentValue;
         public IObservable<IReadOnlyList<ObservationViewModel>> Observations => _observationViewModels.AsObservable();
         [Reactive]
         public IReadOnlyDictionary<string, DetectorTypeModel> AllDetectorTypeModels
@@ -675,8 +675,8 @@ namespace Obvilin.Console.Windows.Controls
 
                 BlipExtraFieldValue[] extraFields =
                 [
-                    new BlipExtraFieldStringValue(identifier: "auth", value: "basic"),
-                        new BlipExtraFieldLongValue(identifier: "count", value: random.NextDouble() < 0.5d ? 10 : 3)
+                    new BlipExtraFieldStringValue(key: "auth", value: "basic"),
+                        new BlipExtraFieldLongValue(key: "count", value: random.NextDouble() < 0.5d ? 10 : 3)
                 ];
                 string observationTypeIdentifier = "authentication-attempt";
                 bool success = random.NextDouble() < 0.3d;
@@ -691,18 +691,18 @@ namespace Obvilin.Console.Windows.Controls
                     observationTypeIdentifier: observationTypeIdentifier,
                     success: success,
                     username: username,
-                    clientIP: clientIP,
-                    timestamp: dt.AddSeconds(random.Next(0, 60)),
+                    ipAddress: clientIP,
+                    timestampUTC: dt.AddSeconds(random.Next(0, 60)),
                     extraFields,
-                    serverAddress: "10.9.0.0",
-                    obvilinID: 9999000 + k);
+                    countryCode: "10.9.0.0",
+                    observationID: 9999000 + k);
                 observations.Add(observation);
             }
             Guid s = Guid.NewGuid();
             // The query is posed before the response is pushed, so the posed-query filter lets it
             // through. Posing also records the current scope as queried.
             this.PoseQuery(s);
-            _madeUpObservationsSubject.OnNext(new BlipAccessReportResponseMessageFromService(observations: observations, more: false, queryID: s));
+            _madeUpObservationsSubject.OnNext(new BlipAccessReportResponseMessageFromService(observations: observations, moreObservations: false, queryID: s));
             return;
         }
         #endregion
