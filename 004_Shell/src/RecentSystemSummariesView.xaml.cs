@@ -43,12 +43,12 @@ public sealed class SmtpSettingsItem : IPanelDescriptor
 	{
 		// The view gets an 8-unit margin on every side and the parent's context as its
 		// verification source.
-		var sapResult = new Shell.SmtpSettingsView { Margin = new System.Windows.Thickness( 8.0 ), VerificationSourceProperty = sapParent.GetContext() };
+		var sapResult = new Shell.SMTPSettingsView { Margin = new System.Windows.Thickness( 8.0 ), VerificationSourceProperty = sapParent.GetContext() };
 
 		sapResult.ViewModel = new Obvilin.Console.Windows.Controls.SMTPSettingsViewModel(
 			sapParent.GetSessions(),
 			sapParent.GetSelection(),
-			sapParent.GetMessages().__n6930a8dd74964a2aed4aba48<IObservable<BlipVerifySMTPResponseMessageFromService>>( client => client.QueryRecentBlipVerifySMTPResponseMessages( ~BlipVerifySMTPResponseMessageQueryOrder.TimeStampDescending ), sapParent.GetContext() ),
+			sapParent.GetMessages().ToCurrentValue<IObservable<BlipVerifySMTPResponseMessageFromService>>( client => client.GetMessageSequence<BlipVerifySMTPResponseMessageFromService>(), sapParent.GetContext() ),
 			sapParent.GetMessages(),
 			sapParent.GetContext() );
 
@@ -58,7 +58,7 @@ public sealed class SmtpSettingsItem : IPanelDescriptor
 
 		sapResult.ConfigureSaver();
 
-		sapParent.GetContext().ijb( () => { } );
+		sapParent.GetContext().AtEnd( () => { } );
 
 		return sapResult;
 	}
