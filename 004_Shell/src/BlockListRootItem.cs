@@ -1,28 +1,23 @@
 #nullable enable
 using System;
 using System.Collections.ObjectModel;
-using System.Collections.Specialized;
-using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Data;
-using ActiproSoftware.Windows.Controls.Grids;
 using Obvilin.Service.Shared;
 
 /// <summary>
 /// The root item of the global block list's candidates list: its children are the candidates,
-/// kept in the order of the column comparer (by IP address at first), following the view model's
-/// collection until the lifetime ends.
+/// sorted by the tapped column (by IP address at first), following the view model's collection
+/// until the lifetime ends.
 /// </summary>
 internal sealed class BlockListRootItem
 {
-	private readonly ReadOnlyObservableCollection<BlockListCandidate> source;
-	private readonly ColumnComparer<BlockListCandidate, BlockListColumnValue> comparer;
+	private readonly SortedCollection<BlockListCandidate, BlockListColumnValue> sorted;
 
 	public BlockListRootItem(ReadOnlyObservableCollection<BlockListCandidate> source, Lifetime lifetime)
 	{
-		this.source = source;
-		comparer = new ColumnComparer<BlockListCandidate, BlockListColumnValue>(new[]
+		sorted = new SortedCollection<BlockListCandidate, BlockListColumnValue>(new[]
 		{
 			Column(BlockListColumnValue.IPAddress, c => c.GetAddressRange()),
 			Column(BlockListColumnValue.Score, c => c.Score),
@@ -31,41 +26,21 @@ internal sealed class BlockListRootItem
 			Column(BlockListColumnValue.NumberOfBlocks, c => c.NumberOfBlocks),
 			Column(BlockListColumnValue.DNSHostname, c => c.DNSHostname),
 			Column(BlockListColumnValue.CountryCode, c => c.CountryCode),
-			new ColumnComparer<BlockListCandidate, BlockListColumnValue>.Column(BlockListColumnValue.LastUpdated, c => c.GetTimestamp(), new Binding(nameof(BlockListCandidate.LastUpdated)), null),
-			new ColumnComparer<BlockListCandidate, BlockListColumnValue>.Column(BlockListColumnValue.BanActive, c => c.IsEnabled(), null, BanTemplate()),
-		}, BlockListColumnValue.IPAddress, false);
-		INotifyCollectionChanged changes = source;
-		changes.CollectionChanged += OnSourceChanged;
-		comparer.SortChanged += Arrange;
-		lifetime.AtEnd(() =>
-		{
-			changes.CollectionChanged -= OnSourceChanged;
-			comparer.SortChanged -= Arrange;
-		});
-		Arrange();
+			new SortedCollection<BlockListCandidate, BlockListColumnValue>.Column(BlockListColumnValue.LastUpdated, c => c.GetTimestamp(), true, new Binding(nameof(BlockListCandidate.LastUpdated))),
+			new SortedCollection<BlockListCandidate, BlockListColumnValue>.Column(BlockListColumnValue.BanActive, c => c.IsEnabled(), false, null, BanTemplate()),
+		}, BlockListColumnValue.IPAddress, false, source, null);
+		lifetime.AtEnd(sorted.Dispose);
 	}
 
 	/// <summary>
-	/// The candidates in the comparer's order (the tree list reads them as the root's children).
+	/// The candidates in the current order (the tree list reads them as the root's children).
 	/// </summary>
-	public ObservableCollection<BlockListCandidate> Children { get; } = new ObservableCollection<BlockListCandidate>();
+	public ReadOnlyObservableCollection<BlockListCandidate> Children => sorted.GetCollection();
 
-	public ColumnComparer<BlockListCandidate, BlockListColumnValue> GetColumnComparer() => comparer;
+	public SortedCollection<BlockListCandidate, BlockListColumnValue> GetColumnComparer() => sorted;
 
-	private void OnSourceChanged(object? sender, NotifyCollectionChangedEventArgs e) => Arrange();
-
-	private void Arrange()
-	{
-		var sorted = source.OrderBy(c => c, comparer).ToList();
-		Children.Clear();
-		foreach (var candidate in sorted)
-		{
-			Children.Add(candidate);
-		}
-	}
-
-	private static ColumnComparer<BlockListCandidate, BlockListColumnValue>.Column Column(BlockListColumnValue key, Func<BlockListCandidate, IComparable?> read)
-		=> new ColumnComparer<BlockListCandidate, BlockListColumnValue>.Column(key, read, new Binding(key.ToString()), null);
+	private static SortedCollection<BlockListCandidate, BlockListColumnValue>.Column Column(BlockListColumnValue key, Func<BlockListCandidate, IComparable?> read)
+		=> new SortedCollection<BlockListCandidate, BlockListColumnValue>.Column(key, read, true, new Binding(key.ToString()));
 
 	/// <summary>
 	/// An active ban shows a check mark (BanActive2 is Visible only then).

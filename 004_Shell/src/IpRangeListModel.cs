@@ -19,11 +19,11 @@ public sealed class IpRangeListModel
 		var builder = new ColumnBuilder<IpBlockStatus, RangeColumn>(RangeColumn.IpRange, SortDirection.Ascending);
 		builder
 			.AddColumn<IPRange>(RangeColumn.IpRange, e => e.IPRange)
-			.AddColumn<string>(RangeColumn.TriggeredStatus, e => e.TriggeredAsStatus?.IPAddr)
-			.AddColumn<string>(RangeColumn.Expires, e => e.Expires.IPAddr)
-			.AddColumn<string>(RangeColumn.EndedStatus, e => e.EndedAsStatus.GetServerModifier() is string sm
+			.AddColumn<string>(RangeColumn.TriggeredStatus, e => e.TriggeredAsStatus?.GetSortText())
+			.AddColumn<string>(RangeColumn.Expires, e => e.Expires.GetSortText())
+			.AddColumn<string>(RangeColumn.EndedStatus, e => e.EndedAsStatus.Text is string sm
 				? StringTable.Lookup(-274391586) + sm
-				: StringTable.Lookup(-274386792) + e.EndedAsStatus.IPAddr)
+				: StringTable.Lookup(-274386792) + e.EndedAsStatus.GetSortText())
 			.AddColumn<string>(RangeColumn.Country, e => e.CountryCode)
 			.AddColumn<string>(RangeColumn.SortedRule, e => e.SortedFromRule)
 			.AddColumn<string>(RangeColumn.Blocklist, e => e.FromBlocklist)

@@ -22,4 +22,9 @@ public sealed class OptionalTime
     public string? Text { get; }
 
     public ZonedTimestamp? GetZonedTimestamp() => time;
+
+    /// <summary>
+    /// A text that sorts as the times do: the time in round-trip form, else the text shown instead.
+    /// </summary>
+    public string GetSortText() => time is null ? Text ?? string.Empty : time.GetTimestamp().ToString("o", System.Globalization.CultureInfo.InvariantCulture);
 }

@@ -7,11 +7,10 @@ using ActiproSoftware.Windows.Controls.Grids;
 internal static class TreeListSorter
 {
 	/// <summary>
-	/// The comparer sorts by the tapped column (the sort column itself: the other way round); the
-	/// root item that uses the comparer puts its rows in the new order.
+	/// The rows sort by the tapped column (the sort column itself: the other way round).
 	/// </summary>
-	public static void Sort<TItem, TKey>(TreeListView tree, TreeListViewColumn column, ColumnComparer<TItem, TKey> comparer) where TKey : struct
+	public static void Sort<TItem, TKey>(TreeListView tree, TreeListViewColumn column, SortedCollection<TItem, TKey> sorted) where TKey : struct
 	{
-		comparer.SortBy(column);
+		sorted.SortBy(column);
 	}
 }
