@@ -13,7 +13,7 @@ namespace Obvilin.BlipData.ObvilinService.Client
     /// Status of shared blocking: the bucket and the licence-group scope it applies to. Both values
     /// are nullable, so "not yet known" is kept apart from zero or an empty Guid.
     /// </summary>
-    public class SharedBlocksInfoStatusRoot : BlipDataGroup, ICollectionProvider
+    public class SharedBlocksInfoStatusRoot : IHasGroupPath, IHasValueHolder
     {
         public ICurrentValue<long?> BucketID { get; }
         public ICurrentValue<Guid?> LicenseGroupIDScope { get; }
@@ -21,16 +21,18 @@ namespace Obvilin.BlipData.ObvilinService.Client
         /// Both name lists yield the same two names, as this group has no nested groups or hidden
         /// properties.
         /// </summary>
-        IEnumerable<string> BlipDataGroup.GetPropertyNames() { yield return @"BucketID"; yield return @"LicenseGroupIDScope"; }
-        IEnumerable<string> BlipDataGroup.GetAllPropertyNames() { yield return @"BucketID"; yield return @"LicenseGroupIDScope"; }
-        IEnumerable<BlipDataGroup> BlipDataGroup.GetSubGroups() { return Array.Empty<BlipDataGroup>(); }
-        IEnumerable<Type> BlipDataGroup.GetMappedTypes() => Array.Empty<Type>();
+        IEnumerable<string> IHasGroupPath.EnumerateSubItems() { yield return @"BucketID"; yield return @"LicenseGroupIDScope"; }
+        IEnumerable<string> IHasGroupPath.EnumerateProperties() { yield return @"BucketID"; yield return @"LicenseGroupIDScope"; }
+        IEnumerable<IHasGroupPath> IHasGroupPath.EnumerateSubGroups() { return Array.Empty<IHasGroupPath>(); }
+        IEnumerable<Type> IHasGroupPath.EnumerateRelatedShapes() => Array.Empty<Type>();
         /// <summary>
         /// Gives a fresh, unset instance of the same type for callers that must build a group
         /// before filling it in.
         /// </summary>
-        BlipDataGroup BlipDataGroup.CreateEmpty() => new SharedBlocksInfoStatusRoot();
-        bool BlipDataGroup.IsSystemGroup() => false;
+        IHasGroupPath IHasGroupPath.CreateClean() => new SharedBlocksInfoStatusRoot();
+        bool IHasGroupPath.AllowedDuringSetup => false;
+        GroupPath IHasGroupPath.GroupPath { get; }
+        IValueHolder IHasValueHolder.ValueHolder { get; }
         public IBlipDataGroupVisitorDispatcher VisitorDispatcher => Obvilin.BlipData.ObvilinService.Client.SharedBlocksInfoStatusRootVisitorDispatcher.VisitorDispatcher;
     }
 }

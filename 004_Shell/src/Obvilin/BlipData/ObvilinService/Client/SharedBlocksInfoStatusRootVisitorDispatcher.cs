@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 
 namespace Obvilin.BlipData.ObvilinService.Client
@@ -15,7 +16,7 @@ namespace Obvilin.BlipData.ObvilinService.Client
         /// <summary>
         /// No nested groups exist, so this always returns null for any name.
         /// </summary>
-        public (BlipDataGroup Group, Obvilin.Service.Shared.BlipData.IBlipDataGroupVisitorDispatcher VisitorDispatcher)? FindSubGroup(BlipDataGroup currentGroup, string group)
+        public (Obvilin.Service.Shared.IHasGroupPath group, Obvilin.Service.Shared.BlipData.IBlipDataGroupVisitorDispatcher dispatcher)? FindSubGroup(Obvilin.Service.Shared.IHasGroupPath currentGroup, string group)
         {
             return null;
         }
@@ -23,26 +24,26 @@ namespace Obvilin.BlipData.ObvilinService.Client
         /// Visits BucketID and then LicenseGroupIDScope; groups of any other type are skipped
         /// without error.
         /// </summary>
-        public void VisitProperties(BlipDataGroup currentGroup, Obvilin.Service.Shared.BlipData.IBlipDataGroupPropertyVisitorDispatcher propertyVisitor, Obvilin.Service.Shared.BlipData.IBlipDataGroupPropertyVisitorDispatcherModelValues values)
+        public void VisitProperties(Obvilin.Service.Shared.IHasGroupPath currentGroup, Obvilin.Service.Shared.BlipData.IBlipDataGroupPropertyVisitorDispatcher propertyVisitor, Obvilin.Service.Shared.BlipData.IBlipDataGroupPropertyVisitorDispatcherModelValues values)
         {
             switch (currentGroup)
             {
                 case SharedBlocksInfoStatusRoot g:
-                    // The lens reads and writes through the ObservableValue, so null passes
-                    // through in both directions and a set notifies observers.
-                    propertyVisitor.VisitLongProperty<SharedBlocksInfoStatusRoot>(currentGroup, g, Obvilin.Service.Shared.BlipData.LensPropLong<SharedBlocksInfoStatusRoot>.Create(g, "BucketID", () => g.BucketID.Value, (v) => g.BucketID.Value = v), values);
-                    propertyVisitor.VisitGuidProperty<SharedBlocksInfoStatusRoot>(currentGroup, g, Obvilin.Service.Shared.BlipData.LensPropGuid<SharedBlocksInfoStatusRoot>.Create(g, "LicenseGroupIDScope", () => g.LicenseGroupIDScope.Value, (v) => g.LicenseGroupIDScope.Value = v), values);
+                    // The lens reads the current value and writes through the group's value
+                    // holder, so null passes through in both directions and a set notifies observers.
+                    propertyVisitor.VisitLongProperty<SharedBlocksInfoStatusRoot>(currentGroup, g, Obvilin.Service.Shared.BlipData.LensPropLong<SharedBlocksInfoStatusRoot>.Create(g, "BucketID", () => g.BucketID.Value, (v) => ((Obvilin.Service.Shared.IHasValueHolder)g).ValueHolder.GetMutableValue<long?>("BucketID").Update(v)), values);
+                    propertyVisitor.VisitGuidProperty<SharedBlocksInfoStatusRoot>(currentGroup, g, Obvilin.Service.Shared.BlipData.LensPropGuid<SharedBlocksInfoStatusRoot>.Create(g, "LicenseGroupIDScope", () => g.LicenseGroupIDScope.Value, (v) => ((Obvilin.Service.Shared.IHasValueHolder)g).ValueHolder.GetMutableValue<Guid?>("LicenseGroupIDScope").Update(v)), values);
                     break;
             }
         }
-        public IEnumerable<(BlipDataGroup Group, Obvilin.Service.Shared.BlipData.IBlipDataGroupVisitorDispatcher VisitorDispatcher)> EnumerateSubGroups(BlipDataGroup currentGroup)
+        public IEnumerable<(Obvilin.Service.Shared.IHasGroupPath group, Obvilin.Service.Shared.BlipData.IBlipDataGroupVisitorDispatcher dispatcher)> EnumerateSubGroups(Obvilin.Service.Shared.IHasGroupPath currentGroup)
         {
             yield break;
         }
         /// <summary>
         /// Exact, case-sensitive name match; any other name visits nothing.
         /// </summary>
-        public void VisitSpecificProperty(BlipDataGroup currentGroup, string propertyName, Obvilin.Service.Shared.BlipData.IBlipDataGroupPropertyVisitorDispatcher propertyVisitor, Obvilin.Service.Shared.BlipData.IBlipDataGroupPropertyVisitorDispatcherModelValues values)
+        public void VisitSpecificProperty(Obvilin.Service.Shared.IHasGroupPath currentGroup, string propertyName, Obvilin.Service.Shared.BlipData.IBlipDataGroupPropertyVisitorDispatcher propertyVisitor, Obvilin.Service.Shared.BlipData.IBlipDataGroupPropertyVisitorDispatcherModelValues values)
         {
             switch (currentGroup)
             {
@@ -51,12 +52,12 @@ namespace Obvilin.BlipData.ObvilinService.Client
                     // lookup by name and full enumeration will disagree.
                     if (propertyName == "BucketID")
                     {
-                        propertyVisitor.VisitLongProperty<SharedBlocksInfoStatusRoot>(currentGroup, g, Obvilin.Service.Shared.BlipData.LensPropLong<SharedBlocksInfoStatusRoot>.Create(g, "BucketID", () => g.BucketID.Value, (v) => g.BucketID.Value = v), values);
+                        propertyVisitor.VisitLongProperty<SharedBlocksInfoStatusRoot>(currentGroup, g, Obvilin.Service.Shared.BlipData.LensPropLong<SharedBlocksInfoStatusRoot>.Create(g, "BucketID", () => g.BucketID.Value, (v) => ((Obvilin.Service.Shared.IHasValueHolder)g).ValueHolder.GetMutableValue<long?>("BucketID").Update(v)), values);
                         break;
                     }
                     if (propertyName == "LicenseGroupIDScope")
                     {
-                        propertyVisitor.VisitGuidProperty<SharedBlocksInfoStatusRoot>(currentGroup, g, Obvilin.Service.Shared.BlipData.LensPropGuid<SharedBlocksInfoStatusRoot>.Create(g, "LicenseGroupIDScope", () => g.LicenseGroupIDScope.Value, (v) => g.LicenseGroupIDScope.Value = v), values);
+                        propertyVisitor.VisitGuidProperty<SharedBlocksInfoStatusRoot>(currentGroup, g, Obvilin.Service.Shared.BlipData.LensPropGuid<SharedBlocksInfoStatusRoot>.Create(g, "LicenseGroupIDScope", () => g.LicenseGroupIDScope.Value, (v) => ((Obvilin.Service.Shared.IHasValueHolder)g).ValueHolder.GetMutableValue<Guid?>("LicenseGroupIDScope").Update(v)), values);
                         break;
                     }
                     break;
