@@ -29,7 +29,7 @@ public sealed class ValidationStatus
 /// A form's validation: the failure of each field that has one, the fields the form marks (the
 /// caller's choice: filled, required or checked fields), and a token of the inputs it was built from.
 /// </summary>
-public sealed record ValidationReport<TField, TError>(IReadOnlyDictionary<TField, TError> Errors, ImmutableHashSet<TField> InvalidFields, EqualityToken? statusMirror) where TField : notnull;
+public sealed partial record ValidationReport<TField, TError>(IReadOnlyDictionary<TField, TError> Errors, ImmutableHashSet<TField> InvalidFields, EqualityToken? statusMirror) where TField : notnull;
 
 /// <summary>
 /// A view whose fields are validated by field and failure kind.

@@ -68,7 +68,7 @@ namespace Obvilin.Console.Windows.Controls
 
             // These subscriptions exist only while the view is active. SubmitCommand stays null
             // until the first activation and is replaced on each later one.
-            this.WhenActivated(cd =>
+            this.WhenActivated((CompositeDisposable cd) =>
             {
                 // Validation results of the fields
                 this.WhenAnyValue(
@@ -128,10 +128,10 @@ namespace Obvilin.Console.Windows.Controls
                         }
 
                         // Mark e-mail fields as invalid
-                        if (email != null && !EmailValidator.IsValid(email)) { results[ValidationField.Email] = ValidationError2.Invalid; }
+                        if (email != null && !EmailValidator.EmailAddressLooksActual(email)) { results[ValidationField.Email] = ValidationError2.Invalid; }
                         // The format check runs after the length check, so an over-long address
                         // that also fails the format reports Invalid.
-                        if (emailConfirm != null && !EmailValidator.IsValid(emailConfirm)) { results[ValidationField.EmailConfirm] = ValidationError2.Invalid; }
+                        if (emailConfirm != null && !EmailValidator.EmailAddressLooksActual(emailConfirm)) { results[ValidationField.EmailConfirm] = ValidationError2.Invalid; }
 
                         // Mark fields as not matching
                         foreach (var (field1, field2, fieldEnum1, fieldEnum2) in new (string, string, ValidationField, ValidationField)[]
