@@ -4,9 +4,9 @@ using Obvilin.Console.Windows.Controls;
 /// <summary>
 /// Empty code-behind; the view is bound through the ReactiveUI generic base.
 /// </summary>
-public class RegisterAccountView : ReactiveUserControl<RegisterAccountViewModel>
+public class RegisterAccountViewBase : ReactiveUserControl<RegisterAccountViewModel>
 {
-    public RegisterAccountView()
+    public RegisterAccountViewBase()
     {
     }
 }

@@ -1,4 +1,5 @@
 using ReactiveUI;
+using Obvilin.Backend.Client;
 using System.Windows;
 using System;
 using System.Windows.Markup;
@@ -20,7 +21,7 @@ namespace Shell
             ViewModel = contentView.ViewModel;
         }
 
-        public void ForwardCallback(Action<RegistrationOutcome?> a) => contentView.SetSubmitHandler(a);
+        public void ForwardCallback(Action<DirectoryAccountCreateOutcome?> a) => contentView.SetSubmitHandler(a);
 
         public Action CompletedCallback
         {

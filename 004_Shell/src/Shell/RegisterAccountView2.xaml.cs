@@ -9,12 +9,14 @@ namespace Shell {
     using System.Threading.Tasks;
     using System.Windows;
     using System.Windows.Controls;
+    using Obvilin.Backend.Client;
+    using Obvilin.Console.Common;
 
 
     /// <summary>
     /// RegisterAccountView2
     /// </summary>
-    public sealed partial class RegisterAccountView2 : RegisterAccountView, IControlBinding<Obvilin.Console.Windows.Controls.RegisterAccountViewModel.ValidationField, Obvilin.Console.Windows.Controls.RegisterAccountViewModel.ValidationError2>, ICriteriaView {
+    public sealed partial class RegisterAccountView2 : global::RegisterAccountViewBase, IControlBinding<Obvilin.Console.Windows.Controls.RegisterAccountViewModel.ValidationField, Obvilin.Console.Windows.Controls.RegisterAccountViewModel.ValidationError2>, ICriteriaView {
 
         private Window? ownerWindow;
 
@@ -22,7 +24,7 @@ namespace Shell {
 
         private Action loginCompleted;
 
-        private Action<RegistrationOutcome?>? resultHandler;
+        private Action<DirectoryAccountCreateOutcome?>? resultHandler;
 
         /// <summary>
         /// Code-behind for the sign-up panel. In design mode the constructor stops after
@@ -50,7 +52,7 @@ namespace Shell {
                 // handle at a time.
                 act = (isFocused) => {
                     if (isFocused) {
-                        pfc = this.viewBinder.TrackItem($"", default(LoadMode), null);
+                        pfc = this.viewBinder.TrackItem($"", default(TrackingKind), null);
                     }
                     else {
                         pfc?.Dispose();
@@ -80,15 +82,15 @@ namespace Shell {
         /// NullLogger, so nothing from this request is logged. A null response becomes a null
         /// outcome and is not thrown as an error.
         /// </summary>
-        private async Task<RegistrationOutcome?> SubmitRegistrationAsync() {
-            MessageWrapper? awt;
-            RegistrationOutcome? res;
-            awt = await ((new HttpDataClient((new JsonHttpTransport()), (new StringPair(App.Current().GetPlatform().eak(), App.Current().GetPlatform().eal())), Microsoft.Extensions.Logging.Abstractions.NullLogger.Instance).ExecuteAsync((new NamedItem(this.ViewModel.Email, this.ViewModel.Name, this.ViewModel.Password)))));
-            res = (awt == null ? default(RegistrationOutcome?) : awt.Payload);
+        private async Task<DirectoryAccountCreateOutcome?> SubmitRegistrationAsync() {
+            DirectoryAccountCreateResponseModel? awt;
+            DirectoryAccountCreateOutcome? res;
+            awt = await ((new ObvilinRealAccountService((new JsonHttpTransport()), (new StringPair(App.Current().GetPlatform().DirectoryServer, App.Current().GetPlatform().DirectoryServer)), Microsoft.Extensions.Logging.Abstractions.NullLogger.Instance).RegisterAccount((new DirectoryAccountCreateRequestModel(this.ViewModel.Email, this.ViewModel.Password, this.ViewModel.Name)))));
+            res = (awt == null ? default(DirectoryAccountCreateOutcome?) : awt.Outcome);
             return res;
         }
 
-        private void HandleRegistrationResult(RegistrationOutcome? outcome) {
+        private void HandleRegistrationResult(DirectoryAccountCreateOutcome? outcome) {
             {
                 // A pending handler set by SetSubmitHandler is used once and cleared before it
                 // runs. Only that one result goes to it, and it replaces all the dialogs below.
@@ -102,13 +104,13 @@ namespace Shell {
                 // A null outcome means no payload came back from the service. It gets a generic
                 // message and no confirmation window.
                 if (!outcome.HasValue) {
-                    DialogHelper.gec(StringTable.Lookup(-274402703));
+                    MessageBoxHelper.Show(null, StringTable.Lookup(-274402703));
                     return;
                 }
 
                 switch (outcome.Value) {
-                    case RegistrationOutcome.Success: {
-                        DialogHelper.gec($"{StringTable.Lookup(-274402688)}{this.ViewModel.Email}{StringTable.Lookup(-274384676)}");
+                    case DirectoryAccountCreateOutcome.Success: {
+                        MessageBoxHelper.Show(null, $"{StringTable.Lookup(-274402688)}{this.ViewModel.Email}{StringTable.Lookup(-274384676)}");
 
                         // The confirmation window is owned by OwnerWindow when it is set.
                         // Otherwise it uses the owner of the window that hosts this view, and that
@@ -172,27 +174,27 @@ namespace Shell {
                     }
                         break;
 
-                    case RegistrationOutcome.WeakPassword: {
-                        DialogHelper.gec($"{StringTable.Lookup(-274428643)}");
+                    case DirectoryAccountCreateOutcome.ErrorPasswordStrength: {
+                        MessageBoxHelper.Show(null, $"{StringTable.Lookup(-274428643)}");
                     }
                         break;
 
-                    case RegistrationOutcome.Conflict: {
-                        DialogHelper.gec($"{StringTable.Lookup(-274428586)}");
+                    case DirectoryAccountCreateOutcome.ErrorEmailConflict: {
+                        MessageBoxHelper.Show(null, $"{StringTable.Lookup(-274428586)}");
                     }
                         break;
 
-                    case RegistrationOutcome.NotFound: {
-                        DialogHelper.gec($"{this.ViewModel.Email}{StringTable.Lookup(-274428492)}");
+                    case DirectoryAccountCreateOutcome.ErrorEmailValidation: {
+                        MessageBoxHelper.Show(null, $"{this.ViewModel.Email}{StringTable.Lookup(-274428492)}");
                     }
                         break;
 
-                    case RegistrationOutcome.Error: {
-                        DialogHelper.gec($"{StringTable.Lookup(-274428432)}");
+                    case DirectoryAccountCreateOutcome.ErrorParameterLength: {
+                        MessageBoxHelper.Show(null, $"{StringTable.Lookup(-274428432)}");
                     }
                         break;
 
-                    // Any enum value not listed here throws, so a new RegistrationOutcome member
+                    // Any enum value not listed here throws, so a new DirectoryAccountCreateOutcome member
                     // needs a case of its own.
                     default: {
                         throw new ArgumentOutOfRangeException();
@@ -238,7 +240,7 @@ namespace Shell {
         /// The handler is stored before the submit button is invoked. This way the result of that
         /// submission reaches the handler and not the default dialogs.
         /// </summary>
-        public void SetSubmitHandler(Action<RegistrationOutcome?> handler) {
+        public void SetSubmitHandler(Action<DirectoryAccountCreateOutcome?> handler) {
             {
                 this.resultHandler = handler;
 

@@ -10,6 +10,7 @@ using System.Collections.Generic;
 using System.Collections.Immutable;
 using DynamicData;
 using ReactiveUI.Fody.Helpers;
+using Obvilin.Backend.Client;
 
 namespace Obvilin.Console.Windows.Controls
 {
@@ -49,13 +50,13 @@ namespace Obvilin.Console.Windows.Controls
         private int _causedValidationCounter;
         private int CausedValidationCounter { get { return _causedValidationCounter; } set { this.RaiseAndSetIfChanged(ref _causedValidationCounter, value); } }
 
-        public Func<Task<RegistrationOutcome?>> Submitter { get; set; }
-        public ReactiveCommand<Unit, RegistrationOutcome?> SubmitCommand { get; private set; }
+        public Func<Task<DirectoryAccountCreateOutcome?>> Submitter { get; set; }
+        public ReactiveCommand<Unit, DirectoryAccountCreateOutcome?> SubmitCommand { get; private set; }
         /// <summary>
         /// Submitter must be assigned before the command runs; the outcome it returns is passed
         /// through unchanged.
         /// </summary>
-        private async Task<RegistrationOutcome?> Submit() => await Submitter();
+        private async Task<DirectoryAccountCreateOutcome?> Submit() => await Submitter();
 
         [ObservableAsProperty]
         public ValidationReport<ValidationField, ValidationError2> ValidationResults { get; }

@@ -6,6 +6,7 @@ using System.Reactive.Linq;
 using System.Reactive.Disposables;
 using System.Collections.Immutable;
 using System.Linq;
+using Obvilin.Backend.Client;
 
 namespace Obvilin.Console.Windows.Windows;
 public partial class AccountEmailValidateViewModel : ReactiveObject, IActivatableViewModel
@@ -54,7 +55,7 @@ public partial class AccountEmailValidateViewModel : ReactiveObject, IActivatabl
 
             // The initial value is skipped, so the command stays disabled until the first report
             // arrives; a null report also counts as invalid.
-            var canActivate = this.ObservableForProperty(static x => x.ValidationResults, false, true).Select(static a => a.Value?.IsValid ?? false);
+            var canActivate = this.ObservableForProperty(static x => x.ValidationResults, false, true).Select(static a => a.Value?.Success ?? false);
 
             ActivateCommand = ReactiveCommand.CreateFromTask<ActivateRequest?, bool?>(async specificParameters =>
             {
@@ -62,7 +63,7 @@ public partial class AccountEmailValidateViewModel : ReactiveObject, IActivatabl
                 // null, so callers can tell a cancel from a failure.
                 switch(await ActivateInteraction.Handle(specificParameters ?? new(Email, AccountValidationCode)))
                 {
-                case ActivationResult.Success:
+                case DirectoryAccountValidateEmailOutcome.Success:
                     return true;
                 case null:
                     return null;
@@ -75,7 +76,7 @@ public partial class AccountEmailValidateViewModel : ReactiveObject, IActivatabl
 
     public ReactiveCommand<ActivateRequest?, bool?> ActivateCommand { get; private set; }
 
-    public Interaction<ActivateRequest, ActivationResult?> ActivateInteraction { get; } = new();
+    public Interaction<ActivateRequest, DirectoryAccountValidateEmailOutcome?> ActivateInteraction { get; } = new();
 
     public Action<CompletionResult?>? WhenDoneAction { get; set; }
 
