@@ -144,7 +144,7 @@ internal partial interface IUpgradeService : IUdpAnnouncementReceiverLicenseGrou
 /// <summary>
 /// The licence database over the directory and the app data store.
 /// </summary>
-internal sealed class UpgradeService : IUpgradeService
+internal sealed partial class UpgradeService : IUpgradeService
 {
     private readonly RemoteApiClient directory;
     private readonly AppDataStore store;

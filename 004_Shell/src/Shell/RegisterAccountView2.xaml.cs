@@ -123,11 +123,11 @@ namespace Shell {
                         wnd.ViewModel.Email = this.ViewModel.Email;
                         var email = this.ViewModel.Email;
                         var password = this.ViewModel.Password;
-                        var provider = (App.Current().GetActivityTracker().olm());
+                        var provider = (App.Current().GetActivityTracker().GetPendingSignUps());
                         // The invite is created with an expiry two days after the current UTC
                         // time. For example, a sign-up at 10:00 UTC on one day expires at 10:00
                         // UTC two days later.
-                        var invite = (provider.owp(email, password, (DateTime.UtcNow) + (TimeSpan.FromDays(2))));
+                        var invite = (provider.Add(email, password, (DateTime.UtcNow) + (TimeSpan.FromDays(2))));
 
                         // RegistrationStarted is invoked with no null check. The delegate must be
                         // assigned before a successful registration reaches this point.
@@ -140,7 +140,7 @@ namespace Shell {
                                 // user picks ChangePassword or ContinueKeyholderSetup. Any other
                                 // choice leaves the confirmation window open and calls nothing on
                                 // the provider.
-                                provider.owq(invite);
+                                provider.Remove(invite);
 
                                 LoginAccountView? wd2 = new LoginAccountView();
 

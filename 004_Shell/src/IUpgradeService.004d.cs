@@ -13,3 +13,18 @@ internal partial interface IUpgradeService
         InfoSource<AppDataStore.LicenseGroupInfo> GroupSource { get; }
     }
 }
+
+internal partial interface IUpgradeService
+{
+    /// <summary>
+    /// The sign-ups waiting for their first sign-in.
+    /// </summary>
+    PendingSignUps GetPendingSignUps();
+}
+
+internal sealed partial class UpgradeService
+{
+    private readonly PendingSignUps pendingSignUps = new();
+
+    public PendingSignUps GetPendingSignUps() => pendingSignUps;
+}
