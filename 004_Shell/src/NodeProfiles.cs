@@ -4,7 +4,7 @@ using System;
 /// What the console shows for a node besides its ID: its name, the owner's label and nickname,
 /// and a colour. Updates work on a clone, so a published profile never changes.
 /// </summary>
-internal sealed class DemoProfile
+internal sealed partial class DemoProfile
 {
     private string? label;
     private string? nickname;

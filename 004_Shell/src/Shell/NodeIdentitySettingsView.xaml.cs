@@ -165,7 +165,7 @@ public sealed partial class NodeIdentitySettingsView : ViewBase
 
             if (window is not null)
             {
-                var windowHandle = WindowOwnerHelper.GetWindowHandle(window);
+                var windowHandle = WindowOwnerHelper.FromWindow(window);
 
                 if (windowHandle is not null)
                 {

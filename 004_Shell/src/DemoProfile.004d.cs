@@ -1,0 +1,4 @@
+internal sealed partial class DemoProfile
+{
+    public HexColor? GetColor() => color;
+}
