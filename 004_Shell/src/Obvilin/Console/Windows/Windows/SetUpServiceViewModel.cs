@@ -20,7 +20,7 @@ public partial class SetUpServiceViewModel : ReactiveObject, IActivatableViewMod
         Activator = new();
         ServiceName = "Local";
 
-        this.WhenActivated(cd =>
+        this.WhenActivated((System.Reactive.Disposables.CompositeDisposable cd) =>
         {
             var validate = this.WhenAnyValue(static model => model.PairingKey, static pairingStr => 
             {
