@@ -34,16 +34,16 @@ public sealed class EntryRowViewModel : ViewModelBase, INotifyPropertyChanged
     private readonly bool _isActualGroup;
     private readonly Guid? _groupID_mostlyUsefulIfActualGroup;
 
-    internal EntryRowViewModel(ConnectionEvent connectionEvent, IObservableList<EndpointItemViewModel> collection, IUpgradeService upgradeService, ColumnBuilder<EntryRowViewModel, ColumnKey> owningView, InAppLogger reportSink)
+    internal EntryRowViewModel(EndpointAccountGroup connectionEvent, IObservableList<EndpointItemViewModel> collection, IUpgradeService upgradeService, ColumnBuilder<EntryRowViewModel, ColumnKey> owningView, InAppLogger reportSink)
     {
         _reportSink = reportSink;
         // Instance counter is not thread-safe; it is only used to tag report lines.
         _debug_instanceNumber = _debug_instanceCount++;
-        _reportSink.Report($"EntryStorage_Render #{_debug_instanceNumber}: Created instance of {connectionEvent}");
+        _reportSink.Log($"EntryStorage_Render #{_debug_instanceNumber}: Created instance of {connectionEvent}");
 
         // Only events with a non-default kind carry licence info; those mark the row as a real
         // group with an id, otherwise GroupID stays null.
-        LicenseInfo? licenseInfo = connectionEvent.GetKind() != default ? connectionEvent.GetLicenseInfo() : null;
+        AccountAndLicenseGroup? licenseInfo = connectionEvent.Type != default ? connectionEvent.GroupInfo : null;
         if (licenseInfo != null)
         {
             _isActualGroup = true;
@@ -66,14 +66,14 @@ public sealed class EntryRowViewModel : ViewModelBase, INotifyPropertyChanged
             owningView.ForItems<EndpointItemViewModel>()
                 .SortBy(ColumnKey.Name, skk => skk.EffectiveNameForSortingAndCopying)
                 .SortBy(ColumnKey.BlockDetail, skk => skk.BlockDetail)
-                .SortBy(ColumnKey.EngineStatus, skk => skk.EngineStartedLampStatus.Value.GetDisplay().Text)
-                .SortBy(ColumnKey.LicenseStatus, skk => skk.LicenseStatusData.Value.ToDisplayString())
+                .SortBy(ColumnKey.EngineStatus, skk => skk.EngineStartedLampStatus.Value.GetLampStatus().Text)
+                .SortBy(ColumnKey.LicenseStatus, skk => skk.LicenseStatusData.Value.BuildDescription())
                 .SortBy(ColumnKey.OSDetail, skk => skk.OSDetail)
                 .SortBy(ColumnKey.VersionDetail, skk => skk.VersionDetail)
                 .SortBy(ColumnKey.IPv4Address, skk => skk.IPv4Address)
                 .SortBy(ColumnKey.IPv6Address, skk => skk.IPv6Address)
                 .SortBy(ColumnKey.MachineName, skk => skk.MachineName)
-                .SortBy(ColumnKey.LampStatus, skk => skk.LampStatus.Value.GetDisplay().Text)
+                .SortBy(ColumnKey.LampStatus, skk => skk.LampStatus.Value.GetLampStatus().Text)
                 .BindEx(entriesCollection, changes => changes.AutoRefreshOnObservable(ii => ii.WhenAnyPropertyChanged()));
 
         // Cast through object because ConnectionEvent is not statically known to implement
@@ -120,7 +120,7 @@ public sealed class EntryRowViewModel : ViewModelBase, INotifyPropertyChanged
         bRun.SetBinding(Run.TextProperty, new Binding(nameof(OnlyGroupName)) { Mode = BindingMode.OneWay });
         xRun.SetBinding(Run.TextProperty, new Binding(nameof(GroupAccountNameDivider)) { Mode = BindingMode.OneWay });
 
-        var itemsCountCircle = new BadgeControl()
+        var itemsCountCircle = new BadgeCounter()
         {
             VerticalAlignment = VerticalAlignment.Center,
             Margin = new Thickness(4, 0, 0, 0)
@@ -164,7 +164,7 @@ public sealed class EntryRowViewModel : ViewModelBase, INotifyPropertyChanged
     private void LoadSuccessfulCachedValues()
     {
         // Only reports current state; called after construction and after each name update.
-        _reportSink.Report($"EntryStorage_Render #{_debug_instanceNumber}: About to load last-resort cached values with GroupID: {GroupID}, IsActualGroup: {IsActualGroup}, _onlyGroupName: {OnlyGroupName}, _onlyAccountName: {OnlyAccountName}");
+        _reportSink.Log($"EntryStorage_Render #{_debug_instanceNumber}: About to load last-resort cached values with GroupID: {GroupID}, IsActualGroup: {IsActualGroup}, _onlyGroupName: {OnlyGroupName}, _onlyAccountName: {OnlyAccountName}");
     }
 
 
@@ -276,7 +276,7 @@ public sealed class EntryRowViewModel : ViewModelBase, INotifyPropertyChanged
         // of the id, so the row still shows something until the account resolves.
         string onlyAccountName = account.IsUnavailable()
             ? StringTable.Lookup(-274402225) + account.GetId().ToString().Substring(0, 4) + "...)"
-            : account.Value.Name + StringTable.Lookup(-274395872) + account.Value.GetDetail();
+            : account.Value.Name + StringTable.Lookup(-274395872) + account.Value.GetEmail();
         // Four-character prefix of the id labels an unavailable group; Substring(0, 4) throws if
         // GetId().ToString() is shorter than four characters.
         string onlyGroupName = group.IsUnavailable()

@@ -70,12 +70,12 @@ public sealed class GroupTreeAdapter : TreeListBoxItemAdapter
     {
         if (b is agz licenseGroupList)
         {
-            return licenseGroupList.SortedGroupView.oxk();
+            return licenseGroupList.SortedGroupView.GetCollection();
         }
 
         if (b is EntryRowViewModel guidNode)
         {
-            return guidNode.SortedView.oxk();
+            return guidNode.SortedView.GetCollection();
         }
         // Null means that the item supplies no children.
         return null;
