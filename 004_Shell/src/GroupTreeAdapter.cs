@@ -4,9 +4,9 @@ using ActiproSoftware.Windows.Controls.Grids;
 
 public sealed class GroupTreeAdapter : TreeListBoxItemAdapter
 {
-    private readonly kr expansionState;
+    private readonly Obvilin.Console.Common.SimpleSettings expansionState;
 
-    internal GroupTreeAdapter(kr expansionState)
+    internal GroupTreeAdapter(Obvilin.Console.Common.SimpleSettings expansionState)
     {
         this.expansionState = expansionState;
     }
@@ -14,7 +14,7 @@ public sealed class GroupTreeAdapter : TreeListBoxItemAdapter
     public override bool CanHaveChildren(TreeListBox a, object b)
     {
         // Only group lists and entry rows can expand; every other item is a leaf.
-        return b is agz || b is EntryRowViewModel;
+        return b is LicenseGroupList || b is EntryRowViewModel;
     }
 
     /// <summary>
@@ -33,14 +33,14 @@ public sealed class GroupTreeAdapter : TreeListBoxItemAdapter
     public override bool GetIsExpanded(TreeListBox a, object b)
     {
         // Group lists are always shown expanded, and their state is not stored.
-        if (b is agz)
+        if (b is LicenseGroupList)
         {
             return true;
         }
 
         if (b is EntryRowViewModel guidNode)
         {
-            return this.expansionState.fxs(GroupTreeAdapter.GetExpansionKey(guidNode.GroupID));
+            return this.expansionState.UIExpandedLicenseGroupIDs.Contains(GroupTreeAdapter.GetExpansionKey(guidNode.GroupID));
         }
 
         return false;
@@ -57,18 +57,18 @@ public sealed class GroupTreeAdapter : TreeListBoxItemAdapter
 
             if (c)
             {
-                this.expansionState.fxt(key);
+                this.expansionState.UIExpandedLicenseGroupIDs = this.expansionState.UIExpandedLicenseGroupIDs.Add(key);
             }
             else
             {
-                this.expansionState.fxu(key);
+                this.expansionState.UIExpandedLicenseGroupIDs = this.expansionState.UIExpandedLicenseGroupIDs.Remove(key);
             }
         }
     }
 
     public override IEnumerable GetChildren(TreeListBox a, object b)
     {
-        if (b is agz licenseGroupList)
+        if (b is LicenseGroupList licenseGroupList)
         {
             return licenseGroupList.SortedGroupView.GetCollection();
         }
