@@ -269,7 +269,7 @@ public sealed class ConfigMessage : MessageBase2
 /// <summary>
 /// The property changes of one view-model type.
 /// </summary>
-internal static class ChangeStream<T>
+internal static partial class ChangeStream<T>
 {
     /// <summary>
     /// Runs the type's static set-up before the first instance exists.

@@ -447,6 +447,7 @@ public sealed class NodeConnectionViewModel : Endpoint, INotifyPropertyChanged
     protected void RaisePropertyChanged(string? propertyName)
     {
         PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(propertyName));
+        ChangeStream<NodeConnectionViewModel>.Get().Publish(this, propertyName);
     }
 
     #endregion
