@@ -10,6 +10,7 @@ using System.Collections.Generic;
 using System.Collections.Immutable;
 using DynamicData;
 using ReactiveUI.Fody.Helpers;
+using Obvilin.Backend.Client;
 
 namespace Obvilin.Console.Windows.Controls
 {
@@ -49,13 +50,13 @@ namespace Obvilin.Console.Windows.Controls
         private int _causedValidationCounter;
         private int CausedValidationCounter { get { return _causedValidationCounter; } set { this.RaiseAndSetIfChanged(ref _causedValidationCounter, value); } }
 
-        public Func<Task<RegistrationOutcome?>> Submitter { get; set; }
-        public ReactiveCommand<Unit, RegistrationOutcome?> SubmitCommand { get; private set; }
+        public Func<Task<DirectoryAccountCreateOutcome?>> Submitter { get; set; }
+        public ReactiveCommand<Unit, DirectoryAccountCreateOutcome?> SubmitCommand { get; private set; }
         /// <summary>
         /// Submitter must be assigned before the command runs; the outcome it returns is passed
         /// through unchanged.
         /// </summary>
-        private async Task<RegistrationOutcome?> Submit() => await Submitter();
+        private async Task<DirectoryAccountCreateOutcome?> Submit() => await Submitter();
 
         [ObservableAsProperty]
         public ValidationReport<ValidationField, ValidationError2> ValidationResults { get; }
@@ -68,7 +69,7 @@ namespace Obvilin.Console.Windows.Controls
 
             // These subscriptions exist only while the view is active. SubmitCommand stays null
             // until the first activation and is replaced on each later one.
-            this.WhenActivated(cd =>
+            this.WhenActivated((CompositeDisposable cd) =>
             {
                 // Validation results of the fields
                 this.WhenAnyValue(
@@ -128,10 +129,10 @@ namespace Obvilin.Console.Windows.Controls
                         }
 
                         // Mark e-mail fields as invalid
-                        if (email != null && !EmailValidator.IsValid(email)) { results[ValidationField.Email] = ValidationError2.Invalid; }
+                        if (email != null && !EmailValidator.EmailAddressLooksActual(email)) { results[ValidationField.Email] = ValidationError2.Invalid; }
                         // The format check runs after the length check, so an over-long address
                         // that also fails the format reports Invalid.
-                        if (emailConfirm != null && !EmailValidator.IsValid(emailConfirm)) { results[ValidationField.EmailConfirm] = ValidationError2.Invalid; }
+                        if (emailConfirm != null && !EmailValidator.EmailAddressLooksActual(emailConfirm)) { results[ValidationField.EmailConfirm] = ValidationError2.Invalid; }
 
                         // Mark fields as not matching
                         foreach (var (field1, field2, fieldEnum1, fieldEnum2) in new (string, string, ValidationField, ValidationField)[]
