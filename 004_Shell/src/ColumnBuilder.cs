@@ -9,7 +9,7 @@ using DynamicData.Binding;
 /// Builds a SortedCollection column by column: each column's key and the value of a row it sorts
 /// by; the collection starts sorted by the given column and direction.
 /// </summary>
-public sealed class ColumnBuilder<TItem, TKey> where TKey : struct
+public sealed partial class ColumnBuilder<TItem, TKey> where TKey : struct
 {
 	private readonly List<SortedCollection<TItem, TKey>.Column> columns = new List<SortedCollection<TItem, TKey>.Column>();
 	private readonly TKey sortKey;

@@ -64,17 +64,17 @@ public sealed class EntryRowViewModel : ViewModelBase, INotifyPropertyChanged
         // entriesCollection and re-sorts on any item property change.
         SortedView =
             owningView.ForItems<EndpointItemViewModel>()
-                .SortBy(ColumnKey.Name, skk => skk.EffectiveNameForSortingAndCopying)
-                .SortBy(ColumnKey.BlockDetail, skk => skk.BlockDetail)
-                .SortBy(ColumnKey.EngineStatus, skk => skk.EngineStartedLampStatus.Value.GetLampStatus().Text)
-                .SortBy(ColumnKey.LicenseStatus, skk => skk.LicenseStatusData.Value.BuildDescription())
-                .SortBy(ColumnKey.OSDetail, skk => skk.OSDetail)
-                .SortBy(ColumnKey.VersionDetail, skk => skk.VersionDetail)
-                .SortBy(ColumnKey.IPv4Address, skk => skk.IPv4Address)
-                .SortBy(ColumnKey.IPv6Address, skk => skk.IPv6Address)
-                .SortBy(ColumnKey.MachineName, skk => skk.MachineName)
-                .SortBy(ColumnKey.LampStatus, skk => skk.LampStatus.Value.GetLampStatus().Text)
-                .BindEx(entriesCollection, changes => changes.AutoRefreshOnObservable(ii => ii.WhenAnyPropertyChanged()));
+                .AddColumn(ColumnKey.Name, skk => skk.EffectiveNameForSortingAndCopying)
+                .AddColumn(ColumnKey.BlockDetail, skk => skk.BlockDetail)
+                .AddColumn(ColumnKey.EngineStatus, skk => skk.EngineStartedLampStatus.Value.GetLampStatus().Text)
+                .AddColumn(ColumnKey.LicenseStatus, skk => skk.LicenseStatusData.Value.BuildDescription())
+                .AddColumn(ColumnKey.OSDetail, skk => skk.OSDetail)
+                .AddColumn(ColumnKey.VersionDetail, skk => skk.VersionDetail)
+                .AddColumn(ColumnKey.IPv4Address, skk => skk.IPv4Address)
+                .AddColumn(ColumnKey.IPv6Address, skk => skk.IPv6Address)
+                .AddColumn(ColumnKey.MachineName, skk => skk.MachineName)
+                .AddColumn(ColumnKey.LampStatus, skk => skk.LampStatus.Value.GetLampStatus().Text)
+                .Build(entriesCollection, changes => changes.AutoRefreshOnObservable(ii => ii.WhenAnyPropertyChanged()));
 
         // Cast through object because ConnectionEvent is not statically known to implement
         // LicensedEntity; throws InvalidCastException if it does not.
