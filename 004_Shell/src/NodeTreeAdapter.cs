@@ -10,6 +10,6 @@ public sealed class NodeTreeAdapter : TreeListBoxItemAdapter
     public override System.Collections.IEnumerable GetChildren(TreeListBox control, object content)
     {
         // Any other content yields null, matching CanHaveChildren returning false for it.
-        return (content as IpRangeListModel)?.GetCache().AsObservableList();
+        return (content as IpRangeListModel)?.GetCache().GetCollection();
     }
 }
