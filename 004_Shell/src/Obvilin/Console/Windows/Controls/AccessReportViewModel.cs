@@ -694,7 +694,7 @@ namespace Obvilin.Console.Windows.Controls
                     ipAddress: clientIP,
                     timestampUTC: dt.AddSeconds(random.Next(0, 60)),
                     extraFields,
-                    countryCode: "10.9.0.0",
+                    countryCode: null,
                     observationID: 9999000 + k);
                 observations.Add(observation);
             }
