@@ -13,6 +13,7 @@ using Microsoft.Win32;
 using ReactiveUI;
 using Obvilin.Console.Windows.Windows;
 using Obvilin.Console.Common.Connections;
+using Obvilin.Service.Shared;
 
 namespace Shell
 {
@@ -153,14 +154,14 @@ namespace Shell
 
         void LoadPasswordFile(string path)
         {
-            var parsedFile = AccountFileParser.Parse(File.ReadAllBytes(path));
+            var parsedFile = AssociationFileHandler.TryParseFile(File.ReadAllBytes(path));
             // A file that fails to parse submits nothing and shows no message.
             if (parsedFile is not null)
             {
-                var account = parsedFile.Read();
+                var account = parsedFile.Data;
                 // ReactiveUI's Execute returns an observable that does nothing until subscribed,
                 // so the Subscribe call is what actually submits the request.
-                ViewModel.SubmitCommand.Execute(new SetUpServiceWithAccountViewModel.SetUpRequest(account.GetAccountName(), account.GetIsSameAccount())).Subscribe(result => { OnSubmitPasswordResult(result); });
+                ViewModel.SubmitCommand.Execute(new SetUpServiceWithAccountViewModel.SetUpRequest(account.AssociationKey, account.Remember)).Subscribe(result => { OnSubmitPasswordResult(result); });
             }
         }
 
@@ -270,7 +271,7 @@ namespace Shell
             }
         }
 
-        async Task HandleServiceSubmitInteractionAsync(InteractionContext<SetUpServiceWithAccountViewModel.SetUpRequest, bool?> context)
+        async Task HandleServiceSubmitInteractionAsync(IInteractionContext<SetUpServiceWithAccountViewModel.SetUpRequest, bool?> context)
         {
             var result = await DoTask(context.Input);
             context.SetOutput(result);
@@ -409,7 +410,7 @@ namespace Shell
             IsEnabled = !isLoading;
         }
 
-        async Task HandleCallbackSubmitInteractionAsync(InteractionContext<SetUpServiceWithAccountViewModel.SetUpRequest, bool?> context)
+        async Task HandleCallbackSubmitInteractionAsync(IInteractionContext<SetUpServiceWithAccountViewModel.SetUpRequest, bool?> context)
         {
             var result = await DoTask(context.Input);
             context.SetOutput(result);
@@ -434,7 +435,7 @@ namespace Shell
             }
             else
             {
-                _serviceEndpoint!.SetUp(accountName, isSameAccount);
+                _serviceEndpoint!.PerformAccountPairing(accountName, isSameAccount);
             }
 
             return true;
