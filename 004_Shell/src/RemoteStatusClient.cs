@@ -9,7 +9,7 @@ using Microsoft.Extensions.Logging;
 
 #region Solve HTTP request
 
-internal sealed partial class RemoteStatusClient : IRuleEvaluator
+internal sealed partial class RemoteStatusClient : ICommandGateway
 {
     private readonly IHttpClientFactory _factory;
 

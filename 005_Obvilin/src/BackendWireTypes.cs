@@ -10,11 +10,6 @@ public sealed class Envelope<T>
 }
 
 [MessagePackObject]
-public sealed class RequestContext
-{
-}
-
-[MessagePackObject]
 public sealed class LicenseStatusQuery
 {
 }
@@ -61,11 +56,6 @@ public sealed class BatchResponse
 
 [MessagePackObject]
 public sealed class PayloadEnvelope
-{
-}
-
-[MessagePackObject]
-public sealed class MlRef
 {
 }
 

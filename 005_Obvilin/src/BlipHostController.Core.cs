@@ -163,7 +163,7 @@ internal sealed partial class BlipHostController : ConfiguredService
         relayMessage = new RelayMessage(loggerFactory, hostContext, hostContext.CurrentSession, ruleEngine.CurrentDatabase, ruleEngine.Databases, settingsStore, sync.ForwardEvent);
         detectorHost = new DetectorHost(loggerFactory, ruleEngine, hostContext.CurrentNodeConfig, hostContext, licenseService, new TimerPolicy(), nodes, hoster,
             new ReportWriterFactory(hoster.Text), new SessionNameResolver(cacheProvider), dataHost, runtimeHost.GetLicenseState(), versions.AsObservable(), new ReportSender(),
-            new KeyedRegistry(), settingsStore, clock!, null!, cacheProvider, new LicenseGate(runtimeHost), new DiagnosticsSink(false, false),
+            new KeyedRegistry(), settingsStore, clock!, new RemoteStatusClient(httpClientFactory!, loggerFactory.CreateLogger<RemoteStatusClient>()), cacheProvider, new LicenseGate(runtimeHost), new DiagnosticsSink(false, false),
             messageRouter.MailReporters, detectorNotifier, cancelNotifier);
         relayLinkHandler = new RelayLinkHandler(loggerFactory, new CancellationTokenCallback(token => { }), new TokenIssuer(hostContext.CurrentSession, () => (ushort)ListenPortResolver.GetListenPort()),
             new LinkHealthSource(), hostContext.CurrentSession, clock!, hoster.Status.RelayLink, detectorNotifier, cancelNotifier);
