@@ -1,7 +1,6 @@
 using ReactiveUI;
 using System;
 using System.Collections.Generic;
-using System.Reactive.Linq;
 using Obvilin.Console.Common.Connections;
 
 namespace Obvilin.Console.Windows.Windows;
@@ -39,15 +38,25 @@ public sealed class SetUpServiceWithAccountViewModel : ReactiveObject
     bool _isSameAccount;
 
     public SetUpServiceWithAccountViewModel(IServiceConfigurationConnection serviceEndpoint, IReadOnlyList<AccountInfo> accounts, IReadOnlyList<ServiceInfo2> services, Guid? initialGroupId)
-        : this(accounts, services, initialGroupId)
+        : this(initialGroupId, false)
     {
-        IsGenerate = false;
     }
 
+    /// <summary>
+    /// Without a service connection the result goes to the caller, which generates it.
+    /// </summary>
     public SetUpServiceWithAccountViewModel(IReadOnlyList<AccountInfo> accounts, IReadOnlyList<ServiceInfo2> services, Guid? initialGroupId)
+        : this(initialGroupId, true)
     {
-        // Without a service connection the result goes to the caller, which generates it.
-        IsGenerate = true;
+    }
+
+    /// <summary>
+    /// The account and service lists are for the form's choices, whose bindings are in no part:
+    /// nothing reads them.
+    /// </summary>
+    SetUpServiceWithAccountViewModel(Guid? initialGroupId, bool isGenerate)
+    {
+        IsGenerate = isGenerate;
         // A group given at the start is the one the service is set up with now: the set-up changes it.
         IsChange = initialGroupId.HasValue;
 
