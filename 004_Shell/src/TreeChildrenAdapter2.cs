@@ -4,7 +4,7 @@ using System.Collections.Generic;
 using System.Diagnostics.CodeAnalysis;
 
 /// <summary>
-/// Only items of type aik can have children; for any other item, GetChildren returns null.
+/// Only items of type KeyValueRoot can have children; for any other item, GetChildren returns null.
 /// </summary>
 public sealed class TreeChildrenAdapter2 : ActiproSoftware.Windows.Controls.Grids.TreeListBoxItemAdapter
 {
@@ -16,13 +16,13 @@ public sealed class TreeChildrenAdapter2 : ActiproSoftware.Windows.Controls.Grid
 		ActiproSoftware.Windows.Controls.Grids.TreeListBox sap_Control,
 		object sap_Item )
 	{
-		return sap_Item is aik;
+		return sap_Item is KeyValueRoot;
 	}
 
 	public override IEnumerable? GetChildren(
 		ActiproSoftware.Windows.Controls.Grids.TreeListBox sap_Control,
 		object sap_Item )
 	{
-		return ( sap_Item as aik )?.kho().oxk();
+		return ( sap_Item as KeyValueRoot )?.GetRows().GetCollection();
 	}
 }

@@ -8,7 +8,7 @@ namespace Shell
 {
     public sealed partial class KeyValueDetailsView : UserControl
     {
-        private readonly aik _root;
+        private readonly KeyValueRoot _root = new KeyValueRoot();
 
         /// <summary>
         /// The adapter has to be set before the root item, so the tree list can read the root's
@@ -16,13 +16,13 @@ namespace Shell
         /// </summary>
         private void OnLoaded(object sender, RoutedEventArgs e)
         {
-            TreeListBox.ItemAdapter = new bxj();
+            TreeListBox.ItemAdapter = new TreeChildrenAdapter2();
             TreeListBox.RootItem    = _root;
 
 
             // This runs on every Loaded event, so the root is attached to the list again each time
             // the control is reloaded.
-            _root.kho().oxn(TreeListBox);
+            _root.GetRows().ArrangeTreeList(TreeListBox);
         }
 
         public static readonly DependencyProperty EmptyContentProperty =
@@ -87,12 +87,12 @@ namespace Shell
 
         public void SetCache(IObservableCache<KeyValueItem, string> connect)
         {
-            _root.khs(connect);
+            _root.SetCache(connect);
         }
 
         public void SetItems(IReadOnlyDictionary<string, string> data)
         {
-            _root.khp(data);
+            _root.SetItems(data);
         }
 
         /// <summary>
@@ -100,7 +100,7 @@ namespace Shell
         /// </summary>
         private void OnColumnHeaderTapped(object? sender, TreeListViewColumnEventArgs e)
         {
-            TreeListSorter.nzp<KeyValueItem, csg>(TreeListBox, e.Column, _root.kho());
+            TreeListSorter.Sort<KeyValueItem, KeyValueColumn>(TreeListBox, e.Column, _root.GetRows());
         }
     }
 }
