@@ -45,11 +45,11 @@ namespace Shell
             // Policy.
             var isInvert = (interactionQuantum.Policy & ConditionComponentFieldOperatorFlags.Invert) == ConditionComponentFieldOperatorFlags.Invert;
 
-            // CombineMode.Object is the only accepted mode; any other value throws, and the combo
+            // CombineMode.Equal is the only accepted mode; any other value throws, and the combo
             // box is then left without a selection.
             switch (interactionQuantum.Settings)
             {
-                case CombineMode.Object:
+                case CombineMode.Equal:
                     this.modeComboBox.SelectedItem = isInvert ? FromClipboardOption : FromFileOption;
                     break;
                 default:
@@ -89,7 +89,7 @@ namespace Shell
                 var outputSettings = new ServiceConfigRecord(
                     this.settings.DetectorInfoId,
                     this.settings.Identifier,
-                    CombineMode.Object,
+                    CombineMode.Equal,
                     new BoolLiteral(true),
                     isInvert ? ConditionComponentFieldOperatorFlags.Invert : ConditionComponentFieldOperatorFlags.None,
                     null);
