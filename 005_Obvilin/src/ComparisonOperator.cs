@@ -1,16 +1,17 @@
 /// <summary>
-/// How a rule condition compares an observation field with its value.
+/// How a rule condition compares an observation field with its value (numbered as
+/// ConditionComponentFieldOperator, the number a condition carries).
 /// </summary>
 public enum ComparisonOperator
 {
     Equals,
-    GreaterThan,
+    StringStartsWith,
+    StringContains,
+    StringEndsWith,
     GreaterThanOrEquals,
+    GreaterThan,
     LessThan,
     LessThanOrEquals,
-    StringContains,
-    StringStartsWith,
-    StringEndsWith,
     StringIPAddressContainedRange,
     MultiIsOneOf
 }
