@@ -3,7 +3,7 @@ using System.Linq;
 using System.Text.Json;
 using MessagePack;
 using Obvilin.Service.Shared.BlipData;
-using static Obvilin.Service.Shared.BlipData.LensPropHelper;
+using Obvilin.Service.Shared;
 
 #nullable enable
 
@@ -18,28 +18,28 @@ namespace Obvilin.BlipData.ObvilinService.Client
 	{
 		public static DistributedBlocksInfoStatusRootVisitorDispatcher VisitorDispatcher { get; } = new DistributedBlocksInfoStatusRootVisitorDispatcher();
 
-		public (BlipDataGroup, IBlipDataGroupVisitorDispatcher)? FindSubGroup(BlipDataGroup currentGroup, string group)
+		public (IHasGroupPath, IBlipDataGroupVisitorDispatcher)? FindSubGroup(IHasGroupPath currentGroup, string group)
 		{
 			return null;
 		}
 
-		public IEnumerable<(BlipDataGroup, IBlipDataGroupVisitorDispatcher)> EnumerateSubGroups(BlipDataGroup currentGroup)
+		public IEnumerable<(IHasGroupPath, IBlipDataGroupVisitorDispatcher)> EnumerateSubGroups(IHasGroupPath currentGroup)
 		{
 			yield break;
 		}
 
-		public void VisitProperties(BlipDataGroup currentGroup, IBlipDataGroupPropertyVisitorDispatcher propertyVisitor, IBlipDataGroupPropertyVisitorDispatcherModelValues? values)
+		public void VisitProperties(IHasGroupPath currentGroup, IBlipDataGroupPropertyVisitorDispatcher propertyVisitor, IBlipDataGroupPropertyVisitorDispatcherModelValues? values)
 		{
 			// Any group of another type is ignored without error, so passing the wrong dispatcher
 			// visits nothing.
 			if (currentGroup is DistributedBlocksInfoStatusRoot group)
 			{
-				propertyVisitor.VisitLongProperty<DistributedBlocksInfoStatusRoot>(currentGroup, group, LensPropLong<DistributedBlocksInfoStatusRoot>.Create(group, StringTable.Lookup(-274349465), () => group.BucketID.Value, value => group.BucketID.Value = value), values);
-				propertyVisitor.VisitGuidProperty<DistributedBlocksInfoStatusRoot>(currentGroup, group, LensPropGuid<DistributedBlocksInfoStatusRoot>.Create(group, StringTable.Lookup(-274342026), () => group.LicenseGroupIDScope.Value, value => group.LicenseGroupIDScope.Value = value), values);
+				propertyVisitor.VisitLongProperty<DistributedBlocksInfoStatusRoot>(currentGroup, group, LensPropLong<DistributedBlocksInfoStatusRoot>.Create(group, StringTable.Lookup(-274349465), () => group.BucketID.Value, value => ((IHasValueHolder)group).ValueHolder.GetMutableValue<long?>(StringTable.Lookup(-274349465)).Update(value)), values);
+				propertyVisitor.VisitGuidProperty<DistributedBlocksInfoStatusRoot>(currentGroup, group, LensPropGuid<DistributedBlocksInfoStatusRoot>.Create(group, StringTable.Lookup(-274342026), () => group.LicenseGroupIDScope.Value, value => ((IHasValueHolder)group).ValueHolder.GetMutableValue<Guid?>(StringTable.Lookup(-274342026)).Update(value)), values);
 			}
 		}
 
-		public void VisitSpecificProperty(BlipDataGroup currentGroup, string propertyName, IBlipDataGroupPropertyVisitorDispatcher propertyVisitor, IBlipDataGroupPropertyVisitorDispatcherModelValues? values)
+		public void VisitSpecificProperty(IHasGroupPath currentGroup, string propertyName, IBlipDataGroupPropertyVisitorDispatcher propertyVisitor, IBlipDataGroupPropertyVisitorDispatcherModelValues? values)
 		{
 			if (currentGroup is DistributedBlocksInfoStatusRoot group)
 			{
@@ -47,14 +47,14 @@ namespace Obvilin.BlipData.ObvilinService.Client
 				// drift apart, the property can be reached by VisitProperties but never by name.
 				if (propertyName == StringTable.Lookup(-274349465))
 				{
-					propertyVisitor.VisitLongProperty<DistributedBlocksInfoStatusRoot>(currentGroup, group, LensPropLong<DistributedBlocksInfoStatusRoot>.Create(group, StringTable.Lookup(-274349465), () => group.BucketID.Value, value => group.BucketID.Value = value), values);
+					propertyVisitor.VisitLongProperty<DistributedBlocksInfoStatusRoot>(currentGroup, group, LensPropLong<DistributedBlocksInfoStatusRoot>.Create(group, StringTable.Lookup(-274349465), () => group.BucketID.Value, value => ((IHasValueHolder)group).ValueHolder.GetMutableValue<long?>(StringTable.Lookup(-274349465)).Update(value)), values);
 					// The return stops the search at the first match. A name matching neither key
 					// falls through and visits nothing.
 					return;
 				}
 				if (propertyName == StringTable.Lookup(-274342026))
 				{
-					propertyVisitor.VisitGuidProperty<DistributedBlocksInfoStatusRoot>(currentGroup, group, LensPropGuid<DistributedBlocksInfoStatusRoot>.Create(group, StringTable.Lookup(-274342026), () => group.LicenseGroupIDScope.Value, value => group.LicenseGroupIDScope.Value = value), values);
+					propertyVisitor.VisitGuidProperty<DistributedBlocksInfoStatusRoot>(currentGroup, group, LensPropGuid<DistributedBlocksInfoStatusRoot>.Create(group, StringTable.Lookup(-274342026), () => group.LicenseGroupIDScope.Value, value => ((IHasValueHolder)group).ValueHolder.GetMutableValue<Guid?>(StringTable.Lookup(-274342026)).Update(value)), values);
 					return;
 				}
 			}
