@@ -83,7 +83,7 @@ public sealed class LookupIpActivityItem : global::IPanelDescriptor, global::ICo
     /// </summary>
     public bool Accepts(global::System.Windows.Controls.Control control, global::ILabeledItem item)
     {
-        var message = item as global::CopyIpAddressMessage;
+        var message = item as global::Obvilin.Console.Windows.CopyIpAddressMessage;
         if (message != null)
         {
             var view = control as global::Shell.LookupIpActivityView;
