@@ -88,7 +88,7 @@ public sealed partial class IpListEditorPanel : IPanelDescriptor
     {
         // Default maps to null, OptIn to true, any other setting to false.
         bool? optIn = opt == OptSetting.Default ? null : opt == OptSetting.OptIn;
-        _Messages.Value.__n4dcc8f078f9ccef0e82d07f4(new BlipUpdateAccountIPListOptMessageToService(accountId, optIn));
+        _Messages.Value.SendMessage(new BlipUpdateAccountIPListOptMessageToService(accountId, optIn));
     }
 
     /// <summary>
@@ -104,22 +104,22 @@ public sealed partial class IpListEditorPanel : IPanelDescriptor
             Window cta = Window.GetWindow(control);
             // The confirmation quotes at most three texts and appends an ellipsis when more exist,
             // e.g. five texts show three plus ", ...".
-            if (DialogHelper.gec(cta, $"Are you sure you want to change {CountExtensions.FormatCount(spec.EntryIds.Count, "entry", StringTable.Lookup(-274413736), null)} to '{string.Join(", ", spec.NewText.Take(3))}{(spec.NewText.Count > 3 ? ", ..." : string.Empty)}'?", StringTable.Lookup(-274414303), MessageBoxButton.YesNo) == MessageBoxResult.No)
+            if (MessageBoxHelper.Show(cta, $"Are you sure you want to change {CountExtensions.FormatCount(spec.EntryIds.Count, "entry", StringTable.Lookup(-274413736), null)} to '{string.Join(", ", spec.NewText.Take(3))}{(spec.NewText.Count > 3 ? ", ..." : string.Empty)}'?", StringTable.Lookup(-274414303), MessageBoxButton.YesNo) == MessageBoxResult.No)
                 return;
         }
         string newText = spec.NewText.First();
-        dje_zGX7WL3GDWGJ7NZ2JU5ELACAGA3LNKT3AU452MJ7HTX4UJ8Z_ejd.ShowPrompt(new IPromptSource<string>("Change " + CountExtensions.FormatCount(spec.EntryIds.Count, "entry", StringTable.Lookup(-274413736), null) + " to '" + newText, "Enter...", string.Empty, newText, (value, host) =>
+        PromptWindow.ShowPrompt(new IPromptSource<string>("Change " + CountExtensions.FormatCount(spec.EntryIds.Count, "entry", StringTable.Lookup(-274413736), null) + " to '" + newText, "Enter...", string.Empty, newText, (value, host) =>
         {
             // Entering the same text as the preloaded value is flagged, so an unchanged edit is
             // reported rather than sent.
-            if (value == newText) host.loe("Name is already used by another entry.");
+            if (value == newText) host.AddError("Name is already used by another entry.");
         }, text => text, null),
             args =>
             {
                 // An empty result means the prompt was cancelled, and nothing is sent.
                 if (args.HasNoValue()) return;
                 BlipEditIPListEntryMessageToService changeIpListEntry2 = new(spec.ListId, spec.EntryIds.ToArray(), args.GetValue());
-                _Messages.Value.__n4dcc8f078f9ccef0e82d07f4(changeIpListEntry2);
+                _Messages.Value.SendMessage(changeIpListEntry2);
             }, Window.GetWindow(control));
     }
 
@@ -128,8 +128,8 @@ public sealed partial class IpListEditorPanel : IPanelDescriptor
         // An empty list is removed without asking; otherwise only an OK answer sends the delete. A
         // collected control sends nothing.
         if (_Control!.TryGetTarget(out Control? control2) &&
-            (entryCount == 0 || DialogHelper.gee(Window.GetWindow(control2), $"Are you sure you want to remove '{listName}' and {CountExtensions.FormatCount(entryCount, "entry", StringTable.Lookup(-274413736), null)}?", StringTable.Lookup(-274414303), StringTable.Lookup(-274414037), StringTable.Lookup(-274413991)) == MessageBoxResult.OK))
-            _Messages.Value.__n4dcc8f078f9ccef0e82d07f4(new BlipDeleteIPListMessageToService(listId));
+            (entryCount == 0 || MessageBoxHelper.Confirm(Window.GetWindow(control2), $"Are you sure you want to remove '{listName}' and {CountExtensions.FormatCount(entryCount, "entry", StringTable.Lookup(-274413736), null)}?", StringTable.Lookup(-274414303), StringTable.Lookup(-274414037), StringTable.Lookup(-274413991)) == MessageBoxResult.OK))
+            _Messages.Value.SendMessage(new BlipDeleteIPListMessageToService(listId));
     }
 
     private async Task _RenameIpList2(Guid listId, string listName, string[] ipListsOfSameType)
@@ -138,20 +138,20 @@ public sealed partial class IpListEditorPanel : IPanelDescriptor
             return;
         // Compared ignoring case, so "Main" clashes with an existing "main".
         HashSet<string> existingNames = ipListsOfSameType.ToHashSet(StringComparer.InvariantCultureIgnoreCase);
-        dje_zGX7WL3GDWGJ7NZ2JU5ELACAGA3LNKT3AU452MJ7HTX4UJ8Z_ejd.ShowPrompt(new IPromptSource<string>("Change list " + listName, StringTable.Lookup(-274413598), string.Empty, listName, (value, host) =>
+        PromptWindow.ShowPrompt(new IPromptSource<string>("Change list " + listName, StringTable.Lookup(-274413598), string.Empty, listName, (value, host) =>
         {
             // An empty or unchanged name goes through loe, while a duplicate name goes through
             // lof.
-            if (string.IsNullOrWhiteSpace(value)) host.loe("Name cannot be empty.");
-            else if (value == listName) host.loe("Name is unchanged.");
-            else if (existingNames.Contains(value)) host.lof("Name is already used by another list.");
+            if (string.IsNullOrWhiteSpace(value)) host.AddError("Name cannot be empty.");
+            else if (value == listName) host.AddError("Name is unchanged.");
+            else if (existingNames.Contains(value)) host.AddWarning("Name is already used by another list.");
             // This check runs even after one of the messages above, so a value can get two
             // messages.
-            if (value.Trim().StartsWith(" ")) host.lof("First space will be removed.");
+            if (value.Trim().StartsWith(" ")) host.AddWarning("First space will be removed.");
         }, text => text, null), args2 =>
         {
             if (args2.HasNoValue()) return;
-            _Messages.Value.__n4dcc8f078f9ccef0e82d07f4(new BlipRenameIPListMessageToService(listId, args2.GetValue()));
+            _Messages.Value.SendMessage(new BlipRenameIPListMessageToService(listId, args2.GetValue()));
         }, Window.GetWindow(control2));
     }
 
@@ -160,13 +160,13 @@ public sealed partial class IpListEditorPanel : IPanelDescriptor
     /// </summary>
     private void _RemoveRanges((Guid ListId, ImmutableHashSet<Guid> EntryIds) change2)
     {
-        _Messages.Value.__n4dcc8f078f9ccef0e82d07f4(new BlipRemoveFromIPListMessageToService(change2.ListId, change2.EntryIds.ToArray()));
+        _Messages.Value.SendMessage(new BlipRemoveFromIPListMessageToService(change2.ListId, change2.EntryIds.ToArray()));
     }
 
-    private void _AddRange((Guid AccountId, Guid ListId, IPRange Range, string Ip, string? Comment) change2)
+    private void _AddRange((Guid ListId, Guid EntryId, IPRange Range, string Comment, string? CountryCode) change2)
     {
-        // The range is sent as its string form alongside the raw IP text and optional comment.
-        _Messages.Value.__n4dcc8f078f9ccef0e82d07f4(new BlipAddToIPListMessageToService(change2.AccountId, change2.ListId, change2.Range.ToString(), change2.Ip, change2.Comment));
+        // The range is sent as its string form with the entry's comment and, for a Geo IP override, its country code.
+        _Messages.Value.SendMessage(new BlipAddToIPListMessageToService(change2.ListId, change2.EntryId, change2.Range.ToString(), change2.Comment, change2.CountryCode));
     }
 
     private sealed partial class IpListCountItem : BadgeElement
@@ -183,7 +183,7 @@ public sealed partial class IpListEditorPanel : IPanelDescriptor
             _Request.GetPanel().SetBadges(new Badge[] { new Badge(BadgeStyle.ItemCountMutedNeutral, count.ToString(StringTable.Lookup(-274345634)), null, null, null, BadgeStyle2.Badge) });
         }
 
-        public override void Refresh()
+        public override void Execute()
         {
         }
 
