@@ -9,7 +9,8 @@ namespace Obvilin.BlipData.ObvilinService.Client
     /// <summary>
     /// Status of blocks shared from other installations; both values are nullable, so null means no
     /// value is set. 005's client copy (on its older group base) ported onto the built group base, as
-    /// SharedBlocksInfoStatusRoot is; its names are the keys its dispatcher's lenses use.
+    /// SharedBlocksInfoStatusRoot is; its names are its properties' (the tree's populator fills the
+    /// properties by name, from the value holder).
     /// </summary>
     public class DistributedBlocksInfoStatusRoot : IHasGroupPath, IHasValueHolder
     {
@@ -19,14 +20,14 @@ namespace Obvilin.BlipData.ObvilinService.Client
 
         IEnumerable<string> IHasGroupPath.EnumerateSubItems()
         {
-            yield return StringTable.Lookup(-274349465);
-            yield return StringTable.Lookup(-274342026);
+            yield return @"BucketID";
+            yield return @"LicenseGroupIDScope";
         }
 
         IEnumerable<string> IHasGroupPath.EnumerateProperties()
         {
-            yield return StringTable.Lookup(-274349465);
-            yield return StringTable.Lookup(-274342026);
+            yield return @"BucketID";
+            yield return @"LicenseGroupIDScope";
         }
 
         IEnumerable<IHasGroupPath> IHasGroupPath.EnumerateSubGroups() => Array.Empty<IHasGroupPath>();

@@ -34,8 +34,8 @@ namespace Obvilin.BlipData.ObvilinService.Client
 			// visits nothing.
 			if (currentGroup is DistributedBlocksInfoStatusRoot group)
 			{
-				propertyVisitor.VisitLongProperty<DistributedBlocksInfoStatusRoot>(currentGroup, group, LensPropLong<DistributedBlocksInfoStatusRoot>.Create(group, StringTable.Lookup(-274349465), () => group.BucketID.Value, value => ((IHasValueHolder)group).ValueHolder.GetMutableValue<long?>(StringTable.Lookup(-274349465)).Update(value)), values);
-				propertyVisitor.VisitGuidProperty<DistributedBlocksInfoStatusRoot>(currentGroup, group, LensPropGuid<DistributedBlocksInfoStatusRoot>.Create(group, StringTable.Lookup(-274342026), () => group.LicenseGroupIDScope.Value, value => ((IHasValueHolder)group).ValueHolder.GetMutableValue<Guid?>(StringTable.Lookup(-274342026)).Update(value)), values);
+				propertyVisitor.VisitLongProperty<DistributedBlocksInfoStatusRoot>(currentGroup, group, LensPropLong<DistributedBlocksInfoStatusRoot>.Create(group, StringTable.Lookup(-274349465), () => group.BucketID.Value, value => ((IHasValueHolder)group).ValueHolder.GetMutableValue<long?>(nameof(group.BucketID)).Update(value)), values);
+				propertyVisitor.VisitGuidProperty<DistributedBlocksInfoStatusRoot>(currentGroup, group, LensPropGuid<DistributedBlocksInfoStatusRoot>.Create(group, StringTable.Lookup(-274342026), () => group.LicenseGroupIDScope.Value, value => ((IHasValueHolder)group).ValueHolder.GetMutableValue<Guid?>(nameof(group.LicenseGroupIDScope)).Update(value)), values);
 			}
 		}
 
@@ -47,14 +47,14 @@ namespace Obvilin.BlipData.ObvilinService.Client
 				// drift apart, the property can be reached by VisitProperties but never by name.
 				if (propertyName == StringTable.Lookup(-274349465))
 				{
-					propertyVisitor.VisitLongProperty<DistributedBlocksInfoStatusRoot>(currentGroup, group, LensPropLong<DistributedBlocksInfoStatusRoot>.Create(group, StringTable.Lookup(-274349465), () => group.BucketID.Value, value => ((IHasValueHolder)group).ValueHolder.GetMutableValue<long?>(StringTable.Lookup(-274349465)).Update(value)), values);
+					propertyVisitor.VisitLongProperty<DistributedBlocksInfoStatusRoot>(currentGroup, group, LensPropLong<DistributedBlocksInfoStatusRoot>.Create(group, StringTable.Lookup(-274349465), () => group.BucketID.Value, value => ((IHasValueHolder)group).ValueHolder.GetMutableValue<long?>(nameof(group.BucketID)).Update(value)), values);
 					// The return stops the search at the first match. A name matching neither key
 					// falls through and visits nothing.
 					return;
 				}
 				if (propertyName == StringTable.Lookup(-274342026))
 				{
-					propertyVisitor.VisitGuidProperty<DistributedBlocksInfoStatusRoot>(currentGroup, group, LensPropGuid<DistributedBlocksInfoStatusRoot>.Create(group, StringTable.Lookup(-274342026), () => group.LicenseGroupIDScope.Value, value => ((IHasValueHolder)group).ValueHolder.GetMutableValue<Guid?>(StringTable.Lookup(-274342026)).Update(value)), values);
+					propertyVisitor.VisitGuidProperty<DistributedBlocksInfoStatusRoot>(currentGroup, group, LensPropGuid<DistributedBlocksInfoStatusRoot>.Create(group, StringTable.Lookup(-274342026), () => group.LicenseGroupIDScope.Value, value => ((IHasValueHolder)group).ValueHolder.GetMutableValue<Guid?>(nameof(group.LicenseGroupIDScope)).Update(value)), values);
 					return;
 				}
 			}
