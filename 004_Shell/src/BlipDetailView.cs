@@ -59,7 +59,7 @@ internal sealed class BlipDetailView : UserControl, IActivatableView {
         };
         var state = default(GridLayoutState);
         // The block lookup and both list lookups use a range that covers only this one address.
-        var range = IPRange.Parse(observation.IPAddress);
+        var range = IPRange.ParseOrNull(observation.IPAddress);
         var blockStatus = peerFilterManager.GetContinuousBlockInfo(range);
         var primaryLists = peerFilterManager.GetBlocklistsContaining(range);
         var secondaryLists = peerFilterManager.GetSafelistsContaining(range);
