@@ -548,7 +548,7 @@ namespace Shell
             {
                 SyncRule rule = treeItem.Rule;
                 // Deletion proceeds only when the dialog returns OK.
-                if (MessageBoxHelper.Confirm(
+                if (MessageBoxHelper.Confirm(Window.GetWindow(this),
                         StringTable.Lookup(-274429076) + rule.Name + StringTable.Lookup(-274358661),
                         StringTable.Lookup(-274429051),
                         StringTable.Lookup(-274428998),
