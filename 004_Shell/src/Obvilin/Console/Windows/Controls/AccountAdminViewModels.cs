@@ -269,7 +269,6 @@ namespace Obvilin.Console.Windows.Controls
 
         internal ObvilinAccountLicenseGroupEditViewModel(EditedAccount account)
         {
-            CurrentEditedObvilinAccount = account;
             LicenseGroups = account.GetLicenseGroups().Items
                 .Where(g => g.LicenseGroupMode != LicenseGroupStatus.LicenseContainer)
                 .OrderBy(g => g.Name)
@@ -286,8 +285,6 @@ namespace Obvilin.Console.Windows.Controls
         }
 
         public ViewModelActivator Activator { get; } = new();
-
-        internal EditedAccount CurrentEditedObvilinAccount { get; }
 
         /// <summary>
         /// The groups that can be edited: all but the licence containers.
@@ -328,12 +325,6 @@ namespace Obvilin.Console.Windows.Controls
             private set => this.RaiseAndSetIfChanged(ref causedValidationCounter, value);
         }
 
-        public EqualityToken? InitialStateEqualityToken
-        {
-            get => initialStateEqualityToken;
-            private set => this.RaiseAndSetIfChanged(ref initialStateEqualityToken, value);
-        }
-
         public ValidationReport<Field, FieldError> ValidationResults => validationResults.Value;
 
         public void CauseValidation()
@@ -343,7 +334,7 @@ namespace Obvilin.Console.Windows.Controls
 
         internal void MarkAsInitialState()
         {
-            InitialStateEqualityToken = EqualityToken.Of(licenseGroup?.LicenseGroupID, name, sourceLicenseGroupID);
+            initialStateEqualityToken = EqualityToken.Of(licenseGroup?.LicenseGroupID, name, sourceLicenseGroupID);
         }
 
         /// <summary>
