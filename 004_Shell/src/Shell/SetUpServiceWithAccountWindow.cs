@@ -11,6 +11,7 @@ using System.Windows.Controls;
 using System.Windows.Input;
 using Microsoft.Win32;
 using ReactiveUI;
+using Obvilin.Console.Windows;
 using Obvilin.Console.Windows.Windows;
 using Obvilin.Console.Common.Connections;
 using Obvilin.Service.Shared;

@@ -22,13 +22,6 @@ public sealed class AccountInfo
 }
 
 /// <summary>
-/// A service the set-up form offers; the form reads nothing of it yet.
-/// </summary>
-public sealed class ServiceInfo2
-{
-}
-
-/// <summary>
 /// The form that sets a service up with an account (an association key and whether it is kept): on
 /// a service connection, or for a caller that takes the result (generating it for later).
 /// Submitting hands the request to the window through SubmitInteraction.
