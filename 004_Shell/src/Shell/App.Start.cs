@@ -139,14 +139,6 @@ namespace Shell
         }
 
         /// <summary>
-        /// The one-minute clock: the time views move on.
-        /// </summary>
-        private void OnTimerElapsed(object? sender, EventArgs e)
-        {
-            timeChangedSubject.Update(Unit.Default);
-        }
-
-        /// <summary>
         /// Another instance names a node: its profile takes the name, if it has none yet.
         /// </summary>
         private void ApplyNodeInfo(NodeInfo info)

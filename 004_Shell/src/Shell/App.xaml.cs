@@ -614,7 +614,7 @@ namespace Shell
                 };
                 SystemEvents.TimeChanged += OnActivated;
                 clockTimer = new DispatcherTimer(TimeSpan.FromMinutes(1), DispatcherPriority.Background,
-                    OnTimerElapsed, base.Dispatcher);
+                    OnSystemTimeChanged, base.Dispatcher);
                 clockTimer.IsEnabled = true;
                 shellCoordinator = new BrushProvider(this);
                 MessageRouter.Register<NodeInfo>(StringTable.Lookup(-274374005), ApplyNodeInfo);
