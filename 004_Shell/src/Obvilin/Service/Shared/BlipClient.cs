@@ -5,7 +5,6 @@ using System.Reactive.Linq;
 using System.Runtime.CompilerServices;
 using System.Threading.Channels;
 using MessagePack;
-using Obvilin.Service.Shared;
 
 namespace Obvilin.Service.Shared
 {
@@ -46,8 +45,8 @@ namespace Obvilin.Service.Shared
         /// <summary>
         /// Starts as Connecting, so IsClosed reads false before any real state has been signalled.
         /// </summary>
-        private readonly MutableCurrentValue<WebSocketState> _currentWebSocketState =
-            new MutableCurrentValue<WebSocketState>(WebSocketState.Connecting, null);
+        private readonly ObservableValue3<WebSocketState> _currentWebSocketState =
+            new ObservableValue3<WebSocketState>(WebSocketState.Connecting, null);
 
         private ChannelReader<BlipRead> _incomingReads;
 
@@ -110,7 +109,7 @@ namespace Obvilin.Service.Shared
             }
         }
 
-        public ICurrentValue<WebSocketState> CurrentState => _currentWebSocketState.NonBlocking();
+        public ObservableValue<WebSocketState> CurrentState => _currentWebSocketState.NonBlocking();
 
         public async Task Close()
         {

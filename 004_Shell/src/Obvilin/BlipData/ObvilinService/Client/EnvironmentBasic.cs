@@ -4,7 +4,6 @@ using System.Linq;
 using System.Text.Json;
 using MessagePack;
 using Obvilin.Service.Shared.BlipData;
-using Obvilin.Service.Shared;
 using static Obvilin.Service.Shared.BlipData.LensPropHelper;
 
 #nullable enable
@@ -18,19 +17,19 @@ namespace Obvilin.BlipData.ObvilinService.Client
 	/// </summary>
 	public class EnvironmentBasicRoot : BlipDataGroup, ICollectionProvider
 	{
-		public ICurrentValue<string?> OSPlatform { get; }
+		public ObservableValue<string?> OSPlatform { get; }
 
-		public ICurrentValue<string?> OSVersion { get; }
+		public ObservableValue<string?> OSVersion { get; }
 
-		public ICurrentValue<string?> OSArchitecture { get; }
+		public ObservableValue<string?> OSArchitecture { get; }
 
-		public ICurrentValue<string?> OSDistributor { get; }
+		public ObservableValue<string?> OSDistributor { get; }
 
-		public ICurrentValue<string?> OSRelease { get; }
+		public ObservableValue<string?> OSRelease { get; }
 
-		public ICurrentValue<string?> TZID { get; }
+		public ObservableValue<string?> TZID { get; }
 
-		public ICurrentValue<string?> CurrentUTCOffset { get; }
+		public ObservableValue<string?> CurrentUTCOffset { get; }
 
 		/// <summary>
 		/// The keys and names come from the same seven StringTable entries in the same order. They

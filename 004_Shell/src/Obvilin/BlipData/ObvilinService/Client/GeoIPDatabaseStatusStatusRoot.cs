@@ -3,7 +3,6 @@ using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Collections.Immutable;
 using Obvilin.Service.Shared.BlipData;
-using Obvilin.Service.Shared;
 #nullable enable
 
 namespace Obvilin.BlipData.ObvilinService.Client;
@@ -15,13 +14,13 @@ namespace Obvilin.BlipData.ObvilinService.Client;
 public class GeoIPDatabaseStatusStatusRoot: BlipDataGroup, ICollectionProvider
 {
   /* Property: LatestUpdateCheck */
-  public ICurrentValue<DateTime?> LatestUpdateCheck { get; }
+  public ObservableValue<DateTime?> LatestUpdateCheck { get; }
 
   /* Property: DatabaseType */
-  public ICurrentValue<string?> DatabaseType { get; }
+  public ObservableValue<string?> DatabaseType { get; }
 
   /* Property: DatabaseVersion */
-  public ICurrentValue<string?> DatabaseVersion { get; }
+  public ObservableValue<string?> DatabaseVersion { get; }
 
   /* BlipDataGroup implementation */
   IEnumerable<string> BlipDataGroup.NonIndexedUntypedProperties()

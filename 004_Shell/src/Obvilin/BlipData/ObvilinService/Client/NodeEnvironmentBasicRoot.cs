@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using Obvilin.Service.Shared.BlipData;
 using Obvilin.BlipData.Common;
-using Obvilin.Service.Shared;
 
 
 
@@ -16,12 +15,12 @@ namespace Obvilin.BlipData.ObvilinService.Client
         : BlipDataGroup, ICollectionProvider
     {
         public BlipClientKeyedCollection<ConnectedTag, Guid> ConnectedTags { get; }
-        public ICurrentValue<Guid?> LicenseGroupID { get; }
+        public ObservableValue<Guid?> LicenseGroupID { get; }
 
 
-        public ICurrentValue<string?> EffectiveAccountWideName { get; }
+        public ObservableValue<string?> EffectiveAccountWideName { get; }
 
-        public ICurrentValue<bool?> DisableLoopbackConnectionWhenAccountAssociated { get; }
+        public ObservableValue<bool?> DisableLoopbackConnectionWhenAccountAssociated { get; }
 
 
         /// <summary>

@@ -2,7 +2,6 @@ using Obvilin.BlipData.Common;
 using Obvilin.Service.Shared.BlipData;
 using System;
 using System.Collections.Generic;
-using Obvilin.Service.Shared;
 
 #nullable enable
 
@@ -15,7 +14,7 @@ namespace Obvilin.BlipData.ObvilinService.Client
             get;
         }
 
-        public ICurrentValue<Boolean?> IsRuleMatchingOrIPActorBusy
+        public ObservableValue<Boolean?> IsRuleMatchingOrIPActorBusy
         {
             get;
         }
