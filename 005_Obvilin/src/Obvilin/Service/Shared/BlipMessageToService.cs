@@ -87,25 +87,6 @@ namespace Obvilin.Service.Shared
     }
 
     [MessagePackObject]
-    public class BlipStartVersionUpgradePreflightMessageToService : BlipMessageToService
-    {
-        /// <summary>
-        /// UpgradeID lets later progress and failure messages be matched to this preflight.
-        /// </summary>
-        public BlipStartVersionUpgradePreflightMessageToService(string releaseID, Guid upgradeID) : base()
-        {
-            ReleaseID = releaseID;
-            UpgradeID = upgradeID;
-        }
-
-        [Key(0)]
-        public string ReleaseID { get; }
-
-        [Key(1)]
-        public Guid UpgradeID { get; }
-    }
-
-    [MessagePackObject]
     public class BlipSubscribeToMessageToService : BlipMessageToService
     {
         public BlipSubscribeToMessageToService(BlipSubscribeToMessageToServiceSubscriptionType subscriptionType) : base()
@@ -234,18 +215,6 @@ namespace Obvilin.Service.Shared
 
         [Key(0)]
         public bool UnusedPadding { get; }
-    }
-
-    [MessagePackObject]
-    public class BlipTriggerUpdateCheckMessageToService : BlipMessageToService
-    {
-        public BlipTriggerUpdateCheckMessageToService(bool dummy) : base()
-        {
-            Dummy = dummy;
-        }
-
-        [Key(0)]
-        public bool Dummy { get; }
     }
 
     [MessagePackObject]

@@ -7,22 +7,6 @@ namespace Obvilin.Service.Shared
 #pragma warning disable CA1812 // Never instantiated; this is just the message set for communications
 
 	[MessagePackObject]
-	public class BlipFinishVersionUpgradePreflightMessageToService : BlipMessageToService
-	{
-		public BlipFinishVersionUpgradePreflightMessageToService(string releaseID, Guid syncToken)
-		{
-			ReleaseID = releaseID;
-			SyncToken = syncToken;
-		}
-
-		[Key(0)]
-		public string ReleaseID { get; }
-
-		[Key(1)]
-		public Guid SyncToken { get; }
-	}
-
-	[MessagePackObject]
 	public class BlipDeleteIPListMessageToService : BlipMessageToService
 	{
 		public BlipDeleteIPListMessageToService(Guid listID)
@@ -88,42 +72,6 @@ namespace Obvilin.Service.Shared
 
 		[Key(2)]
 		public string NewDescription { get; }
-	}
-
-	[MessagePackObject]
-	public class BlipForgiveSharedBlockGloballyMessageToService : BlipMessageToService
-	{
-		public BlipForgiveSharedBlockGloballyMessageToService(
-			IReadOnlyList<Guid> sourceBlockIDs,
-			string description)
-		{
-			SourceBlockIDs = sourceBlockIDs;
-			Description = description;
-		}
-
-		[Key(0)]
-		public IReadOnlyList<Guid> SourceBlockIDs { get; }
-
-		[Key(1)]
-		public string Description { get; }
-	}
-
-	[MessagePackObject]
-	public class BlipForgiveSharedBlockLocallyOnlyMessageToService : BlipMessageToService
-	{
-		public BlipForgiveSharedBlockLocallyOnlyMessageToService(
-			IReadOnlyList<Guid> sourceBlockIDs,
-			string description)
-		{
-			SourceBlockIDs = sourceBlockIDs;
-			Description = description;
-		}
-
-		[Key(0)]
-		public IReadOnlyList<Guid> SourceBlockIDs { get; }
-
-		[Key(1)]
-		public string Description { get; }
 	}
 #pragma warning restore CA1812
 }

@@ -522,48 +522,6 @@ namespace Obvilin.Service.Shared
     }
 
     [global::MessagePack.MessagePackObjectAttribute(false)]
-    public class BlipPokeHealthCheckMessageToService : BlipMessageToService
-    {
-        /// <summary>
-        /// The bool payload only gives the message a key to serialize; the tag (47) is what
-        /// triggers the health check.
-        /// </summary>
-        public BlipPokeHealthCheckMessageToService(bool dummy)
-        {
-            this.Dummy = dummy;
-        }
-
-        [global::MessagePack.KeyAttribute(0)]
-        public bool Dummy { get; }
-    }
-
-    [global::MessagePack.MessagePackObjectAttribute(false)]
-    public class BlipPrepareSpecificVersionUpgradeMessageToService : BlipMessageToService
-    {
-        /// <summary>
-        /// DownloadKey is nullable, so a request without one is still valid on the wire.
-        /// </summary>
-        public BlipPrepareSpecificVersionUpgradeMessageToService(string version, string channel, string downloadKey)
-        {
-            this.Version = version;
-            this.Channel = channel;
-            this.downloadKey = downloadKey;
-        }
-
-        [global::MessagePack.KeyAttribute(0)]
-        public string Version { get; }
-        [global::MessagePack.KeyAttribute(1)]
-        public string Channel { get; }
-        #nullable enable
-        private readonly string? downloadKey;
-        #nullable restore
-        [global::MessagePack.KeyAttribute(2)]
-        #nullable enable
-        public string? DownloadKey { get => this.downloadKey; }
-        #nullable restore
-    }
-
-    [global::MessagePack.MessagePackObjectAttribute(false)]
     public class BlipQueriedObservationListFromService : BlipMessageFromService
     {
         /// <summary>
