@@ -18,10 +18,6 @@ namespace Obvilin.ClientCommon.WPF
         }
 
         /// <summary>
-        /// The detector type and id come from the caller because they are passed in rather than
-        /// read from the rule.
-        /// </summary>
-        /// <summary>
         /// The observation writes its data into a Writer; the values it writes become the String
         /// and Integer entries of the extra information.
         /// </summary>
@@ -35,6 +31,10 @@ namespace Obvilin.ClientCommon.WPF
             return new RObservation(writer.Type, writer.SourceIPAddress, writer.UTCTimestamp.ToLocalTime(), writer.IsSuccess, writer.Username, new RDataBag { Entries = entries.ToArray() });
         }
 
+        /// <summary>
+        /// The detector type and id come from the caller because they are passed in rather than
+        /// read from the rule.
+        /// </summary>
         public static RRuleModel ToRRuleModel(this IDetectorRule rule, string detectorType, Guid id)
         {
             return new RRuleModel(detectorType, rule.IsEnabled, rule.Priority, id, rule.Name, rule.LockoutDuration, rule.TriggerWindow, rule.OccurrencesCount, rule.Criteria.ToRDataBag());
