@@ -35,7 +35,7 @@ namespace Obvilin.Client {
 
             // The hash runs over the exact MessagePack bytes, so equal packed output always gives
             // an equal tag; the seed must stay fixed or earlier tags stop matching.
-            uint hash = Murmur3.MurmurHash3_x86_32(bytes, (uint)bytes.Length, _murmur3Seed);
+            uint hash = HashDepot.MurmurHash3.Hash32(bytes, _murmur3Seed);
             // Reinterprets the unsigned hash as a signed int, so values above int.MaxValue become
             // negative.
             int entityTag = (int)hash;
