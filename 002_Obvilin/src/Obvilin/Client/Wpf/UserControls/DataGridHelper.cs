@@ -1,6 +1,5 @@
 using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
-using System.Windows.Media;
 
 namespace Obvilin.Client.Wpf.UserControls
 {
@@ -26,25 +25,13 @@ namespace Obvilin.Client.Wpf.UserControls
         {
             if (row == null || column < 0)
                 return null;
-            var presenter = FindChild<DataGridCellsPresenter>(row);
+            var presenter = ucBlockHistoryAxis.FindVisualChild<DataGridCellsPresenter>(row);
             if (presenter == null)
             {
                 grid.ScrollIntoView(row, grid.Columns[column]);
-                presenter = FindChild<DataGridCellsPresenter>(row);
+                presenter = ucBlockHistoryAxis.FindVisualChild<DataGridCellsPresenter>(row);
             }
             return presenter == null ? null : (DataGridCell)presenter.ItemContainerGenerator.ContainerFromIndex(column);
-        }
-
-        private static T FindChild<T>(System.Windows.DependencyObject parent) where T : System.Windows.DependencyObject
-        {
-            for (int i = 0; i < VisualTreeHelper.GetChildrenCount(parent); i++)
-            {
-                var child = VisualTreeHelper.GetChild(parent, i);
-                var found = child as T ?? FindChild<T>(child);
-                if (found != null)
-                    return found;
-            }
-            return null;
         }
     }
 }
