@@ -87,13 +87,7 @@ namespace Obvilin.Client.Wpf
 
         private ObservableLog<LogItemWithImportance> ProviderLog(string providerKey)
         {
-            ObservableLog<LogItemWithImportance> log;
-            if (!_providerLogs.TryGetValue(providerKey ?? string.Empty, out log))
-            {
-                log = new ObservableLog<LogItemWithImportance>();
-                _providerLogs[providerKey ?? string.Empty] = log;
-            }
-            return log;
+            return _providerLogs.GetOrAddNew(providerKey ?? string.Empty);
         }
 
         private void Application_Startup(object sender, StartupEventArgs e)
