@@ -231,7 +231,7 @@ internal sealed partial class BlockDatabase: LocalDatabase
 			var   q  =   TableDefinitions.GetTable();
 			// Only rows whose compared column is strictly earlier than now are read.
 			var   h  =   q.SelectAllFields().Where(TableDefinitions.GetUpdatedColumn().Lt(c));
-			var   i  =   h.Execute(_sqliteConnection, false, null, false, b).Parse<ActivityMarkerValues>().ToArray();
+			var   i  =   h.Execute(_sqliteConnection, false, null, false, b).Parse<JustIP>().ToArray();
 			// An empty result returns the shared Empty set. Duplicate addresses collapse into one
 			// entry.
 			if ( i.Length>0 )

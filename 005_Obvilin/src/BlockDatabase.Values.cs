@@ -49,11 +49,6 @@ internal sealed partial class BlockDatabase : LocalDatabase
         public long? bucketCursor { get; set; }
     }
 
-    internal sealed class ActivityMarkerValues
-    {
-        public string ip { get; set; }
-    }
-
     internal sealed class CombinedCulledBlockValues
     {
         public long id { get; set; }
@@ -118,11 +113,6 @@ internal sealed partial class BlockDatabase : LocalDatabase
     }
 
     internal sealed class JustIP
-    {
-        public string ip { get; set; }
-    }
-
-    internal sealed class OnlyIP
     {
         public string ip { get; set; }
     }

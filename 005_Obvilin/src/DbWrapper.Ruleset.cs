@@ -275,7 +275,7 @@ internal sealed partial class BlockDatabase : LocalDatabase
             }
             long lastID = -1L;
             var trans = GetOrBeginTransaction(nameof(RecordBlockedRange), DbTransactionLocationHint, 3459);
-            var recentIPs = _sqliteConnection.Query<OnlyIP>(string.Format("SELECT DISTINCT {0} AS ip FROM {1} WHERE {2} >= @Value", ExpiredIpTable.GetNameColumn(), ExpiredIpTable.GetTable(), ExpiredIpTable.GetCountColumn()), new ValueHolder<long>(ToTimestampFormat(oldestTimestamp)), trans).ToArray();
+            var recentIPs = _sqliteConnection.Query<JustIP>(string.Format("SELECT DISTINCT {0} AS ip FROM {1} WHERE {2} >= @Value", ExpiredIpTable.GetNameColumn(), ExpiredIpTable.GetTable(), ExpiredIpTable.GetCountColumn()), new ValueHolder<long>(ToTimestampFormat(oldestTimestamp)), trans).ToArray();
             using (var transaction = GetOrStartTransaction(nameof(RecordBlockedRange), 3462, DbTransactionLocationHint))
             using (var inserter = AccountTableOperations.CreateInserter(_sqliteConnection))
             {
