@@ -95,16 +95,6 @@ internal sealed partial class BlipHostController : ConfiguredService
     }
 
     /// <summary>
-    /// The hosted state tree as a snapshot (full and setup-only), refreshed whenever it changed.
-    /// </summary>
-    public StateObservable<BlipDataSnapshots?> GetSnapshots() => snapshots.AsObservable();
-
-    /// <summary>
-    /// The changes since the previous snapshot, as each refresh finds them.
-    /// </summary>
-    public IObservable<BlipDataIncrementalUpdates> GetIncrementalUpdates() => incrementalUpdates;
-
-    /// <summary>
     /// The node's identity, as LAN discovery announces it.
     /// </summary>
     public NodeCertificateService GetNodeCertificates() => hostContext;
