@@ -37,7 +37,7 @@ namespace Obvilin.Service.Tests
             sync.SetRuleSet(converter);
             var peers = new PeerAddressCache(NullLogger<PeerAddressCache>.Instance, converter, sync, false);
             var manager = new BlipRuleManager(db, sync, converter, peers, null, CancellationToken.None, new ReportWriterFactory(hosted.Text), clock);
-            var condition = new EvaluationRequest(DefaultCalendar.GetSourceD(), ComparisonOperator.Equals, false, FilterFlags.None);
+            var condition = new EvaluationRequest(DefaultCalendar.GetSourceD(), ConditionComponentFieldOperator.Equals, false, ConditionComponentFieldOperatorFlags.None);
             var ruleId = Guid.NewGuid();
 
             manager.SetRule(new BlipSetRuleMessageToService(ruleId, "failed logons", true, 10, 5, 60, condition.ToNode(), 0, BlockDatabase.GetDefaultGroupId(), 1, false));

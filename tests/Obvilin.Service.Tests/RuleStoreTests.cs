@@ -24,8 +24,8 @@ namespace Obvilin.Service.Tests
             await Assert.ThrowsAsync<ArgumentException>(() => db.Initialize(NullLoggerFactory.Instance));
             var condition = Rule.AllOf(new Rule[]
             {
-                new EvaluationRequest(DefaultCalendar.GetSourceD(), ComparisonOperator.Equals, false, FilterFlags.None),
-                new EvaluationRequest(DefaultCalendar.GetSourceC(), ComparisonOperator.StringStartsWith, "adm", FilterFlags.Invert),
+                new EvaluationRequest(DefaultCalendar.GetSourceD(), ConditionComponentFieldOperator.Equals, false, ConditionComponentFieldOperatorFlags.None),
+                new EvaluationRequest(DefaultCalendar.GetSourceC(), ConditionComponentFieldOperator.StringStartsWith, "adm", ConditionComponentFieldOperatorFlags.Invert),
             });
             var rule = new BlockRule(Guid.NewGuid(), true, "brute force", TimeSpan.FromMinutes(10), 5, TimeSpan.FromMinutes(60), condition, ResetMode.Reset, BlockDatabase.GetDefaultGroupId(), 3, false);
 
