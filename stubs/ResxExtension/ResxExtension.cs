@@ -11,15 +11,6 @@ namespace Infralution.Localization.Wpf
     [MarkupExtensionReturnType(typeof(object))]
     public class resxExtension : MarkupExtension
     {
-        public resxExtension()
-        {
-        }
-
-        public resxExtension(string key)
-        {
-            Key = key;
-        }
-
         public string Key { get; set; }
 
         public override object ProvideValue(IServiceProvider serviceProvider) => Key;
