@@ -28,11 +28,11 @@ namespace System.Windows
         public IObservable<RoutedEventArgs> LostFocus => Observable.FromEvent<RoutedEventHandler, RoutedEventArgs>(h => (_, e) => h(e), x => data.LostFocus += x, x => data.LostFocus -= x);
     }
 
-    public class RxSelectorEvents : RxUIElementEvents
+    public class RxSelectorEvents
     {
         private readonly Selector data;
 
-        public RxSelectorEvents(Selector data) : base(data)
+        public RxSelectorEvents(Selector data)
         {
             this.data = data;
         }
