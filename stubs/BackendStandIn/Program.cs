@@ -1,6 +1,3 @@
-using System;
-using System.Net;
-
 // Stand-in for the backend hosts the service and console talk to (directory, licence, relay,
 // status), listening on 127.0.0.1 only. It grants nothing:
 // - GET  /directory/validate/cert/{thumbprint}: a DirectoryVerifyCertificateResponseModel with a null
@@ -8,6 +5,9 @@ using System.Net;
 // - every other request (licence, account, relay, status routes): 403 Forbidden, which the
 //   service's MessagePack client reads as a refusal (Outcome.Failure) and the console as an error.
 // Usage: BackendStandIn [prefix]   (default http://127.0.0.1:8790/)
+using System;
+using System.Net;
+
 internal static class Program
 {
     private static readonly byte[] NoNode = { 0x91, 0xC0 };

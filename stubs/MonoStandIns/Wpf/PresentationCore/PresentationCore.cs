@@ -1,6 +1,6 @@
 // Stand-in for Mono runs only (not a build reference): empty PresentationCore types, named as Obvilin.Client/ClientCommon and the
 // Actipro/WPFLocalizeExtension stand-ins name them, so their type definitions load (EF6 scans the client assembly's types).
-// Generated from the net48 reference assembly by generator-Program.cs.txt; WPF itself does not run here.
+// Generated from the net48 reference assembly; WPF itself does not run here.
 namespace System.Windows.Automation.Peers { public class AutomationPeer : global::System.Windows.Threading.DispatcherObject { } }
 namespace System.Windows.Automation.Peers { public enum PatternInterface { } }
 namespace System.Windows.Automation.Peers { public class UIElementAutomationPeer : global::System.Windows.Automation.Peers.AutomationPeer { } }
