@@ -21,7 +21,7 @@ namespace Obvilin.Service.Tests
     {
         static readonly string AdminLogin = StringTable.GetPropertyName(-1584533297);
 
-        static int FreePort()
+        internal static int FreePort()
         {
             var listener = new TcpListener(IPAddress.Loopback, 0);
             listener.Start();
@@ -42,7 +42,7 @@ namespace Obvilin.Service.Tests
             throw new InvalidOperationException("connection ended");
         }
 
-        static async Task WithServiceAsync(Func<int, Task> test)
+        internal static async Task WithServiceAsync(Func<int, Task> test)
         {
             int port = FreePort();
             string root = Path.Combine(Path.GetTempPath(), "obvilin-service-" + Guid.NewGuid().ToString("N"));

@@ -1,5 +1,3 @@
-using System;
-using System.IO;
 using System.Net;
 using System.Net.Sockets;
 using System.Threading.Tasks;
@@ -15,28 +13,15 @@ namespace Obvilin.Service.Tests
     public class DiscoveryTests
     {
         [Fact]
-        public async Task StartListensForLanDiscoveryOnUdp8778And8779()
+        public Task StartListensForLanDiscoveryOnUdp8778And8779() => ConsoleConnectionTests.WithServiceAsync(port =>
         {
-            var probe = new TcpListener(IPAddress.Loopback, 0);
-            probe.Start();
-            int port = ((IPEndPoint)probe.LocalEndpoint).Port;
-            probe.Stop();
-            string root = Path.Combine(Path.GetTempPath(), "obvilin-service-" + Guid.NewGuid().ToString("N"));
-            var app = Program.Build(new[] { "--ListenPort=" + port, "--RootFolder=" + root });
-            await app.StartAsync();
-            try
+            foreach (int udpPort in new[] { 8778, 8779 })
             {
-                foreach (int udpPort in new[] { 8778, 8779 })
-                {
-                    using var socket = new Socket(AddressFamily.InterNetwork, SocketType.Dgram, ProtocolType.Udp);
-                    var error = Assert.Throws<SocketException>(() => socket.Bind(new IPEndPoint(IPAddress.Any, udpPort)));
-                    Assert.Equal(SocketError.AddressAlreadyInUse, error.SocketErrorCode);
-                }
+                using var socket = new Socket(AddressFamily.InterNetwork, SocketType.Dgram, ProtocolType.Udp);
+                var error = Assert.Throws<SocketException>(() => socket.Bind(new IPEndPoint(IPAddress.Any, udpPort)));
+                Assert.Equal(SocketError.AddressAlreadyInUse, error.SocketErrorCode);
             }
-            finally
-            {
-                await app.StopAsync();
-            }
-        }
+            return Task.CompletedTask;
+        });
     }
 }

@@ -1,8 +1,6 @@
 using System;
-using System.IO;
 using System.Net;
 using System.Net.Http;
-using System.Net.Sockets;
 using System.Threading.Tasks;
 using Xunit;
 
@@ -14,34 +12,14 @@ namespace Obvilin.Service.Tests
     [Collection("Service start")]
     public class ServiceStartTests
     {
-        static int FreePort()
-        {
-            var listener = new TcpListener(IPAddress.Loopback, 0);
-            listener.Start();
-            int port = ((IPEndPoint)listener.LocalEndpoint).Port;
-            listener.Stop();
-            return port;
-        }
-
         [Fact]
-        public async Task StartListensOnTheElectedPortAndAnswers()
+        public Task StartListensOnTheElectedPortAndAnswers() => ConsoleConnectionTests.WithServiceAsync(async port =>
         {
-            int port = FreePort();
-            string root = Path.Combine(Path.GetTempPath(), "obvilin-service-" + Guid.NewGuid().ToString("N"));
-            var app = Program.Build(new[] { "--ListenPort=" + port, "--RootFolder=" + root });
-            await app.StartAsync();
-            try
-            {
-                Assert.Equal(port, ListenPortResolver.GetListenPort());
-                using var client = new HttpClient();
-                var response = await client.GetAsync("http://127.0.0.1:" + port + "/");
-                Assert.Equal(HttpStatusCode.OK, response.StatusCode);
-            }
-            finally
-            {
-                await app.StopAsync();
-            }
-        }
+            Assert.Equal(port, ListenPortResolver.GetListenPort());
+            using var client = new HttpClient();
+            var response = await client.GetAsync("http://127.0.0.1:" + port + "/");
+            Assert.Equal(HttpStatusCode.OK, response.StatusCode);
+        });
 
         [Fact]
         public void WithoutListenPortTheDefaultPortIsElected()
