@@ -7,7 +7,7 @@ using System.Data.SQLite;
 
 namespace System.Data.SqlServerCe
 {
-    public sealed class SqlCeEngine : IDisposable
+    public sealed class SqlCeEngine
     {
         readonly string _connectionString;
 
@@ -29,10 +29,6 @@ namespace System.Data.SqlServerCe
                 connection.Open();
                 command.ExecuteNonQuery();
             }
-        }
-
-        public void Dispose()
-        {
         }
     }
 
@@ -59,11 +55,7 @@ namespace System.Data.SqlServerCe
         }
     }
 
-    public abstract class SqlCeDataReader : DbDataReader
-    {
-    }
-
-    public abstract class SqlCeResultSet : SqlCeDataReader
+    public abstract class SqlCeResultSet : DbDataReader
     {
     }
 }
