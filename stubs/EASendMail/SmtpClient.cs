@@ -13,7 +13,6 @@ namespace EASendMail
         ConnectSSLAuto,
         ConnectSTARTTLS,
         ConnectDirectSSL,
-        ConnectTryTLS,
     }
 
     public class SmtpServer
