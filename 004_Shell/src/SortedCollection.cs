@@ -53,10 +53,6 @@ public sealed class SortedCollection<TItem, TKey> : IDisposable where TKey : str
 	/// </summary>
 	public ReadOnlyObservableCollection<TItem> GetCollection() => collection;
 
-	public TKey GetSortKey() => sortColumn.Key;
-
-	public bool IsDescending() => descending;
-
 	/// <summary>
 	/// Gives the tree list's columns, in their order, to this collection's columns (header, and
 	/// cell where the column says one), and hides the root item, whose children are the rows.
