@@ -7,7 +7,6 @@ using System.Threading.Tasks;
 using MessagePack;
 using Obvilin.Backend.Client;
 using Obvilin.Console.Common;
-using Obvilin.Console.Common;
 using Obvilin.Known;
 using Obvilin.RelayCommunicationCommon;
 using Obvilin.Service.Shared;
