@@ -35,13 +35,10 @@ internal sealed class RemoteApiClient : IObvilinDirectoryService<NodeIdentity, C
 
     private sealed class Reply<TResponse> where TResponse : class
     {
-        public Reply(HttpStatusCode status, TResponse? body)
+        public Reply(TResponse? body)
         {
-            Status = status;
             Body = body;
         }
-
-        public HttpStatusCode Status { get; }
 
         public TResponse? Body { get; }
     }
@@ -66,11 +63,11 @@ internal sealed class RemoteApiClient : IObvilinDirectoryService<NodeIdentity, C
             {
                 if (response.StatusCode == HttpStatusCode.OK)
                 {
-                    return new Reply<TResponse>(response.StatusCode, MessagePackSerializer.Deserialize<TResponse>(await response.Content.ReadAsByteArrayAsync()));
+                    return new Reply<TResponse>(MessagePackSerializer.Deserialize<TResponse>(await response.Content.ReadAsByteArrayAsync()));
                 }
                 if (response.StatusCode is HttpStatusCode.Unauthorized or HttpStatusCode.Forbidden)
                 {
-                    return new Reply<TResponse>(response.StatusCode, null);
+                    return new Reply<TResponse>(null);
                 }
                 // Anything else asks for another attempt.
                 return null;
