@@ -1,7 +1,6 @@
 using Obvilin.Service.Shared;
 using System;
 using System.Collections.Generic;
-using Obvilin.RelayCommunicationCommon;
 
 /// <summary>
 /// Describes an account together with the node it belongs to
@@ -11,7 +10,7 @@ public sealed class AccountNodeInfo : EnvelopeBase
 {
     private readonly AccountRef account;
     private readonly AccountRef? secondaryAccount;
-    private readonly AuthenticationTicketUserPermission profile;
+    private readonly AccessLevel profile;
     private readonly IReadOnlyList<EntryInfo> entries;
     private readonly PermissionLevel schedule;
     private readonly DateTime createdAt;
@@ -21,7 +20,7 @@ public sealed class AccountNodeInfo : EnvelopeBase
     /// <summary>
     /// Fields are stored as given with no null checks; entries may be shared with the caller.
     /// </summary>
-    public AccountNodeInfo(AccountRef account, AccountRef? secondaryAccount, AuthenticationTicketUserPermission profile, IReadOnlyList<EntryInfo> entries, PermissionLevel schedule, DateTime createdAt, DateTime updatedAt, Guid referenceId, Guid nodeId)
+    public AccountNodeInfo(AccountRef account, AccountRef? secondaryAccount, AccessLevel profile, IReadOnlyList<EntryInfo> entries, PermissionLevel schedule, DateTime createdAt, DateTime updatedAt, Guid referenceId, Guid nodeId)
     {
         this.account = account;
         this.secondaryAccount = secondaryAccount;
@@ -42,7 +41,7 @@ public sealed class AccountNodeInfo : EnvelopeBase
     [MessagePack.Key(1)]
     public AccountRef? SecondaryAccount { get => this.secondaryAccount; }
     [MessagePack.Key(2)]
-    public AuthenticationTicketUserPermission Profile { get => this.profile; }
+    public AccessLevel Profile { get => this.profile; }
     [MessagePack.Key(3)]
     public IReadOnlyList<EntryInfo> Entries { get => this.entries; }
     [MessagePack.Key(4)]

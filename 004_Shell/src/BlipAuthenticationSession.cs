@@ -1,7 +1,6 @@
 using System;
 using System.Reactive.Linq;
 using Obvilin.Service.Shared;
-using Obvilin.RelayCommunicationCommon;
 
 internal sealed class BlipAuthenticationSession : AuthenticationAttempt
 {
@@ -12,9 +11,9 @@ internal sealed class BlipAuthenticationSession : AuthenticationAttempt
     private readonly string _profileId;
     private readonly string _installationId;
 
-    private readonly MutableCurrentValue<AuthChallenge?> _identity = new MutableCurrentValue<AuthChallenge?>(null, null);
+    private readonly ObservableValue3<AuthChallenge?> _identity = new ObservableValue3<AuthChallenge?>(null, null);
 
-    private readonly MutableCurrentValue<AuthenticationTicketUserPermission?> _permission = new MutableCurrentValue<AuthenticationTicketUserPermission?>(default, null);
+    private readonly ObservableValue3<AccessLevel?> _permission = new ObservableValue3<AccessLevel?>(default, null);
 
     private readonly IObservable<Guid> _authenticate = Observable.Never<Guid>();
 
@@ -50,9 +49,9 @@ internal sealed class BlipAuthenticationSession : AuthenticationAttempt
         }
     }
 
-    public ICurrentValue<AuthChallenge?> Permissions => _identity.AsObservable();
+    public ObservableValue<AuthChallenge?> Permissions => _identity.AsObservable();
 
-    public ICurrentValue<AuthenticationTicketUserPermission?> ActivePermission() => _permission.AsObservable();
+    public ObservableValue<AccessLevel?> ActivePermission() => _permission.AsObservable();
 
     public void Reauthenticate(Action<BlipAuthenticateMessageToService> send, Action<BlipAuthenticateRespondToChallengeMessageToService> respond)
     {

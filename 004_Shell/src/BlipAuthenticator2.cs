@@ -3,7 +3,6 @@ using System.Reactive.Disposables;
 using System.Reactive.Linq;
 using System.Reactive.Subjects;
 using Obvilin.Service.Shared;
-using Obvilin.RelayCommunicationCommon;
 
 #nullable enable
 /// <summary>
@@ -13,7 +12,7 @@ using Obvilin.RelayCommunicationCommon;
 internal sealed class BlipAuthenticator2 : AuthenticationAttempt
 {
     // Fields
-    private readonly ICurrentValue<ServiceSession?> m_sessions;
+    private readonly ObservableValue<ServiceSession?> m_sessions;
 
     private readonly AuthChallenge m_challenge;
 
@@ -35,12 +34,12 @@ internal sealed class BlipAuthenticator2 : AuthenticationAttempt
     /// </summary>
     private readonly ReplaySubject<Guid> m_invalidatedRequests = new ReplaySubject<Guid>(TimeSpan.FromMinutes(1d));
 
-    private readonly MutableCurrentValue<AuthChallenge?> m_credentials = new MutableCurrentValue<AuthChallenge?>(null, null);
+    private readonly ObservableValue3<AuthChallenge?> m_credentials = new ObservableValue3<AuthChallenge?>(null, null);
 
-    private readonly MutableCurrentValue<AuthenticationTicketUserPermission?> m_permission = new MutableCurrentValue<AuthenticationTicketUserPermission?>(null, null);
+    private readonly ObservableValue3<AccessLevel?> m_permission = new ObservableValue3<AccessLevel?>(null, null);
 
     // Constructors
-    public BlipAuthenticator2(ICurrentValue<ServiceSession?> sessions, AuthChallenge challenge)
+    public BlipAuthenticator2(ObservableValue<ServiceSession?> sessions, AuthChallenge challenge)
     {
         m_sessions = sessions;
         m_challenge = challenge;
@@ -129,9 +128,9 @@ internal sealed class BlipAuthenticator2 : AuthenticationAttempt
         return m_invalidatedRequests.AsObservable();
     }
 
-    public ICurrentValue<AuthChallenge?> CurrentCredentials => m_credentials.AsValue();
+    public ObservableValue<AuthChallenge?> CurrentCredentials => m_credentials.AsValue();
 
-    public ICurrentValue<AuthenticationTicketUserPermission?> PermissionState()
+    public ObservableValue<AccessLevel?> PermissionState()
     {
         return m_permission.AsValue();
     }

@@ -2,7 +2,6 @@
 using System;
 using System.Reactive.Linq;
 using Obvilin.Service.Shared;
-using Obvilin.RelayCommunicationCommon;
 
 /// <summary>
 /// Minimal sign-in: it sends one authenticate message at start and ignores challenges. It treats
@@ -15,8 +14,8 @@ internal sealed class BlipAuthenticator3 : AuthenticationAttempt {
     /// The session starts as a placeholder session rather than null. Restart sets it to null, so
     /// observers must handle both cases.
     /// </summary>
-    private readonly MutableCurrentValue<AuthChallenge?> session = new MutableCurrentValue<AuthChallenge?>(NullSession.GetInstance(), null);
-    private readonly MutableCurrentValue<AuthenticationTicketUserPermission?> activePermission = new MutableCurrentValue<AuthenticationTicketUserPermission?>(null, null);
+    private readonly ObservableValue3<AuthChallenge?> session = new ObservableValue3<AuthChallenge?>(NullSession.GetInstance(), null);
+    private readonly ObservableValue3<AccessLevel?> activePermission = new ObservableValue3<AccessLevel?>(null, null);
     /// <summary>
     /// Never emits, so subscribers never see a disconnect from this authenticator.
     /// </summary>
@@ -50,13 +49,13 @@ internal sealed class BlipAuthenticator3 : AuthenticationAttempt {
         }
     }
 
-    public ICurrentValue<AuthChallenge?> Session {
+    public ObservableValue<AuthChallenge?> Session {
         get {
             return session.AsObservable();
         }
     }
 
-    public ICurrentValue<AuthenticationTicketUserPermission?> GetActivePermission() {
+    public ObservableValue<AccessLevel?> GetActivePermission() {
         return activePermission.AsObservable();
     }
 

@@ -3,8 +3,6 @@ using System.Reactive.Disposables;
 using System.Threading;
 using System.Threading.Tasks;
 using Obvilin.Service.Shared;
-using Obvilin.RelayCommunicationCommon;
-using Obvilin.Console.Common;
 
 /// <summary>
 /// Routes authentication messages from the service to the latest attempt, and passes all other
@@ -28,10 +26,10 @@ internal sealed class BlipSessionAuthenticator :
     > fallbackHandler;
     private readonly IMessageSubject<
         AuthChallenge?
-    > challenges = new MutableCurrentValue<AuthChallenge?>(null, null);
-    private readonly SerialCurrentValue<
-        AuthenticationTicketUserPermission?
-    > accessLevel = new(default, default(Lifetime));
+    > challenges = new ObservableValue3<AuthChallenge?>(null, null);
+    private readonly ValueSubject<
+        AccessLevel?
+    > accessLevel = new(default, default(ScopeLifetime));
     private readonly CompositeDisposable subscriptions = new();
     /// <summary>
     /// Until Authenticate runs, every message goes straight to the given handler.
@@ -59,8 +57,8 @@ internal sealed class BlipSessionAuthenticator :
     }
 
     public
-    ICurrentValue<
-        AuthenticationTicketUserPermission?
+    ObservableValue<
+        AccessLevel?
     > GetPendingAsync() => accessLevel;
 
     public
@@ -202,7 +200,7 @@ internal sealed class BlipSessionAuthenticator :
     private sealed class MessageGate<T>
     {
         private readonly Action<T> deliver;
-        private readonly SingleUseFlag gateLock;
+        private readonly GateLock gateLock;
         private readonly object gateSync = new();
 
         public
@@ -211,21 +209,21 @@ internal sealed class BlipSessionAuthenticator :
         )
         {
             this.deliver = deliver;
-            gateLock = new SingleUseFlag(gateSync);
+            gateLock = new GateLock(gateSync);
         }
 
         public
-        void Hold() => gateLock.Set();
+        void Hold() => gateLock.llk();
 
         public
-        void Release() => gateLock.Get();
+        void Release() => gateLock.lll();
 
         public
         bool TryDeliver(
             T message
         )
         {
-            if (gateLock.Get())
+            if (gateLock.lll())
             {
                 deliver(message);
                 return true;

@@ -1,4 +1,3 @@
-using Obvilin.Service.Shared;
 public sealed class BoolSetting : CommandHostBase, IBoolSetting, IBindable
 {
     private readonly ISettingOwner owner;
@@ -17,5 +16,5 @@ public sealed class BoolSetting : CommandHostBase, IBoolSetting, IBindable
 
     public void SetValue(bool value) => this.value.Publish(value);
 
-    public ICurrentValue<bool> Value => value;
+    public ObservableValue<bool> Value => value;
 }

@@ -1,8 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;
-using Obvilin.RelayCommunicationCommon;
-using Obvilin.Service.Shared;
 
 /// <summary>
 /// Maps a four-byte range to its ids and checks whether a string value is known.
@@ -19,5 +17,5 @@ internal interface IIdResolver
 internal interface IHandlerRegistry
 {
     void RegisterHandler(Func<BlipChannelBase, AuthChallenge, Task> handler);
-    ICurrentValue<AuthenticationTicketUserPermission?> GetPendingAsync();
+    ObservableValue<AccessLevel?> GetPendingAsync();
 }

@@ -1,5 +1,4 @@
 using System;
-using Obvilin.Service.Shared;
 
 public sealed class EnumSetting<T> : CommandHostBase, IEnumSetting<T>, IBindable, ISettingsHolder where T : Enum
 {
@@ -16,7 +15,7 @@ public sealed class EnumSetting<T> : CommandHostBase, IEnumSetting<T>, IBindable
 
     public override ISettingOwner Owner => owner;
 
-    public ICurrentValue<T> Value => value;
+    public ObservableValue<T> Value => value;
 
     /// <summary>
     /// The combo item pairs the member name with its numeric value, e.g. a member valued 2 gives

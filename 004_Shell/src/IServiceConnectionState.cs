@@ -1,8 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Security.Cryptography.X509Certificates;
-using Obvilin.RelayCommunicationCommon;
-using Obvilin.Console.Common.Connections;
 
 /// <summary>
 /// Shared, mutable state for one service connection. Each getter and setter pair holds a nullable
@@ -23,13 +21,13 @@ internal interface IServiceConnectionState
     string ClientName { get; set; }
     AuthChallenge? GetPolicy();
     void SetPolicy(AuthChallenge? policy);
-    AuthenticationTicketUserPermission? GetLastSeen();
-    void SetLastSeen(AuthenticationTicketUserPermission? lastSeen);
+    AccessLevel? GetLastSeen();
+    void SetLastSeen(AccessLevel? lastSeen);
     string ServerName { get; set; }
     Obvilin.BlipData.ObvilinService.Client.Root? GetRoot();
     void SetRoot(Obvilin.BlipData.ObvilinService.Client.Root? root);
     /// <summary>
     /// The connection status in the form the console shows.
     /// </summary>
-    ILampStatus ReadableConnectionStatus { get; set; }
+    LampStatus ReadableConnectionStatus { get; set; }
 }

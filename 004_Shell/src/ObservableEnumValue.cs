@@ -1,5 +1,4 @@
 using System;
-using Obvilin.Service.Shared;
 
 /// <summary>
 /// An enum setting whose value follows the updates stream.
@@ -26,7 +25,7 @@ public sealed class ObservableEnumValue<T> : CommandHostBase, IEnumSetting<T>, I
         return new ComboItem(selected.ToString(), ((IConvertible)selected).ToInt32(null));
     }
 
-    public ICurrentValue<T> Value => current;
+    public ObservableValue<T> Value => current;
 
     private void OnUpdate(T newValue)
     {

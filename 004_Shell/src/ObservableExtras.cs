@@ -1,7 +1,6 @@
 using System;
 using System.Reactive.Linq;
 using System.Threading;
-using Obvilin.Service.Shared;
 
 public static class ObservableExtras
 {
@@ -10,15 +9,15 @@ public static class ObservableExtras
     /// </summary>
     private static long bracketCounter = 5000;
 
-    public static IDisposable SubscribeScoped<T>(this IObservable<T> source, Action<T, Lifetime> onScopeChanged)
+    public static IDisposable SubscribeScoped<T>(this IObservable<T> source, Action<T, ScopeLifetime> onScopeChanged)
     {
         // The outer scope owns the subscription; each value gets a fresh child scope of it.
-        Lifetime scope = Lifetime.Forever.SubLifetime(), currentScope = scope.SubLifetime();
+        ScopeLifetime scope = ScopeLifetime.GetGlobal().CreateChild(), currentScope = scope.CreateChild();
         var subscription = source.Subscribe(value =>
         {
             // The next scope is created before the previous one is disposed, and the callback runs
             // after disposal, so resources from one value never overlap those of the next.
-            var nextScope = scope.SubLifetime();
+            var nextScope = scope.CreateChild();
             currentScope.Dispose();
             onScopeChanged(value, nextScope);
             currentScope = nextScope;
@@ -29,18 +28,18 @@ public static class ObservableExtras
         return scope;
     }
 
-    public static void SubscribeScoped<T>(this IObservable<T> source, Action<T, Lifetime> onScopeChanged, Lifetime scope)
+    public static void SubscribeScoped<T>(this IObservable<T> source, Action<T, ScopeLifetime> onScopeChanged, ScopeLifetime scope)
     {
-        var currentScope = scope.SubLifetime();
+        var currentScope = scope.CreateChild();
         var subscription = source.Subscribe(value =>
         {
-            var nextScope = scope.SubLifetime();
+            var nextScope = scope.CreateChild();
             currentScope.Dispose();
             onScopeChanged(value, nextScope);
             currentScope = nextScope;
         });
         // The caller owns this scope, so teardown is registered on it rather than returned.
-        scope.AtEnd(() =>
+        scope.AddDisposeAction(() =>
         {
             currentScope.Dispose();
             subscription.Dispose();

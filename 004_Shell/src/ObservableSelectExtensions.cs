@@ -2,14 +2,13 @@ using Obvilin.BlipData.Common;
 using Obvilin.Common;
 using System;
 using DynamicData;
-using Obvilin.Service.Shared;
 
 public static class ObservableSelectExtensions
 {
     /// <summary>
     /// Any string that does not parse as a member of TProjected, including null, maps to Default.
     /// </summary>
-    public static ICurrentValue<TProjected> SelectEnum<TProjected>( this ICurrentValue<string?> This, TProjected Default, Lifetime? Lifetime ) where TProjected : struct, Enum
+    public static ObservableValue<TProjected> SelectEnum<TProjected>( this ObservableValue<string?> This, TProjected Default, ScopeLifetime? Lifetime ) where TProjected : struct, Enum
     {
         return This.ConvertWithFallback( ( Source ) => { return Enum.TryParse<TProjected>( Source, out var ProjectedValue ) == true ? ProjectedValue : Default; }, Lifetime );
     }
@@ -18,10 +17,10 @@ public static class ObservableSelectExtensions
     /// The result is seeded from the current value, then follows each later source value; a null
     /// selection resets it to default.
     /// </summary>
-    public static ICurrentValue<TSelected> SelectMany<TOriginal, TSelected>( this ICurrentValue<TOriginal> This, Func<TOriginal?, ICurrentValue<TSelected>?> Selector, Lifetime? Lifetime )
+    public static ObservableValue<TSelected> SelectMany<TOriginal, TSelected>( this ObservableValue<TOriginal> This, Func<TOriginal?, ObservableValue<TSelected>?> Selector, ScopeLifetime? Lifetime )
     {
         var Selected = Selector( This.Value );
-        var ReturnValue = Selected == null ? new SerialCurrentValue<TSelected>( default(TSelected)!, Lifetime ) : new SerialCurrentValue<TSelected>( Selected.Value, Lifetime );
+        var ReturnValue = Selected == null ? new ValueSubject<TSelected>( default(TSelected)!, Lifetime ) : new ValueSubject<TSelected>( Selected.Value, Lifetime );
 
         // Only the selected value at each source change is copied; later changes inside the
         // selected observable are not followed.
@@ -37,7 +36,7 @@ public static class ObservableSelectExtensions
         return ReturnValue;
     }
 
-    public static ICurrentValue<TSpecific> CastTo<TOriginal, TSpecific>( this ICurrentValue<TOriginal> This ) where TSpecific : TOriginal
+    public static ObservableValue<TSpecific> CastTo<TOriginal, TSpecific>( this ObservableValue<TOriginal> This ) where TSpecific : TOriginal
     {
         // Performs the cast once up front so a value of the wrong type fails here rather than on
         // first update.

@@ -1,5 +1,4 @@
 using System;
-using Obvilin.Service.Shared;
 
 public sealed class ObservedBoolSetting : CommandHostBase, IBoolSetting, IBindable
 {
@@ -20,7 +19,7 @@ public sealed class ObservedBoolSetting : CommandHostBase, IBoolSetting, IBindab
 
     public override ISettingOwner Owner => owner;
 
-    public ICurrentValue<bool> Value => value;
+    public ObservableValue<bool> Value => value;
 
     private void OnSourceChanged(bool value) => this.value.Publish(value);
 }

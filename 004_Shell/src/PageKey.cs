@@ -3,7 +3,7 @@ using System.Runtime.CompilerServices;
 using System.Text;
 
 [Kind(1)]
-public struct PageKey : LampStatus, IKeyed, IEquatable<PageKey>, IContextDumpable
+public struct PageKey : LampStatus, IKeyed, IEquatable<PageKey>, IDumpable
 {
     public PageKey(LampState key, string value)
     {
@@ -42,7 +42,7 @@ public struct PageKey : LampStatus, IKeyed, IEquatable<PageKey>, IContextDumpabl
 
     public void Dump(StringBuilder output, DumpContext objDumpController)
     {
-        objDumpController.AppendValue(this.ToApi(), null);
+        objDumpController.AppendObject(this.ToApi(), null);
     }
 
     public static bool operator ==(PageKey value, PageKey other)

@@ -2,28 +2,27 @@ using System.Collections.Immutable;
 using System.Reactive.Disposables;
 using Obvilin.BlipData.Common;
 using Obvilin.Service.Shared;
-using Obvilin.Console.Common.Connections;
 
 /// <summary>
 /// Exposes one relay connection's state and commands by forwarding to RelayService.
 /// </summary>
 internal sealed class RelayConnectionService : ServiceEndpoint
 {
-    private readonly ICurrentValue<ConnectionEvent> connectionEvents;
+    private readonly ObservableValue<ConnectionEvent> connectionEvents;
     private readonly RelayService relayService;
     private readonly CompositeDisposable disposables;
-    private readonly ICurrentValue<RelayConnectedServer?> connectedServers;
-    private readonly ICurrentValue<IPeer2> localNodes;
+    private readonly ObservableValue<RelayConnectedServer?> connectedServers;
+    private readonly ObservableValue<IPeer2> localNodes;
     private readonly IObservable<(IReadOnlyList<BlipMetric>, DateTime)?> metrics;
-    private readonly IObservable<ILampStatus> readableConnectionStatus;
+    private readonly IObservable<LampStatus> readableConnectionStatus;
     private readonly IObservable<ImmutableList<string>> tags;
 
-    public ICurrentValue<ConnectionEvent> GetConnectionEvents()
+    public ObservableValue<ConnectionEvent> GetConnectionEvents()
     {
         return connectionEvents;
     }
 
-    public ICurrentValue<RelayConnectedServer?> ConnectedServers => connectedServers;
+    public ObservableValue<RelayConnectedServer?> ConnectedServers => connectedServers;
 
     /// <summary>
     /// Built from relayService on every read rather than cached.
@@ -31,7 +30,7 @@ internal sealed class RelayConnectionService : ServiceEndpoint
     public string DisplayName =>
         relayService.ene() + StringTable.Lookup(-274345712) + relayService.end().ConnectionType;
 
-    public ICurrentValue<IPeer2> LocalNodes => localNodes;
+    public ObservableValue<IPeer2> LocalNodes => localNodes;
 
     public ServiceConnectionModel GetConnectionInfo()
     {
@@ -82,7 +81,7 @@ internal sealed class RelayConnectionService : ServiceEndpoint
         state.readableStatus.tak(relayService.ReadableConnectionStatus);
     }
 
-    public IObservable<ILampStatus> ReadableConnectionStatus => readableConnectionStatus;
+    public IObservable<LampStatus> ReadableConnectionStatus => readableConnectionStatus;
 
     public IObservable<ImmutableList<string>> Tags => tags;
 
@@ -123,7 +122,7 @@ internal sealed class RelayConnectionService : ServiceEndpoint
     /// The static lambdas in BindState pick a stream from relayService, and this pushes it into the
     /// target subject.
     /// </summary>
-    private void Bind<T>(Func<RelayService, IObservable<T>> selector, SerialCurrentValue<T> target)
+    private void Bind<T>(Func<RelayService, IObservable<T>> selector, ValueSubject<T> target)
     {
         target.tak(selector(relayService));
     }

@@ -8,37 +8,36 @@ using System.Runtime.CompilerServices;
 using System.Text;
 using System.Threading;
 using MessagePack;
-using Obvilin.Service.Shared;
 
-public sealed partial class SerialCurrentValue<T> : ICurrentValue<T>, IObservable<T>, IAsyncEnumerable<T>, IContextDumpable
+public sealed partial class ValueSubject<T> : ObservableValue<T>, IObservable<T>, IAsyncEnumerable<T>, IDumpable
 {
     private volatile int _version;
 
-    private readonly MutableCurrentValue<T> _inner;
+    private readonly ObservableValue3<T> _inner;
 
     private Action<(T value, int version)>? _changed;
 
-    private Action<(ICurrentValue<T> value, int version)>? _replacing;
+    private Action<(ObservableValue<T> value, int version)>? _replacing;
 
-    private Action<(ICurrentValue<T> value, int version, long count)>? _appended;
+    private Action<(ObservableValue<T> value, int version, long count)>? _appended;
 
-    private Action<(ICurrentValue<T> value, int version, long count)>? _prepended;
+    private Action<(ObservableValue<T> value, int version, long count)>? _prepended;
 
-    private readonly Lifetime _lifeBoundAll;
+    private readonly ScopeLifetime _lifeBoundAll;
 
-    private Lifetime _pointBoundLast;
+    private ScopeLifetime _pointBoundLast;
 
     private bool _isStreaming;
 
     private readonly object _lock = new object();
 
-    public ValueSubject(T value, Lifetime? lifetime = null)
+    public ValueSubject(T value, ScopeLifetime? lifetime = null)
     {
-        _lifeBoundAll = lifetime ?? Lifetime.Forever;
-        _inner = new MutableCurrentValue<T>(value, _lifeBoundAll);
+        _lifeBoundAll = lifetime ?? ScopeLifetime.GetGlobal();
+        _inner = new ObservableValue3<T>(value, _lifeBoundAll);
         // Each binding gets its own child of the whole lifetime; closing the whole lifetime closes
         // every binding.
-        Lifetime child = _lifeBoundAll.SubLifetime();
+        ScopeLifetime child = _lifeBoundAll.CreateChild();
         _pointBoundLast = child;
         if (typeof(T).Name.EndsWith(StringTable.Lookup(-274449766)))
         {
@@ -46,11 +45,11 @@ public sealed partial class SerialCurrentValue<T> : ICurrentValue<T>, IObservabl
         }
     }
 
-    public ValueSubject(ICurrentValue<T> source, Lifetime? lifetime = null)
+    public ValueSubject(ObservableValue<T> source, ScopeLifetime? lifetime = null)
     {
-        _lifeBoundAll = lifetime ?? Lifetime.Forever;
-        _inner = new MutableCurrentValue<T>(source.Value, _lifeBoundAll);
-        Lifetime child = _lifeBoundAll.SubLifetime();
+        _lifeBoundAll = lifetime ?? ScopeLifetime.GetGlobal();
+        _inner = new ObservableValue3<T>(source.Value, _lifeBoundAll);
+        ScopeLifetime child = _lifeBoundAll.CreateChild();
         _pointBoundLast = child;
         // Attaches with the current version, which is still zero here because no SetSource has run
         // yet.
@@ -68,15 +67,15 @@ public sealed partial class SerialCurrentValue<T> : ICurrentValue<T>, IObservabl
         }
     }
 
-    public ICurrentValue<T> AsObservable()
+    public ObservableValue<T> AsObservable()
     {
         return this;
     }
 
-    public void SetSource(ICurrentValue<T> source)
+    public void SetSource(ObservableValue<T> source)
     {
-        Lifetime child;
-        if (_lifeBoundAll.HasEnded)
+        ScopeLifetime child;
+        if (_lifeBoundAll.IsClosed())
         {
             // Once the owning lifetime is closed, the last binding is disposed and replaced with
             // the terminated scope, so later calls only dispose that and never attach a new
@@ -84,7 +83,7 @@ public sealed partial class SerialCurrentValue<T> : ICurrentValue<T>, IObservabl
             lock (_lock)
             {
                 _pointBoundLast.Dispose();
-                _pointBoundLast = Lifetime.AlreadyEnded;
+                _pointBoundLast = ScopeLifetime.GetTerminated();
             }
             return;
         }
@@ -93,7 +92,7 @@ public sealed partial class SerialCurrentValue<T> : ICurrentValue<T>, IObservabl
             // The previous binding is disposed before its replacement is created, so at most one
             // source is bound at a time.
             _pointBoundLast.Dispose();
-            child = _lifeBoundAll.SubLifetime();
+            child = _lifeBoundAll.CreateChild();
             _pointBoundLast = child;
         }
         SetSource(source, child);
@@ -101,31 +100,31 @@ public sealed partial class SerialCurrentValue<T> : ICurrentValue<T>, IObservabl
 
     public void SetValue(T value)
     {
-        Lifetime child;
-        if (_lifeBoundAll.HasEnded)
+        ScopeLifetime child;
+        if (_lifeBoundAll.IsClosed())
         {
             lock (_lock)
             {
                 _pointBoundLast.Dispose();
-                _pointBoundLast = Lifetime.AlreadyEnded;
+                _pointBoundLast = ScopeLifetime.GetTerminated();
             }
             return;
         }
         lock (_lock)
         {
             _pointBoundLast.Dispose();
-            child = _lifeBoundAll.SubLifetime();
+            child = _lifeBoundAll.CreateChild();
             _pointBoundLast = child;
         }
         // The wrapper is bound to the same child scope, so it ends when the next SetSource or
         // SetValue replaces it.
-        SetSource(new MutableCurrentValue<T>(value, child), child);
+        SetSource(new ObservableValue3<T>(value, child), child);
     }
 
-    public void ScheduleValue(Lifetime lifetime, T value)
+    public void ScheduleValue(ScopeLifetime lifetime, T value)
     {
         // The value is applied when the lifetime is disposed, not now.
-        lifetime.AtEnd(() =>
+        lifetime.AddDisposeAction(() =>
         {
             SetValue(value);
         });
@@ -140,11 +139,11 @@ public sealed partial class SerialCurrentValue<T> : ICurrentValue<T>, IObservabl
         }));
     }
 
-    private void SetSource(ICurrentValue<T> source, Lifetime lifetime)
+    private void SetSource(ObservableValue<T> source, ScopeLifetime lifetime)
     {
         // The child scope can be disposed by a concurrent SetSource or SetValue after the caller
         // releases the lock; a closed scope means a newer binding has won, so this one is dropped.
-        if (_lifeBoundAll.HasEnded || lifetime.HasEnded)
+        if (_lifeBoundAll.IsClosed() || lifetime.IsClosed())
         {
             return;
         }
@@ -175,17 +174,17 @@ public sealed partial class SerialCurrentValue<T> : ICurrentValue<T>, IObservabl
         return _inner.Timestamp();
     }
 
-    public ICurrentValue<TProjected> Project<TProjected>(Func<T, TProjected> projection, Lifetime? lifetime = null)
+    public ObservableValue<TProjected> Project<TProjected>(Func<T, TProjected> projection, ScopeLifetime? lifetime = null)
     {
         // Without an explicit lifetime, the projection lives as long as this subject.
-        Lifetime scope = lifetime ?? _lifeBoundAll;
+        ScopeLifetime scope = lifetime ?? _lifeBoundAll;
         return _inner.Project<TProjected>(projection, scope);
     }
 
     public void Dump(StringBuilder builder, DumpContext context)
     {
         builder.Append(StringTable.Lookup(-274449784));
-        context.AppendValue(_inner.Value, null);
+        context.DumpValue(_inner.Value, null);
         builder.Append('>');
     }
 
@@ -218,9 +217,9 @@ public sealed partial class SerialCurrentValue<T> : ICurrentValue<T>, IObservabl
 
     internal sealed class CallbackRegistrar
     {
-        private readonly SerialCurrentValue<T> _owner;
+        private readonly ValueSubject<T> _owner;
 
-        public CallbackRegistrar(SerialCurrentValue<T> owner)
+        public CallbackRegistrar(ValueSubject<T> owner)
         {
             _owner = owner;
         }
@@ -233,19 +232,19 @@ public sealed partial class SerialCurrentValue<T> : ICurrentValue<T>, IObservabl
             return this;
         }
 
-        internal CallbackRegistrar SetSourceHandler(Action<(ICurrentValue<T> value, int version)> handler)
+        internal CallbackRegistrar SetSourceHandler(Action<(ObservableValue<T> value, int version)> handler)
         {
             _owner._replacing = handler;
             return this;
         }
 
-        internal CallbackRegistrar SetStartHandler(Action<(ICurrentValue<T> value, int version, long count)> handler)
+        internal CallbackRegistrar SetStartHandler(Action<(ObservableValue<T> value, int version, long count)> handler)
         {
             _owner._appended = handler;
             return this;
         }
 
-        internal CallbackRegistrar SetEndHandler(Action<(ICurrentValue<T> value, int version, long count)> handler)
+        internal CallbackRegistrar SetEndHandler(Action<(ObservableValue<T> value, int version, long count)> handler)
         {
             _owner._prepended = handler;
             return this;
