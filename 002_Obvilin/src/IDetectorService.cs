@@ -4,7 +4,7 @@ using System.Net;
 using System.Threading;
 
 using Obvilin.Client;
-using static Obvilin.Client.Core.ObservationStore;
+using Obvilin.Client.Core.ObservationStore;
 
 /// <summary>
 /// Service surface detectors use to read rules and observations and to apply or remove bans.

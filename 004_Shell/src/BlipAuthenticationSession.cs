@@ -49,9 +49,9 @@ internal sealed class BlipAuthenticationSession : AuthenticationAttempt
         }
     }
 
-    public ObservableValue<AuthChallenge?> Permissions => _identity.AsObservable();
+    public ObservableValue<AuthChallenge?> Permissions => _identity.eee();
 
-    public ObservableValue<AccessLevel?> ActivePermission() => _permission.AsObservable();
+    public ObservableValue<AccessLevel?> ActivePermission() => _permission.eee();
 
     public void Reauthenticate(Action<BlipAuthenticateMessageToService> send, Action<BlipAuthenticateRespondToChallengeMessageToService> respond)
     {

@@ -9,16 +9,9 @@ public sealed partial class CachedObservable<T> : ObservableValue<T>, IObservabl
     private readonly ObservableValue3<T> inner;
     private readonly ScopeLifetime lifetime;
 
-    public CachedObservable(IObservable<T> source, T initial, ScopeLifetime lifetime)
-    {
-        this.lifetime = lifetime;
-        this.inner = new ObservableValue3<T>(initial, lifetime);
-        lifetime.Track(source.Subscribe(this.inner.Update));
-    }
-
     public ObservableValue<T> AsObservable()
     {
-        return this.inner.AsObservable();
+        return this.inner.eee();
     }
 
     public T Value
@@ -32,14 +25,14 @@ public sealed partial class CachedObservable<T> : ObservableValue<T>, IObservabl
     [SpecialName]
     public DateTime GetLastUpdated()
     {
-        return this.inner.Timestamp();
+        return this.inner.GetLastUpdated();
     }
 
     public ObservableValue<TProjected> SelectOn<TProjected>(Func<T, TProjected> selector, ScopeLifetime lifetime = null)
     {
         // A null lifetime falls back to the lifetime this instance was built with.
         ScopeLifetime effectiveLifetime = lifetime ?? this.lifetime;
-        return this.inner.Project(selector, effectiveLifetime);
+        return this.inner.SelectOn(selector, effectiveLifetime);
     }
 
     public IAsyncEnumerator<T> GetAsyncEnumerator(CancellationToken cancellationToken = default)

@@ -252,7 +252,7 @@ namespace Obvilin.Client
             _logSubject.OnNext(logEntry);
         }
 
-        public static void Log(string logText, int severity)
+        public static void Log(string logText, int severity = 0)
         {
             //This is the extreme runtime overhead reduction mode
             if (!_started)
