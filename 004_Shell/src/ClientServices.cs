@@ -1,4 +1,5 @@
 using Obvilin.Console.Common.Connections;
+using Obvilin.RelayCommunicationCommon;
 using Obvilin.Service.Shared;
 /// <summary>
 /// Holds the services a connected client relies on
@@ -6,8 +7,7 @@ using Obvilin.Service.Shared;
 public sealed class ClientServices
 {
     /// <summary>
-    /// The first four values are never assigned in the shown code, so their getters return null
-    /// until set elsewhere.
+    /// The first four values follow the selected service and are set by the constructor.
     /// </summary>
     private readonly ICurrentValue<ServiceConfigurationPhase> profiles;
     private readonly ICurrentValue<Obvilin.BlipData.ObvilinService.Client.Root> clientRoot;
@@ -23,6 +23,26 @@ public sealed class ClientServices
     private ICurrentValue<IServiceConfigurationConnection> messages;
     private BadgeElement monitor;
     private DetailsViewModel logger;
+    /// <summary>
+    /// The phase and data root follow the selected service; each root gets its own hub, whose peer
+    /// filter manager sends through the messages value, and bindings over that hub.
+    /// </summary>
+    public ClientServices(ICurrentValue<AvailableObvilinService> selection, ICurrentValue<IServiceConfigurationConnection> messages, DetailsViewModel owner, ConnectionHub connectionHub, Lifetime lifetime)
+    {
+        this.profiles = selection.ToSerialCurrentValue(a => a?.CurrentServiceConfigurationPhase ?? CurrentValue.Unchanging(ServiceConfigurationPhase.Unknown), lifetime);
+        this.clientRoot = selection.ToSerialCurrentValue(a => a?.DataModel ?? CurrentValue.Unchanging<Obvilin.BlipData.ObvilinService.Client.Root>(null), lifetime);
+        this.sessions = this.clientRoot.ToCurrentValue(root =>
+        {
+            if (root == null)
+            {
+                return null;
+            }
+            var resolver = new DetectorNameResolver(root.Text.TranslationStrings.ObservableCache.Items);
+            var registry = new ObservationRegistry(root, connectionHub, resolver, lifetime);
+            return new DependencyHub(root, registry, new PeerFilterManager(owner, root.Status, root.Configuration.Settings, root.Configuration.Requirements, root.Basic.Environment, resolver, registry, () => selection.Value?.EffectiveUserPermission.Value ?? AuthenticationTicketUserPermission.None, new ServiceMessageForwarder(messages)), resolver);
+        }, lifetime);
+        this.bindings = this.sessions.ToCurrentValue(hub => hub == null ? null : new BindingSet(hub.GetOptions(), hub.IPInfoContext), lifetime);
+    }
     public ICurrentValue<ServiceConfigurationPhase> GetProfiles()
     {
         return this.profiles;

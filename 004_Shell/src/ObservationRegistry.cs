@@ -23,6 +23,22 @@ public sealed class ObservationRegistry : IObservationService
   private readonly MutableCurrentValue<ImmutableDictionary<Guid, IpListView>> ipLists;
   private readonly SourceCache<IpListView, Guid> iplistSourceCache;
 
+  /// <summary>
+  /// Starts with no lists; the observation lists follow the root's detector infos until the
+  /// lifetime ends.
+  /// </summary>
+  public ObservationRegistry (Root root, ConnectionHub connectionHub, DetectorNameResolver resolver, Lifetime lifetime)
+  {
+    settings = root.Configuration.Settings;
+    texts = root.Text;
+    status = root.Status;
+    this.connectionHub = connectionHub;
+    observationLists = new MutableCurrentValue<IReadOnlyDictionary<string, DetectorTypeModel>> (new Dictionary<string, DetectorTypeModel>());
+    ipLists = new MutableCurrentValue<ImmutableDictionary<Guid, IpListView>> (ImmutableDictionary<Guid, IpListView>.Empty);
+    iplistSourceCache = new SourceCache<IpListView, Guid> (l => l.GetId());
+    lifetime.DisposeAtEnd (settings.DetectorInfos.ObservableCache.Connect().ToCollection().Subscribe (detectors => UpdateObservationLists (detectors, resolver)));
+  }
+
   public ContextObservationInfo? FindContextObservation (long id) =>
     status.ContinuousBlocks.ContextObservationInfo.ObservableCache.Lookup (id).ValueOrDefault();
 

@@ -169,6 +169,35 @@ namespace Shell
 			content = null;
 		}
 
+		public void AttachToHost(System.Windows.Controls.Grid grid, System.Windows.Controls.Control control, ClientServices services)
+		{
+			host = grid;
+			content = control;
+			var view = new BadgeView
+			{
+				panel = this,
+				state = new BadgeState(false, false, false),
+				availableText = new System.Windows.Controls.TextBlock { Text = "This panel is not available in the service's current phase." },
+				outdatedText = new System.Windows.Controls.TextBlock { Text = "This console is too old for this panel." },
+				unsatisfiedText = new System.Windows.Controls.TextBlock { Text = "The service does not yet support this panel." },
+				titleLabel = new System.Windows.Controls.Label(),
+				subscription = new System.Reactive.Disposables.SerialDisposable()
+			};
+			view.messagePanel = new System.Windows.Controls.StackPanel { Visibility = System.Windows.Visibility.Collapsed, Children = { view.availableText, view.outdatedText, view.unsatisfiedText } };
+			view.SetTitle(Label);
+			// The title sits above the content; the notice panel covers both while it is shown.
+			grid.RowDefinitions.Add(new System.Windows.Controls.RowDefinition { Height = System.Windows.GridLength.Auto });
+			grid.RowDefinitions.Add(new System.Windows.Controls.RowDefinition());
+			System.Windows.Controls.Grid.SetRow(control, 1);
+			System.Windows.Controls.Grid.SetRowSpan(view.messagePanel, 2);
+			grid.Children.Add(view.titleLabel);
+			grid.Children.Add(control);
+			grid.Children.Add(view.messagePanel);
+			services.GetContext().DisposeAtEnd(view.subscription);
+			services.GetContext().DisposeAtEnd(services.GetProfiles().ObserveOnDispatcher().Subscribe(view.UpdateForPhase));
+			services.GetContext().DisposeAtEnd(services.GetClientRoot().AsObservable().Where(root => root != null).ObserveOnDispatcher().Subscribe(view.SubscribeRequirements));
+		}
+
 		public bool CanAttach(ILabeledItem item)
 		{
 			return descriptor switch
