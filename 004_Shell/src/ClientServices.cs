@@ -25,10 +25,16 @@ public sealed class ClientServices
     private DetailsViewModel logger;
     /// <summary>
     /// The phase and data root follow the selected service; each root gets its own hub, whose peer
-    /// filter manager sends through the messages value, and bindings over that hub.
+    /// filter manager sends through the messages value, and bindings over that hub. The values it
+    /// takes are also what the getters of the same name give.
     /// </summary>
     public ClientServices(ICurrentValue<AvailableObvilinService> selection, ICurrentValue<IServiceConfigurationConnection> messages, DetailsViewModel owner, ConnectionHub connectionHub, Lifetime lifetime)
     {
+        this.selection = selection;
+        this.messages = messages;
+        this.logger = owner;
+        this.connections = connectionHub;
+        this.context = lifetime;
         this.profiles = selection.ToSerialCurrentValue(a => a?.CurrentServiceConfigurationPhase ?? CurrentValue.Unchanging(ServiceConfigurationPhase.Unknown), lifetime);
         this.clientRoot = selection.ToSerialCurrentValue(a => a?.DataModel ?? CurrentValue.Unchanging<Obvilin.BlipData.ObvilinService.Client.Root>(null), lifetime);
         this.sessions = this.clientRoot.ToCurrentValue(root =>

@@ -73,14 +73,7 @@ namespace Shell
         private void ShowServices(NodeConnectionViewModel endpoint)
         {
             endpointLifetime = Lifetime.Forever.SubLifetime();
-            var owner = new DetailsViewModel();
-            var connectionHub = new ConnectionHub();
-            var services = new ClientServices(endpoint.ConnectionSource, endpoint.KnownConnection, owner, connectionHub, endpointLifetime);
-            services.SetSelection(endpoint.ConnectionSource);
-            services.SetMessages(endpoint.KnownConnection);
-            services.SetLogger(owner);
-            services.SetConnections(connectionHub);
-            services.SetContext(endpointLifetime);
+            var services = new ClientServices(endpoint.ConnectionSource, endpoint.KnownConnection, new DetailsViewModel(), new ConnectionHub(), endpointLifetime);
             endpointLifetime.DisposeAtEnd(services.GetSessions().CombineLatest(services.GetMessages(), (hub, messages) => hub != null && messages != null)
                 .FirstAsync(ready => ready).ObserveOnDispatcher().Subscribe(_ => AddPanels(services)));
         }
