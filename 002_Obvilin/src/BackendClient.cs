@@ -574,12 +574,19 @@ public static partial class BackendClient
 			}
 			else
 			{
-				string responseText = result.Content.ReadAsStringAsync().Result;
-				// A successful response is deserialized without further checks. A body that is not
-				// valid JSON makes this continuation throw, and the returned task then never
-				// completes.
-				TResponse response = JsonConvert.DeserializeObject<TResponse>(responseText);
-				taskCompletionSource.TrySetResult(response);
+				try
+				{
+					string responseText = result.Content.ReadAsStringAsync().Result;
+					// A successful response is deserialized without further checks. A body that is not
+					// valid JSON faults the returned task with the parsing exception.
+					TResponse response = JsonConvert.DeserializeObject<TResponse>(responseText);
+					taskCompletionSource.TrySetResult(response);
+				}
+				catch (Exception error)
+				{
+					LogException($"Reading response of {path} from {baseUrl} failed", error);
+					taskCompletionSource.TrySetException(error);
+				}
 			}
 		}, TaskContinuationOptions.OnlyOnRanToCompletion);
 		task.ContinueWith(delegate(Task<HttpResponseMessage> faultedTask)
@@ -642,9 +649,17 @@ public static partial class BackendClient
 			}
 			else
 			{
-				string responseText = result.Content.ReadAsStringAsync().Result;
-				TResponse response = JsonConvert.DeserializeObject<TResponse>(responseText);
-				taskCompletionSource.TrySetResult(response);
+				try
+				{
+					string responseText = result.Content.ReadAsStringAsync().Result;
+					TResponse response = JsonConvert.DeserializeObject<TResponse>(responseText);
+					taskCompletionSource.TrySetResult(response);
+				}
+				catch (Exception error)
+				{
+					LogException($"Reading response of {path} from {baseUrl} failed", error);
+					taskCompletionSource.TrySetException(error);
+				}
 			}
 		}, TaskContinuationOptions.OnlyOnRanToCompletion);
 		task.ContinueWith(delegate(Task<HttpResponseMessage> faultedTask)
