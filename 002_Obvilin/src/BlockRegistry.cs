@@ -41,25 +41,30 @@ public sealed class BlockRegistry
 	public DateTime? GetBlockedSince(IPAddress ip)
 	{
 		Tuple<DateTime, BlockCondition[]> blockReason; 
-		if (!_bans.TryGetValue(ip, out blockReason))
+		lock (_syncRoot)
 		{
-			return null;
+			if (!_bans.TryGetValue(ip, out blockReason))
+			{
+				return null;
+			}
 		}
 		return blockReason.Item1;
 	}
 
 	public BanInstruction[] GetBanInstructions()
 	{
-		if (_cachedInstructions == null)
+		var cached = _cachedInstructions;
+		if (cached == null)
 		{
 			lock (_syncRoot)
 			{
 				// The first flag is set only in user-ban mode when a non-meta condition exists,
 				// and the second flag is set whenever user-ban mode is off.
-				_cachedInstructions = _bans.Select(a => new BanInstruction(new IPSingle(a.Key), a.Value.Item1, _userBan && HasNonMetaCondition(a.Value.Item2), !_userBan, a.Value.Item2)).ToArray();
+				cached = _bans.Select(a => new BanInstruction(new IPSingle(a.Key), a.Value.Item1, _userBan && HasNonMetaCondition(a.Value.Item2), !_userBan, a.Value.Item2)).ToArray();
+				_cachedInstructions = cached;
 			}
 		}
-		return _cachedInstructions;
+		return cached;
 	}
 
 	/// <summary>
