@@ -89,6 +89,7 @@ internal static class ClientProgram
 		ClientProgram.logEntries.Add(bProfileEntry);
 		if (ClientProgram.logSink == null)
 		{
+			ClientProgram.stopwatch = System.Diagnostics.Stopwatch.StartNew();
 			return;
 		}
 
