@@ -58,7 +58,7 @@ public sealed class FirewallPortOpener : IFirewallLocalPortsOpener {
             return string.Join(separator, x.OrderBy(p => p));
         };
 
-        foreach (INetFwRule rule in firewall.Rules) {
+        foreach (INetFwRule rule in firewall.Rules.Cast<INetFwRule>().ToList()) {
             if (rule.Grouping == "Obvilin") {
                 if (rule.Name.StartsWith("Open local ports for ")) {
                     // The rule name carries the reason; stripping the prefix gives the key used to
