@@ -13,6 +13,7 @@ internal sealed class KeyDerivation : DeriveBytes
 	private readonly byte[] _password;
 	private readonly byte[] _salt;
 	private readonly int _iterations;
+	private int _position;
 
 	public KeyDerivation(byte[] password, byte[] salt, int iterations)
 	{
@@ -49,10 +50,13 @@ internal sealed class KeyDerivation : DeriveBytes
 		}
 		if (bytes == null)
 		{
-			// The fallback is a fresh instance, so output restarts from the first derived bytes.
-			_inner = new Pbkdf2Bytes(_password, _salt, _iterations);
-			bytes = _inner.GetBytes(cb);
+			// The fallback's output starts from the first derived bytes on every call, so the bytes
+			// already handed out are skipped and each call continues the stream.
+			if (!(_inner is Pbkdf2Bytes)) _inner = new Pbkdf2Bytes(_password, _salt, _iterations);
+			bytes = new byte[cb];
+			Buffer.BlockCopy(_inner.GetBytes(_position + cb), _position, bytes, 0, cb);
 		}
+		_position += cb;
 		return bytes;
 	}
 
