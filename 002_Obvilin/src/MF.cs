@@ -259,12 +259,12 @@ internal sealed class GeoIpResolver
         foreach (System.Collections.Generic.KeyValuePair<System.Net.IPAddress, System.Threading.Tasks.TaskCompletionSource<Obvilin.ClientCommon.GeoIPResult>> item in this.pending)
         {
           System.Net.IPAddress key = item.Key;
-          System.Threading.Tasks.TaskCompletionSource<Obvilin.ClientCommon.GeoIPResult> source = item.Value;
-          this.Resolve(key, source);
+          System.Threading.Tasks.TaskCompletionSource<Obvilin.ClientCommon.GeoIPResult> source;
+          // Each waiting request is taken out of the map as it is completed, so the map keeps only
+          // still-unanswered addresses.
+          if (this.pending.TryRemove(key, out source))
+            this.Resolve(key, source);
         }
-        // Every waiting request has been completed above, so the map is emptied to keep only
-        // still-unanswered addresses.
-        this.pending.Clear();
       }));
     }
 
@@ -277,12 +277,14 @@ internal sealed class GeoIpResolver
       // GetOrAdd makes concurrent requests for the same address share one TaskCompletionSource, so
       // the address is looked up once.
       System.Threading.Tasks.TaskCompletionSource<Obvilin.ClientCommon.GeoIPResult> source = this.pending.GetOrAdd(closure.address, new System.Func<System.Net.IPAddress, System.Threading.Tasks.TaskCompletionSource<Obvilin.ClientCommon.GeoIPResult>>(closure.CreatePendingLookup));
-      // When the database was already present, the factory resolved the task immediately. The
-      // entry is removed so pending holds only unresolved requests.
-      if (closure.resolvedInline)
+      // When the database was already present, the factory resolved the task immediately; when it
+      // arrived meanwhile, the entry is resolved here. The entry is removed so pending holds only
+      // unresolved requests.
+      if (closure.resolvedInline || this.lookup != null)
       {
         System.Threading.Tasks.TaskCompletionSource<Obvilin.ClientCommon.GeoIPResult> removed;
-        this.pending.TryRemove(closure.address, out removed);
+        if (this.pending.TryRemove(closure.address, out removed) && !removed.Task.IsCompleted)
+          this.Resolve(closure.address, removed);
       }
       return source.Task;
     }
