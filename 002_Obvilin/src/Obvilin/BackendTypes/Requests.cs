@@ -311,9 +311,17 @@ namespace Obvilin.BackendTypes
 				}
 				else
 				{
-					string jsonResult = response.Content.ReadAsStringAsync().Result;
-					TResponse actualResult = JsonConvert.DeserializeObject<TResponse>(jsonResult);
-					tcs.TrySetResult(actualResult);
+					try
+					{
+						string jsonResult = response.Content.ReadAsStringAsync().Result;
+						TResponse actualResult = JsonConvert.DeserializeObject<TResponse>(jsonResult);
+						tcs.TrySetResult(actualResult);
+					}
+					catch (Exception ex)
+					{
+						LogException(string.Format("request {0}{1} response could not be read", server, path), ex);
+						tcs.TrySetException(ex);
+					}
 				}
 			}, TaskContinuationOptions.OnlyOnRanToCompletion);
 			task.ContinueWith(t =>
@@ -372,9 +380,17 @@ namespace Obvilin.BackendTypes
 				}
 				else
 				{
-					string jsonResult = response.Content.ReadAsStringAsync().Result;
-					TResponse actualResult = JsonConvert.DeserializeObject<TResponse>(jsonResult);
-					tcs.TrySetResult(actualResult);
+					try
+					{
+						string jsonResult = response.Content.ReadAsStringAsync().Result;
+						TResponse actualResult = JsonConvert.DeserializeObject<TResponse>(jsonResult);
+						tcs.TrySetResult(actualResult);
+					}
+					catch (Exception ex)
+					{
+						LogException(string.Format("request {0}{1} response could not be read", server, path), ex);
+						tcs.TrySetException(ex);
+					}
 				}
 			}, TaskContinuationOptions.OnlyOnRanToCompletion);
 			task.ContinueWith(t =>
@@ -521,6 +537,12 @@ namespace Obvilin.BackendTypes
 					catch (Exception ex)
 					{
 						LogException("retriable request succeeded but refining result failed", ex);
+
+						if (nextRetry == default(TimeSpan))
+						{
+							tcs.TrySetException(ex);
+							return;
+						}
 
 						Timer timer = null;
 						TimerCallback timerCallback =
