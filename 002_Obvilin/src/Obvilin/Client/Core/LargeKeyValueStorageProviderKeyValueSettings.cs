@@ -25,19 +25,17 @@ namespace Obvilin.Client.Core
             this.repositoryFactory = repositoryFactory;
             this.providerPartition = providerPartition;
             this.publisher = publisher;
-            // Only the first partition-invalidate event in each batch is handled, and events for
+            // Every partition-invalidate event in each batch is handled, and events for
             // other partitions are ignored. A null key clears the cache without reloading it. Any
             // other key reloads just that entry from the database.
             subscriber.SubscribeToEvent(new Action<ServiceEvent[]>(a =>
                 {
-                    var ev = a.OfType<LargeKeyValueStoragePartitionInvalidateServiceEvent>().FirstOrDefault();
-                    if (ev == null) return;
-                    if (ev.PartitionName() != this.providerPartition) return;
-                    if (ev.Key() == null)
-                        lock (allKeysAndValuesLock)
-                            allKeysAndValues = allKeysAndValues.Clear();
-                    else
-                        RefreshCacheEntry(ev.Key());
+                    foreach (var ev in a.OfType<LargeKeyValueStoragePartitionInvalidateServiceEvent>().Where(e => e.PartitionName() == this.providerPartition))
+                        if (ev.Key() == null)
+                            lock (allKeysAndValuesLock)
+                                allKeysAndValues = allKeysAndValues.Clear();
+                        else
+                            RefreshCacheEntry(ev.Key());
                 }), StringResolver.GetString(2036256312), new string[0]);
             // Loads the partition once at construction so that all reads are served from memory.
             RefreshCache();
