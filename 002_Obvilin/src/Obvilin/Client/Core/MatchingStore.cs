@@ -64,7 +64,8 @@ namespace Obvilin.Client.Core
                 _tableCachedRuleMatchesTables_fieldLatestTimestamp,
                 _tableCachedRuleMatchesTables_fieldLatestObservationID) + "  WHERE " + TableFieldWhereClauses(
                 _tableCachedRuleMatchesTables_fieldRuleID,
-                _tableCachedRuleMatchesTables_fieldIPAddress) +
+                _tableCachedRuleMatchesTables_fieldIPAddress,
+                _tableCachedRuleMatchesTables_fieldMatchHash) +
             ";";
 
         private static readonly String _tableCachedRuleMatchesTables_Insert =
@@ -728,10 +729,12 @@ namespace Obvilin.Client.Core
                         var isBatch = true;
                         LogCommandText(cmd, isBatch: isBatch);
                         cmd.ExecuteNonQuery();
-                        // After the loop these hold the last element, which is the earliest entry
-                        // given the newest-first order.
-                        latestTimestampUTC = row.TimestampUTC;
-                        latestObservationID = row.ObservationID;
+                        // After the loop these hold the latest entry of the batch.
+                        if (latestTimestampUTC == null || row.TimestampUTC > latestTimestampUTC.Value)
+                        {
+                            latestTimestampUTC = row.TimestampUTC;
+                            latestObservationID = row.ObservationID;
+                        }
                     }
                     trans.Commit();
                     var runtime = sw.Elapsed;
@@ -1365,8 +1368,8 @@ namespace Obvilin.Client.Core
                             // run update scripts!
                             using (var cmd = db.CreateCommand())
                             {
-                                // This WHERE clause matches on RuleID and IP only, and the SET
-                                // clause also rewrites MatchHash.
+                                // This WHERE clause matches on RuleID, IP and MatchHash, and the
+                                // SET clause also rewrites MatchHash.
                                 cmd.CommandText = _tableCachedRuleMatchesTables_UpdateMatchHashTimestampObsIDWhereRuleIDIPAddress;
                                 var pIPAddress = new SQLiteParameter("@IP");
                                 cmd.Parameters.Add(pIPAddress);
@@ -1942,11 +1945,15 @@ namespace Obvilin.Client.Core
                     {
                         cmd.CommandText = "DELETE FROM " + _tableCachedRuleMatchesTablesName
                             + " WHERE " + TableFieldWhereClauses(
-                            _tableCachedRuleMatchesTables_fieldRuleID);
+                            _tableCachedRuleMatchesTables_fieldRuleID,
+                            _tableCachedRuleMatchesTables_fieldMatchHash);
                         var pRuleID = new SQLiteParameter("@RuleID");
                         cmd.Parameters.Add(pRuleID);
+                        var pMatchHash = new SQLiteParameter("@MatchHash");
+                        cmd.Parameters.Add(pMatchHash);
 
                         pRuleID.Value = ruleID.ToString();
+                        pMatchHash.Value = matchHash;
 
                         LogCommandText(cmd);
                         cmd.ExecuteNonQuery();
