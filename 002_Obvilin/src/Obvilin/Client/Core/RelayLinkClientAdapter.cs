@@ -80,6 +80,16 @@ namespace Obvilin.Client.Core
             // not the whole response.
             task.ContinueWith(t =>
             {
+                if (t.IsFaulted)
+                {
+                    tcs.TrySetException(t.Exception.InnerExceptions);
+                    return;
+                }
+                if (t.IsCanceled)
+                {
+                    tcs.TrySetCanceled();
+                    return;
+                }
                 var response = t.Result;
                 tcs.TrySetResult(response.RelayToken);
             });
