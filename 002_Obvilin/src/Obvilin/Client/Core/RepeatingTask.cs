@@ -136,7 +136,7 @@ namespace Obvilin.Client.Core
                 // instead of scheduling an overlapping run.
                 _running = true;
 
-                _serializedTaskQueue.RunBrief("RepeatingTask: " + _name, () =>
+                Action run = () =>
                     {
                         var task = _action();
                         if (task != null)
@@ -150,6 +150,7 @@ namespace Obvilin.Client.Core
                                 // We don't need to take the lock because PeriodCallback() is the only caller of this code
                                 // and we know that it's no longer running here, so it has finished writing _needsToRun=true
                                 // if that was necessary.
+                                _queuedActionTasks.Dequeue();
                                 _running = false;
                                 if (_needsToRun)
                                 {
@@ -172,7 +173,9 @@ namespace Obvilin.Client.Core
                                 SetNeedsToRun();
                             }
                         }  
-                    });
+                    };
+                if (_serializedTaskQueue != null) _serializedTaskQueue.RunBrief("RepeatingTask: " + _name, run);
+                else run();
             }
         }
 
