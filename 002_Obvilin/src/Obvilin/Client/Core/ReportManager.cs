@@ -308,7 +308,8 @@ namespace Obvilin.Client.Core
             var recipients = emailToUse.Split(',', ';');
 
             foreach (var recipient in recipients)
-                mm.To.Add(recipient);
+                if (!string.IsNullOrWhiteSpace(recipient))
+                    mm.To.Add(recipient);
 
             return new Report(mm, reportScope.NextDate, csvReportBuilder, extraInfoLookup);
         }
@@ -681,10 +682,10 @@ namespace Obvilin.Client.Core
 
                 while (!Task.WaitAll(_tasks.ToArray(), TimeSpan.FromSeconds(5))) ;
 
-                // Every added address gets an entry, even when its lookups produced nothing; a
+                // Every added non-null address gets an entry, even when its lookups produced nothing; a
                 // missing host entry or GeoIP result appears as null inside the tuple and callers
                 // substitute defaults.
-                _results = _addresses.ToDictionary(i => i, i => Tuple.Create(
+                _results = _addresses.Where(i => i != null).ToDictionary(i => i, i => Tuple.Create(
                     _hostEntries.GetOrDefault(i), _geoIPResults.GetOrDefault(i)));
                 return _results;
             }
@@ -696,8 +697,8 @@ namespace Obvilin.Client.Core
                 if (_addresses.Contains(address)) return;
                 _addresses.Add(address);
 
-                // A null address is still recorded in the set before this check, so GetResults can
-                // return a null key; ToReportString skips such entries.
+                // A null address is still recorded in the set before this check; GetResults leaves
+                // it out of its results.
                 if (address == null)
                 {
                     wLog2.Log("Address is null!?!?", LogSeverity.Error);
