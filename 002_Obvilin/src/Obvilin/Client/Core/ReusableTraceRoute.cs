@@ -73,7 +73,7 @@ namespace Obvilin.Client.Core
             var storeInCacheTask = newLookupTask
                 .ContinueWith(_t =>
                 {
-                    if (_t.IsCompleted) return new TraceRouteResult(_t.Result.ToArray(), targetHost);
+                    if (_t.Status == TaskStatus.RanToCompletion) return new TraceRouteResult(_t.Result.ToArray(), targetHost);
                     if (_t.IsFaulted)
                     {
                         var e = _t.Exception;
