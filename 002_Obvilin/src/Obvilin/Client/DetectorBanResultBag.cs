@@ -38,8 +38,11 @@ namespace Obvilin.Client
 		public DateTime? GetEndTimeForIPAddress(IPAddress ipAddress)
 		{
 			Tuple<DateTime, BlockCondition[]> storedEndDate;
-			// This lookup does not take the lock.
-			return _byIPAddress.TryGetValue(ipAddress, out storedEndDate) ? (DateTime?) storedEndDate.Item1 : null;
+			// This lookup takes the lock.
+			lock (_lock)
+			{
+				return _byIPAddress.TryGetValue(ipAddress, out storedEndDate) ? (DateTime?) storedEndDate.Item1 : null;
+			}
 		}
 
 		public BanInstruction[] GetDetectorBanResults()
