@@ -106,12 +106,18 @@ namespace Obvilin.Client
 				var fileSystemWatcher = new FileSystemWatcher(folderPath, "*" + _fileSuffix);
 				fileSystemWatcher.Created += FileOnCreated;
 				fileSystemWatcher.Renamed += FileOnRenamed;
+				fileSystemWatcher.Changed += FileOnChanged;
 				_fileSystemWatcher = fileSystemWatcher;
 			}
 
 			public void SetEnabled(bool e)
 			{
 				_fileSystemWatcher.EnableRaisingEvents = e;
+			}
+
+			private void FileOnChanged(object sender, FileSystemEventArgs e)
+			{
+				NewFile(e.FullPath);
 			}
 
 			private void FileOnRenamed(object sender, RenamedEventArgs e)
@@ -131,21 +137,39 @@ namespace Obvilin.Client
 			}
 
 			private BigInteger _latest = BigInteger.MinusOne;
+			private readonly object _latestLock = new object();
 
 			private void NewFile(string newFileName)
 			{
 				var fn = Path.GetFileNameWithoutExtension(newFileName);
 				BigInteger v;
 				if (!BigInteger.TryParse(fn, out v)) return;
-				// _latest advances before the background read, so a failed read of this file is
-				// not retried by a later event for the same number.
-				if (v <= _latest) return;
-				_latest = v;
+				// _latest advances before the background read and is set back if the read fails,
+				// so a later event for the same number reads the file again.
+				BigInteger previous;
+				lock (_latestLock)
+				{
+					if (v <= _latest) return;
+					previous = _latest;
+					_latest = v;
+				}
 				// Parsing runs on a thread-pool task, so entries can reach the subscribers on a
 				// thread other than the watcher's.
 				Task.Factory.StartNew(() =>
 				{
-					var text = File.ReadAllLines(newFileName, Encoding.UTF8);
+					string[] text;
+					try
+					{
+						text = File.ReadAllLines(newFileName, Encoding.UTF8);
+					}
+					catch (IOException)
+					{
+						lock (_latestLock)
+						{
+							if (_latest == v) _latest = previous;
+						}
+						return;
+					}
 					var bpbes = new List<BlacklistProviderBlockEntry>();
 					foreach (var line in text)
 					{
