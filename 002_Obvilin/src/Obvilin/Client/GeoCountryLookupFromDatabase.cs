@@ -60,8 +60,10 @@ namespace Obvilin.Client
             });
             // An entry completed on the spot is removed so the dictionary holds only tasks still
             // waiting for a database.
-            if (done)
+            if (done || _db != null)
             {
+                if (!done)
+                    CompleteTaskCompletionSource(address, task);
                 TaskCompletionSource<GeoIPResult> tcs;
                 _addressTasks.TryRemove(address, out tcs);
             }
@@ -77,7 +79,7 @@ namespace Obvilin.Client
             var countryCode = _db.LookupCountryCodeForIPAddress(address);
             var countryName = SharedCountryInfo.GetCountryNameOrFallbackString(countryCode);
             var result = new GeoIPResult(address.ToString(), countryCode, countryName);
-            tcs.SetResult(result);
+            tcs.TrySetResult(result);
             return tcs.Task;
         }
     }
