@@ -67,7 +67,7 @@ namespace Obvilin.Client {
 				// constructor reads them.
 				var grabbedValuesBatched = GrabValues(chewedUpMoreTagsReplaced.ToArray(), 8);
 
-				var grabbedValuesBatchedIntoRecords = grabbedValuesBatched.Select(m => new IPSecFilter(m));
+				var grabbedValuesBatchedIntoRecords = grabbedValuesBatched.Where(m => m.Length >= 8).Select(m => new IPSecFilter(m));
 				var filterList = grabbedValuesBatchedIntoRecords.ToArray();
 
 				return new IPSecFilterList(filterList);
@@ -255,12 +255,12 @@ namespace Obvilin.Client {
 
 
 			/// <summary>
-			/// Throws if RunAll was never called. Every using block has to reach RunAll, or this
-			/// exception is raised on exit.
+			/// Logs if RunAll was never called. Every using block is expected to reach RunAll, or
+			/// this is logged on exit.
 			/// </summary>
 			public void Dispose() {
 				if (!_hasRun) {
-					throw new InvalidOperationException("Batch runner never actually run!");
+					Log("Batch runner never actually run!");
 				}
 
 				if (_file != null)
@@ -438,8 +438,8 @@ namespace Obvilin.Client {
 						{"dstaddr", "Me"},
 						{"mirrored", "no"}
 					});
-					// Cancelling inside the using block skips RunAll, so Dispose throws
-					// InvalidOperationException as the block exits.
+					// Cancelling inside the using block skips RunAll, so Dispose logs this
+					// as the block exits.
 					cancellationToken.ThrowIfCancellationRequested();
 				}
 
@@ -582,7 +582,7 @@ namespace Obvilin.Client {
 
 		public IPSecFilterList ShowObvilinFilterlist() {
 			var str = Run("ipsec static show filterlist", new Dictionary<string, string> {
-				{"name", obvilinFilterlistNamePrefix},
+				{"name", _previousFilterlistNames.LastOrDefault() ?? obvilinFilterlistNamePrefix},
 				{"format", "table"},
 				{"wide", "yes"},
 				{"level", "verbose"}
