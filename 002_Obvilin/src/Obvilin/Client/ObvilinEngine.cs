@@ -174,7 +174,8 @@ namespace Obvilin.Client
                 // Keeps this startup task alive until the reactor's first loop has finished.
                 reactorRunTask.Wait();
 
-            });
+            }).ContinueWith(t => returnCompletionSource.TrySetException(t.Exception.Flatten().InnerExceptions),
+                TaskContinuationOptions.OnlyOnFaulted);
 		    return returnCompletionSource.Task;
 		}
 
