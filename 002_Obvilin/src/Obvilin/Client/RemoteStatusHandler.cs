@@ -424,7 +424,7 @@ public class RemoteStatusHandler : RelayLink.IRelayMessageRecipient
                             this.SetUpRemoteStatusLink(false);
                         }
                     }
-                }, TaskContinuationOptions.OnlyOnRanToCompletion);
+                });
         }
         else
         {
@@ -499,7 +499,7 @@ public class RemoteStatusHandler : RelayLink.IRelayMessageRecipient
                             }
                         }
                     }
-                }, TaskContinuationOptions.OnlyOnRanToCompletion);
+                });
         }
     }
 
