@@ -290,7 +290,7 @@ namespace Obvilin.Client
                     ruleDescription = "IPv6 base-wrap (Re-Used Rule) "; ;
                     creatingRuleInsteadOfMutatingIt = false;
                     // The existing rule is edited in place, so it must not be deleted at the end.
-                    dynamicRulesToRemove.Remove(ruleToMutate);
+                    dynamicRulesToRemove.RemoveAll(r => r == ruleToMutate);
                 }
 
 
@@ -301,9 +301,9 @@ namespace Obvilin.Client
                 detailLog(txId + "  CATCH THIS - " + sw.Elapsed);
 
 
-                // Ranges are joined with "." here. The firewall keeps whatever string is assigned,
+                // Ranges are joined with "," here. The firewall keeps whatever string is assigned,
                 // so this separator decides how RemoteAddresses is read.
-                string remoteAddresses = string.Join(".", group.Select(a => a.Range));
+                string remoteAddresses = string.Join(",", group.Select(a => a.Range));
 
                 detailLog(txId + "  Creating RULE with remote addresses @ " + sw.Elapsed);
                 // Name, description, grouping and direction are set only on new rules. A re-used
