@@ -149,7 +149,7 @@ namespace Obvilin.Client.Wpf.UserControls
                     var nowX = resolveXcoord(DateTime.UtcNow);
 
                     // Washes the rest of the day to the right of the marker.
-                    var gray = new Rect(nowX, 0.5 + margin + borderThickness.Top, totalWidth - nowX, totalHeight - (1d + borderThickness.Bottom + margin));
+                    var gray = new Rect(nowX, 0.5 + margin + borderThickness.Top, Math.Max(0d, totalWidth - nowX), totalHeight - (1d + borderThickness.Bottom + margin));
                     drawingContext.DrawRectangle(new SolidColorBrush(System.Windows.Media.Color.FromArgb((byte)145, (byte)255, (byte)255, (byte)255)), null, gray);
 
                     byte a = 190;
