@@ -108,6 +108,9 @@ namespace Obvilin.Client.Wpf.UserControls
 
         private void ShowRightTV()
         {
+            if (DateFrom.SelectedDate == null || DateTo.SelectedDate == null)
+                return;
+
             // Clearing the tree can raise SelectedItemChanged. With the flag false, that handler
             // and the combo handlers return without reloading.
             _EventsOK = false;
@@ -150,9 +153,9 @@ namespace Obvilin.Client.Wpf.UserControls
                 if (_TrackLoginOK != null)
                     logs = logs.Where(p => p.Success == _TrackLoginOK.Value).ToList();
 
-                var grouping = logs.GroupBy(p => p.FromIPAddress);
+                var grouping = logs.GroupBy(p => IPAddress.TryParse(p.FromIPAddress, out var ip) ? ip : IPAddress.Parse("0.0.0.0"));
 
-                var result = grouping.ToDictionary(p => IPAddress.TryParse(p.Key, out var ip) ? IPAddress.Parse(p.Key) : IPAddress.Parse("0.0.0.0"),
+                var result = grouping.ToDictionary(p => p.Key,
                                                    p1 => p1.GroupBy(p2 => p2.Account).ToDictionary(p3 => p3.Key, p3 => p3.Count()));
 
                 // Item2 is the number of logs left after the Success filter, shown in the main
@@ -160,6 +163,13 @@ namespace Obvilin.Client.Wpf.UserControls
                 return new Tuple<object,int>(result, logs.Count());
             }).ContinueWith((result) =>
             {
+                if (result.IsFaulted)
+                {
+                    CircularLoader.Visibility = Visibility.Hidden;
+                    MessageBox.Show(result.Exception.GetBaseException().Message);
+                    return;
+                }
+
                 // Item1 must be cast back to exactly the dictionary type built in the task. If the
                 // task threw, reading Result rethrows it here wrapped in an AggregateException.
                 var rootDictionary = (Dictionary<IPAddress, Dictionary<string, int>>)result.Result.Item1;
@@ -277,6 +287,13 @@ namespace Obvilin.Client.Wpf.UserControls
                 return new Tuple<object, int>(result, logs.Count());
             }).ContinueWith((result) =>
             {   
+                if (result.IsFaulted)
+                {
+                    CircularLoader.Visibility = Visibility.Hidden;
+                    MessageBox.Show(result.Exception.GetBaseException().Message);
+                    return;
+                }
+
                 var rootDictionary = (Dictionary<string, Dictionary<IPAddress, int>>)result.Result.Item1;
 
                 UpdateMainLabel(result.Result.Item2);
@@ -298,7 +315,7 @@ namespace Obvilin.Client.Wpf.UserControls
                 }
 
                 item = (ComboBoxItem)ComboMasterSort.SelectedItem;
-                if (item.Content.ToString() == "Account")
+                if (item.Content.ToString() == "User Account")
                 {
                     orderByPrimaryFilter = rootDictionary.OrderBy(p => p.Key);
                 }
