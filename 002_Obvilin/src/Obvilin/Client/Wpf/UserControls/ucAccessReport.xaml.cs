@@ -204,8 +204,8 @@ namespace Obvilin.Client.Wpf.UserControls
             Task.Factory.StartNew(() =>
             {
                 var addresses = LoadTVBase();
-                var gr = addresses.GroupBy(p => p.FromIPAddress);
-                var all = gr.ToDictionary(p => IPInterning.TryParse(p.Key) ?? _fallbackAddress, p1 => p1.GroupBy(p2 => 
+                var gr = addresses.GroupBy(p => IPInterning.TryParse(p.FromIPAddress) ?? _fallbackAddress);
+                var all = gr.ToDictionary(p => p.Key, p1 => p1.GroupBy(p2 => 
                     string.IsNullOrEmpty(p2.Account) ? "(Blank)" : p2.Account).ToDictionary(p3 => p3.Key, p3 => p3.Count()));
 
                 // The total observation count feeds the heading, for example "Access Report (42
@@ -282,7 +282,7 @@ namespace Obvilin.Client.Wpf.UserControls
                         td.Header = norms.Key + " (" + norms.Value + ")";
                         // The first character of the tag decides which branch
                         // TV_SelectedItemChanged takes.
-                        td.Tag = "IP_" + ips.Key.ToString();
+                        td.Tag = "AC" + ips.Key.ToString();
                         htvi.Items.Add(td);
                     }
                     TV.Items.Add(htvi);
@@ -301,8 +301,8 @@ namespace Obvilin.Client.Wpf.UserControls
             // UserControl_Loaded sets.
             Dispatcher.Invoke(new Action(() =>
             {
-                dateFrom = DateFrom.SelectedDate.Value;
-                dateTo = DateTo.SelectedDate.Value;
+                dateFrom = DateFrom.SelectedDate.Value.Date;
+                dateTo = DateTo.SelectedDate.Value.Date.AddDays(1);
             }));
 
             // The generic method is looked up by name, and CallForEveryStore invokes it once per
@@ -402,7 +402,7 @@ namespace Obvilin.Client.Wpf.UserControls
                     else
                         htvi.Header = htvi.Header + " (" + ips.Value.Select(p => p.Value).Sum() + ")";
 
-                    htvi.Tag = "AC_";
+                    htvi.Tag = "AC";
                     
                     IOrderedEnumerable<KeyValuePair<IPAddress, int>> norm;
                     if (desc)
@@ -414,7 +414,7 @@ namespace Obvilin.Client.Wpf.UserControls
                     {
                         TreeViewItem td = new TreeViewItem();
                         td.Header = norms.Key + " (" + norms.Value + ")";
-                        td.Tag = "AC_" + ips.Key;
+                        td.Tag = "IA" + ips.Key;
 
                         // In this view, blacklist matches are checked per child address rather
                         // than per group header.
@@ -630,8 +630,8 @@ namespace Obvilin.Client.Wpf.UserControls
             if (tvi == null || SelView == null) return;
             if (tvi != null)
             {
-                // Tags beginning with "I" come from the IP view, and all others from the account
-                // view. The header text before the first '(' is taken as the selected value, which
+                // Tags beginning with "I" mark nodes whose header is an address, and all others
+                // nodes whose header is an account. The header text before the first '(' is taken as the selected value, which
                 // removes the appended counts.
                 var ta = tvi.Tag.ToString().Substring(0, 1);
                 if (ta == "I")
