@@ -13,13 +13,13 @@ namespace Obvilin.Client.Wpf.UserControls {
     //Target date property
     public static readonly DependencyProperty TargetDateProperty;
     static ucBlockHistoryRow() {
-      TargetDateProperty = DependencyProperty.Register( "TargetDate", typeof( DateTime ), typeof( ucBlockHistoryRow ), new PropertyMetadata( default( DateTime ) ) );
+      TargetDateProperty = DependencyProperty.Register( "TargetDate", typeof( DateTime ), typeof( ucBlockHistoryRow ), new FrameworkPropertyMetadata( default( DateTime ), FrameworkPropertyMetadataOptions.AffectsRender ) );
       //Is in highlighted ListItem property
       InHighlightedListItemProperty = DependencyProperty.Register( "InHighlightedListItem", typeof( Boolean ), typeof( ucBlockHistoryRow ), new UIPropertyMetadata( false ) );
       //Is in focused ListBox property
       IsInFocusedListBoxProperty = DependencyProperty.Register( "IsInFocusedListBox", typeof( Boolean ), typeof( ucBlockHistoryRow ), new PropertyMetadata( false ) );
       //BlockData property
-      BlockDataProperty = DependencyProperty.Register( "BlockData", typeof( Tuple<BlockIdentity, Review[]> ), typeof( ucBlockHistoryRow ), new UIPropertyMetadata( null ) );
+      BlockDataProperty = DependencyProperty.Register( "BlockData", typeof( Tuple<BlockIdentity, Review[]> ), typeof( ucBlockHistoryRow ), new FrameworkPropertyMetadata( null, FrameworkPropertyMetadataOptions.AffectsRender ) );
     }
     public DateTime TargetDate {
       get {
