@@ -396,10 +396,11 @@ namespace Obvilin.RemoteStatus.Common.Communication
          {
             if (item.Item2 < longAgo) // skip messages pending tally that are stale; just discard
             {
-               break;
+               continue;
             }
             item.Item1(); // item1 is an action; this action does not remove itself from pending tally
          }
+         _messagesPendingTally.Clear();
       }
 
       private RemoteStatusRelayMessage InterpretMessage(byte[] decryptedData)
