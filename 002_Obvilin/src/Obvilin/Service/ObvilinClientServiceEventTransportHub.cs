@@ -283,13 +283,14 @@ namespace Obvilin.Service
             catch
             {
                 // If the cancel marker file exists, the whole WPF app shuts down instead of
-                // rethrowing. Without the file the exception propagates out of the timer callback.
+                // retrying. Without the file the attempt is retried in 15 seconds.
                 if (System.IO.File.Exists(cancelFile))
                 {
-                    Application.Current.Shutdown();
+                    Application.Current.Dispatcher.BeginInvoke(new System.Action(() => Application.Current.Shutdown()));
                     return;
                 }
-                throw;
+                this.InitializeHeartbeat(15);
+                return;
             }
 
             var binding = new NetNamedPipeBinding(NetNamedPipeSecurityMode.Transport);
