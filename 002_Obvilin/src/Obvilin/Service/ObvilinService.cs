@@ -191,7 +191,7 @@ namespace Obvilin.Service
                         WriteToEventLog.Write(uninstallationWarning, EventLogEntryType.Error, Constants.EXPIRED_FAIL_EID);
                     });
 
-                    if (!t2.Result)
+                    if (t2.Status != TaskStatus.RanToCompletion || !t2.Result)
                     {
                         this._cancellationTokenSource.Cancel();
                         this.Stop();
