@@ -76,7 +76,7 @@ namespace Obvilin.Service
         {
             // Pings go to a snapshot copy, because entries are removed from the live dictionary
             // during the loop.
-            var clients = new Dictionary<string, IServiceEventTransport>(this.clients);
+            var clients = this.SnapshotClients();
             
             // Remove long-deceased clients.
             foreach (var oldClient in clients)
@@ -89,7 +89,7 @@ namespace Obvilin.Service
                 {
                     // A single failed ping drops the client. The app has to reconnect and
                     // introduce itself again to get events.
-                    this.clients.Remove(oldClient.Key);
+                    lock (this.clients) { this.clients.Remove(oldClient.Key); }
                 }
             }
         }
@@ -116,7 +116,7 @@ namespace Obvilin.Service
             ServiceEvent oEvent = serviceEvent;
             // This iterates a snapshot so that removing a failed client inside the loop does not
             // break enumeration.
-            foreach (var client in this.clients.ToArray())
+            foreach (var client in this.SnapshotClients())
             {
                 var clientName = client.Key;
                 var c = client.Value;
@@ -130,7 +130,7 @@ namespace Obvilin.Service
                 {
                     // A delivery failure unregisters the client at once, and the event is not
                     // retried for it.
-                    this.clients.Remove(clientName);
+                    lock (this.clients) { this.clients.Remove(clientName); }
                 }
             }
         }
@@ -144,7 +144,7 @@ namespace Obvilin.Service
             ServiceEvent[] oEvents = serviceEvents;
             // Every client receives the same array instance. A client that throws is removed in
             // the same way as in SendEvent.
-            foreach (var client in this.clients.ToArray())
+            foreach (var client in this.SnapshotClients())
             {
                 var clientName = client.Key;
                 var c = client.Value;
@@ -156,7 +156,7 @@ namespace Obvilin.Service
                 }
                 catch
                 {
-                    this.clients.Remove(clientName);
+                    lock (this.clients) { this.clients.Remove(clientName); }
                 }
             }
         }
@@ -216,6 +216,17 @@ namespace Obvilin.Service
         private readonly Dictionary<string, IServiceEventTransport> clients = new Dictionary<string, IServiceEventTransport>();
 
         /// <summary>
+        /// Returns a copy of the client transports taken under the collection lock.
+        /// </summary>
+        private KeyValuePair<string, IServiceEventTransport>[] SnapshotClients()
+        {
+            lock (this.clients)
+            {
+                return this.clients.ToArray();
+            }
+        }
+
+        /// <summary>
         /// Introduces the client.
         /// </summary>
         /// <param name="endpointURL">The client's endpoint URL.</param>
@@ -239,7 +250,7 @@ namespace Obvilin.Service
             proxy.IntroduceClient(ObvilinServiceEventTransportHub.GetServiceEndpointUrl());
 
             // Save the proxy in the collection.
-            this.clients[endpointURL] = proxy;
+            lock (this.clients) { this.clients[endpointURL] = proxy; }
         }
 
         /// <summary>
