@@ -59,9 +59,6 @@ public sealed class ObvilinService : ServiceBase
 		wLog2.Log("base OnStart() -- done", 0);
 		ClientProgram.WriteDebugLog("MARK2 base OnStart() -- done");
 
-		StartDelayedAndWaitIfStoppedDuringStart();
-		wLog2.Log(" ------- StartDelayedAndWaitIfStoppedDuringStart() called", 0);
-
 		// our outermost exception catch handling of last resort
 		AppDomain.CurrentDomain.UnhandledException += OnUnhandledException;
 
@@ -80,7 +77,7 @@ public sealed class ObvilinService : ServiceBase
 			};
 
 		// The exception is marked observed first. Each inner exception is logged, and also
-		// reported once started. After a 9-second pause the first innermost exception is rethrown.
+		// reported once started. The first innermost exception is then logged.
 		TaskScheduler.UnobservedTaskException += (x, e) =>
 		{
 			e.SetObserved();
@@ -104,8 +101,6 @@ public sealed class ObvilinService : ServiceBase
 			}
 			Exception exception = OnUnhandledAggregateException(aex);
 			wLog2.Log(String.Format("{0}", exception), 5);
-			System.Threading.Thread.Sleep(TimeSpan.FromSeconds(9));
-			throw exception;
 		};
 
 		// Passing "/debug" as a start argument launches the debugger.
@@ -207,6 +202,9 @@ public sealed class ObvilinService : ServiceBase
 		// skip reporting.
 		_universe = hostCore;
 
+		StartDelayedAndWaitIfStoppedDuringStart();
+		wLog2.Log(" ------- StartDelayedAndWaitIfStoppedDuringStart() called", 0);
+
 		Action onReady = () =>
 		{
 			wLog2.Log(StringResolver.GetString(2036310477), 0);
@@ -235,8 +233,18 @@ public sealed class ObvilinService : ServiceBase
 				}
 			});
 		};
-		// ContinueWith runs onReady even when InitializeAsync faults.
-		_universe.InitializeAsync().ContinueWith(t => onReady());
+		// When InitializeAsync faults, the error is logged and the service stops instead of running onReady.
+		_universe.InitializeAsync().ContinueWith(t =>
+		{
+			if (t.IsFaulted)
+			{
+				ReportErrorToEventLog(String.Format("{0}", t.Exception), new StackTrace());
+				_shutdownCancellationTokenSource.Cancel();
+				Stop();
+				return;
+			}
+			onReady();
+		});
 	}
 	private void ReportErrorToEventLog(string str_exn, StackTrace st)
 	{
