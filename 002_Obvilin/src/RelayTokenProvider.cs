@@ -71,6 +71,16 @@ sealed class RelayTokenProvider : RelayClient.IClientContext
 
         request.ContinueWith(task =>
         {
+            if (task.IsFaulted)
+            {
+                completion.TrySetException(task.Exception.InnerExceptions);
+                return;
+            }
+            if (task.IsCanceled)
+            {
+                completion.TrySetCanceled();
+                return;
+            }
             var result = task.Result;
             completion.TrySetResult(result.RelayToken);
         });
