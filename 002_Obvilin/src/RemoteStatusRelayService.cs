@@ -331,7 +331,7 @@ internal sealed class RemoteStatusRelayService
 			var localeZone = TzdbDateTimeZoneSource.Default.GetSystemDefaultId(); // .NET does not recognize the zone returned from this, but the human-readable names that .NET does recognize are not locale-specific.
 			RemoteStatusRelayLocaleSectionWrapper localeSection = new RemoteStatusRelayLocaleSectionWrapper
 			{
-				UTCOffsetInMinutes = (int) (DateTime.Now - DateTime.UtcNow).TotalMinutes,
+				UTCOffsetInMinutes = (int) Math.Round((DateTime.Now - DateTime.UtcNow).TotalMinutes),
 				TZTimeZoneID = localeZone
 			};
 
