@@ -589,7 +589,7 @@ internal sealed partial class ReportMailer
             {
             }
 
-            m_Results = m_Addresses.ToDictionary(
+            m_Results = m_Addresses.Where(a => a != null).ToDictionary(
                 a => a,
                 a => Tuple.Create(m_HostEntries.GetOrDefault(a), m_GeoResults.GetOrDefault(a)));
 
