@@ -63,14 +63,8 @@ internal sealed class RuleSyncService : IXmlRepositoryEntry
             var ruleRepo = repoFactory.GetNonSpecificRepository(
                 metadata.DetectorName, metadata.ObservationTypeName, metadata.RuleCriteriaFields);
 
-            // Delete all existing
             var existingRules = ruleRepo.GetAllRules().Select(x => x.Item1).ToArray();
-            // Import replaces rather than merges: every stored rule of the detector is removed
-            // before the backup's rules are added, even when the backup holds none.
-            foreach (var id in existingRules)
-            {
-                ruleRepo.RemoveRule(id);
-            }
+            var importedRules = new List<DetectorRule>();
 
             // An entry with no rules still clears the detector, leaving it with no rules at all.
             if (d.Rules != null)
@@ -94,10 +88,23 @@ internal sealed class RuleSyncService : IXmlRepositoryEntry
                     // Deserialize criteria fields from the saved XML. Throws exceptions if it goes wrong
                     rule.Criteria.PopulateFromXElement(DetectorExtraData.RuleCriteriaFieldsExtraDataBagName, r.CriteriaWrapper.ToString());
 
-                    // A criteria parse failure throws above this, after the old rules are already
-                    // deleted, so the detector may be left with only part of its imported rules.
-                    ruleRepo.CreateRule(rule);
+                    // A criteria parse failure throws above this, before any stored rule is
+                    // deleted, so the detector keeps its existing rules.
+                    importedRules.Add(rule);
                 }
+            }
+
+            // Delete all existing
+            // Import replaces rather than merges: every stored rule of the detector is removed
+            // before the backup's rules are added, even when the backup holds none.
+            foreach (var id in existingRules)
+            {
+                ruleRepo.RemoveRule(id);
+            }
+
+            foreach (var importedRule in importedRules)
+            {
+                ruleRepo.CreateRule(importedRule);
             }
         }
     }
