@@ -243,14 +243,14 @@ internal sealed class SettingsSerializer : IXmlRepositoryEntry
                 // A boxed DateTime is never null, so this test always passes; the value is
                 // formatted with the format Populate parses.
                 if (dateVal is DateTime)
-                    setElement.Add(new XAttribute(StringResolver.GetString(2036246909), ((DateTime)dateVal).ToString(StringResolver.GetString(2036258816))));
+                    setElement.Add(new XAttribute(StringResolver.GetString(2036246909), ((DateTime)dateVal).ToString(StringResolver.GetString(2036258816), System.Globalization.CultureInfo.InvariantCulture)));
             }
             else if (prop.PropertyType == typeof(DateTime?))
             {
                 var maybeDateVal = prop.GetValue(settings, null) as DateTime?;
 
                 if (maybeDateVal != null)
-                    setElement.Add(new XAttribute(StringResolver.GetString(2036246909), maybeDateVal.Value.ToString(StringResolver.GetString(2036258816))));
+                    setElement.Add(new XAttribute(StringResolver.GetString(2036246909), maybeDateVal.Value.ToString(StringResolver.GetString(2036258816), System.Globalization.CultureInfo.InvariantCulture)));
             }
 
             settingsElement.Add(setElement);
