@@ -644,12 +644,10 @@ public sealed class SettingsStore
             case SettingType.DateTime:
                 {
                     DateTime parsedValue;
-                    // This must match the format the setters write. AssumeUniversal reads the text
-                    // as UTC and converts it to local time, while the setter writes the value's
-                    // own clock time with no zone. A local time therefore shifts by the UTC offset
-                    // after a reload.
+                    // This must match the format the setters write. The text is read back as the
+                    // same clock time the setter wrote, with no zone conversion.
                     const string DateTimeFormat = @"yyyy-MM-dd HH:mm:ss.fffffff";
-                    const DateTimeStyles DateTimeStyle = DateTimeStyles.AssumeUniversal;
+                    const DateTimeStyles DateTimeStyle = DateTimeStyles.None;
                     if (DateTime.TryParseExact(value, DateTimeFormat, CultureInfo.InvariantCulture, DateTimeStyle, out parsedValue))
                     {
                         this.dateTimeSettings[key] = parsedValue;
@@ -748,7 +746,7 @@ public sealed class SettingsStore
     {
         // Other processes only send the key that changed, not its value. Marking it here makes
         // later reads of that key fetch it from the database.
-        changeHub.ObserveInvalidatedKeys().ObserveOn(scheduler).Subscribe(key => subscribedKeys.Add(key));
+        changeHub.ObserveInvalidatedKeys().ObserveOn(scheduler).Subscribe(key => { lock (subscribedKeys) { subscribedKeys.Add(key); } });
 
         changeHub.ObserveDateChanges().Subscribe(change =>
             {
@@ -828,7 +826,12 @@ public sealed class SettingsStore
 
     private void VerifySubscription(string key)
     {
-        if (subscribedKeys.Contains(key))
+        bool subscribed;
+        lock (subscribedKeys)
+        {
+            subscribed = subscribedKeys.Contains(key);
+        }
+        if (subscribed)
         {
             ReloadSingleSetting(key);
         }
@@ -895,7 +898,7 @@ public sealed class SettingsStore
 
             // Written as clock time with no zone, in the fixed format that LoadSingleSetting
             // parses.
-            context.Settings.Add(new Setting() { SettingID = Guid.NewGuid(), Key = key, Type = SettingType.DateTime.ToString(), Value = value == null ? null : value.Value.ToString("yyyy-MM-dd HH:mm:ss.fffffff") });
+            context.Settings.Add(new Setting() { SettingID = Guid.NewGuid(), Key = key, Type = SettingType.DateTime.ToString(), Value = value == null ? null : value.Value.ToString("yyyy-MM-dd HH:mm:ss.fffffff", CultureInfo.InvariantCulture) });
 
             if (value == null)
             {
