@@ -184,9 +184,9 @@ namespace Obvilin.ClientCommon.Core
         void ICanHaveOtherDetectorObservations.SetOtherDetectorObservations(IObservable<ObservationAndObservationType> detectorObservations, CurrentValue<IGeographicalCountryLookup> countryLookup)
         {
             // CombineLatest holds back observations until a non-null lookup exists. Afterwards
-            // each new source observation makes one meta observation, and each new lookup value
-            // re-emits the latest one again.
-            detectorObservations.CombineLatest(countryLookup.Observable.Where(d => d != null), Tuple.Create).Subscribe(t =>
+            // each new source observation makes one meta observation; later lookup values are
+            // read through countryLookup.Value and emit nothing themselves.
+            detectorObservations.CombineLatest(countryLookup.Observable.Where(d => d != null).Take(1), Tuple.Create).Subscribe(t =>
             {
                 var observationAndObservationType = t.Item1;
                 var country = t.Item2;
