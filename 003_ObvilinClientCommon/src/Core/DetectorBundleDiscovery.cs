@@ -53,7 +53,7 @@ namespace Obvilin.ClientCommon.Core
             }
 
             return Directory.EnumerateDirectories(providersDir, "*")
-                .Select(specificProviderFolderPath => new { specificProviderFolderPath, dllPath = Path.Combine(specificProviderFolderPath, Path.ChangeExtension(Path.GetFileName(specificProviderFolderPath), "dll")) })
+                .Select(specificProviderFolderPath => new { specificProviderFolderPath, dllPath = Path.Combine(specificProviderFolderPath, Path.GetFileName(specificProviderFolderPath) + ".dll") })
                 .Where(a => File.Exists(a.dllPath))
                 .Select(a => a.dllPath)
                 .Select(p => InspectAssemblyForDetector(p, developmentMode))
@@ -86,6 +86,19 @@ namespace Obvilin.ClientCommon.Core
             return new Type[0];
         }
 
+        private static object CreateDetectorInstance(Type type, ErrorLogger errorLogger)
+        {
+            try
+            {
+                return Activator.CreateInstance(type);
+            }
+            catch (Exception ex)
+            {
+                errorLogger.LogErrorAssembly(type.Assembly, ex);
+                return null;
+            }
+        }
+
         // we discover the types by name in order to avoid generic constraint checks at compile time
 
         // returns error messages
@@ -116,7 +129,8 @@ namespace Obvilin.ClientCommon.Core
                       .Distinct().ToArray();
 
                 var detectorBundleEnumerableInfo = allDetectorBundleEnumerableInfo
-                    .Select(x => new { x, instance = Activator.CreateInstance(x.type) })
+                    .Select(x => new { x, instance = CreateDetectorInstance(x.type, errorLogger) })
+                    .Where(a => a.instance != null)
                     .Select(a => new { a.x.type, a.instance, a.x.firstMatchingInterface });
 
                 foreach (var typeInstanceAndInterface in detectorBundleEnumerableInfo)
