@@ -261,13 +261,20 @@ namespace Obvilin.ClientCommon.Core
                                 // The response map is keyed by the address string form, the same
                                 // one used for the cache key. Addresses the server left out become
                                 // unknown.
-                                if (data.GeographicLocations.TryGetValue(ipstr, out ngi))
+                                if (data.GeographicLocations.TryGetValue(ipstr, out ngi) && ngi != null)
                                 {
                                     var ngiResult = new GeoIPResult(ipstr, ngi.CountryCode, ngi.CountryName);
                                     tcs.SetResult(ngiResult);
                                     if (store != null)
                                     {
-                                        store.StoreResult(ipstr, ngiResult);
+                                        try
+                                        {
+                                            store.StoreResult(ipstr, ngiResult);
+                                        }
+                                        catch (Exception ex)
+                                        {
+                                            wLog2.Log(string.Format("Storing location for {0} failed: {1}", ipstr, ex.Message), 0);
+                                        }
                                     }
                                 }
                                 else
