@@ -48,8 +48,8 @@ namespace Obvilin.ClientCommon.Core
 
         public string ToSettingsFormat()
         {
-            // Ticks and counts are written with default decimal formatting, but FromSettingsFormat
-            // parses them as hexadecimal, so a round trip does not return the same numbers.
+            // Ticks and counts are written with default decimal formatting, and FromSettingsFormat
+            // parses them as decimal, so a round trip returns the same numbers.
             return String.Format("{0}#{1}:{2}#{3}",
                  versionTag,
                 _earliestDataDateTime.Ticks,
@@ -77,13 +77,13 @@ namespace Obvilin.ClientCommon.Core
 
                 string earliestDateTicks = dateTimePart[0];
                 long earliestDateTicksValue;
-                // Parsed with HexNumber, so "10" reads as 16.
-                if (!Int64.TryParse(earliestDateTicks, NumberStyles.HexNumber, c, out earliestDateTicksValue))
+                // Parsed as decimal, matching ToSettingsFormat.
+                if (!Int64.TryParse(earliestDateTicks, NumberStyles.Integer, c, out earliestDateTicksValue))
                     return null;
 
                 string latestDateTicks = dateTimePart[1];
                 long latestDateTicksValue;
-                if (!Int64.TryParse(latestDateTicks, NumberStyles.HexNumber, c, out latestDateTicksValue))
+                if (!Int64.TryParse(latestDateTicks, NumberStyles.Integer, c, out latestDateTicksValue))
                     return null;
 
                 // These constructors throw if the ticks fall outside the DateTime range rather
@@ -105,11 +105,11 @@ namespace Obvilin.ClientCommon.Core
                         {
                             string successCount = innerElement[1];
                             int successCountValue;
-                            if (!Int32.TryParse(successCount, NumberStyles.HexNumber, c, out successCountValue))
+                            if (!Int32.TryParse(successCount, NumberStyles.Integer, c, out successCountValue))
                                 return null;
                             string failureCount = innerElement[2];
                             int failureCountValue;
-                            if (!Int32.TryParse(failureCount, NumberStyles.HexNumber, c, out failureCountValue))
+                            if (!Int32.TryParse(failureCount, NumberStyles.Integer, c, out failureCountValue))
                                 return null;
 
                             dataPoints.Add(new GeoIPInstrumentationDataPoint(countryCode, successCountValue, failureCountValue));
