@@ -398,8 +398,8 @@ namespace Obvilin.ClientCommon.Core
                 {
                     var reader = new Reader(path);
                     // Used as the fingerprint and as the prefix of stored filenames, so it
-                    // includes the culture-formatted build date.
-                    var dbId = "built " + reader.Metadata.BuildDate.ToString("d") + "_" + reader.Metadata.DatabaseType;
+                    // includes the build date in a fixed, separator-free format.
+                    var dbId = "built " + reader.Metadata.BuildDate.ToString("yyyy-MM-dd", CultureInfo.InvariantCulture) + "_" + reader.Metadata.DatabaseType;
                     return new GeographicalEfficientLoadedDatabaseMaxMind(reader, path, dbId);
                 }
                 catch (Exception ex)
