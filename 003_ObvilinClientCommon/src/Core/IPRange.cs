@@ -52,8 +52,8 @@ namespace Obvilin.ProviderInterface
     }
 
     /// <summary>
-    /// Matches "a.b.c.d-e.f.g.h" with no spaces. Octets above 255 still match here, so
-    /// IPAddress.Parse below can throw instead of the method returning Failed.
+    /// Matches "a.b.c.d-e.f.g.h" with no spaces. Octets above 255 still match here, so the
+    /// address parse below must reject them.
     /// </summary>
     private static readonly Regex _ipRangeStringPattern = new Regex(@"^(?'ip1'(\d){1,3}\.(\d){1,3}\.(\d){1,3}\.(\d){1,3})-(?'ip2'(\d){1,3}\.(\d){1,3}\.(\d){1,3}\.(\d){1,3})$");
     /// <summary>
@@ -72,8 +72,11 @@ namespace Obvilin.ProviderInterface
       {
         var ip1Str = match.Groups["ip1"].Value;
         var ip2Str = match.Groups["ip2"].Value;
-        var ip1 = IPAddress.Parse(ip1Str);
-        var ip2 = IPAddress.Parse(ip2Str);
+        IPAddress ip1, ip2;
+        if (!IPAddress.TryParse(ip1Str, out ip1) || !IPAddress.TryParse(ip2Str, out ip2))
+        {
+          return IPRangeParseAttempt.Failed;
+        }
         if (ip1.IsLargerThan(ip2))
         {
           return IPRangeParseAttempt.Failed;
@@ -84,8 +87,15 @@ namespace Obvilin.ProviderInterface
       var cidrMatch = _cidrStringPattern.Match(str);
       if (cidrMatch.Success)
       {
-        // A prefix above 32 matches the pattern but makes FromCidr throw instead of returning
-        // Failed.
+        // A prefix above 32 or an octet above 255 matches the pattern, so both are checked here.
+        IPAddress cidrBase;
+        byte cidrPrefix;
+        if (!IPAddress.TryParse(cidrMatch.Groups["baseaddress"].Value, out cidrBase)
+          || !byte.TryParse(cidrMatch.Groups["cidrmask"].Value, out cidrPrefix)
+          || cidrPrefix > 32)
+        {
+          return IPRangeParseAttempt.Failed;
+        }
         var range = IPRange.FromCidrString(str);
         parsed = range;
         return IPRangeParseAttempt.IPAddressCIDR;
@@ -393,13 +403,13 @@ namespace Obvilin.ProviderInterface
         new {inc = EdgeInfo.RemoveStart,  a = start1},
         new {inc = EdgeInfo.RemoveEnd,  a = end1}
       }.OrderBy(x => x.a, cmp).ToArray();
-      // Edges that share an address cancel each other out, and only unique ones survive. With
+      // Two starts or two ends that share an address cancel each other out, and only unique ones survive. With
       // equal starts, for example, neither start is seen, and the sweep begins at RemoveEnd.
       boundaries = boundaries
-        .GroupBy(x => x.a.ToString())
+        .GroupBy(x => x.a.ToString() + (x.inc == EdgeInfo.KeepStart || x.inc == EdgeInfo.RemoveStart ? "s" : "e"))
         .Where(gr => gr.Count() == 1)
         .Select(gr => gr.First())
-        .OrderBy(x => x.a, cmp).ToArray();
+        .OrderBy(x => x.a, cmp).ThenBy(x => x.inc).ToArray();
       IPAddress start = null;
       var result = new List<IIPRange>();
       var remove = false;
