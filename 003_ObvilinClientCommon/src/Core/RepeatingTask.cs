@@ -106,13 +106,23 @@ namespace Obvilin.ClientCommon.Core {
                 // follow-up.
                 _needsToRun = false;
                 _running = true;
-                _serializedTaskQueue.RunBrief("RepeatingTask runner for " + _name, () => {
-                    var task = _action();
+                Action run = () => {
+                    Task task;
+                    try {
+                        task = _action();
+                    } catch {
+                        _running = false;
+                        if (_needsToRun) {
+                            SetNeedsToRun();
+                        }
+                        throw;
+                    }
                     if (task != null) {
                         _queuedActionTasks.Enqueue(task);
                         // _running is cleared only when the returned task completes, faulted or
                         // not, keeping runs from overlapping.
                         task.ContinueWith(_ => {
+                            _queuedActionTasks.Dequeue();
                             _running = false;
                             if (_needsToRun) {
                                 SetNeedsToRun();
@@ -124,7 +134,12 @@ namespace Obvilin.ClientCommon.Core {
                             SetNeedsToRun();
                         }
                     }
-                });
+                };
+                if (_serializedTaskQueue == null) {
+                    Task.Run(run);
+                } else {
+                    _serializedTaskQueue.RunBrief("RepeatingTask runner for " + _name, () => run());
+                }
             }
         }
     }
