@@ -45,6 +45,8 @@ namespace Obvilin.ClientCommon.Core {
           var countryTalliesBuilder = ImmutableDictionary<String, ProcessedGeoIPDatabaseCountryFacts>.Empty.ToBuilder();
           using(var sqlreader = ccCommand.ExecuteReader()) {
             while(sqlreader.Read()) {
+              if(sqlreader.IsDBNull(0))
+                continue;
               var cc = sqlreader.GetString(0);
               var ipCount = (uint) sqlreader.GetInt64(1);
               var rangeCount = (uint) sqlreader.GetInt64(2);
@@ -71,7 +73,7 @@ namespace Obvilin.ClientCommon.Core {
                 continue;
               uint start = (uint)startRaw;
               uint count = (uint)countRaw;
-              var cc = sqlreader.GetString (2); //saved as ASCII
+              var cc = sqlreader.IsDBNull (2) ? null : sqlreader.GetString (2); //saved as ASCII
               if(cc == null)
                 continue;
 
