@@ -112,7 +112,7 @@ namespace Obvilin.ClientCommon.Core {
         .ContinueWith (t => {
           if(t.Exception != null)
             t.Exception.Handle (x => _logExceptionsHandler (context, x));
-        }, TaskContinuationOptions.NotOnRanToCompletion);
+        });
     }
 
     /// <summary>
