@@ -106,8 +106,8 @@ namespace Obvilin.ClientCommon.Core
 
         /// <summary>
         /// The combined ranges field acts as the "already built" flag, so it must stay the one
-        /// assigned after every field it gates on. The combined bag is still built after it, and
-        /// nothing here locks, so two threads can both run the build.
+        /// assigned after every field it gates on. Nothing here locks, so two threads can both
+        /// run the build.
         /// </summary>
         private static void EnsureInitialized()
         {
@@ -146,7 +146,7 @@ namespace Obvilin.ClientCommon.Core
 
             // Internal ranges come first, then reserved, and the combined compact list below keeps
             // the same order.
-            _internalOrReservedIPAddressesRanges = _internalIPAddressesRanges.Concat<IPRange>((IEnumerable<IPRange>) _reservedIPAddressesRanges).ToArray();
+            IPRange[] internalOrReservedRanges = _internalIPAddressesRanges.Concat<IPRange>((IEnumerable<IPRange>) _reservedIPAddressesRanges).ToArray();
 
             // The compare bounds are narrowed to uint, so only IPv4 bounds carry over into the
             // compact form.
@@ -154,7 +154,8 @@ namespace Obvilin.ClientCommon.Core
             _reservedCompactRangeV4s =  _reservedIPAddressesRanges.Select<IPRange, IPCompactRangeV4> ( (Func<IPRange, IPCompactRangeV4>) ( r => IPCompactRangeV4.FromStartAndEndAddresses((uint) r.CompareFirstAddress, (uint) r.CompareLastAddress))).ToArray();
             _internalOrReservedCompactRangeV4s = _internalCompactRangeV4s.Concat<IPCompactRangeV4>((IEnumerable< IPCompactRangeV4>) _reservedCompactRangeV4s).ToArray();
 
-            _internalOrReservedIPAddressesBag = new IPBag(_internalOrReservedIPAddressesRanges);
+            _internalOrReservedIPAddressesBag = new IPBag(internalOrReservedRanges);
+            System.Threading.Volatile.Write(ref _internalOrReservedIPAddressesRanges, internalOrReservedRanges);
         }
 
     }
