@@ -216,7 +216,7 @@ namespace Obvilin.Client
                                     // Expects the round-trip "o" form that ToXElement writes.
                                     // AssumeUniversal only applies when the text has no offset.
                                     // Any other format stores null.
-                                    if (DateTime.TryParseExact(fieldValue, "o", CultureInfo.InvariantCulture, DateTimeStyles.AssumeUniversal, out parsedValue))
+                                    if (DateTime.TryParseExact(fieldValue, "o", CultureInfo.InvariantCulture, DateTimeStyles.AssumeUniversal | DateTimeStyles.AdjustToUniversal, out parsedValue))
                                     {
                                         value = parsedValue;
                                     }
