@@ -74,6 +74,7 @@ namespace Obvilin.Client
         private static string _logFolderPath = null;
         private static string _filenamePrefix = null;
         private static CancellationToken _cancellationToken = CancellationToken.None;
+        private static readonly object _writerLock = new object();
 
         private static void SetUpBlocks()
         {
@@ -98,26 +99,34 @@ namespace Obvilin.Client
                 return;
             }
 
-            var writer = GetCurrentStreamWriter();
-            // One write timestamp per batch goes in the last column after the "¤" marker.
-            // Comparing it with the per-entry LogTime shows how long an entry waited in the
-            // buffer, up to about 3 seconds.
-            var now = DateTime.Now;
-
-            foreach (var entry in entries)
+            lock (_writerLock)
             {
-                writer.WriteLine(String.Join("\t", new[] {
-                            entry.LogTime,
-                            entry.Severity.ToString(),
-                            entry.ClassName,
-                            entry.SourceMethod,
-                            entry.LineNumber.ToString(),
-                            entry.LogText,
-                            "¤" + now.ToString("yyyy-MM-dd-HH:mm:ss:ffff")
-                        }));
-            }
+                if (_logFolderPath == null)
+                {
+                    return;
+                }
 
-            writer.Flush();
+                var writer = GetCurrentStreamWriter();
+                // One write timestamp per batch goes in the last column after the "¤" marker.
+                // Comparing it with the per-entry LogTime shows how long an entry waited in the
+                // buffer, up to about 3 seconds.
+                var now = DateTime.Now;
+
+                foreach (var entry in entries)
+                {
+                    writer.WriteLine(String.Join("\t", new[] {
+                                entry.LogTime,
+                                entry.Severity.ToString(),
+                                entry.ClassName,
+                                entry.SourceMethod,
+                                entry.LineNumber.ToString(),
+                                entry.LogText,
+                                "¤" + now.ToString("yyyy-MM-dd-HH:mm:ss:ffff")
+                            }));
+                }
+
+                writer.Flush();
+            }
         }
 
         /// <summary>
@@ -206,13 +215,16 @@ namespace Obvilin.Client
             // path also stops a running DeleteOldLogFiles loop.
             cancellationToken.Register(() =>
             {
-                if (_currentWriterInfo != null)
+                lock (_writerLock)
                 {
-                    _currentWriterInfo.Dispose();
-                    _currentWriterInfo = null;
+                    if (_currentWriterInfo != null)
+                    {
+                        _currentWriterInfo.Dispose();
+                        _currentWriterInfo = null;
+                    }
+                    _logFolderPath = null;
+                    _started = false;
                 }
-                _logFolderPath = null;
-                _started = false;
             });
 
             // The subject is created before _started becomes true, so Log never reaches OnNext on
@@ -261,7 +273,7 @@ namespace Obvilin.Client
             if (severity < _threshold)
                 return;
 
-            var stackFrame = new System.Diagnostics.StackFrame(2); //Skip this and the caller (caller has no possibility to set the information)
+            var stackFrame = new System.Diagnostics.StackFrame(1); //Skip this frame to reach the caller (caller has no possibility to set the information)
             // Returns 0 when no debug symbols are available for the calling frame.
             var sourceLineNumber = stackFrame.GetFileLineNumber();
 
