@@ -560,6 +560,9 @@ namespace Obvilin.ClientCommon.WPF
 
         private void RefreshSearch() {
             var updateUi = TaskScheduler.FromCurrentSynchronizationContext();
+            if (!datePickerStart.SelectedDate.HasValue || !datePickerStop.SelectedDate.HasValue) {
+                return;
+            }
             labelCount.Visibility = Visibility.Hidden;
             progressBar.IsIndeterminate = true;
             progressBar.Visibility = Visibility.Visible;
@@ -806,10 +809,10 @@ namespace Obvilin.ClientCommon.WPF
                 }
                 return qs;
             }, cud);
-            // Disposed right after the query is built; the caller enumerates the result at once
-            // with ToArray.
+            // The query is enumerated here, before the registered resources are disposed.
+            var materialized = res == null ? null : res.ToArray().AsQueryable();
             cud.Dispose();
-            return res;
+            return materialized;
         }
 
         private void DatePickerStart_OnSelectedDateChanged(object sender, SelectionChangedEventArgs e) {
