@@ -90,7 +90,7 @@ namespace Obvilin.ClientCommon.WPF
             // Compares whole UTC dates, ignoring time of day. Example: LastUpdate 3 March with
             // days 7 gives 10 March, so the entry is active through 9 March and inactive from 10
             // March on.
-            Enabled = LastUpdate.AddDays(days).Date > DateTime.UtcNow.Date;
+            Enabled = (DateTime.UtcNow.Date - LastUpdate.Date).Days < days;
         }
 
         #endregion
