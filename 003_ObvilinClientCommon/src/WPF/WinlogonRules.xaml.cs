@@ -579,10 +579,10 @@ namespace Obvilin.ClientCommon.WPF
             // A new rule goes after the current highest, for example a max of 4 gives priority 5.
             model.Priority = InputMode == InputModes.Edit ? model.Priority : maxPriority + 1;
             model.TriggingCount = triggerCount;
-            // Parts are split on commas and not trimmed, so "a, b" stores " b" with its leading
-            // space; an empty box stores one empty string.
-            model.Accounts = new HashSet<string>(txtBoxAccounts.Text.Split(','));
-            model.Domains = new HashSet<string>(txtBoxDomains.Text.Split(','));
+            // Parts are split on commas and trimmed, so "a, b" stores "b"; blank parts are
+            // dropped, so an empty box stores no names.
+            model.Accounts = new HashSet<string>(txtBoxAccounts.Text.Split(',').Select(s => s.Trim()).Where(s => s.Length > 0));
+            model.Domains = new HashSet<string>(txtBoxDomains.Text.Split(',').Select(s => s.Trim()).Where(s => s.Length > 0));
             model.Enabled = checkBoxEnabled.IsChecked.GetValueOrDefault();
 
             return true;
