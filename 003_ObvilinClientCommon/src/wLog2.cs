@@ -368,7 +368,7 @@ namespace Obvilin.ClientCommon
             {
                 return;
             }
-            var streamWriter = GetCurrentStreamWriter();
+            StreamWriter streamWriter = null;
             DoLogWriting(entries, extraLogEngineEntries: ImmutableList<wLogQueueItem>.Empty, retryCount: 0, streamWriter: streamWriter);
         }
 
@@ -381,6 +381,10 @@ namespace Obvilin.ClientCommon
         {
             try
             {
+                if (streamWriter == null)
+                {
+                    streamWriter = GetCurrentStreamWriter();
+                }
                 var bubbles = ImmutableList<Action>.Empty;
                 // Every line also gets the write time in brackets after the call time. The gap
                 // between the two shows how long the entry waited in the queue.
@@ -463,7 +467,8 @@ namespace Obvilin.ClientCommon
                     var driveHasOK = true;
                     // _currentWriterInfo can be null here if cancellation disposed it in the
                     // meantime.
-                    var driveRoot = _currentWriterInfo.DriveRoot;
+                    var writerInfo = _currentWriterInfo;
+                    var driveRoot = writerInfo != null ? writerInfo.DriveRoot : null;
                     if (driveRoot != null)
                     {
                         var drive = new System.IO.DriveInfo(driveRoot);
@@ -718,9 +723,9 @@ namespace Obvilin.ClientCommon
                 return;
             }
 
-			// Frame 2 skips this method and its direct caller's frame. Inlining or missing PDBs
+			// Frame 1 is the direct caller of this method. Inlining or missing PDBs
 			// can shift the frame or give a line number of 0.
-			var stackFrame = new StackFrame(2);
+			var stackFrame = new StackFrame(1, true);
 			var lineNumber = stackFrame.GetFileLineNumber();
 			var methodBase = stackFrame.GetMethod();
 			string methodName = methodBase.Name;
@@ -818,7 +823,7 @@ namespace Obvilin.ClientCommon
                     return;
                 }
 
-            var stackFrame = new StackFrame(2);
+            var stackFrame = new StackFrame(1, true);
             var lineNumber = stackFrame.GetFileLineNumber();
             var methodBase = stackFrame.GetMethod();
             string methodName = methodBase.Name;
