@@ -126,9 +126,9 @@ internal sealed class BlocklistPanel
 				_state.Update((ImmutableDictionary<Guid, ICommand>.Empty, addCommand, listNames));
 				return;
 			}
-			// Two matching entries on the same list would make ToDictionary throw
-			// ArgumentException.
-			_state.Update((entries.Where(x => unmanagedListIds.Contains(x.ListId)).ToDictionary(x => x.ListId, x => CreateRemoveCommand(endpoint, x)), addCommand, listNames));
+			// Two matching entries on the same list share one remove command, bound to the
+			// first of them.
+			_state.Update((entries.Where(x => unmanagedListIds.Contains(x.ListId)).GroupBy(x => x.ListId).ToDictionary(g => g.Key, g => CreateRemoveCommand(endpoint, g.First())), addCommand, listNames));
 		}
 
 		/// <summary>
