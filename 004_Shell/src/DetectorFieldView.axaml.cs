@@ -114,7 +114,7 @@ internal sealed class DetectorFieldView : ContentControl, IActivatableView
 
                 if (extraFieldMaybe is BlipExtraFieldTimestampUTCValue extraFieldTimestampValue && field.GetValueType() == ExtraFieldKind.TimestampUTC)
                 {
-                    return extraFieldTimestampValue.Value.ToString("en-US");
+                    return extraFieldTimestampValue.Value.ToString(CultureInfo.GetCultureInfo("en-US"));
                 }
             }
         }
