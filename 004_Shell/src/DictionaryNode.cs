@@ -49,11 +49,11 @@ internal sealed class DictionaryNode<TValue, TKey> : BlipElementAsTreeListViewIt
             // Update existing kids
             var countOld = this.kids.Count;
             var index = 0;
-            // Children are reused by position in enumeration order, not by key; a reused child
-            // keeps the key and identity it was created with and only gets the new value.
+            // Children are matched by position in enumeration order; a child is reused only when
+            // its key matches the entry, otherwise it is replaced by a new child for that entry.
             foreach (var (key, value) in dictionary)
             {
-                if (this.kids.Count > index)
+                if (this.kids.Count > index && this.kids[index].Key == key.ToString())
                 {
                     ((ObjectPropertiesNode<TValue>)this.kids[index]).Update(value);
                 }
@@ -62,7 +62,14 @@ internal sealed class DictionaryNode<TValue, TKey> : BlipElementAsTreeListViewIt
                     // The key is cast to IComparable through object, so a TKey that is not
                     // IComparable throws here.
                     var child = new ObjectPropertiesNode<TValue>(key.ToString(), (IComparable)(object)key, value);
-                    this.kids.Add(child);
+                    if (this.kids.Count > index)
+                    {
+                        this.kids[index] = child;
+                    }
+                    else
+                    {
+                        this.kids.Add(child);
+                    }
                 }
 
                 index++;
