@@ -16,6 +16,8 @@ public sealed class EqualityToken
 
     public override int GetHashCode() { return this.hashCode; }
 
+    public override bool Equals(object obj) { return obj is EqualityToken other && other.hashCode == this.hashCode; }
+
     /// <summary>
     /// Creates an EqualityToken based on given values.
     /// </summary>
