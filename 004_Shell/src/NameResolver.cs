@@ -86,7 +86,9 @@ internal sealed class NameResolver
 
             // Keeps only entries whose name equals the chosen name for their node.
             var selected = source.Where(IsResolvedEntry).ToImmutableDictionary();
-            var byNodeId = selected.ToImmutableDictionary(kv => kv.Value.Details.Primary.NodeId, kv => kv.Value);
+            var byNodeId = selected
+                .GroupBy(kv => kv.Value.Details.Primary.NodeId)
+                .ToImmutableDictionary(g => g.Key, g => g.OrderBy(kv => kv.Key).First().Value);
             var byGroup = source
                 .GroupBy(kv => kv.Value.Details.Primary.NodeId)
                 .ToImmutableDictionary(g => g.Key, g => (IReadOnlyList<NodeEntry>)g.Select(kv => kv.Value).ToList());
