@@ -180,12 +180,13 @@ internal sealed class NodeHub
   /// </summary>
   public void SetActiveIds(ImmutableHashSet<Guid> ids)
   {
-    var previous = activeIds;
+    ImmutableHashSet<Guid> added;
     lock (thisLock)
     {
+      var previous = activeIds;
       activeIds = ids;
+      added = ids.Except(previous);
     }
-    var added = activeIds.Except(previous);
     if (!added.IsEmpty)
     {
       foreach (var id in added)
