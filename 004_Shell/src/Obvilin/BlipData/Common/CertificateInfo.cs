@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 
 namespace Obvilin.BlipData.Common
 {
@@ -49,7 +50,7 @@ namespace Obvilin.BlipData.Common
 		/// Thumbprint is compared ordinally, so a difference in letter case makes two records
 		/// unequal.
 		/// </summary>
-		public bool Equals(CertificateInfo other) => PublicKey == other.PublicKey && Thumbprint == other.Thumbprint;
+		public bool Equals(CertificateInfo other) => (PublicKey == other.PublicKey || (PublicKey != null && other.PublicKey != null && PublicKey.SequenceEqual(other.PublicKey))) && Thumbprint == other.Thumbprint;
 
 		/// <summary>
 		/// Both values are null, so two blank slates compare equal to each other.
