@@ -80,10 +80,33 @@ public class EnumeratedValueGroup : BlipDataShapeInstance, IEquatable<Enumerated
     }
 
     /// <summary>
-    /// Values is compared by reference, not by content. Two groups with the same identifier but
-    /// separately built dictionaries holding the same entries are unequal.
+    /// Values is compared by content. Two groups with the same identifier and separately built
+    /// dictionaries holding the same entries are equal.
     /// </summary>
     public bool Equals(EnumeratedValueGroup? other)
         => Identifier == other.Identifier &&
-           ReferenceEquals(Values, other.Values);
+           (ReferenceEquals(Values, other.Values) || ValuesEqual(Values, other.Values));
+
+    private static bool ValuesEqual
+    (
+        ImmutableDictionary<string, EnumeratedValue> a,
+        ImmutableDictionary<string, EnumeratedValue> b
+    )
+    {
+        if (a is null || b is null || a.Count != b.Count)
+        {
+            return false;
+        }
+
+        foreach (var pair in a)
+        {
+            if (!b.TryGetValue(pair.Key, out var value) ||
+                !EqualityComparer<EnumeratedValue>.Default.Equals(pair.Value, value))
+            {
+                return false;
+            }
+        }
+
+        return true;
+    }
 }
