@@ -105,7 +105,7 @@ namespace Obvilin.BlipData.Common
             if (RangeMinutes != other.RangeMinutes) return false;
             if (BlockMinutes != other.BlockMinutes) return false;
             if (Count != other.Count) return false;
-            if (ConditionMsgPack != other.ConditionMsgPack) return false;
+            if (ConditionMsgPack != other.ConditionMsgPack && (ConditionMsgPack == null || other.ConditionMsgPack == null || !ConditionMsgPack.SequenceEqual(other.ConditionMsgPack))) return false;
             if (ResetOnSuccessMode != other.ResetOnSuccessMode) return false;
             if (RuleGroupID != other.RuleGroupID) return false;
             if (OrderInGroup != other.OrderInGroup) return false;
