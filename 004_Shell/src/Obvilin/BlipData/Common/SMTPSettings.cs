@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 
 namespace Obvilin.BlipData.Common
 {
@@ -79,11 +80,17 @@ namespace Obvilin.BlipData.Common
             if (Port != other.Port) return false;
             if (TLSMode != other.TLSMode) return false;
             if (Username != other.Username) return false;
-            if (PasswordSalt != other.PasswordSalt) return false;
-            if (PasswordEncrypted != other.PasswordEncrypted) return false;
+            if (!BytesEqual(PasswordSalt, other.PasswordSalt)) return false;
+            if (!BytesEqual(PasswordEncrypted, other.PasswordEncrypted)) return false;
             if (SendFrom != other.SendFrom) return false;
             if (ChangeID != other.ChangeID) return false;
             return true;
+        }
+
+        private static bool BytesEqual(byte[] a, byte[] b)
+        {
+            if (a is null || b is null) return a is null && b is null;
+            return a.SequenceEqual(b);
         }
 
         /// <summary>
