@@ -375,10 +375,12 @@ namespace Obvilin.Console.Common
 
             public override void Read()
             {
-                // An empty or missing value becomes Split("") = [""], so the set read back holds
-                // one empty string rather than being empty. A set containing a tab-bearing string
-                // would also be split into several entries on the next read.
-                ImmutableHashSet<string> value = ImmutableHashSet.CreateRange((_db.GetStringSetting(_key, string.Empty) ?? string.Empty).Split('\t'));
+                // An empty or missing value reads back as an empty set. A set containing a
+                // tab-bearing string would also be split into several entries on the next read.
+                string storedValue = _db.GetStringSetting(_key, string.Empty) ?? string.Empty;
+                ImmutableHashSet<string> value = storedValue.Length == 0
+                    ? ImmutableHashSet<string>.Empty
+                    : ImmutableHashSet.CreateRange(storedValue.Split('\t'));
                 _currentValue.Update(value);
             }
 
@@ -388,7 +390,7 @@ namespace Obvilin.Console.Common
             {
                 // Entries are joined with a tab and no escaping, so any entry containing a tab
                 // comes back as separate entries after a restart. An empty set is stored as an
-                // empty string, which reads back as a set holding one empty string.
+                // empty string, which reads back as an empty set.
                 string valueForDatabase = string.Join('\t', newValue);
                 _db.SetStringSetting(_key, valueForDatabase);
                 _currentValue.Update(newValue);
