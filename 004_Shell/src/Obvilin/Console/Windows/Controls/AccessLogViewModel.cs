@@ -64,7 +64,10 @@ namespace Obvilin.Console.Windows.Controls
 
         // Runs again each time the hub value changes; translation utilities and IP context are
         // replaced with the new ones.
+        var hubSerial = new SerialDisposable().DisposeWith(disposables);
         rootAndHelpers.ObserveOn(RxApp.MainThreadScheduler).Subscribe(rootAndHelpers => {
+          var hubDisposables = new CompositeDisposable();
+          hubSerial.Disposable = hubDisposables;
           rootAndHelpers.Deconstruct(
               out var root,
               out _,
@@ -147,7 +150,7 @@ namespace Obvilin.Console.Windows.Controls
               var allDetectorTypes = detectorInfos.ToDictionary(x => x.Identifier, x => BuildDetectorTypeModel(x));
               AllDetectorTypeModels = allDetectorTypes;
             })
-            .DisposeWith(disposables);
+            .DisposeWith(hubDisposables);
 
           var serialDisposable = new SerialDisposable();
 
@@ -169,9 +172,9 @@ namespace Obvilin.Console.Windows.Controls
               )
               .Subscribe(_observationViewModels);
           })
-            .DisposeWith(disposables);
+            .DisposeWith(hubDisposables);
 
-          serialDisposable.DisposeWith(disposables);
+          serialDisposable.DisposeWith(hubDisposables);
 
           ReadOnlyObservableCollection<DetectorInfo>? readOnlyObservable = default;
           // Bind fills the collection before Subscribe returns, so readOnlyObservable is set by
@@ -179,7 +182,7 @@ namespace Obvilin.Console.Windows.Controls
           root.Configuration.Settings.DetectorInfos.ObservableCache.Connect()
             .Bind(out readOnlyObservable)
             .Subscribe()
-            .DisposeWith(disposables);
+            .DisposeWith(hubDisposables);
 
           void updateFieldsContainer()
           {
@@ -227,7 +230,7 @@ namespace Obvilin.Console.Windows.Controls
               notifyCollectionChanged.CollectionChanged -= handler;
               _detectorInfo.Update(null);
             })
-            .DisposeWith(disposables);
+            .DisposeWith(hubDisposables);
           // The initial build is needed because the handler only fires on later changes.
           updateFieldsContainer();
         })
