@@ -528,10 +528,10 @@ namespace Obvilin.Console.Windows.Controls
                 (string? First, string? Second, ValidationField ConfirmField)[] matchChecks =
                 {
                     (initialPassword, initialPasswordConfirm, ValidationField.InitialPasswordConfirm),
-                    (changePassword, changePasswordConfirm, ValidationField.ChangePasswordConfirm),
+                    (doChangePassword ? changePassword : null, doChangePassword ? changePasswordConfirm : null, ValidationField.ChangePasswordConfirm),
                 };
 
-                // The match checks ignore DoChangePassword and run after the length checks.
+                // The change-password match check runs only while DoChangePassword is set, and the match checks run after the length checks.
                 // DoesNotMatch therefore replaces any Empty or length error on the confirm field.
                 // For example, "abcdef" against "abcdeg" gives DoesNotMatch, and an empty confirm
                 // against a filled password gives DoesNotMatch rather than Empty.
