@@ -64,7 +64,7 @@ public static class SQLiteTableExtensions
 
         while (reader.Read())
         {
-            list.Add((reader.GetString(reader.GetOrdinal("name")), reader.GetString(reader.GetOrdinal("type")), reader.GetInt32(reader.GetOrdinal("notnull")) == 1));
+            list.Add((reader.GetString(reader.GetOrdinal("name")), reader.GetString(reader.GetOrdinal("type")), reader.GetInt32(reader.GetOrdinal("notnull")) == 0));
         }
 
         return list;
