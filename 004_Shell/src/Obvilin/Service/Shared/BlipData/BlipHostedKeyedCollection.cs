@@ -160,20 +160,28 @@ namespace Obvilin.Service.Shared.BlipData
             {
                 var changes = _changes;
                 ImmutableDictionary<int, (BlipKeyChange<TKey, TShape>, ImmutableDictionary<TKey, TShape>)>.Builder? updatedChangesBuilder = null;
-                // The range includes the caller's own version, so a caller at 3 with current 5
-                // receives the entries for 3, 4 and 5. A caller at 0 gets nothing, because version
-                // 0 is never logged.
+                // The range starts at the caller's own version, but that entry is only trimmed and
+                // not returned, so a caller at 3 with current 5 receives the entries for 4 and 5.
+                // A caller at 0 starts from version 1, because version 0 is never logged.
                 for (endVersion = version; endVersion <= thisVersion; endVersion++)
                 {
                     if (!changes.TryGetValue(endVersion, out (BlipKeyChange<TKey, TShape>, ImmutableDictionary<TKey, TShape>) change))
                     {
+                        if (endVersion == version)
+                        {
+                            continue;
+                        }
+
                         // Stops at the first gap, for example a version already trimmed by another
-                        // reader, so the result only holds consecutive versions starting at the
+                        // reader, so the result only holds consecutive versions starting after the
                         // one asked for.
                         break;
                     }
 
-                    result = result.Add((endVersion, change.Item1, change.Item2));
+                    if (endVersion > version)
+                    {
+                        result = result.Add((endVersion, change.Item1, change.Item2));
+                    }
                     // Returned entries are deleted from the shared log, so a second reader asking
                     // for the same old version finds a gap and receives nothing for it.
                     if (endVersion < thisVersion)
