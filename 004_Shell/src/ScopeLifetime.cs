@@ -65,7 +65,7 @@ public sealed class ScopeLifetime : IDisposable
 
     private void Track(IDisposable disposable, bool isChild)
     {
-        if (IsScoped())
+        if (IsScoped() && !IsTerminated())
         {
             if (!isChild && kind == ScopeKind.Global)
                 globalDisposeHandler?.Invoke();
@@ -73,7 +73,10 @@ public sealed class ScopeLifetime : IDisposable
         }
         // A terminated scope disposes the item immediately.
         if (IsTerminated())
+        {
             disposable.Dispose();
+            return;
+        }
         lock (syncRoot)
         {
             disposables.Add(disposable);
