@@ -204,7 +204,16 @@ public sealed partial class AccountLicenseSetupWindow : Window
         loader.loadOperation     = viewHost.TrackItem(StringTable.Lookup(-274426439), TrackingKind.Default, null);
         // The loader runs on the thread pool so loading each account does not block the UI. Its
         // result comes back through the dispatcher, and its task is not awaited here.
-        _                        = Task.Run(() => loader.LoadAccountsAsync());
+        _                        = Task.Run(() => loader.LoadAccountsAsync()).ContinueWith(t =>
+        {
+            _ = t.Exception;
+            Dispatcher.BeginInvoke(new Action(() =>
+            {
+                loadingText.Visibility        = Visibility.Collapsed;
+                errorText.Visibility          = Visibility.Visible;
+                retryCommandButton.Visibility = Visibility.Visible;
+            }));
+        }, TaskContinuationOptions.OnlyOnFaulted);
     }
 
     private void OnSaveLicenseClick(object a, RoutedEventArgs b)
