@@ -43,7 +43,7 @@ namespace Shell
 							this.ServiceTreeList.IsFilterActive = true;
 						}
 					}
-				});
+				}).DisposeWith(a);
 			});
 		}
 	}
