@@ -87,15 +87,15 @@ namespace Shell
 				dpiX = 96;
 				dpiY = 96;
 			}
-			var width = (int)window.ActualWidth;
-			var height = (int)window.ActualHeight;
+			var width = (int)Math.Round(window.ActualWidth * dpiX / 96);
+			var height = (int)Math.Round(window.ActualHeight * dpiY / 96);
 			var bitmap = new RenderTargetBitmap(width, height, dpiX, dpiY, PixelFormats.Pbgra32);
 			bitmap.Render(window);
 			var topLeft = element.TranslatePoint(new Point(0, 0), window);
 			var bottomRight = element.TranslatePoint(new Point(element.ActualWidth, element.ActualHeight), window);
 			// The whole window is rendered, then cut down to the element's bounds in window
-			// coordinates. The bounds are rounded to whole pixels for Int32Rect.
-			Clipboard.SetImage(BitmapFrame.Create(new CroppedBitmap(bitmap, new Int32Rect((int)Math.Round(topLeft.X), (int)Math.Round(topLeft.Y), (int)Math.Round(bottomRight.X - topLeft.X), (int)Math.Round(bottomRight.Y - topLeft.Y)))));
+			// coordinates scaled to device pixels. The bounds are rounded to whole pixels for Int32Rect.
+			Clipboard.SetImage(BitmapFrame.Create(new CroppedBitmap(bitmap, new Int32Rect((int)Math.Round(topLeft.X * dpiX / 96), (int)Math.Round(topLeft.Y * dpiY / 96), (int)Math.Round((bottomRight.X - topLeft.X) * dpiX / 96), (int)Math.Round((bottomRight.Y - topLeft.Y) * dpiY / 96)))));
 		}
 
 		private void OnShowGroupExecuted(object sender, System.Windows.Input.ExecutedRoutedEventArgs e)
