@@ -20,7 +20,7 @@ namespace Shell
                 new global::System.Windows.PropertyMetadata(null, OnCombinedDataModelChanged));
 
         /// <summary>
-        /// Each assignment of a different wrapper adds a further subscription for that account.
+        /// Each assignment of a different wrapper replaces the previous subscription with one for that account.
         /// </summary>
         private static void OnCombinedDataModelChanged(
             global::System.Windows.DependencyObject sender,
@@ -32,13 +32,17 @@ namespace Shell
             }
         }
 
+        private IDisposable infoSubscription;
+
         private void SubscribeToInfos()
         {
+            infoSubscription?.Dispose();
+            infoSubscription = null;
             if (CombinedDataModel is CombinedDataView.ModelWrapper dataModel)
             {
                 // Account info may arrive off the UI thread, so it is marshalled to the dispatcher
                 // before touching the text block.
-                DispatcherObservable
+                infoSubscription = DispatcherObservable
                     .ObserveOnDispatcher(App
                         .Current()
                         .GetActivityTracker()
