@@ -484,10 +484,14 @@ namespace Shell
         private void OnActivated(CompositeDisposable disposableRegistration)
         {
             // Builds and hooks the tree only on the first activation; later activations reuse the
-            // tree, but the handlers removed on deactivation are not attached again here.
+            // tree and attach again the handlers removed on deactivation.
             if (this.currentViewAs is null)
             {
                 this.ApplyListByDomain(CountryGrouping.Full);
+            }
+            else
+            {
+                this.IterateLeaveNodeCategoryCheckBox(this.rootItem);
             }
 
             disposableRegistration.Add(Disposable.Create(() =>
