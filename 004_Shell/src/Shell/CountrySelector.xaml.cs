@@ -684,7 +684,7 @@ namespace Shell
 			{
 				var result = FilterByCheckedness(item);
 				// The text step only narrows what passes the checked test. Any Excluded it returns
-				// becomes ExcludedWithDescendants.
+				// for a country becomes ExcludedWithDescendants; a region still shows by descendants.
 				if (IsSearchActive && result != DataFilterResult.ExcludedWithDescendants)
 				{
 					var textResult = _textFilter.Filter(item, context);
@@ -692,7 +692,7 @@ namespace Shell
 					{
 						return textResult;
 					}
-					return DataFilterResult.ExcludedWithDescendants;
+					return item is RegionNode ? result : DataFilterResult.ExcludedWithDescendants;
 				}
 				return result;
 			}
