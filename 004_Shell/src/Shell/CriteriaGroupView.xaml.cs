@@ -993,7 +993,7 @@ public sealed partial class CriteriaGroupView : UserControl, ICriteriaView, ICri
                 }
                 else
                 {
-                    panel.Children.Add(sourceRow);
+                    panel.Children.Insert(newIndex + 1, sourceRow);
                 }
 
                 this.UpdatePlaceholder();
