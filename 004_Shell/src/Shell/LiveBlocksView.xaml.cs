@@ -51,6 +51,11 @@ public sealed partial class LiveBlocksView
 			// Fresh per-block counter, so each block contributes at most 1 to each category no
 			// matter how many reason parts it has.
 			var newCustomCounter = new BlockCounts(0, 0, 0, 0, 0, 0);
+			if (newBlockItemViewModel.Current is null)
+			{
+				continue;
+			}
+
 			foreach (var reasonPart in newBlockItemViewModel.Current.GetReasonParts())
 			{
 				if (reasonPart is IpBlockStatus.DnsHostCondition)
