@@ -343,6 +343,7 @@ namespace Shell
 
 		public void BeginTracking()
 		{
+			trackedItem?.Dispose();
 			TrackingHandle handle = TrackItem(StringTable.Lookup(-274400982), TrackingKind.Normal, null);
 			TaskQueue queue = new TaskQueue();
 			// The callback disposes childHandle, which is assigned only after registration. It
@@ -368,9 +369,10 @@ namespace Shell
 			IDisposable item = trackedItem;
 			if (item != null)
 			{
-				// Cancelling disposes the tracked handle, but trackedItem is not cleared. A second
-				// BeginTracking replaces it without disposing the earlier handle.
+				// Cancelling disposes the tracked handle and clears trackedItem. A second
+				// BeginTracking disposes any earlier handle still held before replacing it.
 				item.Dispose();
+				trackedItem = null;
 				cancelButton.Visibility = Visibility.Collapsed;
 			}
 		}
