@@ -32,7 +32,7 @@ public sealed partial class LicenseGroupPresenceEditorView
             this.OneWayBind(ViewModel, vm => vm.LicenseGroupName, v => v.CheckBox_Include.Content, name => name ?? string.Empty);
             this.Bind(ViewModel, vm => vm.Included, v => v.CheckBox_Include.IsChecked);
             // The access level can only be picked while the group is included.
-            this.Bind(ViewModel, vm => vm.Included, v => v.PermissionComboBox.IsEnabled);
+            this.OneWayBind(ViewModel, vm => vm.Included, v => v.PermissionComboBox.IsEnabled);
             this.Bind(ViewModel, vm => vm.Permission, v => v.PermissionComboBox.SelectedValue);
 
             this.WhenAnyValue(v => v.ViewModel)
