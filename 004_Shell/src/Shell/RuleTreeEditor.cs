@@ -50,7 +50,7 @@ namespace Shell
                         new NamedValueGroups(StringTable.Lookup(-274393371), ImmutableDictionary<string, Obvilin.BlipData.Common.EnumeratedValueGroup>.Empty),
                         new NamedValueGroups(StringTable.Lookup(-274394879), ImmutableDictionary<string, Obvilin.BlipData.Common.EnumeratedValueGroup>.Empty),
                     }),
-                Guid.NewGuid(),
+                this.GetInstanceId(),
                 this,
                 StringTable.Lookup(-274376979)
             );
