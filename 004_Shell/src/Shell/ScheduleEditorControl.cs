@@ -419,7 +419,7 @@ namespace Shell
 
                 if (dateBox.Value is null)
                     {
-                    dateBox.Value = now;
+                    dateBox.Value = now.Date;
                     customValueSet = true;
                     }
 
@@ -798,6 +798,7 @@ namespace Shell
 
             timeZonePopup.IsPopupOpen = false;
             UpdatePopupText();
+            changeNotifier.NotifyChanged();
             }
 
         /// <summary>
