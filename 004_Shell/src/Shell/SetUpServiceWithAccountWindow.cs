@@ -217,6 +217,7 @@ namespace Shell
             // Disposes the handle from any earlier show before the window is reused, and makes the
             // overlay visible again.
             ResetTracking();
+            _submitAction = null;
             _serviceEndpoint = serviceEndpoint;
 
             ViewModel = new SetUpServiceWithAccountViewModel(serviceEndpoint, accountReadOnlyList, serviceReadOnlyList, initialGroupId);
