@@ -254,7 +254,7 @@ namespace Shell
                     owner.zoneRun.Text = label.Item1;
                     owner.zoneRun.FontFamily = label.Item2;
 
-                    string text = formatted.ToString();
+                    string text = formatted.Item1 + " " + formatted.Item2;
                     string suffix;
                     switch (zone)
                     {
@@ -288,7 +288,7 @@ namespace Shell
                     string fallbackText = fallback?.Text ?? string.Empty;
                     // Same text as already shown: only make it visible again, without republishing
                     // the status message.
-                    if (owner.fallbackTextBlock.Text == fallbackText)
+                    if (owner.fallbackTextBlock.Text == fallbackText && !string.IsNullOrWhiteSpace(fallbackText))
                     {
                         owner.fallbackTextBlock.Visibility = Visibility.Visible;
                     }
