@@ -85,6 +85,7 @@ public sealed partial class FilterNodeHost :
 				if (itemSet.IsHighlighted())
 				{
 					itemBoolView.MarkRefreshNeeded();
+					itemBoolView.profileComboBox.IsEnabled = false;
 					this.SetFullLineEditing(true);
 				}
 				itemBoolView.SelectProfile(itemBool.GetCondition());
