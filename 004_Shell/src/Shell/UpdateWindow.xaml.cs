@@ -28,7 +28,19 @@ namespace Shell
 
             Task.Run(async () =>
             {
-                var update = await App.Current().GetServiceInfo().CheckForUpdateAsync(release);
+                AppConfig? update;
+                try
+                {
+                    update = await App.Current().GetServiceInfo().CheckForUpdateAsync(release);
+                }
+                catch (Exception ex)
+                {
+                    await Dispatcher.BeginInvoke(new Action(() =>
+                    {
+                        messageLabel.Content = "Update check failed: " + ex.Message;
+                    }));
+                    return;
+                }
                 // The check runs on a thread-pool thread, so the field and labels are updated only
                 // through the window's dispatcher.
                 await Dispatcher.BeginInvoke(new Action(() =>
