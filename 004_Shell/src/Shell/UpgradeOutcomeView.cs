@@ -7,7 +7,8 @@ namespace Shell
     public sealed partial class UpgradeOutcomeView : UserControl
     {
         // Using a DependencyProperty as the backing store for ActualUpgradeStatusViewModel.  This enables animation, styling, binding, etc.
-		public static readonly DependencyProperty ActualUpgradeStatusProperty = DependencyProperty.Register("ActualUpgradeStatus", typeof(ActualUpgradeStatusViewModel), typeof(UpgradeOutcomeView), new UIPropertyMetadata(null, ActualUpgradeStatusViewModelChanged));
+		public static readonly DependencyProperty ActualUpgradeStatusProperty = DependencyProperty.Register("ActualUpgradeStatusViewModel", typeof(ActualUpgradeStatusViewModel), typeof(UpgradeOutcomeView), new UIPropertyMetadata(null, ActualUpgradeStatusViewModelChanged));
+		public static readonly DependencyProperty ActualUpgradeStatusViewModelProperty = ActualUpgradeStatusProperty;
 
         public UpgradeOutcomeView()
         {
