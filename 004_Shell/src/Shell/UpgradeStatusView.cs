@@ -65,6 +65,7 @@ namespace Shell
         {
             if (ActualUpgradeStatusViewModel is ActualUpgradeStatusViewModel viewModel)
             {
+                StatusBorder.Visibility = Visibility.Visible;
                 // The outcome name is lower-cased and suffixed to build resource keys, so renaming
                 // an enum member requires renaming the matching "_Fg" and "_Fill" resources.
                 ActualUpgradeStatusViewModel.Outcome objectMode;
@@ -124,7 +125,7 @@ namespace Shell
 
             else
             {
-                // The border is collapsed here, and no branch above sets it back to visible.
+                // The border is collapsed here, and shown again once a view model is assigned.
                 StatusBorder.Visibility = Visibility.Collapsed;
             }
         }
