@@ -102,6 +102,8 @@ namespace Shell
               }
             })
             .DisposeWith(disposable);
+
+          Disposable.Create(() => _timer.Stop()).DisposeWith(disposable);
         });
     }
 
