@@ -11,7 +11,7 @@ public static class TaskCompletionExtensions {
             } else if (task.IsCanceled) {
                 target.TrySetCanceled();
             } else if (task.IsFaulted) {
-                target.TrySetException(task.Exception!);
+                target.TrySetException(task.Exception!.InnerExceptions);
             }
         }
     }
