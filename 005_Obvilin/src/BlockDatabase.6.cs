@@ -278,8 +278,8 @@ internal sealed partial class BlockDatabase : LocalDatabase
 								{
 									// The break leaves only the inner loop. A later recommended id
 									// can therefore replace overrideCode. Once any item yields a
-									// code, the lookup below is skipped and countryCode stays
-									// null.
+									// code, the lookup below is skipped and countryCode takes
+									// that code.
 									if (item.Metadata.TryGetValue(StringTable.GetPropertyName(-1584582041), out string value) && IpOverrideFormatter.Normalize(value) != StringTable.GetPropertyName(-1584590655))
 									{
 										overrideCode = value;
@@ -290,7 +290,7 @@ internal sealed partial class BlockDatabase : LocalDatabase
 								quads.AddRange(detail.Item2);
 							}
 						}
-						string countryCode = null;
+						string countryCode = overrideCode != null ? IpOverrideFormatter.Normalize(overrideCode) : null;
 						if (overrideCode == null && cacheItems.Any())
 						{
 							// The country code comes from the highest address list id found across
