@@ -68,7 +68,18 @@ internal sealed partial class BlockListService : ClientRule
         if (stoppingToken.IsCancellationRequested) { return; }
         // Runs on the thread pool so the caller, including the scheduler callback, is not blocked
         // by the download.
-        System.Threading.Tasks.Task.Run(() => RefreshAsync());
+        System.Threading.Tasks.Task.Run(async () =>
+        {
+            try
+            {
+                await RefreshAsync();
+            }
+            catch (System.Exception ex)
+            {
+                logger.LogError(ex, "Block list refresh failed.");
+                if (!stoppingToken.IsCancellationRequested) ScheduleRefresh();
+            }
+        });
     }
 
     private void SchedulePublish()
@@ -124,7 +135,7 @@ internal sealed partial class BlockListService : ClientRule
         {
             logger.LogInformation(StringTable.GetPropertyName(-1584659160), ObjectDumper.DumpToString(recommended));
             // ToDictionary throws on duplicate addn values, which would make the whole
-            // RefreshAsync call fail and skip rescheduling.
+            // RefreshAsync call fail before the entries are updated.
             cfeDatabaseClient.unc(recommended.ToDictionary(item => item.addn, item => new BlockDatabase.GlobalBlockListEntryValues
             {
                 entryID = item.addn.ToString(),
