@@ -469,6 +469,7 @@ internal sealed partial class BlockStateManager
             CullBatch(batch);
             BlockDatabase.BlockSnapshot snapshot = batch.BuildBatch();
             snapshot.LogDetails(logger);
+            ApplyFilter(snapshot);
             database.SaveSnapshot(snapshot, clock);
             transaction.Commit();
             PublishChangeSet(snapshot);
