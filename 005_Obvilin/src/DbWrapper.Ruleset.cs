@@ -165,7 +165,7 @@ internal sealed partial class BlockDatabase : LocalDatabase
                 "    C.IP,\n" +
                 "    C.CountryCode,\n" +
                 "    C.Timestamp\n" +
-                "FROM(SELECT ID FROM Observation\n" +
+                "FROM(SELECT ID, MAX(Timestamp) AS MaxTimestamp FROM Observation\n" +
                 "    GROUP BY IP\n" +
                 "    ORDER BY Timestamp)A NATURAL JOIN Observation C";
 
@@ -193,7 +193,7 @@ internal sealed partial class BlockDatabase : LocalDatabase
                 "    C.IP,\n" +
                 "    C.CountryCode,\n" +
                 "    C.Timestamp\n" +
-                "FROM(SELECT ID FROM BlockCondition\n" +
+                "FROM(SELECT ID, MAX(Timestamp) AS MaxTimestamp FROM BlockCondition\n" +
                 "    GROUP BY IP\n" +
                 "    ORDER BY Timestamp)A NATURAL JOIN BlockCondition C";
 
