@@ -20,6 +20,10 @@ internal sealed class FolderPath {
 		// If a directory path ends with a slash or a backslash, remove it.
 		if (path.EndsWith ("\\") || path.EndsWith ("/")) {
 			trimmedPath = path.TrimEnd ('\\', '/');
+			// A root keeps one separator so it stays "C:\" or "/" rather than drive-relative "C:" or "".
+			if (trimmedPath.Length == 0 || trimmedPath.EndsWith (":")) {
+				trimmedPath = path.Substring (0, trimmedPath.Length + 1);
+			}
 		}
 		// Taken from the trimmed path so a trailing separator does not yield an empty name:
 		// "C:\data\" gives "data".
