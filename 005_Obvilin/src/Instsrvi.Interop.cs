@@ -1,6 +1,7 @@
 using System;
 using System.Runtime.InteropServices;
 using System.Security.Permissions;
+using System.Text;
 
 /// <summary>
 /// Declares Windows Installer entry points. Every member is static and the private constructor
@@ -67,7 +68,7 @@ internal sealed class MsiNativeMethods
     public static extern MSIDBERROR MsiEnumPatches(string szProduct, uint iPatchIndex, string lpPatchBuf, string lpTransformsBuf, ref uint pcchTransformsBuf);
 
     [DllImport("msi", CharSet = CharSet.Auto)]
-    public static extern MSIDBERROR MsiEnumProducts(uint iProductIndex, string lpProductBuf);
+    public static extern MSIDBERROR MsiEnumProducts(uint iProductIndex, StringBuilder lpProductBuf);
 
     [DllImport("msi", CharSet = CharSet.Auto)]
     public static extern MSIDBERROR MsiEnumRelatedProducts(string lpUpgradeCode, uint dwReserved, uint iProductIndex, string lpProductBuf);
@@ -77,26 +78,26 @@ internal sealed class MsiNativeMethods
     /// state.
     /// </summary>
     [DllImport("msi", CharSet = CharSet.Auto)]
-    public static extern InstallerResult MsiGetComponentPath(string szProduct, string szComponent, string lpPathBuf, ref uint pcchBuf);
+    public static extern InstallerResult MsiGetComponentPath(string szProduct, string szComponent, StringBuilder lpPathBuf, ref uint pcchBuf);
 
     [DllImport("msi", CharSet = CharSet.Auto)]
-    public static extern MSIDBERROR MsiGetFeatureInfo(IntPtr hProduct, string szFeature, MSIINSTALLCONTEXT lpAttributes, string lpTitleBuf, ref uint pcchTitleBuf, string lpHelpBuf, ref uint pcchHelpBuf);
+    public static extern MSIDBERROR MsiGetFeatureInfo(IntPtr hProduct, string szFeature, out MSIINSTALLCONTEXT lpAttributes, StringBuilder lpTitleBuf, ref uint pcchTitleBuf, StringBuilder lpHelpBuf, ref uint pcchHelpBuf);
 
     [DllImport("msi", CharSet = CharSet.Auto)]
     public static extern MSIDBERROR MsiGetFeatureUsage(string szProduct, string szFeature, out uint pdwUseCount, out ushort pwDateUsed);
 
     [DllImport("msi", CharSet = CharSet.Auto)]
-    public static extern MSIDBERROR MsiGetFileVersion(string szFilePath, string lpVersionBuf, ref uint pcchVersionBuf, string lpLangBuf, ref uint pcchLangBuf);
+    public static extern MSIDBERROR MsiGetFileVersion(string szFilePath, StringBuilder lpVersionBuf, ref uint pcchVersionBuf, StringBuilder lpLangBuf, ref uint pcchLangBuf);
 
     [DllImport("msi", CharSet = CharSet.Auto)]
-    public static extern MSIDBERROR MsiGetPatchInfo(string szPatchCode, string szProductCode, string szPropertyName, ref uint pcchValueBuf);
+    public static extern MSIDBERROR MsiGetPatchInfo(string szPatchCode, string szAttribute, StringBuilder lpValueBuf, ref uint pcchValueBuf);
 
     /// <summary>
     /// The entry point is named explicitly, but with CharSet.Auto the runtime still probes for the
     /// suffixed wide name.
     /// </summary>
     [DllImport("msi", EntryPoint = "MsiGetProductCode", CharSet = CharSet.Auto)]
-    public static extern MSIDBERROR MsiGetProductCode(string szComponent, string lpBuf38);
+    public static extern MSIDBERROR MsiGetProductCode(string szComponent, StringBuilder lpBuf38);
 
     /// <summary>
     /// Size arguments named pcch work in both directions. On entry they hold the buffer capacity in
@@ -104,7 +105,7 @@ internal sealed class MsiNativeMethods
     /// is too small, the required length comes back instead.
     /// </summary>
     [DllImport("msi", CharSet = CharSet.Auto)]
-    public static extern MSIDBERROR MsiGetProductInfo(string szProduct, string szProperty, string lpValueBuf, ref uint pcchValueBuf);
+    public static extern MSIDBERROR MsiGetProductInfo(string szProduct, string szProperty, StringBuilder lpValueBuf, ref uint pcchValueBuf);
 
     [DllImport("msi", CharSet = CharSet.Auto)]
     public static extern MSIDBERROR MsiGetProductInfoFromScript(string szScriptPath, string szProduct, ref ushort plLanguage, ref uint plVersion, string lpNameBuf, ref uint pcchNameBuf, string lpPackageBuf, ref uint pcchPackageBuf);
@@ -119,7 +120,7 @@ internal sealed class MsiNativeMethods
     /// Returns a user-info state rather than an error code.
     /// </summary>
     [DllImport("msi", CharSet = CharSet.Auto)]
-    public static extern USERINFOSTATE MsiGetUserInfo(string szProduct, string lpUserNameBuf, ref uint pcchUserNameBuf, string lpOrgNameBuf, ref uint pcchOrgNameBuf, string lpSerialBuf, ref uint pcchSerialBuf);
+    public static extern USERINFOSTATE MsiGetUserInfo(string szProduct, StringBuilder lpUserNameBuf, ref uint pcchUserNameBuf, StringBuilder lpOrgNameBuf, ref uint pcchOrgNameBuf, StringBuilder lpSerialBuf, ref uint pcchSerialBuf);
 
     [DllImport("msi", CharSet = CharSet.Auto)]
     public static extern MSIDBERROR MsiInstallMissingComponent(string szProduct, string szComponent, InstallerResult eInstallState);
@@ -137,7 +138,7 @@ internal sealed class MsiNativeMethods
     public static extern MSIDBERROR MsiIsProductElevated(string szProduct, out bool pfElevated);
 
     [DllImport("msi", CharSet = CharSet.Auto)]
-    public static extern InstallerResult MsiLocateComponent(string szProduct, string szComponent, ref uint pdwLength);
+    public static extern InstallerResult MsiLocateComponent(string szComponent, StringBuilder lpPathBuf, ref uint pdwLength);
 
     /// <summary>
     /// The caller owns the handle returned in hProduct and must close it with MsiCloseHandle.
@@ -309,7 +310,7 @@ internal sealed class MsiNativeMethods
     public static extern bool MsiGetMode(IntPtr hInstall, MSIRUNMODE eRunMode);
 
     [DllImport("msi", CharSet = CharSet.Auto)]
-    public static extern MSIDBERROR MsiGetProperty(IntPtr hInstall, string szName, string lpValueBuf, ref uint pcchValueBuf);
+    public static extern MSIDBERROR MsiGetProperty(IntPtr hInstall, string szName, StringBuilder lpValueBuf, ref uint pcchValueBuf);
 
     [DllImport("msi", CharSet = CharSet.Auto)]
     public static extern MSIDBERROR MsiGetSourcePath(IntPtr hInstall, string szFolder, string szPathBuf, ref uint pcchPathBuf);
@@ -358,13 +359,13 @@ internal sealed class MsiNativeMethods
     public static extern int MsiRecordGetInteger(IntPtr hRecord, uint iField);
 
     [DllImport("msi", CharSet = CharSet.Auto)]
-    public static extern MSIDBERROR MsiRecordGetString(IntPtr hRecord, uint iField, string szValueBuf, ref uint pcchValueBuf);
+    public static extern MSIDBERROR MsiRecordGetString(IntPtr hRecord, uint iField, StringBuilder szValueBuf, ref uint pcchValueBuf);
 
     [DllImport("msi", CharSet = CharSet.Auto)]
     public static extern bool MsiRecordIsNull(IntPtr hRecord, uint iField);
 
     [DllImport("msi", CharSet = CharSet.Auto)]
-    public static extern MSIDBERROR MsiRecordReadStream(IntPtr hRecord, uint iField, string szDataBuf, ref uint pcbDataBuf);
+    public static extern MSIDBERROR MsiRecordReadStream(IntPtr hRecord, uint iField, [Out] byte[] szDataBuf, ref uint pcbDataBuf);
 
     [DllImport("msi", CharSet = CharSet.Auto)]
     public static extern MSIDBERROR MsiRecordSetInteger(IntPtr hRecord, uint iField, int iValue);
@@ -400,7 +401,7 @@ internal sealed class MsiNativeMethods
     public static extern MSIDBERROR MsiSetTargetPath(IntPtr hInstall, string szFolder, string szFolderPath);
 
     [DllImport("msi", CharSet = CharSet.Auto)]
-    public static extern MSIDBERROR MsiSummaryInfoGetProperty(IntPtr hSummaryInfo, uint uiProperty, out MSI_SUMMARYINFO_PROPERTIES puiDataType, out int piValue, out MsiFileTime pftValue, string szValueBuf, ref int pcchValueBuf);
+    public static extern MSIDBERROR MsiSummaryInfoGetProperty(IntPtr hSummaryInfo, uint uiProperty, out MSI_SUMMARYINFO_PROPERTIES puiDataType, out int piValue, out MsiFileTime pftValue, StringBuilder szValueBuf, ref int pcchValueBuf);
 
     [DllImport("msi", CharSet = CharSet.Auto)]
     public static extern MSIDBERROR MsiSummaryInfoGetPropertyCount(IntPtr hSummaryInfo, out int puiPropertyCount);
@@ -409,7 +410,7 @@ internal sealed class MsiNativeMethods
     public static extern MSIDBERROR MsiSummaryInfoPersist(IntPtr hSummaryInfo);
 
     [DllImport("msi", CharSet = CharSet.Auto)]
-    public static extern MSIDBERROR MsiSummaryInfoSetProperty(IntPtr hSummaryInfo, uint uiProperty, MSI_SUMMARYINFO_PROPERTIES uiDataType, int iValue, MsiFileTime ftValue, string szValue);
+    public static extern MSIDBERROR MsiSummaryInfoSetProperty(IntPtr hSummaryInfo, uint uiProperty, MSI_SUMMARYINFO_PROPERTIES uiDataType, int iValue, ref MsiFileTime ftValue, string szValue);
 
     [DllImport("msi", CharSet = CharSet.Auto)]
     public static extern MSIDBERROR MsiVerifyDiskSpace(IntPtr hInstall);
@@ -441,7 +442,7 @@ internal sealed class MsiNativeMethods
     /// without name probing. StdCall matches the Win32 convention.
     /// </summary>
     [DllImport("msi.dll", EntryPoint = "MsiEnumProductsExW", ExactSpelling = true, CharSet = CharSet.Unicode, CallingConvention = CallingConvention.StdCall)]
-    public static extern uint MsiEnumProductsExW(string szProductCode, string szUserSid, uint dwContext, uint dwIndex, string szInstalledProductCode, out object pdwInstalledContext, string szSid, ref uint pcchSid);
+    public static extern uint MsiEnumProductsExW(string szProductCode, string szUserSid, uint dwContext, uint dwIndex, StringBuilder szInstalledProductCode, out uint pdwInstalledContext, StringBuilder szSid, ref uint pcchSid);
 
     /// <summary>
     /// Prevents instances; the class only groups the bindings.
