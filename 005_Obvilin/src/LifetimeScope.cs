@@ -85,7 +85,15 @@ public sealed partial class LifetimeScope : IDisposable
 			disposable.Dispose();
 
 		lock (syncRoot)
-			disposables.Add(disposable);
+		{
+			if (!isClosed)
+			{
+				disposables.Add(disposable);
+				return;
+			}
+		}
+
+		disposable.Dispose();
 	}
 
 	public void AddDisposable(IDisposable disposable)
