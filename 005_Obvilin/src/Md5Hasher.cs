@@ -5,6 +5,7 @@ internal sealed class Md5Hasher : HashAlgorithm
 {
     private bool hasData;
     private bool isFinalized;
+    private bool hasDigest;
     private static byte[] padding;
 
     private readonly Md5State state = new();
@@ -59,6 +60,7 @@ internal sealed class Md5Hasher : HashAlgorithm
         if (isFinalized)
             throw new CryptographicException(StringTable.GetPropertyName(-1584629827));
         hasData = true;
+        hasDigest = false;
         Update(state, array, (uint)ibStart, (uint)cbSize);
     }
 
@@ -66,6 +68,7 @@ internal sealed class Md5Hasher : HashAlgorithm
     {
         isFinalized = true;
         Finish(digest, state);
+        hasDigest = true;
         return Hash;
     }
 
@@ -73,9 +76,9 @@ internal sealed class Md5Hasher : HashAlgorithm
     {
         get
         {
-            if (!hasData)
+            if (!hasData && !hasDigest)
                 throw new NullReferenceException();
-            if (!isFinalized)
+            if (!hasDigest)
                 throw new CryptographicException(StringTable.GetPropertyName(-1584629908));
             return digest;
         }
