@@ -303,7 +303,7 @@ internal static class ObjectDumper
 	/// </summary>
 	private static PropertyInfo[] GetPropertiesToDump(Type type) => [.. type
 		.GetProperties(BindingFlags.Public | BindingFlags.Instance)
-		.Where(propInfo => propInfo.CanRead)
+		.Where(propInfo => propInfo.CanRead && propInfo.GetIndexParameters().Length == 0)
 		.OrderBy(propInfo => propInfo.Name)];
 
 	private static void DumpProperties(object obj, string label, StringBuilder builder, DumpContext ctx)
