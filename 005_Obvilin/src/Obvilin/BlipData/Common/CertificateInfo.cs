@@ -1,4 +1,5 @@
 using System;
+using System.Collections;
 using System.Collections.Generic;
 
 namespace Obvilin.BlipData.Common
@@ -74,7 +75,7 @@ namespace Obvilin.BlipData.Common
 
 		public bool Equals(CertificateInfo other)
 		{
-			if (this.PublicKey != other.PublicKey)
+			if (!StructuralComparisons.StructuralEqualityComparer.Equals(this.PublicKey, other.PublicKey))
 			{
 				return false;
 			}
