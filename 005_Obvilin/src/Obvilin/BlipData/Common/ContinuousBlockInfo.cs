@@ -92,12 +92,26 @@ namespace Obvilin.BlipData.Common
                 return false;
             if (Debug != other.Debug)
                 return false;
-            if (BlockConditions != other.BlockConditions)
+            if (!BytesEqual(BlockConditions, other.BlockConditions))
                 return false;
-            if (BlockConditionExtraInfos != other.BlockConditionExtraInfos)
+            if (!BytesEqual(BlockConditionExtraInfos, other.BlockConditionExtraInfos))
                 return false;
             
             
+            return true;
+        }
+        
+        private static bool BytesEqual(byte[] a, byte[] b)
+        {
+            if (ReferenceEquals(a, b))
+                return true;
+            if (a is null || b is null || a.Length != b.Length)
+                return false;
+            for (int i = 0; i < a.Length; i++)
+            {
+                if (a[i] != b[i])
+                    return false;
+            }
             return true;
         }
         
