@@ -2,6 +2,7 @@ namespace Obvilin.BlipData.Common
 {
     using System;
     using System.Collections.Generic;
+    using System.Linq;
 
     /// <summary>
     /// Properties are get-only and set once in the constructor. Equality compares every field, not
@@ -98,7 +99,7 @@ namespace Obvilin.BlipData.Common
                 this.ReportedByIPAddress == other.ReportedByIPAddress &&
                 this.Created == other.Created &&
                 this.Expires == other.Expires &&
-                this.Signature == other.Signature &&
+                (this.Signature == other.Signature || (this.Signature != null && other.Signature != null && this.Signature.SequenceEqual(other.Signature))) &&
                 this.Deleted == other.Deleted;
         }
     }
