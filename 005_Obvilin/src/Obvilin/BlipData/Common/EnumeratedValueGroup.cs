@@ -69,7 +69,19 @@ namespace Obvilin.BlipData.Common
 
         public bool Equals(EnumeratedValueGroup other)
         {
-            return (this.Identifier == other.Identifier) && object.ReferenceEquals(this.Values, other.Values);
+            return (this.Identifier == other.Identifier) && ValuesEqual(this.Values, other.Values);
+        }
+
+        private static bool ValuesEqual(ImmutableDictionary<string, EnumeratedValue> a, ImmutableDictionary<string, EnumeratedValue> b)
+        {
+            if (object.ReferenceEquals(a, b)) { return true; }
+            if (a == null || b == null || a.Count != b.Count) { return false; }
+            foreach (var pair in a)
+            {
+                EnumeratedValue value;
+                if (!b.TryGetValue(pair.Key, out value) || !EqualityComparer<EnumeratedValue>.Default.Equals(pair.Value, value)) { return false; }
+            }
+            return true;
         }
 
         #endregion
