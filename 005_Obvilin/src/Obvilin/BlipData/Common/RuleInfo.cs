@@ -120,7 +120,7 @@ namespace Obvilin.BlipData.Common
 				&& this.RangeMinutes == other.RangeMinutes
 				&& this.BlockMinutes == other.BlockMinutes
 				&& this.Count == other.Count
-				&& this.ConditionMsgPack == other.ConditionMsgPack
+				&& System.Collections.StructuralComparisons.StructuralEqualityComparer.Equals(this.ConditionMsgPack, other.ConditionMsgPack)
 				&& this.ResetOnSuccessMode == other.ResetOnSuccessMode
 				&& this.RuleGroupID == other.RuleGroupID
 				&& this.OrderInGroup == other.OrderInGroup
