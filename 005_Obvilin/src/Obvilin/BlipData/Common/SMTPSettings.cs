@@ -84,10 +84,19 @@ namespace Obvilin.BlipData.Common
 			Port == other.Port &&
 			TLSMode == other.TLSMode &&
 			Username == other.Username &&
-			PasswordSalt == other.PasswordSalt &&
-			PasswordEncrypted == other.PasswordEncrypted &&
+			BytesEqual(PasswordSalt, other.PasswordSalt) &&
+			BytesEqual(PasswordEncrypted, other.PasswordEncrypted) &&
 			SendFrom == other.SendFrom &&
 			ChangeID == other.ChangeID;
+
+		private static bool BytesEqual(byte[] a, byte[] b)
+		{
+			if (ReferenceEquals(a, b))
+				return true;
+			if (a == null || b == null)
+				return false;
+			return System.Linq.Enumerable.SequenceEqual(a, b);
+		}
 
 		/// <summary>
 		/// Instance with every field null, Port and ChangeID included; any two blank slates compare
