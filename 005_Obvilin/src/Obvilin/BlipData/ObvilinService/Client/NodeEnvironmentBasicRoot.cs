@@ -84,10 +84,10 @@ namespace Obvilin.BlipData.ObvilinService.Client
     public class NodeEnvironmentBasicRoot : IBlipDataGroup, IBlipDataRoot
     {
         /// <summary>
-        /// This has no initialiser, and CreateBlockPropertiesInstance uses the parameterless
-        /// constructor, so a fresh instance starts with this as null.
+        /// This has an initialiser, so a fresh instance made through the parameterless
+        /// constructor by CreateBlockPropertiesInstance starts with an empty collection.
         /// </summary>
-        public BlipClientKeyedCollection<ConnectedTag, Guid> ConnectedTags { get; }
+        public BlipClientKeyedCollection<ConnectedTag, Guid> ConnectedTags { get; } = new BlipClientKeyedCollection<ConnectedTag, Guid>();
 
         public StateObservable<Guid?> LicenseGroupID { get; } = new StateObservable<Guid?>();
 
