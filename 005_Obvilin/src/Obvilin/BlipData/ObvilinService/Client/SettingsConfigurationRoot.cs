@@ -79,14 +79,14 @@ namespace Obvilin.BlipData.ObvilinService.Client
         /// Names the ten keyed collections first and then the single values. This order differs
         /// from the property order, and the first ten match GetKeyedChildTypes one to one.
         /// </summary>
-        IEnumerable<string> IBlipDataGroup.GetSettingNames() { yield return "Safelists"; yield return "SafelistEntries"; yield return "Blocklists"; yield return "BlocklistEntries"; yield return "GeoIPOverrideLists"; yield return "GeoIPOverrideListEntries"; yield return "DetectorInfos"; yield return "Rules"; yield return "RuleGroups"; yield return "AccountIPLists"; yield return "ResetOnSuccess"; yield return "MaxMindSettings"; yield return "DetectorSettings"; yield return "BlockingProvider"; yield return "GlobalBlockListDays"; yield return "SMTPSettings"; yield return "ReportRecipients"; yield return "DistributedBlocks"; yield return "SharedBlocks"; yield return "LocalNetwork";  }
+        IEnumerable<string> IBlipDataGroup.GetSettingNames() { yield return "Safelists"; yield return "SafelistEntries"; yield return "Blocklists"; yield return "BlocklistEntries"; yield return "GeoIPOverrideLists"; yield return "GeoIPOverrideListEntries"; yield return "DetectorInfos"; yield return "Rules"; yield return "RuleGroups"; yield return "AccountIPLists"; yield return "ResetOnSuccess"; yield return "MaxMindSettings"; yield return "DetectorSettings"; yield return "BlockingProvider"; yield return "GlobalBlockListDays"; yield return "SMTPSettings"; yield return "ReportRecipient"; yield return "DistributedBlocks"; yield return "SharedBlocks"; yield return "LocalNetwork";  }
 
 		
         /// <summary>
         /// Returns the same twenty names in the same order as GetSettingNames, so a change to one
         /// list must be repeated here.
         /// </summary>
-        IEnumerable<string> IBlipDataGroup.GetSettingNamesAlt() { yield return "Safelists"; yield return "SafelistEntries"; yield return "Blocklists"; yield return "BlocklistEntries"; yield return "GeoIPOverrideLists"; yield return "GeoIPOverrideListEntries"; yield return "DetectorInfos"; yield return "Rules"; yield return "RuleGroups"; yield return "AccountIPLists"; yield return "ResetOnSuccess"; yield return "MaxMindSettings"; yield return "DetectorSettings"; yield return "BlockingProvider"; yield return "GlobalBlockListDays"; yield return "SMTPSettings"; yield return "ReportRecipients"; yield return "DistributedBlocks"; yield return "SharedBlocks"; yield return "LocalNetwork";  }
+        IEnumerable<string> IBlipDataGroup.GetSettingNamesAlt() { yield return "Safelists"; yield return "SafelistEntries"; yield return "Blocklists"; yield return "BlocklistEntries"; yield return "GeoIPOverrideLists"; yield return "GeoIPOverrideListEntries"; yield return "DetectorInfos"; yield return "Rules"; yield return "RuleGroups"; yield return "AccountIPLists"; yield return "ResetOnSuccess"; yield return "MaxMindSettings"; yield return "DetectorSettings"; yield return "BlockingProvider"; yield return "GlobalBlockListDays"; yield return "SMTPSettings"; yield return "ReportRecipient"; yield return "DistributedBlocks"; yield return "SharedBlocks"; yield return "LocalNetwork";  }
 
 		
 		/// <summary>
