@@ -399,9 +399,9 @@ namespace Obvilin.Common
 				// removed.
 				while (i != orderedList.Count - 1 && AddressComparison.uef(orderedList[i + 1].StartAddress(), IPAddressExtensions.Next(orderedList[i].EndAddress())))
 				{
-					// The merged span takes the start of the earlier range and the end of the
-					// later one.
-					orderedList[i] = new IPSpan(orderedList[i].StartAddress(), orderedList[i + 1].EndAddress());
+					// The merged span takes the start of the earlier range and the later of the
+					// two ends.
+					orderedList[i] = new IPSpan(orderedList[i].StartAddress(), AddressComparison.ueg(orderedList[i].EndAddress(), orderedList[i + 1].EndAddress()) ? orderedList[i].EndAddress() : orderedList[i + 1].EndAddress());
 					orderedList.RemoveAt(i + 1);
 				}
 			}
@@ -814,6 +814,8 @@ namespace Obvilin.Common
 					// bits. For very large counts the double result is rounded.
 					double bits = BigInteger.Log(end - start + BigInteger.One) / Math.Log(2d);
 					byte minPrefix = (byte)(128d - Math.Floor(bits));
+					while (BigInteger.Pow(2, 128 - minPrefix) > end - start + BigInteger.One)
+						minPrefix++;
 
 					if (prefix < minPrefix)
 						prefix = minPrefix;
