@@ -211,8 +211,7 @@ namespace Obvilin.Common
 
       var sortedAndSharedBoundaries = boundaries
         .GroupBy(x => x.Address, comparer: AddressComparer.Sorted())
-        .Where(g => g.Count() == 1)
-        .Select(g => g.First())
+        .SelectMany(g => g.Count() == 1 ? g : g.Where(x => x.BoundaryType == BoundaryType.ToRemoveMin || x.BoundaryType == BoundaryType.ToRemoveMax))
         .OrderBy(
           x => x.Address,
           ByValueComparer
