@@ -360,9 +360,9 @@ namespace Obvilin.Core.Common.LocalDatabase
                 {
                     throw new InvalidOperationException("Need only SetCondition(condition) or SetCondition(value), not both.");
                 }
-                // Once some condition fields exist, a repeat call for a new column is rejected,
+                // Once the command exists, a repeat call for a new column is rejected,
                 // because the WHERE text is fixed after the first Update.
-                if (_assignedConditionFields.Count != 0 && !_assignedConditionFields.Contains(value.ColumnDef.ColumnName))
+                if (_sqliteCommandNotReturning != null && _assignedConditionFields.Count != 0 && !_assignedConditionFields.Contains(value.ColumnDef.ColumnName))
                 {
                     throw new InvalidOperationException("When calling SetCondition repeatedly, all value conditions must be in the same set of fields");
                 }
