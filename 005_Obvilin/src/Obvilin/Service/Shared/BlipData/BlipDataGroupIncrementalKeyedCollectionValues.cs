@@ -280,13 +280,12 @@ namespace Obvilin.Service.Shared.BlipData
 								}
 								if (set1.Objects.Count > 0)
 								{
-									// The builder's AddRange throws if a key is already present
-									// with a different value, and the Clear above does not cover
-									// keys from earlier changes. So a Set only adds new keys and
-									// does not overwrite them.
-									builder.AddRange(set1.Objects.Select(
-										kvp => new KeyValuePair<TKey, TShape>((TKey)BlipDataValueMaterializer.GetValue(kvp.Key, _context), shapeType.FormType<TShape>(kvp.Value))
-									));
+									// A Set overwrites keys that are already present, whether
+									// from the base or from earlier changes.
+									foreach (var kvp in set1.Objects)
+									{
+										builder[(TKey)BlipDataValueMaterializer.GetValue(kvp.Key, _context)] = shapeType.FormType<TShape>(kvp.Value);
+									}
 								}
 								break;
 
