@@ -142,9 +142,16 @@ namespace Obvilin.Service.Shared.BlipData
                 // current version is 7 gets entries 5, 6 and 7.
                 for (int i = version; i <= existingVersion; ++i)
                 {
-                    // Should always be, all the way down to the given version...
+                    // The given version itself may have no entry (version 0, or already dropped).
                     if (!changes.TryGetValue(i, out var t))
+                    {
+                        if (i == version)
+                            continue;
+                        // Later entries were already dropped, so send the newest full value as a replace.
+                        if (changes.TryGetValue(_version, out var last))
+                            ret = ret.Clear().Add((_version, new BlipKeyChangeReplace<TKey, TShape>(last.value), last.value));
                         break;
+                    }
                     ret = ret.Add((i, t.change, t.value));
                     // The newest entry is kept so a later caller that asks from the current
                     // version can still find it. Older entries are dropped once any caller has
