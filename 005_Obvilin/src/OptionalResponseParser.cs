@@ -137,9 +137,10 @@ internal sealed partial class OptionalResponseParser
 
 				var response = await httpClient.SendAsync(request, completionOption.GetValueOrDefault(), cancellationToken);
 
-				// A header holding an absolute URI causes an immediate resend without calling the
-				// handler.
+				// For GET requests, a header holding an absolute URI causes an immediate resend
+				// without calling the handler.
 				if (followRedirects &&
+					request.Method == HttpMethod.Get &&
 					response.Headers.TryGetValues(StringTable.GetPropertyName(-1584578631), out var headerValue))
 				{
 					var location = headerValue?.FirstOrDefault();
