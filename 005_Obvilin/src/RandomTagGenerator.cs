@@ -55,11 +55,11 @@ internal sealed class RandomTagGenerator
         return x & mask;
     }
     /// <summary>
-    /// Places the sequence at bits 48 and up, not in the low 16 bits. For example, sequence 1 adds
-    /// 281474976710656.
+    /// Places the sequence in the low 16 bits. For example, sequence 1 adds
+    /// 1.
     /// </summary>
     public static long AddShiftedTag(long x, short sequence)
     {
-        return (x + ((long)sequence << 48));
+        return (x + ((long)sequence & 0xFFFF));
     }
 }
