@@ -163,7 +163,7 @@ internal sealed class RecommendationPipeline
 		// newest first and committed together in one database transaction.
 		var stackTransactions = new Stack<TransactionStackTransaction>();
 		int batchesSkipped = 0;
-		long lastPipelineId = -1;
+		long lastPipelineId = _database.GetLastInsertId();
 
 		void CommitTransactions()
 		{
