@@ -10,15 +10,15 @@ public sealed class RecordInfo {
 	}
 
 	[Key(0)]
-	public Guid Id { get; }
+	public Guid Id { get; set; }
 	[Key(1)]
-	public string Name { get; }
+	public string Name { get; set; }
 	[Key(2)]
-	public DateTime CreatedAt { get; }
+	public DateTime CreatedAt { get; set; }
 	[Key(3)]
-	public DateTime UpdatedAt { get; }
+	public DateTime UpdatedAt { get; set; }
 	[Key(4)]
-	public string Description { get; }
+	public string Description { get; set; }
 	[Key(5)]
-	public string? Notes { get; }
+	public string? Notes { get; set; }
 }
