@@ -281,7 +281,8 @@ internal sealed partial class RuleSyncManager
     }
 
     /// <summary>
-    /// Matching runs without the lock. Only the queueing step at the end takes _syncObj. With
+    /// Matching runs without the lock. Only the first-seen marking and the queueing step at the
+    /// end take _syncObj. With
     /// singleRule set, only that rule is evaluated, which is how replays rebuild one rule's
     /// results.
     /// </summary>
@@ -330,7 +331,10 @@ internal sealed partial class RuleSyncManager
             {
                 // Only addresses registered through RegisterRules get their first-seen time set.
                 // The entry keeps the first value it receives.
-                this._floodCycleTimingTracker.MarkFirstSeen(record.GetAddress());
+                lock (this._syncObj)
+                {
+                    this._floodCycleTimingTracker.MarkFirstSeen(record.GetAddress());
+                }
             }
         }
 
