@@ -99,6 +99,7 @@ internal sealed partial class WeeklyReportScheduler
 
                     if (fromWeeklyItem == null && filingIndexItem == null)
                     {
+                        this.ScheduleCheck(isEarlyCheckRequested: false);
                         return;
                     }
 
