@@ -58,13 +58,14 @@ namespace Obvilin.BlipData.Common
 		/// unequal.
 		/// </summary>
 		public bool Equals(RuleInfo other) =>
+			!(other is null) &&
 			this.RuleID == other.RuleID &&
 			this.Name == other.Name &&
 			this.Enabled == other.Enabled &&
 			this.RangeMinutes == other.RangeMinutes &&
 			this.BlockMinutes == other.BlockMinutes &&
 			this.Count == other.Count &&
-			this.ConditionMsgPack == other.ConditionMsgPack &&
+			System.Collections.StructuralComparisons.StructuralEqualityComparer.Equals(this.ConditionMsgPack, other.ConditionMsgPack) &&
 			this.ResetOnSuccessMode == other.ResetOnSuccessMode &&
 			this.RuleGroupID == other.RuleGroupID &&
 			this.OrderInGroup == other.OrderInGroup &&
