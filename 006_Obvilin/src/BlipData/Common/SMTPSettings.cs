@@ -43,12 +43,13 @@ namespace Obvilin.BlipData.Common
 		/// ChangeIDs are unequal.
 		/// </summary>
 		public bool Equals(SMTPSettings other) =>
+			!(other is null) &&
 			this.Host == other.Host &&
 			this.Port == other.Port &&
 			this.TLSMode == other.TLSMode &&
 			this.Username == other.Username &&
-			this.PasswordSalt == other.PasswordSalt &&
-			this.PasswordEncrypted == other.PasswordEncrypted &&
+			System.Collections.StructuralComparisons.StructuralEqualityComparer.Equals(this.PasswordSalt, other.PasswordSalt) &&
+			System.Collections.StructuralComparisons.StructuralEqualityComparer.Equals(this.PasswordEncrypted, other.PasswordEncrypted) &&
 			this.SendFrom == other.SendFrom &&
 			this.ChangeID == other.ChangeID;
 		/// <summary>
