@@ -58,10 +58,10 @@ namespace Obvilin.Console.Common
 		public IObservable<Guid> InvalidatedTicketIDs { get; } = Observable.Never<Guid>();
 
 		/// <summary>
-		/// Unlike the other handlers, this one starts with an identity before any response arrives.
+		/// Like the other handlers, this one starts with no identity until an authenticated response arrives.
 		/// ArrangeReauthentication clears it.
 		/// </summary>
-		private readonly MutableCurrentValue<IBlipClientAuthenticationIdentity> _effectiveIdentity = new MutableCurrentValue<IBlipClientAuthenticationIdentity>(LoopbackIdentity.Instance);
+		private readonly MutableCurrentValue<IBlipClientAuthenticationIdentity> _effectiveIdentity = new MutableCurrentValue<IBlipClientAuthenticationIdentity>(null);
 
 		public ICurrentValue<IBlipClientAuthenticationIdentity> CurrentEffectiveAuthenticationIdentity => _effectiveIdentity.CurrentValue;
 
