@@ -54,8 +54,8 @@ namespace Obvilin.Console.Common.Connections
                 _source = source;
                 foreach (var (accountID, values) in _authenticationTicketCurrentValuesPerAccountID)
                 {
-                    // Only the latest value per account is kept, so an earlier value for the same
-                    // account is never redirected.
+                    // One value is kept per account and shared by every caller for that account,
+                    // so each value handed out is redirected.
                     values.Succeed(source.GetAuthTicketForAccount(accountID));
                 }
                 // The queued set is not cleared, so a second SetActualSource replays the same
@@ -80,9 +80,12 @@ namespace Obvilin.Console.Common.Connections
                 else
                 {
                     // Starts empty (default) until SetActualSource redirects it; a repeat call for
-                    // the same account replaces the stored entry.
-                    var serialCurrentValue = new SerialCurrentValue<(AuthenticationTicketInformation, IBlipClientAuthenticationIdentity)?>(default, null);
-                    _authenticationTicketCurrentValuesPerAccountID[accountID] = serialCurrentValue;
+                    // the same account reuses the stored entry.
+                    if (!_authenticationTicketCurrentValuesPerAccountID.TryGetValue(accountID, out var serialCurrentValue))
+                    {
+                        serialCurrentValue = new SerialCurrentValue<(AuthenticationTicketInformation, IBlipClientAuthenticationIdentity)?>(default, null);
+                        _authenticationTicketCurrentValuesPerAccountID[accountID] = serialCurrentValue;
+                    }
                     currentValue = serialCurrentValue;
                 }
             }
