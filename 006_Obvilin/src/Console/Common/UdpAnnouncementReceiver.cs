@@ -237,7 +237,17 @@ namespace Obvilin.Console.Common
 		private void FinishReceive4(IAsyncResult ar)
 		{
 			IPEndPoint? remoteEndPoint = null;
-			var bytes = _udpClient4!.EndReceive(ar, ref remoteEndPoint);
+			byte[] bytes;
+			try
+			{
+				bytes = _udpClient4!.EndReceive(ar, ref remoteEndPoint);
+			}
+			catch (SocketException ex)
+			{
+				_logger.Log($"receive error on 4 broadcast; {ex.SocketErrorCode}");
+				_udpClient4!.BeginReceive(FinishReceive4, null);
+				return;
+			}
 
 			_logger.Log($"receiving 4 broadcast; {remoteEndPoint}");
 
