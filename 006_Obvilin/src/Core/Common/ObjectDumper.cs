@@ -232,7 +232,7 @@ namespace Obvilin.Core.Common
 			// across runs.
 			var publicProperties = _publicProperties.GetOrAdd(o.GetType(),
 				type => type.GetProperties(BindingFlags.Public | BindingFlags.Instance)
-				.Where(p => p.CanRead)
+				.Where(p => p.CanRead && p.GetIndexParameters().Length == 0)
 				.OrderBy(p => p.Name)
 				.ToArray());
 
