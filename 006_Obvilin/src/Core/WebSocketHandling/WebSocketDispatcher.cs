@@ -82,6 +82,11 @@ namespace Obvilin.Core.WebSocketHandling
             // the reconnection path.
             lock (_lock)
             {
+                if (_currentWebSocketState.IsDisposed)
+                {
+                    return;
+                }
+
                 CheckAndLogIfWebSocketIsAborted();
                 _currentWebSocketState.OnNext(_webSocket.State);
             }
@@ -225,9 +230,9 @@ namespace Obvilin.Core.WebSocketHandling
                 {
                     // WaitToReadAsync returns false only when the writer is completed; this class
                     // never completes it, so in practice the loop ends through cancellation.
-                    while (await pendingWritesReader.WaitToReadAsync(cancellationToken))
+                    while (webSocket.State == WebSocketState.Open && await pendingWritesReader.WaitToReadAsync(cancellationToken))
                     {
-                        while (pendingWritesReader.TryRead(out WriteRecord record))
+                        while (webSocket.State == WebSocketState.Open && pendingWritesReader.TryRead(out WriteRecord record))
                         {
                             cancellationToken.ThrowIfCancellationRequested();
 
@@ -498,7 +503,16 @@ namespace Obvilin.Core.WebSocketHandling
             // Subscriptions are removed first so disposing the subject triggers no reconnection
             // handler.
             _compositeDisposable.Clear();
-            _currentWebSocketState?.Dispose();
+            if (!_currentWebSocketState.IsDisposed)
+            {
+                _ownCancellationTokenSource.Cancel();
+            }
+
+            lock (_lock)
+            {
+                _currentWebSocketState?.Dispose();
+            }
+
             _ownCancellationTokenSource?.Dispose();
             _combinedCancellationTokenSource?.Dispose();
         }
@@ -549,7 +563,14 @@ namespace Obvilin.Core.WebSocketHandling
                     {
                         // Messages are handled one at a time; the next is read only after the
                         // handler's task completes.
-                        await messagePump(message, control);
+                        try
+                        {
+                            await messagePump(message, control);
+                        }
+                        catch (Exception e)
+                        {
+                            _debugLog?.Invoke($"%%% message handler failed %%% job={_currentPumpJob}; exception: {e}");
+                        }
 
                         if (control.ShouldStop)
                         {
