@@ -18,8 +18,8 @@ namespace Obvilin.RelayNode.NodeClientCommon
         private IObvilinDirectoryService<TNodeIdentity, TNodeIdentityCertificates> _obvilinDirectoryService;
         private readonly ICurrentValue<IReadOnlyList<AuthenticationTicket>> _currentAuthenticationTickets;
         /// <summary>
-        /// Guarded by _lock. Entries are added or overwritten, never removed, and NotAfter is
-        /// stored but never checked on lookup.
+        /// Guarded by _lock. Entries are added or overwritten, and an entry whose NotAfter has
+        /// passed is removed on lookup.
         /// </summary>
         private readonly Dictionary<System.Guid, KnownItem> _knownItems = new Dictionary<System.Guid, KnownItem>();
         private readonly object _lock = new object();
@@ -56,7 +56,11 @@ namespace Obvilin.RelayNode.NodeClientCommon
             {
                 if (_knownItems.TryGetValue(nodeID, out var knownItem))
                 {
-                    return knownItem.PublicKey;
+                    if (knownItem.NotAfter > System.DateTime.UtcNow)
+                    {
+                        return knownItem.PublicKey;
+                    }
+                    _knownItems.Remove(nodeID);
                 }
             }
 
@@ -94,6 +98,10 @@ namespace Obvilin.RelayNode.NodeClientCommon
                                         // add all keys we receive to known items, regardless of whether we actually asked for them
                                         foreach (var node in contents.Nodes)
                                         {
+                                            if (node.NotAfter <= System.DateTime.UtcNow)
+                                            {
+                                                continue;
+                                            }
                                             var nodePublicKey = EncryptionUtilities.CreateRsaProviderFromPublicKey(node.PublicKey);
                                             _knownItems[node.NodeID] = new KnownItem(node.NodeID, nodePublicKey, node.NotAfter);
 
