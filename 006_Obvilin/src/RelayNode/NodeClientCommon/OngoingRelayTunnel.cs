@@ -95,11 +95,12 @@ namespace Obvilin.RelayNode.NodeClientCommon
         /// </summary>
         public async Task<RelayNodeDiffieHellmanEncryptedDataTunnelMessage?> Encrypt(byte[] message)
         {
+            var stateIsVerifiedTask = _stateIsVerifiedTask.Task;
             if (_state != State.DiffieHellmanVerified)
             {
-                // Only Verify completes this task. Cancel never does, so a caller waiting here
-                // before cancellation stays blocked.
-                await _stateIsVerifiedTask.Task;
+                // Verify completes this task, and Cancel completes it with false, so a caller
+                // waiting here is released either way.
+                await stateIsVerifiedTask;
 
                 if (_state != State.DiffieHellmanVerified)
                 {
@@ -235,6 +236,7 @@ namespace Obvilin.RelayNode.NodeClientCommon
         public void Cancel()
         {
             _state = State.Cancelled;
+            _stateIsVerifiedTask.TrySetResult(false);
             _tunnelDispatcher.Cancel();
         }
 
@@ -372,12 +374,12 @@ namespace Obvilin.RelayNode.NodeClientCommon
 
             public void ReceiveDecryptedData(byte[] data)
             {
-                // Each write runs on its own Task.Run, so the order in which messages are queued
-                // is not guaranteed to match the order they arrived.
-                Task.Run(async () =>
+                // Each write is queued synchronously on the unbounded channel, so messages are
+                // queued in the order they arrived.
+                if (!_effectiveToken.IsCancellationRequested)
                 {
-                    await _channelIncomingReads.Writer.WriteAsync(data, _effectiveToken);
-                }, _effectiveToken);
+                    _channelIncomingReads.Writer.TryWrite(data);
+                }
             }
 
             public void Cancel()
