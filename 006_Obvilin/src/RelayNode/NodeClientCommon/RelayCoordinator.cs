@@ -273,8 +273,14 @@ namespace Obvilin.RelayNode.NodeClientCommon
             _startedCoordinator = new StartedCoordinator(this, cancellationToken, withIdentity: (identity, effectiveToken) => {
                 _ = Task.Run(async () =>
                 {
+                    RelayFlockManager<TNodeIdentity, TNodeIdentityCertificates> fm;
                     lock (_lock)
                     {
+                        // A later identity has already taken over, so this one does not replace it.
+                        if (effectiveToken.IsCancellationRequested)
+                        {
+                            return;
+                        }
                         if (_flockManager != null)
                         {
                             _logger.LogInformation("drop prior flock manager with identity {prior} for new identity: {identity}", _flockManager.Identity, identity);
@@ -287,6 +293,7 @@ namespace Obvilin.RelayNode.NodeClientCommon
                         // together with it. The identity's own account is then re-added below.
                         _flockManagerAccountExtended.Clear();
                         _flockManager = new RelayFlockManager<TNodeIdentity, TNodeIdentityCertificates>(identity, _relayTokenProvider, _directoryService, _coordinatorDelegate, _nodeKeyContext, _logger, effectiveToken);
+                        fm = _flockManager;
                     }
                     var accountID = identity.GetAccountID();
                     // An anonymous identity has no account ID. It is not recorded, but discovery
@@ -299,7 +306,7 @@ namespace Obvilin.RelayNode.NodeClientCommon
                             _flockManagerAccountExtended.Add(acctID);
                         }
                     }
-                    await _flockManager.DiscoverBestServersAndConnectToBest(accountID);
+                    await fm.DiscoverBestServersAndConnectToBest(accountID);
                 });
             });
         }
