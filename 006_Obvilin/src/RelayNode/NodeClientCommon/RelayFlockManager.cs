@@ -77,6 +77,7 @@ namespace Obvilin.RelayNode.NodeClientCommon {
 			}
 
 			SavedServerList savedServerList;
+			ReconnectToPrimaryServerCoordinator coordinator;
 			lock(_lock) {
 				savedServerList = _savedServerList;
 				_currentReconnectToPrimaryServerCoordinator?.Abandon();
@@ -85,10 +86,11 @@ namespace Obvilin.RelayNode.NodeClientCommon {
 					connectToRelayServer: ConnectToPotentialPrimaryServer,
 					logger: _logger);
 				_currentReconnectToPrimaryServerCoordinator.MarkRelayServersUnavailableUntil(_serversConsideredUnavailableUntil);
+				coordinator = _currentReconnectToPrimaryServerCoordinator;
 			}
 
 			foreach(var _ in Enumerable.Range(0, savedServerList.RecommendedOrder.Count)) {
-				var (acceptedServerID, stopOut) = await _currentReconnectToPrimaryServerCoordinator.TryConnectToNextServerInList();
+				var (acceptedServerID, stopOut) = await coordinator.TryConnectToNextServerInList();
 				if(acceptedServerID is not null) {
 					lock(_lock) {
 						_currentReconnectToPrimaryServerCoordinator = null;
@@ -425,7 +427,9 @@ namespace Obvilin.RelayNode.NodeClientCommon {
 						_currentReconnectToPrimaryServerCoordinator?.MarkRelayServerUnavailableUntil(relayServerID, until);
 					}
 
-					this.DiscoverBestServersAndConnectToBest(accountID);
+					_ = this.DiscoverBestServersAndConnectToBest(accountID).ContinueWith(
+						t => _logger.LogError(t.Exception, "relayflock## discover best servers and reconnect failed"),
+						TaskContinuationOptions.OnlyOnFaulted);
 				}
 			}
 		}
