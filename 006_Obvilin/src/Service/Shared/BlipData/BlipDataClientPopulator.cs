@@ -30,10 +30,12 @@ namespace Obvilin.Service.Shared.BlipData
 			{
 				var value = prop.Value;
 				// Known property kinds are accepted without any action here; any other kind,
-				// including long and keyed collection values, throws.
+				// including keyed collection values, throws.
 				switch (value)
 				{
 					case BlipDataPropValueBoolModel _:
+						break;
+					case BlipDataPropValueLongModel _:
 						break;
 					case BlipDataPropValueBytesModel _:
 						break;
