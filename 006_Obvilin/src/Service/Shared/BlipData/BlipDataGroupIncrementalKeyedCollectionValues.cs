@@ -141,15 +141,14 @@ namespace Obvilin.Service.Shared.BlipData
 
                             if (changeSet.Objects.Count > 0)
                             {
-                                // AddRange throws if a key is already present with a different
-                                // value, so a set here adds new keys and does not overwrite
-                                // existing ones.
-                                valueBuilder.AddRange(changeSet.Objects.Select(kvp =>
+                                // Indexer assignment overwrites a key that is already present,
+                                // so a set here adds new keys and replaces existing ones.
+                                foreach (var kvp in changeSet.Objects)
                                 {
                                     var key = (TKey)BlipDataValueMaterializer.GetValue(kvp.Key, this._context)!;
                                     var shape = shapeType.FormType<TShape>(kvp.Value);
-                                    return new KeyValuePair<TKey, TShape>(key, shape);
-                                }));
+                                    valueBuilder[key] = shape;
+                                }
                             }
                             break;
                         default:
