@@ -269,6 +269,11 @@ namespace Obvilin.Service.Shared
 
             lock (_lock)
             {
+                if (_resolvedLifetime.HasEnded || subLifetime.HasEnded)
+                {
+                    return;
+                }
+
                 // The increment and the subscribe happen under one lock, so the newest generation
                 // always belongs to the newest series.
                 int generation = Increment(ref _generation);
