@@ -89,7 +89,7 @@ namespace Obvilin.Service.Shared
         {
             // Anything handed to Forever or AppLifetime is never disposed; only Forever reports it
             // to the leak hook.
-            if (IsForever)
+            if (IsForever && !IsAlreadyEnded)
             {
                 if (!fromForeverIsNotLeak && _lifetimeType == LifetimeType.Forever)
                 {
