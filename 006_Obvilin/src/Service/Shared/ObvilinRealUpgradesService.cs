@@ -149,7 +149,7 @@ namespace Obvilin.Service.Shared
 					return response;
 				});
 
-			return await res.Content.ReadAsByteArrayAsync();
+			return res == null ? null : await res.Content.ReadAsByteArrayAsync();
 		}
 	}
 }
