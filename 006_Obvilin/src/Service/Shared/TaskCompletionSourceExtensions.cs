@@ -23,8 +23,8 @@ namespace Obvilin.Service.Shared
                 }
                 else if (t.IsFaulted)
                 {
-                    // Passes the AggregateException from t.Exception, not the inner exception.
-                    source.TrySetException(t.Exception);
+                    // Passes the inner exceptions from t.Exception, not the AggregateException.
+                    source.TrySetException(t.Exception.InnerExceptions);
                 }
             });
         }
