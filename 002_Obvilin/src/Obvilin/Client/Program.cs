@@ -59,10 +59,8 @@ namespace Obvilin.Client {
 			_recordedBootPhases.Add(oldPhaseTiming);
 			if (_setBootPhaseAction != null) {
 				_setBootPhaseAction(phase);
-				// The stopwatch restarts only when a callback is set. Until then, every recorded
-				// elapsed time is measured from process start.
-				_setBootPhaseStopwatch = Stopwatch.StartNew();
 			}
+			_setBootPhaseStopwatch = Stopwatch.StartNew();
 		}
 
 		/// <summary>
