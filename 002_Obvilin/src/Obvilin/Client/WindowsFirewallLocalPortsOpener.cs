@@ -61,7 +61,7 @@ namespace Obvilin.Client {
 			// {443, 80} becomes "80,443".
 			Func<ushort[], string> joinPorts = ports => string.Join(",", ports.OrderBy(x=>x));
 
-			foreach (NetFwTypeLib.INetFwRule rule in fwPolicy2.Rules) {
+			foreach (NetFwTypeLib.INetFwRule rule in fwPolicy2.Rules.Cast<NetFwTypeLib.INetFwRule>().ToList()) {
 				if (rule.Grouping == "Obvilin") {
 					if (rule.Name.StartsWith("Obvilin functionality - ")) {
 						// Replace removes every occurrence of the prefix, not only the leading
