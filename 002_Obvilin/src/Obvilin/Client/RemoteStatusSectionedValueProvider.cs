@@ -123,7 +123,7 @@ namespace Obvilin.Client
                         var timeUid = TzdbDateTimeZoneSource.Default.GetSystemDefaultId();
                         setter(new RemoteStatusRelayLocaleSectionWrapper
                         {
-                            UTCOffsetInMinutes = (int)(DateTime.Now - DateTime.UtcNow).TotalMinutes,
+                            UTCOffsetInMinutes = (int)Math.Round((DateTime.Now - DateTime.UtcNow).TotalMinutes),
                             TZTimeZoneID = timeUid
                         });
                     };
