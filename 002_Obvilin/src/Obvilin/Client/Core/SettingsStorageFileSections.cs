@@ -217,17 +217,13 @@ namespace Obvilin.Client.Core
 
 				//First delete all rules for this particular detector type. Normally, this shouldn't have any
 				//but the sectionhandlers are written to be idempotent under multiple calls.
+				//They are deleted only once every imported rule has been read, so a criteria parse failure keeps them.
 				var toRemove = rulesrepo.GetAllRules().Select(x => x.Item1).ToArray();
-				foreach (var ruleid in toRemove)
-					rulesrepo.RemoveRule(ruleid);
+				var toCreate = new List<DetectorRule>();
 
 				//ADD processsing
 
-				if (xmlModel.Rules == null)
-					continue;
-
-
-				foreach (var rule in xmlModel.Rules)
+				foreach (var rule in xmlModel.Rules ?? new RuleXMLModel[0])
 				{
 					// Rules with zero or negative occurrences, trigger window or lockout duration
 					// are dropped silently, not rejected. A window of 0.5 s passes because
@@ -252,9 +248,14 @@ namespace Obvilin.Client.Core
 					newRule.Criteria.PopulateFromXElement("criteria", rule.CriteriaWrapper.ToString());
 
 
-					rulesrepo.CreateRule(newRule);
+					toCreate.Add(newRule);
 					
 				}
+
+				foreach (var ruleid in toRemove)
+					rulesrepo.RemoveRule(ruleid);
+				foreach (var newRule in toCreate)
+					rulesrepo.CreateRule(newRule);
 
 
 
