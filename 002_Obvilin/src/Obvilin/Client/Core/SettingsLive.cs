@@ -367,7 +367,11 @@ namespace Obvilin.Client.Core {
 		/// database.
 		/// </summary>
 		private void RefreshIfInvalidated(string key) {
-			if (_invalidatedKeys.Contains(key)) {
+			bool invalidated;
+			lock (_invalidatedKeys) {
+				invalidated = _invalidatedKeys.Contains(key);
+			}
+			if (invalidated) {
 				RefreshSingleKey(key);
 			}
 		}
@@ -444,7 +448,7 @@ namespace Obvilin.Client.Core {
 					SettingID = Guid.NewGuid(),
 					Key = key,
 					Type = SettingsType.DateTime.ToString(),
-					Value = dt == null ? null : dt.Value.ToString("yyyy-MM-dd HH:mm:ss")
+					Value = dt == null ? null : dt.Value.ToString("yyyy-MM-dd HH:mm:ss", CultureInfo.InvariantCulture)
 				});
 				if (dt == null) {
 					_dates.Remove(key);
@@ -517,9 +521,9 @@ namespace Obvilin.Client.Core {
 					break;
 				case SettingsType.DateTime:
 					DateTime date;
-					// The format must match the one Store writes. Values are read as UTC, so
-					// "2020-01-02 03:04:05" becomes that instant in UTC.
-					if (DateTime.TryParseExact(value, "yyyy-MM-dd HH:mm:ss", CultureInfo.InvariantCulture, DateTimeStyles.AssumeUniversal, out date)) {
+					// The format must match the one Store writes. Values are read back as the
+					// same clock time Store wrote, with no zone conversion.
+					if (DateTime.TryParseExact(value, "yyyy-MM-dd HH:mm:ss", CultureInfo.InvariantCulture, DateTimeStyles.None, out date)) {
 						_dates[key] = date;
 					} else {
 						_dates.Remove(key);
@@ -662,7 +666,9 @@ namespace Obvilin.Client.Core {
 			// key reloads it from the database through RefreshIfInvalidated. Marking runs on the
 			// shared event loop, not on the thread that delivered the service event.
 			_changeBus.Invalidations.ObserveOn(_eventLoopScheduler).Subscribe(key => {
-				_invalidatedKeys.Add(key);
+				lock (_invalidatedKeys) {
+					_invalidatedKeys.Add(key);
+				}
 			});
 		}
 
