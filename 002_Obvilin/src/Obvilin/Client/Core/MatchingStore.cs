@@ -1345,10 +1345,12 @@ namespace Obvilin.Client.Core
                             pTimestamp.Value = dataRow.TimestampUTC;
                             pObservationID.Value = dataRow.ObservationID;
                             pIPAddressAscii85.Value = ip85;
-                            // After the loop these hold the earliest entry, because of the
-                            // newest-first order.
-                            latestTimestampUTC = dataRow.TimestampUTC;
-                            latestObservationID = dataRow.ObservationID;
+                            // After the loop these hold the latest entry of the batch.
+                            if (latestTimestampUTC == null || dataRow.TimestampUTC > latestTimestampUTC.Value)
+                            {
+                                latestTimestampUTC = dataRow.TimestampUTC;
+                                latestObservationID = dataRow.ObservationID;
+                            }
                             cmd.ExecuteNonQuery();
                         }
                         trans.Commit();
