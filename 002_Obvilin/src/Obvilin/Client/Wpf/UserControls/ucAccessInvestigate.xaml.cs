@@ -397,6 +397,9 @@ namespace Obvilin.Client.Wpf.UserControls
         /// </summary>
         private void LoadDetails(string ipAddress, string account)
         {
+            if (DateFrom.SelectedDate == null || DateTo.SelectedDate == null)
+                return;
+
             // Build Datatable
             UserDtDevices = new System.Data.DataTable();
             UserDtDevices.Columns.Add("LogId", typeof(Guid));
