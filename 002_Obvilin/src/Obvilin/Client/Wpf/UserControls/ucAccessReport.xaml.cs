@@ -174,6 +174,9 @@ namespace Obvilin.Client.Wpf.UserControls
 
         private void ShowRightTV()
         {
+            if (DateFrom.SelectedDate == null || DateTo.SelectedDate == null)
+                return;
+
             // Clearing TV raises SelectedItemChanged. With _EventsOK false, that event can't
             // trigger LoadDetails on a half-emptied tree or on stale _ipAddress/_account values.
             _EventsOK = false;
@@ -482,6 +485,9 @@ namespace Obvilin.Client.Wpf.UserControls
 
         private void LoadDetails(string ipAddress, string account)
         {
+            if (DateFrom.SelectedDate == null || DateTo.SelectedDate == null)
+                return;
+
             UserDtDevices = new DataTable();
             var ipAddresscolumn = UserDtDevices.Columns.Add("IP", typeof(string));
             var localTimecolumn = UserDtDevices.Columns.Add("Local Time", typeof(DateTime));
