@@ -217,6 +217,13 @@ namespace Obvilin.Client.Wpf.UserControls
             })
             .ContinueWith(result =>
             {
+                if (result.IsFaulted)
+                {
+                    activityIndicator.Visibility = Visibility.Hidden;
+                    SettingsWindow.HandleLoadingError(GetType().Name, result.Exception.GetBaseException());
+                    return;
+                }
+
                 var all = result.Result.Item1;
                 UpdateMainLabel(result.Result.Item2);
 
@@ -368,6 +375,13 @@ namespace Obvilin.Client.Wpf.UserControls
             })
             .ContinueWith(result =>
             {
+                if (result.IsFaulted)
+                {
+                    activityIndicator.Visibility = Visibility.Hidden;
+                    SettingsWindow.HandleLoadingError(GetType().Name, result.Exception.GetBaseException());
+                    return;
+                }
+
                 var all = result.Result.Item1;
                 UpdateMainLabel(result.Result.Item2);
 
