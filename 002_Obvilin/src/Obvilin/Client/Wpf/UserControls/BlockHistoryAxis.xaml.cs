@@ -14,7 +14,7 @@ namespace Obvilin.Client.Wpf.UserControls
     /// </summary>
     public partial class ucBlockHistoryAxis : UserControl
     {
-        public static readonly System.Windows.DependencyProperty TargetDateProperty = System.Windows.DependencyProperty.Register("TargetDate", typeof(DateTime), typeof(ucBlockHistoryAxis), new PropertyMetadata(default(DateTime)));
+        public static readonly System.Windows.DependencyProperty TargetDateProperty = System.Windows.DependencyProperty.Register("TargetDate", typeof(DateTime), typeof(ucBlockHistoryAxis), new FrameworkPropertyMetadata(default(DateTime), FrameworkPropertyMetadataOptions.AffectsRender));
 
         private ListBox _listBoxWithScroller;
 
