@@ -201,6 +201,7 @@ namespace Obvilin.ClientCommon
         static List<Tuple<DateTime, Exception>> _previouslyEncounteredExceptions = new List<Tuple<DateTime, Exception>>();
 
         private static WriterInfo _currentWriterInfo = null;
+        private static readonly object _writerLock = new object();
 
         static bool _started = false;
         static string _logFolderPath = null;
@@ -368,8 +369,15 @@ namespace Obvilin.ClientCommon
             {
                 return;
             }
-            StreamWriter streamWriter = null;
-            DoLogWriting(entries, extraLogEngineEntries: ImmutableList<wLogQueueItem>.Empty, retryCount: 0, streamWriter: streamWriter);
+            lock (_writerLock)
+            {
+                if (_logFolderPath == null)
+                {
+                    return;
+                }
+                StreamWriter streamWriter = null;
+                DoLogWriting(entries, extraLogEngineEntries: ImmutableList<wLogQueueItem>.Empty, retryCount: 0, streamWriter: streamWriter);
+            }
         }
 
         /// <summary>
@@ -465,8 +473,7 @@ namespace Obvilin.ClientCommon
                     var waitMs = _retryIntervalsMillisecondsWhenFailingLogWriting[retryCount];
                     // Check if there's plenty of space available: we might be being made futile attempts to write to disk
                     var driveHasOK = true;
-                    // _currentWriterInfo can be null here if cancellation disposed it in the
-                    // meantime.
+                    // _currentWriterInfo can be null here if opening the file failed.
                     var writerInfo = _currentWriterInfo;
                     var driveRoot = writerInfo != null ? writerInfo.DriveRoot : null;
                     if (driveRoot != null)
@@ -600,13 +607,16 @@ namespace Obvilin.ClientCommon
 			// Log calls return early. StartwLog may be called again after that.
 			cancellationToken.Register(() =>
 												{
-													if (_currentWriterInfo != null)
+													lock (_writerLock)
 													{
-														_currentWriterInfo.Dispose();
-														_currentWriterInfo = null;
+														if (_currentWriterInfo != null)
+														{
+															_currentWriterInfo.Dispose();
+															_currentWriterInfo = null;
+														}
+														_logFolderPath = null;
+														_started = false;
 													}
-													_logFolderPath = null;
-													_started = false;
 												});
 
 			// The pipeline is set up before _started is set, so that no Log call enqueues into a
