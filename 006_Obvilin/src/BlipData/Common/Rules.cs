@@ -114,6 +114,7 @@ namespace Obvilin.BlipData.Common
 		public static bool operator ==(RuleGroupInfo a, RuleGroupInfo b) => (a is null) ? (b is null) : a.Equals(b);
 		public static bool operator !=(RuleGroupInfo a, RuleGroupInfo b) => !(a == b);
 		public bool Equals(RuleGroupInfo other) =>
+			!(other is null) &&
 			this.RuleGroupID == other.RuleGroupID &&
 			this.Name == other.Name &&
 			this.Order == other.Order;
