@@ -38,6 +38,7 @@ namespace Obvilin.BlipData.Common
 		/// The strings are compared by value with ordinal, case-sensitive string equality.
 		/// </summary>
 		public bool Equals(ReportRecipients other) =>
+			!(other is null) &&
 			this.LicenseInfo == other.LicenseInfo &&
 			this.StartStopInfo == other.StartStopInfo &&
 			this.BlockAdd == other.BlockAdd &&

@@ -31,6 +31,7 @@ namespace Obvilin.BlipData.Common
 		/// as different capabilities.
 		/// </summary>
 		public bool Equals(RequiredCapability other) =>
+			!(other is null) &&
 			this.Capability == other.Capability &&
 			this.MinimumVersion == other.MinimumVersion;
 		public RequiredCapability(string capability, long? minimumVersion)
@@ -63,6 +64,7 @@ namespace Obvilin.BlipData.Common
 		public static bool operator ==(AdditionalCapability a, AdditionalCapability b) => (a is null) ? (b is null) : a.Equals(b);
 		public static bool operator !=(AdditionalCapability a, AdditionalCapability b) => !(a == b);
 		public bool Equals(AdditionalCapability other) =>
+			!(other is null) &&
 			this.Capability == other.Capability &&
 			this.Version == other.Version;
 		public AdditionalCapability(string capability, long? version)
