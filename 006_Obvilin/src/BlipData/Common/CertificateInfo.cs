@@ -12,8 +12,8 @@ namespace Obvilin.BlipData.Common
     public class CertificateInfo : IBlipDataShape, IEquatable<CertificateInfo>
     {
         /// <summary>
-        /// Compared by reference in Equals, so two instances holding arrays with equal bytes are
-        /// not equal unless they share the same array.
+        /// Compared by content in Equals, so two instances holding arrays with equal bytes are
+        /// equal.
         /// </summary>
         public byte[] PublicKey { get; }
         public string Thumbprint { get; }
@@ -50,7 +50,7 @@ namespace Obvilin.BlipData.Common
 
         public bool Equals(CertificateInfo other)
         {
-            return PublicKey == other.PublicKey && Thumbprint == other.Thumbprint;
+            return System.Collections.StructuralComparisons.StructuralEqualityComparer.Equals(PublicKey, other.PublicKey) && Thumbprint == other.Thumbprint;
         }
 
         public static bool operator ==(CertificateInfo a, CertificateInfo b)

@@ -46,8 +46,8 @@ namespace Obvilin.BlipData.Common
 				this.ContinuousID == other.ContinuousID &&
 				this.EndTimestamp == other.EndTimestamp &&
 				this.Debug == other.Debug &&
-				this.BlockConditions == other.BlockConditions &&
-				this.BlockConditionExtraInfos == other.BlockConditionExtraInfos;
+				System.Collections.StructuralComparisons.StructuralEqualityComparer.Equals(this.BlockConditions, other.BlockConditions) &&
+				System.Collections.StructuralComparisons.StructuralEqualityComparer.Equals(this.BlockConditionExtraInfos, other.BlockConditionExtraInfos);
 		}
 
 		public ContinuousBlockInfo(string range, long? continuousID, DateTime? endTimestamp, string debug, byte[] blockConditions, byte[] blockConditionExtraInfos)
