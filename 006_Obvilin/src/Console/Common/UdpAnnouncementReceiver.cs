@@ -228,7 +228,17 @@ namespace Obvilin.Console.Common
 		private void FinishReceive6(IAsyncResult ar)
 		{
 			IPEndPoint? remoteEndPoint = null;
-			var bytes = _udpClient6!.EndReceive(ar, ref remoteEndPoint);
+			byte[] bytes;
+			try
+			{
+				bytes = _udpClient6!.EndReceive(ar, ref remoteEndPoint);
+			}
+			catch (SocketException ex)
+			{
+				_logger.Log($"receive error on 6 multicast; {ex.SocketErrorCode}");
+				_udpClient6!.BeginReceive(FinishReceive6, null);
+				return;
+			}
 
 			HandleReceiving(remoteEndPoint, bytes, true, false);
 			_udpClient6.BeginReceive(FinishReceive6, null);
@@ -258,7 +268,17 @@ namespace Obvilin.Console.Common
 		private void FinishReceive4Multicast(IAsyncResult ar)
 		{
 			IPEndPoint? remoteEndPoint = null;
-			var bytes = _udpClient4Multicast!.EndReceive(ar, ref remoteEndPoint);
+			byte[] bytes;
+			try
+			{
+				bytes = _udpClient4Multicast!.EndReceive(ar, ref remoteEndPoint);
+			}
+			catch (SocketException ex)
+			{
+				_logger.Log($"receive error on 4 multicast; {ex.SocketErrorCode}");
+				_udpClient4Multicast!.BeginReceive(FinishReceive4Multicast, null);
+				return;
+			}
 
 			_logger.Log($"receiving 4 multicast; {remoteEndPoint}");
 
@@ -269,7 +289,17 @@ namespace Obvilin.Console.Common
 		private void FinishReceive4Loopback(IAsyncResult ar)
 		{
 			IPEndPoint? remoteEndPoint = null;
-			var bytes = _udpClient4Loopback!.EndReceive(ar, ref remoteEndPoint);
+			byte[] bytes;
+			try
+			{
+				bytes = _udpClient4Loopback!.EndReceive(ar, ref remoteEndPoint);
+			}
+			catch (SocketException ex)
+			{
+				_logger.Log($"receive error on 4 loopback; {ex.SocketErrorCode}");
+				_udpClient4Loopback!.BeginReceive(FinishReceive4Loopback, null);
+				return;
+			}
 
 			_logger.Log($"receiving 4 loopback; {remoteEndPoint}");
 
