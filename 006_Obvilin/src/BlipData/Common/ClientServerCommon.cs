@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Immutable;
 using System.Collections.Generic;
+using System.Linq;
 using Obvilin.Service.Shared;
 
 namespace Obvilin.BlipData.Common
@@ -263,12 +264,13 @@ namespace Obvilin.BlipData.Common
 		public static bool operator !=(EnumeratedValueGroup a, EnumeratedValueGroup b) => !(a == b);
 
 		/// <summary>
-		/// Values is compared by reference, so equal contents in distinct ImmutableDictionary
-		/// instances make the groups unequal.
+		/// Values is compared by content, so equal contents in distinct ImmutableDictionary
+		/// instances make the groups equal.
 		/// </summary>
 		public bool Equals(EnumeratedValueGroup other) =>
 			this.Identifier == other.Identifier &&
-			object.ReferenceEquals(this.Values, other.Values);
+			(object.ReferenceEquals(this.Values, other.Values) || (this.Values != null && other.Values != null && this.Values.Count == other.Values.Count &&
+				this.Values.All(kv => other.Values.TryGetValue(kv.Key, out var v) && EqualityComparer<EnumeratedValue>.Default.Equals(kv.Value, v))));
 
 		public EnumeratedValueGroup(string identifier, ImmutableDictionary<string, EnumeratedValue> values)
 		{
