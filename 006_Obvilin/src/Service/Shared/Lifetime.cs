@@ -102,12 +102,17 @@ namespace Obvilin.Service.Shared
                 disposable.Dispose();
                 return;
             }
-            // Once disposed, CompositeDisposable disposes newly added items immediately, so late
-            // additions are still cleaned up.
+            // Once disposed, or ended by DisposeOnce, newly added items are disposed immediately,
+            // so late additions are still cleaned up.
             lock (_lock)
             {
-                _compositeDisposable.Add(disposable);
+                if (!_hasBeenDisposed)
+                {
+                    _compositeDisposable.Add(disposable);
+                    return;
+                }
             }
+            disposable.Dispose();
         }
         public void DisposeAtEnd(IDisposable disposable)
         {
@@ -232,8 +237,8 @@ namespace Obvilin.Service.Shared
                 }
                 _hasBeenDisposed = true;
                 _endedAt = DateTime.UtcNow;
-                // Clear disposes the children and leaves the composite usable, unlike Dispose, so
-                // later additions are not disposed at once.
+                // Clear disposes the children and leaves the composite usable, unlike Dispose;
+                // DisposeAtEnd disposes later additions at once.
                 _compositeDisposable.Clear();
             }
             // Runs outside the lock so the action cannot deadlock against other calls on this
