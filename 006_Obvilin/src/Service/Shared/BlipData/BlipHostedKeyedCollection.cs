@@ -192,13 +192,15 @@ namespace Obvilin.Service.Shared.BlipData
                 // recorded.
                 for( int i = version; i <= current; ++i )
                 {
-                    // Stops at the first missing version, for example one already pruned by an
-                    // earlier call. The result then holds only the entries before the gap. The
-                    // caller's own version may have no entry (version 0 never has one).
+                    // The caller's own version may have no entry (version 0 never has one). A
+                    // later missing version was already pruned by another caller, so the newest
+                    // full value is sent as a replace instead.
                     if( !changes.TryGetValue( i, out var entry ) )
                     {
                         if( i == version )
                             continue;
+                        if( changes.TryGetValue( _version, out var last ) )
+                            ret = ret.Clear().Add( (_version, new BlipKeyChangeReplace<TKey, TShape>( last.Item2 ), last.Item2) );
                         break;
                     }
                     ret = ret.Add( (i, entry.Item1, entry.Item2) );
