@@ -169,7 +169,7 @@ namespace Obvilin.Client
             List<XElement> rulesDisabled = new List<XElement>();
 
             //Remove the matching rules of our group, recording their properties.
-            foreach (INetFwRule netFwRule in netFwPolicy2.Rules)
+            foreach (INetFwRule netFwRule in netFwPolicy2.Rules.Cast<INetFwRule>().ToList())
             {
                 if (netFwRule.Grouping == xDetectorClientStrings.ObvilinFirewallRuleGroupName)
                 {
@@ -188,8 +188,7 @@ namespace Obvilin.Client
                         }
 
                         rulesDisabled.Add(netFwRuleElement);
-                        // The rule is removed while the Rules collection is still being
-                        // enumerated.
+                        // The rules are walked from a copy, so removing one leaves the walk intact.
                         netFwPolicy2.Rules.Remove(netFwRule.Name);
                     }
                 }
