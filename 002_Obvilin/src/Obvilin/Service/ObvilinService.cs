@@ -251,7 +251,7 @@ namespace Obvilin.Service
         }
 
         /// <summary>
-        /// Marks the exception observed, logs each inner exception, then rethrows the picked one.
+        /// Marks the exception observed, logs each inner exception, then the picked one.
         /// </summary>
         private void TaskSchedulerOnUnobservedTaskException(object sender, UnobservedTaskExceptionEventArgs unobservedTaskExceptionEventArgs)
         {
@@ -275,11 +275,7 @@ namespace Obvilin.Service
                 Program.DeepLog(string.Format("Exceptions: {0}", ex));
             }
             var finex = this.PickExceptionToLog(exception);
-            wLog2.Log(string.Format("throwing {0}", finex), LogType.Error);
-            // Pause gives logging and the event log time to be written before the rethrow.
-            System.Threading.Thread.Sleep(TimeSpan.FromSeconds(9)); //this might help report and write to event log when the authentication seems to fail the first time in e-mail
-            // Throwing null here would throw a NullReferenceException instead.
-            throw finex; //so nunit tests report it as an inconclusive (error); it will be an unobserved task exception
+            wLog2.Log(string.Format("{0}", finex), LogType.Error);
         }
 
         private void CurrentDomainOnUnhandledException(object sender,
