@@ -49,20 +49,22 @@ namespace Obvilin.Client
 		{
 			// The cache is rebuilt only after a mutation cleared it; the null check happens
 			// outside the lock.
-			if (_cachedInstructions == null)
+			var cached = _cachedInstructions;
+			if (cached == null)
 			{
 				lock (_lock)
 				{
-					_cachedInstructions = _byIPAddress.Select(kvp =>
+					cached = _byIPAddress.Select(kvp =>
 							new BanInstruction(new IPSingle(kvp.Key),
 								kvp.Value.Item1, _reportableBans && IsReportableBecauseNotJustMetaDetector(kvp.Value.Item2), !_reportableBans,
 								kvp.Value.Item2)
 
 						).ToArray();
+					_cachedInstructions = cached;
 				}
 			}
 
-			return _cachedInstructions;
+			return cached;
         }
 
 		/// <summary>
