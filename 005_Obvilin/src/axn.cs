@@ -107,7 +107,16 @@ internal sealed class LanDiscoveryService
 	private void OnIpv6Received(System.IAsyncResult result)
 	{
 		System.Net.IPEndPoint remoteEndPoint = null;
-		byte[] data = ipv6Client.EndReceive(result, ref remoteEndPoint);
+		byte[] data;
+		try
+		{
+			data = ipv6Client.EndReceive(result, ref remoteEndPoint);
+		}
+		catch (System.Net.Sockets.SocketException)
+		{
+			// A receive error leaves the socket usable: nothing is handled and the next receive is queued.
+			data = System.Array.Empty<byte>();
+		}
 		// The next receive is queued before the datagram is handled, so a slow announce does not
 		// delay the following probe; once stopped, no receive is queued and this socket goes
 		// quiet.
@@ -140,7 +149,15 @@ internal sealed class LanDiscoveryService
 	private void OnBroadcastReceived(System.IAsyncResult result)
 	{
 		System.Net.IPEndPoint remoteEndPoint = null;
-		byte[] data = broadcastClient.EndReceive(result, ref remoteEndPoint);
+		byte[] data;
+		try
+		{
+			data = broadcastClient.EndReceive(result, ref remoteEndPoint);
+		}
+		catch (System.Net.Sockets.SocketException)
+		{
+			data = System.Array.Empty<byte>();
+		}
 		if (!isStopped)
 		{
 			broadcastClient.BeginReceive(new System.AsyncCallback(OnBroadcastReceived), null);
@@ -151,7 +168,15 @@ internal sealed class LanDiscoveryService
 	private void OnMulticastReceived(System.IAsyncResult result)
 	{
 		System.Net.IPEndPoint remoteEndPoint = null;
-		byte[] data = multicastClient.EndReceive(result, ref remoteEndPoint);
+		byte[] data;
+		try
+		{
+			data = multicastClient.EndReceive(result, ref remoteEndPoint);
+		}
+		catch (System.Net.Sockets.SocketException)
+		{
+			data = System.Array.Empty<byte>();
+		}
 		if (!isStopped)
 		{
 			multicastClient.BeginReceive(new System.AsyncCallback(OnMulticastReceived), null);
@@ -162,7 +187,15 @@ internal sealed class LanDiscoveryService
 	private void OnLocalReceived(System.IAsyncResult result)
 	{
 		System.Net.IPEndPoint remoteEndPoint = null;
-		byte[] data = localClient.EndReceive(result, ref remoteEndPoint);
+		byte[] data;
+		try
+		{
+			data = localClient.EndReceive(result, ref remoteEndPoint);
+		}
+		catch (System.Net.Sockets.SocketException)
+		{
+			data = System.Array.Empty<byte>();
+		}
 		if (!isStopped)
 		{
 			localClient.BeginReceive(new System.AsyncCallback(OnLocalReceived), null);
