@@ -77,5 +77,22 @@ namespace Obvilin.Client.Tests
                 Assert.Contains("500", ex.InnerException.Message);
             }
         }
+
+        [Fact]
+        public void UnreadableSuccessAnswerFailsTheRequest()
+        {
+            string server = "http://127.0.0.1:" + FreePort() + "/";
+            using (var listener = new HttpListener())
+            {
+                listener.Prefixes.Add(server);
+                listener.Start();
+                AnswerOnce(listener, 200, "<html>not json</html>");
+
+                var task = Requests.Account.GetSuspectedCountry_v1Async(server);
+
+                Assert.True(((IAsyncResult)task).AsyncWaitHandle.WaitOne(TimeSpan.FromSeconds(30)), "the request never completed");
+                Assert.True(task.IsFaulted);
+            }
+        }
     }
 }

@@ -49,6 +49,22 @@ namespace Obvilin.Client.Tests
         }
 
         [Fact]
+        public void NewLookupDoesNotRecordTheLastObservationAgain()
+        {
+            var bundle = new CountryMetaDetectorBundle();
+            var listener = new Listener();
+            bundle.StartObserver(listener);
+            var observations = new Subject<ObservationAndObservationType>();
+            var lookup = new BehaviorSubject<IGeographicalCountryLookup>(new Lookup());
+            ((ICanHaveOtherDetectorObservations)bundle).SetOtherDetectorObservations(observations, new CurrentValue<IGeographicalCountryLookup>(lookup));
+            observations.OnNext(new ObservationAndObservationType(new BaseObservationAndID(new OtherObservation { IP = "203.0.113.5", User = "bob" }, 42), "WinlogonObservation"));
+
+            lookup.OnNext(new Lookup());
+
+            Assert.Single(listener.Recorded);
+        }
+
+        [Fact]
         public void RuleMatchesListedCountriesOrTheOthersWhenInverse()
         {
             SharedCountryInfo.ForceInitialization();

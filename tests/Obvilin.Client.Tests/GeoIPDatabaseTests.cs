@@ -43,5 +43,29 @@ namespace Obvilin.Client.Tests
                 File.Delete(file);
             }
         }
+
+        [Fact]
+        public void RangesWithoutACountryAreSkippedWhenLoading()
+        {
+            string file;
+            using (var operations = new SQLiteGeoIPDatabaseCreator().CreateDatabase("fp2", "test ranges", new DateTime(2024, 3, 1, 0, 0, 0, DateTimeKind.Utc)))
+            {
+                file = operations.DatabaseFilename;
+                operations.WriteRanges(new[] { Range(null, "10.0.0.0", "10.0.0.255"), Range("SE", "203.0.113.0", "203.0.113.255") });
+            }
+            try
+            {
+                var connection = new SQLiteConnection(new SQLiteConnectionStringBuilder { DataSource = file, FailIfMissing = true }.ToString());
+                connection.Open();
+                var database = new SQLiteGeoIPDatabase(connection, disposeWhenDone: true);
+
+                Assert.Equal(new[] { "SE" }, database.AllEntriesCollectedByCountry.Keys);
+                Assert.Equal(256u, database.FactsByCountry["SE"].IPCount);
+            }
+            finally
+            {
+                File.Delete(file);
+            }
+        }
     }
 }

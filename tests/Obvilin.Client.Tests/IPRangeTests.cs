@@ -25,6 +25,8 @@ namespace Obvilin.Client.Tests
         [InlineData("10.0.0")]
         [InlineData("::1")]
         [InlineData("")]
+        [InlineData("10.0.0.1-10.0.0.300")]
+        [InlineData("10.0.0.0/33")]
         public void RejectsReversedShortAndNonIPv4Input(string text)
         {
             IIPRange parsed;
@@ -42,6 +44,16 @@ namespace Obvilin.Client.Tests
                 range.RangesWithoutIPAddress(IPAddress.Parse("10.0.0.0")).Select(r => r.ToString()));
             Assert.Empty(range.RangesWithoutIPRange(IPRange.TryParse("9.0.0.0-11.0.0.0")));
             Assert.Equal(new[] { "10.0.0.0/24" }, range.GetCIDRMasks().Select(m => m.ToString()));
+        }
+
+        [Fact]
+        public void CuttingARangeThatSharesAnEdgeKeepsTheRest()
+        {
+            var range = IPRange.TryParse("10.0.0.10-10.0.0.20");
+            Assert.Equal(new[] { "10.0.0.11-10.0.0.20" },
+                range.RangesWithoutIPRange(IPRange.TryParse("10.0.0.0-10.0.0.10")).Select(r => r.ToString()));
+            Assert.Equal(new[] { "10.0.0.10-10.0.0.19" },
+                range.RangesWithoutIPRange(IPRange.TryParse("10.0.0.20-10.0.0.30")).Select(r => r.ToString()));
         }
 
         [Fact]

@@ -101,5 +101,29 @@ namespace Obvilin.Client.Tests
             var store = NewStore();
             Assert.Throws<ArgumentException>(() => store.AddCachedRuleMatches("203.0.113.5", _rule, "h1", new[] { Match(0, 1), Match(2, 2) }));
         }
+
+        [Fact]
+        public void ChangedRuleKeepsTheMatchesOfItsCurrentHash()
+        {
+            var store = NewStore();
+            store.AddCachedRuleMatches("203.0.113.5", _rule, "h1", new[] { Match(1, 1) });
+            store.AddCachedRuleMatches("198.51.100.9", _rule, "h2", new[] { Match(2, 2) });
+
+            store.InvalidateRuleIfMatchHashHasChanged(_rule, "h2");
+
+            Assert.Null(store.GetCachedRuleMatchesOrderedTimestampDescending("203.0.113.5", _rule, "h1", _t0, false));
+            Assert.Equal(new[] { 2 }, store.GetCachedRuleMatchesOrderedTimestampDescending("198.51.100.9", _rule, "h2", _t0, false).Select(m => m.ObservationID));
+        }
+
+        [Fact]
+        public void LatestSuccessOfABatchHidesEarlierMatches()
+        {
+            var store = NewStore();
+            store.AddCachedSuccesses("203.0.113.5", new[] { new MatchingStore.CachedSuccess(_t0.AddMinutes(3), 1) });
+            store.AddCachedRuleMatches("203.0.113.5", _rule, "h1", new[] { Match(10, 5), Match(7, 4) });
+            store.AddCachedSuccesses("203.0.113.5", new[] { new MatchingStore.CachedSuccess(_t0.AddMinutes(8), 3), new MatchingStore.CachedSuccess(_t0.AddMinutes(6), 2) });
+
+            Assert.Equal(new[] { 5 }, store.GetCachedRuleMatchesOrderedTimestampDescending("203.0.113.5", _rule, "h1", _t0, true).Select(m => m.ObservationID));
+        }
     }
 }

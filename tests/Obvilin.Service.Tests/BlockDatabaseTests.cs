@@ -83,6 +83,19 @@ namespace Obvilin.Service.Tests
         }
 
         [Fact]
+        public async Task LatestObservationPerAddressIsTheNewestOne()
+        {
+            var db = await CreateAsync();
+            // BlockCondition is made by no step that runs here; an empty one lets the query run.
+            db.OpenConnection().Execute("create table BlockCondition (ID integer primary key, IP text, CountryCode text, Timestamp integer)");
+            db.InsertObservations(new[] { Failure("203.0.113.5", T0.AddMinutes(5)), Failure("203.0.113.5", T0), Failure("198.51.100.7", T0) });
+
+            var latest = db.GetLatestObservationsByIp();
+            Assert.Equal(T0.AddMinutes(5), latest["203.0.113.5"].AtLatestObservation);
+            Assert.Equal(T0, latest["198.51.100.7"].AtLatestObservation);
+        }
+
+        [Fact]
         public async Task UnderResetAnAddressCountsOnlyUpToItsNewestAllowedHit()
         {
             var db = await CreateAsync();

@@ -3,7 +3,9 @@ using System.Collections.Generic;
 using System.IO;
 using System.Net;
 using System.Net.Sockets;
+using System.Threading;
 using System.Threading.Tasks;
+using Obvilin.Console.Common;
 using Obvilin.RelayCommunicationCommon;
 using Obvilin.Service.Shared;
 using Obvilin.Service.Shared.BlipData;
@@ -82,6 +84,28 @@ namespace Obvilin.Service.Tests
             Assert.True(mirror.Basic.Operations.EngineStarted.Value);
             await client.Close();
         });
+
+        sealed class SilentTransport : IBlipMessageHandlerTransport
+        {
+            public void WhenConnectionReady(Func<Task> whenReady, CancellationToken cancellationToken) => whenReady();
+            public Task EnqueueMessage(BlipMessageToService message) => Task.CompletedTask;
+            public IAsyncEnumerable<BlipMessageFromService> IncomingMessages => None();
+            static async IAsyncEnumerable<BlipMessageFromService> None() { await Task.CompletedTask; yield break; }
+            public bool IsClosed => false;
+            public void CloseIntentionally() { }
+        }
+
+        [Fact]
+        public void ALoopbackConsoleIsNotTakenAsAuthenticatedBeforeTheServiceAnswers()
+        {
+            var serialAuth = new BlipClientSerialAuthenticationHandler(new SilentTransport(), _ => Task.CompletedTask);
+            IBlipClientAuthenticationIdentity authenticatedAs = null;
+            BlipMessageHandling.HandlePostAuth(serialAuth, identity => authenticatedAs = identity);
+
+            serialAuth.Change(new BlipClientAuthenticationHandlerLoopback());
+
+            Assert.Null(authenticatedAs);
+        }
 
         [Fact]
         public Task TheAdminLoginIsRefusedOnTheServicePort() => WithServiceAsync(async port =>

@@ -62,6 +62,15 @@ namespace Shell.Tests
         }
 
         [Fact]
+        public async Task ASetSettingNeverSavedReadsBackEmpty()
+        {
+            var store = await Open();
+
+            Assert.Empty(store.GetSettings().LoggingFlags);
+            Assert.Empty(store.GetSettings().EndpointsToAutoOpen);
+        }
+
+        [Fact]
         public void StoredTimesCountFromTheEpochInUtcOnly()
         {
             var time = new DateTime(2024, 5, 6, 7, 8, 9, DateTimeKind.Utc);
