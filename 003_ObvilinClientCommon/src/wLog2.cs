@@ -201,6 +201,7 @@ namespace Obvilin.ClientCommon
         static List<Tuple<DateTime, Exception>> _previouslyEncounteredExceptions = new List<Tuple<DateTime, Exception>>();
 
         private static WriterInfo _currentWriterInfo = null;
+        private static readonly object _writerLock = new object();
 
         static bool _started = false;
         static string _logFolderPath = null;
@@ -368,8 +369,15 @@ namespace Obvilin.ClientCommon
             {
                 return;
             }
-            var streamWriter = GetCurrentStreamWriter();
-            DoLogWriting(entries, extraLogEngineEntries: ImmutableList<wLogQueueItem>.Empty, retryCount: 0, streamWriter: streamWriter);
+            lock (_writerLock)
+            {
+                if (_logFolderPath == null)
+                {
+                    return;
+                }
+                StreamWriter streamWriter = null;
+                DoLogWriting(entries, extraLogEngineEntries: ImmutableList<wLogQueueItem>.Empty, retryCount: 0, streamWriter: streamWriter);
+            }
         }
 
         /// <summary>
@@ -381,6 +389,10 @@ namespace Obvilin.ClientCommon
         {
             try
             {
+                if (streamWriter == null)
+                {
+                    streamWriter = GetCurrentStreamWriter();
+                }
                 var bubbles = ImmutableList<Action>.Empty;
                 // Every line also gets the write time in brackets after the call time. The gap
                 // between the two shows how long the entry waited in the queue.
@@ -461,9 +473,9 @@ namespace Obvilin.ClientCommon
                     var waitMs = _retryIntervalsMillisecondsWhenFailingLogWriting[retryCount];
                     // Check if there's plenty of space available: we might be being made futile attempts to write to disk
                     var driveHasOK = true;
-                    // _currentWriterInfo can be null here if cancellation disposed it in the
-                    // meantime.
-                    var driveRoot = _currentWriterInfo.DriveRoot;
+                    // _currentWriterInfo can be null here if opening the file failed.
+                    var writerInfo = _currentWriterInfo;
+                    var driveRoot = writerInfo != null ? writerInfo.DriveRoot : null;
                     if (driveRoot != null)
                     {
                         var drive = new System.IO.DriveInfo(driveRoot);
@@ -595,13 +607,16 @@ namespace Obvilin.ClientCommon
 			// Log calls return early. StartwLog may be called again after that.
 			cancellationToken.Register(() =>
 												{
-													if (_currentWriterInfo != null)
+													lock (_writerLock)
 													{
-														_currentWriterInfo.Dispose();
-														_currentWriterInfo = null;
+														if (_currentWriterInfo != null)
+														{
+															_currentWriterInfo.Dispose();
+															_currentWriterInfo = null;
+														}
+														_logFolderPath = null;
+														_started = false;
 													}
-													_logFolderPath = null;
-													_started = false;
 												});
 
 			// The pipeline is set up before _started is set, so that no Log call enqueues into a
@@ -718,9 +733,9 @@ namespace Obvilin.ClientCommon
                 return;
             }
 
-			// Frame 2 skips this method and its direct caller's frame. Inlining or missing PDBs
+			// Frame 1 is the direct caller of this method. Inlining or missing PDBs
 			// can shift the frame or give a line number of 0.
-			var stackFrame = new StackFrame(2);
+			var stackFrame = new StackFrame(1, true);
 			var lineNumber = stackFrame.GetFileLineNumber();
 			var methodBase = stackFrame.GetMethod();
 			string methodName = methodBase.Name;
@@ -818,7 +833,7 @@ namespace Obvilin.ClientCommon
                     return;
                 }
 
-            var stackFrame = new StackFrame(2);
+            var stackFrame = new StackFrame(1, true);
             var lineNumber = stackFrame.GetFileLineNumber();
             var methodBase = stackFrame.GetMethod();
             string methodName = methodBase.Name;

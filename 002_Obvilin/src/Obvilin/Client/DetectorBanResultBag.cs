@@ -38,28 +38,33 @@ namespace Obvilin.Client
 		public DateTime? GetEndTimeForIPAddress(IPAddress ipAddress)
 		{
 			Tuple<DateTime, BlockCondition[]> storedEndDate;
-			// This lookup does not take the lock.
-			return _byIPAddress.TryGetValue(ipAddress, out storedEndDate) ? (DateTime?) storedEndDate.Item1 : null;
+			// This lookup takes the lock.
+			lock (_lock)
+			{
+				return _byIPAddress.TryGetValue(ipAddress, out storedEndDate) ? (DateTime?) storedEndDate.Item1 : null;
+			}
 		}
 
 		public BanInstruction[] GetDetectorBanResults()
 		{
 			// The cache is rebuilt only after a mutation cleared it; the null check happens
 			// outside the lock.
-			if (_cachedInstructions == null)
+			var cached = _cachedInstructions;
+			if (cached == null)
 			{
 				lock (_lock)
 				{
-					_cachedInstructions = _byIPAddress.Select(kvp =>
+					cached = _byIPAddress.Select(kvp =>
 							new BanInstruction(new IPSingle(kvp.Key),
 								kvp.Value.Item1, _reportableBans && IsReportableBecauseNotJustMetaDetector(kvp.Value.Item2), !_reportableBans,
 								kvp.Value.Item2)
 
 						).ToArray();
+					_cachedInstructions = cached;
 				}
 			}
 
-			return _cachedInstructions;
+			return cached;
         }
 
 		/// <summary>

@@ -58,13 +58,14 @@ namespace Obvilin.BlipData.Common
 		/// unequal.
 		/// </summary>
 		public bool Equals(RuleInfo other) =>
+			!(other is null) &&
 			this.RuleID == other.RuleID &&
 			this.Name == other.Name &&
 			this.Enabled == other.Enabled &&
 			this.RangeMinutes == other.RangeMinutes &&
 			this.BlockMinutes == other.BlockMinutes &&
 			this.Count == other.Count &&
-			this.ConditionMsgPack == other.ConditionMsgPack &&
+			System.Collections.StructuralComparisons.StructuralEqualityComparer.Equals(this.ConditionMsgPack, other.ConditionMsgPack) &&
 			this.ResetOnSuccessMode == other.ResetOnSuccessMode &&
 			this.RuleGroupID == other.RuleGroupID &&
 			this.OrderInGroup == other.OrderInGroup &&
@@ -113,6 +114,7 @@ namespace Obvilin.BlipData.Common
 		public static bool operator ==(RuleGroupInfo a, RuleGroupInfo b) => (a is null) ? (b is null) : a.Equals(b);
 		public static bool operator !=(RuleGroupInfo a, RuleGroupInfo b) => !(a == b);
 		public bool Equals(RuleGroupInfo other) =>
+			!(other is null) &&
 			this.RuleGroupID == other.RuleGroupID &&
 			this.Name == other.Name &&
 			this.Order == other.Order;

@@ -174,6 +174,9 @@ namespace Obvilin.Client.Wpf.UserControls
 
         private void ShowRightTV()
         {
+            if (DateFrom.SelectedDate == null || DateTo.SelectedDate == null)
+                return;
+
             // Clearing TV raises SelectedItemChanged. With _EventsOK false, that event can't
             // trigger LoadDetails on a half-emptied tree or on stale _ipAddress/_account values.
             _EventsOK = false;
@@ -204,8 +207,8 @@ namespace Obvilin.Client.Wpf.UserControls
             Task.Factory.StartNew(() =>
             {
                 var addresses = LoadTVBase();
-                var gr = addresses.GroupBy(p => p.FromIPAddress);
-                var all = gr.ToDictionary(p => IPInterning.TryParse(p.Key) ?? _fallbackAddress, p1 => p1.GroupBy(p2 => 
+                var gr = addresses.GroupBy(p => IPInterning.TryParse(p.FromIPAddress) ?? _fallbackAddress);
+                var all = gr.ToDictionary(p => p.Key, p1 => p1.GroupBy(p2 => 
                     string.IsNullOrEmpty(p2.Account) ? "(Blank)" : p2.Account).ToDictionary(p3 => p3.Key, p3 => p3.Count()));
 
                 // The total observation count feeds the heading, for example "Access Report (42
@@ -214,6 +217,13 @@ namespace Obvilin.Client.Wpf.UserControls
             })
             .ContinueWith(result =>
             {
+                if (result.IsFaulted)
+                {
+                    activityIndicator.Visibility = Visibility.Hidden;
+                    SettingsWindow.HandleLoadingError(GetType().Name, result.Exception.GetBaseException());
+                    return;
+                }
+
                 var all = result.Result.Item1;
                 UpdateMainLabel(result.Result.Item2);
 
@@ -282,7 +292,7 @@ namespace Obvilin.Client.Wpf.UserControls
                         td.Header = norms.Key + " (" + norms.Value + ")";
                         // The first character of the tag decides which branch
                         // TV_SelectedItemChanged takes.
-                        td.Tag = "IP_" + ips.Key.ToString();
+                        td.Tag = "AC" + ips.Key.ToString();
                         htvi.Items.Add(td);
                     }
                     TV.Items.Add(htvi);
@@ -301,8 +311,8 @@ namespace Obvilin.Client.Wpf.UserControls
             // UserControl_Loaded sets.
             Dispatcher.Invoke(new Action(() =>
             {
-                dateFrom = DateFrom.SelectedDate.Value;
-                dateTo = DateTo.SelectedDate.Value;
+                dateFrom = DateFrom.SelectedDate.Value.Date;
+                dateTo = DateTo.SelectedDate.Value.Date.AddDays(1);
             }));
 
             // The generic method is looked up by name, and CallForEveryStore invokes it once per
@@ -365,6 +375,13 @@ namespace Obvilin.Client.Wpf.UserControls
             })
             .ContinueWith(result =>
             {
+                if (result.IsFaulted)
+                {
+                    activityIndicator.Visibility = Visibility.Hidden;
+                    SettingsWindow.HandleLoadingError(GetType().Name, result.Exception.GetBaseException());
+                    return;
+                }
+
                 var all = result.Result.Item1;
                 UpdateMainLabel(result.Result.Item2);
 
@@ -402,7 +419,7 @@ namespace Obvilin.Client.Wpf.UserControls
                     else
                         htvi.Header = htvi.Header + " (" + ips.Value.Select(p => p.Value).Sum() + ")";
 
-                    htvi.Tag = "AC_";
+                    htvi.Tag = "AC";
                     
                     IOrderedEnumerable<KeyValuePair<IPAddress, int>> norm;
                     if (desc)
@@ -414,7 +431,7 @@ namespace Obvilin.Client.Wpf.UserControls
                     {
                         TreeViewItem td = new TreeViewItem();
                         td.Header = norms.Key + " (" + norms.Value + ")";
-                        td.Tag = "AC_" + ips.Key;
+                        td.Tag = "IA" + ips.Key;
 
                         // In this view, blacklist matches are checked per child address rather
                         // than per group header.
@@ -482,6 +499,9 @@ namespace Obvilin.Client.Wpf.UserControls
 
         private void LoadDetails(string ipAddress, string account)
         {
+            if (DateFrom.SelectedDate == null || DateTo.SelectedDate == null)
+                return;
+
             UserDtDevices = new DataTable();
             var ipAddresscolumn = UserDtDevices.Columns.Add("IP", typeof(string));
             var localTimecolumn = UserDtDevices.Columns.Add("Local Time", typeof(DateTime));
@@ -630,8 +650,8 @@ namespace Obvilin.Client.Wpf.UserControls
             if (tvi == null || SelView == null) return;
             if (tvi != null)
             {
-                // Tags beginning with "I" come from the IP view, and all others from the account
-                // view. The header text before the first '(' is taken as the selected value, which
+                // Tags beginning with "I" mark nodes whose header is an address, and all others
+                // nodes whose header is an account. The header text before the first '(' is taken as the selected value, which
                 // removes the appended counts.
                 var ta = tvi.Tag.ToString().Substring(0, 1);
                 if (ta == "I")
