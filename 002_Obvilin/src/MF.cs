@@ -28,7 +28,7 @@ internal sealed class NamedItemGroup
       return this.items;
     }
 }
-internal sealed class FrameReader : af
+internal sealed class FrameReader : AesCounterModeFrame
 {
     public FrameReader(byte[] key, long nonce)
       : base(key, nonce)
@@ -44,28 +44,28 @@ internal sealed class FrameReader : af
       byte[] header = new byte[4];
       // The header is decrypted on its own first, because the payload length it carries decides
       // how many more bytes to read.
-      FrameReader.FillBuffer(stream, header, 0, new int?(((System.Array) header).Length));
-      int payloadLength = af.aik(((af) this).aim(header, false), 0);
+      FrameReader.FillBuffer(stream, header, 0, header.Length);
+      int payloadLength = ReadInt32LittleEndian(this.Transform(header, false), 0);
       if (payloadLength < 0)
         throw new System.IO.InvalidDataException();
-      // af.aih turns the payload length into the full frame length on the wire, prefix included,
+      // FrameLength turns the payload length into the full frame length on the wire, prefix included,
       // so it must be at least the 4 header bytes.
-      int frameLength = af.aih(payloadLength);
+      int frameLength = FrameLength(payloadLength);
       if (frameLength < 4)
         throw new System.IO.InvalidDataException();
       int remaining = frameLength - 4;
       // The frame buffer holds the whole frame. The body is read in after offset 4, and the raw
-      // header is copied back to the front so aim sees the same bytes the sender encrypted.
+      // header is copied back to the front so Transform sees the same bytes the sender encrypted.
       byte[] frame = new byte[frameLength];
-      FrameReader.FillBuffer(stream, frame, 4, new int?(remaining));
-      System.Buffer.BlockCopy((System.Array) header, 0, (System.Array) frame, 0, 4);
-      byte[] decoded = ((af) this).aim(frame, false);
+      FrameReader.FillBuffer(stream, frame, 4, remaining);
+      System.Buffer.BlockCopy(header, 0, frame, 0, 4);
+      byte[] decoded = this.Transform(frame, false);
       // The decrypted frame must hold the 4-byte prefix plus at least payloadLength bytes. Any
       // extra trailing bytes are ignored.
       if (decoded == null || decoded.Length - 4 < payloadLength)
         throw new System.IO.InvalidDataException();
       byte[] payload = new byte[payloadLength];
-      System.Buffer.BlockCopy((System.Array) decoded, 4, (System.Array) payload, 0, payloadLength);
+      System.Buffer.BlockCopy(decoded, 4, payload, 0, payloadLength);
       return payload;
     }
 
@@ -75,16 +75,16 @@ internal sealed class FrameReader : af
     /// </summary>
     public byte[] DecodeFrame(byte[] data)
     {
-      byte[] decoded = ((af) this).aim(data, false);
+      byte[] decoded = this.Transform(data, false);
       if (decoded == null || decoded.Length < 4)
         throw new System.IO.InvalidDataException();
-      int payloadLength = af.aik(decoded, 0);
+      int payloadLength = ReadInt32LittleEndian(decoded, 0);
       // A negative length or one larger than the decrypted data means the frame is malformed. The
       // check runs before allocating the payload.
       if (payloadLength < 0 || decoded.Length - 4 < payloadLength)
         throw new System.IO.InvalidDataException();
       byte[] payload = new byte[payloadLength];
-      System.Buffer.BlockCopy((System.Array) decoded, 4, (System.Array) payload, 0, payloadLength);
+      System.Buffer.BlockCopy(decoded, 4, payload, 0, payloadLength);
       return payload;
     }
 
@@ -94,9 +94,8 @@ internal sealed class FrameReader : af
     /// </summary>
     private static void FillBuffer(StreamBase stream, byte[] buffer, int offset, int? count)
     {
-      int? nullable = count;
       int read;
-      for (int left = nullable.HasValue ? nullable.GetValueOrDefault() : buffer.Length - offset; (read = stream.Read(buffer, offset, left)) > 0; left -= read)
+      for (int left = count ?? buffer.Length - offset; (read = stream.Read(buffer, offset, left)) > 0; left -= read)
         offset += read;
     }
 }

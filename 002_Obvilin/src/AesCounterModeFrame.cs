@@ -2,16 +2,16 @@ using System;
 using System.Security.Cryptography;
 
 /// <summary>
-/// Base of FrameReader: AES in counter mode under a key and a nonce. Every call of aim starts at
+/// Base of FrameReader: AES in counter mode under a key and a nonce. Every call of Transform starts at
 /// counter 0, so the same bytes always transform the same way (which is why FrameReader can
 /// decrypt the length prefix on its own and then the whole frame from its start again).
 /// </summary>
-internal abstract class af
+internal abstract class AesCounterModeFrame
 {
     private readonly byte[] key;
     private readonly long nonce;
 
-    protected af(byte[] key, long nonce)
+    protected AesCounterModeFrame(byte[] key, long nonce)
     {
         if (key == null)
             throw new ArgumentNullException("key");
@@ -22,7 +22,7 @@ internal abstract class af
     /// <summary>
     /// Reads a little-endian 32-bit integer at offset.
     /// </summary>
-    internal static int aik(byte[] buffer, int offset)
+    internal static int ReadInt32LittleEndian(byte[] buffer, int offset)
     {
         return buffer[offset] | buffer[offset + 1] << 8 | buffer[offset + 2] << 16 | buffer[offset + 3] << 24;
     }
@@ -30,7 +30,7 @@ internal abstract class af
     /// <summary>
     /// The length of a frame on the wire: the 4-byte length prefix and the payload.
     /// </summary>
-    internal static int aih(int payloadLength)
+    internal static int FrameLength(int payloadLength)
     {
         return payloadLength + 4;
     }
@@ -39,7 +39,7 @@ internal abstract class af
     /// Encrypts or decrypts data (the same operation in counter mode); the counter block is the
     /// nonce followed by the block number.
     /// </summary>
-    internal byte[] aim(byte[] data, bool encrypt)
+    internal byte[] Transform(byte[] data, bool encrypt)
     {
         byte[] result = new byte[data.Length];
         using (Aes aes = Aes.Create())
