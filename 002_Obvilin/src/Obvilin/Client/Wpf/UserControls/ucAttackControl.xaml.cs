@@ -14,7 +14,7 @@ namespace Obvilin.Client.Wpf.UserControls
         /// SetUniverse.
         /// </summary>
         private Universe _universe;
-        private bt _innerControl;
+        private CurrentBansControl _innerControl;
 
         public ucAttackControl()
         {
@@ -34,16 +34,16 @@ namespace Obvilin.Client.Wpf.UserControls
         {
             this._universe = universe;
 
-            this._innerControl = new bt()
+            this._innerControl = new CurrentBansControl()
             {
                 Font = new Font(lf.byz(1480552288), 8.25f)
             };
 
-            this._innerControl.adg(this._universe);
+            this._innerControl.SetUniverse(this._universe);
 
-            this._innerControl.adf(this.SettingsWindow);
+            this._innerControl.SetSettingsWindow(this.SettingsWindow);
 
-            this.windowsFormsHost.Child = (System.Windows.Forms.Control)this._innerControl;
+            this.windowsFormsHost.Child = this._innerControl;
         }
     }
 }

@@ -5,27 +5,28 @@ namespace Obvilin.Client.Wpf.UserControls
 {
     /// <summary>
     /// The attack control page's inner Windows Forms control: the current bans, one line each, kept up to date from
-    /// the universe's ban instructions. adg hands it the universe, adf the settings window that hosts the page.
+    /// the universe's ban instructions. SetUniverse hands it the universe, SetSettingsWindow the settings window that
+    /// hosts the page.
     /// </summary>
-    internal class bt : UserControl
+    internal class CurrentBansControl : UserControl
     {
         private readonly ListBox _bans = new ListBox { Dock = DockStyle.Fill, IntegralHeight = false };
         private Universe _universe;
         private SettingsWindow _settingsWindow;
 
-        public bt()
+        public CurrentBansControl()
         {
             Controls.Add(_bans);
         }
 
-        internal void adg(Universe universe)
+        internal void SetUniverse(Universe universe)
         {
             _universe = universe;
             _universe.FirewallInstructions.BanInstructionsChanged += ShowBans;
             ShowBans(_universe.FirewallInstructions.BanInstructions);
         }
 
-        internal void adf(SettingsWindow settingsWindow)
+        internal void SetSettingsWindow(SettingsWindow settingsWindow)
         {
             _settingsWindow = settingsWindow;
         }
