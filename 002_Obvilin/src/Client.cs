@@ -18,28 +18,28 @@ using Environment = System.Environment;
 internal sealed class YearMonthPair<T0, T1>
 {
 	[DebuggerBrowsable(DebuggerBrowsableState.Never)]
-	private readonly T0 _0;
+	private readonly T0 _year;
 	[DebuggerBrowsable(DebuggerBrowsableState.Never)]
-	private readonly T1 _1;
+	private readonly T1 _month;
 
 	[DebuggerHidden]
 	public YearMonthPair(T0 a, T1 b)
 	{
-		_0 = a;
-		_1 = b;
+		_year = a;
+		_month = b;
 	}
 
-	public T0 Year { get { return _0; } }
-	public T1 Month { get { return _1; } }
+	public T0 Year { get { return _year; } }
+	public T1 Month { get { return _month; } }
 
 	[DebuggerHidden]
 	public override String ToString()
 	{
 		var sb = new StringBuilder();
 		sb.Append(StringResolver.GetString(2036267694));
-		sb.Append(_0);
+		sb.Append(_year);
 		sb.Append(StringResolver.GetString(2036267710));
-		sb.Append(_1);
+		sb.Append(_month);
 		sb.Append(StringResolver.GetString(2036266016));
 		return sb.ToString();
 	}
@@ -50,8 +50,8 @@ internal sealed class YearMonthPair<T0, T1>
 		var b = a as YearMonthPair<T0, T1>;
 		return
 			b != null &&
-			EqualityComparer<T0>.Default.Equals(_0, b._0) &&
-			EqualityComparer<T1>.Default.Equals(_1, b._1);
+			EqualityComparer<T0>.Default.Equals(_year, b._year) &&
+			EqualityComparer<T1>.Default.Equals(_month, b._month);
 	}
 
 	[DebuggerHidden]
@@ -60,8 +60,8 @@ internal sealed class YearMonthPair<T0, T1>
 		// Fixed seed and multiplier combine both fields in order, so swapping Year and Month gives
 		// a different hash; null fields are handled by the default comparers.
 		Int32 hashCode = -1783486043;
-		hashCode = -1521134295 * hashCode + EqualityComparer<T0>.Default.GetHashCode(_0);
-		hashCode = -1521134295 * hashCode + EqualityComparer<T1>.Default.GetHashCode(_1);
+		hashCode = -1521134295 * hashCode + EqualityComparer<T0>.Default.GetHashCode(_year);
+		hashCode = -1521134295 * hashCode + EqualityComparer<T1>.Default.GetHashCode(_month);
 		return hashCode;
 	}
 }
@@ -625,10 +625,10 @@ public static class FirewallOpeningCatalog
 	/// Filtering an empty array always gives an empty array, so GetOpenings currently returns no
 	/// openings.
 	/// </summary>
-	private static readonly FirewallOpening[] B = new FirewallOpening[0].Where(a => a != null).ToArray();
+	private static readonly FirewallOpening[] Openings = new FirewallOpening[0].Where(a => a != null).ToArray();
 
 	internal static IEnumerable<FirewallOpening> GetOpenings()
 	{
-		return new ReadOnlyCollection<FirewallOpening>(B);
+		return new ReadOnlyCollection<FirewallOpening>(Openings);
 	}
 }
