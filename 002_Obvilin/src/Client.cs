@@ -119,7 +119,7 @@ public sealed class FirewallBlockManager : IProcessor
 
 
 		var serviceEventsAdaptr2 = iStartupState.ServiceEventsSubscriber;
-		serviceEventsAdaptr2.SubscribeToEvent(OnNextServiceEvent2, StringResolver.GetString(2036209368), new[] { StringResolver.GetString(2036259095) });
+		serviceEventsAdaptr2.SubscribeToEvent(OnNextServiceEventObtainBlockingProvider, StringResolver.GetString(2036209368), new[] { StringResolver.GetString(2036259095) });
 
 
 		iStartupState.FirewallInstructions.BanInstructionsChanged += OnBanInstructionsChanged;
@@ -153,12 +153,10 @@ public sealed class FirewallBlockManager : IProcessor
 	}
 
 	// ------------------------------------------------------
-	private void OnNextServiceEvent2(ServiceEvent[] aServiceEvents)
+	private void OnNextServiceEventObtainBlockingProvider(ServiceEvent[] aServiceEvents)
 	// ------------------------------------------------------
 	{
-		Boolean forceGiveUp_OLD = false;
-
-		ObtainBlockingProvider(forceGiveUp_OLD);
+		ObtainBlockingProvider(false);
 	}
 
 	// ------------------------------------------------------
