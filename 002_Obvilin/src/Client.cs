@@ -178,9 +178,9 @@ public sealed class FirewallBlockManager : IProcessor
 		var skippedTypes = new[] { typeof(DryRunBlockingProvider) };
 
 		var providers = BlockingProviders.BlockingProviderTypes
-			.Select(t => new ValuePair3<Type, IBlockingProvider>(t, Activator.CreateInstance(t) as IBlockingProvider))
+			.Select(t => new TypeInstancePair<Type, IBlockingProvider>(t, Activator.CreateInstance(t) as IBlockingProvider))
 			.Where(a => a.instance != null)
-			.Select(a => new NamedProviderEntry<ValuePair3<Type, IBlockingProvider>, String>(a, a.instance.ProviderName))
+			.Select(a => new NamedProviderEntry<TypeInstancePair<Type, IBlockingProvider>, String>(a, a.instance.ProviderName))
 			.Select(a => new ProviderDescriptor<Type, String, IBlockingProvider>(a.GetValue().First, a.name, a.GetValue().instance))
 			.ToArray();
 

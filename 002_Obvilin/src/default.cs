@@ -48,13 +48,13 @@ internal sealed partial class ByteBuffer : IBitReader, System.IDisposable {
         }
     }
 }
-internal sealed class ValuePair3<T0, T1> {
+internal sealed class TypeInstancePair<T0, T1> {
     [System.Diagnostics.DebuggerBrowsableAttribute(System.Diagnostics.DebuggerBrowsableState.Never)]
     private readonly T0 first;
     [System.Diagnostics.DebuggerBrowsableAttribute(System.Diagnostics.DebuggerBrowsableState.Never)]
     private readonly T1 instanceValue;
     [System.Diagnostics.DebuggerHiddenAttribute]
-    public ValuePair3(T0 first, T1 instance) {
+    public TypeInstancePair(T0 first, T1 instance) {
         this.first = first;
         instanceValue = instance;
     }
@@ -78,7 +78,7 @@ internal sealed class ValuePair3<T0, T1> {
     public override bool Equals(object obj) {
         // Only an instance of this exact generic type with equal fields counts as equal; null or
         // any other type gives false.
-        ValuePair3<T0, T1> other = obj as ValuePair3<T0, T1>;
+        TypeInstancePair<T0, T1> other = obj as TypeInstancePair<T0, T1>;
         return other != null && System.Collections.Generic.EqualityComparer<T0>.Default.Equals(first, other.first) && System.Collections.Generic.EqualityComparer<T1>.Default.Equals(instanceValue, other.instanceValue);
     }
     [System.Diagnostics.DebuggerHiddenAttribute]
