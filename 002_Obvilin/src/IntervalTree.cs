@@ -38,46 +38,46 @@ public sealed partial class IntervalTree<T0, T1> where T0: IComparable<T0>
 
     public bool Insert(Interval<T0> interval, T1 value)
     {
-        bool flag1 = false;
-        bool flag2 = false;
+        bool heightChanged = false;
+        bool added = false;
         // Node.Insert may rebuild or rotate the path, so the returned node becomes the new root.
-        // flag2 reports whether an entry was actually added.
-        this.root = IntervalTree<T0, T1>.Node.Insert(this.root, interval, value, ref flag1, ref flag2);
+        // added reports whether an entry was actually added.
+        this.root = IntervalTree<T0, T1>.Node.Insert(this.root, interval, value, ref heightChanged, ref added);
         if (this.root != null)
         {
             // The root's maxEnd is recomputed after every insert because rotations can replace
             // which node sits at the top.
             IntervalTree<T0, T1>.Node.UpdateMaxEnd(this.root);
         }
-        // The count only grows when flag2 is set, so an insert that reports false leaves Count
+        // The count only grows when added is set, so an insert that reports false leaves Count
         // unchanged.
-        if (flag2)
+        if (added)
         {
             this.count = this.count + 1;
         }
-        return flag2;
+        return added;
     }
 
     public bool Remove(Interval<T0> interval)
     {
         if (this.root != null)
         {
-            bool flag1 = false;
-            bool flag2 = false;
-            // As with insert, the subtree root can change, and flag2 reports whether anything was
+            bool heightChanged = false;
+            bool removed = false;
+            // As with insert, the subtree root can change, and removed reports whether anything was
             // removed.
-            this.root = IntervalTree<T0, T1>.Node.Remove(this.root, interval, ref flag1, ref flag2);
+            this.root = IntervalTree<T0, T1>.Node.Remove(this.root, interval, ref heightChanged, ref removed);
             if (this.root != null)
             {
                 IntervalTree<T0, T1>.Node.UpdateMaxEnd(this.root);
             }
             // The count drops only on a reported removal, so removing an interval that is absent
             // leaves it alone.
-            if (flag2)
+            if (removed)
             {
                 this.count = this.count - 1;
             }
-            return flag2;
+            return removed;
         }
         else
         {
