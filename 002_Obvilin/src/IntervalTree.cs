@@ -237,7 +237,7 @@ public sealed partial class IntervalTree<T0, T1> where T0: IComparable<T0>
         public Node(Interval<T0> interval, T1 value)
         {
             this.Left = (Node)null;
-            this.SetRight((Node)null);
+            this.SetRight(null);
             this.SetHeight(0);
             this.SetInterval(interval);
             this.SetValue(value);
@@ -405,7 +405,7 @@ public sealed partial class IntervalTree<T0, T1> where T0: IComparable<T0>
             IntervalTree<T0, T1>.Node node = this;
             // Climb while we are a right child. The first ancestor reached from its left side is
             // the next larger node. A null result means this was the maximum.
-            while (node.parent != null && (object)node.parent.GetRight() == (object)node)
+            while (node.parent != null && node.parent.GetRight() == node)
                 node = node.parent;
             return node.parent;
         }
@@ -496,7 +496,7 @@ public sealed partial class IntervalTree<T0, T1> where T0: IComparable<T0>
             // the root.
             if (parent != null)
             {
-                if ((object)parent.Left == (object)node)
+                if (parent.Left == node)
                     parent.Left = pivot;
                 else
                     parent.SetRight(pivot);
@@ -521,7 +521,7 @@ public sealed partial class IntervalTree<T0, T1> where T0: IComparable<T0>
             node.parent = left;
             if (parent != null)
             {
-                if ((object)parent.Left == (object)node)
+                if (parent.Left == node)
                     parent.Left = left;
                 else
                     parent.SetRight(left);
@@ -573,7 +573,7 @@ public sealed partial class IntervalTree<T0, T1> where T0: IComparable<T0>
         {
             if (obj is IntervalTree<T0, T1>.DescendingComparer<TKey, TItem>)
             {
-                return object.Equals((object)this.keyComparer, (object)((IntervalTree<T0, T1>.DescendingComparer<TKey, TItem>)obj).keyComparer);
+                return object.Equals(this.keyComparer, ((IntervalTree<T0, T1>.DescendingComparer<TKey, TItem>)obj).keyComparer);
             }
             else
             {
