@@ -37,12 +37,12 @@ sealed class ArrayElementRef : TypedValueBase
         indices = a;
     }
 
-    public override global::System.Object GetValue3()
+    public override global::System.Object GetElementValue()
     {
         return GetArray().GetValue(GetIndices());
     }
 
-    public override void SetValue2(global::System.Object a)
+    public override void SetElementValue(global::System.Object a)
     {
         GetArray().SetValue(a, GetIndices());
     }

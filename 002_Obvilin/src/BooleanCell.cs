@@ -56,19 +56,19 @@ internal sealed class BooleanCell : WrapperBase
                 value = (char)((ShortValue)other).GetShortValue();
                 break;
             case 21:
-                value = (char)((LongCell)other).GetValue7();
+                value = (char)((LongCell)other).GetInt32();
                 break;
             case 7:
-                value = (char)((LongValue)other).GetValue2();
+                value = (char)((LongValue)other).GetInt64();
                 break;
             case 0:
                 value = (char)((UInt16Cell)other).GetUInt16();
                 break;
             case 19:
-                value = (char)((Int32Cell)other).GetInt32();
+                value = (char)((Int32Cell)other).GetUInt32();
                 break;
             case 16:
-                value = (char)((UInt32Cell)other).GetUInt32();
+                value = (char)((UInt32Cell)other).GetUInt64();
                 break;
             case 12:
                 value = (char)(long)((IntPtrCell)other).GetIntPtr();
@@ -80,7 +80,7 @@ internal sealed class BooleanCell : WrapperBase
                 value = (char)((SingleCell)other).GetSingle();
                 break;
             case 18:
-                value = (char)((DoubleValue)other).GetValue5();
+                value = (char)((DoubleValue)other).GetDouble();
                 break;
             case 23:
                 value = Convert.ToChar(((ObjectCell)other).GetObject());

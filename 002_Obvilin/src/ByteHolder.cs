@@ -58,12 +58,12 @@ sealed class ByteHolder : WrapperBase
             }
             case 21:
             {
-                SetBool(Convert.ToBoolean(((LongCell)other).GetValue7()));
+                SetBool(Convert.ToBoolean(((LongCell)other).GetInt32()));
                 break;
             }
             case 7:
             {
-                SetBool(Convert.ToBoolean(((LongValue)other).GetValue2()));
+                SetBool(Convert.ToBoolean(((LongValue)other).GetInt64()));
                 break;
             }
             case 20:
@@ -73,12 +73,12 @@ sealed class ByteHolder : WrapperBase
             }
             case 19:
             {
-                SetBool(Convert.ToBoolean(((Int32Cell)other).GetInt32()));
+                SetBool(Convert.ToBoolean(((Int32Cell)other).GetUInt32()));
                 break;
             }
             case 16:
             {
-                SetBool(Convert.ToBoolean(((UInt32Cell)other).GetUInt32()));
+                SetBool(Convert.ToBoolean(((UInt32Cell)other).GetUInt64()));
                 break;
             }
             case 0:

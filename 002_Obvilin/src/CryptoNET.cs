@@ -223,9 +223,9 @@ internal abstract class TypedValueBase : ValueProxy
 {
     private Type valueType;
 
-    public abstract object GetValue3();
+    public abstract object GetElementValue();
 
-    public abstract void SetValue2(object obj);
+    public abstract void SetElementValue(object obj);
 
     public abstract bool IsSameAs(TypedValueBase obj);
 

@@ -11,7 +11,7 @@ internal sealed class DoubleValue : WrapperBase
     {
     }
 
-    public double GetValue5()
+    public double GetDouble()
     {
         return value;
     }
@@ -23,7 +23,7 @@ internal sealed class DoubleValue : WrapperBase
 
     public override object GetValue()
     {
-        return GetValue5();
+        return GetDouble();
     }
 
     public override void SetValue(object newValue)
@@ -54,7 +54,7 @@ internal sealed class DoubleValue : WrapperBase
         switch (other.GetTypeCode())
         {
             case 18:
-                SetValue(((DoubleValue)other).GetValue5());
+                SetValue(((DoubleValue)other).GetDouble());
                 break;
             case 26:
                 SetValue(((SingleCell)other).GetSingle());
@@ -66,10 +66,10 @@ internal sealed class DoubleValue : WrapperBase
                 SetValue(((ShortValue)other).GetShortValue());
                 break;
             case 21:
-                SetValue(((LongCell)other).GetValue7());
+                SetValue(((LongCell)other).GetInt32());
                 break;
             case 7:
-                SetValue(((LongValue)other).GetValue2());
+                SetValue(((LongValue)other).GetInt64());
                 break;
             case 1:
                 SetValue(((SByteValue)other).GetSByteValue());
@@ -78,10 +78,10 @@ internal sealed class DoubleValue : WrapperBase
                 SetValue(((UInt16Cell)other).GetUInt16());
                 break;
             case 19:
-                SetValue(((Int32Cell)other).GetInt32());
+                SetValue(((Int32Cell)other).GetUInt32());
                 break;
             case 16:
-                SetValue(((UInt32Cell)other).GetUInt32());
+                SetValue(((UInt32Cell)other).GetUInt64());
                 break;
             case 14:
                 // The string's numeric value is cast explicitly, because it is not converted

@@ -118,12 +118,12 @@ sealed class Int16Holder : WrapperBase
             }
             case 21:
             {
-                SetByte((byte)((LongCell)other).GetValue7());
+                SetByte((byte)((LongCell)other).GetInt32());
                 break;
             }
             case 7:
             {
-                SetByte((byte)((LongValue)other).GetValue2());
+                SetByte((byte)((LongValue)other).GetInt64());
                 break;
             }
             case 1:
@@ -138,7 +138,7 @@ sealed class Int16Holder : WrapperBase
             }
             case 18:
             {
-                SetByte((byte)((DoubleValue)other).GetValue5());
+                SetByte((byte)((DoubleValue)other).GetDouble());
                 break;
             }
             case 26:
@@ -165,12 +165,12 @@ sealed class Int16Holder : WrapperBase
             }
             case 19:
             {
-                SetByte((byte)((Int32Cell)other).GetInt32());
+                SetByte((byte)((Int32Cell)other).GetUInt32());
                 break;
             }
             case 16:
             {
-                SetByte((byte)((UInt32Cell)other).GetUInt32());
+                SetByte((byte)((UInt32Cell)other).GetUInt64());
                 break;
             }
             case 14:

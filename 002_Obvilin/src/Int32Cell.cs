@@ -11,7 +11,7 @@ internal sealed class Int32Cell : WrapperBase
     {
     }
 
-    public uint GetInt32()
+    public uint GetUInt32()
     {
         return value;
     }
@@ -46,7 +46,7 @@ internal sealed class Int32Cell : WrapperBase
         switch (other.GetTypeCode())
         {
             case 19:
-                value = ((Int32Cell)other).GetInt32();
+                value = ((Int32Cell)other).GetUInt32();
                 break;
             case 5:
                 value = Convert.ToUInt32(((ByteHolder)other).GetBool());
@@ -61,16 +61,16 @@ internal sealed class Int32Cell : WrapperBase
                 value = (uint)((ShortValue)other).GetShortValue();
                 break;
             case 21:
-                value = (uint)((LongCell)other).GetValue7();
+                value = (uint)((LongCell)other).GetInt32();
                 break;
             case 7:
-                value = (uint)((LongValue)other).GetValue2();
+                value = (uint)((LongValue)other).GetInt64();
                 break;
             case 0:
                 value = (uint)((UInt16Cell)other).GetUInt16();
                 break;
             case 16:
-                value = (uint)((UInt32Cell)other).GetUInt32();
+                value = (uint)((UInt32Cell)other).GetUInt64();
                 break;
             case 12:
                 value = (uint)(long)((IntPtrCell)other).GetIntPtr();
@@ -82,7 +82,7 @@ internal sealed class Int32Cell : WrapperBase
                 value = (uint)((SingleCell)other).GetSingle();
                 break;
             case 18:
-                value = (uint)((DoubleValue)other).GetValue5();
+                value = (uint)((DoubleValue)other).GetDouble();
                 break;
             case 23:
                 value = Convert.ToUInt32(((ObjectCell)other).GetObject());

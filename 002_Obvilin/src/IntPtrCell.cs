@@ -61,19 +61,19 @@ internal sealed class IntPtrCell : WrapperBase
                 value = new IntPtr((long)((ShortValue)other).GetShortValue());
                 break;
             case 21:
-                value = new IntPtr((long)((LongCell)other).GetValue7());
+                value = new IntPtr((long)((LongCell)other).GetInt32());
                 break;
             case 7:
-                value = new IntPtr((long)((LongValue)other).GetValue2());
+                value = new IntPtr((long)((LongValue)other).GetInt64());
                 break;
             case 0:
                 value = new IntPtr((long)((UInt16Cell)other).GetUInt16());
                 break;
             case 19:
-                value = new IntPtr((long)((Int32Cell)other).GetInt32());
+                value = new IntPtr((long)((Int32Cell)other).GetUInt32());
                 break;
             case 16:
-                value = new IntPtr((long)((UInt32Cell)other).GetUInt32());
+                value = new IntPtr((long)((UInt32Cell)other).GetUInt64());
                 break;
             case 11:
                 value = new IntPtr((long)(ulong)((UIntPtrValue)other).GetUIntPtr());
@@ -82,7 +82,7 @@ internal sealed class IntPtrCell : WrapperBase
                 value = new IntPtr((long)((SingleCell)other).GetSingle());
                 break;
             case 18:
-                value = new IntPtr((long)((DoubleValue)other).GetValue5());
+                value = new IntPtr((long)((DoubleValue)other).GetDouble());
                 break;
             case 23:
                 value = new IntPtr(Convert.ToInt64(((ObjectCell)other).GetObject()));

@@ -36,14 +36,14 @@ sealed class LongArrayElement : TypedValueBase
         index = a;
     }
 
-    public override object GetValue3() 
+    public override object GetElementValue() 
     {
         // Array.GetValue(long) works only on one-dimensional arrays and throws ArgumentException
         // for others. An index out of bounds throws IndexOutOfRangeException.
         return GetArray().GetValue(GetIndex()); 
     }
 
-    public override void SetValue2(object a) 
+    public override void SetElementValue(object a) 
     {
         GetArray().SetValue(a, GetIndex());
     }

@@ -11,7 +11,7 @@ internal sealed class LongCell : WrapperBase
     {
     }
 
-    public int GetValue7()
+    public int GetInt32()
     {
         return value;
     }
@@ -46,7 +46,7 @@ internal sealed class LongCell : WrapperBase
         switch (other.GetTypeCode())
         {
             case 21:
-                value = ((LongCell)other).GetValue7();
+                value = ((LongCell)other).GetInt32();
                 break;
             case 5:
                 value = Convert.ToInt32(((ByteHolder)other).GetBool());
@@ -61,16 +61,16 @@ internal sealed class LongCell : WrapperBase
                 value = (int)((ShortValue)other).GetShortValue();
                 break;
             case 7:
-                value = (int)((LongValue)other).GetValue2();
+                value = (int)((LongValue)other).GetInt64();
                 break;
             case 0:
                 value = (int)((UInt16Cell)other).GetUInt16();
                 break;
             case 19:
-                value = (int)((Int32Cell)other).GetInt32();
+                value = (int)((Int32Cell)other).GetUInt32();
                 break;
             case 16:
-                value = (int)((UInt32Cell)other).GetUInt32();
+                value = (int)((UInt32Cell)other).GetUInt64();
                 break;
             case 12:
                 value = (int)(long)((IntPtrCell)other).GetIntPtr();
@@ -82,7 +82,7 @@ internal sealed class LongCell : WrapperBase
                 value = (int)((SingleCell)other).GetSingle();
                 break;
             case 18:
-                value = (int)((DoubleValue)other).GetValue5();
+                value = (int)((DoubleValue)other).GetDouble();
                 break;
             case 23:
                 value = Convert.ToInt32(((ObjectCell)other).GetObject());

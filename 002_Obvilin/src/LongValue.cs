@@ -11,7 +11,7 @@ internal sealed class LongValue : WrapperBase
     {
     }
 
-    public long GetValue2()
+    public long GetInt64()
     {
         return value;
     }
@@ -46,7 +46,7 @@ internal sealed class LongValue : WrapperBase
         switch (other.GetTypeCode())
         {
             case 7:
-                value = ((LongValue)other).GetValue2();
+                value = ((LongValue)other).GetInt64();
                 break;
             case 5:
                 value = Convert.ToInt64(((ByteHolder)other).GetBool());
@@ -61,16 +61,16 @@ internal sealed class LongValue : WrapperBase
                 value = (long)((ShortValue)other).GetShortValue();
                 break;
             case 21:
-                value = (long)((LongCell)other).GetValue7();
+                value = (long)((LongCell)other).GetInt32();
                 break;
             case 0:
                 value = (long)((UInt16Cell)other).GetUInt16();
                 break;
             case 19:
-                value = (long)((Int32Cell)other).GetInt32();
+                value = (long)((Int32Cell)other).GetUInt32();
                 break;
             case 16:
-                value = (long)((UInt32Cell)other).GetUInt32();
+                value = (long)((UInt32Cell)other).GetUInt64();
                 break;
             case 12:
                 value = (long)(long)((IntPtrCell)other).GetIntPtr();
@@ -82,7 +82,7 @@ internal sealed class LongValue : WrapperBase
                 value = (long)((SingleCell)other).GetSingle();
                 break;
             case 18:
-                value = (long)((DoubleValue)other).GetValue5();
+                value = (long)((DoubleValue)other).GetDouble();
                 break;
             case 23:
                 value = Convert.ToInt64(((ObjectCell)other).GetObject());

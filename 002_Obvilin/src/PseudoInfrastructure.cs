@@ -15,7 +15,7 @@ internal sealed class StringValue : WrapperBase
 	{
 	}
 
-	public string GetValue4()
+	public string GetString()
 	{
 		return _value;
 	}
@@ -27,7 +27,7 @@ internal sealed class StringValue : WrapperBase
 
 	public override object GetValue()
 	{
-		return GetValue4();
+		return GetString();
 	}
 
 	public override void SetValue(object o)
@@ -46,7 +46,7 @@ internal sealed class StringValue : WrapperBase
 		switch (a.GetTypeCode())
 		{
 			case 3:
-				SetValue(((StringValue)a).GetValue4());
+				SetValue(((StringValue)a).GetString());
 				break;
 			case 14:
 				SetValue((string)((StringCell)a).GetText());

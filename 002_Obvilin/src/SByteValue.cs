@@ -122,7 +122,7 @@ internal sealed class SByteValue : WrapperBase
                 break;
 
             case 21:
-                this.value = (sbyte)((LongCell)other).GetValue7();
+                this.value = (sbyte)((LongCell)other).GetInt32();
                 break;
 
             case 0:
@@ -130,15 +130,15 @@ internal sealed class SByteValue : WrapperBase
                 break;
 
             case 19:
-                this.value = (sbyte)((Int32Cell)other).GetInt32();
+                this.value = (sbyte)((Int32Cell)other).GetUInt32();
                 break;
 
             case 7:
-                this.value = (sbyte)((LongValue)other).GetValue2();
+                this.value = (sbyte)((LongValue)other).GetInt64();
                 break;
 
             case 16:
-                this.value = (sbyte)((UInt32Cell)other).GetUInt32();
+                this.value = (sbyte)((UInt32Cell)other).GetUInt64();
                 break;
 
             case 14:
@@ -156,7 +156,7 @@ internal sealed class SByteValue : WrapperBase
                 break;
 
             case 18:
-                this.value = (sbyte)((DoubleValue)other).GetValue5();
+                this.value = (sbyte)((DoubleValue)other).GetDouble();
                 break;
 
             default:

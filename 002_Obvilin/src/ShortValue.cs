@@ -58,19 +58,19 @@ internal sealed class ShortValue : WrapperBase
                 value = (short)((SByteValue)other).GetSByteValue();
                 break;
             case 21:
-                value = (short)((LongCell)other).GetValue7();
+                value = (short)((LongCell)other).GetInt32();
                 break;
             case 7:
-                value = (short)((LongValue)other).GetValue2();
+                value = (short)((LongValue)other).GetInt64();
                 break;
             case 0:
                 value = (short)((UInt16Cell)other).GetUInt16();
                 break;
             case 19:
-                value = (short)((Int32Cell)other).GetInt32();
+                value = (short)((Int32Cell)other).GetUInt32();
                 break;
             case 16:
-                value = (short)((UInt32Cell)other).GetUInt32();
+                value = (short)((UInt32Cell)other).GetUInt64();
                 break;
             case 12:
                 value = (short)(long)((IntPtrCell)other).GetIntPtr();
@@ -82,7 +82,7 @@ internal sealed class ShortValue : WrapperBase
                 value = (short)((SingleCell)other).GetSingle();
                 break;
             case 18:
-                value = (short)((DoubleValue)other).GetValue5();
+                value = (short)((DoubleValue)other).GetDouble();
                 break;
             case 23:
                 value = Convert.ToInt16(((ObjectCell)other).GetObject());

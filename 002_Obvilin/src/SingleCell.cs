@@ -61,19 +61,19 @@ internal sealed class SingleCell : WrapperBase
                 value = (float)((ShortValue)other).GetShortValue();
                 break;
             case 21:
-                value = (float)((LongCell)other).GetValue7();
+                value = (float)((LongCell)other).GetInt32();
                 break;
             case 7:
-                value = (float)((LongValue)other).GetValue2();
+                value = (float)((LongValue)other).GetInt64();
                 break;
             case 0:
                 value = (float)((UInt16Cell)other).GetUInt16();
                 break;
             case 19:
-                value = (float)((Int32Cell)other).GetInt32();
+                value = (float)((Int32Cell)other).GetUInt32();
                 break;
             case 16:
-                value = (float)((UInt32Cell)other).GetUInt32();
+                value = (float)((UInt32Cell)other).GetUInt64();
                 break;
             case 12:
                 value = (float)(long)((IntPtrCell)other).GetIntPtr();
@@ -82,7 +82,7 @@ internal sealed class SingleCell : WrapperBase
                 value = (float)(ulong)((UIntPtrValue)other).GetUIntPtr();
                 break;
             case 18:
-                value = (float)((DoubleValue)other).GetValue5();
+                value = (float)((DoubleValue)other).GetDouble();
                 break;
             case 23:
                 value = Convert.ToSingle(((ObjectCell)other).GetObject());

@@ -61,16 +61,16 @@ internal sealed class UInt16Cell : WrapperBase
                 value = (ushort)((ShortValue)other).GetShortValue();
                 break;
             case 21:
-                value = (ushort)((LongCell)other).GetValue7();
+                value = (ushort)((LongCell)other).GetInt32();
                 break;
             case 7:
-                value = (ushort)((LongValue)other).GetValue2();
+                value = (ushort)((LongValue)other).GetInt64();
                 break;
             case 19:
-                value = (ushort)((Int32Cell)other).GetInt32();
+                value = (ushort)((Int32Cell)other).GetUInt32();
                 break;
             case 16:
-                value = (ushort)((UInt32Cell)other).GetUInt32();
+                value = (ushort)((UInt32Cell)other).GetUInt64();
                 break;
             case 12:
                 value = (ushort)(long)((IntPtrCell)other).GetIntPtr();
@@ -82,7 +82,7 @@ internal sealed class UInt16Cell : WrapperBase
                 value = (ushort)((SingleCell)other).GetSingle();
                 break;
             case 18:
-                value = (ushort)((DoubleValue)other).GetValue5();
+                value = (ushort)((DoubleValue)other).GetDouble();
                 break;
             case 23:
                 value = Convert.ToUInt16(((ObjectCell)other).GetObject());

@@ -11,7 +11,7 @@ internal sealed class UInt32Cell : WrapperBase
     {
     }
 
-    public ulong GetUInt32()
+    public ulong GetUInt64()
     {
         return value;
     }
@@ -46,7 +46,7 @@ internal sealed class UInt32Cell : WrapperBase
         switch (other.GetTypeCode())
         {
             case 16:
-                value = ((UInt32Cell)other).GetUInt32();
+                value = ((UInt32Cell)other).GetUInt64();
                 break;
             case 5:
                 value = Convert.ToUInt64(((ByteHolder)other).GetBool());
@@ -61,16 +61,16 @@ internal sealed class UInt32Cell : WrapperBase
                 value = (ulong)((ShortValue)other).GetShortValue();
                 break;
             case 21:
-                value = (ulong)((LongCell)other).GetValue7();
+                value = (ulong)((LongCell)other).GetInt32();
                 break;
             case 7:
-                value = (ulong)((LongValue)other).GetValue2();
+                value = (ulong)((LongValue)other).GetInt64();
                 break;
             case 0:
                 value = (ulong)((UInt16Cell)other).GetUInt16();
                 break;
             case 19:
-                value = (ulong)((Int32Cell)other).GetInt32();
+                value = (ulong)((Int32Cell)other).GetUInt32();
                 break;
             case 12:
                 value = (ulong)(long)((IntPtrCell)other).GetIntPtr();
@@ -82,7 +82,7 @@ internal sealed class UInt32Cell : WrapperBase
                 value = (ulong)((SingleCell)other).GetSingle();
                 break;
             case 18:
-                value = (ulong)((DoubleValue)other).GetValue5();
+                value = (ulong)((DoubleValue)other).GetDouble();
                 break;
             case 23:
                 value = Convert.ToUInt64(((ObjectCell)other).GetObject());

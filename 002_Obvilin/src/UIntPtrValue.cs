@@ -61,19 +61,19 @@ internal sealed class UIntPtrValue : WrapperBase
                 value = new UIntPtr((ulong)((ShortValue)other).GetShortValue());
                 break;
             case 21:
-                value = new UIntPtr((ulong)((LongCell)other).GetValue7());
+                value = new UIntPtr((ulong)((LongCell)other).GetInt32());
                 break;
             case 7:
-                value = new UIntPtr((ulong)((LongValue)other).GetValue2());
+                value = new UIntPtr((ulong)((LongValue)other).GetInt64());
                 break;
             case 0:
                 value = new UIntPtr((ulong)((UInt16Cell)other).GetUInt16());
                 break;
             case 19:
-                value = new UIntPtr((ulong)((Int32Cell)other).GetInt32());
+                value = new UIntPtr((ulong)((Int32Cell)other).GetUInt32());
                 break;
             case 16:
-                value = new UIntPtr((ulong)((UInt32Cell)other).GetUInt32());
+                value = new UIntPtr((ulong)((UInt32Cell)other).GetUInt64());
                 break;
             case 12:
                 value = new UIntPtr((ulong)(long)((IntPtrCell)other).GetIntPtr());
@@ -82,7 +82,7 @@ internal sealed class UIntPtrValue : WrapperBase
                 value = new UIntPtr((ulong)((SingleCell)other).GetSingle());
                 break;
             case 18:
-                value = new UIntPtr((ulong)((DoubleValue)other).GetValue5());
+                value = new UIntPtr((ulong)((DoubleValue)other).GetDouble());
                 break;
             case 23:
                 value = new UIntPtr(Convert.ToUInt64(((ObjectCell)other).GetObject()));
