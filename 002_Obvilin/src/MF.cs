@@ -132,9 +132,9 @@ internal sealed class Pair<T0, T1>
     {
       System.Text.StringBuilder stringBuilder = new System.Text.StringBuilder();
       stringBuilder.Append(StringResolver.GetString(2036265675));
-      stringBuilder.Append((object) this.first);
+      stringBuilder.Append(this.first);
       stringBuilder.Append(StringResolver.GetString(2036267757));
-      stringBuilder.Append((object) this.second);
+      stringBuilder.Append(this.second);
       stringBuilder.Append(StringResolver.GetString(2036266016));
       return stringBuilder.ToString();
     }
@@ -192,9 +192,9 @@ internal sealed class BlacklistPair<T0, T1>
     {
       System.Text.StringBuilder stringBuilder = new System.Text.StringBuilder();
       stringBuilder.Append(StringResolver.GetString(2036265957));
-      stringBuilder.Append((object) this.key);
+      stringBuilder.Append(this.key);
       stringBuilder.Append(StringResolver.GetString(2036267818));
-      stringBuilder.Append((object) this.blacklist);
+      stringBuilder.Append(this.blacklist);
       stringBuilder.Append(StringResolver.GetString(2036266016));
       return stringBuilder.ToString();
     }
@@ -252,7 +252,7 @@ internal sealed class GeoIpResolver
     {
       // Null values from the source are skipped, so pending requests stay queued until a real
       // database is published. A later database replaces the earlier one for new requests.
-      System.ObservableExtensions.Subscribe<Obvilin.ClientCommon.Core.IGeographicalCountryLookup>(System.Reactive.Linq.Observable.Where<Obvilin.ClientCommon.Core.IGeographicalCountryLookup>(lookupSource.Observable, (System.Func<Obvilin.ClientCommon.Core.IGeographicalCountryLookup, bool>) (b => b != null)), (System.Action<Obvilin.ClientCommon.Core.IGeographicalCountryLookup>) (e =>
+      System.ObservableExtensions.Subscribe<Obvilin.ClientCommon.Core.IGeographicalCountryLookup>(System.Reactive.Linq.Observable.Where<Obvilin.ClientCommon.Core.IGeographicalCountryLookup>(lookupSource.Observable, b => b != null), e =>
       {
         this.lookup = e;
         foreach (System.Collections.Generic.KeyValuePair<System.Net.IPAddress, System.Threading.Tasks.TaskCompletionSource<Obvilin.ClientCommon.GeoIPResult>> item in this.pending)
@@ -264,7 +264,7 @@ internal sealed class GeoIpResolver
           if (this.pending.TryRemove(key, out source))
             this.Resolve(key, source);
         }
-      }));
+      });
     }
 
     public System.Threading.Tasks.Task<Obvilin.ClientCommon.GeoIPResult> LookupAsync(System.Net.IPAddress address)
@@ -298,7 +298,7 @@ internal sealed class GeoIpResolver
       // Unknown codes still produce a display name through the fallback string, so callers always
       // get a filled result.
       string nameOrFallbackString = Obvilin.ClientCommon.Core.SharedCountryInfo.GetCountryNameOrFallbackString(code);
-      Obvilin.ClientCommon.GeoIPResult geoIpResult = new Obvilin.ClientCommon.GeoIPResult(((object) address).ToString(), code, nameOrFallbackString);
+      Obvilin.ClientCommon.GeoIPResult geoIpResult = new Obvilin.ClientCommon.GeoIPResult(address.ToString(), code, nameOrFallbackString);
       source.SetResult(geoIpResult);
       return source.Task;
     }
