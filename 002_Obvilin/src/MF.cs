@@ -864,18 +864,18 @@ public sealed class EventPublisher : IEventSink, IEventPublisher, IServiceEventS
       filter.eventType = eventType;
       // The allowed set always contains eventType. When additionalEventTypes is null it holds only
       // eventType, otherwise eventType plus the extra types, and duplicates collapse.
-      filter.allowedEventTypes = new System.Collections.Generic.HashSet<string>(additionalEventTypes == null ? (System.Collections.Generic.IEnumerable<string>) new string[1]
+      filter.allowedEventTypes = new System.Collections.Generic.HashSet<string>(additionalEventTypes == null ? new string[1]
       {
         filter.eventType
-      } : (System.Collections.Generic.IEnumerable<string>) System.Linq.Enumerable.ToArray<string>(System.Linq.Enumerable.Concat<string>((System.Collections.Generic.IEnumerable<string>) new string[1]
+      } : System.Linq.Enumerable.ToArray<string>(System.Linq.Enumerable.Concat<string>(new string[1]
       {
         filter.eventType
-      }, (System.Collections.Generic.IEnumerable<string>) additionalEventTypes)));
+      }, additionalEventTypes)));
       // Batches are handed to the handler through an ActionBlock, so they arrive one at a time, in
       // order, off the hub's sending thread.
       System.Threading.Tasks.Dataflow.ActionBlock<Obvilin.Client.ServiceEvent[]> target = new System.Threading.Tasks.Dataflow.ActionBlock<Obvilin.Client.ServiceEvent[]>(new System.Action<Obvilin.Client.ServiceEvent[]>(filter.Dispatch));
       // The returned object is the hub's subscription for this block.
-      return (System.IDisposable) this.hub.Subscribe(target);
+      return this.hub.Subscribe(target);
     }
 
     private sealed class EventFilter
@@ -893,10 +893,10 @@ public sealed class EventPublisher : IEventSink, IEventPublisher, IServiceEventS
         }
         else
         {
-          Obvilin.Client.ServiceEvent[] serviceEventArray = System.Linq.Enumerable.ToArray<Obvilin.Client.ServiceEvent>(System.Linq.Enumerable.Where<Obvilin.Client.ServiceEvent>((System.Collections.Generic.IEnumerable<Obvilin.Client.ServiceEvent>) serviceEvents, (System.Func<Obvilin.Client.ServiceEvent, bool>) (d => this.allowedEventTypes.Contains(d.ServiceEventType))));
+          Obvilin.Client.ServiceEvent[] serviceEventArray = System.Linq.Enumerable.ToArray<Obvilin.Client.ServiceEvent>(System.Linq.Enumerable.Where<Obvilin.Client.ServiceEvent>(serviceEvents, d => this.allowedEventTypes.Contains(d.ServiceEventType)));
           // A batch with no matching events is dropped, so the handler never receives an empty
           // array in filtered mode.
-          if (!System.Linq.Enumerable.Any<Obvilin.Client.ServiceEvent>((System.Collections.Generic.IEnumerable<Obvilin.Client.ServiceEvent>) serviceEventArray))
+          if (!System.Linq.Enumerable.Any<Obvilin.Client.ServiceEvent>(serviceEventArray))
             return;
           this.handler(serviceEventArray);
         }
