@@ -10,7 +10,7 @@ public sealed partial class IntervalTree<T0, T1> where T0: IComparable<T0>
     private IntervalTree<T0, T1>.DescendingComparer<T0, T1> descendingComparer;
 
     public IntervalTree()
-        : this((IEnumerable<KeyValuePair<Interval<T0>, T1>>)null)
+        : this(null)
     {
     }
 
@@ -103,7 +103,7 @@ public sealed partial class IntervalTree<T0, T1> where T0: IComparable<T0>
         }
         else
         {
-            return (IEnumerable<KeyValuePair<Interval<T0>, T1>>)null;
+            return null;
         }
     }
 
@@ -118,7 +118,7 @@ public sealed partial class IntervalTree<T0, T1> where T0: IComparable<T0>
         }
         else
         {
-            return (IEnumerable<KeyValuePair<Interval<T0>, T1>>)null;
+            return null;
         }
     }
 
@@ -181,7 +181,7 @@ public sealed partial class IntervalTree<T0, T1> where T0: IComparable<T0>
     /// </summary>
     public void Clear()
     {
-        this.root = (IntervalTree<T0, T1>.Node)null;
+        this.root = null;
         this.count = 0;
     }
 
@@ -236,7 +236,7 @@ public sealed partial class IntervalTree<T0, T1> where T0: IComparable<T0>
         /// </summary>
         public Node(Interval<T0> interval, T1 value)
         {
-            this.Left = (Node)null;
+            this.Left = null;
             this.SetRight(null);
             this.SetHeight(0);
             this.SetInterval(interval);
