@@ -8,7 +8,7 @@ namespace Obvilin.ClientCommon
         /// <summary>
         /// String.Format with the text as the format, in the invariant culture.
         /// </summary>
-        public static string Xe(this string format, params object[] args)
+        public static string FormatInvariant(this string format, params object[] args)
         {
             return String.Format(CultureInfo.InvariantCulture, format, args);
         }

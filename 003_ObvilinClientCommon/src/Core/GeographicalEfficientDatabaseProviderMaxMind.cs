@@ -181,7 +181,7 @@ namespace Obvilin.ClientCommon.Core
         private void UpdateDatabase()
         {
             var loadedDatabaseMaxMind = _loadedDatabases.Value as GeographicalEfficientLoadedDatabaseMaxMind;
-            wLog2.Log("Trying to update to a new Geographical database from {0}. Starting.".Xe(loadedDatabaseMaxMind==null ? "some database":loadedDatabaseMaxMind.CurrentDatabaseFingerprint));
+            wLog2.Log("Trying to update to a new Geographical database from {0}. Starting.".FormatInvariant(loadedDatabaseMaxMind==null ? "some database":loadedDatabaseMaxMind.CurrentDatabaseFingerprint));
             string md5 = null;
             if (loadedDatabaseMaxMind!=null)
             {
@@ -208,7 +208,7 @@ namespace Obvilin.ClientCommon.Core
                     var maybeNewPath = _pathToFile(latestUpdatedDatabaseFilename);
                     // Overwrites any earlier download, because the staging filename is fixed.
                     File.WriteAllBytes(maybeNewPath, updateFile.Bytes);
-                    wLog2.Log("The downloaded database {0} has been saved".Xe(latestUpdatedDatabaseFilename)); 
+                    wLog2.Log("The downloaded database {0} has been saved".FormatInvariant(latestUpdatedDatabaseFilename)); 
 
                     // see that it can be opened
                     var maybeNewDatabase = GeographicalEfficientLoadedDatabaseMaxMind.TryLoad(maybeNewPath);
@@ -217,7 +217,7 @@ namespace Obvilin.ClientCommon.Core
                         // validated, so move into app data storage
                         // Calculate path
                         var newDbPath = maybeNewDatabase.CurrentDatabaseFingerprint+"_"+Guid.NewGuid().ToString().Split('-')[0] + Path.GetExtension(maybeNewPath);
-                        wLog2.Log("It's valid! Let's put it in the right place {0}".Xe(newDbPath));
+                        wLog2.Log("It's valid! Let's put it in the right place {0}".FormatInvariant(newDbPath));
                         var pathToStore = _pathToFile(newDbPath);
                         var newDb = maybeNewDatabase.CopyDatabase(pathToStore);
 
@@ -241,7 +241,7 @@ namespace Obvilin.ClientCommon.Core
                             _keyValueSettings.SetValues(list);
                         }
 
-                        wLog2.Log("The path {0} and md5 {1} have been saved".Xe(newDbPath, newDb.MD5));
+                        wLog2.Log("The path {0} and md5 {1} have been saved".FormatInvariant(newDbPath, newDb.MD5));
                         _loadedDatabases.Value = newDb;
                     }
                 }
@@ -273,7 +273,7 @@ namespace Obvilin.ClientCommon.Core
             var currentDatabaseFilename = _keyValueSettings.GetValue(currentDatabaseFilenameKey, null);
             var currentDatabaseMD5 = _keyValueSettings.GetValue(currentDatabaseMD5Key, null);
 
-            wLog2.Log("Trying to look for geographic database {0}, with md5 {1}".Xe(currentDatabaseFilename, currentDatabaseMD5));
+            wLog2.Log("Trying to look for geographic database {0}, with md5 {1}".FormatInvariant(currentDatabaseFilename, currentDatabaseMD5));
 
             // With either setting missing, the stored entry is treated as incomplete and the seed
             // copy is used.
@@ -284,12 +284,12 @@ namespace Obvilin.ClientCommon.Core
             }
 
             string path = _pathToFile(currentDatabaseFilename);
-            wLog2.Log("Trying to load the geographic database from {0}".Xe(path));
+            wLog2.Log("Trying to load the geographic database from {0}".FormatInvariant(path));
 
             var database = GeographicalEfficientLoadedDatabaseMaxMind.TryLoad(path);
             if (database!=null)
             {
-                wLog2.Log("Successful! Loaded geographic database identifier {0}".Xe(database.CurrentDatabaseFingerprint));
+                wLog2.Log("Successful! Loaded geographic database identifier {0}".FormatInvariant(database.CurrentDatabaseFingerprint));
                 _loadedDatabases.Value = database;
             }
             else
@@ -306,14 +306,14 @@ namespace Obvilin.ClientCommon.Core
         private void LoadFromSeedDatabase()
         {
             var seedDbPath = _pathToFile(seedDatabaseFilename);
-            wLog2.Log("Loading seed database from {0}".Xe(seedDbPath)); 
+            wLog2.Log("Loading seed database from {0}".FormatInvariant(seedDbPath)); 
 
             var loadedDatabase = GeographicalEfficientLoadedDatabaseMaxMind.TryLoad(seedDbPath);
             if (loadedDatabase != null)
             {
                 // Copy it to new filename
                 var newDbPath = loadedDatabase.CurrentDatabaseFingerprint + "_" + Guid.NewGuid().ToString().Split('-')[0] + Path.GetExtension(seedDbPath);
-                wLog2.Log("Copy the seed database to the local folder ( {0} )".Xe(newDbPath));
+                wLog2.Log("Copy the seed database to the local folder ( {0} )".FormatInvariant(newDbPath));
                 var pathToStore = _pathToFile(newDbPath);
 
                 var newDb = loadedDatabase.CopyDatabase(pathToStore);
@@ -326,7 +326,7 @@ namespace Obvilin.ClientCommon.Core
                     list[currentDatabaseFilenameKey] = newDbPath;
                     list[currentDatabaseMD5Key] = newDb.MD5;
                     _keyValueSettings.SetValues(list);
-                    wLog2.Log("The path {0} and md5 {1} have been saved".Xe(newDbPath, newDb.MD5));
+                    wLog2.Log("The path {0} and md5 {1} have been saved".FormatInvariant(newDbPath, newDb.MD5));
                 }
                 
 
@@ -404,7 +404,7 @@ namespace Obvilin.ClientCommon.Core
                 }
                 catch (Exception ex)
                 {
-                    wLog2.Log("Failed to load the geographic database {0} because {1}.".Xe(path, ex));
+                    wLog2.Log("Failed to load the geographic database {0} because {1}.".FormatInvariant(path, ex));
                 }
             }
             return null;
