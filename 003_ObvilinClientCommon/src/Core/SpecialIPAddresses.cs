@@ -48,12 +48,12 @@ namespace Obvilin.ClientCommon.Core
         /// A string that fails to parse leaves the out value at its default, so the arrays below
         /// can hold that default instead of throwing.
         /// </summary>
-        private static Func<string, IPRange> _parseRange = (Func<string, IPRange>) (s =>
+        private static Func<string, IPRange> _parseRange = s =>
         {
             IPRange ipRange;
             IPRange.TryParse(s, out ipRange);
             return ipRange;
-        });
+        };
         internal static IList<IPCompactRangeV4> InternalOrReservedIPCompactRanges
         {
             get
@@ -130,7 +130,7 @@ namespace Obvilin.ClientCommon.Core
                 bs.ow(-1381093722),
                 bs.ow(-1381093704),
                 bs.ow(-1381093741)
-            }.Select<string, IPRange>(_parseRange).ToArray();
+            }.Select(_parseRange).ToArray();
 
             // Reserved ranges are kept apart from internal ones so callers can ask about either
             // set alone.
@@ -139,20 +139,20 @@ namespace Obvilin.ClientCommon.Core
                 bs.ow(-1381093654),
                 bs.ow(-1381093635),
                 bs.ow(-1381093677)
-            }.Select<string, IPRange>(_parseRange).ToArray();
+            }.Select(_parseRange).ToArray();
 
             _internalIPBag = new IPBag(_internalIPAddressesRanges);
             _reservedIPBag = new IPBag(_reservedIPAddressesRanges);
 
             // Internal ranges come first, then reserved, and the combined compact list below keeps
             // the same order.
-            IPRange[] internalOrReservedRanges = _internalIPAddressesRanges.Concat<IPRange>((IEnumerable<IPRange>) _reservedIPAddressesRanges).ToArray();
+            IPRange[] internalOrReservedRanges = _internalIPAddressesRanges.Concat(_reservedIPAddressesRanges).ToArray();
 
             // The compare bounds are narrowed to uint, so only IPv4 bounds carry over into the
             // compact form.
-            _internalCompactRangeV4s =  _internalIPAddressesRanges.Select<IPRange, IPCompactRangeV4> ( (Func<IPRange, IPCompactRangeV4>) ( r => IPCompactRangeV4.FromStartAndEndAddresses((uint) r.CompareFirstAddress, (uint) r.CompareLastAddress))).ToArray();
-            _reservedCompactRangeV4s =  _reservedIPAddressesRanges.Select<IPRange, IPCompactRangeV4> ( (Func<IPRange, IPCompactRangeV4>) ( r => IPCompactRangeV4.FromStartAndEndAddresses((uint) r.CompareFirstAddress, (uint) r.CompareLastAddress))).ToArray();
-            _internalOrReservedCompactRangeV4s = _internalCompactRangeV4s.Concat<IPCompactRangeV4>((IEnumerable< IPCompactRangeV4>) _reservedCompactRangeV4s).ToArray();
+            _internalCompactRangeV4s =  _internalIPAddressesRanges.Select(r => IPCompactRangeV4.FromStartAndEndAddresses((uint) r.CompareFirstAddress, (uint) r.CompareLastAddress)).ToArray();
+            _reservedCompactRangeV4s =  _reservedIPAddressesRanges.Select(r => IPCompactRangeV4.FromStartAndEndAddresses((uint) r.CompareFirstAddress, (uint) r.CompareLastAddress)).ToArray();
+            _internalOrReservedCompactRangeV4s = _internalCompactRangeV4s.Concat(_reservedCompactRangeV4s).ToArray();
 
             _internalOrReservedIPAddressesBag = new IPBag(internalOrReservedRanges);
             System.Threading.Volatile.Write(ref _internalOrReservedIPAddressesRanges, internalOrReservedRanges);
