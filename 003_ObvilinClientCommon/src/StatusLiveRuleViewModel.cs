@@ -383,16 +383,14 @@ namespace Obvilin.ClientCommon
 
               return new FutureControl(() =>
               {
-                var si = new SelectionAwareImage { NormalImage = image };
-                return si;
+                return new SelectionAwareImage { NormalImage = image };
               }, EntryTypes, EntryTypes, entryTypeOrderCountryBlock);
             }
             else
             {
               return new FutureControl(() =>
               {
-                var si = new SelectionAwareImage { NormalImage = _blockNormalImage, SelectedImage = _blockSelectedImage, SelectedInactiveImage = _blockNormalImage };
-                return si;
+                return new SelectionAwareImage { NormalImage = _blockNormalImage, SelectedImage = _blockSelectedImage, SelectedInactiveImage = _blockNormalImage };
               }, EntryTypes, EntryTypes, entryTypeOrderBlock);
 
             };
@@ -400,15 +398,13 @@ namespace Obvilin.ClientCommon
           case LiveRuleComponentOrigin.LocalBlacklist:
             return new FutureControl(() =>
                                      {
-                                       var si = new SelectionAwareImage { NormalImage = _localBlacklistNormalImage, SelectedImage = _localBlacklistSelectedImage, SelectedInactiveImage = _localBlacklistNormalImage };
-                                       return si;
+                                       return new SelectionAwareImage { NormalImage = _localBlacklistNormalImage, SelectedImage = _localBlacklistSelectedImage, SelectedInactiveImage = _localBlacklistNormalImage };
                                      }, EntryTypes, EntryTypes, entryTypeOrderLocalBlacklist);
 
           case LiveRuleComponentOrigin.GlobalBlacklist:
             return new FutureControl(() =>
                                      {
-                                       var si = new SelectionAwareImage { NormalImage = _globalBlacklistNormalImage, SelectedImage = _globalBlacklistSelectedImage, SelectedInactiveImage = _globalBlacklistNormalImage };
-                                       return si;
+                                       return new SelectionAwareImage { NormalImage = _globalBlacklistNormalImage, SelectedImage = _globalBlacklistSelectedImage, SelectedInactiveImage = _globalBlacklistNormalImage };
                                      }, EntryTypes, EntryTypes, entryTypeOrderGlobalBlacklist);
 
           case LiveRuleComponentOrigin.UnblockedEvidence:

@@ -36,8 +36,7 @@ namespace Obvilin.ClientCommon.Core
         private static readonly DateTimeOffset _expirationOfInternalOrReservedGeoIPResultCacheEntries = new DateTimeOffset(new DateTime(3000, 1, 1));
         private static MemoryCache InitLookupCache()
         {
-            var cache = new MemoryCache("GeoIPLookupCache");
-            return cache;
+            return new MemoryCache("GeoIPLookupCache");
         }
 
         private const bool logTaskInfo = false;

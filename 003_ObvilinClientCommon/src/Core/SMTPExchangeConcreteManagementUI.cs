@@ -12,8 +12,7 @@ namespace Obvilin.ClientCommon.Core {
         }
 
         public IRuleScopeEditingUserControl<SMTPExchangeDetectorBundle.SMTPExchangeDetectorRule> GetRuleScopeEditor() {
-            var smtpUC = new SMTPExchangeRuleScopeEditor();
-            return smtpUC;
+            return new SMTPExchangeRuleScopeEditor();
         }
 
         public bool ShouldProvideStandardConditionEditorForObservationField(string storeName) {

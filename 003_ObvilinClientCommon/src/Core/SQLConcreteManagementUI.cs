@@ -11,8 +11,7 @@ namespace Obvilin.ClientCommon.Core {
         }
 
         public IRuleScopeEditingUserControl<SQLLogonDetectorBundle.SQLLogonDetectorRule> GetRuleScopeEditor() {
-            var sqlUC = new SQLRuleScopeEditor();
-            return sqlUC;
+            return new SQLRuleScopeEditor();
         }
 
         public bool ShouldProvideStandardConditionEditorForObservationField(string storeName) {

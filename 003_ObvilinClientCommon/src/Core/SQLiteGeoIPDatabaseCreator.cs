@@ -13,8 +13,7 @@ namespace Obvilin.ClientCommon.Core {
     /// </summary>
     public SQLiteGeoIPDatabaseCreatorOperations CreateDatabase (string fingerprint, string description, System.DateTime importDateTimeUTC) {
       string databaseFilename = Guid.NewGuid() + ".sqlite";
-      var creator = new SQLiteGeoIPDatabaseCreatorOperations (databaseFilename, fingerprint, description, importDateTimeUTC);
-      return creator;
+      return new SQLiteGeoIPDatabaseCreatorOperations (databaseFilename, fingerprint, description, importDateTimeUTC);
     }
   }
 }

@@ -15,8 +15,7 @@ using Obvilin.ClientCommon.WPF ;
 
     public IRuleScopeEditingUserControl<WinlogonDetectorBundle.WinlogonDetectorRule> GetRuleScopeEditor ()
     {
-      IRuleScopeEditingUserControl<WinlogonDetectorBundle.WinlogonDetectorRule> retVal = new WinlogonRuleScopeEditor ();
-      return retVal;
+      return new WinlogonRuleScopeEditor ();
     }
 
     /// <summary>
@@ -63,8 +62,7 @@ using Obvilin.ClientCommon.WPF ;
       /// </summary>
       public IConditionEditingUserControl<WinlogonDetectorObservation> MakeNewEditingControl ()
       {
-        IConditionEditingUserControl<WinlogonDetectorObservation> retVal = new AccessLogWinlogonTypesCondition ();
-        return retVal;
+        return new AccessLogWinlogonTypesCondition ();
       }
     }
 

@@ -592,8 +592,7 @@ namespace Obvilin.ClientCommon.WPF
                     Func<IQueryable<BaseObservation>> returnedQueryable = () => {
                         var supermethod = GetType().GetMethod(@"DoSearch", BindingFlags.Instance | BindingFlags.NonPublic);
                         var submethod = supermethod.MakeGenericMethod(queryType);
-                        var res = (IQueryable<BaseObservation>) submethod.Invoke(this, new object[] {detectormetadata, allActiveConditionsSpecificConditionsFirst, start, stop});
-                        return res;
+                        return (IQueryable<BaseObservation>) submethod.Invoke(this, new object[] {detectormetadata, allActiveConditionsSpecificConditionsFirst, start, stop});
                     };
 
                     IQueryable<BaseObservation> resultingQueryable = returnedQueryable();
@@ -885,14 +884,12 @@ namespace Obvilin.ClientCommon.WPF
                 // time; renaming the method breaks this lookup.
                 var method = GetType().GetMethod(@"MakeEditorGeneric", BindingFlags.NonPublic | BindingFlags.Instance);
                 var generic = method.MakeGenericMethod(_queryObservationType);
-                var returnvalue = (IQueryConditionProvider)generic.Invoke(this, new object[] { strField });
-                return returnvalue;
+                return (IQueryConditionProvider)generic.Invoke(this, new object[] { strField });
             }
 
             [UsedImplicitly]
             private IQueryConditionProvider MakeEditorGeneric<TQueryObservation>(DetectorExtraStringFieldInfo strField) where TQueryObservation : BaseObservation {
-                var condition = new QueryConditionProviderCustomFieldString<TQueryObservation>(strField.DisplayName, strField.PropertyName, _queryObservationType);
-                return condition;
+                return new QueryConditionProviderCustomFieldString<TQueryObservation>(strField.DisplayName, strField.PropertyName, _queryObservationType);
             }
 
             public IQueryConditionProvider[] GetCustomFieldEditors() {
@@ -913,8 +910,7 @@ namespace Obvilin.ClientCommon.WPF
                 // editors.
                 if (t2 == t1) {
                     var cceCasted = _conditionCustomFieldEditors.OfType<IConditionEditing<TQueryObservation>>().ToArray();
-                    var editors = cceCasted.Select(ed => new QueryConditionProviderCustom<TQueryObservation>(ed)).Cast<IQueryConditionProvider>().ToArray();
-                    return editors;
+                    return cceCasted.Select(ed => new QueryConditionProviderCustom<TQueryObservation>(ed)).Cast<IQueryConditionProvider>().ToArray();
                 }
                 return null;
             }
@@ -1115,8 +1111,7 @@ namespace Obvilin.ClientCommon.WPF
                 _propertyExtractor = obj => {
                     if (obj == null) return default(TInput);
                     if (!_type.IsInstanceOfType(obj)) return default(TInput);
-                    var res = (TInput)prop.GetValue(obj, null);
-                    return res;
+                    return (TInput)prop.GetValue(obj, null);
                 };
             }
 
@@ -1141,13 +1136,11 @@ namespace Obvilin.ClientCommon.WPF
                         return value ?? string.Empty;
                     }
                     if (value == null) {
-                        var res6 = _convertToStringFunc(default(TInput));
-                        return res6;
+                        return _convertToStringFunc(default(TInput));
                     }
                     // Values that are not a TInput are returned unchanged.
                     if (typeof(TInput).IsInstanceOfType(value)) {
-                        var res5 = _convertToStringFunc((TInput)value);
-                        return res5;
+                        return _convertToStringFunc((TInput)value);
                     }
                     return value;
                 }
@@ -1164,12 +1157,10 @@ namespace Obvilin.ClientCommon.WPF
                 // A null property value is still passed through the converter as default(TInput),
                 // so detectors can render their own text for missing values.
                 if (extracted == null) {
-                    var res4 = _convertToStringFunc(default(TInput));
-                    return res4;
+                    return _convertToStringFunc(default(TInput));
                 }
                 if (typeof(TInput).IsInstanceOfType(extracted)) {
-                    var res3 = _convertToStringFunc(extracted);
-                    return res3;
+                    return _convertToStringFunc(extracted);
                 }
                 return value;
             }
@@ -1393,8 +1384,7 @@ namespace Obvilin.ClientCommon.WPF
                     new[] {input1.ElementType},
                     input1.Expression,
                     Expression.Lambda<Func<TQueryObservationX, bool>>(containsExpression, parameterExpression));
-                var q = input1.Provider.CreateQuery<TQueryObservationX>(whereExpression);
-                return q;
+                return input1.Provider.CreateQuery<TQueryObservationX>(whereExpression);
             }
 
             public override string AddDescription {

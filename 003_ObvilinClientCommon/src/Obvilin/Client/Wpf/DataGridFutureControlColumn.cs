@@ -39,8 +39,7 @@ namespace Obvilin.Client.Wpf
             {
                 return null;
             }
-            string result = control.CopyText;
-            return result;
+            return control.CopyText;
         }
 
         /// <summary>
