@@ -96,8 +96,7 @@ namespace Obvilin.ProviderInterface
         {
           return IPRangeParseAttempt.Failed;
         }
-        var range = IPRange.FromCidrString(str);
-        parsed = range;
+        parsed = IPRange.FromCidrString(str);
         return IPRangeParseAttempt.IPAddressCIDR;
       }
       IPAddress ip3;
@@ -539,8 +538,8 @@ namespace Obvilin.ProviderInterface
             maxsize = cidr;
           }
 
-          var mask32 = longToIP(start);
-          resulten.Add(new IPCIDRMask(IPAddress.Parse(mask32), maxsize));
+          var blockStart = longToIP(start);
+          resulten.Add(new IPCIDRMask(IPAddress.Parse(blockStart), maxsize));
           start += (UInt64)Math.Pow(2, (32 - maxsize));
         }
         return resulten;

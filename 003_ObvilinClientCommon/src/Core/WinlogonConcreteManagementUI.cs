@@ -35,12 +35,10 @@ using Obvilin.ClientCommon.WPF ;
     /// </summary>
     IConditionEditing<WinlogonDetectorObservation>[] IDetectorUIInterface<WinlogonDetectorBundle.WinlogonDetectorRule, WinlogonDetectorObservation>.GetConditionEditors ()
     {
-      IConditionEditing<WinlogonDetectorObservation>[] retVal = new IConditionEditing<WinlogonDetectorObservation>[]
+      return new IConditionEditing<WinlogonDetectorObservation>[]
             {
               new ConditionEditingLogonTypes ()
             };
-
-      return retVal;
     }
 
     private class ConditionEditingLogonTypes : IConditionEditing<WinlogonDetectorObservation>
