@@ -22,8 +22,8 @@ namespace Obvilin.ClientCommon
   /// </summary>
   public class StatusLiveRuleViewModel : DependencyObject
   {
-    private const string gbExp = "—";
-    private const string lbExp = "∞";
+    private const string notYetBlockedExpiry = "—";
+    private const string localBlacklistExpiry = "∞";
 
     /// <summary>
     /// Sort keys passed to FutureControl for the entry-type icon; gaps leave room for new kinds
@@ -302,14 +302,14 @@ namespace Obvilin.ClientCommon
         // Order matters: a global entry shows the localized global text only if it is also marked
         // FromBlacklist; otherwise it falls through to the "until" date.
         if(!IsBan)
-          return gbExp;
+          return notYetBlockedExpiry;
 
         if(FromBlacklist)
         {
           if(GlobalBlacklisted)
             return Translation.Strings.LiveRules_GBL;
 
-          return lbExp;
+          return localBlacklistExpiry;
         }
 
         return Translation.Strings.LiveRules_UntilPrefix + Until.ToString(Translation.Strings.LiveRules_DateFormat);
@@ -378,8 +378,8 @@ namespace Obvilin.ClientCommon
             // A block with a country shows that country's flag, with no selected-state images.
             if (CountryCode != null)
             {
-              var fuc = StatusGridControl.GetCountryNameAndFlag(CountryCode);
-              var image = fuc.Item2;
+              var countryNameAndFlag = StatusGridControl.GetCountryNameAndFlag(CountryCode);
+              var image = countryNameAndFlag.Item2;
 
               return new FutureControl(() =>
               {
