@@ -132,8 +132,8 @@ namespace Obvilin.ClientCommon.Core
 
             private void RecordObservationIfNotCoalesced(WinlogonDetectorObservation observation)
             {
-                var shouldRecord = _coalescer.ShouldCoalesce(observation);
-                if (shouldRecord == Coalesce.PreventNew)
+                var coalesceVerdict = _coalescer.ShouldCoalesce(observation);
+                if (coalesceVerdict == Coalesce.PreventNew)
                 {
                     return;
                 }
@@ -212,8 +212,8 @@ namespace Obvilin.ClientCommon.Core
 
             private void RecordObservationIfNotCoalesced(WinlogonDetectorObservation observation)
             {
-                var shouldRecord = _coalescer.ShouldCoalesce(observation);
-                if (shouldRecord == Coalesce.PreventNew)
+                var coalesceVerdict = _coalescer.ShouldCoalesce(observation);
+                if (coalesceVerdict == Coalesce.PreventNew)
                 {
                     return;
                 }
@@ -645,13 +645,13 @@ namespace Obvilin.ClientCommon.Core
             return (String.IsNullOrWhiteSpace(domain) ? String.Empty : domain + @"\") + observation.User;
         }
 
-        public static string GetLogonType(long? rule)
+        public static string GetLogonType(long? logonTypeNumber)
         {
             // The "n – " prefix survives only for unknown types. Known types are replaced by their
             // label with no number, and null gives the any-logon label, since GetValueOrDefault
             // yields 0 and no case matches.
-            var logonType = !rule.HasValue ? labels.LogonDetector_Type_Any_Logon : "" + rule.Value + " – ";
-            switch (rule.GetValueOrDefault())
+            var logonType = !logonTypeNumber.HasValue ? labels.LogonDetector_Type_Any_Logon : "" + logonTypeNumber.Value + " – ";
+            switch (logonTypeNumber.GetValueOrDefault())
             {
                 case 2:
                     logonType = labels.LogonDetector_LogonType2;
