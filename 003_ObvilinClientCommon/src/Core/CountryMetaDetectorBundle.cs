@@ -189,7 +189,6 @@ namespace Obvilin.ClientCommon.Core
             detectorObservations.CombineLatest(countryLookup.Observable.Where(d => d != null).Take(1), Tuple.Create).Subscribe(t =>
             {
                 var observationAndObservationType = t.Item1;
-                var country = t.Item2;
                 MakeMetaObservation(observationAndObservationType.ObservationAndID, observationAndObservationType.ObservationType, countryLookup);
             });
         }
@@ -335,8 +334,8 @@ namespace Obvilin.ClientCommon.Core
 
             public bool CheckCountry(string countryCode)
             {
-                var speedyCountryLookup = _countryLookup;
-                if (speedyCountryLookup == null)
+                var countryLookup = _countryLookup;
+                if (countryLookup == null)
                 {
                     return false;
                 }
