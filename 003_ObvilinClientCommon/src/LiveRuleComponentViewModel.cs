@@ -183,8 +183,8 @@ namespace Obvilin.ClientCommon
             Func<DateTime, bool, string> formatPardon = (pardonDateTime, dateGrouped) =>
             {
                 string format = "Pardon: {0}";
-                DateTime utc = pardonDateTime.ToLocalTime();
-                return String.Format(format, utc.ToString(dateGrouped ? "HH:mm:ss.fff" : "yyyy-MM-dd HH:mm:ss.fff"));
+                DateTime localTime = pardonDateTime.ToLocalTime();
+                return String.Format(format, localTime.ToString(dateGrouped ? "HH:mm:ss.fff" : "yyyy-MM-dd HH:mm:ss.fff"));
             };
             // Stays null when there is nothing to list, e.g. unblocked evidence with no suspect
             // models.
