@@ -21,7 +21,7 @@ public sealed partial class ObservationViewModel
     /// <summary>
     /// The observation's time in the service's time zone (UTC when the zone is unknown).
     /// </summary>
-    public string SuccessString
+    public string TimestampAsLocalTime
     {
         get
         {

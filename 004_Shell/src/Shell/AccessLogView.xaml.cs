@@ -63,7 +63,7 @@ namespace Shell
             this.columnManager = new ColumnManager(this.ObservationList);
             this.columnManager.RegisterReadStringFunc<ObservationViewModel>("IPAddress", static observation => observation.IPAddress);
             this.columnManager.RegisterReadStringFunc<ObservationViewModel>(StringTable.Lookup(-274366879), static observation => observation.GetDetectorKey());
-            this.columnManager.RegisterReadStringFunc<ObservationViewModel>("ObservationTimestampAsLocalTime", static observation => observation.SuccessString);
+            this.columnManager.RegisterReadStringFunc<ObservationViewModel>("ObservationTimestampAsLocalTime", static observation => observation.TimestampAsLocalTime);
             this.columnManager.RegisterReadStringFunc<ObservationViewModel>("ObservationType", static observation => observation.FriendlyType);
             this.columnManager.RegisterReadStringFunc<ObservationViewModel>("Username", static observation => observation.Username);
             this.columnManager.RegisterEmptyColumn(StringTable.Lookup(-274366837));
