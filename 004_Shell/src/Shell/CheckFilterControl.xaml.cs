@@ -31,9 +31,9 @@ namespace Shell
             this.InitializeComponent();
         }
         
-        public void LoadLongSelection(EditorBinding binding, IReadOnlyList<string> selection, Action onCheckChanged)
+        public void LoadStringSelection(EditorBinding binding, IReadOnlyList<string> selection, Action onCheckChanged)
         {
-            traineeMode = false;
+            selectionIsNumeric = false;
             this.onCheckChanged = onCheckChanged;
             var adapter = new FilterItemAdapter();
             this.itemsList.ItemAdapter = adapter;
@@ -46,8 +46,8 @@ namespace Shell
             {
                 // This is a linear search per item, so loading costs items × selection. Values in
                 // the selection that match no item are ignored.
-                bool isRated = selection.Contains(item.Value);
-                item.IsChecked = isRated;
+                bool isSelected = selection.Contains(item.Value);
+                item.IsChecked = isSelected;
                 // The handler is attached to each new item. Items from an earlier load keep their
                 // subscription, but they are no longer under RootItem.
                 item.PropertyChanged += this.TreeView_ItemSelectionChanged;
@@ -63,11 +63,11 @@ namespace Shell
             this.RefreshToolbarLabel();
         }
 
-        bool traineeMode;
+        bool selectionIsNumeric;
         public void LoadLongSelection(EditorBinding binding, IReadOnlyList<long> selection, Action onCheckChanged)
         {
-            // This records that values are numeric for this load. The string overload clears it.
-            traineeMode = true;
+            // This records that values are numeric for this load. LoadStringSelection clears it.
+            selectionIsNumeric = true;
             this.onCheckChanged = onCheckChanged;
             var adapter = new FilterItemAdapter();
             this.itemsList.ItemAdapter = adapter;
@@ -76,8 +76,8 @@ namespace Shell
 
             foreach (var item in items)
             {
-                bool isRated = selection.Contains(item.ValueAsLong);
-                item.IsChecked = isRated;
+                bool isSelected = selection.Contains(item.ValueAsLong);
+                item.IsChecked = isSelected;
                 item.PropertyChanged += this.TreeView_ItemSelectionChanged;
             }
 
@@ -154,8 +154,8 @@ namespace Shell
             // set as plain strings.
             this.filterButton.Content = isLabel ? new System.Windows.Controls.Label() { Content = text, Opacity = 0.85, Padding = new(0) } : text;
             // This method calls the callback every time, including when the popup closes after a
-            // cancel. The callback is set by a LoadLongSelection overload, so one of them must run
-            // before any refresh or the null-forgiving call throws.
+            // cancel. The callback is set by LoadStringSelection or LoadLongSelection, so one of
+            // them must run before any refresh or the null-forgiving call throws.
             this.onCheckChanged!();
         }
 

@@ -140,7 +140,7 @@ namespace Shell
             if (strings is not null)
             {
                 selectionKind = SelectionKind.Strings;
-                ValueSelector.LoadLongSelection(new EditorBinding(definition, valueGroup), strings,
+                ValueSelector.LoadStringSelection(new EditorBinding(definition, valueGroup), strings,
                     () => this.notifier.NotifyChanged());
             }
             else if (longs is not null)
