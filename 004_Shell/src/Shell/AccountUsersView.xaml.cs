@@ -38,7 +38,7 @@ namespace Shell {
                 return null;
             }
             var tracking = this.TrackingPanel.TrackItem(StringTable.Lookup(-274423382), default(TrackingKind), null);
-            bool? result = await this.ViewModel.CurrentEditedObvilinAccount.rey(existingUserId.GetValueOrDefault());
+            bool? result = await this.ViewModel.CurrentEditedObvilinAccount.RemoveUserAsync(existingUserId.GetValueOrDefault());
             tracking.Dispose();
             if (result == true) {
                 // The selection is cleared only on a true result. A null or false result keeps the
@@ -73,7 +73,7 @@ namespace Shell {
                     user.ServicePresenceEditorViewModels
                         .Select(s => new DirectoryAccountUserNodePresence(s.ServiceNodeID, (AccountInfoServiceUserPermission)s.Permission))
                         .ToArray());
-                Guid? newUserId = await this.ViewModel.CurrentEditedObvilinAccount.rex(newDefinition);
+                Guid? newUserId = await this.ViewModel.CurrentEditedObvilinAccount.AddUserAsync(newDefinition);
                 addTracking.Dispose();
                 if (newUserId.HasValue) {
                     // Add mode ends only when an ID comes back. On null, the form keeps its values
@@ -104,7 +104,7 @@ namespace Shell {
                 user.ServicePresenceEditorViewModels
                     .Select(s => new DirectoryAccountUserNodePresence(s.ServiceNodeID, (AccountInfoServiceUserPermission)s.Permission))
                     .ToArray());
-            bool? saved = await this.ViewModel.CurrentEditedObvilinAccount.rez(userId, definition, user.DisableTwoFactorAuth);
+            bool? saved = await this.ViewModel.CurrentEditedObvilinAccount.UpdateUserAsync(userId, definition, user.DisableTwoFactorAuth);
             saveTracking.Dispose();
             if (saved == true) {
                 this.ViewModel.SelectedUserViewModel = null;
@@ -280,11 +280,11 @@ namespace Shell {
                 UserViewModel user) {
             return new ObvilinAccountUserEditViewModel(
                 user,
-                base.ViewModel.CurrentEditedObvilinAccount.req(
+                base.ViewModel.CurrentEditedObvilinAccount.GetLicenseGroupPresences(
                     user.UserID),
-                base.ViewModel.CurrentEditedObvilinAccount.rer(
+                base.ViewModel.CurrentEditedObvilinAccount.GetTagPresences(
                     user.UserID),
-                base.ViewModel.CurrentEditedObvilinAccount.ret(
+                base.ViewModel.CurrentEditedObvilinAccount.GetServicePresences(
                     user.UserID),
                 base.ViewModel.CurrentEditedObvilinAccount,
                 () => {},

@@ -152,37 +152,37 @@ internal sealed class EditedAccount
     /// <summary>
     /// A user's licence group presences.
     /// </summary>
-    public IReadOnlyDictionary<Guid, AuthTicket> req(Guid userID)
+    public IReadOnlyDictionary<Guid, AuthTicket> GetLicenseGroupPresences(Guid userID)
         => Presences(info?.LicenseGroupInfos.Select(g => (g.LicenseGroupID, g.LicenseGroupUserPermissions)), userID);
 
     /// <summary>
     /// A user's tag presences.
     /// </summary>
-    public IReadOnlyDictionary<Guid, AuthTicket> rer(Guid userID)
+    public IReadOnlyDictionary<Guid, AuthTicket> GetTagPresences(Guid userID)
         => Presences(info?.TagInfos.Select(t => (t.TagID, t.TagUserPermissions)), userID);
 
     /// <summary>
     /// A user's service presences.
     /// </summary>
-    public IReadOnlyDictionary<Guid, AuthTicket> ret(Guid userID)
+    public IReadOnlyDictionary<Guid, AuthTicket> GetServicePresences(Guid userID)
         => Presences(info?.NodeInfos.Select(n => (n.NodeID, n.NodeUserPermissions)), userID);
 
     /// <summary>
     /// Creates a user; the new user's ID, or null when the directory refused.
     /// </summary>
-    public Task<Guid?> rex(DirectoryAccountUserEditModel user)
+    public Task<Guid?> AddUserAsync(DirectoryAccountUserEditModel user)
         => ChangeAsync(directory!.AccountUserCreate(ticket, accountID, user), id => id.HasValue);
 
     /// <summary>
     /// Deletes a user.
     /// </summary>
-    public Task<bool?> rey(Guid userID)
+    public Task<bool?> RemoveUserAsync(Guid userID)
         => ChangeAsync(directory!.AccountUserDelete(ticket, userID), r => r == true);
 
     /// <summary>
     /// Updates a user; a null password keeps the user's password.
     /// </summary>
-    public Task<bool?> rez(Guid userID, DirectoryAccountUserEditModel user, bool disableTwoFactorAuth)
+    public Task<bool?> UpdateUserAsync(Guid userID, DirectoryAccountUserEditModel user, bool disableTwoFactorAuth)
         => ChangeAsync(directory!.AccountUserUpdate(ticket, userID, user, disableTwoFactorAuth), r => r == true);
 
     public Task<bool?> RemoteUpdateAsync(string accountName, AuthenticationTicketPermissionTieBreakerMode tieBreakerMode)
