@@ -28,7 +28,7 @@ public sealed class TimeService
     /// UTC, or this machine's): the time text, and the zone's offset. The system format is the
     /// culture's; otherwise the console's sortable one, with seconds in the long form.
     /// </summary>
-    internal (string, string) kft(ZonedTimestamp timestamp, TimeReference zone, bool longForm)
+    internal (string, string) FormatTimestamp(ZonedTimestamp timestamp, TimeReference zone, bool longForm)
     {
         var utc = DateTime.SpecifyKind(timestamp.GetTimestamp(), DateTimeKind.Utc);
         DateTime shown;

@@ -50,7 +50,7 @@ namespace Shell
                 {
                     foreach (var zone in new[] { TimeReference.Origin, TimeReference.UTC, TimeReference.Local })
                     {
-                        var (text, offset) = info.Second.kft(info.First, zone, true);
+                        var (text, offset) = info.Second.FormatTimestamp(info.First, zone, true);
                         lines.Children.Add(new TextBlock { Text = ClockFonts.GetFontForZone(zone).Item1 + " " + text + " (" + offset + ")" });
                     }
                 }

@@ -225,7 +225,7 @@ namespace Shell
                 if (timestamp != null)
                 {
                     TimeReference zone = overrideZone ?? settings.TimeZoneToShow;
-                    (string, string) formatted = owner.TimeContext.kft(timestamp, zone, false);
+                    (string, string) formatted = owner.TimeContext.FormatTimestamp(timestamp, zone, false);
 
                     // Skip redrawing when the zone and formatted text match the last render, so
                     // repeated emissions with unchanged values do not touch the runs or republish
