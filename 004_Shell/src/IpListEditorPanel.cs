@@ -76,7 +76,7 @@ public sealed partial class IpListEditorPanel : IPanelDescriptor
         editor.ListRemover = _RemoveIpList2;
         editor.ListOpter = _UpdateIpListOpt;
         control.ViewModel = editor;
-        control.ajhk = _AddRanges;
+        control.AddRanges = _AddRanges;
         _Messages = services.GetMessages();
         // Held weakly so the panel does not keep a closed editor alive; handlers below bail out
         // once the target is collected.

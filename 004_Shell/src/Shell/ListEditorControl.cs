@@ -15,14 +15,14 @@ namespace Shell
     /// <summary>
     /// The IP list editor's view: the lists on the left, the selected list's entries on the right,
     /// the boxes for a new entry below them. "Paste" adds every line of the clipboard that starts
-    /// with a range (the rest of the line is its comment) through ajhk, in one go.
+    /// with a range (the rest of the line is its comment) through AddRanges, in one go.
     /// </summary>
     public sealed class ListEditorControl : ReactiveUserControl<IPListEditorViewModel>
     {
         /// <summary>
         /// Adds many ranges to one list (set by IpListEditorPanel).
         /// </summary>
-        public Action<(Guid ListId, IReadOnlyList<(IPRange Range, string Comment)> Entries)>? ajhk;
+        public Action<(Guid ListId, IReadOnlyList<(IPRange Range, string Comment)> Entries)>? AddRanges;
 
         public ListEditorControl()
         {
@@ -91,7 +91,7 @@ namespace Shell
                 .Select(entry => (entry.Range!, entry.Comment))
                 .ToArray();
             if (ranges.Length > 0)
-                ajhk?.Invoke((list.Id, ranges));
+                AddRanges?.Invoke((list.Id, ranges));
         }
 
         private static Button _Button(string text, string command)
