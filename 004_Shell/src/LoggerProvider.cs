@@ -7,14 +7,14 @@ using Shell;
 /// </summary>
 internal sealed class LoggerProvider : ILoggerFactory
 {
-    private readonly App.AppPaths2 paths;
+    private readonly App.DailyLogWriter logWriter;
 
-    public LoggerProvider(App.AppPaths2 paths)
+    public LoggerProvider(App.DailyLogWriter logWriter)
     {
-        this.paths = paths;
+        this.logWriter = logWriter;
     }
 
-    public ILogger CreateLogger(string categoryName) => new FileLogger(categoryName, paths);
+    public ILogger CreateLogger(string categoryName) => new FileLogger(categoryName, logWriter);
 
     public void AddProvider(ILoggerProvider provider)
     {
@@ -27,12 +27,12 @@ internal sealed class LoggerProvider : ILoggerFactory
     private sealed class FileLogger : ILogger
     {
         private readonly string category;
-        private readonly App.AppPaths2 paths;
+        private readonly App.DailyLogWriter logWriter;
 
-        public FileLogger(string category, App.AppPaths2 paths)
+        public FileLogger(string category, App.DailyLogWriter logWriter)
         {
             this.category = category;
-            this.paths = paths;
+            this.logWriter = logWriter;
         }
 
         public IDisposable? BeginScope<TState>(TState state) where TState : notnull => null;
@@ -41,7 +41,7 @@ internal sealed class LoggerProvider : ILoggerFactory
 
         public void Log<TState>(LogLevel logLevel, EventId eventId, TState state, Exception? exception, Func<TState, Exception?, string> formatter)
         {
-            paths.WriteLine(category + " " + logLevel + " : " + formatter(state, exception) + (exception is null ? string.Empty : " " + exception));
+            logWriter.WriteLine(category + " " + logLevel + " : " + formatter(state, exception) + (exception is null ? string.Empty : " " + exception));
         }
     }
 }

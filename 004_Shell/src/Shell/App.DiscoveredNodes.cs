@@ -26,7 +26,7 @@ namespace Shell
 
         public sealed record NodeIdRecord(Guid NodeGuid);
 
-        internal sealed class AppPaths2
+        internal sealed class DailyLogWriter
         {
             private readonly string tag;
             private (StreamWriter dest, DateTime date)? writer;
@@ -35,7 +35,7 @@ namespace Shell
             private readonly object lock_ = new object();
             private static readonly Action<string> NothingToDo = _ => { };
 
-            public AppPaths2(string tag)
+            public DailyLogWriter(string tag)
             {
                 // The tag becomes the start of a file name. Null or blank gives no prefix, allowed
                 // characters are kept, and anything else is replaced by "#".

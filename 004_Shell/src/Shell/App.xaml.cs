@@ -65,10 +65,10 @@ namespace Shell
         private StorageBundle? storageBundle;
         private NodeIdentity? activeTarget;
         private MainWindow2? dataStore;
-        private AppPaths2 appPaths;
+        private DailyLogWriter appLog;
         private LoggerProvider loggerProvider;
         private NodeKeyContext<NodeIdentity, CertificateKeyProvider> DeviceRegistry;
-        private AppPaths2 logger;
+        private DailyLogWriter logger;
         private System.Threading.Timer refreshTimer;
         private DiscoveredNodesTracker? notifyHub;
         private bool isShellCreated;
@@ -303,12 +303,12 @@ namespace Shell
 
         private void InitializeServices()
         {
-            appPaths = new AppPaths2(StringTable.Lookup(-274367182));
+            appLog = new DailyLogWriter(StringTable.Lookup(-274367182));
             isNonProduction = GetServiceHost().Options?.GetIsSecure() ?? false;
             platformInfo = isNonProduction ? BlipObvilinNetworkEnvironment.Debug : BlipObvilinNetworkEnvironment.Production;
             dataStore = new MainWindow2();
             ExternalLauncher.SetFallbackHandler(ShowErrorMessage);
-            logger = new AppPaths2(null);
+            logger = new DailyLogWriter(null);
             InAppLog.SetInAppLogger(LogPair);
             AppDomain.CurrentDomain.FirstChanceException += OnFirstChanceException;
             AppDomain.CurrentDomain.UnhandledException += OnUnhandledException;
@@ -510,9 +510,9 @@ namespace Shell
 
         internal AppDataStore? Settings => settingsHolder.Value;
 
-        internal static AppPaths2 GetAppPaths()
+        internal static DailyLogWriter GetAppLog()
         {
-            return ((App)System.Windows.Application.Current).appPaths;
+            return ((App)System.Windows.Application.Current).appLog;
         }
 
         internal FolderPath GetPathResolver()
