@@ -25,7 +25,7 @@ internal sealed class EndpointRemovalViewModel
 				EditedAccount? membership=EditedAccount.FromSessions(upgradeService).FirstOrDefault(a=>a.GetAccountId()==group?.GetProductId()&&a.IsSuperuser());
 				if(membership is not null)
 				{
-					membership.SetDirectory(Shell.App.Current().GetAppLogger());
+					membership.SetDirectory(Shell.App.Current().GetDirectoryClient());
 					// The endpoint is removed only when the user confirms with OK; any other
 					// dialog result leaves the membership untouched.
 					if(MessageBoxHelper.Confirm(StringTable.Lookup(-274403283)+knownEndpointViewModel.MajorDetail+StringTable.Lookup(-274403228),StringTable.Lookup(-274402441), StringTable.Lookup(-274402408), StringTable.Lookup(-274413991))==System.Windows.MessageBoxResult.OK)
@@ -33,7 +33,7 @@ internal sealed class EndpointRemovalViewModel
 						// Removal runs before the second membership call, so that call sees the
 						// endpoint already gone.
 						await membership.ForceUnpairNodeAsync(knownEndpointViewModel.NodeID);
-						await membership.LoadAsync(Shell.App.Current().GetAppLogger(), null);
+						await membership.LoadAsync(Shell.App.Current().GetDirectoryClient(), null);
 					}
 				}
 			});

@@ -71,7 +71,7 @@ internal sealed class LoopbackViewModel
     private void OpenSettings()
     {
         var service = this._services.Value;
-        var node = App.Current().GetNotifyHub().GetNodeStream().Value.FirstOrDefault(n => n.NodeID == service?.NodeID);
+        var node = App.Current().GetDiscoveredNodes().GetNodeStream().Value.FirstOrDefault(n => n.NodeID == service?.NodeID);
         if (node != null)
         {
             MessageBus.Current.SendMessage(new App.ValueRecord(node));

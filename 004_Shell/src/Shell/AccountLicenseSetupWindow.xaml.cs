@@ -70,7 +70,7 @@ public sealed partial class AccountLicenseSetupWindow : Window
 
     private void OnAccountPageSelecting(object? a, WizardSelectedPageChangeEventArgs b)
     {
-        loadingIndicator.Initialize(App.Current().GetAppLogger());
+        loadingIndicator.Initialize(App.Current().GetDirectoryClient());
 
         loadingIndicator.Completed = () =>
         {
@@ -485,7 +485,7 @@ public sealed partial class AccountLicenseSetupWindow : Window
             {
                 // Accounts are loaded one after another. An exception here faults the detached
                 // task, and the loaded result is never shown.
-                await editedAccount.LoadAsync(App.Current().GetAppLogger(), null);
+                await editedAccount.LoadAsync(App.Current().GetDirectoryClient(), null);
 
                 context.accounts.Add(new AccountSummary(editedAccount.GetName(), editedAccount.GetLabel(), editedAccount.GetId()));
 

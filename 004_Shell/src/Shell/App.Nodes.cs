@@ -396,7 +396,7 @@ namespace Shell {
                         LoginVerification = new LoginVerificationInfo(info.LoginEmail, info.User?.Discriminant ?? info.Account.Discriminant, label, context.GetId())
                     };
                     var window = new LoginAccountView { ViewModel = viewModel };
-                    window.SetCommandMap(App.Current().GetAppLogger());
+                    window.SetCommandMap(App.Current().GetDirectoryClient());
                     window.Show();
                     // The callback gets a focus action that itself posts to the dispatcher, so it
                     // can be called from any thread.

@@ -58,13 +58,13 @@ namespace Shell
         private async Task StartupAsync()
         {
             await shellReady.Task;
-            serviceInfo = new ServiceInfo(sessionRouter, () => ActiveTarget, GetPathResolver());
+            serviceInfo = new ServiceInfo(directoryClient, () => ActiveTarget, GetPathResolver());
             var store = settingsHolder.Value!;
-            var tracker = new UpgradeService(sessionRouter, store, notificationManager.Identities, availableItems);
+            var tracker = new UpgradeService(directoryClient, store, notificationManager.Identities, availableItems);
             var hub = new NodeHub(EndpointConnectionManager.Shared, platformInfo, tracker, loggingSubject.GetMerged(), LogIfMatch);
             var nodes = new DiscoveredNodesTracker(tracker, hub, base.Dispatcher);
             networkState = hub;
-            notifyHub = nodes;
+            discoveredNodes = nodes;
             rootViewModel.SetEndpointItems(nodes.GetNodeStream());
             activityTracker = tracker;
             nodes.Start();
@@ -115,7 +115,7 @@ namespace Shell
             ActiveTarget = identity;
             if (identity is not null && DeviceRegistry is null)
             {
-                DeviceRegistry = new NodeKeyContext<NodeIdentity, CertificateKeyProvider>(sessionRouter, availableItems.CurrentValue);
+                DeviceRegistry = new NodeKeyContext<NodeIdentity, CertificateKeyProvider>(directoryClient, availableItems.CurrentValue);
                 pendingTargets.Update(DeviceRegistry);
             }
         }

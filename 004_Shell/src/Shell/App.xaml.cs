@@ -59,7 +59,7 @@ namespace Shell
         private ServiceInfo serviceInfo;
         private bool startupScheduled;
         private NodeCertificateManager notificationManager;
-        private RemoteApiClient sessionRouter;
+        private RemoteApiClient directoryClient;
         private IUpgradeService? activityTracker;
         private NodeHub? networkState;
         private StorageBundle? storageBundle;
@@ -70,9 +70,9 @@ namespace Shell
         private NodeKeyContext<NodeIdentity, CertificateKeyProvider> DeviceRegistry;
         private DailyLogWriter logger;
         private System.Threading.Timer refreshTimer;
-        private DiscoveredNodesTracker? notifyHub;
+        private DiscoveredNodesTracker? discoveredNodes;
         private bool isShellCreated;
-        private readonly NodeNameCache settingsStore = new NodeNameCache();
+        private readonly NodeNameCache nodeNameCache = new NodeNameCache();
         private readonly Pipeline pipeline = new Pipeline();
         private Subject<Unit> themeChangedSubject = new Subject<Unit>();
         private MutableCurrentValue<global::ThemeMode> themeModeState = new MutableCurrentValue<global::ThemeMode>(global::ThemeMode.Light, Lifetime.AppLifetime);
@@ -142,9 +142,9 @@ namespace Shell
             timeChangedSubject.Update(Unit.Default);
         }
 
-        internal NodeNameCache GetSettingsStore()
+        internal NodeNameCache GetNodeNameCache()
         {
-            return settingsStore;
+            return nodeNameCache;
         }
 
         /// <summary>
@@ -347,9 +347,9 @@ namespace Shell
             return loggingSubject.GetMerged();
         }
 
-        internal RemoteApiClient GetAppLogger()
+        internal RemoteApiClient GetDirectoryClient()
         {
-            return sessionRouter;
+            return directoryClient;
         }
 
         /// <summary>
@@ -441,8 +441,8 @@ namespace Shell
             loggingFlagsSink = bridge.ApplyLoggingFlags;
             base.Dispatcher.BeginInvoke(new Action(bridge.ApplyTheme));
             ClockFonts.Subscribe(bridge.ApplyTimeSettings, bridge.LoadTimeSettings);
-            sessionRouter = new RemoteApiClient(new JsonHttpTransport(), new StringPair(platformInfo.DirectoryServer, platformInfo.DirectoryServer), loggerProvider.CreateLogger<RemoteApiClient>());
-            var manager = new NodeCertificateManager(loggerProvider.CreateLogger<NodeCertificateManager>(), sessionRouter, bridge.settingsSource);
+            directoryClient = new RemoteApiClient(new JsonHttpTransport(), new StringPair(platformInfo.DirectoryServer, platformInfo.DirectoryServer), loggerProvider.CreateLogger<RemoteApiClient>());
+            var manager = new NodeCertificateManager(loggerProvider.CreateLogger<NodeCertificateManager>(), directoryClient, bridge.settingsSource);
             notificationManager = manager;
             manager.Start();
             notificationManager.Identities.Subscribe(OnIdentityChanged).DisposeWith(subscriptions);
@@ -552,9 +552,9 @@ namespace Shell
                 MessageBoxImage.Warning);
         }
 
-        internal DiscoveredNodesTracker? GetNotifyHub()
+        internal DiscoveredNodesTracker? GetDiscoveredNodes()
         {
-            return notifyHub;
+            return discoveredNodes;
         }
 
         /// <inheritdoc />

@@ -616,7 +616,7 @@ public sealed partial class MainWindow : Window, ITabHeaderResolver
     private void SubscribeToNodes()
     {
         App.Current()
-                  .GetNotifyHub()
+                  .GetDiscoveredNodes()
                   .GetNodeStream()
                   .ObserveOn(this.Dispatcher)
                   .Subscribe(nodes => this._coordinator.UpdateNodes(nodes));

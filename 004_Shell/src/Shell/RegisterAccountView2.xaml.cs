@@ -153,7 +153,7 @@ namespace Shell {
                                 // LoginCompleted is handed on as it stands. The sign-in window
                                 // receives whatever delegate the host assigned, including null.
                                 wd2.SetCloseAction(this.LoginCompleted);
-                                wd2.SetCommandMap(App.Current().GetAppLogger());
+                                wd2.SetCommandMap(App.Current().GetDirectoryClient());
                                 wd2.Show();
 
                                 // The form reset is queued on the dispatcher after a 35 ms delay,
