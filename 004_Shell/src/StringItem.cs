@@ -32,8 +32,7 @@ internal sealed class StringItem : LeafTreeItem, INotifyPropertyChanged
     {
         get
         {
-            var value = observable.Value;
-            return value;
+            return observable.Value;
         }
     }
 }

@@ -83,11 +83,8 @@ namespace Shell {
         /// outcome and is not thrown as an error.
         /// </summary>
         private async Task<DirectoryAccountCreateOutcome?> SubmitRegistrationAsync() {
-            DirectoryAccountCreateResponseModel? awt;
-            DirectoryAccountCreateOutcome? res;
-            awt = await ((new ObvilinRealAccountService((new JsonHttpTransport()), (new StringPair(App.Current().GetPlatform().DirectoryServer, App.Current().GetPlatform().DirectoryServer)), Microsoft.Extensions.Logging.Abstractions.NullLogger.Instance).RegisterAccount((new DirectoryAccountCreateRequestModel(this.ViewModel.Email, this.ViewModel.Password, this.ViewModel.Name)))));
-            res = (awt == null ? default(DirectoryAccountCreateOutcome?) : awt.Outcome);
-            return res;
+            DirectoryAccountCreateResponseModel? response = await new ObvilinRealAccountService(new JsonHttpTransport(), new StringPair(App.Current().GetPlatform().DirectoryServer, App.Current().GetPlatform().DirectoryServer), Microsoft.Extensions.Logging.Abstractions.NullLogger.Instance).RegisterAccount(new DirectoryAccountCreateRequestModel(this.ViewModel.Email, this.ViewModel.Password, this.ViewModel.Name));
+            return response == null ? default(DirectoryAccountCreateOutcome?) : response.Outcome;
         }
 
         private void HandleRegistrationResult(DirectoryAccountCreateOutcome? outcome) {

@@ -365,8 +365,7 @@ namespace Shell
                         .Select((x, i) =>
                         {
                             var (childEligible, childRemaining) = SplitPaths(i, eligible);
-                            var result = this.BuildNode(x, childEligible, childRemaining);
-                            return result;
+                            return this.BuildNode(x, childEligible, childRemaining);
                         })
                         .ToArray();
                     switch (group.Header)

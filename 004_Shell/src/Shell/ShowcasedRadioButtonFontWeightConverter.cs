@@ -16,8 +16,7 @@ public sealed class ShowcasedRadioButtonFontWeightConverter : IValueConverter
             return null;
         else
         {
-            FontWeight result = useBoldFont ? FontWeights.Bold : FontWeights.Normal;
-            return result;
+            return useBoldFont ? FontWeights.Bold : FontWeights.Normal;
         }
     }
 

@@ -150,8 +150,7 @@ namespace Obvilin.Console.Windows.Controls
                             .DisposeWith(disposables);
                         #endregion aggregating
                         #region Requery command
-                        IObservable<bool> canExecute1;
-                        canExecute1 = this
+                        IObservable<bool> canExecute1 = this
                             .WhenAnyValue(_ => _.PreviouslyQueriedDateScope).CombineLatest(_currentScope)
                             .ObserveOn(RxApp.MainThreadScheduler)
                             .Select(_ => _.Item1 != _.Item2 && _.Item2.HasValue);
@@ -483,14 +482,10 @@ namespace Obvilin.Console.Windows.Controls
         {
             bool settingGroupSubnet = this.SettingGroupSubnet;
             bool settingUsernameCaseInsensitive = this.SettingUsernameCaseInsensitive;
-            ViewMode view;
-            view = SettingView;
-            MasterCountKind masterCount;
-            masterCount = SettingMasterCount;
-            MetricKind masterSort;
-            masterSort = SettingMasterSort;
-            DetailSortKind detailSort;
-            detailSort = SettingDetailSort;
+            ViewMode view = SettingView;
+            MasterCountKind masterCount = SettingMasterCount;
+            MetricKind masterSort = SettingMasterSort;
+            DetailSortKind detailSort = SettingDetailSort;
             #region coercion
             IReadOnlyList<ChoiceOption<MasterCountKind>>? masterCountOptions =
                 view switch
