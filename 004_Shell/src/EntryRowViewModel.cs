@@ -64,16 +64,16 @@ public sealed class EntryRowViewModel : ViewModelBase, INotifyPropertyChanged
         // entriesCollection and re-sorts on any item property change.
         SortedView =
             owningView.ForItems<EndpointItemViewModel>()
-                .AddColumn(ColumnKey.Name, skk => skk.EffectiveNameForSortingAndCopying)
-                .AddColumn(ColumnKey.BlockDetail, skk => skk.BlockDetail)
-                .AddColumn(ColumnKey.EngineStatus, skk => skk.EngineStartedLampStatus.Value.GetLampStatus().Text)
-                .AddColumn(ColumnKey.LicenseStatus, skk => skk.LicenseStatusData.Value.BuildDescription())
-                .AddColumn(ColumnKey.OSDetail, skk => skk.OSDetail)
-                .AddColumn(ColumnKey.VersionDetail, skk => skk.VersionDetail)
-                .AddColumn(ColumnKey.IPv4Address, skk => skk.IPv4Address)
-                .AddColumn(ColumnKey.IPv6Address, skk => skk.IPv6Address)
-                .AddColumn(ColumnKey.MachineName, skk => skk.MachineName)
-                .AddColumn(ColumnKey.LampStatus, skk => skk.LampStatus.Value.GetLampStatus().Text)
+                .AddColumn(ColumnKey.Name, row => row.EffectiveNameForSortingAndCopying)
+                .AddColumn(ColumnKey.BlockDetail, row => row.BlockDetail)
+                .AddColumn(ColumnKey.EngineStatus, row => row.EngineStartedLampStatus.Value.GetLampStatus().Text)
+                .AddColumn(ColumnKey.LicenseStatus, row => row.LicenseStatusData.Value.BuildDescription())
+                .AddColumn(ColumnKey.OSDetail, row => row.OSDetail)
+                .AddColumn(ColumnKey.VersionDetail, row => row.VersionDetail)
+                .AddColumn(ColumnKey.IPv4Address, row => row.IPv4Address)
+                .AddColumn(ColumnKey.IPv6Address, row => row.IPv6Address)
+                .AddColumn(ColumnKey.MachineName, row => row.MachineName)
+                .AddColumn(ColumnKey.LampStatus, row => row.LampStatus.Value.GetLampStatus().Text)
                 .Build(entriesCollection, changes => changes.AutoRefreshOnObservable(ii => ii.WhenAnyPropertyChanged()));
 
         // Cast through object because ConnectionEvent is not statically known to implement

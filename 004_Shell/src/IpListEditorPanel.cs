@@ -101,10 +101,10 @@ public sealed partial class IpListEditorPanel : IPanelDescriptor
             return;
         if (spec.NewText.Count > 1)
         {
-            Window cta = Window.GetWindow(control);
+            Window ownerWindow = Window.GetWindow(control);
             // The confirmation quotes at most three texts and appends an ellipsis when more exist,
             // e.g. five texts show three plus ", ...".
-            if (MessageBoxHelper.Show(cta, $"Are you sure you want to change {CountExtensions.FormatCount(spec.EntryIds.Count, "entry", StringTable.Lookup(-274413736), null)} to '{string.Join(", ", spec.NewText.Take(3))}{(spec.NewText.Count > 3 ? ", ..." : string.Empty)}'?", StringTable.Lookup(-274414303), MessageBoxButton.YesNo) == MessageBoxResult.No)
+            if (MessageBoxHelper.Show(ownerWindow, $"Are you sure you want to change {CountExtensions.FormatCount(spec.EntryIds.Count, "entry", StringTable.Lookup(-274413736), null)} to '{string.Join(", ", spec.NewText.Take(3))}{(spec.NewText.Count > 3 ? ", ..." : string.Empty)}'?", StringTable.Lookup(-274414303), MessageBoxButton.YesNo) == MessageBoxResult.No)
                 return;
         }
         string newText = spec.NewText.First();

@@ -452,12 +452,12 @@ namespace Shell
             // AllDetectorTypeModels. Otherwise the click shows nothing.
             if (ViewModel!.AllDetectorTypeModels.TryGetValue(obs.Observation.ObservationTypeIdentifier, out var det))
             {
-                var dcv = new BlipDetailView();
-                dcv.SetContext(this.IPInfoContext);
-                dcv.Observation = obs.Observation;
-                dcv.FriendlyDetectorType = det;
+                var detailView = new BlipDetailView();
+                detailView.SetContext(this.IPInfoContext);
+                detailView.Observation = obs.Observation;
+                detailView.FriendlyDetectorType = det;
 
-                pop.Child = dcv;
+                pop.Child = detailView;
 
                 pop.IsOpen = true;
             }

@@ -160,17 +160,17 @@ namespace Shell
                             case DirectoryAccountLoginOutcome.ErrorAccountNotActivated:
                                 if (showMessages)
                                 {
-                                    var wpw = new ResetPasswordRequestView();
+                                    var resetView = new ResetPasswordRequestView();
                                     // The message is shown first, and the reset window opens after
                                     // it, owned by this window and prefilled with the typed email.
                                     MessageBoxHelper.Show(window, "Login requires a password change with stronger password.", "Error", MessageBoxButton.OK, MessageBoxImage.Error);
-                                    wpw.Owner = Window.GetWindow(this);
-                                    wpw.WindowStartupLocation = WindowStartupLocation.CenterOwner;
-                                    wpw.ViewModel.Email = this.ViewModel.Email;
+                                    resetView.Owner = Window.GetWindow(this);
+                                    resetView.WindowStartupLocation = WindowStartupLocation.CenterOwner;
+                                    resetView.ViewModel.Email = this.ViewModel.Email;
                                     // The reset window closes itself only on Sent or
                                     // RequestNotSent. Any other result leaves it open.
-                                    wpw.ViewModel.WhenDoneAction = o => { if (o == WhenDoneResult.Sent || o == WhenDoneResult.RequestNotSent) { wpw.Close(); } };
-                                    wpw.Show();
+                                    resetView.ViewModel.WhenDoneAction = o => { if (o == WhenDoneResult.Sent || o == WhenDoneResult.RequestNotSent) { resetView.Close(); } };
+                                    resetView.Show();
                                 }
                                 break;
                         }

@@ -34,7 +34,7 @@ namespace Shell {
             {
                 Action<bool> act;
 
-                IDisposable? pfc = null;
+                IDisposable? busyTracking = null;
 
                 this.InitializeComponent();
 
@@ -52,11 +52,11 @@ namespace Shell {
                 // handle at a time.
                 act = (isFocused) => {
                     if (isFocused) {
-                        pfc = this.viewBinder.TrackItem($"", default(TrackingKind), null);
+                        busyTracking = this.viewBinder.TrackItem($"", default(TrackingKind), null);
                     }
                     else {
-                        pfc?.Dispose();
-                        pfc = null;
+                        busyTracking?.Dispose();
+                        busyTracking = null;
                     }
                 };
 
@@ -139,31 +139,31 @@ namespace Shell {
                                 // the provider.
                                 provider.Remove(invite);
 
-                                LoginAccountView? wd2 = new LoginAccountView();
+                                LoginAccountView? loginView = new LoginAccountView();
 
                                 // The sign-in window gets an owner only when OwnerWindow is set,
                                 // with no fallback like the one used for the confirmation window.
                                 if ((null != this.OwnerWindow)) {
-                                    wd2.Owner = this.OwnerWindow;
+                                    loginView.Owner = this.OwnerWindow;
                                 }
 
                                 // LoginCompleted is handed on as it stands. The sign-in window
                                 // receives whatever delegate the host assigned, including null.
-                                wd2.SetCloseAction(this.LoginCompleted);
-                                wd2.SetCommandMap(App.Current().GetDirectoryClient());
-                                wd2.Show();
+                                loginView.SetCloseAction(this.LoginCompleted);
+                                loginView.SetCommandMap(App.Current().GetDirectoryClient());
+                                loginView.Show();
 
                                 // The form reset is queued on the dispatcher after a 35 ms delay,
                                 // so it runs after Show and after the Email and Password
                                 // assignments below have already executed.
                                 _ = this.Dispatcher.BeginInvoke(new Func<Task>(async () => {
                                     await Task.Delay(TimeSpan.FromMilliseconds(35));
-                                    wd2.ResetForm();
+                                    loginView.ResetForm();
                                 }))
                                 ;
 
-                                wd2.ViewModel.Email = email;
-                                wd2.ViewModel.Password = password;
+                                loginView.ViewModel.Email = email;
+                                loginView.ViewModel.Password = password;
                             }
                         };
 
