@@ -13,14 +13,14 @@ public sealed class DependencyHub : IEquatable<DependencyHub>
     private Root root;
     private ObservationRegistry options;
     private PeerFilterManager ipInfoContext;
-    private DetectorNameResolver log;
+    private DetectorNameResolver detectorNames;
 
-    public DependencyHub(Root root, ObservationRegistry options, PeerFilterManager ipInfoContext, DetectorNameResolver log)
+    public DependencyHub(Root root, ObservationRegistry options, PeerFilterManager ipInfoContext, DetectorNameResolver detectorNames)
     {
         this.root = root;
         this.options = options;
         this.ipInfoContext = ipInfoContext;
-        this.log = log;
+        this.detectorNames = detectorNames;
     }
 
     /// <summary>
@@ -32,7 +32,7 @@ public sealed class DependencyHub : IEquatable<DependencyHub>
         root = other.root;
         options = other.options;
         ipInfoContext = other.ipInfoContext;
-        log = other.log;
+        detectorNames = other.detectorNames;
     }
 
     protected Type EqualityContract()
@@ -66,14 +66,14 @@ public sealed class DependencyHub : IEquatable<DependencyHub>
         set { ipInfoContext = value; }
     }
 
-    public DetectorNameResolver GetLog()
+    public DetectorNameResolver GetDetectorNames()
     {
-        return log;
+        return detectorNames;
     }
 
-    public void SetLog(DetectorNameResolver value)
+    public void SetDetectorNames(DetectorNameResolver value)
     {
-        log = value;
+        detectorNames = value;
     }
 
     public override string ToString()
@@ -101,7 +101,7 @@ public sealed class DependencyHub : IEquatable<DependencyHub>
         builder.Append(StringTable.Lookup(-274431520));
         builder.Append((object)IPInfoContext);
         builder.Append(StringTable.Lookup(-274431408));
-        builder.Append((object)GetLog());
+        builder.Append((object)GetDetectorNames());
         return true;
     }
 
@@ -124,7 +124,7 @@ public sealed class DependencyHub : IEquatable<DependencyHub>
         hash = hash * -1521134295 + EqualityComparer<Root>.Default.GetHashCode(root);
         hash = hash * -1521134295 + EqualityComparer<ObservationRegistry>.Default.GetHashCode(options);
         hash = hash * -1521134295 + EqualityComparer<PeerFilterManager>.Default.GetHashCode(ipInfoContext);
-        hash = hash * -1521134295 + EqualityComparer<DetectorNameResolver>.Default.GetHashCode(log);
+        hash = hash * -1521134295 + EqualityComparer<DetectorNameResolver>.Default.GetHashCode(detectorNames);
         return hash;
     }
 
@@ -145,7 +145,7 @@ public sealed class DependencyHub : IEquatable<DependencyHub>
             && EqualityComparer<Root>.Default.Equals(root, other.root)
             && EqualityComparer<ObservationRegistry>.Default.Equals(options, other.options)
             && EqualityComparer<PeerFilterManager>.Default.Equals(ipInfoContext, other.ipInfoContext)
-            && EqualityComparer<DetectorNameResolver>.Default.Equals(log, other.log);
+            && EqualityComparer<DetectorNameResolver>.Default.Equals(detectorNames, other.detectorNames);
     }
 
     public DependencyHub Clone()
@@ -156,11 +156,11 @@ public sealed class DependencyHub : IEquatable<DependencyHub>
     /// <summary>
     /// Outputs follow the constructor's parameter order.
     /// </summary>
-    public void Deconstruct(out Root root, out ObservationRegistry options, out PeerFilterManager ipInfoContext, out DetectorNameResolver log)
+    public void Deconstruct(out Root root, out ObservationRegistry options, out PeerFilterManager ipInfoContext, out DetectorNameResolver detectorNames)
     {
         root = GetRoot();
         options = GetOptions();
         ipInfoContext = IPInfoContext;
-        log = GetLog();
+        detectorNames = GetDetectorNames();
     }
 }

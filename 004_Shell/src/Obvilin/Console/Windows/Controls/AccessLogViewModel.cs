@@ -35,7 +35,7 @@ namespace Obvilin.Console.Windows.Controls
       Endpoint = endpoint;
       Activator = new ViewModelActivator();
       IPInfoContext = rootAndHelpers.Value.IPInfoContext;
-      _translationUtilities = rootAndHelpers.Value.GetLog();
+      _translationUtilities = rootAndHelpers.Value.GetDetectorNames();
 
       _logger.Hush();
 

@@ -77,7 +77,7 @@ namespace Obvilin.Console.Windows.Controls
             // The helpers are read once here so the properties have values before activation.
             // Activation replaces them with each new emission.
             IPInfoContext = rootAndHelpers.Value.IPInfoContext;
-            _translationUtilities = rootAndHelpers.Value.GetLog();
+            _translationUtilities = rootAndHelpers.Value.GetDetectorNames();
             DateOnly today = DateOnly.FromDateTime(DateTime.Today);
             ScopeEndDate = today;
             ScopeBeginDate = today.AddDays(-7);

@@ -39,7 +39,7 @@ public class LiveObservationsViewModel : ReactiveObject, IActivatableViewModel
                 .Subscribe(dependenciesRootAndHelpersSnapshot =>
                 {
                     var root = dependenciesRootAndHelpersSnapshot.GetRoot();
-                    var languageService = dependenciesRootAndHelpersSnapshot.GetLog();
+                    var languageService = dependenciesRootAndHelpersSnapshot.GetDetectorNames();
                 })
                 .DisposeWith(disposables);
 

@@ -38,7 +38,7 @@ namespace Obvilin.Console.Windows.Controls
       this.send = send;
       lifetime.AtEnd(seesSharedBlocksControls.AsObservable().ObserveOn(RxApp.MainThreadScheduler).Subscribe(sees => SeesSharedBlocksControls = sees).Dispose);
       RootModel = new BlipCounter(new ReadOnlyObservableCollection<FontTheme>(groups), lifetime);
-      TranslationUtilities = rootAndHelpers.Value.GetLog();
+      TranslationUtilities = rootAndHelpers.Value.GetDetectorNames();
       CreateItemGroupScope = new MutableCurrentValue<FontTheme?>(null, lifetime);
 
       var subscription = rootAndHelpers.AsObservable().Where(hub => hub != null).Select(hub =>
