@@ -449,7 +449,7 @@ internal sealed partial class IpRangeInfoView : UserControl, IActivatableView
             // observation data.
             AddIP("ip-address", range.StartAddress());
             AddIP("safelist-details", range.EndAddress());
-            AddLabelStringToPanel("ip-range", $"{range.LastValue().ToString(StringTable.Lookup(-274345634))} addresses");
+            AddLabelStringToPanel("ip-range", $"{range.AddressCount().ToString(StringTable.Lookup(-274345634))} addresses");
         }
 
         var pardonInfo = filterManager.GetPardonInfo(range);

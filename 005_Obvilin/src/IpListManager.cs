@@ -1153,9 +1153,9 @@ internal sealed partial class IpListManager
 						}
 						else
 						{
-							BigInteger from = entry.GetRange().AddressCount();
-							BigInteger to = entry.GetRange().FirstValue();
-							BigInteger size = entry.GetRange().LastValue();
+							BigInteger from = entry.GetRange().FirstValue();
+							BigInteger to = entry.GetRange().LastValue();
+							BigInteger size = entry.GetRange().AddressCount();
 							_ranges.Add(from, to, (entry.GetCountryCode(), size));
 						}
 					}

@@ -650,16 +650,16 @@ namespace Obvilin.Common
 		public abstract bool Overlaps(IPRange other);
 
 		/// <summary>
-		/// Returns the total amount of IPs available in the IP range.
-		/// </summary>
-		public abstract BigInteger AddressCount();
-
-		/// <summary>
 		/// The first address as a number, the same scale used by LastValue and AddressCount.
 		/// </summary>
 		public abstract BigInteger FirstValue();
 
 		public abstract BigInteger LastValue();
+
+		/// <summary>
+		/// Returns the total amount of IPs available in the IP range.
+		/// </summary>
+		public abstract BigInteger AddressCount();
 
 		public abstract int CompareTo(IPRange other);
 

@@ -76,12 +76,12 @@ namespace Obvilin.Common
     }
 
     /// <inheritdoc />
-    public override BigInteger AddressCount() => _address.AddressFamily == System.Net.Sockets.AddressFamily.InterNetworkV6 ? IPAddressExtensions.AddressToBigInteger(_address) : IPAddressExtensions.ToUInt32Value(_address);
+    public override BigInteger FirstValue() => _address.AddressFamily == System.Net.Sockets.AddressFamily.InterNetworkV6 ? IPAddressExtensions.AddressToBigInteger(_address) : IPAddressExtensions.ToUInt32Value(_address);
 
     /// <inheritdoc />
-    public override BigInteger FirstValue() => _address.AddressFamily == System.Net.Sockets.AddressFamily.InterNetworkV6 ? IPAddressExtensions.AddressToBigInteger(_address) : IPAddressExtensions.ToUInt32Value(_address);
+    public override BigInteger LastValue() => _address.AddressFamily == System.Net.Sockets.AddressFamily.InterNetworkV6 ? IPAddressExtensions.AddressToBigInteger(_address) : IPAddressExtensions.ToUInt32Value(_address);
     /// <inheritdoc />
-    public override BigInteger LastValue() => BigInteger.One;
+    public override BigInteger AddressCount() => BigInteger.One;
 
     /// <inheritdoc />
     public override int CompareTo(IPRange a)

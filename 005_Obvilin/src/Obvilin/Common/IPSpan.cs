@@ -312,13 +312,13 @@ namespace Obvilin.Common
     }
 
     /// <inheritdoc />
-    public override BigInteger AddressCount() => _minAddress.AddressFamily == System.Net.Sockets.AddressFamily.InterNetworkV6 ? IPAddressExtensions.AddressToBigInteger(_minAddress) : IPAddressExtensions.ToUInt32Value(_minAddress);
+    public override BigInteger FirstValue() => _minAddress.AddressFamily == System.Net.Sockets.AddressFamily.InterNetworkV6 ? IPAddressExtensions.AddressToBigInteger(_minAddress) : IPAddressExtensions.ToUInt32Value(_minAddress);
 
     /// <inheritdoc />
-    public override BigInteger FirstValue() => _maxAddress.AddressFamily == System.Net.Sockets.AddressFamily.InterNetworkV6 ? IPAddressExtensions.AddressToBigInteger(_maxAddress) : IPAddressExtensions.ToUInt32Value(_maxAddress);
+    public override BigInteger LastValue() => _maxAddress.AddressFamily == System.Net.Sockets.AddressFamily.InterNetworkV6 ? IPAddressExtensions.AddressToBigInteger(_maxAddress) : IPAddressExtensions.ToUInt32Value(_maxAddress);
 
     /// <inheritdoc />
-    public override BigInteger LastValue() => FirstValue() - AddressCount() + 1;
+    public override BigInteger AddressCount() => LastValue() - FirstValue() + 1;
 
     /// <inheritdoc />
     public override bool HasAddress(IPAddress a)
