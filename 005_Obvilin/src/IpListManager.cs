@@ -1452,12 +1452,12 @@ internal sealed partial class IpListManager
 
 				foreach (IPRange safeRange in _ranges.Values)
 				{
-					if (!safeRange.ContainsRange(range))
+					if (!safeRange.Overlaps(range))
 					{
 						continue;
 					}
 
-					if (safeRange.Overlaps(range))
+					if (safeRange.ContainsRange(range))
 					{
 						_logger?.LogDebug(StringTable.GetPropertyName(-1584657700));
 						return EmptyRanges;

@@ -640,14 +640,14 @@ namespace Obvilin.Common
 
 		public abstract IReadOnlyList<CidrBlock> ToCidrBlocks();
 
-		public abstract bool ContainsRange(IPRange range);
-
-		public abstract bool HasAddress(IPAddress address);
-
 		/// <summary>
 		/// Returns a value indicating whether the provided range overlaps the current range.
 		/// </summary>
-		public abstract bool Overlaps(IPRange other);
+		public abstract bool Overlaps(IPRange range);
+
+		public abstract bool HasAddress(IPAddress address);
+
+		public abstract bool ContainsRange(IPRange other);
 
 		/// <summary>
 		/// The first address as a number, the same scale used by LastValue and AddressCount.

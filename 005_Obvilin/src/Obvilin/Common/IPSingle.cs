@@ -70,7 +70,7 @@ namespace Obvilin.Common
     }
 
     /// <inheritdoc />
-    public override bool Overlaps(IPRange a)
+    public override bool ContainsRange(IPRange a)
     {
       return AddressComparison.LessOrEqualTo(_address, a.StartAddress()) && AddressComparison.GreaterOrEqualTo(_address, a.EndAddress());
     }
@@ -160,7 +160,7 @@ namespace Obvilin.Common
     }
 
     /// <inheritdoc />
-    public override bool ContainsRange(IPRange a)
+    public override bool Overlaps(IPRange a)
     {
       // Asks the other range whether it holds this address, rather than comparing bounds here.
       return a.ContainsAddress(_address);

@@ -305,7 +305,7 @@ namespace Obvilin.Common
     }
 
     /// <inheritdoc />
-    public override bool Overlaps(IPRange a)
+    public override bool ContainsRange(IPRange a)
     {
       if (AddressComparison.LessOrEqualTo(StartAddress(), a.StartAddress()) && AddressComparison.GreaterOrEqualTo(EndAddress(), a.EndAddress())) { return true; } // Includes equality
       return false;
@@ -330,7 +330,7 @@ namespace Obvilin.Common
     }
 
     /// <inheritdoc />
-    public override bool ContainsRange(IPRange a)
+    public override bool Overlaps(IPRange a)
     {
       var otherMin = a.StartAddress();
       var otherMax = a.EndAddress();
