@@ -13,8 +13,6 @@ public sealed class AddressComparer : IComparer<IPAddress>, IEqualityComparer<IP
 
     public static AddressComparer Sorted() => instance;
 
-    public static AddressComparer gau() => instance;
-
     public int Compare(IPAddress x, IPAddress y)
     {
         if (ReferenceEquals(x, y))

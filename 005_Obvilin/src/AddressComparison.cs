@@ -12,10 +12,4 @@ public static class AddressComparison
     public static bool GreaterThan(IPAddress a, IPAddress b) => AddressComparer.GetInstance().Compare(a, b) > 0;
 
     public static bool GreaterOrEqualTo(IPAddress a, IPAddress b) => AddressComparer.GetInstance().Compare(a, b) >= 0;
-
-    public static bool uee(IPAddress a, IPAddress b) => LessThan(a, b);
-
-    public static bool uef(IPAddress a, IPAddress b) => LessOrEqualTo(a, b);
-
-    public static bool ueg(IPAddress a, IPAddress b) => GreaterThan(a, b);
 }

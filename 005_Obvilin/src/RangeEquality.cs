@@ -14,8 +14,6 @@ public sealed class RangeEquality : IEqualityComparer<IPRange>
 
     public static RangeEquality GetInstance() => instance;
 
-    public static RangeEquality ugi() => instance;
-
     public bool Equals(IPRange x, IPRange y)
     {
         if (ReferenceEquals(x, y))

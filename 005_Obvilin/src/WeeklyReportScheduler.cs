@@ -620,7 +620,7 @@ internal sealed partial class WeeklyReportScheduler
         var groupedFilings = filingsOnDay
             .GroupBy(fi => WeeklyReportScheduler.ParseHostAddress(fi.GetLabel()))
             .Where(gr => gr.Key != null)
-            .OrderBy(gr => gr.Key, AddressComparer.gau());
+            .OrderBy(gr => gr.Key, AddressComparer.Sorted());
 
         List<(DateTime filingTime, IPAddress ipAddress)> allSortedEvents = new();
 

@@ -216,7 +216,7 @@ namespace Obvilin.Common
 
 			// This check comes after the equality test, so a range of one address never reaches
 			// it.
-			if (AddressComparison.uee(last, first))
+			if (AddressComparison.LessThan(last, first))
 				return null;
 
 			return new IPSpan(first, last);
@@ -369,9 +369,9 @@ namespace Obvilin.Common
 			return new IPSpan(network, broadcast);
 		}
 
-		public static bool operator ==(IPRange a, IPRange b) => RangeEquality.ugi().Equals(a, b);
+		public static bool operator ==(IPRange a, IPRange b) => RangeEquality.GetInstance().Equals(a, b);
 
-		public static bool operator !=(IPRange a, IPRange b) => !RangeEquality.ugi().Equals(a, b);
+		public static bool operator !=(IPRange a, IPRange b) => !RangeEquality.GetInstance().Equals(a, b);
 
 		public static bool operator <(IPRange a, IPRange b) => IpRangeComparer.GetInstance().Compare(a, b) < 0;
 
@@ -397,11 +397,11 @@ namespace Obvilin.Common
 				// i is left where it is while merging, so a chain of several ranges collapses into
 				// one entry. The Count check stops the loop after the last neighbour has been
 				// removed.
-				while (i != orderedList.Count - 1 && AddressComparison.uef(orderedList[i + 1].StartAddress(), IPAddressExtensions.Next(orderedList[i].EndAddress())))
+				while (i != orderedList.Count - 1 && AddressComparison.LessOrEqualTo(orderedList[i + 1].StartAddress(), IPAddressExtensions.Next(orderedList[i].EndAddress())))
 				{
 					// The merged span takes the start of the earlier range and the later of the
 					// two ends.
-					orderedList[i] = new IPSpan(orderedList[i].StartAddress(), AddressComparison.ueg(orderedList[i].EndAddress(), orderedList[i + 1].EndAddress()) ? orderedList[i].EndAddress() : orderedList[i + 1].EndAddress());
+					orderedList[i] = new IPSpan(orderedList[i].StartAddress(), AddressComparison.GreaterThan(orderedList[i].EndAddress(), orderedList[i + 1].EndAddress()) ? orderedList[i].EndAddress() : orderedList[i + 1].EndAddress());
 					orderedList.RemoveAt(i + 1);
 				}
 			}
@@ -471,7 +471,7 @@ namespace Obvilin.Common
 			if (lastAddress == null)
 				return null;
 
-			if (AddressComparison.ueg(firstAddress, lastAddress))
+			if (AddressComparison.GreaterThan(firstAddress, lastAddress))
 				return null;
 
 			return new IPSpan(firstAddress, lastAddress);
@@ -525,7 +525,7 @@ namespace Obvilin.Common
 				if (firstAddress.AddressFamily != lastAddress.AddressFamily)
 					return ParseOutcome.InvalidRange;
 
-				if (AddressComparison.ueg(firstAddress, lastAddress))
+				if (AddressComparison.GreaterThan(firstAddress, lastAddress))
 					return ParseOutcome.InvalidRange;
 
 				parsedRange = new IPSpan(firstAddress, lastAddress);
