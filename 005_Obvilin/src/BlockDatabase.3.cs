@@ -119,7 +119,7 @@ internal sealed partial class BlockDatabase
             {
                 // Blocks whose end is not later than this moment count as expired and are
                 // excluded.
-                var now = uho(clock.__n2136ea4665882abcb9b9d6ea());
+                var now = uho(clock.GetUtcTime());
 
                 // Only the current row counts: the expiry column must still be null, and the end
                 // value must be after now.
@@ -224,7 +224,7 @@ internal sealed partial class BlockDatabase
                 var totalTiming = timing.StartChild(StringTable.GetPropertyName(-1584614629));
                 var queryTiming = totalTiming.StartChild(StringTable.GetPropertyName(-1584614659));
                 var timer = ElapsedTimer.StartNew();
-                var now = uho(clock.__n2136ea4665882abcb9b9d6ea());
+                var now = uho(clock.GetUtcTime());
                 var transactionTiming = queryTiming.StartChild(StringTable.GetPropertyName(-1584614669));
                 using (var transaction = GetOrStartTransaction(StringTable.GetPropertyName(-1584614629), 4233, StringTable.GetPropertyName(-1584643858)))
                 {

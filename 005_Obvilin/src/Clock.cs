@@ -17,8 +17,6 @@ internal interface Clock
 
     DateTime GetUtcNow() => GetUtcTime();
 
-    DateTime __n2136ea4665882abcb9b9d6ea() => GetUtcTime();
-
     void Schedule(DateTime dueTime, Action action, string description) => RunWhenDue(dueTime, action, description);
 
     void ScheduleAt(DateTime dueTime, Action action, string description) => RunWhenDue(dueTime, action, description);

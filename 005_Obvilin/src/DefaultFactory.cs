@@ -3,7 +3,7 @@ public sealed class DefaultFactory {
 	}
 
 	/// <summary>
-	/// Every call goes to Factory.men, so whether the provider is new or shared is decided there.
+	/// Every call goes to Factory.GetShared, so whether the provider is new or shared is decided there.
 	/// </summary>
-	public IProvider2 CreateDefault() => Factory.men();
+	public IProvider2 CreateDefault() => Factory.GetShared();
 }

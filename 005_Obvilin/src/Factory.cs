@@ -7,7 +7,7 @@ internal sealed class Factory : IProvider2
 {
     private static readonly Factory shared = new Factory();
 
-    public static IProvider2 men() => shared;
+    public static IProvider2 GetShared() => shared;
 
     public IReadOnlyList<IBaseQueryable> GetEntries() => ObjectRegistry.GetAll();
 }

@@ -22,12 +22,10 @@ internal sealed class GitContext
 
     public static GitContext Current() => current;
 
-    public static GitContext lio() => current;
-
     /// <summary>
     /// The port to listen on, or null for the default.
     /// </summary>
-    public int? __ndf312adc49fd4a525c90afbd() => listenPort;
+    public int? GetListenPort() => listenPort;
 
     public BlockingSpecialMode GetBlockingMode() => blockingMode;
 

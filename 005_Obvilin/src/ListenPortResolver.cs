@@ -12,7 +12,7 @@ internal static class ListenPortResolver
     public static int GetListenPort()
     {
         // A null result means no port was configured.
-        var port = GitContext.lio().__ndf312adc49fd4a525c90afbd();
+        var port = GitContext.Current().GetListenPort();
         // Falls back to 8776 when no port is configured.
         return port ?? 8776;
     }
