@@ -18,8 +18,6 @@ internal sealed class AppConfig
 
     public string GetPath() => GetFullPath();
 
-    public string scc() => GetFullPath();
-
     public FolderPath GetFolder() => folder;
 
     public string GetFileName() => fileName;

@@ -56,7 +56,7 @@ internal sealed partial class ConditionConverter
         string fieldName = dot < 0 ? kind : path.Substring(dot + 1);
         var detector = detectors.FirstOrDefault(known => known.GetName() == detectorName);
         var field = detector?.GetFields().FirstOrDefault(item => item.GetIdentifier() == fieldName);
-        return field?.__n05d5a646a1f1a986307df5ea(detector.GetNames());
+        return field?.ToFilterSource(detector.GetNames());
     }
 
     internal ObservationBuffer GetObservationBuffer() => observationBuffer;

@@ -149,7 +149,7 @@ public readonly struct AccountItem
     /// <summary>
     /// The time this value holds, or the default time when it holds none.
     /// </summary>
-    public DateTime llh() => timeValue ?? default;
+    public DateTime GetTimeOrDefault() => timeValue ?? default;
 
     public override string ToString()
     {
@@ -244,7 +244,7 @@ public sealed class DefaultCalendar : IFilterSource
 
     public static DefaultCalendar GetDefault() => observedAt;
 
-    public static DefaultCalendar gdl() => observedAt;
+    public static DefaultCalendar GetObservedAt() => observedAt;
 
     public string GetName() => name;
 
@@ -295,7 +295,7 @@ public sealed class EvaluationRequest : Rule
 
     public override bool Matches(IObservationView daemon)
     {
-        return RuleEvaluator.tfn(daemon.ResolveValue(source), comparison, target, source, flags, caller);
+        return RuleEvaluator.Evaluate(daemon.ResolveValue(source), comparison, target, source, flags, caller);
     }
 
     public override ConditionComponentMsgPack ToNode()
@@ -331,7 +331,7 @@ public sealed class EvaluationRequest : Rule
 /// </summary>
 internal static class RuleEvaluator
 {
-    public static bool tfn(AccountItem current, ComparisonOperator comparison, AccountItem target, IFilterSource source, FilterFlags flags, CallerContext caller)
+    public static bool Evaluate(AccountItem current, ComparisonOperator comparison, AccountItem target, IFilterSource source, FilterFlags flags, CallerContext caller)
     {
         bool result = Compare(current, comparison, target, flags, caller);
         return flags.HasFlag(FilterFlags.Invert) ? !result : result;

@@ -61,8 +61,6 @@ public sealed class ConfigItem
 
     public string GetIdentifier() => identifier;
 
-    public string ykc() => identifier;
-
     public string GetName() => identifier;
 
     public ValueKind GetValueType() => valueType;
@@ -97,7 +95,7 @@ public sealed class ConfigItem
     /// <summary>
     /// The field of the given detector, as a field conditions can read.
     /// </summary>
-    public IFilterSource __n05d5a646a1f1a986307df5ea(NamePair detector)
+    public IFilterSource ToFilterSource(NamePair detector)
     {
         switch (valueType)
         {

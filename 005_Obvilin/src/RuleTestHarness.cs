@@ -24,45 +24,45 @@ public static partial class RuleTestHarness {
             // The two timestamps sit one second on either side of 14:00:00 UTC on the same date.
             // They pin where the day-of-week rule switches from true to false.
             AccountItem before = new AccountItem(null, MakeUtcDate(2021, 8, 27, 13, 59, 59));
-            context.SetNow(before.llh());
+            context.SetNow(before.GetTimeOrDefault());
             // The same rule is evaluated under two caller tags at the same instant, and both must
             // match.
-            context.ExpectTrue(context.EvaluateRule(before, ComparisonOperator.MultiIsOneOf, new AccountItem(new ValueSet(ImmutableHashSet<long>.Empty.Add(5L))), DefaultCalendar.gdl(), FilterFlags.TypeSpecific1, new ContextTag("HighSetting")), string.Format("DayOfWeek is actually [{0}], because 13:59 of 27/08/2021 is a Saturday (6).", before));
-            context.ExpectTrue(context.EvaluateRule(before, ComparisonOperator.MultiIsOneOf, new AccountItem(new ValueSet(ImmutableHashSet<long>.Empty.Add(5L))), DefaultCalendar.gdl(), FilterFlags.TypeSpecific1, new ContextTag("TestAction")), string.Format("DayOfWeek shouldn't be changed for time-zone reasons, DayOfWeek is actually [{0}], because 13:59 of 27/08/2021 is a Saturday (6).", before));
+            context.ExpectTrue(context.EvaluateRule(before, ComparisonOperator.MultiIsOneOf, new AccountItem(new ValueSet(ImmutableHashSet<long>.Empty.Add(5L))), DefaultCalendar.GetObservedAt(), FilterFlags.TypeSpecific1, new ContextTag("HighSetting")), string.Format("DayOfWeek is actually [{0}], because 13:59 of 27/08/2021 is a Saturday (6).", before));
+            context.ExpectTrue(context.EvaluateRule(before, ComparisonOperator.MultiIsOneOf, new AccountItem(new ValueSet(ImmutableHashSet<long>.Empty.Add(5L))), DefaultCalendar.GetObservedAt(), FilterFlags.TypeSpecific1, new ContextTag("TestAction")), string.Format("DayOfWeek shouldn't be changed for time-zone reasons, DayOfWeek is actually [{0}], because 13:59 of 27/08/2021 is a Saturday (6).", before));
             AccountItem after = new AccountItem(null, MakeUtcDate(2021, 8, 27, 14, 00, 01));
-            context.SetNow(after.llh());
-            context.ExpectFalse(context.EvaluateRule(after, ComparisonOperator.MultiIsOneOf, new AccountItem(new ValueSet(ImmutableHashSet<long>.Empty.Add(5L))), DefaultCalendar.gdl(), FilterFlags.TypeSpecific1, new ContextTag("TestAction")), string.Format("DayOfWeek shouldn't be changed for time-zone reasons, DayOfWeek should be Saturday (6), did you really run this test at [{0}]?", after));
+            context.SetNow(after.GetTimeOrDefault());
+            context.ExpectFalse(context.EvaluateRule(after, ComparisonOperator.MultiIsOneOf, new AccountItem(new ValueSet(ImmutableHashSet<long>.Empty.Add(5L))), DefaultCalendar.GetObservedAt(), FilterFlags.TypeSpecific1, new ContextTag("TestAction")), string.Format("DayOfWeek shouldn't be changed for time-zone reasons, DayOfWeek should be Saturday (6), did you really run this test at [{0}]?", after));
         });
         suite.AddStep("AgeCheck", context => {
             // These times bracket 07:00:00 on the same date. 07:00:01 must match, and 06:59:59
             // must not match under the Speand1Action_17_42 tag.
             AccountItem after = new AccountItem(null, MakeUtcDate(2021, 8, 27, 7, 0, 1));
-            context.SetNow(after.llh());
-            context.ExpectTrue(context.EvaluateRule(after, ComparisonOperator.MultiIsOneOf, new AccountItem(new ValueSet(ImmutableHashSet<long>.Empty.Add(5L))), DefaultCalendar.gdl(), FilterFlags.TypeSpecific1, new ContextTag("HighSetting")), string.Format("DayOfWeek is actually [{0}], because 13:59 of 27/08/2021 is a Saturday (6).", after));
-            context.ExpectTrue(context.EvaluateRule(after, ComparisonOperator.MultiIsOneOf, new AccountItem(new ValueSet(ImmutableHashSet<long>.Empty.Add(5L))), DefaultCalendar.gdl(), FilterFlags.TypeSpecific1, new ContextTag("Speand1Action_17_42")), string.Format("DayOfWeek is actually [{0}], because 13:59 of 27/08/2021 is a Saturday (6).", after));
+            context.SetNow(after.GetTimeOrDefault());
+            context.ExpectTrue(context.EvaluateRule(after, ComparisonOperator.MultiIsOneOf, new AccountItem(new ValueSet(ImmutableHashSet<long>.Empty.Add(5L))), DefaultCalendar.GetObservedAt(), FilterFlags.TypeSpecific1, new ContextTag("HighSetting")), string.Format("DayOfWeek is actually [{0}], because 13:59 of 27/08/2021 is a Saturday (6).", after));
+            context.ExpectTrue(context.EvaluateRule(after, ComparisonOperator.MultiIsOneOf, new AccountItem(new ValueSet(ImmutableHashSet<long>.Empty.Add(5L))), DefaultCalendar.GetObservedAt(), FilterFlags.TypeSpecific1, new ContextTag("Speand1Action_17_42")), string.Format("DayOfWeek is actually [{0}], because 13:59 of 27/08/2021 is a Saturday (6).", after));
             AccountItem before = new AccountItem(null, MakeUtcDate(2021, 8, 27, 6, 59, 59));
-            context.SetNow(before.llh());
-            context.ExpectFalse(context.EvaluateRule(before, ComparisonOperator.MultiIsOneOf, new AccountItem(new ValueSet(ImmutableHashSet<long>.Empty.Add(5L))), DefaultCalendar.gdl(), FilterFlags.TypeSpecific1, new ContextTag("Speand1Action_17_42")), string.Format("DayOfWeek shouldn't be changed for time-zone reasons, DayOfWeek should be Saturday (6), did you really run this test at [{0}]?", before));
+            context.SetNow(before.GetTimeOrDefault());
+            context.ExpectFalse(context.EvaluateRule(before, ComparisonOperator.MultiIsOneOf, new AccountItem(new ValueSet(ImmutableHashSet<long>.Empty.Add(5L))), DefaultCalendar.GetObservedAt(), FilterFlags.TypeSpecific1, new ContextTag("Speand1Action_17_42")), string.Format("DayOfWeek shouldn't be changed for time-zone reasons, DayOfWeek should be Saturday (6), did you really run this test at [{0}]?", before));
         });
         suite.AddStep("TypeCheck1", context => {
             AccountItem before = new AccountItem(null, MakeUtcDate(2021, 6, 30, 13, 59, 59));
-            context.SetNow(before.llh());
-            context.ExpectTrue(context.EvaluateRule(before, ComparisonOperator.MultiIsOneOf, new AccountItem(new ValueSet(ImmutableHashSet<long>.Empty.Add(6L))), DefaultCalendar.gdl(), FilterFlags.TypeSpecific2, new ContextTag("HighSetting")), string.Format("DayOfWeek is actually [{0}], because 13:59 of 30/06/2021 is a Wednesday (3).", before));
-            context.ExpectTrue(context.EvaluateRule(before, ComparisonOperator.MultiIsOneOf, new AccountItem(new ValueSet(ImmutableHashSet<long>.Empty.Add(6L))), DefaultCalendar.gdl(), FilterFlags.TypeSpecific2, new ContextTag("TestAction")), string.Format("DayOfWeek shouldn't be changed for time-zone reasons, DayOfWeek is actually [{0}], because 13:59 of 30/06/2021 is a Wednesday (3).", before));
+            context.SetNow(before.GetTimeOrDefault());
+            context.ExpectTrue(context.EvaluateRule(before, ComparisonOperator.MultiIsOneOf, new AccountItem(new ValueSet(ImmutableHashSet<long>.Empty.Add(6L))), DefaultCalendar.GetObservedAt(), FilterFlags.TypeSpecific2, new ContextTag("HighSetting")), string.Format("DayOfWeek is actually [{0}], because 13:59 of 30/06/2021 is a Wednesday (3).", before));
+            context.ExpectTrue(context.EvaluateRule(before, ComparisonOperator.MultiIsOneOf, new AccountItem(new ValueSet(ImmutableHashSet<long>.Empty.Add(6L))), DefaultCalendar.GetObservedAt(), FilterFlags.TypeSpecific2, new ContextTag("TestAction")), string.Format("DayOfWeek shouldn't be changed for time-zone reasons, DayOfWeek is actually [{0}], because 13:59 of 30/06/2021 is a Wednesday (3).", before));
             AccountItem after = new AccountItem(null, MakeUtcDate(2021, 6, 30, 14, 00, 01));
-            context.SetNow(after.llh());
-            context.ExpectFalse(context.EvaluateRule(after, ComparisonOperator.MultiIsOneOf, new AccountItem(new ValueSet(ImmutableHashSet<long>.Empty.Add(6L))), DefaultCalendar.gdl(), FilterFlags.TypeSpecific2, new ContextTag("TestAction")), string.Format("DayOfWeek shouldn't be changed for time-zone reasons, DayOfWeek should be Wednesday (3), did you really run this test at [{0}]?", after));
+            context.SetNow(after.GetTimeOrDefault());
+            context.ExpectFalse(context.EvaluateRule(after, ComparisonOperator.MultiIsOneOf, new AccountItem(new ValueSet(ImmutableHashSet<long>.Empty.Add(6L))), DefaultCalendar.GetObservedAt(), FilterFlags.TypeSpecific2, new ContextTag("TestAction")), string.Format("DayOfWeek shouldn't be changed for time-zone reasons, DayOfWeek should be Wednesday (3), did you really run this test at [{0}]?", after));
         });
         suite.AddStep("TypeCheck2", context => {
             // Exactly 07:00:00 counts as matching, while 06:59:59 does not, so the lower boundary
             // is inclusive.
             AccountItem after = new AccountItem(null, MakeUtcDate(2021, 6, 1, 7, 0, 0));
-            context.SetNow(after.llh());
-            context.ExpectTrue(context.EvaluateRule(after, ComparisonOperator.MultiIsOneOf, new AccountItem(new ValueSet(ImmutableHashSet<long>.Empty.Add(6L))), DefaultCalendar.gdl(), FilterFlags.TypeSpecific2, new ContextTag("HighSetting")), string.Format("DayOfWeek is actually [{0}], because 13:59 of 30/06/2021 is a Wednesday (3).", after));
-            context.ExpectTrue(context.EvaluateRule(after, ComparisonOperator.MultiIsOneOf, new AccountItem(new ValueSet(ImmutableHashSet<long>.Empty.Add(6L))), DefaultCalendar.gdl(), FilterFlags.TypeSpecific2, new ContextTag("Speand1Action_17_42")), string.Format("DayOfWeek shouldn't be changed for time-zone reasons, DayOfWeek is actually [{0}], because 13:59 of 01/06/2021 is a Tuesday (3).", after));
+            context.SetNow(after.GetTimeOrDefault());
+            context.ExpectTrue(context.EvaluateRule(after, ComparisonOperator.MultiIsOneOf, new AccountItem(new ValueSet(ImmutableHashSet<long>.Empty.Add(6L))), DefaultCalendar.GetObservedAt(), FilterFlags.TypeSpecific2, new ContextTag("HighSetting")), string.Format("DayOfWeek is actually [{0}], because 13:59 of 30/06/2021 is a Wednesday (3).", after));
+            context.ExpectTrue(context.EvaluateRule(after, ComparisonOperator.MultiIsOneOf, new AccountItem(new ValueSet(ImmutableHashSet<long>.Empty.Add(6L))), DefaultCalendar.GetObservedAt(), FilterFlags.TypeSpecific2, new ContextTag("Speand1Action_17_42")), string.Format("DayOfWeek shouldn't be changed for time-zone reasons, DayOfWeek is actually [{0}], because 13:59 of 01/06/2021 is a Tuesday (3).", after));
             AccountItem before = new AccountItem(null, MakeUtcDate(2021, 6, 1, 6, 59, 59));
-            context.SetNow(before.llh());
-            context.ExpectFalse(context.EvaluateRule(before, ComparisonOperator.MultiIsOneOf, new AccountItem(new ValueSet(ImmutableHashSet<long>.Empty.Add(6L))), DefaultCalendar.gdl(), FilterFlags.TypeSpecific2, new ContextTag("Speand1Action_17_42")), string.Format("DayOfWeek shouldn't be changed for time-zone reasons, DayOfWeek should be Wednesday (3), did you really run this test at [{0}]?", before));
+            context.SetNow(before.GetTimeOrDefault());
+            context.ExpectFalse(context.EvaluateRule(before, ComparisonOperator.MultiIsOneOf, new AccountItem(new ValueSet(ImmutableHashSet<long>.Empty.Add(6L))), DefaultCalendar.GetObservedAt(), FilterFlags.TypeSpecific2, new ContextTag("Speand1Action_17_42")), string.Format("DayOfWeek shouldn't be changed for time-zone reasons, DayOfWeek should be Wednesday (3), did you really run this test at [{0}]?", before));
         });
         suite.AddStep("In", context => {
             AccountItem now = new AccountItem(null, MakeUtcDate(2021, 8, 27, 7, 15, 0));
@@ -70,15 +70,15 @@ public static partial class RuleTestHarness {
             // expected to satisfy Equals under FilterFlags.None.
             AccountItem morning = new AccountItem(null, MakeUtcTimestamp(2021, 8, 27, 8, 15, 0));
             AccountItem evening = new AccountItem(null, MakeUtcTimestamp(2021, 8, 27, 17, 15, 0));
-            context.SetNow(now.llh());
-            context.ExpectTrue(context.EvaluateRule(now, ComparisonOperator.Equals, morning, DefaultCalendar.gdl(), FilterFlags.None, new ContextTag("HighSetting")), string.Format("Check failed for CurrentTime [{0}], TargetTime [{1}], Comparison Equals.", now, morning));
-            context.ExpectTrue(context.EvaluateRule(now, ComparisonOperator.Equals, evening, DefaultCalendar.gdl(), FilterFlags.None, new ContextTag("TestAction")), string.Format("Check failed for CurrentTime [{0}], TargetTime [{1}], Comparison Equals.", now, evening));
+            context.SetNow(now.GetTimeOrDefault());
+            context.ExpectTrue(context.EvaluateRule(now, ComparisonOperator.Equals, morning, DefaultCalendar.GetObservedAt(), FilterFlags.None, new ContextTag("HighSetting")), string.Format("Check failed for CurrentTime [{0}], TargetTime [{1}], Comparison Equals.", now, morning));
+            context.ExpectTrue(context.EvaluateRule(now, ComparisonOperator.Equals, evening, DefaultCalendar.GetObservedAt(), FilterFlags.None, new ContextTag("TestAction")), string.Format("Check failed for CurrentTime [{0}], TargetTime [{1}], Comparison Equals.", now, evening));
             // This moves now to an earlier date. The same morning target must then fail Equals and
             // pass LessThan.
             AccountItem earlier = new AccountItem(null, MakeUtcDate(2021, 6, 1, 6, 59, 59));
-            context.SetNow(earlier.llh());
-            context.ExpectFalse(context.EvaluateRule(earlier, ComparisonOperator.Equals, morning, DefaultCalendar.gdl(), FilterFlags.None, new ContextTag("HighSetting")), string.Format("Check failed for CurrentTime [{0}], TargetTime [{1}], Comparison Equals.", earlier, morning));
-            context.ExpectTrue(context.EvaluateRule(earlier, ComparisonOperator.LessThan, morning, DefaultCalendar.gdl(), FilterFlags.None, new ContextTag("HighSetting")), string.Format("Check failed for CurrentTime [{0}], TargetTime [{1}], Comparison LessThan.", earlier, morning));
+            context.SetNow(earlier.GetTimeOrDefault());
+            context.ExpectFalse(context.EvaluateRule(earlier, ComparisonOperator.Equals, morning, DefaultCalendar.GetObservedAt(), FilterFlags.None, new ContextTag("HighSetting")), string.Format("Check failed for CurrentTime [{0}], TargetTime [{1}], Comparison Equals.", earlier, morning));
+            context.ExpectTrue(context.EvaluateRule(earlier, ComparisonOperator.LessThan, morning, DefaultCalendar.GetObservedAt(), FilterFlags.None, new ContextTag("HighSetting")), string.Format("Check failed for CurrentTime [{0}], TargetTime [{1}], Comparison LessThan.", earlier, morning));
         });
         suite.AddStep("In Date", context => {
             AccountItem now = new AccountItem(null, MakeUtcDate(2021, 8, 27, 7, 15, 0));
@@ -88,41 +88,41 @@ public static partial class RuleTestHarness {
             AccountItem sameTime = new AccountItem(null, TimeOfDayFromEpoch(MakeUtcDate(2021, 8, 18, 7, 15, 0)));
             AccountItem earlierTime = new AccountItem(null, TimeOfDayFromEpoch(MakeUtcDate(2021, 8, 18, 7, 3, 0)));
             AccountItem laterTime = new AccountItem(null, TimeOfDayFromEpoch(MakeUtcDate(2021, 8, 18, 7, 58, 0)));
-            context.SetNow(now.llh());
+            context.SetNow(now.GetTimeOrDefault());
             // Under TypeSpecific2, sameDay (midnight on the 27th) must equal now (07:15 on the
             // 27th). Only the date takes part in the comparison, not the time.
             foreach (ComparisonOperator comparison in new[] { ComparisonOperator.Equals, ComparisonOperator.LessThanOrEquals, ComparisonOperator.GreaterThanOrEquals }) {
-                context.ExpectTrue(context.EvaluateRule(now, comparison, sameDay, DefaultCalendar.gdl(), FilterFlags.TypeSpecific2, new ContextTag("HighSetting")), string.Format("Check failed for CurrentTime [{0}], TargetTime [{1}], Comparison {2}.", now, sameDay, comparison));
+                context.ExpectTrue(context.EvaluateRule(now, comparison, sameDay, DefaultCalendar.GetObservedAt(), FilterFlags.TypeSpecific2, new ContextTag("HighSetting")), string.Format("Check failed for CurrentTime [{0}], TargetTime [{1}], Comparison {2}.", now, sameDay, comparison));
                 // For laterDay (the 29th), only LessThanOrEquals of these three operators is true.
                 // Equals and GreaterThanOrEquals must be false.
-                context.Expect(comparison == ComparisonOperator.LessThanOrEquals, context.EvaluateRule(now, comparison, laterDay, DefaultCalendar.gdl(), FilterFlags.TypeSpecific2, new ContextTag("HighSetting")), string.Format("IgnoreDate not respected for CurrentTime [{0}], TargetTime [{1}], Comparison {2}.", now, laterDay, comparison));
+                context.Expect(comparison == ComparisonOperator.LessThanOrEquals, context.EvaluateRule(now, comparison, laterDay, DefaultCalendar.GetObservedAt(), FilterFlags.TypeSpecific2, new ContextTag("HighSetting")), string.Format("IgnoreDate not respected for CurrentTime [{0}], TargetTime [{1}], Comparison {2}.", now, laterDay, comparison));
                 // For earlierDay (the 26th), only GreaterThanOrEquals of these three is true.
-                context.Expect(comparison == ComparisonOperator.GreaterThanOrEquals, context.EvaluateRule(now, comparison, earlierDay, DefaultCalendar.gdl(), FilterFlags.TypeSpecific2, new ContextTag("HighSetting")), string.Format("IgnoreDate not respected for CurrentTime [{0}], TargetTime [{1}], Comparison {2}.", now, earlierDay, comparison));
+                context.Expect(comparison == ComparisonOperator.GreaterThanOrEquals, context.EvaluateRule(now, comparison, earlierDay, DefaultCalendar.GetObservedAt(), FilterFlags.TypeSpecific2, new ContextTag("HighSetting")), string.Format("IgnoreDate not respected for CurrentTime [{0}], TargetTime [{1}], Comparison {2}.", now, earlierDay, comparison));
             }
             // The strict and non-strict "less" operators must agree on days that really differ.
             // Later is true and earlier is false.
             foreach (ComparisonOperator comparison in new[] { ComparisonOperator.LessThan, ComparisonOperator.LessThanOrEquals }) {
-                context.ExpectTrue(context.EvaluateRule(now, comparison, laterDay, DefaultCalendar.gdl(), FilterFlags.TypeSpecific2, new ContextTag("HighSetting")), string.Format("Check failed for CurrentTime [{0}], TargetTime [{1}], Comparison {2}.", now, laterDay, comparison));
-                context.ExpectFalse(context.EvaluateRule(now, comparison, earlierDay, DefaultCalendar.gdl(), FilterFlags.TypeSpecific2, new ContextTag("HighSetting")), string.Format("IgnoreDate not respected for CurrentTime [{0}], TargetTime [{1}], Comparison {2}.", now, earlierDay, comparison));
+                context.ExpectTrue(context.EvaluateRule(now, comparison, laterDay, DefaultCalendar.GetObservedAt(), FilterFlags.TypeSpecific2, new ContextTag("HighSetting")), string.Format("Check failed for CurrentTime [{0}], TargetTime [{1}], Comparison {2}.", now, laterDay, comparison));
+                context.ExpectFalse(context.EvaluateRule(now, comparison, earlierDay, DefaultCalendar.GetObservedAt(), FilterFlags.TypeSpecific2, new ContextTag("HighSetting")), string.Format("IgnoreDate not respected for CurrentTime [{0}], TargetTime [{1}], Comparison {2}.", now, earlierDay, comparison));
             }
             // This is the mirror of the previous loop: "greater" holds only against the earlier
             // day.
             foreach (ComparisonOperator comparison in new[] { ComparisonOperator.GreaterThan, ComparisonOperator.GreaterThanOrEquals }) {
-                context.ExpectFalse(context.EvaluateRule(now, comparison, laterDay, DefaultCalendar.gdl(), FilterFlags.TypeSpecific2, new ContextTag("HighSetting")), string.Format("Check failed for CurrentTime [{0}], TargetTime [{1}], Comparison {2}.", now, laterDay, comparison));
-                context.ExpectTrue(context.EvaluateRule(now, comparison, earlierDay, DefaultCalendar.gdl(), FilterFlags.TypeSpecific2, new ContextTag("HighSetting")), string.Format("IgnoreDate not respected for CurrentTime [{0}], TargetTime [{1}], Comparison {2}.", now, earlierDay, comparison));
+                context.ExpectFalse(context.EvaluateRule(now, comparison, laterDay, DefaultCalendar.GetObservedAt(), FilterFlags.TypeSpecific2, new ContextTag("HighSetting")), string.Format("Check failed for CurrentTime [{0}], TargetTime [{1}], Comparison {2}.", now, laterDay, comparison));
+                context.ExpectTrue(context.EvaluateRule(now, comparison, earlierDay, DefaultCalendar.GetObservedAt(), FilterFlags.TypeSpecific2, new ContextTag("HighSetting")), string.Format("IgnoreDate not respected for CurrentTime [{0}], TargetTime [{1}], Comparison {2}.", now, earlierDay, comparison));
             }
             // The request here is identical to the next line except for the caller tag. The
             // expected results are opposite, so the tag alone decides whether the date rule
             // matches.
-            context.ExpectTrue(context.EvaluateRule(now, ComparisonOperator.Equals, sameDay, DefaultCalendar.gdl(), FilterFlags.TypeSpecific2, new ContextTag("Speand1Action_17_42")), string.Format("IgnoreDate not respected for CurrentTime [{0}], TargetTime [{1}].", now, sameDay));
-            context.ExpectFalse(context.EvaluateRule(now, ComparisonOperator.Equals, sameDay, DefaultCalendar.gdl(), FilterFlags.TypeSpecific2, new ContextTag("Speand1_2_NotIn_3_4Action")), string.Format("IgnoreDate respected for CurrentTime [{0}], TargetTime [{1}].", now, sameDay));
+            context.ExpectTrue(context.EvaluateRule(now, ComparisonOperator.Equals, sameDay, DefaultCalendar.GetObservedAt(), FilterFlags.TypeSpecific2, new ContextTag("Speand1Action_17_42")), string.Format("IgnoreDate not respected for CurrentTime [{0}], TargetTime [{1}].", now, sameDay));
+            context.ExpectFalse(context.EvaluateRule(now, ComparisonOperator.Equals, sameDay, DefaultCalendar.GetObservedAt(), FilterFlags.TypeSpecific2, new ContextTag("Speand1_2_NotIn_3_4Action")), string.Format("IgnoreDate respected for CurrentTime [{0}], TargetTime [{1}].", now, sameDay));
             // Under TypeSpecific1, the target's 2000-01-01 base date must be ignored. Only the
             // 07:15 time of day is compared, so it equals now.
-            context.ExpectTrue(context.EvaluateRule(now, ComparisonOperator.Equals, sameTime, DefaultCalendar.gdl(), FilterFlags.TypeSpecific1, new ContextTag("HighSetting")), string.Format("Check failed for CurrentTime [{0}], TargetTime [{1}], Comparison Equals, BaseDate different, should be ignored.", now, sameTime));
+            context.ExpectTrue(context.EvaluateRule(now, ComparisonOperator.Equals, sameTime, DefaultCalendar.GetObservedAt(), FilterFlags.TypeSpecific1, new ContextTag("HighSetting")), string.Format("Check failed for CurrentTime [{0}], TargetTime [{1}], Comparison Equals, BaseDate different, should be ignored.", now, sameTime));
             // 07:03 and 07:58 bracket now's 07:15. Being off by minutes in either direction must
             // fail Equals.
-            context.ExpectFalse(context.EvaluateRule(now, ComparisonOperator.Equals, earlierTime, DefaultCalendar.gdl(), FilterFlags.TypeSpecific1, new ContextTag("HighSetting")), string.Format("Check failed for CurrentTime [{0}], TargetTime [{1}], Comparison Equals.", now, earlierTime));
-            context.ExpectFalse(context.EvaluateRule(now, ComparisonOperator.Equals, laterTime, DefaultCalendar.gdl(), FilterFlags.TypeSpecific1, new ContextTag("HighSetting")), string.Format("Check failed for CurrentTime [{0}], TargetTime [{1}], Comparison Equals.", now, laterTime));
+            context.ExpectFalse(context.EvaluateRule(now, ComparisonOperator.Equals, earlierTime, DefaultCalendar.GetObservedAt(), FilterFlags.TypeSpecific1, new ContextTag("HighSetting")), string.Format("Check failed for CurrentTime [{0}], TargetTime [{1}], Comparison Equals.", now, earlierTime));
+            context.ExpectFalse(context.EvaluateRule(now, ComparisonOperator.Equals, laterTime, DefaultCalendar.GetObservedAt(), FilterFlags.TypeSpecific1, new ContextTag("HighSetting")), string.Format("Check failed for CurrentTime [{0}], TargetTime [{1}], Comparison Equals.", now, laterTime));
         });
         suite.AddStep("Failure", context => {
             context.Assert(false, "Failure");
@@ -211,7 +211,7 @@ public static partial class RuleTestHarness {
         }
         public bool EvaluateRule(AccountItem current, ComparisonOperator comparison, AccountItem target, IFilterSource source, FilterFlags flags, CallerContext caller) {
             // The stub bypasses any database and evaluates the rule directly.
-            return RuleEvaluator.tfn(current, comparison, target, source, flags, caller);
+            return RuleEvaluator.Evaluate(current, comparison, target, source, flags, caller);
         }
     }
     private sealed class LogFileWriter {
@@ -223,8 +223,8 @@ public static partial class RuleTestHarness {
             this.config = config;
             // File.OpenWrite creates the file if needed, and otherwise writes from its start
             // without truncating it.
-            stream = File.OpenWrite(config.scc());
-            writer = new StreamWriter(stream, TextEncodings.ubd());
+            stream = File.OpenWrite(config.GetFullPath());
+            writer = new StreamWriter(stream, TextEncodings.Utf8());
         }
         /// <summary>
         /// The lock serialises lines from all loggers that share this writer. Flushing after each
@@ -334,11 +334,11 @@ public static partial class RuleTestHarness {
             }
             public IFilterSource FindSiteRule(string siteName, string ruleName) {
                 if (ruleSet.mfa().GetFirst() == siteName) {
-                    // Items are searched in the rule set's order, and the first one whose ykc
+                    // Items are searched in the rule set's order, and the first one whose GetIdentifier
                     // equals ruleName wins. Null comes back for an unknown site or rule.
                     foreach (ConfigItem item in ruleSet.mey()) {
-                        if (item.ykc() == ruleName) {
-                            return item.__n05d5a646a1f1a986307df5ea(ruleSet.mfa());
+                        if (item.GetIdentifier() == ruleName) {
+                            return item.ToFilterSource(ruleSet.mfa());
                         }
                     }
                 }

@@ -14,6 +14,4 @@ internal static class TextEncodings
     public static Encoding GetDefault() => utf8;
 
     public static Encoding GetEncoding() => utf8;
-
-    public static Encoding ubd() => utf8;
 }
