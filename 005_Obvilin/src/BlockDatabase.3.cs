@@ -119,7 +119,7 @@ internal sealed partial class BlockDatabase
             {
                 // Blocks whose end is not later than this moment count as expired and are
                 // excluded.
-                var now = uho(clock.GetUtcTime());
+                var now = ToDbTime(clock.GetUtcTime());
 
                 // Only the current row counts: the expiry column must still be null, and the end
                 // value must be after now.
@@ -128,7 +128,7 @@ internal sealed partial class BlockDatabase
                 var block = query.Execute(_sqliteConnection, false, null, false, scope).Parse<EffectiveBlockValues>().FirstOrDefault();
                 if (block != null)
                 {
-                    return (block.id, uhq(block.blockEndTimestamp), ParseIdList(block.recommendedBlockIDs), ConditionMapper.FromConditions(block.blockConditions), uhq(block.generatedTimestamp));
+                    return (block.id, FromDbTime(block.blockEndTimestamp), ParseIdList(block.recommendedBlockIDs), ConditionMapper.FromConditions(block.blockConditions), FromDbTime(block.generatedTimestamp));
                 }
 
                 // Null means no current, unexpired block exists for the range.
@@ -188,16 +188,16 @@ internal sealed partial class BlockDatabase
                 // superseded rows are left out.
                 scope.Checkpoint();
 
-                var recommendedQuery = SqliteTableQueryExtensions.SelectAllFields(RecommendedBlockTable.uvz()).Where(RecommendedBlockTable.GetParentIdColumn().Eq((long?)null));
+                var recommendedQuery = SqliteTableQueryExtensions.SelectAllFields(RecommendedBlockTable.GetTable()).Where(RecommendedBlockTable.GetParentIdColumn().Eq((long?)null));
                 var recommended = recommendedQuery.Execute(_sqliteConnection, false, null, false, scope).Parse<RecommendedBlockValues>().ToArray();
 
                 var effectiveQuery = SqliteTableQueryExtensions.SelectAllFields(ContentTableSchema.GetTable()).Where(ContentTableSchema.GetExpiresColumn().Eq((long?)null));
                 var effective = effectiveQuery.Execute(_sqliteConnection, false, null, false, scope).Parse<EffectiveBlockValues>().ToArray();
 
-                var culledQuery = SqliteTableQueryExtensions.SelectAllFields(CulledBlockTable.uun()).Where(CulledBlockTable.uuv().Eq((long?)null));
+                var culledQuery = SqliteTableQueryExtensions.SelectAllFields(CulledBlockTable.GetTable()).Where(CulledBlockTable.GetExpiresColumn().Eq((long?)null));
                 var culled = culledQuery.Execute(_sqliteConnection, false, null, false, scope).Parse<CulledBlockValues>().ToArray();
 
-                var combinedQuery = SqliteTableQueryExtensions.SelectAllFields(CombinedCulledBlockTable.vzm()).Where(CombinedCulledBlockTable.vzu().Eq((long?)null));
+                var combinedQuery = SqliteTableQueryExtensions.SelectAllFields(CombinedCulledBlockTable.GetTable()).Where(CombinedCulledBlockTable.GetExpiresColumn().Eq((long?)null));
                 var combined = combinedQuery.Execute(_sqliteConnection, false, null, false, scope).Parse<CombinedCulledBlockValues>().ToArray();
 
                 var continuousQuery = SqliteTableQueryExtensions.SelectAllFields(ContinuousBlockTable.GetTable()).Where(ContinuousBlockTable.GetParentIdColumn().Eq((long?)null));
@@ -205,7 +205,7 @@ internal sealed partial class BlockDatabase
 
                 // Next IDs are read under the same lock as the rows, so each matches the snapshot
                 // it comes with.
-                return new BlockSnapshot2(recommended, GetNextId(RecommendedBlockTable.uvz()), effective, GetNextId(ContentTableSchema.GetTable()), culled, GetNextId(CulledBlockTable.uun()), combined, GetNextId(CombinedCulledBlockTable.vzm()), continuous, GetNextId(ContinuousBlockTable.GetTable()));
+                return new BlockSnapshot2(recommended, GetNextId(RecommendedBlockTable.GetTable()), effective, GetNextId(ContentTableSchema.GetTable()), culled, GetNextId(CulledBlockTable.GetTable()), combined, GetNextId(CombinedCulledBlockTable.GetTable()), continuous, GetNextId(ContinuousBlockTable.GetTable()));
             }
         }
     }
@@ -224,14 +224,14 @@ internal sealed partial class BlockDatabase
                 var totalTiming = timing.StartChild(StringTable.GetPropertyName(-1584614629));
                 var queryTiming = totalTiming.StartChild(StringTable.GetPropertyName(-1584614659));
                 var timer = ElapsedTimer.StartNew();
-                var now = uho(clock.GetUtcTime());
+                var now = ToDbTime(clock.GetUtcTime());
                 var transactionTiming = queryTiming.StartChild(StringTable.GetPropertyName(-1584614669));
                 using (var transaction = GetOrStartTransaction(StringTable.GetPropertyName(-1584614629), 4233, StringTable.GetPropertyName(-1584643858)))
                 {
                     transactionTiming.End();
                     // Culled blocks that have already ended are ignored, so the combined record
                     // reflects only blocks still in force.
-                    var culledQuery = SqliteTableQueryExtensions.SelectAllFields(CulledBlockTable.uun()).Where(CulledBlockTable.uup().Eq(range.ToString()) & CulledBlockTable.uuv().Eq((long?)null) & CulledBlockTable.uur().Gt(now));
+                    var culledQuery = SqliteTableQueryExtensions.SelectAllFields(CulledBlockTable.GetTable()).Where(CulledBlockTable.GetIpColumn().Eq(range.ToString()) & CulledBlockTable.GetExpiresColumn().Eq((long?)null) & CulledBlockTable.GetBlockEndColumn().Gt(now));
                     var culledBlocks = culledQuery.Execute(_sqliteConnection, true, null, false, scope).Parse<CulledBlockValues>().ToArray();
                     queryTiming.End();
 
@@ -241,10 +241,10 @@ internal sealed partial class BlockDatabase
                     {
                         var endTiming = totalTiming.StartChild(StringTable.GetPropertyName(-1584614713));
                         var combinedTiming = endTiming.StartChild(StringTable.GetPropertyName(-1584614700));
-                        using (var combinedUpdater = CombinedCulledBlockTable.vzy(_sqliteConnection))
+                        using (var combinedUpdater = CombinedCulledBlockTable.CreateUpdater(_sqliteConnection))
                         {
-                            combinedUpdater.SetCondition(CombinedCulledBlockTable.vzo().Eq(range.ToString()) & CombinedCulledBlockTable.vzu().Eq((long?)null));
-                            combinedUpdater.SetUpdateValues(new SqliteTableFieldValue[] { CombinedCulledBlockTable.vzu().Value((long?)now) });
+                            combinedUpdater.SetCondition(CombinedCulledBlockTable.GetIpColumn().Eq(range.ToString()) & CombinedCulledBlockTable.GetExpiresColumn().Eq((long?)null));
+                            combinedUpdater.SetUpdateValues(new SqliteTableFieldValue[] { CombinedCulledBlockTable.GetExpiresColumn().Value((long?)now) });
                             combinedTiming.End();
                             combinedUpdater.Update(true);
                             var continuousTiming = endTiming.StartChild(StringTable.GetPropertyName(-1584614746));
@@ -265,11 +265,11 @@ internal sealed partial class BlockDatabase
                         var maxTiming = previousTiming.StartChild(StringTable.GetPropertyName(-1584614768));
                         // The combined block runs until the latest end among its culled blocks;
                         // blocks ending at 100 and 250 give 250.
-                        long latestEnd = culledBlocks.Max(DelegateCache.Instance.xlj);
+                        long latestEnd = culledBlocks.Max(DelegateCache.Instance.GetBlockEnd);
                         maxTiming.End();
                         long? previousCombinedId = null;
                         var selectTiming = previousTiming.StartChild(StringTable.GetPropertyName(-1584614787));
-                        var combinedQuery = SqliteTableQueryExtensions.SelectAllFields(CombinedCulledBlockTable.vzm()).Where(CombinedCulledBlockTable.vzo().Eq(range.ToString()) & CombinedCulledBlockTable.vzu().Eq((long?)null));
+                        var combinedQuery = SqliteTableQueryExtensions.SelectAllFields(CombinedCulledBlockTable.GetTable()).Where(CombinedCulledBlockTable.GetIpColumn().Eq(range.ToString()) & CombinedCulledBlockTable.GetExpiresColumn().Eq((long?)null));
                         selectTiming.End();
                         var executeTiming = previousTiming.StartChild(StringTable.GetPropertyName(-1584614840));
                         var combinedReader = combinedQuery.Execute(_sqliteConnection, true, executeTiming, false, scope);
@@ -283,10 +283,10 @@ internal sealed partial class BlockDatabase
                         {
                             previousCombinedId = previousCombined.id;
                             var updaterTiming = previousTiming.StartChild(StringTable.GetPropertyName(-1584614852));
-                            using (var combinedUpdater = CombinedCulledBlockTable.vzy(_sqliteConnection))
+                            using (var combinedUpdater = CombinedCulledBlockTable.CreateUpdater(_sqliteConnection))
                             {
-                                combinedUpdater.SetCondition(CombinedCulledBlockTable.vzn().Eq(previousCombined.id));
-                                combinedUpdater.SetUpdateValues(new SqliteTableFieldValue[] { CombinedCulledBlockTable.vzu().Value((long?)now) });
+                                combinedUpdater.SetCondition(CombinedCulledBlockTable.GetIdColumn().Eq(previousCombined.id));
+                                combinedUpdater.SetUpdateValues(new SqliteTableFieldValue[] { CombinedCulledBlockTable.GetExpiresColumn().Value((long?)now) });
                                 updaterTiming.End();
                                 var updateTiming = previousTiming.StartChild(StringTable.GetPropertyName(-1584614903));
                                 combinedUpdater.Update(true);
@@ -298,15 +298,15 @@ internal sealed partial class BlockDatabase
                         var collectTiming = recombineTiming.StartChild(StringTable.GetPropertyName(-1584614892));
                         // Recommended IDs from every culled block are merged without duplicates.
                         var recommendedIds = culledBlocks.SelectMany(GetRecommendedBlockIds).Distinct().ToArray();
-                        var distinctIds = culledBlocks.Select(DelegateCache.Instance.xlk).Distinct().ToArray();
+                        var distinctIds = culledBlocks.Select(DelegateCache.Instance.GetEffectiveBlockId).Distinct().ToArray();
                         collectTiming.End();
                         var insertTiming = recombineTiming.StartChild(StringTable.GetPropertyName(-1584613890));
                         var recommendedIdList = FormatIdList(recommendedIds);
                         var inserterTiming = insertTiming.StartChild(StringTable.GetPropertyName(-1584613938));
                         long combinedId;
-                        using (var combinedInserter = CombinedCulledBlockTable.vzx(_sqliteConnection))
+                        using (var combinedInserter = CombinedCulledBlockTable.CreateInserter(_sqliteConnection))
                         {
-                            combinedInserter.Set(new SqliteTableFieldValue[] { CombinedCulledBlockTable.vzo().Value(range.ToString()), CombinedCulledBlockTable.vzp().Value(latestEnd), CombinedCulledBlockTable.vzs().Value(FormatIdList(culledBlocks.Select(DelegateCache.Instance.xll).ToArray())), CombinedCulledBlockTable.vzq().Value(recommendedIdList), CombinedCulledBlockTable.vzr().Value(FormatIdList(distinctIds)), CombinedCulledBlockTable.vzt().Value(now) });
+                            combinedInserter.Set(new SqliteTableFieldValue[] { CombinedCulledBlockTable.GetIpColumn().Value(range.ToString()), CombinedCulledBlockTable.GetBlockEndColumn().Value(latestEnd), CombinedCulledBlockTable.GetCulledColumn().Value(FormatIdList(culledBlocks.Select(DelegateCache.Instance.GetId).ToArray())), CombinedCulledBlockTable.GetRecommendedColumn().Value(recommendedIdList), CombinedCulledBlockTable.GetEffectiveColumn().Value(FormatIdList(distinctIds)), CombinedCulledBlockTable.GetGeneratedColumn().Value(now) });
                             inserterTiming.End();
                             combinedId = combinedInserter.Insert(null, true, false);
                         }
@@ -375,12 +375,12 @@ internal sealed partial class BlockDatabase
         {
             lock (syncLock)
             {
-                var cutoff = uho(time);
+                var cutoff = ToDbTime(time);
                 // Returns at most 85 addresses, oldest first, so a large backlog is drained over
                 // repeated calls.
                 var query = SqliteTableQueryExtensions.Select(ExpiredIpTable.GetTable(), new SqliteTableColumnDef[] { ExpiredIpTable.GetNameColumn() }).Where(ExpiredIpTable.GetCountColumn().Lt(cutoff)).OrderBy(ExpiredIpTable.GetCountColumn().Ascending(), true).Limit(85);
                 // Duplicate addresses collapse into one entry in the set.
-                var ips = query.Execute(_sqliteConnection, false, null, true, scope).Parse<JustIP>().Select(DelegateCache.Instance.xlm).ToImmutableHashSet();
+                var ips = query.Execute(_sqliteConnection, false, null, true, scope).Parse<JustIP>().Select(DelegateCache.Instance.GetIp).ToImmutableHashSet();
                 _logger.LogInformation(StringTable.GetPropertyName(-1584614293), ObjectDumper.DumpToString(ips));
                 return ips;
             }
@@ -393,11 +393,11 @@ internal sealed partial class BlockDatabase
         {
             lock (syncLock)
             {
-                var cutoff = uho(time);
+                var cutoff = ToDbTime(time);
                 // Like GetExpiredIps: at most 85 ranges whose combined record expired before the
                 // cutoff, earliest expiry first.
-                var query = SqliteTableQueryExtensions.Select(CombinedCulledBlockTable.vzm(), new SqliteTableColumnDef[] { CombinedCulledBlockTable.vzo() }).Where(CombinedCulledBlockTable.vzu().Lt((long?)cutoff)).OrderBy(CombinedCulledBlockTable.vzu().Ascending(), true).Limit(85);
-                var ranges = query.Execute(_sqliteConnection, false, null, true, scope).Parse<JustIP>().Select(DelegateCache.Instance.xln).ToImmutableHashSet();
+                var query = SqliteTableQueryExtensions.Select(CombinedCulledBlockTable.GetTable(), new SqliteTableColumnDef[] { CombinedCulledBlockTable.GetIpColumn() }).Where(CombinedCulledBlockTable.GetExpiresColumn().Lt((long?)cutoff)).OrderBy(CombinedCulledBlockTable.GetExpiresColumn().Ascending(), true).Limit(85);
+                var ranges = query.Execute(_sqliteConnection, false, null, true, scope).Parse<JustIP>().Select(DelegateCache.Instance.GetRangeText).ToImmutableHashSet();
                 _logger.LogInformation(StringTable.GetPropertyName(-1584614362), ObjectDumper.DumpToString(ranges));
                 return ranges;
             }
@@ -411,7 +411,7 @@ internal sealed partial class BlockDatabase
             lock (syncLock)
             {
                 scope.Checkpoint();
-                var value = uho(time);
+                var value = ToDbTime(time);
                 using (var inserter = IpTable.CreateInserter(_sqliteConnection))
                 {
                     // The time is set once and shared by every inserted row; only the address

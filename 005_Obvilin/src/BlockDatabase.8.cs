@@ -515,13 +515,9 @@ internal sealed partial class BlockDatabase : Obvilin.Core.Common.LocalDatabase.
 			return GetTable().GetUpdater(connection);
 		}
 
-		public static SqliteTableDef uun() => GetTable();
+		public static SqliteTableColumnDef<string> GetIpColumn() => GetNameColumn();
 
-		public static SqliteTableColumnDef<string> uup() => GetNameColumn();
-
-		public static SqliteTableColumnDef<long> uur() => GetEndColumn();
-
-		public static SqliteTableColumnDef<long?> uuv() => GetParentIdColumn();
+		public static SqliteTableColumnDef<long> GetBlockEndColumn() => GetEndColumn();
 
 		public static SqliteTableColumnDef<long?> GetExpiresColumn() => GetParentIdColumn();
 	}

@@ -89,17 +89,14 @@ internal sealed partial class BlockDatabase : LocalDatabase
         public static SqliteTableDef GetTable() => table;
         public static SqliteTableColumnDef<long> GetIdColumn() => table.IDColumn;
         public static SqliteTableColumnDef<long?> GetExpiresColumn() => expiresColumn;
-        public static SqliteTableDef vzm() => table;
-        public static SqliteTableColumnDef<long> vzn() => table.IDColumn;
-        public static SqliteTableColumnDef<string> vzo() => ipColumn;
-        public static SqliteTableColumnDef<long> vzp() => blockEndColumn;
-        public static SqliteTableColumnDef<string> vzq() => recommendedColumn;
-        public static SqliteTableColumnDef<string> vzr() => effectiveColumn;
-        public static SqliteTableColumnDef<string> vzs() => culledColumn;
-        public static SqliteTableColumnDef<long> vzt() => generatedColumn;
-        public static SqliteTableColumnDef<long?> vzu() => expiresColumn;
-        public static SqliteTableDef.IInserter vzx(SqliteConnection connection) => table.GetInserter(connection);
-        public static SqliteTableDef.IUpdater vzy(SqliteConnection connection) => table.GetUpdater(connection);
+        public static SqliteTableColumnDef<string> GetIpColumn() => ipColumn;
+        public static SqliteTableColumnDef<long> GetBlockEndColumn() => blockEndColumn;
+        public static SqliteTableColumnDef<string> GetRecommendedColumn() => recommendedColumn;
+        public static SqliteTableColumnDef<string> GetEffectiveColumn() => effectiveColumn;
+        public static SqliteTableColumnDef<string> GetCulledColumn() => culledColumn;
+        public static SqliteTableColumnDef<long> GetGeneratedColumn() => generatedColumn;
+        public static SqliteTableDef.IInserter CreateInserter(SqliteConnection connection) => table.GetInserter(connection);
+        public static SqliteTableDef.IUpdater CreateUpdater(SqliteConnection connection) => table.GetUpdater(connection);
     }
 
     /// <summary>

@@ -136,8 +136,6 @@ internal sealed partial class BlockDatabase : LocalDatabase
 
     internal static long DateTimeToUtcTick(DateTime time) => ToDbTime(time);
 
-    internal static long uho(DateTime time) => ToDbTime(time);
-
     internal static DateTime FromDbTime(long ticks) => new DateTime(ticks, DateTimeKind.Utc);
 
     internal static DateTime FromTimestamp(long ticks) => FromDbTime(ticks);
@@ -147,6 +145,4 @@ internal sealed partial class BlockDatabase : LocalDatabase
     internal static DateTime FromTimestampFormat(long ticks) => FromDbTime(ticks);
 
     internal static DateTime ToDateTime(long ticks) => FromDbTime(ticks);
-
-    internal static DateTime uhq(long ticks) => FromDbTime(ticks);
 }

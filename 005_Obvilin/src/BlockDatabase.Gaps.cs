@@ -230,11 +230,11 @@ internal sealed partial class BlockDatabase
         internal bool HasRecordPair((BlockRule, long)? pair) => pair.HasValue;
         internal (BlockRule, long) UnwrapRecordPair((BlockRule, long)? pair) => pair.Value;
 
-        internal long xlj(CulledBlockValues block) => block.blockEndTimestamp;
-        internal long xlk(CulledBlockValues block) => block.effectiveBlockID;
-        internal long xll(CulledBlockValues block) => block.id;
-        internal string xlm(JustIP row) => row.ip;
-        internal string xln(JustIP row) => row.ip;
+        internal long GetBlockEnd(CulledBlockValues block) => block.blockEndTimestamp;
+        internal long GetEffectiveBlockId(CulledBlockValues block) => block.effectiveBlockID;
+        internal long GetId(CulledBlockValues block) => block.id;
+        internal string GetIp(JustIP row) => row.ip;
+        internal string GetRangeText(JustIP row) => row.ip;
 
         internal string FormatSigningTuple((Guid id, Guid listID, string ipRangeMask, string deviceName, string userAndDeviceNote, bool userEnabled, string userText, DateTime userCreated, DateTime userModified) entry) => entry.id.ToString();
         internal string FormatEntryDate((Guid listID, Guid id, DateTime modified) entry) => entry.id.ToString();

@@ -255,12 +255,12 @@ internal sealed partial class BlockDatabase : LocalDatabase
         lock (syncLock)
         {
             scope.Checkpoint();
-            var recommended = SqliteTableQueryExtensions.SelectAllFields(RecommendedBlockTable.uvz()).Where(RecommendedBlockTable.GetParentIdColumn().Eq((long?)null) & RecommendedBlockTable.GetKeyColumn().In(addresses)).Execute(_sqliteConnection, false, null, false, scope).Parse<RecommendedBlockValues>().ToArray();
+            var recommended = SqliteTableQueryExtensions.SelectAllFields(RecommendedBlockTable.GetTable()).Where(RecommendedBlockTable.GetParentIdColumn().Eq((long?)null) & RecommendedBlockTable.GetKeyColumn().In(addresses)).Execute(_sqliteConnection, false, null, false, scope).Parse<RecommendedBlockValues>().ToArray();
             var effective = SqliteTableQueryExtensions.SelectAllFields(ContentTableSchema.GetTable()).Where(ContentTableSchema.GetExpiresColumn().Eq((long?)null) & ContentTableSchema.GetKeyColumn().In(addresses)).Execute(_sqliteConnection, false, null, false, scope).Parse<EffectiveBlockValues>().ToArray();
-            var culled = SqliteTableQueryExtensions.SelectAllFields(CulledBlockTable.uun()).Where(CulledBlockTable.uuv().Eq((long?)null) & (CulledBlockTable.uup().In(addresses) | CulledBlockTable.GetPathColumn().In(addresses))).Execute(_sqliteConnection, false, null, false, scope).Parse<CulledBlockValues>().ToArray();
-            var combined = SqliteTableQueryExtensions.SelectAllFields(CombinedCulledBlockTable.vzm()).Where(CombinedCulledBlockTable.vzu().Eq((long?)null) & CombinedCulledBlockTable.vzo().In(addresses)).Execute(_sqliteConnection, false, null, false, scope).Parse<CombinedCulledBlockValues>().ToArray();
+            var culled = SqliteTableQueryExtensions.SelectAllFields(CulledBlockTable.GetTable()).Where(CulledBlockTable.GetExpiresColumn().Eq((long?)null) & (CulledBlockTable.GetIpColumn().In(addresses) | CulledBlockTable.GetPathColumn().In(addresses))).Execute(_sqliteConnection, false, null, false, scope).Parse<CulledBlockValues>().ToArray();
+            var combined = SqliteTableQueryExtensions.SelectAllFields(CombinedCulledBlockTable.GetTable()).Where(CombinedCulledBlockTable.GetExpiresColumn().Eq((long?)null) & CombinedCulledBlockTable.GetIpColumn().In(addresses)).Execute(_sqliteConnection, false, null, false, scope).Parse<CombinedCulledBlockValues>().ToArray();
             var continuous = SqliteTableQueryExtensions.SelectAllFields(ContinuousBlockTable.GetTable()).Where(ContinuousBlockTable.GetParentIdColumn().Eq((long?)null) & ContinuousBlockTable.GetNameColumn().In(addresses)).Execute(_sqliteConnection, false, null, false, scope).Parse<ContinuousBlockValues>().ToArray();
-            return new BlockSnapshot2(recommended, GetNextId(RecommendedBlockTable.uvz()), effective, GetNextId(ContentTableSchema.GetTable()), culled, GetNextId(CulledBlockTable.uun()), combined, GetNextId(CombinedCulledBlockTable.vzm()), continuous, GetNextId(ContinuousBlockTable.GetTable()));
+            return new BlockSnapshot2(recommended, GetNextId(RecommendedBlockTable.GetTable()), effective, GetNextId(ContentTableSchema.GetTable()), culled, GetNextId(CulledBlockTable.GetTable()), combined, GetNextId(CombinedCulledBlockTable.GetTable()), continuous, GetNextId(ContinuousBlockTable.GetTable()));
         }
     }
 
@@ -278,18 +278,18 @@ internal sealed partial class BlockDatabase : LocalDatabase
             long now = ToDbTime(clock.GetUtcNow());
             using (var transaction = GetOrStartTransaction(nameof(SaveSnapshot), 0, DbTransactionLocationHint))
             {
-                EndRows(RecommendedBlockTable.uvz(), RecommendedBlockTable.GetParentIdColumn(), snapshot.GetAllowedIds(), now);
+                EndRows(RecommendedBlockTable.GetTable(), RecommendedBlockTable.GetParentIdColumn(), snapshot.GetAllowedIds(), now);
                 EndRows(ContentTableSchema.GetTable(), ContentTableSchema.GetExpiresColumn(), snapshot.GetDeniedIds(), now);
-                EndRows(CulledBlockTable.uun(), CulledBlockTable.uuv(), snapshot.GetTrustedIds(), now);
-                EndRows(CombinedCulledBlockTable.vzm(), CombinedCulledBlockTable.vzu(), snapshot.GetBlockedIds(), now);
+                EndRows(CulledBlockTable.GetTable(), CulledBlockTable.GetExpiresColumn(), snapshot.GetTrustedIds(), now);
+                EndRows(CombinedCulledBlockTable.GetTable(), CombinedCulledBlockTable.GetExpiresColumn(), snapshot.GetBlockedIds(), now);
                 foreach (var entry in snapshot.GetAddresses())
                 {
                     _sqliteConnection.Execute("UPDATE " + ContinuousBlockTable.GetTable() + " SET endedTimestamp = @now, endReason = @reason WHERE id = @id", new { now, reason = entry.GetReason(), id = entry.GetId() });
                 }
-                _sqliteConnection.Execute("INSERT OR REPLACE INTO " + RecommendedBlockTable.uvz() + " (id, ip, source, sourceID, blockEndTimestamp, blockConditions, generatedTimestamp, sourcePriority, earliestImpulseTimestamp, CreatedAt, ClosedAt) VALUES (@id, @ip, @source, @sourceID, @blockEndTimestamp, @blockConditions, @generatedTimestamp, @sourcePriority, @earliestImpulseTimestamp, @generatedTimestamp, @blockEndTimestamp)", snapshot.GetRecommended());
+                _sqliteConnection.Execute("INSERT OR REPLACE INTO " + RecommendedBlockTable.GetTable() + " (id, ip, source, sourceID, blockEndTimestamp, blockConditions, generatedTimestamp, sourcePriority, earliestImpulseTimestamp, CreatedAt, ClosedAt) VALUES (@id, @ip, @source, @sourceID, @blockEndTimestamp, @blockConditions, @generatedTimestamp, @sourcePriority, @earliestImpulseTimestamp, @generatedTimestamp, @blockEndTimestamp)", snapshot.GetRecommended());
                 _sqliteConnection.Execute("INSERT OR REPLACE INTO " + ContentTableSchema.GetTable() + " (id, ip, blockEndTimestamp, generatedTimestamp, recommendedBlockIDs, blockConditions) VALUES (@id, @ip, @blockEndTimestamp, @generatedTimestamp, @recommendedBlockIDs, @blockConditions)", snapshot.GetEffective());
-                _sqliteConnection.Execute("INSERT OR REPLACE INTO " + CulledBlockTable.uun() + " (id, ip, originalIP, effectiveBlockID, recommendedBlockIDs, generatedTimestamp, blockEndTimestamp) VALUES (@id, @ip, @originalIP, @effectiveBlockID, @recommendedBlockIDs, @generatedTimestamp, @blockEndTimestamp)", snapshot.GetCulled());
-                _sqliteConnection.Execute("INSERT OR REPLACE INTO " + CombinedCulledBlockTable.vzm() + " (id, ip, blockEndTimestamp, culledBlockIDs, effectiveBlockIDs, recommendedBlockIDs, generatedTimestamp) VALUES (@id, @ip, @blockEndTimestamp, @culledBlockIDs, @effectiveBlockIDs, @recommendedBlockIDs, @generatedTimestamp)", snapshot.GetCombinedCulled());
+                _sqliteConnection.Execute("INSERT OR REPLACE INTO " + CulledBlockTable.GetTable() + " (id, ip, originalIP, effectiveBlockID, recommendedBlockIDs, generatedTimestamp, blockEndTimestamp) VALUES (@id, @ip, @originalIP, @effectiveBlockID, @recommendedBlockIDs, @generatedTimestamp, @blockEndTimestamp)", snapshot.GetCulled());
+                _sqliteConnection.Execute("INSERT OR REPLACE INTO " + CombinedCulledBlockTable.GetTable() + " (id, ip, blockEndTimestamp, culledBlockIDs, effectiveBlockIDs, recommendedBlockIDs, generatedTimestamp) VALUES (@id, @ip, @blockEndTimestamp, @culledBlockIDs, @effectiveBlockIDs, @recommendedBlockIDs, @generatedTimestamp)", snapshot.GetCombinedCulled());
                 _sqliteConnection.Execute("INSERT OR REPLACE INTO " + ContinuousBlockTable.GetTable() + " (id, ip, blockEndTimestamp, firstGeneratedTimestamp, endedTimestamp, combinedCulledBlockID, previousCombinedCulledBlockIDs, recommendedBlockIDs) VALUES (@id, @ip, @blockEndTimestamp, @firstGeneratedTimestamp, @endedTimestamp, @combinedCulledBlockID, @previousCombinedCulledBlockIDs, @recommendedBlockIDs)", snapshot.GetContinuous());
                 transaction.Commit();
             }

@@ -632,9 +632,4 @@ internal sealed partial class BlockDatabase : LocalDatabase
         public static SqliteTableColumnDef<long> GetStartColumn() => startColumn;
         public static SqliteTableColumnDef<long> GetEndColumn() => endColumn;
     }
-
-    private static partial class RecommendedBlockTable
-    {
-        public static SqliteTableDef uvz() => GetTable();
-    }
 }

@@ -146,7 +146,7 @@ internal sealed partial class BlockListService : ClientRule
                 score = item.adds,
                 dnsHostname = item.addt,
                 countryCode = IpOverrideFormatter.qir(item.addu),
-                timestamp = BlockDatabase.uho(item.addv),
+                timestamp = BlockDatabase.ToDbTime(item.addv),
             }), clock);
             // Records older than 31 days are dropped after each successful download; for example,
             // a refresh at noon on the 31st removes records stamped before noon on the last day of
