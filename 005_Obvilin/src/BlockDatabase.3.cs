@@ -155,7 +155,7 @@ internal sealed partial class BlockDatabase
         {
             // Joins an open transaction if there is one, so the read sees rows it has inserted but
             // not yet committed.
-            var transaction = uid(StringTable.GetPropertyName(-1584614447), StringTable.GetPropertyName(-1584643858), 3934);
+            var transaction = GetOrBeginTransaction(StringTable.GetPropertyName(-1584614447), StringTable.GetPropertyName(-1584643858), 3934);
             if (transaction != null)
             {
                 command.Transaction = transaction;

@@ -123,8 +123,6 @@ internal sealed partial class BlockDatabase : LocalDatabase
         return _sqliteConnection.GetCurrentTransaction();
     }
 
-    private SqliteTransaction uid(string memberName, string filePath, int lineNumber) => GetOrBeginTransaction(memberName, filePath, lineNumber);
-
     // Times are stored as UTC ticks.
     internal static long ToDbTime(DateTime time) => time.ToUniversalTime().Ticks;
 
