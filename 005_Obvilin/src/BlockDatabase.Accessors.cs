@@ -116,7 +116,7 @@ internal sealed partial class BlockDatabase : LocalDatabase
             payloadColumn, parentIdColumn, itemIdColumn, dataColumn, timestampColumn, countColumn,
         }.Configure(_ => index = _.AddIndex(false, i => i.AddColumn(parentIdColumn, true)));
 
-        public static SqliteTableDef Instance2() => table;
+        public static SqliteTableDef GetTable() => table;
         public static SqliteTableColumnDef<string> GetPayloadColumn() => payloadColumn;
         public static SqliteTableColumnDef<string> GetParentIdColumn() => parentIdColumn;
         public static SqliteTableColumnDef<string> GetItemIdColumn() => itemIdColumn;

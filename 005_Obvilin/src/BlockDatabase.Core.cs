@@ -83,7 +83,7 @@ internal sealed partial class BlockDatabase : LocalDatabase
 
         public override async Task<bool> Perform(BlockDatabase database, SqliteConnection connection, Action<string> log)
         {
-            foreach (SqliteTableDef table in new[] { AccountTableDefs.GetTable(), AccountTableOperations.GetTable(), BlobRecordTableSchema.table, BlockListTableSchema.Table, CombinedCulledBlockTable.GetTable(), ContentTableSchema.GetTable(), ContinuousBlockTable.GetTable(), CulledBlockTable.GetTable(), EntryTable.Table, EntryTableSchema.Table, KeyValueTableSchema.Table, PardonTableDefinitions.Table, RecommendedBlockTable.GetTable(), RecordTableAccessors.GetTable(), RecordTableSchema.Schema, SchemaAccessor.Instance2(), SnapshotTableSchema.GetTable(), TableDefinitions.GetTable() })
+            foreach (SqliteTableDef table in new[] { AccountTableDefs.GetTable(), AccountTableOperations.GetTable(), BlobRecordTableSchema.table, BlockListTableSchema.Table, CombinedCulledBlockTable.GetTable(), ContentTableSchema.GetTable(), ContinuousBlockTable.GetTable(), CulledBlockTable.GetTable(), EntryTable.Table, EntryTableSchema.Table, KeyValueTableSchema.Table, PardonTableDefinitions.Table, RecommendedBlockTable.GetTable(), RecordTableAccessors.GetTable(), RecordTableSchema.Schema, SchemaAccessor.GetTable(), SnapshotTableSchema.GetTable(), TableDefinitions.GetTable() })
             {
                 table.CreateTableIfNotExists(connection);
             }

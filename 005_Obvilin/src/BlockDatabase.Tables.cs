@@ -574,11 +574,11 @@ internal sealed partial class BlockDatabase : Obvilin.Core.Common.LocalDatabase.
             // SQLite rejects ADD COLUMN for a column name that already exists. The name check
             // therefore keeps this step repeatable on a database that was already upgraded. Item1
             // of each tuple is compared against the column name.
-            if (!SchemaAccessor.Instance2().GetColumns(connection).Any(column => column.Item1 == SchemaAccessor.GetCountColumn().ColumnName))
+            if (!SchemaAccessor.GetTable().GetColumns(connection).Any(column => column.Item1 == SchemaAccessor.GetCountColumn().ColumnName))
             {
                 // Rows that exist before the upgrade get 0 in the new column. This lets the column
                 // be non-null without rewriting those rows.
-                SchemaAccessor.Instance2().AlterTableAddTableColumn(connection, SchemaAccessor.GetCountColumn(), 0L);
+                SchemaAccessor.GetTable().AlterTableAddTableColumn(connection, SchemaAccessor.GetCountColumn(), 0L);
             }
             return true;
         }

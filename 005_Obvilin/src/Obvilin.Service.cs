@@ -541,8 +541,8 @@ sealed partial class BlockDatabase : LocalDatabase
  // Add the column only when the table lacks one with that name, so the step can run again on an
  // upgraded database without failing on a duplicate column. Existing rows get the empty string as
  // their value for the new column.
- if (!Enumerable.Any(SchemaAccessor.Instance2().GetColumns(connection), column => column.Item1 == SchemaAccessor.GetPayloadColumn().ColumnName))
- SchemaAccessor.Instance2().AlterTableAddTableColumn(connection, SchemaAccessor.GetPayloadColumn(), string.Empty);
+ if (!Enumerable.Any(SchemaAccessor.GetTable().GetColumns(connection), column => column.Item1 == SchemaAccessor.GetPayloadColumn().ColumnName))
+ SchemaAccessor.GetTable().AlterTableAddTableColumn(connection, SchemaAccessor.GetPayloadColumn(), string.Empty);
  // This runs whether or not the column was just added, so any later edit to the index definition
  // must still work when the index already exists.
  CreateIndexes(connection, new SqliteTableIndexDef[] { SchemaAccessor.GetIndex() });
