@@ -60,7 +60,7 @@ internal sealed class LanDiscoveryService
 			broadcastClient.Client.SetSocketOption(System.Net.Sockets.SocketOptionLevel.Socket, System.Net.Sockets.SocketOptionName.ReuseAddress, true);
 			// Broadcast and multicast both bind 8778; loopback announces use 8779 on a separate
 			// socket.
-			broadcastClient.Client.Bind(new System.Net.IPEndPoint(System.Net.IPAddress.Any, 8778));
+			broadcastClient.Client.Bind(new System.Net.IPEndPoint(System.Net.IPAddress.Any, Obvilin.Service.Shared.UdpAnnouncementConstants.UdpBroadcastPort));
 			multicastClient = new System.Net.Sockets.UdpClient(System.Net.Sockets.AddressFamily.InterNetwork)
 			{
 				ExclusiveAddressUse = false
@@ -69,13 +69,13 @@ internal sealed class LanDiscoveryService
 			// require; keep the same order when changing this block.
 			multicastClient.JoinMulticastGroup(Obvilin.Service.Shared.UdpAnnouncementConstants.IPv4MulticastAddress);
 			multicastClient.Client.SetSocketOption(System.Net.Sockets.SocketOptionLevel.Socket, System.Net.Sockets.SocketOptionName.ReuseAddress, true);
-			multicastClient.Client.Bind(new System.Net.IPEndPoint(System.Net.IPAddress.Any, 8778));
+			multicastClient.Client.Bind(new System.Net.IPEndPoint(System.Net.IPAddress.Any, Obvilin.Service.Shared.UdpAnnouncementConstants.UdpBroadcastPort));
 			localClient = new System.Net.Sockets.UdpClient(System.Net.Sockets.AddressFamily.InterNetwork)
 			{
 				ExclusiveAddressUse = false
 			};
 			localClient.Client.SetSocketOption(System.Net.Sockets.SocketOptionLevel.Socket, System.Net.Sockets.SocketOptionName.ReuseAddress, true);
-			localClient.Client.Bind(new System.Net.IPEndPoint(System.Net.IPAddress.Any, 8779));
+			localClient.Client.Bind(new System.Net.IPEndPoint(System.Net.IPAddress.Any, Obvilin.Service.Shared.UdpAnnouncementConstants.UdpLoopbackPort));
 		}
 		if (ipv6Supported)
 		{
@@ -85,7 +85,7 @@ internal sealed class LanDiscoveryService
 			};
 			ipv6Client.JoinMulticastGroup(Obvilin.Service.Shared.UdpAnnouncementConstants.IPv6MulticastAddress);
 			ipv6Client.Client.SetSocketOption(System.Net.Sockets.SocketOptionLevel.Socket, System.Net.Sockets.SocketOptionName.ReuseAddress, true);
-			ipv6Client.Client.Bind(new System.Net.IPEndPoint(System.Net.IPAddress.IPv6Any, 8778));
+			ipv6Client.Client.Bind(new System.Net.IPEndPoint(System.Net.IPAddress.IPv6Any, Obvilin.Service.Shared.UdpAnnouncementConstants.UdpBroadcastPort));
 		}
 		// Receives start only after every socket is created and bound, so no callback sees a
 		// socket that is still null.
@@ -247,7 +247,7 @@ internal sealed class LanDiscoveryService
 				localPayload.CopyTo(localPacket, localHeader.Length);
 				if (useIpv4 && isActive)
 				{
-					System.Net.IPEndPoint localEndPoint = new System.Net.IPEndPoint(System.Net.IPAddress.Loopback, 8779);
+					System.Net.IPEndPoint localEndPoint = new System.Net.IPEndPoint(System.Net.IPAddress.Loopback, Obvilin.Service.Shared.UdpAnnouncementConstants.UdpLoopbackPort);
 					logger?.LogInformation(StringTable.GetPropertyName(-1584456441), new object[1] { localEndPoint });
 					using (ExceptionSuppression.Suppress(socketExceptionFilter))
 					{
@@ -300,7 +300,7 @@ internal sealed class LanDiscoveryService
 				{
 					try
 					{
-						broadcastClient.Send(packet, packet.Length, new System.Net.IPEndPoint(System.Net.IPAddress.Broadcast, 8778));
+						broadcastClient.Send(packet, packet.Length, new System.Net.IPEndPoint(System.Net.IPAddress.Broadcast, Obvilin.Service.Shared.UdpAnnouncementConstants.UdpBroadcastPort));
 					}
 					catch (Exception ex)
 					{
@@ -314,7 +314,7 @@ internal sealed class LanDiscoveryService
 				{
 					try
 					{
-						multicastClient.Send(packet, packet.Length, new System.Net.IPEndPoint(Obvilin.Service.Shared.UdpAnnouncementConstants.IPv4MulticastAddress, 8778));
+						multicastClient.Send(packet, packet.Length, new System.Net.IPEndPoint(Obvilin.Service.Shared.UdpAnnouncementConstants.IPv4MulticastAddress, Obvilin.Service.Shared.UdpAnnouncementConstants.UdpBroadcastPort));
 					}
 					catch (Exception ex)
 					{
@@ -334,7 +334,7 @@ internal sealed class LanDiscoveryService
 			{
 				try
 				{
-					ipv6Client.Send(packet, packet.Length, new System.Net.IPEndPoint(Obvilin.Service.Shared.UdpAnnouncementConstants.IPv6MulticastAddress, 8778));
+					ipv6Client.Send(packet, packet.Length, new System.Net.IPEndPoint(Obvilin.Service.Shared.UdpAnnouncementConstants.IPv6MulticastAddress, Obvilin.Service.Shared.UdpAnnouncementConstants.UdpBroadcastPort));
 				}
 				catch (Exception ex)
 				{
