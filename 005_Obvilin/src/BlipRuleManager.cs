@@ -327,7 +327,7 @@ internal sealed partial class BlipRuleManager
     {
         // Must run before the rule is removed, or the lookup returns zero.
         var previouslyTrackedTimeFromDetector = GetRangeTimeForRuleAndDetector(args.RuleID);
-        _repository.SetParentId(args.RuleID, _clock);
+        _repository.ExpireRule(args.RuleID, _clock);
         PublishRules(false);
 
         _repository.RecordBlockedRange(StringTable.GetPropertyName(-1584544607), previouslyTrackedTimeFromDetector, StringTable.GetPropertyName(-1584651792) + args.RuleID.ToString() + StringTable.GetPropertyName(-1584573042) + FormatNow(), _clock);
@@ -361,7 +361,7 @@ internal sealed partial class BlipRuleManager
 
     public void RenameRuleGroup(BlipRenameRuleGroupMessageToService args)
     {
-        _repository.RenameEntry(args.RuleGroupID, args.Name);
+        _repository.RenameRuleGroup(args.RuleGroupID, args.Name);
         PublishRules(false);
     }
 

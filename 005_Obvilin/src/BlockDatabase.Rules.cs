@@ -415,7 +415,7 @@ internal sealed partial class BlockDatabase : LocalDatabase
     /// Marks the rule with this guid as expired at the current time; expired rules are then left
     /// out of GetRecordPairs and ReorderRuleGroups.
     /// </summary>
-    public void SetParentId(
+    public void ExpireRule(
         Guid id,
         Clock clock)
     {
@@ -437,7 +437,7 @@ internal sealed partial class BlockDatabase : LocalDatabase
     /// <summary>
     /// Renames the group whose guid matches; an unknown guid updates no rows.
     /// </summary>
-    public void RenameEntry(
+    public void RenameRuleGroup(
         Guid id,
         string name)
     {
