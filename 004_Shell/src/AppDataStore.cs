@@ -82,7 +82,7 @@ sealed class AppDataStore: LocalDatabase
 			),
 			CreateOperationGroup
 			(
-				FeatureFlags.jyx(),
+				FeatureFlags.ListSigningKeysEnabled(),
 				new ILocalDatabaseOperation<LocalDatabase>[]
 				{
 					new CreateListSigningKeysOperation()

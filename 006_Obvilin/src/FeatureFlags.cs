@@ -1,11 +1,11 @@
 /// <summary>
-/// Switches for features that are rolled out in steps. <see cref="jyx"/> turns on the
+/// Switches for features that are rolled out in steps. <see cref="ListSigningKeysEnabled"/> turns on the
 /// list-signing-key table of the console's local settings store (AppDataStore); the others switch
 /// the service's distributed and shared blocks, its read-only mode and the signal on new blocks.
 /// </summary>
 internal static class FeatureFlags
 {
-    internal static bool jyx() => true;
+    internal static bool ListSigningKeysEnabled() => true;
 
     public static readonly bool DistributedBlocks = true;
 
