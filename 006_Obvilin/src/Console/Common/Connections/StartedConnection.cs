@@ -93,18 +93,18 @@ namespace Obvilin.Console.Common.Connections
         /// </summary>
         public void HookW(AvailableObvilinService availableObvilinService)
         {
-            uw(e => e.LatestReconstructedUpgradeStatus, availableObvilinService._latestReconstructedUpgradeStatus);
-            uw(e => e.EndpointText, availableObvilinService._endpointText);
+            ForwardStream(e => e.LatestReconstructedUpgradeStatus, availableObvilinService._latestReconstructedUpgradeStatus);
+            ForwardStream(e => e.EndpointText, availableObvilinService._endpointText);
             // LatestKnownMetrics is wired twice; the later Succeed with this wrapper's stored
             // stream is the one that stays.
-            uw(e => e.LatestKnownMetrics, availableObvilinService._latestKnownMetrics);
-            uw(e => e.LatestBlipHello, availableObvilinService._latestBlipHello);
-            uw(e => e.LatestTransportType, availableObvilinService._latestTransportType);
-            uw(e => e.LatestSeenAndValidatedCertificate, availableObvilinService._latestSeenAndValidatedCertificate);
-            uw(e => e.IsConnected, availableObvilinService._isConnected);
-            uw(e => e.LatestState, availableObvilinService._latestState);
-            uw(e => e.CurrentAuthentication, availableObvilinService._authenticatedIdentity);
-            uw(e => e.EffectivePermission, availableObvilinService._effectiveUserPermission);
+            ForwardStream(e => e.LatestKnownMetrics, availableObvilinService._latestKnownMetrics);
+            ForwardStream(e => e.LatestBlipHello, availableObvilinService._latestBlipHello);
+            ForwardStream(e => e.LatestTransportType, availableObvilinService._latestTransportType);
+            ForwardStream(e => e.LatestSeenAndValidatedCertificate, availableObvilinService._latestSeenAndValidatedCertificate);
+            ForwardStream(e => e.IsConnected, availableObvilinService._isConnected);
+            ForwardStream(e => e.LatestState, availableObvilinService._latestState);
+            ForwardStream(e => e.CurrentAuthentication, availableObvilinService._authenticatedIdentity);
+            ForwardStream(e => e.EffectivePermission, availableObvilinService._effectiveUserPermission);
             availableObvilinService._latestKnownMetrics.Succeed(LatestKnownMetrics);
             availableObvilinService._logLines.Succeed(LogLines);
             // Data model and current endpoint are set with Update, since these are fixed values
@@ -149,7 +149,7 @@ namespace Obvilin.Console.Common.Connections
         /// <summary>
         /// Points a forwardable value at one stream of the wrapped connection.
         /// </summary>
-        private void uw<TObs>(Func<EndpointConnection, IObservable<TObs>> source, SerialCurrentValue<TObs> serialCurrentValue)
+        private void ForwardStream<TObs>(Func<EndpointConnection, IObservable<TObs>> source, SerialCurrentValue<TObs> serialCurrentValue)
         {
             serialCurrentValue.Succeed(source(_endpointConnection));
         }
