@@ -228,7 +228,7 @@ namespace Obvilin.Console.Common.Connections
 			}
 
 			var combined = MessagePackSerializer.Deserialize<CombinedUpgradeStatusEnvelope>(results);
-			bool uy<T>(string key, out T item)
+			bool TryDecode<T>(string key, out T item)
 			{
 				item = default(T);
 				try
@@ -246,14 +246,14 @@ namespace Obvilin.Console.Common.Connections
 				catch { }
 				return false;
 			}
-			uy("phase", out string phase);
-			uy("phaseTimingHistories", out List<PhaseTimingHistory> phaseTimingHistories);
-			uy("fromVersionWithTag", out string fromVersionWithTag);
-			uy("msiFileToUpgradeTo", out string msiFileToUpgradeTo);
-			uy("preMetrics", out MetricsAndHealth preMetrics);
-			uy("postMetrics", out MetricsAndHealth postMetrics);
-			uy("postRollbackMetrics", out MetricsAndHealth postRollbackMetrics);
-			uy("state", out Dictionary<string, string> unknownDict);
+			TryDecode("phase", out string phase);
+			TryDecode("phaseTimingHistories", out List<PhaseTimingHistory> phaseTimingHistories);
+			TryDecode("fromVersionWithTag", out string fromVersionWithTag);
+			TryDecode("msiFileToUpgradeTo", out string msiFileToUpgradeTo);
+			TryDecode("preMetrics", out MetricsAndHealth preMetrics);
+			TryDecode("postMetrics", out MetricsAndHealth postMetrics);
+			TryDecode("postRollbackMetrics", out MetricsAndHealth postRollbackMetrics);
+			TryDecode("state", out Dictionary<string, string> unknownDict);
 
 			return new ReconstructedUpgradeStatus(statusID, phase, phaseTimingHistories, fromVersionWithTag, msiFileToUpgradeTo, preMetrics, postMetrics, postRollbackMetrics, unknownDict);
 		}
