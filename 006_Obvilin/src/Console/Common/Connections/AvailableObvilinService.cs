@@ -32,19 +32,19 @@ namespace Obvilin.Console.Common.Connections
                 Zone = DateTimeZoneProviders.Tzdb.GetZoneOrNull(t.Value.Zone);
                 // The offset text is whole seconds east of UTC, for example "3600" gives +01:00
                 // and "-18000" gives -05:00.
-                ux = NodaTime.Offset.FromSeconds(offsetSeconds);
+                _offset = NodaTime.Offset.FromSeconds(offsetSeconds);
             }
             else
             {
                 Zone = null;
-                ux = null;
+                _offset = null;
             }
         }
         (string Zone, string Offset)? _info;
         public DateTimeZone? Zone { get; }
-        readonly Offset? ux;
+        readonly Offset? _offset;
 
-        public Offset? Offset => ux;
+        public Offset? Offset => _offset;
 
         /// <summary>
         /// Returns null when the ID is not in the Tzdb provider; otherwise the canonical Id of the
