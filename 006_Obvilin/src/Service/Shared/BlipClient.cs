@@ -83,8 +83,7 @@ namespace Obvilin.Service.Shared
                     var data = r.ReadMemory.ToArray();
                     try
                     {
-                        var dddd = this._blipFramer.Read(data);
-                        return dddd;
+                        return this._blipFramer.Read(data);
                     }
                     catch
                     {

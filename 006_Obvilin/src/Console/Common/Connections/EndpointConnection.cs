@@ -239,8 +239,7 @@ namespace Obvilin.Console.Common.Connections
 						return false;
 					}
 
-					var thing = MessagePackSerializer.Deserialize<T>(bytesInValue);
-					item = thing;
+					item = MessagePackSerializer.Deserialize<T>(bytesInValue);
 					return true;
 				}
 				catch { }

@@ -412,8 +412,7 @@ namespace Obvilin.Service.Shared.BlipData
 			public BlipDataPropValueShapeCollectionModel GetSnapshotShapeCollection<T>(MutableCurrentValue<Collection<T>> mutableCurrentValue, BlipDataShapeType shapeType) where T : IBlipDataShape
 			{
 				var shapes = mutableCurrentValue.Value.Select(v => GetSnapshotShapeDirect<T>(v, shapeType)).ToArray();
-				var m = new BlipDataPropValueShapeCollectionModel(shapeType.ShapeName, shapes.Select(v => v.Properties).ToArray());
-				return m;
+				return new BlipDataPropValueShapeCollectionModel(shapeType.ShapeName, shapes.Select(v => v.Properties).ToArray());
 			}
 
 			/// <summary>
@@ -439,8 +438,7 @@ namespace Obvilin.Service.Shared.BlipData
 					: typeof(long) == typeof(TKey) ? BlipDataPropKeyedCollectionKeyType.Long
 					: throw new ArgumentException("Keyed collection must have Guid, long or string key");
 
-				var m = new BlipDataPropValueShapeKeyedCollectionModel(shapeType.ShapeName, keyType, loose);
-				return m;
+				return new BlipDataPropValueShapeKeyedCollectionModel(shapeType.ShapeName, keyType, loose);
 			}
 
 			private BlipDataPropValueShapeModel GetSnapshotShapeDirect<T>(T shape, BlipDataShapeType shapeType) where T : IBlipDataShape
@@ -546,8 +544,7 @@ namespace Obvilin.Service.Shared.BlipData
 					throw new ArgumentOutOfRangeException();
 				}
 
-				var m = new BlipDataPropModel(_prop.Name, val);
-				return m;
+				return new BlipDataPropModel(_prop.Name, val);
 			}
 
 			/// <summary>
