@@ -38,7 +38,7 @@ namespace Obvilin.Console.Common.Connections
 							{
 								// Without a ticket, local attempts use a loopback handler or a
 								// fixed setup token; otherwise no handler is published.
-								IBlipClientAuthenticationHandler handler = fromLoopback ? (IBlipClientAuthenticationHandler)new BlipClientAuthenticationHandlerLoopback() : new BlipClientAuthenticationHandlerToken("setup", "");
+								IBlipClientAuthenticationHandler handler = fromLoopback ? new BlipClientAuthenticationHandlerLoopback() : new BlipClientAuthenticationHandlerToken("setup", "");
 								mutableHandlers.Update(handler);
 							}
 							else

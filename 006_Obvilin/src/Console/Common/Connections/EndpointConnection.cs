@@ -112,7 +112,7 @@ namespace Obvilin.Console.Common.Connections
 				switch (cs)
 				{
 					case ConnectionStatus.HasNeverConnectedConnecting:
-						return (ILampStatus)LampStatusConstruction.Status(StatusColor.Yellow, "Connecting...");
+						return LampStatusConstruction.Status(StatusColor.Yellow, "Connecting...");
 					case ConnectionStatus.Connected:
 						return LampStatusConstruction.Status(StatusColor.Green, "Connected");
 					case ConnectionStatus.HasConnectedBeforeReconnecting:
@@ -144,7 +144,7 @@ namespace Obvilin.Console.Common.Connections
 			{
 				return _authenticationTokenPerAccountIDSource.GetClientAuthenticationHandlersForAccountID(g, attemptLocal: this.Endpoint.EndpointType == DiscoveredEndpointType.Udp, fromLoopback: this.Endpoint.DiscoveredFromLoopback);
 			}
-			IBlipClientAuthenticationHandler handler = this.Endpoint.DiscoveredFromLoopback ? (IBlipClientAuthenticationHandler)new BlipClientAuthenticationHandlerLoopback() : new BlipClientAuthenticationHandlerToken("setup", "");
+			IBlipClientAuthenticationHandler handler = this.Endpoint.DiscoveredFromLoopback ? new BlipClientAuthenticationHandlerLoopback() : new BlipClientAuthenticationHandlerToken("setup", "");
 			return new MutableCurrentValue<IBlipClientAuthenticationHandler>(handler);
 		}
 
