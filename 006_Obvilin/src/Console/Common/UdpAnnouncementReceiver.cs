@@ -127,8 +127,8 @@ namespace Obvilin.Console.Common
 
 		private void StartUdpLooking()
 		{
-			var port = 8778;
-			var loopbackPort = 8779;
+			var port = UdpAnnouncementConstants.UdpBroadcastPort;
+			var loopbackPort = UdpAnnouncementConstants.UdpLoopbackPort;
 
 			// start listening first
 			if (_useIPv4)
