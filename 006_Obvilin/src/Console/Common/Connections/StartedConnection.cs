@@ -65,7 +65,7 @@ namespace Obvilin.Console.Common.Connections
             var firstRelayConnectedServerSource = _endpointConnection.BlipDataModel.Status.RelayLink.RelayConnectedServers.ObservableCache.Connect().ToCollection().Select(c => c.FirstOrDefault());
             _firstRelayConnectedServer = firstRelayConnectedServerSource.ToCurrentValue();
 
-            HookW(_endpointConnection.AvailableObvilinService);
+            ForwardStreamsTo(_endpointConnection.AvailableObvilinService);
         }
 
         public AvailableObvilinService AvailableObvilinService => _endpointConnection.AvailableObvilinService;
@@ -91,7 +91,7 @@ namespace Obvilin.Console.Common.Connections
         /// Redirects every forwardable value on the service to this connection's streams, so a new
         /// connection for the same service replaces the previous one's data.
         /// </summary>
-        public void HookW(AvailableObvilinService availableObvilinService)
+        public void ForwardStreamsTo(AvailableObvilinService availableObvilinService)
         {
             ForwardStream(e => e.LatestReconstructedUpgradeStatus, availableObvilinService._latestReconstructedUpgradeStatus);
             ForwardStream(e => e.EndpointText, availableObvilinService._endpointText);
