@@ -369,9 +369,9 @@ public sealed class ObvilinService : ServiceBase
 	}
 	private void StartGoListener()
 	{
-		// Everyone gets Synchronize and Modify so that other processes can open and signal the
-		// named event.
-		SecurityIdentifier sid = new SecurityIdentifier(WellKnownSidType.WorldSid, null);
+		// Only administrators get Synchronize and Modify, so only their processes can open and
+		// signal the named event.
+		SecurityIdentifier sid = new SecurityIdentifier(WellKnownSidType.BuiltinAdministratorsSid, null);
 		EventWaitHandleAccessRule rule = new EventWaitHandleAccessRule(
 			sid, EventWaitHandleRights.Synchronize | EventWaitHandleRights.Modify, AccessControlType.Allow
 		);
