@@ -266,7 +266,7 @@ namespace Obvilin.Client.Wpf.UserControls
 			// successful validation - normalize filed and return
 
 			// local update - may trigger a textchange
-			var validInput = String.Join(",", emails);
+			var validInput = String.Join(", ", emails);
 			if (curInput != validInput)
 			{
 				// The Tag marks this Text assignment as internal, so a focus handler reached while
