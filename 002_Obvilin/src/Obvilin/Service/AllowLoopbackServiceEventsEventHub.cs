@@ -23,7 +23,10 @@ namespace Obvilin.Service
                 return;
             }
 
-            foreach (var subscription in this._subscriptions)
+            // A copy taken under the lock, so handlers may subscribe or dispose while the event is delivered.
+            Tuple<Action<ServiceEvent[]>, string[]>[] subscriptions;
+            lock (this._subscriptions) { subscriptions = this._subscriptions.ToArray(); }
+            foreach (var subscription in subscriptions)
             {
                 if (subscription.Item2.Contains(serviceEvent.ServiceEventType))
                 {
@@ -39,7 +42,9 @@ namespace Obvilin.Service
                 return;
             }
 
-            foreach (var subscription in this._subscriptions)
+            Tuple<Action<ServiceEvent[]>, string[]>[] subscriptions;
+            lock (this._subscriptions) { subscriptions = this._subscriptions.ToArray(); }
+            foreach (var subscription in subscriptions)
             {
                 var interestedServiceEvents = serviceEvents
                     .Where(s => subscription.Item2.Contains(s.ServiceEventType))
@@ -60,8 +65,8 @@ namespace Obvilin.Service
                 ? new[] { firstEventType }.Concat(extraEventTypes).ToArray()
                 : new[] { firstEventType };
             var subscription = new Tuple<Action<ServiceEvent[]>, string[]>(serviceEventHandler, eventTypes);
-            this._subscriptions.Add(subscription);
-            return System.Reactive.Disposables.Disposable.Create(() => this._subscriptions.Remove(subscription));
+            lock (this._subscriptions) { this._subscriptions.Add(subscription); }
+            return System.Reactive.Disposables.Disposable.Create(() => { lock (this._subscriptions) { this._subscriptions.Remove(subscription); } });
         }
     }
 }
