@@ -489,9 +489,9 @@ internal sealed class RemoteStatusRelayService
 		/// </remarks>
 		private void ApplyEntityTagOfSection(TSection w_stateElement)
 		{
-			var entityTagData = EntityTagFactory.CalculateHash(w_stateElement);
+			var entityTagData = EntityTaggingExtensions.GetEntityTagInfo(w_stateElement);
 
-			w_stateElement.EntityTag = entityTagData.GetLength();
+			w_stateElement.EntityTag = entityTagData.EntityTag;
 		}
 
 		public void ApplyTo(RemoteStatusRelaySectionedStatusWrapper a_sectionedStatus, bool a_shouldApplyStubPolicy)
