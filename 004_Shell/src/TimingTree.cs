@@ -93,10 +93,10 @@ public sealed class TimingTree
     }
 
     /// <summary>
-    /// A struct, so a copy keeps its own frozen time: Freeze on one copy does not affect others or
-    /// the copies held in the tree.
+    /// A class, so the scope the caller freezes is the one the tree holds and Dump shows its
+    /// frozen time.
     /// </summary>
-    public struct TimingScope : IDisposable
+    public sealed class TimingScope : IDisposable
     {
         private readonly short parentIndex;
         private readonly short index;
