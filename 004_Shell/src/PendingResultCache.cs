@@ -41,10 +41,10 @@ internal sealed class PendingResultCache : IEntryStore
       if (current != null)
         return current.FindEntryAsync (id);
 
-      var subject = new SerialCurrentValue<(SessionContext, AuthChallenge)?> (default, (Lifetime?)null);
-      // A second lookup for the same ID replaces the earlier subject, so only the latest one is
-      // followed on Attach.
-      pendingResults [id] = subject;
+      // A second lookup for the same ID gets the subject of the first, so every caller follows
+      // the store on Attach.
+      if (!pendingResults.TryGetValue (id, out var subject))
+        pendingResults [id] = subject = new SerialCurrentValue<(SessionContext, AuthChallenge)?> (default, (Lifetime?)null);
       return subject;
     }
   }
