@@ -119,6 +119,7 @@ namespace Shell
 				this.kindCombo.SelectedItem = (inverted ? AccessRuleEditor.notComputerNameItem : AccessRuleEditor.computerNameItem);
 				break;
 			case CombineMode.IpAddress:
+				isAddress = true;
 				this.kindCombo.SelectedItem = (inverted ? AccessRuleEditor.notIpAddressItem : AccessRuleEditor.ipAddressItem);
 				break;
 			default:
