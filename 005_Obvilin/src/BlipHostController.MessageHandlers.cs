@@ -641,6 +641,7 @@ internal sealed partial class BlipHostController : ConfiguredService
 		{
 			SingleResponseForwarder f = new SingleResponseForwarder();
 			f.reply = c;
+			if (b.IsCached())
 			{
 				BlockingSettingsService? g = this.service.detectorHost.Session;
 				if (g != null)
