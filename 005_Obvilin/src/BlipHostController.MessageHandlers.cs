@@ -656,6 +656,7 @@ internal sealed partial class BlipHostController : ConfiguredService
 		{
 			AccessReportResponder f = new AccessReportResponder();
 			f.Reply = c;
+			if (b.IsCached())
 			{
 				BlockingSettingsService? g = this.service.detectorHost.Session;
 				if (g != null)
