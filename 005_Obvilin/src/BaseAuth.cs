@@ -49,8 +49,12 @@ internal sealed class TotpVerifier : AuthenticatorBase
 			_usedCodes = _usedCodes.Add(read);
 		}
 
-		// Called outside the lock, after the step is already recorded locally.
-		_provider.MarkUsed(_account, read);
+		// Called outside the lock, after the step is already recorded locally. A step that another
+		// verifier of the same user marked first is refused.
+		if (!_provider.MarkUsed(_account, read))
+		{
+			return null;
+		}
 
 		return new EndpointDescriptor("Authenticator", true, true, true, true, true, UserRole.Admin);
 	}

@@ -22,18 +22,19 @@ internal sealed class TotpProvider : ProviderBase, IAuthorizer, IProvider<AppCon
    {
       _context = a;
    }
-   internal void MarkUsed(string user, long step)
+   internal bool MarkUsed(string user, long step)
    {
       // Sets are immutable and replaced under the lock, so verifiers holding an older set never
-      // see it change.
+      // see it change. False when the step was already marked, by this or another verifier.
       lock (_lock)
       {
          if (_usedSteps.TryGetValue(user, out ImmutableHashSet<long> used))
          {
             _usedSteps[user] = used.Add(step);
-            return;
+            return !used.Contains(step);
          }
          _usedSteps[user] = ImmutableHashSet<long>.Empty.Add(step);
+         return true;
       }
    }
    public AuthenticatorBase CreateProvider(string type, string user, CredentialRequest request)
