@@ -7,7 +7,7 @@ namespace Obvilin.BlipData.ObvilinService.Client
 {
     public class RelayLinkStatusRoot : IBlipDataGroup, IBlipRootGroup
     {
-        public BlipClientKeyedCollection<RelayConnectedServer, Guid> RelayConnectedServers { get; }
+        public BlipClientKeyedCollection<RelayConnectedServer, Guid> RelayConnectedServers { get; } = new BlipClientKeyedCollection<RelayConnectedServer, Guid>();
         /// <summary>
         /// The "#" segment stands for a per-instance key, matching the Guid keys of
         /// RelayConnectedServers.
@@ -31,7 +31,7 @@ namespace Obvilin.BlipData.ObvilinService.Client
         };
 
         /// <summary>
-        /// A blank slate is a fresh root; RelayConnectedServers is not assigned here.
+        /// A blank slate is a fresh root, whose RelayConnectedServers starts empty.
         /// </summary>
         IBlipDataGroup IBlipDataGroup.PerformCreateBlankSlateChild()
         {
