@@ -180,12 +180,12 @@ internal sealed partial class PeerAddressCache : ClientRule
                 entries.Remove(key);
             }
         }
+        // Clears the stored time so the earlier-time guard in ScheduleExpiry drops neither the
+        // rescheduling nor, once no entries remain, the schedule of entries added later.
+        nextExpiryTime = null;
         if (nextTime.HasValue)
         {
             DateTime time2 = nextTime.GetValueOrDefault();
-            // Clears the stored time so the earlier-time guard in ScheduleExpiry does not drop the
-            // rescheduling.
-            nextExpiryTime = null;
             ScheduleExpiry(time2);
         }
         // Nothing expired: log only, with no snapshot update or change event.
