@@ -204,12 +204,12 @@ internal sealed class SmtpReportSender
 
             logger.LogInformation(
                 "Successfuly connected (and authenticated) an SMTP client for {Username}@{Host}:{Port}, Auth: {Auth}.",
-                host);
+                username, host, port, tls);
         }
         catch (Exception ex)
         {
             logger.LogError(ex, "Failed to connect (and authenticate) an SMTP client for {Username}@{Host}:{Port}, Auth: {Auth}.",
-                host);
+                username, host, port, tls);
 
             // The client is returned even on failure so the caller can dispose it and read the
             // protocol log.
