@@ -1,8 +1,11 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Threading;
 using System.Threading.Tasks;
+using Microsoft.Extensions.Logging;
 using Microsoft.Extensions.Logging.Abstractions;
 using Obvilin.BlipData.ObvilinService.Hoster;
 using Obvilin.Service.Shared;
@@ -20,6 +23,39 @@ namespace Obvilin.Service.Tests
         {
             public DateTime GetUtcTime() => new DateTime(2024, 5, 1, 12, 0, 0, DateTimeKind.Utc);
             public void RunWhenDue(DateTime dueTime, Action action, string description) { }
+        }
+
+        sealed class RecordingClock : Clock
+        {
+            public readonly List<DateTime> Scheduled = new List<DateTime>();
+            public DateTime GetUtcTime() => new DateTime(2024, 5, 1, 12, 0, 0, DateTimeKind.Utc);
+            public void RunWhenDue(DateTime dueTime, Action action, string description) { Scheduled.Add(dueTime); action(); }
+        }
+
+        sealed class SignallingLogger : ILogger<PeerAddressCache>
+        {
+            public readonly SemaphoreSlim Logged = new SemaphoreSlim(0);
+            public IDisposable BeginScope<TState>(TState state) => null;
+            public bool IsEnabled(LogLevel logLevel) => true;
+            public void Log<TState>(LogLevel logLevel, EventId eventId, TState state, Exception exception, Func<TState, Exception, string> formatter) => Logged.Release();
+        }
+
+        [Fact]
+        public void PeerExpiryIsScheduledAgainAfterTheLastEntriesExpired()
+        {
+            var clock = new RecordingClock();
+            var sync = new RuleSyncManager(NullLogger<RuleSyncManager>.Instance, null, null, null, null, clock, new DiagnosticsSink(false, false));
+            var logger = new SignallingLogger();
+            var peers = new PeerAddressCache(logger, new ConditionConverter(), sync, false);
+            // The expiry time the rule pipeline hands on, as it does after tracking new addresses.
+            var scheduleExpiry = (Action<DateTime>)typeof(RuleSyncManager).GetField("_transmitPotentialFlooderDetectionSystemTime", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(sync);
+            var first = clock.GetUtcTime();
+
+            scheduleExpiry(first);
+            Assert.True(logger.Logged.Wait(TimeSpan.FromSeconds(10)));
+            scheduleExpiry(first.AddMinutes(1));
+
+            Assert.Equal(new[] { first, first.AddMinutes(1) }, clock.Scheduled);
         }
 
         [Fact]

@@ -1,4 +1,9 @@
+using System;
 using System.Security.Cryptography;
+using System.Threading;
+using System.Threading.Tasks;
+using Microsoft.Extensions.Logging;
+using MimeKit;
 using Obvilin.Service.Shared;
 using Xunit;
 
@@ -18,6 +23,31 @@ namespace Obvilin.Service.Tests
             try { withOtherSalt = SMTPSettingsPasswordEncryption.TryDecryptPassword(encrypted.PasswordEncrypted, other.PasswordSalt); }
             catch (CryptographicException) { withOtherSalt = null; }
             Assert.NotEqual("glass är gott", withOtherSalt);
+        }
+
+        /// <summary>
+        /// Formats every message, as the service's console logger does.
+        /// </summary>
+        sealed class FormattingLogger : ILogger<SmtpReportSender>
+        {
+            public IDisposable BeginScope<TState>(TState state) => null;
+            public bool IsEnabled(LogLevel logLevel) => true;
+            public void Log<TState>(LogLevel logLevel, EventId eventId, TState state, Exception exception, Func<TState, Exception, string> formatter) => formatter(state, exception);
+        }
+
+        [Fact]
+        public async Task AFailedConnectionIsReportedToTheSender()
+        {
+            var sender = new SmtpReportSender(new FormattingLogger(), null, null);
+            using var cancel = new CancellationTokenSource();
+            sender.StartSendLoop(cancel.Token);
+            var outcome = new TaskCompletionSource<SmtpReportSender.SendOutcome>();
+            var settings = new SmtpReportSender.SmtpConfig("127.0.0.1", (ushort)ConsoleConnectionTests.FreePort(), ModeKind.NoTLS, "user", "password", Guid.NewGuid());
+
+            sender.QueueToAddresses(new NotificationMessage(ReportKind.DailyReport, "Daily report", "text"), "admin@example.org", settings, new MailboxAddress("Service", "service@example.org"), result => outcome.TrySetResult(result));
+
+            Assert.NotNull((await outcome.Task.WaitAsync(TimeSpan.FromSeconds(10))).GetConnectError());
+            cancel.Cancel();
         }
     }
 }

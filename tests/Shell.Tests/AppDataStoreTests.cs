@@ -78,5 +78,18 @@ namespace Shell.Tests
             Assert.Equal(0, AppDataStore.ToTicksSinceEpoch(new DateTime(2020, 1, 1, 0, 0, 0, DateTimeKind.Utc)));
             Assert.ThrowsAny<ArgumentException>(() => AppDataStore.ToTicksSinceEpoch(new DateTime(2024, 5, 6, 7, 8, 9, DateTimeKind.Local)));
         }
+
+        [Fact]
+        public void AQueryScopeEndedKeepsItsTimeInTheDump()
+        {
+            var timings = new TimingTree();
+            using (timings.GetRoot().AddChild("select")) { }
+            string Select() => Array.Find(timings.Dump(true).Split('\n'), line => line.Contains("select="));
+
+            var ended = Select();
+            System.Threading.Thread.Sleep(50);
+
+            Assert.Equal(ended, Select());
+        }
     }
 }

@@ -9,6 +9,8 @@ using Microsoft.Data.Sqlite;
 using Microsoft.Extensions.Logging.Abstractions;
 using Obvilin.Backend.Client;
 using Obvilin.RelayCommunicationCommon;
+using Obvilin.Service.Shared;
+using Obvilin.Console.Windows;
 using Xunit;
 
 namespace Shell.Tests
@@ -96,6 +98,28 @@ namespace Shell.Tests
 
             Assert.Null(certificates.Identities.Value);
             Assert.Equal(1, _requests);
+        }
+
+        sealed class FoundEntries : IEntryStore
+        {
+            public ICurrentValue<(SessionContext, AuthChallenge)?> FindEntryAsync(Guid id) =>
+                new MutableCurrentValue<(SessionContext, AuthChallenge)?>((null!, null!), null);
+
+            public void RemoveEntry(Guid id) { }
+        }
+
+        [Fact]
+        public void EveryLookupMadeBeforeTheStoreIsAttachedFollowsIt()
+        {
+            var cache = new PendingResultCache();
+            var id = Guid.NewGuid();
+            var first = cache.FindEntryAsync(id);
+            var second = cache.FindEntryAsync(id);
+
+            cache.Attach(new FoundEntries());
+
+            Assert.NotNull(first.Value);
+            Assert.NotNull(second.Value);
         }
     }
 }
