@@ -524,8 +524,7 @@ internal sealed class ByteBufferStream : StreamBase, IDisposable
             position = length;
             throw new Exception();
         }
-        // Byte order is 0, 1, 3, 2 from high to low, not plain big endian: for bytes 01 02 03 04
-        // the result is 0x01020403.
-        return buffer[end - 4] << 24 | buffer[end - 3] << 16 | buffer[end - 1] << 8 | buffer[end - 2];
+        // Plain big endian, high byte first: for bytes 01 02 03 04 the result is 0x01020304.
+        return buffer[end - 4] << 24 | buffer[end - 3] << 16 | buffer[end - 2] << 8 | buffer[end - 1];
     }
 }
