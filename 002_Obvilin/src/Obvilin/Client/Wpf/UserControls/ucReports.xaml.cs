@@ -103,16 +103,24 @@ namespace Obvilin.Client.Wpf.UserControls
 			// report.
 			var forcePeriod = wykonacPomimo == MessageBoxResult.Yes ? ReportManager.ForceSendingMode.CurrentPeriod : ReportManager.ForceSendingMode.LastPeriod;
 
-			// Sending stays blocked until the background work ends. If no report is built, the
-			// dispatcher call below is the only thing that re-enables it.
+			// Sending stays blocked until the background work ends, also when building or sending
+			// throws (the failure is shown). If no report is built, the dispatcher call below is
+			// the only thing that re-enables it.
 			SendingAllowed = false;
 			System.Threading.Tasks.Task.Factory.StartNew(() =>
 			{
-				var reportBuilder = new ReportManager();
-				var report = reportBuilder.CreateDailyReport(_universe, email, forcePeriod);
-				if (report != null)
+				try
 				{
-					SendReport(report);
+					var reportBuilder = new ReportManager();
+					var report = reportBuilder.CreateDailyReport(_universe, email, forcePeriod);
+					if (report != null)
+					{
+						SendReport(report);
+					}
+				}
+				catch (Exception exception)
+				{
+					WpfHelpers.InvokeIfRequired(this, () => MessageBox.Show("Wysyłanie niestety nie powiodło się. Sprawdź błędy wyświetlone poniżej i w razie wątpliwości wyślij je na adres: <wsparcie-techniczne@obvilin.com>." + Environment.NewLine + Environment.NewLine + exception.ToString(), "Obvilin", MessageBoxButton.OK, MessageBoxImage.Error));
 				}
 
 				// SendingAllowed is a dependency property, so it must be set on the UI thread and
@@ -140,11 +148,18 @@ namespace Obvilin.Client.Wpf.UserControls
 			SendingAllowed = false;
 			System.Threading.Tasks.Task.Factory.StartNew(() =>
 			{
-				var reportBuilder = new ReportManager();
-				var report = reportBuilder.CreateWeeklyReport(_universe, email, forcePeriod);
-				if (report != null)
+				try
 				{
-					SendReport(report);
+					var reportBuilder = new ReportManager();
+					var report = reportBuilder.CreateWeeklyReport(_universe, email, forcePeriod);
+					if (report != null)
+					{
+						SendReport(report);
+					}
+				}
+				catch (Exception exception)
+				{
+					WpfHelpers.InvokeIfRequired(this, () => MessageBox.Show("Wysyłanie niestety nie powiodło się. Sprawdź błędy wyświetlone poniżej i w razie wątpliwości wyślij je na adres: <wsparcie-techniczne@obvilin.com>." + Environment.NewLine + Environment.NewLine + exception.ToString(), "Obvilin", MessageBoxButton.OK, MessageBoxImage.Error));
 				}
 
 				WpfHelpers.InvokeIfRequired(this, () =>
