@@ -319,10 +319,11 @@ public sealed class FirewallBlockManager : IProcessor
 		}
 
 		// A fresh session is created on every call, so sameness is checked by provider rather than
-		// reference; when it matches, the new session is not switched to and the existing one
-		// stays in use.
+		// reference; when it matches, the new session is disposed, not switched to, and the
+		// existing one stays in use.
 		if (chosen != null && iObtainedProvider != null && chosen.IsSameProviderTypeAs(iObtainedProvider))
 		{
+			chosen.Dispose();
 			return true;
 		}
 
