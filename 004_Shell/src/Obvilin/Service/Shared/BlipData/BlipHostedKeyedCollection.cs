@@ -172,9 +172,12 @@ namespace Obvilin.Service.Shared.BlipData
                             continue;
                         }
 
-                        // Stops at the first gap, for example a version already trimmed by another
-                        // reader, so the result only holds consecutive versions starting after the
-                        // one asked for.
+                        // A later missing version was already trimmed by another reader, so the
+                        // newest full value is sent as a replace instead.
+                        if (changes.TryGetValue(_version, out var last))
+                        {
+                            result = result.Clear().Add((_version, new BlipKeyChangeReplace<TKey, TShape>(last.Item2), last.Item2));
+                        }
                         break;
                     }
 
@@ -183,7 +186,7 @@ namespace Obvilin.Service.Shared.BlipData
                         result = result.Add((endVersion, change.Item1, change.Item2));
                     }
                     // Returned entries are deleted from the shared log, so a second reader asking
-                    // for the same old version finds a gap and receives nothing for it.
+                    // for the same old version finds a gap and receives the newest full value.
                     if (endVersion < thisVersion)
                     {
                         // Don't remove the current version, we still want changes from that version
