@@ -57,7 +57,7 @@ namespace Obvilin.Console.Windows.Controls
                         // configured.
                         _days.Succeed(r.Configuration.Settings.GlobalBlockListDays.ToCurrentValue<int>(ToDays, null));
                     }).DisposeWith(disposables);
-                    ((IObservable<BindingSet>)helpers).AsObservable().Select(a => { a.Deconstruct(out var _, out var context); return context; }).ObserveOn(RxApp.MainThreadScheduler).ToPropertyEx(this, a => a.IPContext);
+                    ((IObservable<BindingSet>)helpers).AsObservable().Select(a => { a.Deconstruct(out var _, out var context); return context; }).ObserveOn(RxApp.MainThreadScheduler).ToPropertyEx(this, a => a.IPContext).DisposeWith(disposables);
                 }
             );
         }
