@@ -42,13 +42,14 @@ namespace Obvilin.Console.Windows.Controls
             (
                 (disposables) =>
                 {
+                    SerialDisposable candidatesSlot = new SerialDisposable().DisposeWith(disposables);
                     ((IObservable<Root>)root).Subscribe(r =>
                     {
-                        // Each new root value starts another candidate subscription tied to the
-                        // activation disposables, so earlier ones stay alive until deactivation.
+                        // Each new root value replaces the previous root's candidate subscription,
+                        // and the latest one ends at deactivation.
                         // Null results from BlockListCandidate.Create are dropped, and DisposeMany
                         // disposes items as they leave the list.
-                        r.Status.GlobalBlockListInfo.GlobalBlockListCandidates.ObservableCache.Connect().Transform(a => BlockListCandidate.FromCandidate(a)).Filter(a => a != null).Bind(out var candidates).DisposeMany().ObserveOn(RxApp.MainThreadScheduler).Subscribe().DisposeWith(disposables);
+                        candidatesSlot.Disposable = r.Status.GlobalBlockListInfo.GlobalBlockListCandidates.ObservableCache.Connect().Transform(a => BlockListCandidate.FromCandidate(a)).Filter(a => a != null).Bind(out var candidates).DisposeMany().ObserveOn(RxApp.MainThreadScheduler).Subscribe();
                         // Candidates is replaced on each root change, which raises a change
                         // notification so bound views pick up the new collection.
                         Candidates = candidates;
