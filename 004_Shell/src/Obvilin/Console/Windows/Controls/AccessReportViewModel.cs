@@ -31,7 +31,7 @@ namespace Obvilin.Console.Windows.Controls
     {
         /// <summary>
         /// Null means no detector summary is currently available. It starts out null and goes back
-        /// to null at deactivation.
+        /// to null at deactivation, and briefly when the root is replaced.
         /// </summary>
         private readonly MutableCurrentValue<(ImmutableList<ConditionContext>, ImmutableList<NamedValueGroups>)?> _detectorInfo = new MutableCurrentValue<(ImmutableList<ConditionContext>, ImmutableList<NamedValueGroups>)?>(default, null);
         private DetectorNameResolver _translationUtilities;
@@ -114,14 +114,16 @@ namespace Obvilin.Console.Windows.Controls
                         IPInfoContext = ipInfoContext;
                         AddressComparer ipAddressComparer = AddressComparer.GetInstance();
                         #region misc
-                        // The SerialDisposable disposes the previous blocklist subscription
-                        // whenever a new root arrives, so at most one blocklist subscription is
-                        // live at a time.
-                        subscriptionSlot.Disposable = root.Status.GlobalBlockListInfo.GlobalBlockListCandidates.ObservableCache
+                        // The SerialDisposable disposes what the previous root set up whenever a
+                        // new root arrives, so only the latest root's subscriptions are live.
+                        CompositeDisposable rootDisposables = new CompositeDisposable();
+                        subscriptionSlot.Disposable = rootDisposables;
+                        root.Status.GlobalBlockListInfo.GlobalBlockListCandidates.ObservableCache
                             .Connect()
                             .ToCollection()
                             .Select(CountServersByAddress)
-                            .Subscribe(ApplyGroupedCounts);
+                            .Subscribe(ApplyGroupedCounts)
+                            .DisposeWith(rootDisposables);
                         #endregion misc
                         #region caches and CollectionChanged observables
                         root.Configuration.Settings.DetectorInfos.ObservableCache
@@ -129,7 +131,7 @@ namespace Obvilin.Console.Windows.Controls
                             .ToCollection()
                             .CombineLatest(root.Text.TranslationStrings.ObservableCache.CountChanged, (col, num) => (col, num))
                             .Subscribe(ApplyDetectorModels)
-                            .DisposeWith(disposables);
+                            .DisposeWith(rootDisposables);
                         #endregion
                         #region converting observations to view models
                         SerialDisposable detectorSubscription = new SerialDisposable();
@@ -137,17 +139,18 @@ namespace Obvilin.Console.Windows.Controls
                             .Where(x => x != null)
                             .ObserveOn(RxApp.MainThreadScheduler)
                             .Subscribe(ApplyTimeZone)
-                            .DisposeWith(disposables);
+                            .DisposeWith(rootDisposables);
                         // The disposable is registered here so that the latest mapping
-                        // subscription ends when the view model is deactivated.
-                        disposables.Add(detectorSubscription);
+                        // subscription ends when the root is replaced or the view model is
+                        // deactivated.
+                        rootDisposables.Add(detectorSubscription);
                         #endregion converting observations to view models
                         #region aggregating
                         _observationViewModels
                             .CombineLatest(_currentSettingSelections)
                             .ObserveOn(RxApp.MainThreadScheduler)
                             .Subscribe(ApplySliceSelection)
-                            .DisposeWith(disposables);
+                            .DisposeWith(rootDisposables);
                         #endregion aggregating
                         #region Requery command
                         IObservable<bool> canExecute1 = this
@@ -165,14 +168,15 @@ namespace Obvilin.Console.Windows.Controls
                             .Connect()
                             .Bind(out detectorCollection)
                             .Subscribe()
-                            .DisposeWith(disposables);
+                            .DisposeWith(rootDisposables);
                         Action refreshAction = RefreshDetectorSummary;
                         INotifyCollectionChanged notifyCollection = detectorCollection;
                         NotifyCollectionChangedEventHandler collectionChangedHandler = OnDetectorsChanged;
                         // The CollectionChanged handler is attached by hand, so it has to be
-                        // detached at deactivation. That is done through DetachDetectorSource.
+                        // detached when the root is replaced or at deactivation. That is done
+                        // through DetachDetectorSource.
                         notifyCollection.CollectionChanged += collectionChangedHandler;
-                        Disposable.Create(DetachDetectorSource).DisposeWith(disposables);
+                        Disposable.Create(DetachDetectorSource).DisposeWith(rootDisposables);
                         // One refresh runs straight away, because the bound collection already
                         // holds the current detectors and no change event will fire for them.
                         refreshAction();
@@ -291,8 +295,8 @@ namespace Obvilin.Console.Windows.Controls
                         void DetachDetectorSource()
                         {
                             notifyCollection.CollectionChanged -= collectionChangedHandler;
-                            // Clearing the summary to null on deactivation tells subscribers that
-                            // the detector info is no longer current.
+                            // Clearing the summary to null on deactivation, or until the next root's
+                            // refresh, tells subscribers that the detector info is no longer current.
                             _detectorInfo.Update(null);
                         }
                     })
