@@ -1,4 +1,6 @@
 using System;
+using System.Reactive.Disposables;
+using System.Reactive.Linq;
 
 public static class ObservableExtensions3
 {
@@ -22,13 +24,18 @@ public static class ObservableExtensions3
 		this IObservable<TOriginal> source,
 		Func<TOriginal, IObservable<TSub>> function)
 	{
-		// Subscribes to source right away, when MergeMap is called, not when the result is
-		// subscribed.
-		var resultStore = new SwitchingObservable<TSub>();
+		// Subscribes to source when the result is subscribed, and ends that subscription, and the
+		// store's hold on the last element's observable, when the result's subscription is disposed.
+		return Observable.Create<TSub>(observer =>
+		{
+			var resultStore = new SwitchingObservable<TSub>();
+			IDisposable output = resultStore.GetMerged().Subscribe(observer);
 
-		// Each element's observable goes into the store, whose merged output is returned.
-		source.Subscribe(x => resultStore.Push(function(x)));
-
-		return resultStore.GetMerged();
+			// Each element's observable goes into the store, whose merged output is passed on.
+			return new CompositeDisposable(
+				source.Subscribe(x => resultStore.Push(function(x))),
+				Disposable.Create(() => resultStore.Push(Observable.Never<TSub>())),
+				output);
+		});
 	}
 }
