@@ -96,9 +96,10 @@ namespace Shell
         /// </summary>
         public void TearDown()
         {
-            // Everything here, including disposing the endpoint subscription, runs only when a
-            // set-up view exists. After the view is torn down the field is null, so a second call
-            // does nothing.
+            // The set-up view and its data model scope are released only when a set-up view
+            // exists; the endpoint subscription is disposed in any case, so no later push
+            // recreates the view. After the view is torn down the fields are null, so a second
+            // call does nothing.
             if (this.serverSetupView is not null)
             {
                 this.serverSetupView.TearDown();
@@ -112,10 +113,10 @@ namespace Shell
                     scope.Dispose();
                     this.dataModelScope = null;
                 }
-
-                this.selectedEndpointSubscription?.Dispose();
-                this.selectedEndpointSubscription = null;
             }
+
+            this.selectedEndpointSubscription?.Dispose();
+            this.selectedEndpointSubscription = null;
         }
 
         /// <summary>
