@@ -268,7 +268,6 @@ public sealed partial class CriteriaGroupView : UserControl, ICriteriaView, ICri
     private void UnwrapGroup(Guid id)
     {
         var panelIndex = 0;
-        var itemIndex = 0;
         var panel = (StackPanel) this.itemsHost.Content;
 
         foreach (var child in panel.Children.OfType<object>().ToArray())
@@ -291,15 +290,13 @@ public sealed partial class CriteriaGroupView : UserControl, ICriteriaView, ICri
                         var newRow = this.CreateRow(newHost, -1);
                         var isSingular = this._criteria.GetChildItems().Count == 1;
                         newHost.SetDirty(isSingular);
-                        this._criteria.ReplaceChildAt(itemIndex, item);
+                        this._criteria.ReplaceChildAt(this._criteria.GetChildItems().ToList().FindIndex(entry => entry.GetId() == row.GetId()), item);
                         panel.Children.Insert(panelIndex, newRow);
                         panel.Children.RemoveAt(panelIndex + 1);
                         this.UpdatePlaceholder();
                         return;
                     }
                 }
-
-                itemIndex++;
             }
 
             panelIndex++;
@@ -1040,7 +1037,6 @@ public sealed partial class CriteriaGroupView : UserControl, ICriteriaView, ICri
     private void ReplaceRowKind(CriteriaKind kind, LicenseSourcePopup targetRow)
     {
         var panelIndex = 0;
-        var itemIndex = 0;
         var panel = (StackPanel) this.itemsHost.Content;
 
         // Iterates over a snapshot because the panel's children are changed inside the loop.
@@ -1074,19 +1070,17 @@ public sealed partial class CriteriaGroupView : UserControl, ICriteriaView, ICri
                         var newRow = this.CreateRow(newHost, -1);
                         var isSingular = this._criteria.GetChildItems().Count == 1;
                         newHost.SetDirty(isSingular);
-                        this._criteria.ReplaceChildAt(itemIndex, item);
+                        this._criteria.ReplaceChildAt(this._criteria.GetChildItems().ToList().FindIndex(entry => entry.GetId() == row.GetId()), item);
                         // The new row is inserted before the old one is removed, so panelIndex
-                        // stays valid for the removal. The panel index and the item index are
-                        // counted separately because the panel can also hold the placeholder
-                        // label, which has no entry in the criteria.
+                        // stays valid for the removal. The criteria child is found by the row's
+                        // id, not by position, because inserted copies and reordered rows leave
+                        // the criteria in another order than the panel.
                         panel.Children.Insert(panelIndex, newRow);
                         panel.Children.RemoveAt(panelIndex + 1);
                         this.UpdatePlaceholder();
                         return;
                     }
                 }
-
-                itemIndex++;
             }
 
             panelIndex++;
