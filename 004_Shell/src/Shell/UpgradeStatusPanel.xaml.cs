@@ -47,6 +47,9 @@ namespace Shell
             if (nodeId != newNodeId)
             {
                 nodeId = newNodeId;
+                // Another node's status must move the progress binding, so the view model bound
+                // for the earlier node is let go before the new binding applies its status.
+                boundViewModel = null;
 
                 log.Log(StringTable.Lookup(-274415824) + newNodeId + StringTable.Lookup(-274415803) + (viewModel == null ? StringTable.Lookup(-274374186) : StringTable.Lookup(-274415759)));
 
@@ -135,8 +138,8 @@ namespace Shell
 
                 // Once a view model is bound, a status for a different live view model only
                 // updates the text and visibility; the progress binding stays on the first one.
-                // The binding moves only after the earlier view model has been collected or the
-                // panel was reset by a null status.
+                // The binding moves only after the earlier view model has been collected, the
+                // panel was reset by a null status or the panel switched to another node.
                 if (boundViewModel != null && boundViewModel.TryGetTarget(out var existingViewModel))
                 {
                     if (existingViewModel != viewModel)
