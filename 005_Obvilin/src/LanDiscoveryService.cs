@@ -65,11 +65,10 @@ internal sealed class LanDiscoveryService
 			{
 				ExclusiveAddressUse = false
 			};
-			// The group is joined before the socket is bound here, unlike the ordering some stacks
-			// require; keep the same order when changing this block.
-			multicastClient.JoinMulticastGroup(Obvilin.Service.Shared.UdpAnnouncementConstants.IPv4MulticastAddress);
 			multicastClient.Client.SetSocketOption(System.Net.Sockets.SocketOptionLevel.Socket, System.Net.Sockets.SocketOptionName.ReuseAddress, true);
 			multicastClient.Client.Bind(new System.Net.IPEndPoint(System.Net.IPAddress.Any, Obvilin.Service.Shared.UdpAnnouncementConstants.UdpBroadcastPort));
+			// The group is joined after the socket is bound, as some stacks (Windows) require.
+			multicastClient.JoinMulticastGroup(Obvilin.Service.Shared.UdpAnnouncementConstants.IPv4MulticastAddress);
 			localClient = new System.Net.Sockets.UdpClient(System.Net.Sockets.AddressFamily.InterNetwork)
 			{
 				ExclusiveAddressUse = false
@@ -83,9 +82,9 @@ internal sealed class LanDiscoveryService
 			{
 				ExclusiveAddressUse = false
 			};
-			ipv6Client.JoinMulticastGroup(Obvilin.Service.Shared.UdpAnnouncementConstants.IPv6MulticastAddress);
 			ipv6Client.Client.SetSocketOption(System.Net.Sockets.SocketOptionLevel.Socket, System.Net.Sockets.SocketOptionName.ReuseAddress, true);
 			ipv6Client.Client.Bind(new System.Net.IPEndPoint(System.Net.IPAddress.IPv6Any, Obvilin.Service.Shared.UdpAnnouncementConstants.UdpBroadcastPort));
+			ipv6Client.JoinMulticastGroup(Obvilin.Service.Shared.UdpAnnouncementConstants.IPv6MulticastAddress);
 		}
 		// Receives start only after every socket is created and bound, so no callback sees a
 		// socket that is still null.
