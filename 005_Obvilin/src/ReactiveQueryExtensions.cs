@@ -18,8 +18,10 @@ public static partial class ReactiveQueryExtensions
         if (o is null) closure.Result = new ObservableValue<TSelected>(default!, scope);
         else closure.Result = new ObservableValue<TSelected>(o.Value(), scope);
 
-        // Later source changes go to the closure, which holds the selector and result.
-        _this.Subscribe(new Action<TOriginal>(closure.OnSourceChanged));
+        // Later source changes go to the closure, which holds the selector and result, until the
+        // scope ends.
+        IDisposable subscription = _this.Subscribe(new Action<TOriginal>(closure.OnSourceChanged));
+        scope?.AddDisposable(subscription);
         return closure.Result;
     }
     public static StateObservable<TSpecific> CastTo<TOriginal, TSpecific>(this StateObservable<TOriginal> _this) where TSpecific : TOriginal
