@@ -29,11 +29,9 @@ namespace Obvilin.RelayNode.NodeClientCommon
                     var z = await action(b, control);
                     if (z != null)
                     {
-                        // OnNext runs on the thread pool, so a slow subscriber never holds up the
-                        // pump. Two messages pushed this way may reach subscribers in either
-                        // order.
-                        _ = Task.Run(() =>
-                            subject.OnNext(z));
+                        // OnNext runs before the pump reads the next message, so subscribers get
+                        // the tunnel's messages one at a time and in order.
+                        subject.OnNext(z);
                         return true;
                     }
                     // A null result means the message is not for this handler, so Dispatch goes on
