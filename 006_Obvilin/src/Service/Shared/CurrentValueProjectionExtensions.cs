@@ -24,11 +24,12 @@ namespace Obvilin.Service.Shared
             var serialValue = new SerialCurrentValue<TSelected>(initialSelected.Value, lifetime: lifetime);
 
             // Original replays its current value at once, so subSelect runs a second time on that
-            // value and a fresh series replaces the first one.
+            // value and a fresh series replaces the first one. The subscription ends with the
+            // lifetime.
             original.Subscribe(o => {
                 var newSelected = subSelect(o);
                 serialValue.Succeed(newSelected);
-            });
+            }).DisposeWith(lifetime ?? Lifetime.Forever);
 
             return serialValue;
         }
