@@ -341,15 +341,21 @@ namespace Obvilin.RelayNode.NodeClientCommon
 
             public void PumpMessages(Func<Memory<byte>, TunnelPumpMessageControl, Task> messageHandler)
             {
-                // Runs on its own. Its Task is not returned, so handler exceptions and
-                // cancellation cannot be seen by the caller.
+                // Runs on its own. Its Task is not returned, so cancellation cannot be seen by the
+                // caller; a message the handler throws on is skipped and pumping goes on.
                 Task.Run(async () =>
                 {
                     TunnelPumpMessageControl pumpMessageControl = new TunnelPumpMessageControl();
 
                     await foreach (var item in IncomingMessages.WithCancellation(_effectiveToken))
                     {
-                        await messageHandler(item, pumpMessageControl);
+                        try
+                        {
+                            await messageHandler(item, pumpMessageControl);
+                        }
+                        catch (Exception)
+                        {
+                        }
 
                         if (pumpMessageControl.ShouldStop)
                         {
