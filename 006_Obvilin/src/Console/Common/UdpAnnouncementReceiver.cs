@@ -149,9 +149,9 @@ namespace Obvilin.Console.Common
 					};
 					try
 					{
-						_udpClient4Multicast.JoinMulticastGroup(UdpAnnouncementConstants.IPv4MulticastAddress);
 						_udpClient4Multicast.Client.SetSocketOption(SocketOptionLevel.Socket, SocketOptionName.IpTimeToLive, true);
 						_udpClient4Multicast.Client.Bind(new IPEndPoint(IPAddress.Any, port));
+						_udpClient4Multicast.JoinMulticastGroup(UdpAnnouncementConstants.IPv4MulticastAddress);
 						_udpClient4Multicast.BeginReceive(FinishReceive4Multicast, null);
 					}
 					catch
@@ -193,9 +193,9 @@ namespace Obvilin.Console.Common
 				};
 				try
 				{
-					_udpClient6.JoinMulticastGroup(UdpAnnouncementConstants.IPv6MulticastAddress);
 					_udpClient6.Client.SetSocketOption(SocketOptionLevel.Socket, SocketOptionName.IpTimeToLive, true);
 					_udpClient6.Client.Bind(new IPEndPoint(IPAddress.IPv6Any, port));
+					_udpClient6.JoinMulticastGroup(UdpAnnouncementConstants.IPv6MulticastAddress);
 					_udpClient6.BeginReceive(FinishReceive6, null);
 				}
 				catch
