@@ -95,11 +95,11 @@ internal sealed partial class UdpDiscoveryService
                 };
                 try
                 {
-                    // The group is joined before Bind; any exception in this block sets
+                    // The group is joined after Bind; any exception in this block sets
                     // ipv4MulticastDisabled and the listener is then left unused.
-                    multicastListenerIPv4.JoinMulticastGroup(MulticastAddresses.jah());
                     multicastListenerIPv4.Client.SetSocketOption(SocketOptionLevel.Socket, SocketOptionName.ReuseAddress, true);
                     multicastListenerIPv4.Client.Bind(new IPEndPoint(IPAddress.Any, broadcastPort));
+                    multicastListenerIPv4.JoinMulticastGroup(MulticastAddresses.jah());
                     multicastListenerIPv4.BeginReceive(MulticastReceiveCompletedIPv4, state: null);
                 }
                 catch
@@ -144,9 +144,9 @@ internal sealed partial class UdpDiscoveryService
             multicastSenderIPv6 = new UdpClient(AddressFamily.InterNetworkV6) { ExclusiveAddressUse = false };
             try
             {
-                multicastSenderIPv6.JoinMulticastGroup(MulticastAddresses.jag());
                 multicastSenderIPv6.Client.SetSocketOption(SocketOptionLevel.Socket, SocketOptionName.ReuseAddress, true);
                 multicastSenderIPv6.Client.Bind(new IPEndPoint(IPAddress.IPv6Any, broadcastPort));
+                multicastSenderIPv6.JoinMulticastGroup(MulticastAddresses.jag());
                 multicastSenderIPv6.BeginReceive(MulticastReceiveCompletedIPv6, state: null);
             }
             catch
