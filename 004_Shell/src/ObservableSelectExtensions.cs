@@ -23,8 +23,8 @@ public static class ObservableSelectExtensions
         var ReturnValue = Selected == null ? new ValueSubject<TSelected>( default(TSelected)!, Lifetime ) : new ValueSubject<TSelected>( Selected.Value, Lifetime );
 
         // Only the selected value at each source change is copied; later changes inside the
-        // selected observable are not followed.
-        This.Subscribe( ( Source ) =>
+        // selected observable are not followed. The subscription ends with the lifetime.
+        var Subscription = This.Subscribe( ( Source ) =>
         {
             var Current = Selector( Source );
             if ( Current == null )
@@ -32,6 +32,7 @@ public static class ObservableSelectExtensions
             else
                 ReturnValue.SetSource( Current.Value );
         } );
+        Lifetime?.Track( Subscription );
 
         return ReturnValue;
     }
