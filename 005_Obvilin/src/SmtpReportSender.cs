@@ -339,13 +339,18 @@ internal sealed class SmtpReportSender
 
     void SendCriticalTo(NotificationMessage mail, InternetAddressList recipients)
     {
-        // Both the address and the account must be set, otherwise no message is queued.
+        // Both the address and the account must be set, otherwise no message is queued and the
+        // message owner is released at once.
         var senderAddress = Volatile.Read(ref this.senderAddress);
         var senderAccount = this.senderAccount;
         if (senderAddress != null && senderAccount != null)
         {
             // Passing no settings sends the report through the shared reusable client.
             SendTo(mail, recipients, null, senderAddress, null);
+        }
+        else
+        {
+            mail.Complete();
         }
     }
 
