@@ -358,8 +358,13 @@ internal sealed class SmtpReportSender
     {
         var message = mail.BuildMessage(recipients, sender);
         // The queue holds at most 128 reports. When it is full, TryWrite returns false and this
-        // report is not queued. The RxDone callback runs only once the send loop takes the report.
-        emailCriticalQueue.Writer.TryWrite(new QueuedReport(message, mail.GetAccount(), settings, dispatchWhenDone, () => mail.Complete()));
+        // report is not queued: its owner is released and its completion told of the failure here.
+        // Otherwise the RxDone callback runs once the send loop takes the report.
+        if (!emailCriticalQueue.Writer.TryWrite(new QueuedReport(message, mail.GetAccount(), settings, dispatchWhenDone, () => mail.Complete())))
+        {
+            mail.Complete();
+            dispatchWhenDone?.Invoke(new SendOutcome(() => string.Empty, null, new InvalidOperationException("The e-mail queue is full.")));
+        }
     }
 
     /// <summary>
