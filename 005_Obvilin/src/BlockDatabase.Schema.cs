@@ -101,7 +101,7 @@ internal sealed partial class BlockDatabase : LocalDatabase
             Table = table.Configure(_ =>
             {
                 PrimaryIndex = _.AddIndex(true, index => index.AddColumn(KeyColumn, true));
-                SecondaryIndex = _.AddIndex(false, index => index.AddColumn(ValueColumn, true));
+                SecondaryIndex = _.AddIndex(true, index => index.AddColumn(ValueColumn, true));
             });
         }
     }
