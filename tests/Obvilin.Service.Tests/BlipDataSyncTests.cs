@@ -51,5 +51,34 @@ namespace Obvilin.Service.Tests
             Assert.Single(host.GenerateSnapshotChange().Full.Changes);
             Assert.Empty(host.GenerateSnapshotChange().Full.Changes);
         }
+
+        [Fact]
+        public void ASerialValueStopsFollowingItsSourceWhenItsLifetimeEnds()
+        {
+            var source = new MutableCurrentValue<string>("Linux");
+            var selections = 0;
+            var lifetime = new Lifetime();
+            source.ToSerialCurrentValue(s => { selections++; return CurrentValue.Unchanging(s); }, lifetime);
+
+            lifetime.Dispose();
+            var before = selections;
+            source.Update("Windows");
+
+            Assert.Equal(before, selections);
+        }
+
+        [Fact]
+        public void ABoundValueStopsFollowingItsSourceWhenItsScopeEnds()
+        {
+            var source = new ObservableValue<int>(1, null);
+            var selected = new[] { new ObservableValue<string>("zero", null), new ObservableValue<string>("one", null), new ObservableValue<string>("two", null) };
+            var scope = new LifetimeScope();
+            var bound = source.Bind(i => selected[i], scope);
+
+            scope.Dispose();
+            source.Update(2);
+
+            Assert.Equal("one", bound.Value());
+        }
     }
 }

@@ -2,7 +2,13 @@ using System;
 using System.IO;
 using System.IO.Compression;
 using System.Linq;
+using System.Reflection;
+using System.Threading;
+using System.Threading.Tasks;
 using MessagePack;
+using Obvilin.Backend.Client;
+using Obvilin.RelayNode.NodeClientCommon;
+using Obvilin.RelayNodeCommon;
 using Obvilin.Service.Shared;
 using Xunit;
 
@@ -87,6 +93,37 @@ namespace Obvilin.Service.Tests
             var field = Assert.IsType<ServiceConfigRecord>(chain.Items[1]);
             Assert.Equal("10.0.0.0/8", Assert.IsType<RuleValue>(field.Schedule).Value);
             Assert.True(read.PreventShare);
+        }
+
+        [Fact]
+        public async Task TunnelMessagesOfOneTypeReachSubscribersInOrder()
+        {
+            var splitter = new TunnelSubDispatcherSplitter<object>();
+            splitter.Handle<string>(async (m, control) => m as string);
+            var received = new System.Collections.Generic.List<string>();
+            splitter.GetObservable<string>().Subscribe(m => { if (m == "first") Thread.Sleep(200); received.Add(m); });
+
+            await splitter.Dispatch("first", new TunnelPumpMessageControl());
+            await splitter.Dispatch("second", new TunnelPumpMessageControl());
+
+            Assert.Equal(new[] { "first", "second" }, received);
+        }
+
+        [Fact]
+        public async Task ATunnelKeepsPumpingAfterItsHandlerThrows()
+        {
+            var outer = typeof(OngoingRelayTunnel<INodeIdentity<INodeIdentityCertificates>, INodeIdentityCertificates>);
+            var type = outer.GetNestedType("RelayTunnelDispatcher", BindingFlags.NonPublic).MakeGenericType(outer.GetGenericArguments());
+            var dispatcher = (ITunnelDispatcher)Activator.CreateInstance(type, new TunnelParticipantInfo(Guid.NewGuid(), Guid.NewGuid(), default, default, 1), Guid.NewGuid(),
+                (Func<byte[], Task<RelayNodeDiffieHellmanEncryptedDataTunnelMessage>>)(_ => Task.FromResult<RelayNodeDiffieHellmanEncryptedDataTunnelMessage>(null)),
+                (Func<RelayNodeTunnelMessageMessageToRelay, Task>)(_ => Task.CompletedTask), CancellationToken.None);
+            var handled = new TaskCompletionSource<byte>();
+            dispatcher.PumpMessages((data, control) => data.Span[0] == 1 ? throw new InvalidDataException() : Task.FromResult(handled.TrySetResult(data.Span[0])));
+
+            type.GetMethod("ReceiveDecryptedData").Invoke(dispatcher, new object[] { new byte[] { 1 } });
+            type.GetMethod("ReceiveDecryptedData").Invoke(dispatcher, new object[] { new byte[] { 2 } });
+
+            Assert.Same(handled.Task, await Task.WhenAny(handled.Task, Task.Delay(5000)));
         }
     }
 }

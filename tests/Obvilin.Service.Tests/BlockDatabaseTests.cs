@@ -62,6 +62,18 @@ namespace Obvilin.Service.Tests
         }
 
         [Fact]
+        public async Task ADownloadedGlobalBlockListIsStoredOncePerAddress()
+        {
+            var db = await CreateAsync();
+            var list = new Dictionary<Guid, BlockDatabase.GlobalBlockListEntryValues> { [Guid.NewGuid()] = new BlockDatabase.GlobalBlockListEntryValues { entryID = "1", ip = "203.0.113.5", timestamp = BlockDatabase.ToDbTime(DateTime.UtcNow) } };
+
+            db.ReplaceGlobalBlockList(list, new SystemClock());
+            db.ReplaceGlobalBlockList(list, new SystemClock());
+
+            Assert.Equal("203.0.113.5", Assert.Single(db.GetAllGlobalBlockListEntries()).ip);
+        }
+
+        [Fact]
         public async Task SavedVerdictsAreScannedNewestFirstAndReplacedPerRule()
         {
             var db = await CreateAsync();

@@ -49,5 +49,34 @@ namespace Obvilin.Service.Tests
             Assert.NotNull((await outcome.Task.WaitAsync(TimeSpan.FromSeconds(10))).GetConnectError());
             cancel.Cancel();
         }
+
+        [Fact]
+        public void AReportBeyondAFullQueueIsReportedToTheSender()
+        {
+            var sender = new SmtpReportSender(new FormattingLogger(), null, null);
+            var settings = new SmtpReportSender.SmtpConfig("127.0.0.1", 25, ModeKind.NoTLS, "user", "password", Guid.NewGuid());
+            SmtpReportSender.SendOutcome? outcome = null;
+
+            // No send loop takes reports, so the queue is full after 128 of them.
+            for (int i = 0; i <= 128; i++)
+            {
+                sender.QueueToAddresses(new NotificationMessage(ReportKind.DailyReport, "Daily report", "text"), "admin@example.org", settings, new MailboxAddress("Service", "service@example.org"), result => outcome = result);
+            }
+
+            Assert.NotNull(outcome?.GetSendError());
+        }
+
+        [Fact]
+        public void AReportWithRecipientsButNoSenderReleasesItsOwner()
+        {
+            var sender = new SmtpReportSender(new FormattingLogger(), null, null);
+            sender.SetRecipients(ReportKind.StartStop, InternetAddressList.Parse("admin@example.org"));
+            var message = new NotificationMessage(ReportKind.StartStop, "Service stopped", "text");
+            message.StartTimeout(TimeSpan.FromMinutes(1));
+
+            sender.QueueReport(message);
+
+            Assert.True(message.GetCompletionTask().IsCompleted);
+        }
     }
 }
