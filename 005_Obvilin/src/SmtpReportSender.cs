@@ -374,10 +374,14 @@ internal sealed class SmtpReportSender
     /// </summary>
     public void QueueToAddresses(NotificationMessage mail, string uriList)
     {
-        // If the address text does not parse, nothing is queued.
+        // If the address text does not parse, nothing is queued and the message owner is released.
         if (WeeklyReportScheduler.TryParseAddressList(uriList, out var recipients))
         {
             SendCriticalTo(mail, recipients);
+        }
+        else
+        {
+            mail.Complete();
         }
     }
 
@@ -391,6 +395,11 @@ internal sealed class SmtpReportSender
         if (WeeklyReportScheduler.TryParseAddressList(uriList, out var recipients))
         {
             SendTo(mail, recipients, settings, sender, dispatchWhenDone);
+        }
+        else
+        {
+            mail.Complete();
+            dispatchWhenDone(new SendOutcome(() => string.Empty, null, new FormatException("The recipient addresses do not parse.")));
         }
     }
 
