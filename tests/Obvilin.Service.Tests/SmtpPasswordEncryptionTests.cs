@@ -78,5 +78,24 @@ namespace Obvilin.Service.Tests
 
             Assert.True(message.GetCompletionTask().IsCompleted);
         }
+
+        [Fact]
+        public void AReportToAddressesThatDoNotParseIsReportedAndReleasesItsOwner()
+        {
+            var sender = new SmtpReportSender(new FormattingLogger(), null, null);
+            var settings = new SmtpReportSender.SmtpConfig("127.0.0.1", 25, ModeKind.NoTLS, "user", "password", Guid.NewGuid());
+            var verification = new NotificationMessage(ReportKind.LicenseInfo, "code", "code");
+            var test = new NotificationMessage(ReportKind.StartStop, "Test", "text");
+            verification.StartTimeout(TimeSpan.FromMinutes(1));
+            test.StartTimeout(TimeSpan.FromMinutes(1));
+            SmtpReportSender.SendOutcome? outcome = null;
+
+            sender.QueueToAddresses(verification, "admin@", settings, new MailboxAddress("Service", "service@example.org"), result => outcome = result);
+            sender.QueueToAddresses(test, "admin@");
+
+            Assert.NotNull(outcome?.GetSendError());
+            Assert.True(verification.GetCompletionTask().IsCompleted);
+            Assert.True(test.GetCompletionTask().IsCompleted);
+        }
     }
 }
